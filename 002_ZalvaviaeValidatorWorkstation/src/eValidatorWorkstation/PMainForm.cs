@@ -1,0 +1,1754 @@
+using Common;
+using Common.Logging;
+using eValidator.SharedLib.WinForms.Wait;
+using eValidatorWorkstation.ViewsPresenters.Updates;
+using ZALVAVIA.Automator;
+using ZALVAVIA.Automator.Globals;
+using ZALVAVIA.eValidator.eVSharedLib;
+using eVSharedLib = ZALVAVIA.eValidator.eVSharedLib.Models;
+using eVSharedModels = ZALVAVIA.eValidator.eVSharedLib.Models;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace eValidatorWorkstation
+{
+	public class PMainForm
+	{
+		private static readonly Lazy<ILog> LoggerLazy = new Lazy<ILog>(LogManager.GetLogger<PMainForm>);
+
+		private const int RECHECK_FOR_UPDATES_AFTER_SECONDS = 300;
+
+		private Dictionary<string, ProfileHandler> _profiles;
+		private IMainForm _view;
+		private Dictionary<int, Image> _images;
+		private Dictionary<string, SolidBrush> _brushesSeverity;
+
+		public List<ProfileInfo> ProfileInfoSet;
+		public string SelectedProfile;
+		private static ProfileHandler SelectedProfileHandler;
+		private SemaphoreSlim _updateCheckSemaphore = new SemaphoreSlim(1, 1);
+		private EngineContainer _configurationUpdateEngineContainer;
+		private WorkflowBackgroundWorker _configurationUpdateWorker;
+		private bool _configurationUpdateProfileWasLoadableBefore = false;
+		private eVSharedModels.AvailableUpdatesDto _availableUpdates;
+		private DateTime _lastCheckForUpdateTime = DateTime.MinValue;
+		private Dictionary<string, Result> _results;
+
+		public bool IsConfigurationUpdateRunning => this._configurationUpdateWorker != null;
+
+		public PMainForm (IMainForm view)
+		{
+			_view = view;
+			_profiles = new Dictionary<string, ProfileHandler>();
+			ProfileInfoSet = new List<ProfileInfo>();
+		}
+
+		public string LoadBinderOrProfile (string path)
+		{
+			if (!Util.CanLoadBinder(path))
+				return null;
+
+			_view.ShowWait(I18N.L10NEx("i18n_msg_loading", "Loading..."), true, true);
+
+			XmlDocument doc = new XmlDocument();
+			string path1 = path;
+			// The expired flag is reset on every load. If the file is missing at the given path,
+			// the same file name is looked up under Profiles\Expired; if it is found there, that
+			// path is used and the flag is set.
+			Util.ProfileExpired = false;
+			if (!File.Exists(path)) {
+				string fileName = Path.GetFileName(path);
+				path = Path.Combine(Config.ConfigPath, "Profiles\\Expired\\" + fileName);
+				if (File.Exists(path)) {
+					Util.ProfileExpired = true;
+				} else {
+					path = path1;
+				}
+			}
+
+			if (!File.Exists(path)) {
+				_view.ShowWait("", false, false);
+				_view.ShowMessage(I18N.L10NEx("i18n_cannot_load_removed_profile", "You cannot load a removed profile"), MessageBoxIcon.Exclamation);
+				return null;
+			}
+
+			doc.Load(path);
+
+			bool wasEncrypted = false;
+
+			// Encrypted profiles are decrypted in place before the root element is inspected. If
+			// decryption fails, the wait dialog is closed and null is returned, the same as
+			// "nothing loaded".
+			if (doc.DocumentElement.Name.Equals("EncryptedData")) {
+				try {
+					wasEncrypted = Util.DecryptProfile(doc);
+				} catch (Exception ex) {
+					_view.ShowWait("", false, false);
+					Logger.Error(ex.Message, ex);
+					return null;
+				}
+			}
+
+			string name = "";
+			if (doc.DocumentElement.Attributes["name"] != null) {
+				name = doc.DocumentElement.Attributes["name"].Value;
+			}
+			// The display name is localised with the file name as the key and the name attribute
+			// as the fallback.
+			name = I18N.L10NEx(Path.GetFileName(path), name);
+
+			// For a binder, the progress upper bound is the number of Profile nodes. Progress
+			// starts at 1 and advances once per profile, so the final explicit set brings the bar
+			// to the full value.
+			if (doc.DocumentElement.Name.Equals("ProfileBinder")) {
+				int upper = doc.SelectNodes("//Profile").Count;
+				int pos = 1;
+				_view.SetWaitProgress(upper, pos++, null);
+				PurgeProfiles();
+
+				// Util.Binder is set before the profiles are added, so a binder with no loadable
+				// profiles still leaves Binder pointing at it; the empty check below then returns
+				// null.
+				Util.Binder = path;
+
+				foreach (XmlNode node in doc.SelectNodes("//Profile")) {
+					string path2 = Path.Combine(Path.GetDirectoryName(path), Path.Combine(node.Attributes["file"].Value));
+                    if (node.Attributes["default"] != null) {
+						AddProfile(path2, Misc.BoolFromString(node.Attributes["default"].Value));
+					} else {
+						AddProfile(path2, false);
+					}
+					_view.SetWaitProgress(upper, pos++, null);
+				}
+
+				System.Threading.Thread.Sleep(100);
+				_view.SetWaitProgress(upper, upper, null);
+				System.Threading.Thread.Sleep(100);
+			} else if (doc.DocumentElement.Name.Equals ("profile")) {
+				PurgeProfiles();
+                // A single profile shows four fixed progress steps. The Sleep and DoEvents pairs
+                // let the wait dialog repaint between steps, because this runs on the UI thread.
+                int profilesCount = 4, pos = 1;
+
+                _view.SetWaitProgress(profilesCount, pos++, null);
+                System.Threading.Thread.Sleep(100);
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+				PurgeProfiles();
+                _view.SetWaitProgress(profilesCount, pos++, null);
+                System.Threading.Thread.Sleep(100);
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+				var profilesAdd = AddProfile (path);
+                _view.SetWaitProgress(profilesCount, pos++, null);
+                System.Threading.Thread.Sleep(100);
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+				Util.Profile = path;
+                _view.SetWaitProgress(profilesCount, profilesCount, null);
+                System.Threading.Thread.Sleep(100);
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+				// Binder is cleared only when the profile was added, so a failed single load
+				// leaves the previous binder value in place.
+				if (profilesAdd)
+				    Util.Binder = "";
+			}
+			
+			_view.ShowWait("", false, false);
+
+			// Returns null when no profile ended up in the handler map, for example when a profile
+			// had an empty name or was filtered out by the license check.
+			if (_profiles.Keys.Count == 0) {
+				return null;
+			}
+
+			return name;
+		}
+
+		public bool AddProfile (string path, bool isDefault = false)
+		{
+			ProfileHandler ph = new ProfileHandler();
+			try {
+				var docProfile = new XmlDocument();
+				docProfile.Load(path);
+				var wasEncrypted = false;
+
+				if (docProfile.DocumentElement.Name.Equals("EncryptedData")) {
+					try {
+						wasEncrypted = Util.DecryptProfile(docProfile);
+					} catch (Exception ex) {
+						_view.ShowWait("", false, false);
+						Logger.Error(ex.Message, ex);
+					}
+				}
+				// The name attribute is read without a null check, so a profile without it throws;
+				// the outer catch then logs the error and returns false. A decryption failure
+				// above is only logged, and loading continues on the undecrypted document.
+				var name = docProfile.DocumentElement.Attributes["name"].Value;
+				name = I18N.L10NEx(Path.GetFileName(path), name);
+				ph.LoadProfile(path);
+
+				//[License] If the license is not activated, only protected profiles are listed
+				if (EngineContainer.LicenseData.IsActivated || ph.IsProtected()) {
+					// The info entry is added even when the name is empty, but the handler is only
+					// registered for a non-empty name, so ProfileInfoSet and _profiles can differ
+					// in size. A duplicate path makes Add throw, and the method then returns false
+					// after the info entry was already added.
+					ProfileInfoSet.Add(new ProfileInfo(name, path, isDefault));
+					if (!String.IsNullOrEmpty(name))
+						_profiles.Add(path, ph);
+				}
+			} catch (Exception e) {
+				Logger.Error(h => h("Could not load profile {0}", path), e);
+				ph = null;
+				return false;
+			}
+			return true;
+		}
+
+		public void PurgeProfiles ()
+		{
+			// Errors from stopping or disposing each handler are swallowed, so one failing handler
+			// does not stop the rest from being cleaned up.
+			foreach (var kvp in _profiles) {
+				try {
+                    kvp.Value.StopServiceHost();
+                    kvp.Value.Dispose();
+				} catch {
+				}
+			}
+			_profiles.Clear();
+			ProfileInfoSet = new List<ProfileInfo>();
+		}
+        
+		/// <summary>
+		/// A null path means the currently selected profile. Any other path must be a loaded key,
+		/// or the indexer throws KeyNotFoundException.
+		/// </summary>
+		private ProfileHandler GetProfileHandler (string path)
+		{
+			return path == null ? SelectedProfileHandler : _profiles[path];
+		}
+
+		public bool IsFolderRequired (string path = null)
+		{
+			if (path == null) {
+				if (SelectedProfileHandler.GetFormat().Equals("File")) return false;
+				if (SelectedProfileHandler.GetFormat().Equals("None")) return false;
+			} else {
+				if (GetProfileHandler(path).GetFormat().Equals("File")) return false;
+				if (GetProfileHandler(path).GetFormat().Equals("None")) return false;
+			}
+			return true;
+		}
+
+		public string GetFirstNodeWithDetails ()
+		{
+			return _profiles[SelectedProfile].GetFirstGroupWithActivities();
+		}
+
+		public Dictionary<int, string> GetSeverities (string path)
+		{
+			Dictionary<int, string> sevs = new Dictionary<int, string>();
+			foreach (Severity s in _profiles[path].GetSeverities()) {
+				sevs.Add(s.Level, s.Color);
+			}
+			// Level 0 is always added with the profile default colour. A profile that also defines
+			// a severity at level 0 makes Add throw.
+			sevs.Add(0, _profiles[path].GetDefaultColor());
+			return sevs;
+		}
+
+		public List<Severity> GetSeveritiesFull (string path = null)
+		{
+			return GetProfileHandler(path).GetSeverities();
+		}
+
+		#region Actions
+
+		public string GetReportFile (bool getSummary = true)
+		{
+			if (getSummary) {
+				return _profiles[SelectedProfile].GetMainReportFilePath();
+			} else {
+				// The detailed report is the main XML report name with ".xml" replaced by ".html",
+				// inside the report folder.
+				return Path.Combine(this.GetReportFolder(), "", _profiles[this.SelectedProfile].GetMainXmlReportFileName()).Replace(".xml", ".html");
+			}
+		}
+
+		public string GetReportFolder ()
+		{
+			return _profiles[SelectedProfile].GetReportPath();
+		}
+
+		#region Update management
+
+		public async Task<bool> IsUpdateAvailable(bool showDialogs, bool forceSearchForUpdate)
+		{
+			try
+			{
+				await this.CheckForAvailableUpdates(forceSearchForUpdate, showDialogs);
+			}
+			catch
+			{
+				return false;
+			}
+
+			// An update counts as available when either the configuration or the software entry
+			// carries a version. A failed check counts as none.
+			return this._availableUpdates?.ConfigurationUpdate?.Version != null || this._availableUpdates?.SoftwareUpdate?.Version != null;
+		}
+
+		/// <summary>
+		/// Check for software updates and configuration updates
+		/// </summary>
+		/// <remarks>
+		/// A synchronization primitive is used to avoid race conditions, because this check may be triggered from several places at once.
+		/// </remarks>
+		private async Task CheckForAvailableUpdates(bool force, bool showDialogs)
+		{
+			// Every path out of the try block, including the early returns and the rethrow,
+			// releases the semaphore in finally; a return placed before the try would leave later
+			// callers waiting forever.
+			await this._updateCheckSemaphore.WaitAsync();
+			try
+			{
+				// The check is skipped, keeping the previous result, when it ran less than
+				// RECHECK_FOR_UPDATES_AFTER_SECONDS (300 s) ago and force is false. The timestamp
+				// is only moved forward past the disabled-mode return, so a disabled check never
+				// starts the 300 s window.
+				if (!force && this._lastCheckForUpdateTime.AddSeconds(RECHECK_FOR_UPDATES_AFTER_SECONDS) > DateTime.Now) return;
+
+				if (Util.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled)
+				{
+					this._availableUpdates = new eVSharedModels.AvailableUpdatesDto();
+					return;
+				}
+
+				this._lastCheckForUpdateTime = DateTime.Now;
+
+				if (showDialogs)
+				{
+					this._view.ShowWait(I18N.L10NEx("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, true);
+				}
+
+				try
+				{
+					LicenseType keyType = EngineContainer.LicenseData.LicenseType;
+					this._availableUpdates = await UpdateProfileUtils.CheckForUpdates(keyType.ToString());
+
+					if (showDialogs)
+					{
+						this._view.ShowWait(I18N.L10NEx("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, false);
+					}
+				}
+				catch (Exception ex)
+				{
+					// The cached result is cleared before rethrowing, so callers that catch the
+					// exception see a null _availableUpdates and treat it as "no information"
+					// rather than as stale data.
+					this._availableUpdates = null;
+
+					if (showDialogs)
+					{
+						this._view.ShowWait(I18N.L10NEx("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, false);
+						this._view.ShowMessage(I18N.L10N("i18n_updates_error") + ex.Message, MessageBoxIcon.Error);
+					}
+
+					Logger.Error("Error getting product update information!", ex);
+
+					throw;
+				}
+			}
+			finally
+			{
+				this._updateCheckSemaphore.Release();
+			}
+		}
+
+		public async Task CheckForUpdates(bool showDialogs, bool showMessageIfNoUpdateFound, bool forceSearchForUpdate, bool forceConfigurationUpdate)
+		{
+			var updateAvailable = await this.IsUpdateAvailable(showDialogs, forceSearchForUpdate);
+			// A null result means the check failed; IsUpdateAvailable already swallowed the
+			// exception, so this returns silently instead of reporting "nothing found".
+			if (this._availableUpdates == null)
+			{
+				return;
+			}
+
+			if (!updateAvailable)
+			{
+				if (showMessageIfNoUpdateFound)
+				{
+					this._view.ShowMessage(I18N.L10N("i18n_updates_nothing"), MessageBoxIcon.Information);
+				}
+				return;
+			}
+
+			// With configuration updates disabled, only a software version matters.
+			if (Util.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled && string.IsNullOrEmpty(this._availableUpdates?.SoftwareUpdate?.Version))
+			{
+				if (showMessageIfNoUpdateFound)
+				{
+					this._view.ShowMessage(I18N.L10N("i18n_updates_nothing"), MessageBoxIcon.Information);
+				}
+				return;
+			}
+
+			// no selection dialog
+			if (forceConfigurationUpdate && !string.IsNullOrEmpty(this._availableUpdates.ConfigurationUpdate?.DownloadUrl))
+			{
+				this.ExecuteConfigurationUpdate();
+				return;
+			}
+
+			UpdatesForm selectUpdateDialog = new UpdatesForm(this._availableUpdates, Util.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled, this._view);
+			selectUpdateDialog.ShowDialog();
+			switch (selectUpdateDialog.Result)
+			{
+				case UpdateFormResult.CloseProgram:
+					this._view.CloseProgram();
+					break;
+				case UpdateFormResult.ExecuteConfigurationUpdate:
+					this.ExecuteConfigurationUpdate();
+					break;
+			}
+		}
+
+		public void ExecuteConfigurationUpdate()
+		{
+			this._view.ShowWait(I18N.L10N("i18n_configuration_updates_wait_message"), true, true);
+
+			var currentConfiguration = !string.IsNullOrEmpty(Util.Binder) ? Util.Binder : Util.Profile;
+			// This records whether the current binder or profile could be loaded before the
+			// update, preferring the binder when one is set.
+			this._configurationUpdateProfileWasLoadableBefore = !string.IsNullOrEmpty(currentConfiguration) && Util.CanLoadBinder(currentConfiguration);
+
+			// A separate engine container runs the update profile, so the loaded validation
+			// profiles are not reset by it. The container and worker stay in fields until the
+			// completion handler, and IsConfigurationUpdateRunning reports true while the worker
+			// field is non-null.
+			this._configurationUpdateEngineContainer = new EngineContainer();
+			this._configurationUpdateEngineContainer.Initialize(Config.ConfigPath);
+
+			//** force folder structure in config_updates **/
+			this._configurationUpdateEngineContainer.RuntimeData.Set("r_create_datetime_folder", true);
+
+			if (!string.IsNullOrEmpty(this._availableUpdates.ConfigurationUpdate.DownloadUrl))
+			{
+				this._configurationUpdateEngineContainer.RuntimeData.Set("r_profile_update_location_overwrite", this._availableUpdates.ConfigurationUpdate.DownloadUrl);
+			}
+
+			this._configurationUpdateEngineContainer.SetupValidationProfile(Path.Combine(Config.GetDefaultConfigPath(), "Profiles", "Profile_ConfigurationUpdate.xml"), System.Globalization.CultureInfo.CurrentCulture.Name);
+			this._configurationUpdateEngineContainer.SetupApplication(UpdateProfileUtils.GetApplicationPath(), "", Environment.GetFolderPath(Environment.SpecialFolder.Personal), "HTML");
+
+			this._configurationUpdateWorker = new WorkflowBackgroundWorker(this._configurationUpdateEngineContainer)
+			{
+				WorkerReportsProgress = true,
+				WorkerSupportsCancellation = true
+			};
+			this._configurationUpdateWorker.ProgressChanged += this.ConfigurationUpdate_OnProgressChanged;
+			this._configurationUpdateWorker.RunWorkerCompleted += this.ConfigurationUpdate_OnRunWorkerCompleted;
+			this._configurationUpdateWorker.RunWorkerAsync();
+		}
+
+		private void ConfigurationUpdate_OnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			this._view.ShowWait(string.Empty, false, false);
+			if (e.Error != null)
+			{
+				Logger.Error("Unexpected error while updating the configuration package.", e.Error);
+				this._view.ShowMessage(I18N.L10N("i18n_configuration_updates_error_unknown"), MessageBoxIcon.Error);
+			}
+			else
+			{
+				Dictionary<int, int> resultsTotalsBySeverity = new Dictionary<int, int>();
+				foreach (IWorkflowCompositeItem item in this._configurationUpdateEngineContainer.ProfileData.GetRootGroups())
+				{
+					if (!item.IsEnabled)
+					{
+						continue;
+					}
+
+					foreach (var sev in this._configurationUpdateEngineContainer.RuntimeData.Reporting.GetGroupResults(item.GUID))
+					{
+						if (!resultsTotalsBySeverity.ContainsKey(sev.Level))
+						{
+							resultsTotalsBySeverity.Add(sev.Level, 0);
+						}
+
+						resultsTotalsBySeverity[sev.Level] += sev.Counter;
+					}
+				}
+
+				bool showReport;
+				// Any total above zero at a severity level greater than 1 selects the "errors in
+				// report" prompt. Levels 0 and 1 alone count as success.
+				if (resultsTotalsBySeverity.Any(result => result.Key > 1 && result.Value > 0))
+				{
+					DialogResult showReportPromptResult = this._view.ShowMessagePrompt(I18N.L10N("i18n_configuration_updates_error_in_report"), false, MessageBoxIcon.Question);
+					showReport = showReportPromptResult == DialogResult.Yes;
+				}
+				else
+				{
+					DialogResult showReportPromptResult = this._view.ShowMessagePrompt(I18N.L10N("i18n_configuration_updates_success"), false, MessageBoxIcon.Question);
+					showReport = showReportPromptResult == DialogResult.Yes;
+				}
+
+				if (showReport)
+				{
+					Process.Start(this._configurationUpdateEngineContainer.RuntimeData.Reporting.GetMainReportFilePath());
+				}
+
+				// The worker and container are disposed and nulled only on the success branch.
+				// After an error, IsConfigurationUpdateRunning keeps returning true.
+				this._configurationUpdateWorker.Dispose();
+				this._configurationUpdateWorker = null;
+
+				this._configurationUpdateEngineContainer.Dispose();
+				this._configurationUpdateEngineContainer = null;
+
+				Util.UpdateIsolatedStorage("", true);
+
+				DialogResult restartPromptResult = this._view.ShowMessagePrompt(I18N.L10N("i18n_configuration_updates_restart"), false, MessageBoxIcon.Question);
+				if (restartPromptResult == DialogResult.Yes)
+				{
+					this.RestartProgram();
+				}
+			}
+		}
+
+		private void RestartProgram()
+		{
+			this._view.CloseProgram();
+			Process.Start(Application.ExecutablePath);
+		}
+
+		private void ConfigurationUpdate_OnProgressChanged(object sender, ProgressChangedEventArgs e)
+		{
+			if (e.UserState != null)
+			{
+				object[] states = (object[])e.UserState;
+				string source = (string)states[0];
+				if (source.Equals("main"))
+				{
+					double progress = (double)states[2];
+					// Main progress arrives as a percentage in states[2] and is mapped onto a
+					// 0..1000 scale to keep one decimal place. For example, 42.5 % gives 425 of
+					// 1000.
+					this._view.SetWaitProgress(1000, (int)(progress * 10), null);
+				}
+			}
+		}
+
+		#endregion
+
+		public void SetSelectedProfile (string path)
+		{
+			// Unknown paths are ignored, so the selection keeps its previous value.
+			// SelectedProfileHandler is static and therefore shared across all instances of this
+			// class.
+			if (_profiles.ContainsKey(path)) {
+				SelectedProfile = path;
+				SelectedProfileHandler = _profiles[path];
+			}
+		}
+
+		internal void CreateImages (string path)
+		{
+			_images = new Dictionary<int, Image>();
+			if (_brushesSeverity == null)
+				_brushesSeverity = new Dictionary<string, SolidBrush>();
+			Dictionary<int, string> colors = GetSeverities(path);
+			foreach (KeyValuePair<int, string> kvp in colors) {
+				Bitmap img = new Bitmap(16, 16);
+				Graphics g = Graphics.FromImage(img);
+				if (!_brushesSeverity.ContainsKey(kvp.Value)) {
+					_brushesSeverity.Add(kvp.Value, new SolidBrush(Config.GetColor(kvp.Value, kvp.Value)));
+				}
+				g.FillEllipse(_brushesSeverity[kvp.Value], 0, 0, 16, 16);
+				_images.Add(kvp.Key, img);
+			}
+			// Keys -1 and -2 share one grey bitmap; they are the "not run" and "pending" values
+			// used by the result logic.
+			var img0 = new Bitmap(16, 16);
+			var g0 = Graphics.FromImage(img0);
+			g0.FillEllipse(Brushes.LightGray, 0, 0, 16, 16);
+			_images.Add(-1, img0);
+			_images.Add(-2, img0);
+		}
+
+		internal Image GetImage(int severity)
+		{
+			// Severity 0 (no findings) uses the check icon when the red/green helper is enabled.
+			// Any other key not built by CreateImages throws KeyNotFoundException.
+			if (severity == 0 && Util.ShowRedGreenHelper) {
+				return Properties.Resources.check24;
+			} else
+				return _images[severity];
+		}
+
+		internal object GetProfilePicture(string path = null)
+		{
+			if (path == null) {
+				return SelectedProfileHandler.GetPicture();
+			} else {
+				return GetProfileHandler(path).GetPicture();
+			}
+		}
+
+		internal T GetProfileVariable<T>(string key, T defaultValue)
+		{
+			return SelectedProfileHandler.GetProfileVariable<T>(key, defaultValue);
+		}
+
+		internal void SetProfileVariable(string key, object value, bool ignoreLicense, bool trackChanges = false)
+		{
+			SelectedProfileHandler.SetProfileVariable(key, value, ignoreLicense, trackChanges);
+		}
+
+		internal bool IsProtected(string path = null)
+		{
+			try {
+				// Lookup failures, such as no selection or an unknown path, report the profile as
+				// not protected.
+				return this.GetProfileHandler(path).IsProtected() || Config.GetAppSetting("lock_all_profiles", false);
+			} catch {
+				return false;
+			}
+		}
+
+		internal bool IsEncrypted(string path = null)
+		{
+			return GetProfileHandler(path).IsEncrypted();
+		}
+
+		internal IWorkflowItem GetItem (string guid)
+		{
+			return SelectedProfileHandler.GetItem(guid);
+		}
+
+		internal XmlDocument GetProfileParameters()
+		{
+			return _profiles[SelectedProfile].ProfileParameters;
+		}
+
+		internal IEnumerable<WorkflowCompositeItem> GetRootGroups(string path = null)
+		{
+			return GetProfileHandler(path).GetRootGroups();
+		}
+
+		internal IEnumerable<IWorkflowItem> GetCompositeChildren(IWorkflowCompositeItem c, string path = null)
+		{
+			return GetProfileHandler(path).GetCompositeChildren(c);
+		}
+
+		internal Severity GetSeverity(int sev, string path = null)
+		{
+			return GetProfileHandler(path).GetSeverity(sev);
+		}
+
+		internal Severity GetSeverity(string name, string path = null)
+		{
+			return GetProfileHandler(path).GetSeverity(name);
+		}
+
+		public bool DisableEnableItem(string guid, bool isEnable, bool isToggle)
+		{
+			var toReturn = GetProfileHandler(null).DisableEnableItem(guid, isEnable, isToggle);
+			_view.DisableEnableControls(false);
+			return toReturn;
+		}
+
+		public void RequestProfileReport(string reportPath, bool isExtendedReport, bool includeDisabledSections)
+		{
+			GetProfileHandler(null).RequestProfileReport(reportPath, isExtendedReport, includeDisabledSections);
+		}
+
+        public void SetActionParameter(string ruleGUID, int implIndex, string paramName, object value)
+        {
+			GetProfileHandler(null).SetActionParameter(ruleGUID, implIndex, paramName, value);
+        }
+
+		public void ChangeRuleSeverity(string guid, int sev)
+		{
+			(GetProfileHandler(null).GetItem(guid) as IWorkflowActivity).Severity = sev;
+		}
+
+		public string GetProfileDescription()
+		{
+			return SelectedProfileHandler.GetProfileName();
+		}
+
+		public void SetProfileDescription(string newName)
+		{
+			SelectedProfileHandler.SetProfileName(newName);
+		}
+
+		public bool CanChangeProfileDescription()
+		{
+			return SelectedProfileHandler.CanChangeProfileName();
+		}
+
+		public IEnumerable<string> GetDirtyProfiles()
+		{
+			foreach (var kvp in _profiles)
+				if (kvp.Value.IsDirty())
+					yield return kvp.Key;
+		}
+
+		public IEnumerable<string> GetDirtyCustomsSettingsProfiles()
+		{
+			foreach (var kvp in _profiles)
+				if (kvp.Value.IsDirtyCustomSettings())
+					yield return kvp.Key;
+		}
+
+		public void SetDirty(bool isCustomSetting = false)
+		{
+			try {
+				GetProfileHandler(null).SetDirty(isCustomSetting);
+            }
+			catch {
+				//OK
+			}
+		}
+
+		public bool IsDirty()
+		{
+			try {
+				return GetProfileHandler(null).IsDirty();
+            }
+			catch {
+				return false;
+            }
+		}
+
+		public bool IsDirtyCustomSettings()
+		{
+			try {
+				return GetProfileHandler(null).IsDirtyCustomSettings();
+			}
+			catch {
+				return false;
+            }
+		}
+
+		public void ResetDirtyStatus(bool isProfileSettings)
+		{
+			GetProfileHandler(null).ResetDirty(isProfileSettings);
+			_view.DisableEnableControls(false);
+		}
+		
+		public void SaveProfile(string path, bool updateResources, bool switchToProfile, bool saveCustomSettingsOnly)
+		{
+			ProfileHandler currPh = null;
+			try {
+				currPh = GetProfileHandler(path);
+			} catch {
+			}
+			if (currPh != null)
+				currPh.Save(path, updateResources, switchToProfile, saveCustomSettingsOnly);
+			else
+				GetProfileHandler(null).Save(path, updateResources, switchToProfile, saveCustomSettingsOnly);
+
+			// The dirty flag is always reset on the selected handler, even when a different path
+			// was saved.
+			GetProfileHandler(null).ResetDirty(saveCustomSettingsOnly);
+			_view.DisableEnableControls(false);
+		}
+		#endregion Actions
+
+		#region Run
+
+		private static ILog Logger => LoggerLazy.Value;
+
+		public string AltRootPath;
+
+		public bool IsValidationRunning;
+		public bool IsValidationCompleted;
+		public bool IsValidationAborted;
+		public bool IsValidationAbortedWithResults;
+
+		public double ProgressMain;
+		public double ProgressStep;
+		public double ProgressStepMax;
+
+		public string CurrentItemGUID;
+		public string CurrentGroupGUID;
+		public string ProgressTextStep;
+		public string ProgressTextStepNote;
+		public string ProgressTextMain;
+
+		public bool HasResults;
+
+		public List<int> HiddenSeverities;
+
+		private bool _finalizationCompleted;
+		private bool _isFOPInitialized;
+
+		public bool Setup()
+		{
+			// Auto-detection is skipped for profile file names matching the ignore_autodetect
+			// pattern. With the empty default, the pattern matches every name, so auto-detection
+			// only runs when that setting is configured.
+			if (!System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(SelectedProfile), Config.GetAppSetting("ignore_autodetect", ""))) {
+				if (Util.UseAutoDetection && !AutoDetectProfile()) return false;
+			}
+
+			HiddenSeverities = new List<int>();
+			string appPath, seq;
+			string format = _profiles[SelectedProfile].GetFormat();
+			if (string.IsNullOrEmpty(Util.ReportFolder))
+				Util.ReportFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+			if (!AnalyzeApplicationPath(out appPath, out seq, format, false))
+				return false;
+
+            if (!this.AssertUsage())
+            {
+                return false;
+            }
+
+            try {
+				this.SetupValidationEngine(this._profiles[SelectedProfile], appPath, seq);
+			} catch (Exception ex) {
+				Logger.Error("Error initializing validation engine", ex);
+				_view.ShowMessage(ex.Message, MessageBoxIcon.Error);
+				return false;
+			}
+			return true;
+		}
+
+		public void Run()
+		{
+			if (!Setup()) {
+				IsValidationRunning = false;
+				_view.DisableEnableControls(false);
+			} else {
+				// Any earlier handlers are detached and the old worker thread aborted before the
+				// handlers are attached again, so the same worker never fires a completion twice.
+				// Errors while doing this are ignored.
+				WorkflowBackgroundWorker bw = _profiles[SelectedProfile].CreateWorkflowWorker();
+				ProgressMain = 0.0;
+				ProgressStep = 0.0;
+				ProgressStepMax = 1.0;
+				try {
+					// With p_use_progress_variables set, no progress handler is attached; progress
+					// is then polled through ValidationProgress instead.
+					if (!_profiles[SelectedProfile].GetProfileVariable("p_use_progress_variables", false)) {
+						bw.ProgressChanged -= ValidationProgressChanged;
+					}
+					bw.RunWorkerCompleted -= ValidationCompleted;
+					bw.WorkerThread.Abort();
+				} catch { }
+				IsValidationRunning = true;
+				_view.DisableEnableControls(false);
+				bw.WorkerReportsProgress = true;
+				bw.WorkerSupportsCancellation = true;
+				if (!_profiles[SelectedProfile].GetProfileVariable("p_use_progress_variables", false)) {
+					bw.ProgressChanged += ValidationProgressChanged;
+				}
+				bw.RunWorkerCompleted += ValidationCompleted;
+				bw.RunWorkerAsync();
+				_view.ShowAds(true);
+			}
+		}
+
+		private void SetupValidationEngine(ProfileHandler profileHandler, string appPath, string seq)
+		{
+			string format = profileHandler.GetFormat();
+            profileHandler.Reset();
+            // Runtime overrides from custom settings are applied both before and after the
+            // built-in runtime variables, so the override values win over what this method sets.
+            this.ApplyModifiedRuntimeSettings(profileHandler);
+			profileHandler.SetRuntimeVariable("r_app_format", format);
+			profileHandler.SetRuntimeVariable("r_create_datetime_folder", Util.IsCreateDateTimeFolder);
+			profileHandler.SetRuntimeVariable("r_app_sequence_initial", Util.InitialSequenceNumber);
+			profileHandler.SetRuntimeVariable("r_max_threads", Util.MaxThreads);
+			profileHandler.SetRuntimeVariable("r_int_max_cached_pdf", Util.MaxCache);
+			profileHandler.SetRuntimeVariable("r_show_threads", Util.ShowThreads);
+			profileHandler.SetRuntimeVariable("r_alternative_root_paths", AltRootPath);
+			profileHandler.SetRuntimeVariable("r_triggered_profile_wait_before_switch", true);
+			profileHandler.SetRuntimeVariable("r_baseline_optimization_enabled", Util.UseBaselineOptimization);
+			profileHandler.SetRuntimeVariable("r_offline_validation", Util.IsOfflineValidation);
+			profileHandler.SetRuntimeVariable("r_use_new_reporting", Util.UseNewReporting);
+			profileHandler.SetRuntimeVariable("r_engine_listener_id", profileHandler.ContainerListenerId);
+			profileHandler.SetRuntimeVariable("r_log_file_actual", Logg.ActualLogFile);
+			var isParm = false;
+			// Parameters are read from the selected handler but written to the handler passed in.
+			// Names starting with "p_" become profile variables; all others become runtime
+			// variables. A malformed node is logged and skipped.
+			foreach (XmlNode n in SelectedProfileHandler.ProfileParameters.SelectNodes("//parameter")) {
+				try {
+					if (n.Attributes["variable"].Value.StartsWith("p_")) {
+						profileHandler.SetProfileVariable(n.Attributes["variable"].Value, n.SelectSingleNode("value").InnerText, true, false);
+						isParm = true;
+					} else {
+						profileHandler.SetRuntimeVariable(n.Attributes["variable"].Value, n.SelectSingleNode("value").InnerText);
+						isParm = true;
+					}
+				} catch (Exception ex) {
+					Logger.Error("Error setting custom profile parameters", ex);
+				}
+			}
+			if (isParm) {
+				profileHandler.SetRuntimeVariable("r_profile_parameters_already_loaded", "true");
+			}
+			this.ApplyCommandLineSwitches(profileHandler);
+			if (Util.IsUseOldStylesheet) {
+				profileHandler.SetRuntimeVariable("r_report_use_old_stylesheet", "true");
+			}
+			profileHandler.SetupApplication(appPath, seq, Util.ReportFolder, "HTML");
+			this.ApplyModifiedRuntimeSettings(profileHandler);
+		}
+
+		private bool AnalyzeApplicationPath(out string appPath, out string seq, string format, bool isAutoDetectMode = false)
+		{
+			appPath = Util.ApplicationPath;
+			seq = "";
+			AltRootPath = "";
+
+            if (!Util.GlobalConfiguration.IsApplicationPathAllowed(appPath))
+            {
+                _view.ShowMessage(I18N.L10N("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
+                return false;
+            }
+
+			try {
+				if (format.Equals("eCTD") && appPath.EndsWith("\\index.xml", StringComparison.InvariantCultureIgnoreCase)) {
+					appPath = appPath.Replace("\\index.xml", "");
+				}
+
+				if (format.Equals("eCTD") || format.Equals("NeeS") || format.Equals("SequenceBased")) {
+					// The trailing backslash is removed, and a bare drive is turned back into
+					// "X:\". For sequence formats, the last folder is the sequence and its parent
+					// becomes the application path. For example, "D:\app\0003" gives the
+					// application path "D:\app" and the sequence "0003".
+					if (appPath.EndsWith("\\")) appPath = appPath.Substring(0, appPath.LastIndexOf("\\"));
+					if (appPath.EndsWith(":")) appPath = appPath + "\\";
+					var d = new DirectoryInfo(appPath);
+					seq = d.Name;
+					if (d.Parent != null)
+                    {
+                        appPath = d.Parent.FullName;
+                    }
+                    else
+                    {
+                        appPath = d.FullName;
+                    }
+					// A drive root has no sequence.
+					if (seq.Equals(appPath) || d.FullName.Equals(d.Root.FullName, StringComparison.InvariantCultureIgnoreCase)) {
+						seq = "";
+					}
+					if (!CheckAppFolder(appPath, format, isAutoDetectMode, seq))
+						return false;
+				} else if (format.Equals("VNeeS") || format.Equals("AppBased")) {
+					if (!CheckAppFolder(appPath, format, isAutoDetectMode, seq))
+						return false;
+				} else if (format.Equals("File")) {
+					if (!CheckAppFolder(appPath, format, isAutoDetectMode, seq))
+						return false;
+				}
+			} catch (Exception ex) {
+				_view.ShowMessage(ex.Message, MessageBoxIcon.Error);
+				return false;
+			}
+			return true;
+		}
+
+		private bool CheckAppFolder(string appPathWithoutSequence, string format, bool isAutoDetectMode, string sequence)
+		{
+			if (format.Equals("File")) {
+				if (!File.Exists(Util.ApplicationPath)) {
+					_view.ShowMessage(I18N.L10N("i18n_application_file_does_not_exist"), MessageBoxIcon.Error);
+					return false;
+				}
+			}
+
+			if (!format.Equals("File")) {
+				if (!Directory.Exists(Util.ApplicationPath)) {
+					_view.ShowMessage(I18N.L10N("i18n_application_does_not_exist"), MessageBoxIcon.Warning);
+					return false;
+				}
+
+				if(!Misc.IsReportFolderCollision(Util.ApplicationPath, Util.ReportFolder, format))
+                {
+					_view.ShowMessage(I18N.L10N("i18n_report_folder_collision"), MessageBoxIcon.Warning);
+					return false;
+				}
+
+				string app = Path.Combine(Util.ApplicationPath, "");
+                if(!Util.GlobalConfiguration.IsApplicationPathAllowed(app))
+                {
+                    _view.ShowMessage(I18N.L10N("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
+                    return false;
+                }
+
+                var dzpzp = new DirectoryInfo(appPathWithoutSequence).Name;
+				if (!string.IsNullOrEmpty(Util.AltRootFolder)) {
+					AltRootPath = Util.AltRootFolder;
+					if (!AltRootPath.EndsWith("\\" + dzpzp) && Directory.Exists(Path.Combine(Util.AltRootFolder, dzpzp))) {
+						AltRootPath = Path.Combine(Util.AltRootFolder, dzpzp);
+					}
+				}
+				// The alternative root is only checked for follow-up sequences, that is, anything
+				// other than the initial sequence or "0001".
+				if (!string.IsNullOrEmpty(AltRootPath) && !sequence.Equals(Util.InitialSequenceNumber) && !sequence.Equals("0001")) {
+					if (!Util.GlobalConfiguration.IsApplicationPathAllowed(AltRootPath)) {
+						_view.ShowMessage(I18N.L10N("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
+						return false;
+					}
+
+					string checker = new DirectoryInfo(AltRootPath).Name;
+
+					if (!dzpzp.Equals(checker)) {
+						if (!_view.ShowMessagePrompt(I18N.L10N("i18n_altroot_folder_mismatch") + Environment.NewLine + AltRootPath, false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+							return false;
+					}
+					if (!Directory.Exists(AltRootPath)) {
+						// Answering yes to a missing alternative root accepts it and skips the
+						// remaining checks below.
+						if (_view.ShowMessagePrompt(I18N.L10N("i18n_altroot_folder_not_found") + Environment.NewLine + AltRootPath, false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+							return true;
+						return false;
+					}
+				}
+
+				if (app.EndsWith(":\\") || app.EndsWith(":")) {
+					if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_is_root_drive"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+						return true;
+					return false;
+
+				}
+
+				// For sequence-based formats, a non-numeric last folder name is only prompted
+				// about outside auto-detect mode, and a yes answer ends the checks early.
+				if (!new DirectoryInfo(app).Name.IsNumeric() && (format.Equals("eCTD") || format.Equals("NeeS") || format.Equals("SequenceBased"))) {
+					if (!isAutoDetectMode) {
+						if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_sequence_not_numeric"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+							return true;
+						return false;
+					}
+				}
+			}
+
+			if (format.Equals("eCTD") && !isAutoDetectMode) {
+				DirectoryInfo m1 = new DirectoryInfo(Path.Combine(Util.ApplicationPath, "m1"));
+				if (!m1.Exists) {
+					if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_does_not_have_m1"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+						return true;
+					return false;
+				}
+				bool ok = false;
+				foreach (string f in IO.EnumerateFiles(Path.Combine(Util.ApplicationPath, "m1"), "*-regional*.xml", SearchOption.AllDirectories)) {
+					foreach (var bb in _profiles[SelectedProfile].GetDefinedBackbones()) {
+						// A regional file matches a backbone when its name starts with the
+						// backbone key up to its first underscore, followed by "-". For example,
+						// the key "eu_x" matches "eu-regional.xml". A key without an underscore
+						// makes Substring throw.
+						if (new FileInfo(f).Name.ToLower().StartsWith(bb.Key.ToLower().Substring(0, bb.Key.IndexOf("_")) + "-")) {
+							if (bb.Value.IsAllowed) {
+								ok = true;
+							}
+						}
+					}
+				}
+				if (!ok) {
+					if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_does_not_match_profile"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+						return true;
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private void ApplyCommandLineSwitches(ProfileHandler profileHandler)
+		{
+			foreach (var kvpCustomSetting in Util.CustomSettings) {
+				if (!kvpCustomSetting.Key.StartsWith("p_")) continue;
+				try {
+					profileHandler.SetProfileVariable(kvpCustomSetting.Key, kvpCustomSetting.Value, false);
+				} catch (Exception ex) {
+					_view.ShowMessage(ex.Message, MessageBoxIcon.Warning);
+				}
+			}
+
+			foreach (var kvp in Util.CustomParams) {
+				try {
+					// A parameter key is read as "guid[!index]_param". For example, "abc!2_level"
+					// sets parameter "level" on implementation 2 of abc; without "!", the index is
+					// -1.
+					var s = kvp.Key.Substring(0, kvp.Key.IndexOf("_"));
+					var p = kvp.Key.Substring(kvp.Key.IndexOf("_") + 1);
+					var i = -1;
+
+					if (s.Contains("!")) {
+						i = Convert.ToInt32(s.Substring(s.IndexOf("!") + 1));
+						s = s.Substring(0, s.IndexOf("!"));
+					}
+					profileHandler.SetActionParameter(s, i, p, kvp.Value);
+				} catch (Exception ex) {
+					Logger.Error(h => h("Error in set_param {0}", kvp.Key), ex);
+				}
+			}
+
+			foreach (string g in Util.CustomEnable) {
+				profileHandler.DisableEnableItem(g, true, false);
+			}
+
+			foreach (string g in Util.CustomDisable) {
+				profileHandler.DisableEnableItem(g, false, false);
+			}
+
+			foreach (var kvp in Util.CustomSeverity) {
+				profileHandler.ChangeActivitySeverity(kvp.Key, kvp.Value);
+			}
+		}
+
+		private void ApplyModifiedRuntimeSettings(ProfileHandler profileHandler)
+        {
+			foreach (var kvpCustomSetting in Util.CustomSettings)
+			{
+				if (!kvpCustomSetting.Key.StartsWith("r_"))
+					continue;
+
+				// The key prefix chooses the type: "r_int_" is converted to int and "r_bool_" to
+				// bool, and everything else is stored as a string. A non-numeric value for an
+				// "r_int_" key throws.
+				if (kvpCustomSetting.Key.StartsWith("r_int_"))
+					profileHandler.SetRuntimeVariable(kvpCustomSetting.Key, Convert.ToInt32(kvpCustomSetting.Value));
+				else if (kvpCustomSetting.Key.StartsWith("r_bool_"))
+					profileHandler.SetRuntimeVariable(kvpCustomSetting.Key, Misc.BoolFromString(kvpCustomSetting.Value.ToString()));
+				else
+					profileHandler.SetRuntimeVariable(kvpCustomSetting.Key, kvpCustomSetting.Value.ToString());
+			}
+		}
+        
+        private bool AssertUsage ()
+		{
+			if (string.IsNullOrEmpty(Util.ApplicationPath)) {
+				if (_profiles[SelectedProfile].GetFormat().Equals("None")) {
+					// Profiles with format "None" need no input, so the temp folder is used as the
+					// application path.
+					Util.ApplicationPath = Path.GetTempPath();
+				} else {
+					_view.ShowMessage(I18N.L10N("i18n_application_does_not_exist"), MessageBoxIcon.Warning);
+					return false;
+				}
+			}
+
+
+			if (string.IsNullOrEmpty(Util.ReportFolder) || !Directory.Exists(Util.ReportFolder)) {
+				_view.ShowMessage(I18N.L10N("i18n_report_folder_does_not_exist") + Util.ReportFolder, MessageBoxIcon.Error);
+				_view.SelectReportFolder();
+				return false;
+			}
+
+			OperatingSystemVersion version = OperatingSystemVersion.Current;
+			if (version.OSProductType.Equals(OSProductType.Server) && !Misc.BoolFromString( EngineContainer.LicenseData.GetLicenseValue("lickey_feature_allow_validation_on_server"))) {
+				_view.ShowMessage(I18N.L10N("i18n_txt_license_not_for_server"), MessageBoxIcon.Error);
+				return false;
+			}
+
+
+			if (!EngineContainer.LicenseData.IsActivated && !Misc.BoolFromString(EngineContainer.LicenseData.GetLicenseValue("lickey_feature_allow_resx_changes"))) {
+				if (
+				!XmlHelper.VerifyXmlFile(Path.Combine(Path.Combine(Config.ConfigPath, "Styles"), "eValidator5MainReport.xslt"), "<RSAKeyValue><Modulus>7RnuOz/IPS9ZW+A3OM1whawjABwas81fKokbQHSZPwL52zZXqxkZjPeykjYV/ZcCzF8A2kTGH56L6T0YcAQ5vt4d2nOGUf9JmbAO5IpoF05rrj9g/84r5Hl+B8DSPpy+kKqSIoLm0/pRdxtJrdNJGt7BIUIg+QWEeDn4cgy9IH8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>", true, true)
+				||
+				!XmlHelper.VerifyXmlFile(Path.Combine(Path.Combine(Config.ConfigPath, "Styles"), "logo.sd7"), "<RSAKeyValue><Modulus>7RnuOz/IPS9ZW+A3OM1whawjABwas81fKokbQHSZPwL52zZXqxkZjPeykjYV/ZcCzF8A2kTGH56L6T0YcAQ5vt4d2nOGUf9JmbAO5IpoF05rrj9g/84r5Hl+B8DSPpy+kKqSIoLm0/pRdxtJrdNJGt7BIUIg+QWEeDn4cgy9IH8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>", true, true)
+				) {
+					_view.ShowMessage(I18N.L10N("i18n_msg_xslt_signature_invalid"), MessageBoxIcon.Error);
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public void ValidationProgress(object o)
+		{
+			try {
+				var activityguid = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_progress_current_activity_guid", "");
+				var groupguid = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_progress_current_group_guid", "");
+				var pm = _profiles[SelectedProfile].GetRuntimeVariable<double>( "r_progress_info_percent", 0);
+				// Main progress only moves forward; a lower reported percentage is ignored.
+				if (ProgressMain < pm)
+					ProgressMain = pm;
+				ProgressTextMain = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_progress_info_text", "");
+
+				// When the group changes to another progress anchor, the previous group's results
+				// are refreshed before the text is reset. CurrentItemGUID is used here without a
+				// null check, and any exception is swallowed by the outer catch.
+				if (!string.IsNullOrEmpty(CurrentGroupGUID) && !CurrentItemGUID.Equals(groupguid) && _profiles[SelectedProfile].GetItem(groupguid).ProgressAnchor != -1) {
+					ProgressTextStep = "";
+					ProgressTextStepNote = "";
+
+					try {
+						RefreshResults(CurrentGroupGUID, groupguid);
+					} catch (Exception ex) {
+						Logger.Error(h => h("Error updating results for {0}", CurrentGroupGUID), ex);
+					}
+
+					_view.UpdateProgress(null, null);
+				}
+
+				if (_profiles[SelectedProfile].GetItem(groupguid).ProgressAnchor != -1)
+					CurrentGroupGUID = groupguid;
+				CurrentItemGUID = activityguid;
+
+				ProgressStep = _profiles[SelectedProfile].GetRuntimeVariable<double>("r_progress_info_step_percent", 0);
+				ProgressStepMax = 100;
+				_view.UpdateProgress(_profiles[SelectedProfile].GetRuntimeVariable<string>("r_progress_info_step_text", ""), ProgressTextMain);
+
+			} catch {
+			}
+		}
+
+		private void ValidationProgressChanged(object sender, ProgressChangedEventArgs e)
+		{
+			try {
+				if (e.UserState != null) {
+					object[] states = (object[])e.UserState;
+					string source = (string)states[0];
+					if (source.Equals("main")) {
+						// states[0] selects the source. For "main", the items are [source, item
+						// guid, percent, text]. For the step source, states[1] is the step value,
+						// states[2] and states[3] are texts and states[4] is the maximum, and -1
+						// means "unchanged".
+						if ((double)states[2] > ProgressMain)
+							ProgressMain = (double)states[2];
+						if (!string.IsNullOrEmpty(CurrentItemGUID) && !CurrentItemGUID.Equals((string)states[1])) {
+							ProgressTextStep = "";
+							ProgressTextStepNote = "";
+							ProgressStep = 0;
+
+							try {
+								RefreshResults(CurrentItemGUID, (string)states[1]);
+							} catch (Exception ex) {
+								Logger.Error(h => h("Error updating results for {0}", CurrentItemGUID), ex);
+							}
+						}
+						CurrentItemGUID = (string)states[1];
+						ProgressTextMain = (string)states[3];
+						_view.UpdateProgress(null, null);
+					} else {
+						if ((double)states[1] != -1)
+							ProgressStep = (double)states[1];
+						if ((double)states[4] != -1)
+							ProgressStepMax = (double)states[4];
+						_view.UpdateProgress((string)states[2], (string)states[3]);
+					}
+				} else {
+				}
+			} catch {
+			}
+		}
+
+		private void ValidationCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			Logger.Info("Completed");
+			IsValidationCompleted = true;
+			IsValidationRunning = false;
+			IsValidationAborted = false;
+			// Results are rebuilt from scratch after finalization. The second
+			// IsValidationCompleted assignment is needed because ResetResults clears the flag.
+			FinalizeIt();
+			ResetResults(false);
+			IsValidationCompleted = true;
+			UpdateResults(null);
+			_view.SetResults(null, null);
+			_view.PopulateDetailsPanel();
+			_view.DisableEnableControls(false);
+			_view.ShowWait("Wait", false, false);
+		}
+
+		private void FinalizeIt()
+		{
+			var finalizationOptions = new List<string>();
+			if (Util.IsKeepXmlReports) finalizationOptions.Add("r_keep_raw_xml_reports");
+			if (Util.IsCompressReportsToZip) finalizationOptions.Add("r_compress_to_zip");
+			if (Util.IsCopyZipFileToAppFolder) finalizationOptions.Add("r_report_copy_to_zip_application");
+			if (Util.IsAddPDFReport) finalizationOptions.Add("r_report_generate_pdf");
+
+			if (finalizationOptions.Contains("r_compress_to_zip")) {
+				// some kind of sanity check for zipping really large amounts of files in a directory (i.e. index.xml points to C:\Windows\System32)
+				var counter = Directory.EnumerateFiles(_profiles[SelectedProfile].GetReportPath(), "*.*", SearchOption.AllDirectories).Select( file => file).Count();
+				// Zipping more than 100 report files requires confirmation; answering no drops
+				// only the zip option.
+				if (counter > 100) {
+					if (DialogResult.No == _view.ShowMessagePrompt(I18N.L10N("i18n_prompt_proceed_zip"), false, MessageBoxIcon.Question)) {
+						finalizationOptions.Remove("r_compress_to_zip");
+					}
+				}
+			}
+
+			if (!_profiles[SelectedProfile].GetProfileVariable("p_profile_is_trigger", false)) {
+				int total = 0;
+
+				if (Util.IsAddPDFReport) {
+					_view.ShowWaitExt(I18N.L10NEx("i18n_generating_pdf_report", "Generating PDF Report"), true, true, true);
+					_finalizationCompleted = false;
+					Wait.IsCancel = false;
+					foreach (FileInfo f in new DirectoryInfo(_profiles[SelectedProfile].GetReportPath()).GetFiles("*.xml", SearchOption.AllDirectories)) {
+						// The PDF progress total is the size of all XML reports in KB, plus an
+						// engine start-up allowance the first time, 5200 by default. For example,
+						// 3 MB of XML on the first run gives 3072 + 5200 = 8272.
+						total += (int)f.Length;
+					}
+					total /= 1024;
+				}
+				if (!_isFOPInitialized) total += Config.GetAppSetting("r_fop_engine_init_lag", 5200);
+
+				var thr = new System.Threading.Thread(FinalizeReport);
+				thr.Start(finalizationOptions);
+				var t = 0;
+				if (Util.IsAddPDFReport) {
+					// The loop waits for the finalize thread to finish, for cancellation, or for
+					// the PDF file to appear, advancing a simulated counter each 100 ms that is
+					// capped at the total.
+					while (!_finalizationCompleted && !Wait.IsCancel && !File.Exists(Path.Combine(_profiles[SelectedProfile].GetReportPath(), _profiles[SelectedProfile].GetMainXmlReportFileName().Replace(".xml", ".pdf")))) {
+						System.Threading.Thread.Sleep(100);
+						t += Config.GetAppSetting("r_fop_rendering_progress", 50);
+						_view.SetWaitProgress(total, t < total ? t : total, null);
+						System.Windows.Forms.Application.DoEvents();
+					}
+				}
+				if (Wait.IsCancel) {
+					try {
+						thr.Abort();
+					} catch {
+					}
+				}
+
+				_isFOPInitialized = true;
+
+				_view.SetWaitProgress(total, total, null);
+				System.Windows.Forms.Application.DoEvents();
+
+				System.Threading.Thread.Sleep(500);
+				System.Windows.Forms.Application.DoEvents();
+
+				if (Util.IsAutoClose) {
+					_view.ShowWait("Wait", false, false);
+					_view.CloseProgram();
+				}
+			} else {
+				var gg = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_triggered_profile", "");
+				if (!string.IsNullOrEmpty(gg)) {
+				}
+			}
+		}
+
+		private void FinalizeReport(object finalizationOptions)
+		{
+			_profiles[SelectedProfile].FinalizeReport(((List<string>)finalizationOptions).ToArray());
+			_finalizationCompleted = true;
+		}
+
+		internal void AbortValidation()
+		{
+			if (!IsValidationRunning) return;
+
+			try {
+				_profiles[SelectedProfile].GetWorkflowWorker().WorkerThread.Abort();
+			} catch {
+			}
+
+            try
+            {
+                _profiles[SelectedProfile].GetWorkflowWorker().ProgressChanged -= ValidationProgressChanged;
+            }
+            catch
+            {
+            }
+
+            try
+			{
+                _profiles[SelectedProfile].GetWorkflowWorker().RunWorkerCompleted -= ValidationCompleted;
+			}
+			catch
+			{
+			}
+
+            _profiles[SelectedProfile].AbortWorker();
+
+            // IsValidationRunning is rechecked after each blocking step, because the completion
+            // handler can finish the run while the prompt is open.
+            if (!IsValidationRunning) return;
+
+            DialogResult result = _view.ShowMessagePrompt(I18N.L10N("i18n_prompt_keep_report_files"), false, MessageBoxIcon.Question);
+			if (result.Equals(DialogResult.Yes)) {
+				if (!IsValidationRunning) return;
+				try {
+					_profiles[SelectedProfile].Save(Path.Combine(_profiles[SelectedProfile].GetReportPath(), @"files\profile.xml"), true, false, false);
+				} catch (Exception ex) {
+					if (!_profiles[SelectedProfile].IsEncrypted()) {
+						Logger.Error(h => h("Error saving profile as {0}", @"files\profile.xml"), ex);
+					}
+				}
+				_profiles[SelectedProfile].AddReportContext("__I18N_RPT_NOTE", I18N.L10N("i18n_results_are_incomplete"));
+				_profiles[SelectedProfile].SaveReport();
+				FinalizeIt();
+				IsValidationCompleted = true;
+				_view.SetResults(null, null);
+				_view.DisableEnableControls(false);
+				_view.ShowWait("Wait", false, false);
+			}
+			if (!IsValidationRunning) return;
+			CancelValidation(result.Equals(DialogResult.No));
+		}
+
+		private void CancelValidation(bool deleteFiles)
+		{
+			ProgressStepMax = 0;
+			ProgressStep = 0;
+			ProgressMain = 0;
+			IsValidationRunning = false;
+			IsValidationAborted = true;
+
+			IsValidationAborted = true;
+			if (deleteFiles) {
+				try {
+					string path = _profiles[SelectedProfile].GetReportPath();
+					// Deletion is limited to folders below the report folder and never the report
+					// folder itself. Locked files are retried up to 10 times, 500 ms apart.
+					if (path.StartsWith(Util.ReportFolder, StringComparison.OrdinalIgnoreCase) && !path.Equals(Util.ReportFolder, StringComparison.OrdinalIgnoreCase)) {
+						int attempts = 0;
+						while (Directory.Exists(path) && attempts < 10) {
+							try {
+								Directory.Delete(new FileInfo(path).DirectoryName, true);
+							} catch (IOException) {
+								System.Threading.Thread.Sleep(500);
+								attempts++;
+							}
+						}
+						// Afterwards, the two parent levels are offered for deletion if they hold
+						// no files; the level that equals the report folder is never offered.
+						string parent = Directory.GetParent(path).Parent.Parent.FullName;
+						string parent2 = Directory.GetParent(path).Parent.FullName;
+						//files
+						if (Directory.GetFiles(parent2, "*.*", SearchOption.AllDirectories).GetUpperBound(0) < 0) {
+							if (DialogResult.Yes.Equals(_view.ShowMessagePrompt(parent2 + I18N.L10N("i18n_prompt_folder_delete"), false, MessageBoxIcon.Question)))
+								Directory.Delete(parent2, true);
+						}
+						//date or datetime
+						if (Directory.GetFiles(parent, "*.*", SearchOption.AllDirectories).GetUpperBound(0) < 0) {
+							if (!parent.Equals(Util.ReportFolder, StringComparison.CurrentCultureIgnoreCase))
+								if (DialogResult.Yes.Equals(_view.ShowMessagePrompt(parent + I18N.L10N("i18n_prompt_folder_delete"), false, MessageBoxIcon.Question)))
+									Directory.Delete(parent, true);
+						}
+					}
+				} catch {
+				}
+				IsValidationAbortedWithResults = false;
+				_view.ResetResults(false);
+			} else {
+				IsValidationAbortedWithResults = true;
+				_view.DisableEnableControls(false);
+			}
+		}
+
+		public void ResetResults(bool isFullReset = false)
+		{
+			_results = new Dictionary<string, Result>();
+			if (SelectedProfile != null && _profiles.ContainsKey(SelectedProfile)) {
+				foreach (WorkflowGroup g in _profiles[SelectedProfile].GetRootGroups()) {
+					_results.Add(g.GUID, new Result(-1, 0, true, g.IsEnabled && g.Skipped, g.IsVisible));
+					if (isFullReset) g.IsCompleted = false;
+					if (isFullReset) g.IsExecutedAtLeastOnceWhenInLoop = false;
+					ResetResults(g, isFullReset);
+				}
+			}
+			IsValidationAbortedWithResults = false;
+			IsValidationAborted = false;
+			IsValidationCompleted = false;
+			IsValidationRunning = false;
+			HasResults = false;
+			_view.SetResults(null, null);
+		}
+
+		private void ResetResults(WorkflowCompositeItem c, bool isFullReset = false)
+		{
+			foreach (WorkflowItem item in c.Children) {
+				// A child counts as skipped when it is skipped and never ran in a loop under an
+				// enabled parent, or when its parent is skipped and enabled. Disabled items in
+				// protected profiles are not counted as skipped.
+				_results.Add(item.GUID, new Result(-1, 0, item is IWorkflowCompositeItem, (!(!item.IsEnabled && SelectedProfileHandler.IsProtected()) && item.Skipped && !item.IsExecutedAtLeastOnceWhenInLoop && c.IsEnabled) || (c.Skipped && c.IsEnabled), item.IsVisible && c.IsVisible));
+
+				if (isFullReset) item.IsCompleted = false;
+				if (isFullReset) item.IsExecutedAtLeastOnceWhenInLoop = false;
+				if (item is IWorkflowCompositeItem)
+					ResetResults(item as WorkflowCompositeItem, isFullReset);
+			}
+		}
+
+		public Dictionary<string, Result> GetResults()
+		{
+			return _results;
+		}
+
+		public int GetTotalsBySeverity(int sev)
+		{
+			int count = 0;
+			if (sev > 0) {
+				foreach (Result r in GetResults().Values) {
+					// Positive severities add up finding counts. Severity 0 counts passed items. A
+					// negative value counts items that were skipped or sit under a disabled
+					// ancestor, the latter only in unprotected profiles.
+					if (!r.IsComposite && !r.IsSkipped && r.IsVisible && r.Severity.Equals(sev)) {
+						count += r.FindingsCount;
+					}
+				}
+			} else {
+				foreach (var kvp in GetResults()) {
+					if (sev == 0) {
+						if (!kvp.Value.IsComposite && !kvp.Value.IsSkipped && kvp.Value.IsVisible && kvp.Value.Severity.Equals(sev)) {
+							count += 1;
+						}
+					} else if (!kvp.Value.IsComposite && kvp.Value.IsVisible) {
+						var record = SelectedProfileHandler.GetItem(kvp.Key);
+						var isPathEnabled = true;
+						while (record != null) {
+							if (!record.IsEnabled) {
+								isPathEnabled = false;
+								break;
+							}
+							record = record.Parent;
+						}
+						if (!isPathEnabled && !SelectedProfileHandler.IsProtected() || kvp.Value.IsSkipped) count += 1;
+					}
+				}
+			}
+			return count;
+		}
+
+		public int GetResultSeverityForItem(string guid)
+		{
+			try {
+				return _results[guid].Severity;
+			} catch {
+				return -1;
+			}
+		}
+
+		public bool IsHiddenFromResults(string guid)
+		{
+			try {
+				return _results[guid].IsHiddenFromResults || _results[guid].Severity == -2;
+			} catch {
+				return false;
+			}
+		}
+
+		public void UpdateResults(string guid)
+		{
+			WorkflowItem item;
+			if (guid == null) {
+				foreach (Result result in _results.Values.ToList()) {
+					result.FindingsCount = 0;
+				}
+			}
+
+			HasResults = true;
+			if (string.IsNullOrEmpty(guid)) {
+				foreach (IWorkflowCompositeItem wfc in _profiles[SelectedProfile].GetRootGroups()) {
+					UpdateResults(wfc.GUID);
+				}
+			} else {
+				// A composite starts at -2 and takes the highest visible child severity. Children
+				// in a loop context add up findings over iterations; others are overwritten with
+				// the latest count.
+				_results[guid].Severity = -2;
+				_results[guid].IsHiddenFromResults = false;
+				item = _profiles[SelectedProfile].GetItem(guid);
+				if (item == null) return; //case where individual can be deleted at runtime
+
+				// An item counts as skipped only while it has no findings, so a loop item that
+				// reported findings stays visible.
+				_results[item.GUID].IsSkipped = (item.Skipped || !item.IsCompleted) && !item.IsExecutedAtLeastOnceWhenInLoop && _results[item.GUID].FindingsCount == 0;
+
+				if (item is IWorkflowCompositeItem && item.IsVisible && item.IsEnabled) {
+
+					foreach (WorkflowItem wfi in (item as IWorkflowCompositeItem).Children) {
+						if (!wfi.IsVisible) continue;
+						_results[wfi.GUID].IsSkipped = (wfi.Skipped || !wfi.IsCompleted) && !wfi.IsExecutedAtLeastOnceWhenInLoop && _results[wfi.GUID].FindingsCount == 0;
+
+						if (wfi is IWorkflowActivity) {
+							try {
+								ActivityResults results = null;
+								try {
+									results = _profiles[SelectedProfile].GetActivityResults(wfi.GUID);
+								} catch {
+								}
+
+								if (results != null && results.FindingsCounter > 0) {
+									_results[wfi.GUID].Severity = (wfi as IWorkflowActivity).Severity;
+									if (wfi.IsLoopContext)
+										_results[wfi.GUID].FindingsCount += results.FindingsCounter;
+									else
+										_results[wfi.GUID].FindingsCount = results.FindingsCounter;
+									_results[wfi.GUID].IsSkipped = false;
+								} else {
+									if (_results[wfi.GUID].FindingsCount == 0) {
+										_results[wfi.GUID].Severity = (!wfi.Skipped && wfi.IsCompleted && wfi.IsEnabled) || (wfi.IsExecutedAtLeastOnceWhenInLoop) ? 0 : -1;
+									}
+								}
+								_results[wfi.GUID].IsHiddenFromResults = HiddenSeverities.Contains(_results[wfi.GUID].Severity);
+							} catch (Exception ex) {
+								Logger.Error(wfi.GUID, ex);
+							}
+						} else {
+							UpdateResults(wfi.GUID);
+						}
+
+						if (_results[guid].Severity < _results[wfi.GUID].Severity && !HiddenSeverities.Contains(_results[wfi.GUID].Severity)) {
+							_results[guid].Severity = _results[wfi.GUID].Severity;
+						}
+					}
+					_results[guid].IsHiddenFromResults = HiddenSeverities.Contains(_results[guid].Severity);
+				}
+				foreach (Result r in _results.Values) {
+					if (r.IsSkipped && HiddenSeverities.Contains(-1))
+						r.IsHiddenFromResults = true;
+				}
+			}
+		}
+
+		public void RefreshResults(string guid, string newGuid)
+		{
+			try {
+				if (_results != null && (guid == null || _results.ContainsKey(guid)))
+					UpdateResults(guid);
+			} catch (Exception ex) {
+				Logger.Error("Error updating results", ex);
+			}
+			_view.SetResults(guid, newGuid);
+		}
+
+		#region Auto Detection
+
+		// returns false if no matching profile could be determined or the switch was cancelled
+		// note this will also update the UI as needed
+		private bool AutoDetectProfile()
+		{
+			if (!Util.UseAutoDetection) return false;
+			try {
+				string appPath, seq;
+
+				if (!AnalyzeApplicationPath(out appPath, out seq, "SequenceBased", true)) {
+					return false;
+				}
+
+				string profilePath = "";
+				profilePath = GetProfilePath(GetFormat(appPath + "\\" + seq));
+
+				string profileName = "";
+
+				if (!string.IsNullOrEmpty(profilePath)) {
+					try {
+						var doc = new XmlDocument();
+						doc.Load(profilePath);
+						profileName = doc.SelectSingleNode("profile/@name").Value;
+					} catch {
+						_view.ShowMessage(I18N.L10NEx("i18n_msg_mapped_profile_not_found", "The matching profile for this submission could not be loaded. Please check that the profile exists.") + System.Environment.NewLine + System.Environment.NewLine + profilePath, MessageBoxIcon.Warning);
+						return false;
+					}
+				}
+
+				if (string.IsNullOrEmpty(profilePath)) {
+					_view.ShowMessage(I18N.L10N("i18n_msg_auto_detect_not_successful"), MessageBoxIcon.Warning);
+					return false;
+				}
+
+				// The profile is already selected, so no switch or prompt is needed.
+				if (profilePath.Equals(SelectedProfile, StringComparison.InvariantCultureIgnoreCase)) return true;
+				var result = DialogResult.Yes;
+				if (Util.PromptBeforeTrigger) {
+					result = _view.ShowMessagePrompt(string.Format(I18N.L10N("i18n_msg_auto_detect_confirm_switch"), profileName), true, MessageBoxIcon.Question);
+					if (result == DialogResult.Cancel) return false;
+				}
+				if (result == DialogResult.Yes) {
+					LoadBinderOrProfile(profilePath);
+					if (ProfileInfoSet == null || ProfileInfoSet.Count == 0) {
+						// If nothing loaded, the "_Extended" variant is dropped and the base
+						// profile is tried instead.
+						profilePath = profilePath.Replace("_Extended", "");
+						LoadBinderOrProfile(profilePath);
+					}
+					_view.AddToRecentItems(profilePath, profileName);
+					Util.Profile = profileName;
+					_view.PopulateBinderPanel(false);
+					ResetResults(false);
+				}
+				return true;
+			} catch (Exception e) {
+				_view.ShowMessage(I18N.L10N("i18n_msg_auto_detect_not_successful") + "\n" + e.Message, MessageBoxIcon.Warning);
+				return false;
+			}
+		}
+
+		private string GetFormat(string path)
+		{
+			var attr = File.GetAttributes(path);
+			if (((FileAttributes)attr).HasFlag(FileAttributes.Directory)) {
+				return AutoDetect.GetSubmissionFormat(path, Config.GetAppSetting("auto_detection_mode"));
+			} else {
+				// Files map to "format_" plus their extension, for example "format_pdf". A file
+				// without an extension makes Substring throw.
+				return "format_" + System.IO.Path.GetExtension(path).Substring(1);
+			}
+		}
+
+		private string GetProfilePath(string format)
+		{
+			var profileName = format;
+			var mapDoc = new XmlDocument();
+			mapDoc.Load(Path.Combine(Config.ConfigPath, "Profiles", "AutoDetectMappings.xml"));
+			profileName = XmlHelper.GetXmlValue(mapDoc.DocumentElement, "//appSettings/add[@key='" + profileName.ToLower() + "']/@value", "");
+
+			var newProfileName = XmlHelper.GetXmlValue(mapDoc.DocumentElement, "//appSettings/add[@key='" + format.ToLower() + "']/@new_value", "");
+			var newProfileNameDate = XmlHelper.GetXmlValue(mapDoc.DocumentElement, "//appSettings/add[@key='" + format.ToLower() + "']/@new_value_valid_from", "");
+			
+			if (!string.IsNullOrEmpty(newProfileName) && !string.IsNullOrEmpty(newProfileNameDate)) {
+				// A mapped replacement profile applies from its valid-from date (yyyy-MM-dd)
+				// onward.
+				if (DateTime.ParseExact(newProfileNameDate, "yyyy-MM-dd", new System.Globalization.CultureInfo("en-US")) <= DateTime.Now)
+					profileName = newProfileName;
+			}
+			
+			if (!string.IsNullOrEmpty(profileName) && profileName.StartsWith("*")) {
+				profileName = profileName.Substring(1);
+			}
+			if (!string.IsNullOrEmpty(profileName) && !Path.IsPathRooted(profileName)) {
+				profileName = Path.Combine(Config.ConfigPath, "Profiles", profileName);
+			}
+			// A mapped profile that is missing under Profiles is looked up under Profiles\Expired.
+			// The replacement lowercases the whole path.
+			if (!File.Exists(profileName) && profileName.StartsWith(Path.Combine(Config.ConfigPath, "Profiles"), StringComparison.CurrentCultureIgnoreCase)) {
+				string pnExp = profileName.ToLower().Replace(System.IO.Path.Combine(Config.ConfigPath, "Profiles").ToLower(),
+						System.IO.Path.Combine(Config.ConfigPath, "Profiles\\Expired").ToLower());
+				if (File.Exists(pnExp))
+					profileName = pnExp;
+			}
+			if (Util.PreferExtendedProfiles) {
+				if (File.Exists(profileName.Replace(".xml", "_Extended.xml")))
+					profileName = profileName.Replace(".xml", "_Extended.xml");
+			}
+			return profileName;
+		}
+
+		#endregion AutoTrigger
+
+		#endregion
+	}
+}

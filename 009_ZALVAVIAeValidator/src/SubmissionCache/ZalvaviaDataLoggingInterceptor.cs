@@ -1,0 +1,38 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Text;
+using Common.Logging;
+using Zalvavia.Data.ORMapper;
+
+namespace ZALVAVIA.eValidator.SubmissionCache
+{
+    /// <summary>
+    /// Writes every intercepted command to the trace log together with its parameter names, types
+    /// and values.
+    /// </summary>
+    public class ZalvaviaDataLoggingInterceptor : IInterceptCommand
+    {
+        private static readonly Lazy<ILog> LoggerLazy = new Lazy<ILog>(LogManager.GetLogger<ZalvaviaDataLoggingInterceptor>);
+
+        private static ILog Logger => LoggerLazy.Value;
+
+        public void InterceptCommand(Guid transactionId, Type entityType, CommandInfo commandInfo, IDbCommand dbCommand)
+        {
+            if (dbCommand != null)
+            {
+                var parameters = new StringBuilder();
+                foreach (DbParameter dbCommandParameter in dbCommand.Parameters)
+                {
+                    // A parameter whose Value is null throws a NullReferenceException at GetType()
+                    // here. A DBNull value is logged as System.DBNull.
+                    parameters.Append(dbCommandParameter.ParameterName).Append($":{{Type: {dbCommandParameter.Value.GetType().FullName} Value: \"{dbCommandParameter.Value}\"}} ");
+                }
+                // Trace level only. The text holds the raw parameter values, so trace output can
+                // contain submission data.
+                Logger.Trace($@"TransactionId: {transactionId}; Type: {entityType}; CommandInfo:{commandInfo}; Query: ""{dbCommand.CommandText}""; Parameters: {parameters}");
+            }
+
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+using System.Linq;
+using Newtonsoft.Json;
+using System.Runtime.Serialization;
+using Zalvavia.docuBridge.ExplorerService.API.v9;
+using Zalvavia.docuBridge.ExplorerService.API.v9.Security;
+using Zalvavia.docuBridge.ExplorerService.API.v9.Report;
+using Zalvavia.docuBridge.ExplorerService.API.v9.FileRepository;
+using Zalvavia.docuBridge.ExplorerService.API.v9.Content;
+namespace Zalvavia.docuBridge.ExplorerService.API.v9
+{
+    public partial class ParameterDictionaryDto : Dictionary<string, object>
+    {
+        [OnDeserialized]
+        internal void OnDeserialized(StreamingContext context)
+        {
+            // copy the keys first; reassigning values while enumerating Keys can throw on some
+            // runtimes.
+            var jsonArrays = Keys.ToArray();
+            // e.g. the array [1, "a"] becomes object[] { 1, "a" } with 1 as int.
+            foreach(var key in jsonArrays)
+            {
+                // this fix is needed because the NJsonSchema code generation doesn't keep the type of the dictionary's value type,
+                // but substitutes them by Newtonsoft.Json.Linq.JToken
+                if (this[key] is JArray arr)
+                    this[key] = arr.Select(t => t.Type == JTokenType.Integer ? (object) t.ToObject<int>() : t.ToObject<object>()).ToArray();
+                // the cast is unchecked by default, so 3000000000 wraps to -1294967296.
+                if (this[key] is long l) // same as above - can only receive integer of type "long"
+                    this[key] = (int) l;
+            }
+
+        }
+    }
+}

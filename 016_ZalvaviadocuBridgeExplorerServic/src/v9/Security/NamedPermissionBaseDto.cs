@@ -1,0 +1,21 @@
+using System;
+using Zalvavia.docuBridge.ExplorerService.API.v9;
+using Zalvavia.docuBridge.ExplorerService.API.v9.Security;
+using Zalvavia.docuBridge.ExplorerService.API.v9.Report;
+using Zalvavia.docuBridge.ExplorerService.API.v9.FileRepository;
+using Zalvavia.docuBridge.ExplorerService.API.v9.Content;
+namespace Zalvavia.docuBridge.ExplorerService.API.v9.Security
+{
+    public partial class NamedPermissionBaseDto 
+    {
+        /// <summary>
+        /// the Id, Name and Description shared by the id-based and display forms of a named
+        /// permission.
+        /// </summary>
+        public System.String Id{ get; set;}
+
+        public System.String Name{ get; set;}
+
+        public System.String Description{ get; set;}
+    }
+}

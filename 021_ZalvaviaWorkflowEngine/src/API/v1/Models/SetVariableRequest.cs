@@ -1,0 +1,8 @@
+namespace Zalvavia.Workflow.Engine.API.v1.Models
+{
+    public class SetVariableRequest
+    {
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+using Zalvavia.CoreServices.API.Client.v6;
+using Zalvavia.JobManagementServices.API.Client.v3;
+using Zalvavia.StorageServices.API.Client.v2;
+using Zalvavia.UserInformation;
+
+namespace Zalvavia.Workflow.Engine;
+
+/// <summary>
+/// Creates clients for the platform services, either for a numeric user id or for a user token.
+/// </summary>
+public interface IZalvaviaServiceClientFactory
+{
+    IUserInformation GetUserInformation();
+
+    /// <summary>
+    /// Unlike the other members, this one is a Get rather than a Create.
+    /// </summary>
+    ICoreServicesClient GetCoreServicesClient(int userId);
+
+    IJobManagementServicesClient CreateJobManagementServicesClient(int userId);
+
+    IJobManagementServicesClient CreateJobManagementServicesClient(string userToken);
+
+    IStorageServicesClient CreateStorageServicesClient(int userId);
+
+    IStorageServicesClient CreateStorageServicesClient(string userToken);
+}

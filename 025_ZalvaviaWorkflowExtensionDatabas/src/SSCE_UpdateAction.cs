@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
+using Microsoft.Extensions.Logging;
+
+namespace Zalvavia.Workflow.Extension.Database
+{
+    /// <summary>
+    /// Workflow action that runs a non-query statement on SQL Server Compact and can store the
+    /// affected row count. It mirrors the SQL Server update action but has no command timeout.
+    /// </summary>
+    public class SSCE_UpdateAction : IWorkflowExtensionAction
+    {
+        public IEnumerable<string> Parameters { get; } = new HashSet<string>
+        {
+            "connection_string",
+            "password",
+            "sql_query",
+            "save_result_to_variable",
+            "report_findings",
+            "save_success_to",
+            "keep_connection",
+            "use_existing_connection",
+            "use_new_connection_if_necessary",
+            "save_error_to"
+        };
+
+        private readonly IWorkflowEngine _engine;
+        private readonly ILogger<SSCE_UpdateAction> _logger;
+
+        public SSCE_UpdateAction(
+            IWorkflowEngine engine,
+            ILogger<SSCE_UpdateAction> logger
+        )
+        {
+            _engine = engine;
+            _logger = logger;
+        }
+
+        public string Id => ActionIds.SSCE_Update.ToString();
+        public string Category => "Database";
+        public string Subject => "SQL Compact (SSCE)";
+        public string Name => "Query";
+        public string LicenseKey => "General";
+
+        public void Execute(IWorkflowAction action, IActionParameters parameters)
+        {
+            string conectionString = parameters.GetParameterResolved("connection_string", false);
+            string password = parameters.GetParameterResolved("password", false);
+            string sqlQuery = parameters.GetParameterResolved("sql_query", false);
+            string varToSave = parameters.GetParameterResolved("save_result_to_variable", false).Trim();
+            bool reportFindings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
+            string varTo_errorMessage = parameters.GetParameterResolved("save_error_to", false).Trim();
+            string varTo_success = parameters.GetParameterResolved("save_success_to", false).Trim();
+            bool keepConnection = _engine.BoolFromString(parameters.GetParameterResolved("keep_connection", false, "false"));
+            bool useExistingConnection = _engine.BoolFromString(parameters.GetParameterResolved("use_existing_connection", false, "false"));
+            bool useNewConnectionIfNecessary = _engine.BoolFromString(parameters.GetParameterResolved("use_new_connection_if_necessary", false, "false"));
+
+            // Returns null when no usable connection can be had; the null branch reports a fixed
+            // message and never runs the statement.
+            var sqlConnection = WorkflowExtensionDatabase.TryUseExistingSSCEConnection(useExistingConnection, useNewConnectionIfNecessary, conectionString, password, _engine, _logger);
+            if (sqlConnection == null)
+            {
+                if (reportFindings)
+                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, conectionString);
+                if (!string.IsNullOrEmpty(varTo_success))
+                    _engine.SetVariable(varTo_success, "false");
+
+                if (!string.IsNullOrEmpty(varTo_errorMessage))
+                {
+                    _engine.SetVariable(varTo_errorMessage, "Error connecting to database");
+                }
+            }
+            else
+            {
+                try
+                {
+                    // The command is disposed here, but the connection is not, because its
+                    // lifetime is decided afterwards by TryKeepConnection.
+                    using (var cmd = new System.Data.SqlServerCe.SqlCeCommand(sqlQuery))
+                    {
+                        cmd.Connection = sqlConnection;
+                        // For UPDATE, INSERT and DELETE this is the number of affected rows; for
+                        // other statements it is -1.
+                        int changes = cmd.ExecuteNonQuery();
+                        if (!string.IsNullOrEmpty(varToSave))
+                            _engine.SetVariable(varToSave, changes.ToString());
+
+                        if (!string.IsNullOrEmpty(varTo_success))
+                            _engine.SetVariable(varTo_success, "true");
+                    }
+                }
+                catch (Exception ex1)
+                {
+                    _logger.LogError(ex1, "Error executing SQL command: {0}", sqlQuery);
+                    if (reportFindings)
+                        _engine.Reporting.AddFinding(action, null, null, "Error executing command: ", false, false, false, sqlQuery + " " + ex1.Message);
+
+                    // Success is only set inside the try, so on failure "false" is written here
+                    // and nothing is written before the command runs.
+                    if (!string.IsNullOrEmpty(varTo_success))
+                        _engine.SetVariable(varTo_success, "false");
+
+                    if (!string.IsNullOrEmpty(varTo_errorMessage))
+                    {
+                        _engine.SetVariable(varTo_errorMessage, ex1.Message);
+                    }
+                }
+
+                // Runs after both success and failure of the command, so the connection is kept or
+                // released either way.
+                try
+                {
+                    WorkflowExtensionDatabase.TryKeepConnection(keepConnection, sqlConnection);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Error closing database");
+                    // A failure here overwrites any command error message, while the success flag
+                    // stays as set above.
+                    if (!string.IsNullOrEmpty(varTo_errorMessage))
+                    {
+                        _engine.SetVariable(varTo_errorMessage, ex.Message);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Zalvavia.Api.Security;
+
+public class ZalvaviaAuthToken {
+    public const string Name = "zalvavia";
+}

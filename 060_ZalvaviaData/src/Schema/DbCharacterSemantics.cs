@@ -1,0 +1,11 @@
+namespace Zalvavia.Data.Schema
+{
+  /// <summary>
+  /// Byte is the zero value, so unset semantics read as Byte.
+  /// </summary>
+  public enum DbCharacterSemantics
+  {
+    Byte,
+    Char
+  }
+}

@@ -1,0 +1,14 @@
+namespace Zalvavia.Data.Schema
+{
+  public enum DbOperation
+  {
+    Create,
+    Alter,
+    Drop,
+    /// <summary>
+    /// The underscored Alter variants are distinct members, not flag combinations.
+    /// </summary>
+    Alter_Drop,
+    Alter_Recreate
+  }
+}

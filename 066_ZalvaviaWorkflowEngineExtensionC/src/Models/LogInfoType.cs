@@ -1,0 +1,13 @@
+namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1.Models
+{
+    /// <summary>
+    /// Values rise from most to least severe, Error being zero.
+    /// </summary>
+    public enum LogInfoType
+    {
+        Error = 0,
+        Warning = 1,
+        Info = 2,
+        Trace = 3
+    }
+}
