@@ -1,4 +1,3 @@
-using System = global::System;
 
 namespace Zalvavia.JobManagementServices.API.Client.v5
 {

@@ -4,9 +4,9 @@ using System.Text.RegularExpressions;
 
 namespace Zalvavia.JobManagementServices.Report.Contracts.Utils
 {
-    public class LocalizationHelper
+    public static class LocalizationHelper
     {
-        public static string Localize(string i18NText, Func<string, string> localize, string defaultTranslation = null)
+        public static string Localize(this string i18NText, Func<string, string> localize, string defaultTranslation = null)
         {
             if (string.IsNullOrEmpty(i18NText))
             {

@@ -1,0 +1,8 @@
+namespace Zalvavia.CoreServices.API.Client.v8
+{
+    public enum ListSortDirection
+    {
+        Ascending,
+        Descending,
+    }
+}

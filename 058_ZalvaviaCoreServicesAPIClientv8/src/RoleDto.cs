@@ -1,0 +1,10 @@
+namespace Zalvavia.CoreServices.API.Client.v8
+{
+    public class RoleDto
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public bool Deleted { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zalvavia.CoreServices.API.Client.v8
+{
+    public class RoleUpdateDto
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalvavia.CoreServices.API.Client.v8
+{
+    public enum UsmSearchModeDto
+    {
+        Filter,
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zalvavia.JobManagementServices.API.Client.v5
+{
+    public class JobConfigurationFormDto
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalvavia.JobManagementServices.API.Client.v5
+{
+    public class ProblemDetails
+    {
+        public string Title { get; set; }
+    }
+}

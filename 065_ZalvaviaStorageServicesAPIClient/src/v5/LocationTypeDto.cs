@@ -1,0 +1,6 @@
+namespace Zalvavia.StorageServices.API.Client.v5
+{
+    public class LocationTypeDto
+    {
+    }
+}
