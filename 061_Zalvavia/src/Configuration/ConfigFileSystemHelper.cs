@@ -25,7 +25,7 @@ public static class ConfigFileSystemHelper
 
         var updateArchivesFiles = updateArchives?.ToList() ?? [];
         
-        foreach (var file in baseCfs.FindFiles("", "*.cfa"))
+        foreach (var file in baseCfs.FindFiles("", "*.cfa", recursive: false))
         {
             // Archives are matched by file name, ignoring case. Explicitly listed archives keep
             // their given path and stay ahead of the .cfa files found in the root folder.
@@ -44,7 +44,7 @@ public static class ConfigFileSystemHelper
             {
                 // The archive is opened only when first needed, and the archived file system
                 // disposes the stream it opened.
-                var fileSystem = new LazyConfigFileSystem(toc, () => new ArchivedConfigFileSystem(baseCfs.OpenStream(archiveFile), decrypt: decrypt, shouldDisposeBaseStream: true));
+                var fileSystem = new LazyConfigFileSystem(toc, () => new ArchivedConfigFileSystem(baseCfs.OpenStream(archiveFile), decrypt: decrypt, leaveOpen: false));
 
                 archive.Add(fileSystem);
             }

@@ -26,5 +26,11 @@ public enum FileNotFoundAction
 {
   ThrowException,
   ReturnNull,
-  CreateDefault
+  CreateDefault,
+  /// <summary>A missing file is no error: the config type's built-in defaults (a new instance) apply.</summary>
+  None,
+  /// <summary>A missing file is not reported: nothing (null) is returned.</summary>
+  ReportNothing,
+  /// <summary>A new instance is written to the missing file and returned.</summary>
+  SaveDefaultFile
 }

@@ -232,9 +232,16 @@ public class StreamConfigSource : IConfigSource
 
         switch (FileNotFoundAction)
         {
-            case FileNotFoundAction.ReturnNull: return null;
+            case FileNotFoundAction.ReturnNull:
+            case FileNotFoundAction.ReportNothing: return null;
 
-            case FileNotFoundAction.CreateDefault: return Activator.CreateInstance(Type);
+            case FileNotFoundAction.CreateDefault:
+            case FileNotFoundAction.None: return Activator.CreateInstance(Type);
+
+            case FileNotFoundAction.SaveDefaultFile:
+                var instance = Activator.CreateInstance(Type);
+                Write(instance, name);
+                return instance;
 
             // ThrowException, or any value not listed above, ends here.
             default: throw new FileNotFoundException("Source file for '" + TypeName + "' not found.", GetFileName(name));
@@ -272,7 +279,7 @@ public class StreamConfigSource : IConfigSource
     {
         EnsureAttached();
 
-        foreach (var file in Container.FileSystem.FindFiles(Path.GetDirectoryName(SourceFileName), Path.GetFileName(SourceFileName)))
+        foreach (var file in Container.FileSystem.FindFiles(Path.GetDirectoryName(SourceFileName), Path.GetFileName(SourceFileName), recursive: false))
         {
             if (IsMatchingName(SourceFileName, file, out var name))
             {

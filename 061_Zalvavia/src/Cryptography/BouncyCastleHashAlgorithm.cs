@@ -2,7 +2,7 @@ using Org.BouncyCastle.Crypto;
 using System;
 using System.IO;
 
-namespace Zalvavia.Data.Cryptography
+namespace Zalvavia.Cryptography
 {
     public class BouncyCastleHashAlgorithm : HashAlgorithmBase
     {

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Linq;
 
-namespace Zalvavia.Data.Cryptography
+namespace Zalvavia.Cryptography
 {
     public abstract class HashAlgorithmBase : IHashAlgorithm
     {

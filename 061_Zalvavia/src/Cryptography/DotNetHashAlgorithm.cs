@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 
-namespace Zalvavia.Data.Cryptography
+namespace Zalvavia.Cryptography
 {
     public class DotNetHashAlgorithm : HashAlgorithmBase
     {
