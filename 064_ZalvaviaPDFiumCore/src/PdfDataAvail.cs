@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using PdfiumLib.Native;
+using static Zalvavia.PDFiumCore.PdfiumLib.Native;
 
 namespace Zalvavia.PDFiumCore;
 

@@ -6,9 +6,16 @@ public partial class PdfiumLib
     /// Every export gets one readonly nullable field here and one binding line in the constructor
     /// below. A readonly field can be assigned only in a constructor, so a field with no binding
     /// line stays null for the life of the object.
+    /// Each native entry point is kept as a readonly delegate field, so a handle is fixed for the
+    /// lifetime of the instance. In PDFium, the library must be initialized through one of these
+    /// two entry points before any other function is called.
     /// </summary>
     readonly Native.FPDF_InitLibraryWithConfig? _FPDF_InitLibraryWithConfig;
     readonly Native.FPDF_InitLibrary? _FPDF_InitLibrary;
+    /// <summary>
+    /// In PDFium, this call must come after every document, page, bitmap and other handle has been
+    /// closed. Calling other functions after it is outside the engine's contract.
+    /// </summary>
     readonly Native.FPDF_DestroyLibrary? _FPDF_DestroyLibrary;
     /// <summary>
     /// Fields are nullable because the optional exports are bound through TryGetExport, which may
@@ -20,13 +27,27 @@ public partial class PdfiumLib
     /// export it.
     /// </summary>
     readonly Native.FPDF_SetPrintMode? _FPDF_SetPrintMode;
+    /// <summary>
+    /// In PDFium, every document handle returned by these loaders, and by the create, availability
+    /// and custom loaders below, must be released with FPDF_CloseDocument exactly once. On failure
+    /// a loader returns a null handle, and FPDF_GetLastError then gives the reason.
+    /// </summary>
     readonly Native.FPDF_LoadDocument? _FPDF_LoadDocument;
     readonly Native.FPDF_LoadMemDocument? _FPDF_LoadMemDocument;
+    /// <summary>
+    /// Unlike the loader above, this variant takes a 64-bit size, so buffers larger than an int can
+    /// describe can be passed.
+    /// </summary>
     readonly Native.FPDF_LoadMemDocument64? _FPDF_LoadMemDocument64;
     readonly Native.FPDF_LoadCustomDocument? _FPDF_LoadCustomDocument;
     readonly Native.FPDF_GetFileVersion? _FPDF_GetFileVersion;
     readonly Native.FPDF_GetCatalog? _FPDF_GetCatalog;
     readonly Native.FPDF_GetInfo? _FPDF_GetInfo;
+    /// <summary>
+    /// In PDFium, the value is only meaningful straight after a failed call. Another engine call
+    /// made in between can change it, so it must be read before anything else when calls are
+    /// serialized.
+    /// </summary>
     readonly Native.FPDF_GetLastError? _FPDF_GetLastError;
     readonly Native.FPDF_GetSecurityHandlerError? _FPDF_GetSecurityHandlerError;
     readonly Native.FPDF_IsOwnerUnlocked? _FPDF_IsOwnerUnlocked;
@@ -34,17 +55,29 @@ public partial class PdfiumLib
     readonly Native.FPDF_GetTrailerEnds? _FPDF_GetTrailerEnds;
     readonly Native.FPDF_GetLastObjNum? _FPDF_GetLastObjNum;
     readonly Native.FPDF_GetIndirectObject? _FPDF_GetIndirectObject;
+    /// <summary>
+    /// In PDFium, objects obtained through FPDF_GetIndirectObject are released through this call
+    /// and not closed one by one.
+    /// </summary>
     readonly Native.FPDF_ReleaseObjects? _FPDF_ReleaseObjects;
     readonly Native.FPDF_GetDocPermissions? _FPDF_GetDocPermissions;
     readonly Native.FPDF_GetDocUserPermissions? _FPDF_GetDocUserPermissions;
     readonly Native.FPDF_GetSecurityHandlerRevision? _FPDF_GetSecurityHandlerRevision;
     readonly Native.FPDF_GetEncryptDict? _FPDF_GetEncryptDict;
     readonly Native.FPDF_GetPageCount? _FPDF_GetPageCount;
+    /// <summary>
+    /// In PDFium, a page handle belongs to its document and must be closed with FPDF_ClosePage
+    /// before that document is closed.
+    /// </summary>
     readonly Native.FPDF_LoadPage? _FPDF_LoadPage;
     readonly Native.FPDFPage_GetDict? _FPDFPage_GetDict;
     readonly Native.FPDFPage_GetUnresolvedResourceCount? _FPDFPage_GetUnresolvedResourceCount;
     readonly Native.FPDFPage_GetUnresolvedResource? _FPDFPage_GetUnresolvedResource;
     readonly Native.FPDFAnnot_GetDict? _FPDFAnnot_GetDict;
+    /// <summary>
+    /// In PDFium, each float getter and its non-F partner report the same size. The F forms avoid
+    /// the rounding of the older double-based calls.
+    /// </summary>
     readonly Native.FPDF_GetPageWidthF? _FPDF_GetPageWidthF;
     readonly Native.FPDF_GetPageWidth? _FPDF_GetPageWidth;
     readonly Native.FPDF_GetPageHeightF? _FPDF_GetPageHeightF;
@@ -55,6 +88,8 @@ public partial class PdfiumLib
     /// <summary>
     /// Optional: bound with TryGetExport, so this may be null. Bitmap rendering goes through the
     /// required _FPDF_RenderPageBitmap instead.
+    /// In PDFium, the bitmap passed to these render calls must stay alive, and must not be
+    /// destroyed, until the call returns.
     /// </summary>
     readonly Native.FPDF_RenderPage? _FPDF_RenderPage;
     readonly Native.FPDF_RenderPageBitmap? _FPDF_RenderPageBitmap;
@@ -63,14 +98,27 @@ public partial class PdfiumLib
     /// Optional: bound with TryGetExport, so this may be null when the library does not export it.
     /// </summary>
     readonly Native.FPDF_RenderPageSkia? _FPDF_RenderPageSkia;
+    /// <summary>
+    /// Must run before FPDF_CloseDocument on the owning document, as the page handle belongs to
+    /// that document.
+    /// </summary>
     readonly Native.FPDF_ClosePage? _FPDF_ClosePage;
     readonly Native.FPDF_CloseDocument? _FPDF_CloseDocument;
     readonly Native.FPDF_DeviceToPage? _FPDF_DeviceToPage;
     readonly Native.FPDF_PageToDevice? _FPDF_PageToDevice;
+    /// <summary>
+    /// In PDFium, each bitmap created here, and each returned by the image, text and thumbnail
+    /// getters below, is owned by the caller and freed with FPDFBitmap_Destroy.
+    /// </summary>
     readonly Native.FPDFBitmap_Create? _FPDFBitmap_Create;
     readonly Native.FPDFBitmap_CreateEx? _FPDFBitmap_CreateEx;
     readonly Native.FPDFBitmap_GetFormat? _FPDFBitmap_GetFormat;
     readonly Native.FPDFBitmap_FillRect? _FPDFBitmap_FillRect;
+    /// <summary>
+    /// In PDFium, the returned pointer lives only as long as the bitmap. Rows are
+    /// FPDFBitmap_GetStride bytes apart, which can be more than the width times the bytes per
+    /// pixel. For example, a 100-pixel row of 4-byte pixels covers at least 400 bytes.
+    /// </summary>
     readonly Native.FPDFBitmap_GetBuffer? _FPDFBitmap_GetBuffer;
     readonly Native.FPDFBitmap_GetWidth? _FPDFBitmap_GetWidth;
     readonly Native.FPDFBitmap_GetHeight? _FPDFBitmap_GetHeight;
@@ -118,11 +166,18 @@ public partial class PdfiumLib
     /// <summary>
     /// The three BStr exports are optional and bound with TryGetExport. Any of them may be null
     /// independently of the others.
+    /// In PDFium, a byte string set up with Init must be released with Clear once it is no longer
+    /// needed.
     /// </summary>
     readonly Native.FPDF_BStr_Init? _FPDF_BStr_Init;
     readonly Native.FPDF_BStr_Set? _FPDF_BStr_Set;
     readonly Native.FPDF_BStr_Clear? _FPDF_BStr_Clear;
     readonly Native.FPDFAnnot_IsSupportedSubtype? _FPDFAnnot_IsSupportedSubtype;
+    /// <summary>
+    /// In PDFium, annotation handles from these create and get calls must be closed with
+    /// FPDFPage_CloseAnnot. Removing an annotation by index does not close a handle the caller
+    /// already holds.
+    /// </summary>
     readonly Native.FPDFPage_CreateAnnot? _FPDFPage_CreateAnnot;
     readonly Native.FPDFPage_GetAnnotCount? _FPDFPage_GetAnnotCount;
     readonly Native.FPDFPage_GetAnnot? _FPDFPage_GetAnnot;
@@ -188,6 +243,10 @@ public partial class PdfiumLib
     readonly Native.FPDFAnnot_SetURI? _FPDFAnnot_SetURI;
     readonly Native.FPDFAnnot_GetFileAttachment? _FPDFAnnot_GetFileAttachment;
     readonly Native.FPDFAnnot_AddFileAttachment? _FPDFAnnot_AddFileAttachment;
+    /// <summary>
+    /// In PDFium, attachment indexes shift down by one after a delete, so deleting while walking
+    /// forward skips the entry that moves into the deleted slot.
+    /// </summary>
     readonly Native.FPDFDoc_GetAttachmentCount? _FPDFDoc_GetAttachmentCount;
     readonly Native.FPDFDoc_AddAttachment? _FPDFDoc_AddAttachment;
     readonly Native.FPDFDoc_GetAttachment? _FPDFDoc_GetAttachment;
@@ -202,6 +261,10 @@ public partial class PdfiumLib
     readonly Native.FPDFAttachment_GetSubtype? _FPDFAttachment_GetSubtype;
     readonly Native.FPDFCatalog_IsTagged? _FPDFCatalog_IsTagged;
     readonly Native.FPDFCatalog_SetLanguage? _FPDFCatalog_SetLanguage;
+    /// <summary>
+    /// In PDFium, an availability provider created here is freed with FPDFAvail_Destroy. A document
+    /// obtained from it is still closed separately with FPDF_CloseDocument.
+    /// </summary>
     readonly Native.FPDFAvail_Create? _FPDFAvail_Create;
     readonly Native.FPDFAvail_Destroy? _FPDFAvail_Destroy;
     readonly Native.FPDFAvail_IsDocAvail? _FPDFAvail_IsDocAvail;
@@ -227,6 +290,10 @@ public partial class PdfiumLib
     readonly Native.FPDFAction_GetSubAction? _FPDFAction_GetSubAction;
     readonly Native.FPDFDest_GetDestPageIndex? _FPDFDest_GetDestPageIndex;
     readonly Native.FPDFArray_GetSize? _FPDFArray_GetSize;
+    /// <summary>
+    /// In PDFium, these create objects with their own object number inside the document. They are
+    /// released with FPDF_ReleaseObjects and not through a document close.
+    /// </summary>
     readonly Native.FPDF_NewIndirectNull? _FPDF_NewIndirectNull;
     readonly Native.FPDF_NewIndirectBoolean? _FPDF_NewIndirectBoolean;
     readonly Native.FPDF_NewIndirectInteger? _FPDF_NewIndirectInteger;
@@ -264,6 +331,10 @@ public partial class PdfiumLib
     readonly Native.FPDFArray_SetNullAt? _FPDFArray_SetNullAt;
     readonly Native.FPDFArray_SetStringAt? _FPDFArray_SetStringAt;
     readonly Native.FPDFArray_SetIndirectAt? _FPDFArray_SetIndirectAt;
+    /// <summary>
+    /// Deleting shifts every later element down by one, so indexes kept from before the delete then
+    /// point one element past the intended one.
+    /// </summary>
     readonly Native.FPDFArray_DeleteAt? _FPDFArray_DeleteAt;
     readonly Native.FPDFArray_Clear? _FPDFArray_Clear;
     readonly Native.FPDFDict_GetSize? _FPDFDict_GetSize;
@@ -305,19 +376,35 @@ public partial class PdfiumLib
     readonly Native.FPDF_GetMetaText? _FPDF_GetMetaText;
     readonly Native.FPDF_SetMetaText? _FPDF_SetMetaText;
     readonly Native.FPDF_GetPageLabel? _FPDF_GetPageLabel;
+    /// <summary>
+    /// In PDFium, a new document is released like a loaded one, with FPDF_CloseDocument.
+    /// </summary>
     readonly Native.FPDF_CreateNewDocument? _FPDF_CreateNewDocument;
     readonly Native.FPDFPage_New? _FPDFPage_New;
     readonly Native.FPDFPage_Delete? _FPDFPage_Delete;
     readonly Native.FPDF_MovePages? _FPDF_MovePages;
     readonly Native.FPDFPage_GetRotation? _FPDFPage_GetRotation;
     readonly Native.FPDFPage_SetRotation? _FPDFPage_SetRotation;
+    /// <summary>
+    /// In PDFium, inserting hands the page object to the page. An object that was never inserted is
+    /// freed with FPDFPageObj_Destroy instead, and an inserted object must not be destroyed by the
+    /// caller.
+    /// </summary>
     readonly Native.FPDFPage_InsertObject? _FPDFPage_InsertObject;
     readonly Native.FPDFPage_InsertObjectAtIndex? _FPDFPage_InsertObjectAtIndex;
     readonly Native.FPDFPage_RemoveObject? _FPDFPage_RemoveObject;
     readonly Native.FPDFPage_CountObjects? _FPDFPage_CountObjects;
     readonly Native.FPDFPage_GetObject? _FPDFPage_GetObject;
     readonly Native.FPDFPage_HasTransparency? _FPDFPage_HasTransparency;
+    /// <summary>
+    /// In PDFium, edits to page objects are only written to the page content once this is called.
+    /// Saving without it keeps the old content.
+    /// </summary>
     readonly Native.FPDFPage_GenerateContent? _FPDFPage_GenerateContent;
+    /// <summary>
+    /// Only for objects the caller still owns. Calling it on an object that is still held by a page
+    /// frees memory the page will go on using.
+    /// </summary>
     readonly Native.FPDFPageObj_Destroy? _FPDFPageObj_Destroy;
     readonly Native.FPDFPageObj_HasTransparency? _FPDFPageObj_HasTransparency;
     readonly Native.FPDFPageObj_GetType? _FPDFPageObj_GetType;
@@ -393,6 +480,10 @@ public partial class PdfiumLib
     readonly Native.FPDFPageObj_NewTextObj? _FPDFPageObj_NewTextObj;
     readonly Native.FPDFText_SetText? _FPDFText_SetText;
     readonly Native.FPDFText_SetCharcodes? _FPDFText_SetCharcodes;
+    /// <summary>
+    /// In PDFium, fonts loaded through these calls are released with FPDFFont_Close after the text
+    /// objects that use them no longer need the handle.
+    /// </summary>
     readonly Native.FPDFText_LoadFont? _FPDFText_LoadFont;
     readonly Native.FPDFText_LoadStandardFont? _FPDFText_LoadStandardFont;
     readonly Native.FPDFText_LoadCidType2Font? _FPDFText_LoadCidType2Font;
@@ -426,6 +517,11 @@ public partial class PdfiumLib
     readonly Native.FSDK_SetLocaltimeFunction? _FSDK_SetLocaltimeFunction;
     readonly Native.FPDFDoc_GetPageMode? _FPDFDoc_GetPageMode;
     readonly Native.FPDFPage_Flatten? _FPDFPage_Flatten;
+    /// <summary>
+    /// In PDFium, a form environment is released with FPDFDOC_ExitFormFillEnvironment, and this
+    /// must happen before the document is closed. FORM_OnAfterLoadPage and FORM_OnBeforeClosePage
+    /// bracket the use of each page with that environment.
+    /// </summary>
     readonly Native.FPDFDOC_InitFormFillEnvironment? _FPDFDOC_InitFormFillEnvironment;
     readonly Native.FPDFDOC_ExitFormFillEnvironment? _FPDFDOC_ExitFormFillEnvironment;
     readonly Native.FORM_OnAfterLoadPage? _FORM_OnAfterLoadPage;
@@ -474,6 +570,10 @@ public partial class PdfiumLib
     readonly Native.FPDF_LoadXFA? _FPDF_LoadXFA;
     readonly Native.FPDFDoc_GetJavaScriptActionCount? _FPDFDoc_GetJavaScriptActionCount;
     readonly Native.FPDFDoc_GetJavaScriptAction? _FPDFDoc_GetJavaScriptAction;
+    /// <summary>
+    /// In PDFium, each action returned by FPDFDoc_GetJavaScriptAction is released through this
+    /// call.
+    /// </summary>
     readonly Native.FPDFDoc_CloseJavaScriptAction? _FPDFDoc_CloseJavaScriptAction;
     readonly Native.FPDFJavaScriptAction_GetName? _FPDFJavaScriptAction_GetName;
     readonly Native.FPDFJavaScriptAction_GetScript? _FPDFJavaScriptAction_GetScript;
@@ -481,13 +581,25 @@ public partial class PdfiumLib
     readonly Native.FPDF_ImportPages? _FPDF_ImportPages;
     readonly Native.FPDF_ImportNPagesToOne? _FPDF_ImportNPagesToOne;
     readonly Native.FPDF_NewXObjectFromPage? _FPDF_NewXObjectFromPage;
+    /// <summary>
+    /// In PDFium, an XObject made from a page is freed here. Form objects created from it through
+    /// FPDF_NewFormObjectFromXObject are then handled like any other page object.
+    /// </summary>
     readonly Native.FPDF_CloseXObject? _FPDF_CloseXObject;
     readonly Native.FPDF_NewFormObjectFromXObject? _FPDF_NewFormObjectFromXObject;
     readonly Native.FPDF_CopyViewerPreferences? _FPDF_CopyViewerPreferences;
+    /// <summary>
+    /// In PDFium, a progressive render begun through either Start call is resumed with
+    /// FPDF_RenderPage_Continue until it completes, and is always ended with FPDF_RenderPage_Close.
+    /// </summary>
     readonly Native.FPDF_RenderPageBitmapWithColorScheme_Start? _FPDF_RenderPageBitmapWithColorScheme_Start;
     readonly Native.FPDF_RenderPageBitmap_Start? _FPDF_RenderPageBitmap_Start;
     readonly Native.FPDF_RenderPage_Continue? _FPDF_RenderPage_Continue;
     readonly Native.FPDF_RenderPage_Close? _FPDF_RenderPage_Close;
+    /// <summary>
+    /// In PDFium, these calls write through a caller-supplied writer callback. The delegate behind
+    /// that callback must not be collected by the runtime while the save is running.
+    /// </summary>
     readonly Native.FPDF_SaveAsCopy? _FPDF_SaveAsCopy;
     readonly Native.FPDF_SaveWithVersion? _FPDF_SaveWithVersion;
     readonly Native.FPDFText_GetCharIndexFromTextIndex? _FPDFText_GetCharIndexFromTextIndex;
@@ -501,6 +613,10 @@ public partial class PdfiumLib
     readonly Native.FPDFSignatureObj_GetReason? _FPDFSignatureObj_GetReason;
     readonly Native.FPDFSignatureObj_GetTime? _FPDFSignatureObj_GetTime;
     readonly Native.FPDFSignatureObj_GetDocMDPPermission? _FPDFSignatureObj_GetDocMDPPermission;
+    /// <summary>
+    /// In PDFium, a structure tree is released with FPDF_StructTree_Close. Element handles taken
+    /// from it are only valid until then.
+    /// </summary>
     readonly Native.FPDF_StructTree_GetForPage? _FPDF_StructTree_GetForPage;
     readonly Native.FPDF_StructTree_Close? _FPDF_StructTree_Close;
     readonly Native.FPDF_StructTree_CountChildren? _FPDF_StructTree_CountChildren;
@@ -535,11 +651,23 @@ public partial class PdfiumLib
     readonly Native.FPDF_GetDefaultTTFMapEntry? _FPDF_GetDefaultTTFMapEntry;
     readonly Native.FPDF_AddInstalledFont? _FPDF_AddInstalledFont;
     readonly Native.FPDF_SetSystemFontInfo? _FPDF_SetSystemFontInfo;
+    /// <summary>
+    /// In PDFium, the object returned here is freed with FPDF_FreeDefaultSystemFontInfo.
+    /// </summary>
     readonly Native.FPDF_GetDefaultSystemFontInfo? _FPDF_GetDefaultSystemFontInfo;
     readonly Native.FPDF_FreeDefaultSystemFontInfo? _FPDF_FreeDefaultSystemFontInfo;
+    /// <summary>
+    /// In PDFium, a text page is released with FPDFText_ClosePage before its page is closed. Search
+    /// handles from FPDFText_FindStart are closed with FPDFText_FindClose, and web link handles
+    /// with FPDFLink_CloseWebLinks, before the text page is closed.
+    /// </summary>
     readonly Native.FPDFText_LoadPage? _FPDFText_LoadPage;
     readonly Native.FPDFText_ClosePage? _FPDFText_ClosePage;
     readonly Native.FPDFText_CountChars? _FPDFText_CountChars;
+    /// <summary>
+    /// In PDFium, character indexes run from 0 to FPDFText_CountChars minus 1. Indexes outside that
+    /// range produce a failure value and not an exception.
+    /// </summary>
     readonly Native.FPDFText_GetUnicode? _FPDFText_GetUnicode;
     /// <summary>
     /// The field name differs from its delegate type, FPDFText_GetTextObject. Searching by the type
@@ -560,6 +688,10 @@ public partial class PdfiumLib
     readonly Native.FPDFText_GetMatrix? _FPDFText_GetMatrix;
     readonly Native.FPDFText_GetCharOrigin? _FPDFText_GetCharOrigin;
     readonly Native.FPDFText_GetCharIndexAtPos? _FPDFText_GetCharIndexAtPos;
+    /// <summary>
+    /// In PDFium, text lengths here count UTF-16 code units, and the buffer needs room for a
+    /// terminating zero. For example, 10 characters need 11 code units, or 22 bytes.
+    /// </summary>
     readonly Native.FPDFText_GetText? _FPDFText_GetText;
     readonly Native.FPDFText_CountRects? _FPDFText_CountRects;
     readonly Native.FPDFText_GetRect? _FPDFText_GetRect;
@@ -596,6 +728,10 @@ public partial class PdfiumLib
     readonly Native.FPDFClipPath_CountPaths? _FPDFClipPath_CountPaths;
     readonly Native.FPDFClipPath_CountPathSegments? _FPDFClipPath_CountPathSegments;
     readonly Native.FPDFClipPath_GetPathSegment? _FPDFClipPath_GetPathSegment;
+    /// <summary>
+    /// In PDFium, a clip path made here is freed with FPDF_DestroyClipPath after
+    /// FPDFPage_InsertClipPath has applied it to the page.
+    /// </summary>
     readonly Native.FPDF_CreateClipPath? _FPDF_CreateClipPath;
     readonly Native.FPDF_DestroyClipPath? _FPDF_DestroyClipPath;
     readonly Native.FPDFPage_InsertClipPath? _FPDFPage_InsertClipPath;

@@ -319,8 +319,8 @@ public partial class PdfiumLib
         var hObj = GetPageAttribute(page, "Rotate");
 
         // https://github.com/pdf-association/pdf-issues/issues/40
-        // "the (effective) value of Rotate is MOD 360"
-        return (hObj?.GetInteger() ?? default).ToEnum<PdfRotation>();
+        // "the (effective) value of Rotate is MOD 360"; the enum counts quarter turns.
+        return (((hObj?.GetInteger() ?? default) % 360 + 360) % 360 / 90).ToEnum<PdfRotation>();
     }
 
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
-using PdfiumLib.Native;
+using static Zalvavia.PDFiumCore.PdfiumLib.Native;
 
 namespace Zalvavia.PDFiumCore {
   /// <summary>
@@ -122,11 +122,11 @@ namespace Zalvavia.PDFiumCore {
         Monitor.Enter(_lock, ref lockTaken);
       }
       try {
-        // The file identifier is read with padding_zero true, unlike the image and blob byte reads
+        // The file identifier is read with nullTerminated true, unlike the image and blob byte reads
         // in this class, which pass false.
         return GetArray<byte>((data, len) => {
           return _FPDF_GetFileIdentifier(document, id_type, data, len);
-        }, padding_zero: true);
+        }, nullTerminated: true);
       } finally {
         if (lockTaken) {
           Monitor.Exit(_lock);
@@ -844,9 +844,7 @@ namespace Zalvavia.PDFiumCore {
         Monitor.Enter(_lock, ref lockTaken);
       }
       try {
-        return GetString((data, len) => {
-          return _FPDFPageObjMark_GetParamKey(mark, index, data, len);
-        })!;
+        return GetString(new MarkParamKeyReader { owner = this, mark = mark, index = index }.ReadParamKey)!;
       } finally {
         if (lockTaken) {
           Monitor.Exit(_lock);
@@ -934,15 +932,15 @@ namespace Zalvavia.PDFiumCore {
       }
       try {
         success = false;
-        // Blob data is read with padding_zero false, while the file identifier is read with
-        // padding_zero true. Changing this flag changes how GetArray treats the returned bytes.
+        // Blob data is read with nullTerminated false, while the file identifier is read with
+        // nullTerminated true. Changing this flag changes how GetArray treats the returned bytes.
         value = GetArray<byte>((data, len) => {
           // buflen starts as the offered length and is overwritten by the native call with the
           // size the blob needs. Returning it lets GetArray size the next buffer.
           var buflen = len;
           success = _FPDFPageObjMark_GetParamBlobValue(mark, key, data, len, ref buflen);
           return buflen;
-        }, padding_zero: false);
+        }, nullTerminated: false);
         return success;
       } finally {
         if (lockTaken) {
@@ -1182,7 +1180,7 @@ namespace Zalvavia.PDFiumCore {
         // bytes the native side reports.
         return GetArray<byte>((data, len) => {
           return _FPDFImageObj_GetImageDataDecoded(image_object, data, len);
-        }, padding_zero: false);
+        }, nullTerminated: false);
       } finally {
         if (lockTaken) {
           Monitor.Exit(_lock);
@@ -1201,7 +1199,7 @@ namespace Zalvavia.PDFiumCore {
       try {
         return GetArray<byte>((data, len) => {
           return _FPDFImageObj_GetImageDataRaw(image_object, data, len);
-        }, padding_zero: false);
+        }, nullTerminated: false);
       } finally {
         if (lockTaken) {
           Monitor.Exit(_lock);
@@ -1304,7 +1302,7 @@ namespace Zalvavia.PDFiumCore {
           var buflen = len;
           success = _FPDFImageObj_GetIccProfileDataDecoded(image_object, page, data, len, ref buflen);
           return buflen;
-        }, padding_zero: false);
+        }, nullTerminated: false);
         return success;
       } finally {
         if (lockTaken) {

@@ -421,7 +421,7 @@ public unsafe partial class PdfiumLib
             {
             // The key is encoded again on every callback call because GetUtf8String may call it
             // once for the size and again for the data.
-            return this.GetUtf8String((data, len) =>
+            return GetUtf8String((data, len) =>
                 {
                 // The native side reads the key as a NUL-terminated UTF-8 string, so a trailing
                 // '\0' is appended before the bytes are encoded.
@@ -550,7 +550,7 @@ public unsafe partial class PdfiumLib
             // The name is read with the size the first call reported in bufLen, so that first call
             // must run before this one and under the same lock hold; otherwise the destination
             // could change between the two calls.
-            name = this.GetString((data, len) =>
+            name = GetString((data, len) =>
                           {
                           // A zero length is the size query; bufLen already holds the size from
                           // the first call, so the native call is skipped and that size is
@@ -665,7 +665,7 @@ public unsafe partial class PdfiumLib
             {
             // GetString may call the callback more than once, for the size and then the data; both
             // calls run under this one lock hold.
-            return this.GetString((data, len) => this._FPDF_GetText(obj, data, len));
+            return GetString((data, len) => this._FPDF_GetText(obj, data, len));
             }
         finally
             {
@@ -691,7 +691,7 @@ public unsafe partial class PdfiumLib
             {
             // Raw bytes are read with the same size-then-fill pattern; the true flag is passed
             // through to GetByteString as it stands.
-            return this.GetByteString((data, len) => this._FPDF_GetRawText(obj, data, len), true);
+            return GetByteString((data, len) => this._FPDF_GetRawText(obj, data, len), true);
             }
         finally
             {
@@ -1055,7 +1055,7 @@ public unsafe partial class PdfiumLib
             {
             // The packet name is read as a byte string under the same lock hold that covers both
             // the size call and the fill call.
-            return this.GetByteString((data, len) => this._FPDF_GetXFAPacketName(document, index, data, len), true);
+            return GetByteString((data, len) => this._FPDF_GetXFAPacketName(document, index, data, len), true);
             }
         finally
             {
@@ -1088,7 +1088,7 @@ public unsafe partial class PdfiumLib
             success = false;
             // success is captured inside the callback, so it reflects the last call GetByteString
             // made; that is the call that filled the buffer when one was requested.
-            content = this.GetByteString((data, len) =>
+            content = GetByteString((data, len) =>
                                          {
                                          // len is passed both as the buffer size and as the out
                                          // length, so on return it holds the byte count the native
@@ -1915,7 +1915,7 @@ public unsafe partial class PdfiumLib
             {
             // GetArray runs the callback for the size and then the data while the lock stays held,
             // so the vertex count cannot change between the two calls.
-            return this.GetArray<FS_POINTF>((data, len) => this._FPDFAnnot_GetVertices(annot, data, len), false);
+            return GetArray<FS_POINTF>((data, len) => this._FPDFAnnot_GetVertices(annot, data, len), false);
             }
         finally
             {
@@ -1965,7 +1965,7 @@ public unsafe partial class PdfiumLib
             {
             // path_index is widened to nint to match the native size type; the points come back
             // through the same size-then-fill pattern under one lock hold.
-            return this.GetArray<FS_POINTF>((data, len) => this._FPDFAnnot_GetInkListPath(annot, (nint)path_index, data, len), false);
+            return GetArray<FS_POINTF>((data, len) => this._FPDFAnnot_GetInkListPath(annot, (nint)path_index, data, len), false);
             }
         finally
             {
