@@ -351,7 +351,7 @@ public class PostgreSQL_CallStoredProcedureAction : IWorkflowExtensionAction
                                 return;
                             }
 
-                            postgreCmd.AddConvertedNpgsqlParameter(inputParameterNameAndValue.Name, inputParameterNameAndValue.Value, inputParameterValue);
+                            WorkflowExtensionDatabase.AddConvertedNpgsqlParameter(postgreCmd, inputParameterNameAndValue.Name, inputParameterNameAndValue.Value, inputParameterValue);
                         }
                     }
 

@@ -31,10 +31,10 @@ namespace Zalvavia.Data
   /// <summary>
   /// Values are explicit, so reordering the members does not change their numbers.
   /// </summary>
-  enum DbDumpFileChunkType
+  enum DbDumpFileDataType
   {
     Schema = 10,
-    Records = 20,
+    Data = 20,
     Terminator = 99
   }
 }

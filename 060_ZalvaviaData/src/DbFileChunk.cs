@@ -3,7 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Configuration;
-using Zalvavia.Data.Cryptography.HashAlgorithms;
+using static Zalvavia.Cryptography.HashAlgorithms;
 
 namespace Zalvavia.Data
 {

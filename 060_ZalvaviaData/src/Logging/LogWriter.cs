@@ -1,4 +1,3 @@
-using Zalvavia.Data.Instrumentation;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

@@ -9,6 +9,10 @@ namespace Zalvavia.Data.Schema
     /// The underscored Alter variants are distinct members, not flag combinations.
     /// </summary>
     Alter_Drop,
-    Alter_Recreate
+    Alter_Recreate,
+    /// <summary>
+    /// No change; a relaxed diff leaves such children out.
+    /// </summary>
+    None
   }
 }

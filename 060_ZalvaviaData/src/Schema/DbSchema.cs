@@ -202,13 +202,43 @@ namespace Zalvavia.Data.Schema
             if (diff == null)
                 return null;
 
-            diff.Children = diff.Children.Where(o => o.Operation != DbObjectDiffOperation.None).ToList();
+            diff.Children = diff.Children.Where(o => o.Operation != DbOperation.None).ToList();
             if (diff.Children.Count == 0 && diff.Properties.Count == 0)
                 return null;
 
             return diff;
         }
 
+
+        #endregion
+
+        #region Schema source
+
+        /// <summary>
+        /// A loaded schema is a source itself (e.g. to copy it): yields the properties of the
+        /// objects of the type under the object whose dotted qualified name is given.
+        /// </summary>
+        public IEnumerable<Dictionary<string, object>> GetObjectDefinitions(DbSchemaObjectType objectType, string qualifiedParent)
+        {
+            if (objectType == DbSchemaObjectType.Schema)
+                return new[] { ToDefinition(this) };
+
+            var parent = WithDescendants(Name, this).FirstOrDefault(o => o.Item1 == qualifiedParent)?.Item2;
+            if (parent == null || !parent.Children.ObjectTypes.Contains(objectType))
+                return Enumerable.Empty<Dictionary<string, object>>();
+            return parent.Children[objectType].Select(ToDefinition);
+        }
+
+        private static IEnumerable<Tuple<string, DbSchemaBase>> WithDescendants(string qualifiedName, DbSchemaBase obj)
+        {
+            return new[] { Tuple.Create(qualifiedName, obj) }.Concat(obj.Children.SelectMany(c => WithDescendants(qualifiedName + "." + c.Name, c)));
+        }
+
+        // SchemaVersionString only mirrors SchemaVersion (and fails while it is null).
+        private static Dictionary<string, object> ToDefinition(DbSchemaBase obj)
+        {
+            return obj.Properties.Names.Where(n => n != nameof(SchemaVersionString)).ToDictionary(n => n, n => obj.Properties[n]);
+        }
 
         #endregion
 

@@ -1,7 +1,5 @@
 using System;
 
-using Zalvavia.Data.Functions;
-using Zalvavia.Data.Linq.Expressions;
 
 namespace Zalvavia.Data.Providers.Oracle
 {

@@ -126,6 +126,32 @@ namespace Zalvavia.Data.Providers.Postgres
             }
         }
 
+        /// <summary>
+        /// Copies the instance fields of T named by the source columns (as the Oracle loader does),
+        /// read through a table of those columns.
+        /// </summary>
+        public override void WriteToServer<T>(T[] objects)
+        {
+            if (_columnMappings.Any(m => m.SourceColumn == null))
+                throw new ArgumentException("Source columns refering to object members must be named.");
+
+            var table = new DataTable();
+            var fields = _columnMappings.Select(m => m.SourceColumn).Distinct().Select(name =>
+            {
+                table.Columns.Add(name, typeof(object));
+                return GetField(typeof(T), name) ?? throw new ArgumentException("Unable to resolve member mapping.");
+            }).ToArray();
+
+            foreach (var obj in objects)
+                table.Rows.Add(fields.Select(f => f.GetValue(obj) ?? DBNull.Value).ToArray());
+
+            using var reader = table.CreateDataReader();
+            WriteToServer(reader);
+        }
+
+        static System.Reflection.FieldInfo? GetField(Type? type, string name) =>
+            type is null ? null : type.GetField(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? GetField(type.BaseType, name);
+
         bool WriteBatch(NpgsqlConnection? connection, NpgsqlTransaction? outerTransaction, IDataReader reader)
         {
             NpgsqlTransaction? transaction = null;

@@ -17,9 +17,9 @@ namespace Zalvavia.Data.Providers.Oracle.Schema
 		[ObjectProperty]
 		public DbTemporaryTableType Temporary { get; protected set; }
 		/// <summary>
-		/// Every temporary mode other than Disallow makes a global temporary table.
+		/// Every temporary mode other than No makes a global temporary table.
 		/// </summary>
-		public override bool IsTemporary { get { return (Temporary != DbTemporaryTableType.Disallow); } }
+		public override bool IsTemporary { get { return (Temporary != DbTemporaryTableType.No); } }
 
 		#endregion
 
@@ -29,7 +29,7 @@ namespace Zalvavia.Data.Providers.Oracle.Schema
 		{
 			List<string> ddl = new List<string>();
 			StringBuilder sb = new StringBuilder();
-			if (this.Temporary == DbTemporaryTableType.Disallow)
+			if (this.Temporary == DbTemporaryTableType.No)
 			{
 				sb.Append("CREATE TABLE");
 			}

@@ -1,5 +1,4 @@
 using System.Data.Common;
-using Zalvavia.Data.Exceptions;
 using Zalvavia.Data.Profiling;
 using Zalvavia.Data.Providers.Postgres.Schema;
 using Zalvavia.Data.Schema;
