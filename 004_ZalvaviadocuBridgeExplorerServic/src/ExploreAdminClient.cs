@@ -9,6 +9,8 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Client.Legacy.v1
     /// <summary>
     /// Implements IExploreAdmin by delegating every call to ExploreAdminClientBase, which owns the
     /// HTTP transport; this class only adapts signatures and adds no validation or retries.
+    /// Routes: POST {BaseAddress}/ExploreAdmin/{Operation} with the named arguments as a JSON
+    /// object (see ApiClientBase).
     /// </summary>
     public class ExploreAdminClient : IExploreAdmin
     {

@@ -9,7 +9,8 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Client.Legacy.v1
 {
     /// <summary>
     /// Implements IExplore over ExploreClientBase, turning arrays into enumerables and loose
-    /// arguments into request DTOs.
+    /// arguments into request DTOs. Routes: POST {BaseAddress}/Explore/{Operation} with the named
+    /// arguments as a JSON object (see ApiClientBase).
     /// </summary>
     public class ExploreClient : IExplore
     {

@@ -13,15 +13,15 @@ using System.Xml.XPath;
 /// </summary>
 public interface IBackboneManager
 {
-    string BuildFullPath(string strPath1, string strPath2, bool checkExistence);
+    string BuildFullPath(string strPath1, string strPath2, bool checkExistence = false);
     void SetXPathHelper(string id, string xPath);
     bool TryGetXPathHelper(string id, out string value);
 
     /// <summary>
-    /// When reportFinding is true a failure to resolve is reported through the action; saveErrorTo
-    /// names where the error text goes.
+    /// When reportFinding is true a failure to resolve is reported through the action (by default
+    /// it is not); saveErrorTo names where the error text goes.
     /// </summary>
-    string GetIndexFileFromBackboneKeyOrFile(IWorkflowAction action, string backboneKeyOrFile, bool reportFinding, string saveErrorTo = null);
+    string GetIndexFileFromBackboneKeyOrFile(IWorkflowAction action, string backboneKeyOrFile, bool reportFinding = false, string saveErrorTo = null);
     
     string GetFindingsHelpInfo(
         XPathNavigator node

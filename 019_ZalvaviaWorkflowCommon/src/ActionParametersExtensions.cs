@@ -6,7 +6,7 @@ namespace Zalvavia.Workflow.Common;
 public static class ActionParametersExtensions
 {
     
-    public static string GetParamResolvedWithPasswords(this IActionParameters parameters, IWorkflowEngine engine, string paramName, bool isRegExScope, string valueForLegacyProfiles, bool usePasswordPlaceholder)
+    public static string GetParamResolvedWithPasswords(this IActionParameters parameters, IWorkflowEngine engine, string paramName, bool isRegExScope = false, string valueForLegacyProfiles = "", bool usePasswordPlaceholder = false)
     {
         var paramValue = parameters.GetParameter(paramName, valueForLegacyProfiles);
         paramValue = ReplacePasswordVariable(engine, "r_password", paramValue, usePasswordPlaceholder);

@@ -27,6 +27,34 @@ namespace Zalvavia.Workflow.Common
         /// </summary>
         Concat = 512,
         Invoke = 1024,
-        Circular = 2048
+        Circular = 2048,
+
+        EnumMatch = 4096,
+        EnumNotMatch = 8192,
+        EqualToSetValueTrue = 16384,
+        AppendOrReplaceIfExists = 32768,
+        NotEqualToCaseInsensitive = 65536,
+
+        /// <summary>
+        /// The long names used by the actions (and accepted in profiles) for the relations above.
+        /// </summary>
+        UnDefined = NotSet,
+        Equal = Eq,
+        IdenticalTo = Eq,
+        EqualIgnoreCase = Eqic,
+        NotEqual = Ne,
+        NotEqualTo = Ne,
+        Greater = Gt,
+        GreaterThan = Gt,
+        GreaterOrEqual = Ge,
+        GreaterOrEquals = Ge,
+        GreaterThanOrEqualTo = Ge,
+        Less = Lt,
+        Lower = Lt,
+        SmallerThan = Lt,
+        LessOrEqual = Le,
+        LowerOrEquals = Le,
+        SmallerThanOrEqualTo = Le,
+        CircularReference = Circular
     }
 }

@@ -42,7 +42,7 @@ namespace Zalvavia.Workflow.Common
       }
 
       // string.Empty is passed as the default, so a variable that is not set starts empty.
-      _ = engine.ReplaceVariable(variableName, e =>
+      engine.ReplaceVariable(variableName, e =>
       {
         // The duplicate check is a substring match, so text already contained inside a longer note
         // also counts as present.

@@ -1,12 +1,7 @@
 using System.IO;
 
 using Zalvavia.Data;
-using Zalvavia.Data.Services;
 using Zalvavia.Workflow.Backbones;
-using Zalvavia.Workflow.Engine.Activities;
-using Zalvavia.Workflow.Engine.Baseline;
-using Zalvavia.Workflow.Engine.Formats.Nees;
-using Zalvavia.Workflow.Engine.Services;
 using Zalvavia.Workflow.License;
 using Zalvavia.Workflow.ServiceAbstractions;
 

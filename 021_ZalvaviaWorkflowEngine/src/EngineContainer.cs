@@ -14,25 +14,19 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.XPath;
-using Zalvavia.Api.AspNetCore.Swagger;
-using Zalvavia.CoreServices.ClientExtensions;
-using Zalvavia.Infrastructure.Extensions;
-using Zalvavia.Infrastructure.Extensions.Swagger;
-using Zalvavia.Infrastructure.HttpClients;
-using Zalvavia.JobManagementServices.Report.Contracts.Enums;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Common.Configuration;
 using Zalvavia.Workflow.Engine.API;
 using Zalvavia.Workflow.Engine.Extensions;
 using Zalvavia.Workflow.Engine.Extensions.v1;
-using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Configuration;
 using Zalvavia.Workflow.Engine.Licensing;
 using Zalvavia.Workflow.Engine.Logging;
 using Zalvavia.Workflow.Engine.Profiles.Readers;
 using Zalvavia.Workflow.Engine.Profiles.Writers;
 using Zalvavia.Workflow.Engine.Reporting;
+using Zalvavia.Workflow.Engine.Utils;
 using Zalvavia.Workflow.License;
 using Microsoft.Extensions.Logging;
 using TimeZoneConverter;
@@ -1559,7 +1553,7 @@ public class EngineContainer : IEngineContainer, IDisposable
         }
     }
 
-    public XmlDocument GetXmlDocument(string file, bool parseDtd, out XmlNamespaceManager namespaceManager, out XPathNavigator xPathNavigator, IEnumerable<(string Prefix, string Uri)> namespacesEnumerable = null, XmlObjectType xmlObjectToGet = XmlObjectType.XmlDocument)
+    public XmlDocument GetXmlDocument(string file, bool parseDtd, out XmlNamespaceManager namespaceManager, out XPathNavigator xPathNavigator, IEnumerable<(string prefix, string uri)> namespacesEnumerable = null, XmlObjectType xmlObjectToGet = XmlObjectType.XmlDocument)
     {
         namespaceManager = null;
         xPathNavigator = null;
@@ -1710,7 +1704,7 @@ public class EngineContainer : IEngineContainer, IDisposable
         return IO.MakeUrl(path, appPoolPath, appPoolUrl);
     }
 
-    public IJobManagementServicesClient GetJobManagementServicesClient(int? userId, string userName = null, string userToken = null)
+    public ExtensionContracts.v1.IJobManagementServicesClient GetJobManagementServicesClient(int? userId, string userName = null, string userToken = null)
     {
         // With neither an id nor a name, the client falls back to the run's r_user_id, with 0 when
         // it is unset.

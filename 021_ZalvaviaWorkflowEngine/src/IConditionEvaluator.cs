@@ -2,14 +2,10 @@ using System.Reflection;
 
 using log4net;
 
-using Zalvavia.Data.Services;
 using Zalvavia.CoreServices.API.Client;
 
 using Zalvavia.Workflow.Backbones;
-using Zalvavia.Workflow.Engine.Activities;
-using Zalvavia.Workflow.Engine.Formats.Ectd;
 using Zalvavia.Workflow.Engine.Reporting;
-using Zalvavia.Workflow.Engine.Services;
 using Zalvavia.Workflow.License;
 
 namespace Zalvavia.Workflow.Engine

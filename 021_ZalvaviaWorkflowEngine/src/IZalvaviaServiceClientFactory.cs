@@ -1,4 +1,4 @@
-using Zalvavia.CoreServices.API.Client.v6;
+using Zalvavia.CoreServices.API.Client.v8;
 using Zalvavia.JobManagementServices.API.Client.v3;
 using Zalvavia.StorageServices.API.Client.v2;
 using Zalvavia.UserInformation;

@@ -1,4 +1,3 @@
-using Zalvavia.Infrastructure;
 using Zalvavia.UserInformation;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.ServiceAbstractions;
@@ -52,6 +51,6 @@ public class JobManagementClientFactory : IJobManagementClientFactory
             ? _zalvaviaServiceClientFactory.CreateStorageServicesClient(userId!.Value)
             : _zalvaviaServiceClientFactory.CreateStorageServicesClient(userToken);
 
-        return new JobManagementServicesClient(client, userInformation, new StorageServices(storage));
+        return new JobManagementServicesClient(client, userInformation, new ServiceAbstractions.StorageServices(storage));
     }
 }

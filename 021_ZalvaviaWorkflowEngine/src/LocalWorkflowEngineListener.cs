@@ -2,9 +2,9 @@ using System.Xml;
 using System.Xml.Linq;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.Profiles;
-using Zalvavia.Workflow.Engine.ProgressStatus;
 using Zalvavia.Workflow.Engine.Reporting;
 using Microsoft.Extensions.Logging;
+using IActivityResult = Zalvavia.Workflow.Engine.ExtensionContracts.v1.IActivityResult;
 
 namespace Zalvavia.Workflow.Engine;
 

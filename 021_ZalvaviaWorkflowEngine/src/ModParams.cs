@@ -12,7 +12,6 @@ using System.Linq;
 /// <param name="engine">The WorkflowEngine running this job.</param>
 public class ModParams(IEngineContainer engine)
     : ConcurrentDictionary<string, object>,
-      Extensions.IModParameters,
       Extensions.IParameters,
       ExtensionContracts.v1.IParameters,
       ExtensionContracts.v1.IModParameters

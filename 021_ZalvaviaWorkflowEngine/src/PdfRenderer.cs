@@ -1,4 +1,3 @@
-using Ikvm.Extensions;
 using Zalvavia.Configuration;
 using Zalvavia.Workflow.Common;
 using org.apache.fop.apps;

@@ -1,6 +1,7 @@
 namespace Zalvavia.Workflow.Engine;
 
 using Zalvavia.Workflow.Engine.API.Client.v1;
+using Zalvavia.Workflow.Engine.API.v1.Models;
 using Zalvavia.Workflow.Engine.Reporting;
 
 /// <summary>

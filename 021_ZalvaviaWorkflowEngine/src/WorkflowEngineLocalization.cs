@@ -3,11 +3,13 @@ namespace Zalvavia.Workflow.Engine;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Collections.Frozen;
+using System.Text.RegularExpressions;
 using Common;
 using Common.Configuration;
 using Common.Extensions;
 using Microsoft.Extensions.Logging;
 using Profiles;
+using Zalvavia.Configuration;
 
 /// <summary>
 /// Merges global, profile and custom translations per language into frozen lookups; writers take

@@ -1,9 +1,8 @@
 using Zalvavia.Api.Security;
-using Zalvavia.CoreServices.API.Client.v6;
+using Zalvavia.CoreServices.API.Client.v8;
 using Zalvavia.JobManagementServices.API.Client.v3;
 using Zalvavia.StorageServices.API.Client.v2;
 using Zalvavia.UserInformation;
-using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Zalvavia.Workflow.Engine;

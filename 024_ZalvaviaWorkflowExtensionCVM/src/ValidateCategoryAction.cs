@@ -283,7 +283,7 @@ public class ValidateCategoryAction:IWorkflowExtensionAction
 	/// <typeparam name="TProfile">Used profile type</typeparam>
 	/// <returns>The probabilities of document profile corresponds to a single category</returns>
 	private List<Tuple<string, double>> Compare<TProfile>(List<TProfile> categoryProfiles, string documentText, 
-		ITokenizer tokenizer, IProfiler<TProfile> profiler, IRanker<TProfile> ranker) where TProfile : IProfile
+		ITokenizer tokenizer, IProfiler<TProfile> profiler, IRanker<TProfile> ranker) where TProfile : Categorization.Interfaces.IProfile
 	{
 		// The document profile is built with the same tokenizer and limits the stored profiles are
 		// expected to use; otherwise the comparison is not meaningful.

@@ -95,18 +95,18 @@ public class AssistedCompilationAction : IWorkflowExtensionAction
             out bool useNewConnection, out bool disableCaching, out string foundationUrl, out bool saveErrorAsBool,
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
-        string dvoFolderId = parameters.GetParameterResolved("dvo_folder_id", isXpathCapable: false,
+        string dvoFolderId = parameters.GetParameterResolved("dvo_folder_id", escape: false,
             defaultValue: string.Empty).Trim();
-        string cmsType = parameters.GetParameterResolved("cms_type", isXpathCapable: false,
+        string cmsType = parameters.GetParameterResolved("cms_type", escape: false,
             defaultValue: string.Empty).Trim();
-        string cmsOperation = parameters.GetParameterResolved("operation", isXpathCapable: false,
+        string cmsOperation = parameters.GetParameterResolved("operation", escape: false,
             defaultValue: string.Empty).Trim();
         string cmsSpecificParamsXml = parameters.GetParameterResolved("cms_specific_params",
-            isXpathCapable: false, defaultValue: string.Empty).Trim();
+            escape: false, defaultValue: string.Empty).Trim();
         string docuBridgeSpecificParamsXml = parameters.GetParameterResolved("docubridge_specific_params",
-            isXpathCapable: false, defaultValue: string.Empty).Trim();
+            escape: false, defaultValue: string.Empty).Trim();
         string saveResultTo = parameters.GetParameterResolved("save_result_to",
-            isXpathCapable: false, defaultValue: string.Empty).Trim();
+            escape: false, defaultValue: string.Empty).Trim();
 
         // These resets happen outside the try block. They run even when later validation fails,
         // and they come before any step that can throw.
@@ -187,16 +187,16 @@ public class CheckInFileAction : IWorkflowExtensionAction
 
         // The path is not trimmed, unlike the other text parameters. A value of only spaces passes
         // the empty check below.
-        string checkInAsPath = parameters.GetParameterResolved("file_path", isXpathCapable: false, defaultValue: string.Empty);
-        string version = parameters.GetParameterResolved("version", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string description = parameters.GetParameterResolved("description", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string documentType = parameters.GetParameterResolved("document_type", isXpathCapable: false, defaultValue: string.Empty).Trim(); 
+        string checkInAsPath = parameters.GetParameterResolved("file_path", escape: false, defaultValue: string.Empty);
+        string version = parameters.GetParameterResolved("version", escape: false, defaultValue: string.Empty).Trim();
+        string description = parameters.GetParameterResolved("description", escape: false, defaultValue: string.Empty).Trim();
+        string documentType = parameters.GetParameterResolved("document_type", escape: false, defaultValue: string.Empty).Trim(); 
         // set_current_version defaults to "false", so the new version becomes current only when
         // the parameter explicitly evaluates to true.
-        bool setCurVersion = _engine.BoolFromString(parameters.GetParameterResolved("set_current_version", isXpathCapable: false, defaultValue: "false"));
-        string saveDocIdTo = parameters.GetParameterResolved("save_document_id_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string saveVersionIdTo = parameters.GetParameterResolved("save_version_id_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string saveObjectIdTo = parameters.GetParameterResolved("save_object_id_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
+        bool setCurVersion = _engine.BoolFromString(parameters.GetParameterResolved("set_current_version", escape: false, defaultValue: "false"));
+        string saveDocIdTo = parameters.GetParameterResolved("save_document_id_to", escape: false, defaultValue: string.Empty).Trim();
+        string saveVersionIdTo = parameters.GetParameterResolved("save_version_id_to", escape: false, defaultValue: string.Empty).Trim();
+        string saveObjectIdTo = parameters.GetParameterResolved("save_object_id_to", escape: false, defaultValue: string.Empty).Trim();
 
         _engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
         if (!string.IsNullOrEmpty(saveSuccessTo))
@@ -269,14 +269,14 @@ public class CheckInFile2Action : IWorkflowExtensionAction
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
         // Not trimmed, so a whitespace-only path is not treated as missing.
-        string checkInAsPath = parameters.GetParameterResolved("file_path", isXpathCapable: false, defaultValue: string.Empty);
-        string version = parameters.GetParameterResolved("version", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string dvoDocumentId = parameters.GetParameterResolved("dvo_document_id", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string dvoVersionId = parameters.GetParameterResolved("dvo_version_id", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        bool setCurVersion = _engine.BoolFromString(parameters.GetParameterResolved("set_current_version", isXpathCapable: false, defaultValue: "false"));
-        string saveDocIdTo = parameters.GetParameterResolved("save_document_id_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string saveVersionIdTo = parameters.GetParameterResolved("save_version_id_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string saveObjectIdTo = parameters.GetParameterResolved("save_object_id_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
+        string checkInAsPath = parameters.GetParameterResolved("file_path", escape: false, defaultValue: string.Empty);
+        string version = parameters.GetParameterResolved("version", escape: false, defaultValue: string.Empty).Trim();
+        string dvoDocumentId = parameters.GetParameterResolved("dvo_document_id", escape: false, defaultValue: string.Empty).Trim();
+        string dvoVersionId = parameters.GetParameterResolved("dvo_version_id", escape: false, defaultValue: string.Empty).Trim();
+        bool setCurVersion = _engine.BoolFromString(parameters.GetParameterResolved("set_current_version", escape: false, defaultValue: "false"));
+        string saveDocIdTo = parameters.GetParameterResolved("save_document_id_to", escape: false, defaultValue: string.Empty).Trim();
+        string saveVersionIdTo = parameters.GetParameterResolved("save_version_id_to", escape: false, defaultValue: string.Empty).Trim();
+        string saveObjectIdTo = parameters.GetParameterResolved("save_object_id_to", escape: false, defaultValue: string.Empty).Trim();
 
         _engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
         if (!string.IsNullOrEmpty(saveSuccessTo))
@@ -348,11 +348,11 @@ public class CheckInFile3Action : IWorkflowExtensionAction
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
         // Not trimmed, so a whitespace-only path is not treated as missing.
-        string checkInAsPath = parameters.GetParameterResolved("file_path", isXpathCapable: false, defaultValue: string.Empty);
-        string dvoDocumentId = parameters.GetParameterResolved("dvo_document_id", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string dvoVersionId = parameters.GetParameterResolved("dvo_version_id", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        bool setCurVersion = _engine.BoolFromString(parameters.GetParameterResolved("set_current_version", isXpathCapable: false, defaultValue: "false"));
-        string saveObjectIdTo = parameters.GetParameterResolved("save_object_id_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
+        string checkInAsPath = parameters.GetParameterResolved("file_path", escape: false, defaultValue: string.Empty);
+        string dvoDocumentId = parameters.GetParameterResolved("dvo_document_id", escape: false, defaultValue: string.Empty).Trim();
+        string dvoVersionId = parameters.GetParameterResolved("dvo_version_id", escape: false, defaultValue: string.Empty).Trim();
+        bool setCurVersion = _engine.BoolFromString(parameters.GetParameterResolved("set_current_version", escape: false, defaultValue: "false"));
+        string saveObjectIdTo = parameters.GetParameterResolved("save_object_id_to", escape: false, defaultValue: string.Empty).Trim();
 
         _engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
         if (!string.IsNullOrEmpty(saveSuccessTo))
@@ -416,9 +416,9 @@ public class CloseConnectionsAction : IWorkflowExtensionAction
     /// </summary>
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        bool saveErrorAsBool = _engine.BoolFromString(parameters.GetParameterResolved("report_error", isXpathCapable: false, defaultValue: "false"));
-        string saveErrorTo = parameters.GetParameterResolved("save_error_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string saveSuccessTo = parameters.GetParameterResolved("save_success_to", isXpathCapable: false, defaultValue: string.Empty).Trim();
+        bool saveErrorAsBool = _engine.BoolFromString(parameters.GetParameterResolved("report_error", escape: false, defaultValue: "false"));
+        string saveErrorTo = parameters.GetParameterResolved("save_error_to", escape: false, defaultValue: string.Empty).Trim();
+        string saveSuccessTo = parameters.GetParameterResolved("save_success_to", escape: false, defaultValue: string.Empty).Trim();
 
         try
         {
@@ -478,16 +478,16 @@ public class CopyAction : IWorkflowExtensionAction
 
         // source_object_id is always required. description and document_type_key are required only
         // when no new version is being created.
-        string sourceObjectId = parameters.GetParameterResolved("source_object_id", isXpathCapable: false, defaultValue: string.Empty).Trim();
+        string sourceObjectId = parameters.GetParameterResolved("source_object_id", escape: false, defaultValue: string.Empty).Trim();
         // All three creation flags default to false. With none of them set, the copy becomes a
         // plain new document.
-        bool createAsTemplate = _engine.BoolFromString(parameters.GetParameterResolved("create_as_template", isXpathCapable: false, defaultValue: "false"));
-        bool createAsPlan = _engine.BoolFromString(parameters.GetParameterResolved("create_as_plan", isXpathCapable: false, defaultValue: "false"));
-        bool createAsNewVersion = _engine.BoolFromString(parameters.GetParameterResolved("create_as_new_version", isXpathCapable: false, defaultValue: "false"));
-        string version = parameters.GetParameterResolved("version", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string description = parameters.GetParameterResolved("description", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string resultSaveTo = parameters.GetParameterResolved("save_result_as", isXpathCapable: false, defaultValue: string.Empty).Trim();
-        string documentType = parameters.GetParameterResolved("document_type_key", isXpathCapable: false, defaultValue: string.Empty).Trim();
+        bool createAsTemplate = _engine.BoolFromString(parameters.GetParameterResolved("create_as_template", escape: false, defaultValue: "false"));
+        bool createAsPlan = _engine.BoolFromString(parameters.GetParameterResolved("create_as_plan", escape: false, defaultValue: "false"));
+        bool createAsNewVersion = _engine.BoolFromString(parameters.GetParameterResolved("create_as_new_version", escape: false, defaultValue: "false"));
+        string version = parameters.GetParameterResolved("version", escape: false, defaultValue: string.Empty).Trim();
+        string description = parameters.GetParameterResolved("description", escape: false, defaultValue: string.Empty).Trim();
+        string resultSaveTo = parameters.GetParameterResolved("save_result_as", escape: false, defaultValue: string.Empty).Trim();
+        string documentType = parameters.GetParameterResolved("document_type_key", escape: false, defaultValue: string.Empty).Trim();
 
         _engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
         if (!string.IsNullOrEmpty(saveSuccessTo))

@@ -42,13 +42,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
             string strIndexFile = parameters.GetParameterResolved("xml_file");
-            string strBackbone = parameters.GetParameterResolved("backbone_key", acceptNull: false, defaultValue: "jp_1.0");
+            string strBackbone = parameters.GetParameterResolved("backbone_key", escape: false, defaultValue: "jp_1.0");
             bool blnParseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd"));
             strIndexFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, strIndexFile, true);
             if (string.IsNullOrEmpty(strIndexFile))
                 return;
 
-            XmlDocument xmldocIndex = _engine.GetXmlDocument(strIndexFile, isCheckFragment: blnParseDTD);
+            XmlDocument xmldocIndex = _engine.GetXmlDocument(strIndexFile, parseDtd: blnParseDTD);
             XmlNamespaceManager nsmgr = _engine.GetXmlNameSpaceManager(strIndexFile, blnParseDTD);
 
             if (nsmgr == null)

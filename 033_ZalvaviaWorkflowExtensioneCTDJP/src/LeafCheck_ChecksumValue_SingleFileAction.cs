@@ -47,10 +47,10 @@ public class LeafCheck_ChecksumValue_SingleFileAction : IWorkflowExtensionAction
     /// </summary>
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        string xmlFile = parameters.GetParameterResolved("xml_file", validate: false);
+        string xmlFile = parameters.GetParameterResolved("xml_file", escape: false);
         string backboneKeyFromAction = parameters.GetParameterResolved("backbone_key", false, "jp_1.0");
 
-        bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", validate: false));
+        bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", escape: false));
 
         // An empty result means no index file could be resolved from the key or file; the action
         // then ends without a finding.
@@ -66,7 +66,7 @@ public class LeafCheck_ChecksumValue_SingleFileAction : IWorkflowExtensionAction
         if (nameSpaceManager == null)
         {
             _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true,
-                argumentDetails: xmlFile);
+                findingItems: xmlFile);
             return;
         }
 

@@ -43,14 +43,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
             // in parameters
-            string xmlFile = parameters.GetParameterResolved("xml_file", validate: false);
-            string backboneKey = parameters.GetParameterResolved("backbone_key", validate: false, defaultValue: @"jp_1.0");
+            string xmlFile = parameters.GetParameterResolved("xml_file", escape: false);
+            string backboneKey = parameters.GetParameterResolved("backbone_key", escape: false, defaultValue: @"jp_1.0");
             List<string> operations = new List<string>();
             // The value is split on commas with no trimming, so "new, replace" yields " replace",
             // which never matches. An empty parameter gives one empty entry, so the count is never
             // zero and the filter is always applied.
-            operations.AddRange(parameters.GetParameterResolved("operations", validate: false).Split(','));
-            bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", validate: false));
+            operations.AddRange(parameters.GetParameterResolved("operations", escape: false).Split(','));
+            bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", escape: false));
 
             xmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, xmlFile, true);
             if (string.IsNullOrEmpty(xmlFile))
@@ -64,7 +64,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             if (nameSpaceManager == null || xmlDocument == null)
             {
                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true,
-                    argumentDetails: xmlFile);
+                    findingItems: xmlFile);
                 return;
             }
 

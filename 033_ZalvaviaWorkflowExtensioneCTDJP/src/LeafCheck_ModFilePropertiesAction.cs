@@ -45,11 +45,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
             // in parameters
-            string xmlFile = parameters.GetParameterResolved("xml_file", validate: false);
+            string xmlFile = parameters.GetParameterResolved("xml_file", escape: false);
             // xpath selecting the leaves to check
-            string xPath = parameters.GetParameterResolved("xpath", validate: false);
-            string backboneKey = parameters.GetParameterResolved("backbone_key", validate: false, defaultValue: @"jp_1.0");
-            bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", validate: false));
+            string xPath = parameters.GetParameterResolved("xpath", escape: false);
+            string backboneKey = parameters.GetParameterResolved("backbone_key", escape: false, defaultValue: @"jp_1.0");
+            bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", escape: false));
 
             xmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, xmlFile, true);
             if (string.IsNullOrEmpty(xmlFile))
@@ -63,7 +63,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             if (nameSpaceManager == null || xmlDocument == null)
             {
                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true,
-                    argumentDetails: xmlFile);
+                    findingItems: xmlFile);
                 return;
             }
 
@@ -107,7 +107,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
                     // comparison is case-sensitive.
                     if (!XmlHelper.ValueFromNode<string>(leaf.SelectSingleNode(WorkflowExtensionEctdJp.XPathOperation, nameSpaceManager), "").Equals("new"))
                     {
-                        _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_op_in_initial_must_be_new"), true, argumentDetails: leafDescription);
+                        _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_op_in_initial_must_be_new"), true, findingItems: leafDescription);
                     }
                 }
             }

@@ -43,15 +43,15 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
             // in parameters
-            string xmlFile = parameters.GetParameterResolved("xml_file", validate: false);
-            string startCountingAfter = parameters.GetParameterResolved("start_counting_after", validate: false);
-            string backboneKey = parameters.GetParameterResolved("backbone_key", validate: false, defaultValue: @"jp_1.0");
-            bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", validate: false));
+            string xmlFile = parameters.GetParameterResolved("xml_file", escape: false);
+            string startCountingAfter = parameters.GetParameterResolved("start_counting_after", escape: false);
+            string backboneKey = parameters.GetParameterResolved("backbone_key", escape: false, defaultValue: @"jp_1.0");
+            bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", escape: false));
             // An unparsable or missing limit leaves the value at 0, which flags any non-empty
             // part; a value of -1 or lower turns that check off.
-            int.TryParse(parameters.GetParameterResolved("max_value_path", validate: false), out int maxPathLength);
-            int.TryParse(parameters.GetParameterResolved("max_value_folder", validate: false), out int maxFolderLength);
-            int.TryParse(parameters.GetParameterResolved("max_value_file", validate: false), out int maxFileLength);
+            int.TryParse(parameters.GetParameterResolved("max_value_path", escape: false), out int maxPathLength);
+            int.TryParse(parameters.GetParameterResolved("max_value_folder", escape: false), out int maxFolderLength);
+            int.TryParse(parameters.GetParameterResolved("max_value_file", escape: false), out int maxFileLength);
             
             xmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, xmlFile, true);
             if (string.IsNullOrEmpty(xmlFile))
@@ -65,7 +65,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             if (nameSpaceManager == null)
             {
                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true,
-                    argumentDetails: xmlFile);
+                    findingItems: xmlFile);
                 return;
             }
 

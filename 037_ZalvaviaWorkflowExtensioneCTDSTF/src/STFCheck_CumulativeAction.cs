@@ -53,9 +53,9 @@ public class STFCheck_CumulativeAction : IWorkflowExtensionAction
         {
             _engine.Reporting.AddFinding(
                     action: action, 
-                    message: _engine.Localization.AddWrapper("i18n_rule_error_processing"), 
-                    skipParameters: true, 
-                    solution: _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));
+                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_rule_error_processing"), 
+                    overrideActivitySubject: true, 
+                    findingItems: _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));
             return;
         }
 
@@ -72,9 +72,9 @@ public class STFCheck_CumulativeAction : IWorkflowExtensionAction
             {
                 _engine.Reporting.AddFinding(
                     action: action,
-                    message: _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"),
-                    skipParameters: true,
-                    solution: backbone.FileName);
+                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"),
+                    overrideActivitySubject: true,
+                    findingItems: backbone.FileName);
                 continue;
             }
 
@@ -102,8 +102,8 @@ public class STFCheck_CumulativeAction : IWorkflowExtensionAction
                     {
                         _engine.Reporting.AddFinding(
                                 action: action, 
-                                message: _engine.Localization.AddWrapper("i18n_txt_rpt_stf_referencing_other_sequence"), 
-                                solution: _engine.RemoveAppPathFromPath(backbone.FileName) + " ==> " + element.InnerText);
+                                subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_stf_referencing_other_sequence"), 
+                                findingItems: _engine.RemoveAppPathFromPath(backbone.FileName) + " ==> " + element.InnerText);
                     }
                 }
             }

@@ -50,9 +50,9 @@ public partial class STFCheck_DTDVersionInLeafAction : IWorkflowExtensionAction
         {
             _engine.Reporting.AddFinding(
                     action: action, 
-                    message:_engine.Localization.AddWrapper("i18n_rpt_cannot_load_index_file"), 
-                    skipParameters: true,
-                    solution: xml_file);
+                    subjectDetailsText:_engine.Localization.AddWrapper("i18n_rpt_cannot_load_index_file"), 
+                    overrideActivitySubject: true,
+                    findingItems: xml_file);
             return;
         }
 
@@ -94,9 +94,9 @@ public partial class STFCheck_DTDVersionInLeafAction : IWorkflowExtensionAction
             {
                 _engine.Reporting.AddFinding(
                     action: action, 
-                    message: _engine.RemoveAppPathFromPath(stfInHrefFull), 
-                    skipParameters: true, 
-                    solution: "Version in STF leaf in index.xml:" + v_version + " / Version in STF:");
+                    subjectDetailsText: _engine.RemoveAppPathFromPath(stfInHrefFull), 
+                    overrideActivitySubject: true, 
+                    findingItems: "Version in STF leaf in index.xml:" + v_version + " / Version in STF:");
                 continue;
             }
 
@@ -109,9 +109,9 @@ public partial class STFCheck_DTDVersionInLeafAction : IWorkflowExtensionAction
             {
                 _engine.Reporting.AddFinding(
                     action: action, 
-                    message: _engine.RemoveAppPathFromPath(stfInHrefFull), 
-                    skipParameters: true, 
-                    solution: "Version in STF leaf in index.xml:" + v_version + " / Version in STF:" + dtdVersionNode.InnerText);
+                    subjectDetailsText: _engine.RemoveAppPathFromPath(stfInHrefFull), 
+                    overrideActivitySubject: true, 
+                    findingItems: "Version in STF leaf in index.xml:" + v_version + " / Version in STF:" + dtdVersionNode.InnerText);
             }
         }
     }

@@ -45,7 +45,7 @@ public class STFCheck_DocContentTitleUsedAction : IWorkflowExtensionAction
         var backbones = _engine.GetVariable<List<IdentifiedBackbone>>("r_backbones_found", null);
         if (backbones == null)
         {
-            _engine.Reporting.AddFinding(action, message: _engine.Localization.AddWrapper("i18n_rule_error_processing"), skipParameters: true, solution: _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));
+            _engine.Reporting.AddFinding(action, subjectDetailsText: _engine.Localization.AddWrapper("i18n_rule_error_processing"), overrideActivitySubject: true, findingItems: _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));
             return;
         }
 
@@ -66,7 +66,7 @@ public class STFCheck_DocContentTitleUsedAction : IWorkflowExtensionAction
             // The xpath must resolve against the loaded document; it decides what counts as a
             // content-title use.
             if (xmlDocument.SelectNodes(xpath, nsmgr).Count > 0)
-                _engine.Reporting.AddFinding(action, message: _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), solution: _engine.RemoveAppPathFromPath(backbone.FileName), skipParameters: false);
+                _engine.Reporting.AddFinding(action, subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), findingItems: _engine.RemoveAppPathFromPath(backbone.FileName), overrideActivitySubject: false);
         }
     }
 }

@@ -55,9 +55,9 @@ public class STFCheck_MetaDataExistenceAction : IWorkflowExtensionAction
         {
             _engine.Reporting.AddFinding(
                     action: action, 
-                    message: _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), 
-                    skipParameters: true, 
-                    solution: xml_file);
+                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), 
+                    overrideActivitySubject: true, 
+                    findingItems: xml_file);
             return;
         }
             
@@ -100,9 +100,9 @@ public class STFCheck_MetaDataExistenceAction : IWorkflowExtensionAction
             if (node == null || string.IsNullOrEmpty(node.InnerText))
                 _engine.Reporting.AddFinding(
                     action: action, 
-                    message: _engine.Localization.AddWrapper("i18n_txt_rpt_stf_missing_metadata"), 
-                    skipParameters: false, 
-                    solution: _engine.RemoveAppPathFromPath(file));
+                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_stf_missing_metadata"), 
+                    overrideActivitySubject: false, 
+                    findingItems: _engine.RemoveAppPathFromPath(file));
         }
     }
 }

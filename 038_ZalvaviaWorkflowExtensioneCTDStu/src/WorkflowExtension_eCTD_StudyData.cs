@@ -1,7 +1,6 @@
 using Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt.Exceptions;
-using Zalvavia.Workflow.Engine.ExtensionContracts.v1.ParameterModel;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 

@@ -89,12 +89,12 @@ namespace Zalvavia.Workflow.Extension.General
             {
                 _engine.Reporting.AddFinding(
                     action: action,
-                    finding: null,
-                    extraParameters: modParams,
-                    findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_access_denied"),
-                    hasExtraParametersToReport: true,
-                    isWarning: false,
-                    isError: true,
+                    detail: null,
+                    modParams: modParams,
+                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_access_denied"),
+                    overrideActivitySubject: true,
+                    useRawText: false,
+                    allowDuplicates: true,
                     folder);
             }
         }
@@ -115,12 +115,12 @@ namespace Zalvavia.Workflow.Extension.General
             {
                 _engine.Reporting.AddFinding(
                     action: action,
-                    finding: null,
-                    extraParameters: modParams,
-                    findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_access_denied"),
-                    hasExtraParametersToReport: true,
-                    isWarning: false,
-                    isError: true,
+                    detail: null,
+                    modParams: modParams,
+                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_access_denied"),
+                    overrideActivitySubject: true,
+                    useRawText: false,
+                    allowDuplicates: true,
                     di.FullName);
                 return;
             }
@@ -153,12 +153,12 @@ namespace Zalvavia.Workflow.Extension.General
                 {
                     _engine.Reporting.AddFinding(
                         action: action,
-                        finding: null,
-                        extraParameters: modParams,
-                        findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_access_denied"),
-                        hasExtraParametersToReport: true,
-                        isWarning: false,
-                        isError: true,
+                        detail: null,
+                        modParams: modParams,
+                        subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_access_denied"),
+                        overrideActivitySubject: true,
+                        useRawText: false,
+                        allowDuplicates: true,
                         files[i].FullName);
                 }
             }

@@ -120,12 +120,12 @@ namespace Zalvavia.Workflow.Extension.General
                 {
                     _engine.Reporting.AddFinding(
                         action: action,
-                        finding: null,
-                        extraParameters: parameters.ModParams,
-                        findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                        hasExtraParametersToReport: false,
-                        isWarning: false,
-                        isError: false,
+                        detail: null,
+                        modParams: parameters.ModParams,
+                        subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                        overrideActivitySubject: false,
+                        useRawText: false,
+                        allowDuplicates: false,
                         Path.GetFileName(path).Replace(cutOff, "")
                     );
                 }
@@ -134,12 +134,12 @@ namespace Zalvavia.Workflow.Extension.General
                 {
                     _engine.Reporting.AddFinding(
                         action: action,
-                        finding: null,
-                        extraParameters: parameters.ModParams,
-                        findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                        hasExtraParametersToReport: false,
-                        isWarning: false,
-                        isError: false,
+                        detail: null,
+                        modParams: parameters.ModParams,
+                        subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                        overrideActivitySubject: false,
+                        useRawText: false,
+                        allowDuplicates: false,
                         path.Replace(cutOff, ""));
                 }
 
@@ -152,12 +152,12 @@ namespace Zalvavia.Workflow.Extension.General
                     {
                         _engine.Reporting.AddFinding(
                             action: action,
-                            finding: null,
-                            extraParameters: parameters.ModParams,
-                            findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                            hasExtraParametersToReport: false,
-                            isWarning: false,
-                            isError: false,
+                            detail: null,
+                            modParams: parameters.ModParams,
+                            subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                            overrideActivitySubject: false,
+                            useRawText: false,
+                            allowDuplicates: false,
                             di.FullName.Replace(cutOff, ""));
                     }
                 }
@@ -176,12 +176,12 @@ namespace Zalvavia.Workflow.Extension.General
                             {
                                 _engine.Reporting.AddFinding(
                                     action: action,
-                                    finding: null,
-                                    extraParameters: parameters.ModParams,
-                                    findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                                    hasExtraParametersToReport: false,
-                                    isWarning: false,
-                                    isError: false,
+                                    detail: null,
+                                    modParams: parameters.ModParams,
+                                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                                    overrideActivitySubject: false,
+                                    useRawText: false,
+                                    allowDuplicates: false,
                                     pathInTopDirectory.Replace(cutOff, ""));
                             }
                             if (checkMode == FileCheckMode.files_in_folder || checkMode == FileCheckMode.files_recursively)
@@ -193,12 +193,12 @@ namespace Zalvavia.Workflow.Extension.General
                                 {
                                     _engine.Reporting.AddFinding(
                                         action: action,
-                                        finding: null,
-                                        extraParameters: parameters.ModParams,
-                                        findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                                        hasExtraParametersToReport: false,
-                                        isWarning: false,
-                                        isError: false,
+                                        detail: null,
+                                        modParams: parameters.ModParams,
+                                        subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                                        overrideActivitySubject: false,
+                                        useRawText: false,
+                                        allowDuplicates: false,
                                         pathInTopDirectory.Replace(cutOff, ""));
                                 }
                             }
@@ -220,12 +220,12 @@ namespace Zalvavia.Workflow.Extension.General
                         {
                             _engine.Reporting.AddFinding(
                                     action: action,
-                                    finding: null,
-                                    extraParameters: parameters.ModParams,
-                                    findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                                    hasExtraParametersToReport: false,
-                                    isWarning: false,
-                                    isError: false,
+                                    detail: null,
+                                    modParams: parameters.ModParams,
+                                    subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                                    overrideActivitySubject: false,
+                                    useRawText: false,
+                                    allowDuplicates: false,
                                     pathInSubDir.Replace(cutOff, ""));
                         }
                     }
@@ -243,12 +243,12 @@ namespace Zalvavia.Workflow.Extension.General
                                 {
                                     _engine.Reporting.AddFinding(
                                         action: action,
-                                        finding: null,
-                                        extraParameters: parameters.ModParams,
-                                        findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                                        hasExtraParametersToReport: false,
-                                        isWarning: false,
-                                        isError: false,
+                                        detail: null,
+                                        modParams: parameters.ModParams,
+                                        subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                                        overrideActivitySubject: false,
+                                        useRawText: false,
+                                        allowDuplicates: false,
                                         pathInSubDirTop.Replace(cutOff, ""));
                                 }
                                 var fileName = pathInSubDirTop.Substring(pathInSubDirTop.LastIndexOf(Path.DirectorySeparatorChar) + 1);
@@ -256,12 +256,12 @@ namespace Zalvavia.Workflow.Extension.General
                                 {
                                     _engine.Reporting.AddFinding(
                                         action: action,
-                                        finding: null,
-                                        extraParameters: parameters.ModParams,
-                                        findingType: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
-                                        hasExtraParametersToReport: false,
-                                        isWarning: false,
-                                        isError: false,
+                                        detail: null,
+                                        modParams: parameters.ModParams,
+                                        subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_general_invalid_syntax"),
+                                        overrideActivitySubject: false,
+                                        useRawText: false,
+                                        allowDuplicates: false,
                                         pathInSubDirTop.Replace(cutOff, ""));
                                 }
                             }

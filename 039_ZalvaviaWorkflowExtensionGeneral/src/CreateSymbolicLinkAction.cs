@@ -140,10 +140,10 @@ namespace Zalvavia.Workflow.Extension.General
 					if(reportError)
 					{
 						_engine.Reporting.AddFinding(action, modParams: parameters.ModParams,
-							scoring: "Error",
-							suppressed: false,
-							outOfScope: false,
-							findingDescription: _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_general_could_not_create_symlink",
+							subjectDetailsText: "Error",
+							overrideActivitySubject: false,
+							useRawText: false,
+							findingItems: _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_general_could_not_create_symlink",
 								"Symbolic link could not be created. Check user permission in SecPol."));
 					}
 				}

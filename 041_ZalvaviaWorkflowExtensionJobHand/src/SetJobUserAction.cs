@@ -98,7 +98,7 @@ public class SetJobUserAction : IWorkflowExtensionAction
                 _logger.LogError("Job id is empty!");
                 if (reportFinding)
                 {
-                    _engine.Reporting.AddFinding(action, details: $"Could not set user for job {jobId}", descriptions: "Job id is empty!");
+                    _engine.Reporting.AddFinding(action, subjectDetailsText: $"Could not set user for job {jobId}", findingItems: "Job id is empty!");
                 }
 
                 if (!string.IsNullOrEmpty(successVariable))
@@ -112,7 +112,7 @@ public class SetJobUserAction : IWorkflowExtensionAction
             _logger.LogError(ex, "Could not set user");
             if (reportFinding)
             {
-                _engine.Reporting.AddFinding(action, details: "Could not set user", descriptions: ex.Message);
+                _engine.Reporting.AddFinding(action, subjectDetailsText: "Could not set user", findingItems: ex.Message);
             }
 
             // The success variable ends as "true" only after SetUser returns without throwing.

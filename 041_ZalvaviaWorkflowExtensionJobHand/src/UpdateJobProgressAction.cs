@@ -70,8 +70,8 @@ public class UpdateJobProgressAction : IWorkflowExtensionAction
         {
             _logger.LogError("Job id and/or key not available.");
             if (reportFinding)
-                _engine.Reporting.AddFinding(action, details: $"Could not update setting",
-                    descriptions: "Job Id and/or key not available.");
+                _engine.Reporting.AddFinding(action, subjectDetailsText: $"Could not update setting",
+                    findingItems: "Job Id and/or key not available.");
             return;
         }
 
@@ -143,8 +143,8 @@ public class UpdateJobProgressAction : IWorkflowExtensionAction
         {
             _logger.LogError(ex, "Could not update job progress");
             if (reportFinding)
-                _engine.Reporting.AddFinding(action, details: "Could not update progress",
-                    descriptions: ex.Message);
+                _engine.Reporting.AddFinding(action, subjectDetailsText: "Could not update progress",
+                    findingItems: ex.Message);
             if (!string.IsNullOrEmpty(saveSuccessVariable))
             {
                 _engine.SetVariable<string>(saveSuccessVariable, "false");

@@ -69,8 +69,8 @@ public class UpdateJobSettingAction : IWorkflowExtensionAction
         {
             _logger.LogError("Job id and/or key not given.");
             if (reportFinding)
-                _engine.Reporting.AddFinding(action, details: $"Could not update setting",
-                    descriptions: "Job Id and/or key not provided.");
+                _engine.Reporting.AddFinding(action, subjectDetailsText: $"Could not update setting",
+                    findingItems: "Job Id and/or key not provided.");
             if (!string.IsNullOrEmpty(saveSuccessVariable))
             {
                 _engine.SetVariable(saveSuccessVariable, "false");
@@ -100,8 +100,8 @@ public class UpdateJobSettingAction : IWorkflowExtensionAction
         {
             _logger.LogError(ex, "Could not update job setting for job {0}", jobId);
             if (reportFinding)
-                _engine.Reporting.AddFinding(action, details: $"Could not update setting for job {jobId}",
-                    descriptions: ex.Message);
+                _engine.Reporting.AddFinding(action, subjectDetailsText: $"Could not update setting for job {jobId}",
+                    findingItems: ex.Message);
             // The success variable is "false" on both a rejected input and a service failure, so
             // callers cannot tell the two apart by it alone.
             if (!string.IsNullOrEmpty(saveSuccessVariable))

@@ -69,8 +69,8 @@ public class UpdateVariableInAnotherJobAction : IWorkflowExtensionAction
         {
             _logger.LogError("Job id and/or variable name not given.");
             if (reportError)
-                _engine.Reporting.AddFinding(action, details: $"Could not update setting",
-                    descriptions: "Job Id and/or variable name not provided.");
+                _engine.Reporting.AddFinding(action, subjectDetailsText: $"Could not update setting",
+                    findingItems: "Job Id and/or variable name not provided.");
             if (!string.IsNullOrEmpty(saveJobErrorToVariable))
             {
                 _engine.SetVariable(saveJobErrorToVariable, "Job Id and/or variable name not provided.");
@@ -87,7 +87,7 @@ public class UpdateVariableInAnotherJobAction : IWorkflowExtensionAction
         {
             // Failures either to reach the job's listener or to set the value both end up in the
             // catch below. There, the exception message is stored as the error text.
-            IEngineListener listener = _engine.GetEngineListener(jobId);
+            IWorkflowEngineListener listener = _engine.GetEngineListener(jobId);
             listener.Set(variableName, value);
             if (!string.IsNullOrEmpty(saveJobSuccessToVariable))
             {
@@ -98,8 +98,8 @@ public class UpdateVariableInAnotherJobAction : IWorkflowExtensionAction
         {
             _logger.LogError(ex, "Could not update variable for job {0}", jobId);
             if (reportError)
-                _engine.Reporting.AddFinding(action, details: $"Could not update variable for job {jobId}",
-                    descriptions: ex.Message);
+                _engine.Reporting.AddFinding(action, subjectDetailsText: $"Could not update variable for job {jobId}",
+                    findingItems: ex.Message);
             if (!string.IsNullOrEmpty(saveJobErrorToVariable))
             {
                 _engine.SetVariable(saveJobErrorToVariable, ex.Message);

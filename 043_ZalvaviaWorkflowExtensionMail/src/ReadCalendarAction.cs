@@ -6,7 +6,6 @@ using System.Net;
 using System.Xml;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
-using Microsoft.Exchange.WebServices.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Extensions.Logging;
 

@@ -56,7 +56,7 @@ public class Check_NeeS_Criterion_1_4_Action : IWorkflowExtensionAction
         // A missing TOC is reported only for a module folder that exists, so absent modules never
         // produce a finding; each module yields at most one finding.
         if (!m1TocExists && Directory.Exists(Path.Combine(pathParameterValue, "m1")))
-            _engine.Reporting.AddFinding(action, null, parameters: null,
+            _engine.Reporting.AddFinding(action, null, modParams: null,
                 (_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_TOCS)),
                 false, false, false,
                 new[]
@@ -65,25 +65,25 @@ public class Check_NeeS_Criterion_1_4_Action : IWorkflowExtensionAction
                 });
 
         if (!m2TocExists && Directory.Exists(Path.Combine(pathParameterValue, "m2")))
-            _engine.Reporting.AddFinding(action, null, parameters: null,
+            _engine.Reporting.AddFinding(action, null, modParams: null,
                 (_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_TOCS)),
                 false, false, false,
                 new[] { _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_M2_TOC) });
 
         if (!m3TocExists && Directory.Exists(Path.Combine(pathParameterValue, "m3")))
-            _engine.Reporting.AddFinding(action, null, parameters: null,
+            _engine.Reporting.AddFinding(action, null, modParams: null,
                 (_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_TOCS)),
                 false, false, false,
                 new[] { _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_M3_TOC) });
 
         if (!m4TocExists && Directory.Exists(Path.Combine(pathParameterValue, "m4")))
-            _engine.Reporting.AddFinding(action, null, parameters: null,
+            _engine.Reporting.AddFinding(action, null, modParams: null,
                 (_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_TOCS)),
                 false, false, false,
                 new[] { _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_M4_TOC) });
 
         if (!m5TocExists && Directory.Exists(Path.Combine(pathParameterValue, "m5")))
-            _engine.Reporting.AddFinding(action, null, parameters: null,
+            _engine.Reporting.AddFinding(action, null, modParams: null,
                 (_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_TOCS)),
                 false, false, false,
                 new[] { _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_MISSING_M5_TOC) });

@@ -58,7 +58,7 @@ public partial class Check_VNeeS_008_009_Action : IWorkflowExtensionAction
 
             // The finding text is a fixed English string with the full file path, not a
             // localization key.
-            _engine.Reporting.AddFinding(action, null, parameters: null, "?", false, false, false, [$"Incorrect folder location for TOC: {fullPath}"]);
+            _engine.Reporting.AddFinding(action, null, modParams: null, "?", false, false, false, [$"Incorrect folder location for TOC: {fullPath}"]);
         }
     }
 

@@ -110,12 +110,12 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             } catch (Exception e) {
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: e.Message,
-                        reportException: e
+                        subject: string.Empty,
+                        wrappedErrorText: e.Message,
+                        exc: e
                     );
                 return;
             }
@@ -146,12 +146,12 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                     } catch (Exception e) {
                         _engine.HandleError(
                                 action: action,
-                                successVariable: successCode,
-                                errorVariable: errorCode,
+                                saveSuccessTo: successCode,
+                                saveErrorTo: errorCode,
                                 reportError: reportError,
-                                errorMessage: string.Empty,
-                                reportMessage: "Unable to convert the width and height to an integer.",
-                                reportException: e
+                                subject: string.Empty,
+                                wrappedErrorText: "Unable to convert the width and height to an integer.",
+                                exc: e
                             );
                         return;
                     }
@@ -165,11 +165,11 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                     if (!Enum.TryParse(borderStyle, out eLineStyle style)) {
                         _engine.HandleError(
                                 action: action,
-                                successVariable: successCode,
-                                errorVariable: errorCode,
+                                saveSuccessTo: successCode,
+                                saveErrorTo: errorCode,
                                 reportError: reportError,
-                                errorMessage: string.Empty,
-                                reportMessage: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unknown_border_style", "The border style \"{0}\" is not valid", borderStyle)
+                                subject: string.Empty,
+                                wrappedErrorText: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unknown_border_style", "The border style \"{0}\" is not valid", borderStyle)
                             );
                         return;
                     }
@@ -186,12 +186,12 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             } catch (Exception e) {
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: e.Message,
-                        reportException: e
+                        subject: string.Empty,
+                        wrappedErrorText: e.Message,
+                        exc: e
                     );
             }
         }

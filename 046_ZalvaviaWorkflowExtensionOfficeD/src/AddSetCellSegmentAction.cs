@@ -113,12 +113,12 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             } catch (Exception e) {
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: e.Message,
-                        reportException: e
+                        subject: string.Empty,
+                        wrappedErrorText: e.Message,
+                        exc: e
                     );
                 return;
             }
@@ -133,11 +133,11 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                 if (!Enum.TryParse(verticalAlignment, out ExcelVerticalAlignmentFont excelVerticalAlignment)) {
                     _engine.HandleError(
                             action: action,
-                            successVariable: successCode,
-                            errorVariable: errorCode,
+                            saveSuccessTo: successCode,
+                            saveErrorTo: errorCode,
                             reportError: reportError,
-                            errorMessage: string.Empty,
-                            reportMessage: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unknown_vertical_alignment", "The vertical alignment \"{0}\" is unknown", verticalAlignment)
+                            subject: string.Empty,
+                            wrappedErrorText: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unknown_vertical_alignment", "The vertical alignment \"{0}\" is unknown", verticalAlignment)
                         );
                     return;
                 }
@@ -176,11 +176,11 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                         // bad index is reported before a bad mode.
                         _engine.HandleError(
                                 action: action,
-                                successVariable: successCode,
-                                errorVariable: errorCode,
+                                saveSuccessTo: successCode,
+                                saveErrorTo: errorCode,
                                 reportError: reportError,
-                                errorMessage: string.Empty,
-                                reportMessage: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unknown_mode", "The mode \"{0}\" is unknown", mode)
+                                subject: string.Empty,
+                                wrappedErrorText: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unknown_mode", "The mode \"{0}\" is unknown", mode)
                             );
                         return;
                     }
@@ -192,12 +192,12 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             } catch (Exception e) {
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: e.Message,
-                        reportException: e
+                        subject: string.Empty,
+                        wrappedErrorText: e.Message,
+                        exc: e
                     );
             }
         }

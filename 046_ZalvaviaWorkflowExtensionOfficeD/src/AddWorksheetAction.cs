@@ -81,11 +81,11 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             if (string.IsNullOrEmpty(worksheetName)) {
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: _engine.Localization.AddWrapperWithDefault("i18n_office_error_worksheet_not_specified", "You have to specify the parameter worksheet")
+                        subject: string.Empty,
+                        wrappedErrorText: _engine.Localization.AddWrapperWithDefault("i18n_office_error_worksheet_not_specified", "You have to specify the parameter worksheet")
                     );
                 return;
             }
@@ -98,12 +98,12 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             } catch (Exception e) {
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: e.Message,
-                        reportException: e
+                        subject: string.Empty,
+                        wrappedErrorText: e.Message,
+                        exc: e
                     );
                 return;
             }
@@ -114,11 +114,11 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             if (package.Workbook.Worksheets.Any(sheet => sheet.Name.Equals(worksheetName))) {
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: _engine.Localization.AddWrapperWithDefault("i18n_office_error_worksheet_duplicate", "The document \"{0}\" already contains a worksheet named \"{1}\"", filePath, worksheetName)
+                        subject: string.Empty,
+                        wrappedErrorText: _engine.Localization.AddWrapperWithDefault("i18n_office_error_worksheet_duplicate", "The document \"{0}\" already contains a worksheet named \"{1}\"", filePath, worksheetName)
                     );
                 return;
             }

@@ -82,11 +82,11 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                 if (!_documentManager.Remove(filePath)) {
                     _engine.HandleError(
                             action: action,
-                            successVariable: successCode,
-                            errorVariable: errorCode,
+                            saveSuccessTo: successCode,
+                            saveErrorTo: errorCode,
                             reportError: reportError,
-                            errorMessage: string.Empty,
-                            reportMessage: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unable_to_close_document", "Unable to close the document \"{0}\"", filePath)
+                            subject: string.Empty,
+                            wrappedErrorText: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unable_to_close_document", "Unable to close the document \"{0}\"", filePath)
                         );
                 }
             } catch (Exception e) {
@@ -94,12 +94,12 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                 // attached for diagnostics.
                 _engine.HandleError(
                         action: action,
-                        successVariable: successCode,
-                        errorVariable: errorCode,
+                        saveSuccessTo: successCode,
+                        saveErrorTo: errorCode,
                         reportError: reportError,
-                        errorMessage: string.Empty,
-                        reportMessage: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unable_to_close_document", "Unable to close the document \"{0}\"", filePath),
-                        reportException: e
+                        subject: string.Empty,
+                        wrappedErrorText: _engine.Localization.AddWrapperWithDefault("i18n_office_error_unable_to_close_document", "Unable to close the document \"{0}\"", filePath),
+                        exc: e
                     );
             }
         }

@@ -48,18 +48,18 @@ public class CheckFastWebViewAction :
                     "show_ignored", "false"));
         var hideFindings = _engine.BoolFromString(parameters
             .GetParameterResolved(
-            "hide_findings", rawValue: false, fallback: "false"));
+            "hide_findings", escape: false, defaultValue: "false"));
         var saveResultTo = parameters
-            .GetParameterResolved("save_result_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_result_to", escape: false, string.Empty)
             .Trim();
         var reportText = parameters
-            .GetParameterResolved("report_text", rawValue: false, string.Empty)
+            .GetParameterResolved("report_text", escape: false, string.Empty)
             .Trim();
         var saveSuccessTo = parameters
-            .GetParameterResolved("save_success_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_success_to", escape: false, string.Empty)
             .Trim();
         var saveErrorTo = parameters
-            .GetParameterResolved("save_error_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_error_to", escape: false, string.Empty)
             .Trim();
 
         // Cleared before any early return so a previous document's result never lingers when this

@@ -49,21 +49,21 @@ public class CheckForCorruptedPDFAction :
             "skip_page_check", "false"));
         var hideFindings = _engine.BoolFromString(parameters
             .GetParameterResolved(
-            "hide_findings", rawValue: false, fallback: "false"));
+            "hide_findings", escape: false, defaultValue: "false"));
         var saveResultTo = parameters
-            .GetParameterResolved("save_result_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_result_to", escape: false, string.Empty)
             .Trim();
         var saveSuccessTo = parameters
-            .GetParameterResolved("save_success_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_success_to", escape: false, string.Empty)
             .Trim();
         var reportText = parameters
-            .GetParameterResolved("report_text", rawValue: false, string.Empty)
+            .GetParameterResolved("report_text", escape: false, string.Empty)
             .Trim();
         var xfaCorruption = parameters.GetParameterResolved("xfa_corruption",
-            rawValue: false,
-            fallback: "Please wait...|viewer may not be able to display this type of document");
+            escape: false,
+            defaultValue: "Please wait...|viewer may not be able to display this type of document");
         var saveTrailerErrorTo = parameters
-            .GetParameterResolved("save_trailer_error_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_trailer_error_to", escape: false, string.Empty)
             .Trim();
 
         // An empty xfa_corruption value falls back to the default list, so page checking always

@@ -49,24 +49,24 @@ public class CheckForImageCompressionAction :
                     "show_ignored", "false"));
         var hideFindings = _engine.BoolFromString(parameters
             .GetParameterResolved(
-            "hide_findings", rawValue: false, fallback: "false"));
+            "hide_findings", escape: false, defaultValue: "false"));
         // The result is discarded, so full_search does not affect the search.
         _engine.BoolFromString(parameters.GetParameterResolved(
-            "full_search", rawValue: false, "true"));
+            "full_search", escape: false, "true"));
         var saveResultTo = parameters
-            .GetParameterResolved("save_result_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_result_to", escape: false, string.Empty)
             .Trim();
         var saveSuccessTo = parameters
-            .GetParameterResolved("save_success_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_success_to", escape: false, string.Empty)
             .Trim();
         var saveErrorTo = parameters
-            .GetParameterResolved("save_error_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_error_to", escape: false, string.Empty)
             .Trim();
         var reportText = parameters
-            .GetParameterResolved("report_text", rawValue: false, string.Empty)
+            .GetParameterResolved("report_text", escape: false, string.Empty)
             .Trim();
         var compressionName = parameters
-            .GetParameterResolved("compression_name", rawValue: false, string.Empty)
+            .GetParameterResolved("compression_name", escape: false, string.Empty)
             .Trim();
 
         // Output variables are reset before the ignore check so an ignored document leaves empty
@@ -150,7 +150,7 @@ public class CheckForImageCompressionAction :
                         // report_text is resolved again after the result variable is set, so a
                         // report text referring to that variable picks up the new page list.
                         reportText = parameters
-                            .GetParameterResolved("report_text", rawValue: false, string.Empty)
+                            .GetParameterResolved("report_text", escape: false, string.Empty)
                             .Trim();
                     }
 

@@ -49,17 +49,17 @@ public class CheckForReferenceXObjectsAction :
                     "show_ignored", "false"));
         var hideFindings = _engine.BoolFromString(parameters
             .GetParameterResolved(
-            "hide_findings", rawValue: false, fallback: "false"));
+            "hide_findings", escape: false, defaultValue: "false"));
         var saveSuccessTo =
             parameters.GetParameterResolved(
-                "save_success_to", rawValue: false, string.Empty).Trim();
+                "save_success_to", escape: false, string.Empty).Trim();
         var saveErrorTo = parameters.GetParameterResolved(
-                "save_error_to", rawValue: false, string.Empty).Trim();
+                "save_error_to", escape: false, string.Empty).Trim();
         var saveResultTo = parameters
-            .GetParameterResolved("save_result_to", rawValue: false, string.Empty)
+            .GetParameterResolved("save_result_to", escape: false, string.Empty)
             .Trim();
         var reportText = parameters
-            .GetParameterResolved("report_text", rawValue: false, string.Empty)
+            .GetParameterResolved("report_text", escape: false, string.Empty)
             .Trim();
 
         // Outputs are reset first so an ignored or unreadable document leaves empty results with
@@ -143,7 +143,7 @@ public class CheckForReferenceXObjectsAction :
                     // Resolved again so report_text can show the page list just stored in
                     // save_result_to.
                     reportText = parameters
-                        .GetParameterResolved("report_text", rawValue: false, string.Empty)
+                        .GetParameterResolved("report_text", escape: false, string.Empty)
                         .Trim();
                 }
 
@@ -151,8 +151,8 @@ public class CheckForReferenceXObjectsAction :
                 {
                     _engine.Reporting.AddFinding(action, null, null,
                         "Reference XObjects found",
-                        false, wrongValue: false,
-                        causedByOtherActions: false,
+                        false, useRawText: false,
+                        allowDuplicates: false,
                         pdfpath,
                         string.Join(',', invalidCodePages.Select(p => p + 1)));
                 }
@@ -164,8 +164,8 @@ public class CheckForReferenceXObjectsAction :
                     _engine.Reporting.AddFinding(action, null,
                         null,
                         "Reference XObjects found",
-                        false, wrongValue: false,
-                        causedByOtherActions: false,
+                        false, useRawText: false,
+                        allowDuplicates: false,
                         reportText);
                 }
             }

@@ -86,11 +86,11 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     // "hide_findings" suppresses both.
                     if (!hideFindings && string.IsNullOrEmpty(reportText))
                     {
-                        _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_invalid_layout_or_magnification") });
+                        _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_invalid_layout_or_magnification") });
                     }
                     if (!(hideFindings || string.IsNullOrEmpty(reportText)))
                     {
-                        _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { reportText });
+                        _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { reportText });
                     }
                 }
                 // "options" is matched by substring, so the order of these branches decides which
@@ -101,11 +101,11 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     {
                         if (!hideFindings && string.IsNullOrEmpty(reportText))
                         {
-                            _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_bookmarks_panel_visible_but_should_not") });
+                            _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_bookmarks_panel_visible_but_should_not") });
                         }
                         if (!(hideFindings || string.IsNullOrEmpty(reportText)))
                         {
-                            _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { reportText });
+                            _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { reportText });
                             return;
                         }
                     }
@@ -116,11 +116,11 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     {
                         if (!hideFindings && string.IsNullOrEmpty(reportText))
                         {
-                            _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_bookmarks_panel_not_visible") });
+                            _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_bookmarks_panel_not_visible") });
                         }
                         if (!(hideFindings || string.IsNullOrEmpty(reportText)))
                         {
-                            _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { reportText });
+                            _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { reportText });
                             return;
                         }
                     }
@@ -131,11 +131,11 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     {
                         if (!hideFindings && string.IsNullOrEmpty(reportText))
                         {
-                            _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_bookmarks_panel_not_visible") });
+                            _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { pdf, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_bookmarks_panel_not_visible") });
                         }
                         if (!(hideFindings || string.IsNullOrEmpty(reportText)))
                         {
-                            _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: null, dynamicText: false, showOriginating: false, inline: false, new string[] { reportText });
+                            _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: null, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { reportText });
                         }
                     }
                 }

@@ -64,7 +64,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
             {
                 if (!hideFindings)
                 {
-                    _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_total"), dynamicText: false, showOriginating: false, inline: false, new string[] { totalLinkCount.ToString() });
+                    _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_total"), overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { totalLinkCount.ToString() });
                 }
                 if (!string.IsNullOrEmpty(saveResultTo))
                 {

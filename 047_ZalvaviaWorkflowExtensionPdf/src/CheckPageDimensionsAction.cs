@@ -300,7 +300,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                                     summary = summary.Replace(",-", "-");
                                     summary = summary.Replace(", -", "-");
                                     // add a finding
-                                    _engine.Reporting.AddFinding(action, findingDto: null, parameters: null, description: "Incorrect Page Size", dynamicText: false, showOriginating: false, inline: false, new string[] { pdf, summary });
+                                    _engine.Reporting.AddFinding(action, detail: null, modParams: null, subjectDetailsText: "Incorrect Page Size", overrideActivitySubject: false, useRawText: false, allowDuplicates: false, new string[] { pdf, summary });
                                 }
                             }
                         }

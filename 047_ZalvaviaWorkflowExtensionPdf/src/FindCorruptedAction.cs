@@ -120,17 +120,17 @@ public class FindCorruptedAction : PdfiumAction, IWorkflowExtensionAction
             {
                 if (page >= 0)
                 {
-                    _engine.Reporting.AddFindingPdf(action, file: file, updateLabel: string.Empty, error: false, file + _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_corrupted_or_invalid_page", (page + 1).ToString()));
+                    _engine.Reporting.AddFindingPdf(action, file: file, subjectDetailsText: string.Empty, overrideActivitySubject: false, file + _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_corrupted_or_invalid_page", (page + 1).ToString()));
                 }
                 else
                 {
-                    _engine.Reporting.AddFindingPdf(action, file: file, updateLabel: string.Empty, error: false, file);
+                    _engine.Reporting.AddFindingPdf(action, file: file, subjectDetailsText: string.Empty, overrideActivitySubject: false, file);
                 }
             }
 
             if (!hideFindings && !string.IsNullOrEmpty(reportText))
             {
-                _engine.Reporting.AddFindingPdf(action, file: file, updateLabel: string.Empty, error: false, reportText);
+                _engine.Reporting.AddFindingPdf(action, file: file, subjectDetailsText: string.Empty, overrideActivitySubject: false, reportText);
             }
 
             if (!string.IsNullOrEmpty(saveResultTo))

@@ -67,7 +67,7 @@ public class FindDocumentLevelJavaScriptAction : PdfiumAction, IWorkflowExtensio
             // add a finding and set the success and error variables.
             if (!Common.PdfFileNotFound(ex, file))
             {
-                _engine.HandleError(action: action, saveSuccessTo: saveSuccessTo, saveErrorTo: saveErrorTo, addFindingOnError: !hideFindings, errorMessage: _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), pdfFile: file);
+                _engine.HandleError(action: action, saveSuccessTo: saveSuccessTo, saveErrorTo: saveErrorTo, reportError: !hideFindings, subject: _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), wrappedErrorText: file);
             }
             return;
         }

@@ -40,9 +40,9 @@ public class FindHyperlinksAction : PdfiumAction, IWorkflowExtensionAction
         var saveCountTo = parameters.GetParameterResolved("save_count_to");
         var saveMatchingCountTo = parameters.GetParameterResolved("save_matching_count_to");
         var deepTreeScan = _engine.BoolFromString(parameters.GetParameterResolved("deep_tree_scan", defaultValue: "false"));
-        var linkSyntaxRegEx = parameters.GetParameterResolved("invalid_link_syntax", throwIfOneIsNotSet: true);
-        var weblinkRegEx = parameters.GetParameterResolved("weblink_pattern", throwIfOneIsNotSet: true);
-        var destinationPattern = parameters.GetParameterResolved("destination_pattern", throwIfOneIsNotSet: true);
+        var linkSyntaxRegEx = parameters.GetParameterResolved("invalid_link_syntax", escape: true);
+        var weblinkRegEx = parameters.GetParameterResolved("weblink_pattern", escape: true);
+        var destinationPattern = parameters.GetParameterResolved("destination_pattern", escape: true);
         var hideFindings = _engine.BoolFromString(parameters.GetParameterResolved("hide_findings", defaultValue: "false"));
         var saveResultTo = parameters.GetParameterResolved("save_result_to").Trim();
         var saveSuccessTo = parameters.GetParameterResolved("save_success_to");
@@ -105,7 +105,7 @@ public class FindHyperlinksAction : PdfiumAction, IWorkflowExtensionAction
             _logger.LogError(ex, ex.Message);
             if (!Common.PdfFileNotFound(ex, file))
             {
-                _engine.HandleError(action: action, saveSuccessTo: saveSuccessTo, saveErrorTo: saveErrorTo, addFindingOnError: !hideFindings, errorMessage: _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), pdfFile: file);
+                _engine.HandleError(action: action, saveSuccessTo: saveSuccessTo, saveErrorTo: saveErrorTo, reportError: !hideFindings, subject: _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), wrappedErrorText: file);
             }
             return;
         }
@@ -132,7 +132,7 @@ public class FindHyperlinksAction : PdfiumAction, IWorkflowExtensionAction
                         // A limit of 0 or less uses the plain "with links" message. Any positive
                         // limit names the threshold.
                         var exceeds = limit > 0 ? _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_link_threshold", limit.ToString()) : _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_with_links");
-                        _engine.Reporting.AddFindingPdf(action, file, exceeds, error: false, file, totalLinksCount.ToString());
+                        _engine.Reporting.AddFindingPdf(action, file, exceeds, overrideActivitySubject: false, file, totalLinksCount.ToString());
                     }
 
                     // The total shown comes from the context, which spans all documents, not only
@@ -153,7 +153,7 @@ public class FindHyperlinksAction : PdfiumAction, IWorkflowExtensionAction
                         {
                             // The page is zero-padded to six digits, for example 42 becomes
                             // "000042".
-                            _engine.Reporting.AddFindingPdf(action: action, file, string.Empty, error: false, file, info.Page.ToString("000000"), info.Target);
+                            _engine.Reporting.AddFindingPdf(action: action, file, string.Empty, overrideActivitySubject: false, file, info.Page.ToString("000000"), info.Target);
                         }
 
                         if (!string.IsNullOrEmpty(saveResultTo))
@@ -175,7 +175,7 @@ public class FindHyperlinksAction : PdfiumAction, IWorkflowExtensionAction
                     {
                         if (!hideFindings)
                         {
-                            _engine.Reporting.AddFindingPdf(action: action, file, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_hyperlink_format_problem"), error: false, file, info.Page.ToString("000000"), info.DestRawTillNullCharacter);
+                            _engine.Reporting.AddFindingPdf(action: action, file, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_hyperlink_format_problem"), overrideActivitySubject: false, file, info.Page.ToString("000000"), info.DestRawTillNullCharacter);
                         }
 
                         if (!string.IsNullOrEmpty(saveResultTo))

@@ -20,7 +20,7 @@ internal static class WorkflowEngineExtensions
 
 	public static bool IncludeEncryptedCompatible(this IWorkflowEngine engine)
 	{
-		return engine.GetVariable(name: "r_pdf_include_encrypted_compatible", defVal: false);
+		return engine.GetVariable(name: "r_pdf_include_encrypted_compatible", defaultValue: false);
 	}
 
 	public static string? GetParameterResolvedEx(this IActionParameters parameters, string name, bool isRegexScope)
@@ -49,7 +49,7 @@ internal static class WorkflowEngineExtensions
 	{
 		if (!String.IsNullOrEmpty(ignoreList))
 		{
-			ignoreList = engine.ResolveVariables(template: ignoreList);
+			ignoreList = engine.ResolveVariables(text: ignoreList);
 		}
 		// Checked again after resolving because variables can resolve to an empty list, which
 		// means nothing is ignored.
@@ -68,14 +68,14 @@ internal static class WorkflowEngineExtensions
 				// Each entry is resolved in regex scope before the prefix is stripped, so
 				// variables inside the pattern are expanded for regex use; a pattern that fails to
 				// parse throws here rather than being skipped.
-				if (new Regex(engine.ResolveVariables(template: text, isRegexScope: true).Replace("RegEx:", String.Empty)).IsMatch(fileName))
+				if (new Regex(engine.ResolveVariables(text: text, isRegexContext: true).Replace("RegEx:", String.Empty)).IsMatch(fileName))
 				{
 					return true;
 				}
 			}
 			else if (text.StartsWith("[regex]"))
 			{
-				if (new Regex(engine.ResolveVariables(template: text, isRegexScope: true).Replace("[regex]", String.Empty)).IsMatch(fileName))
+				if (new Regex(engine.ResolveVariables(text: text, isRegexContext: true).Replace("[regex]", String.Empty)).IsMatch(fileName))
 				{
 					return true;
 				}
@@ -94,7 +94,7 @@ internal static class WorkflowEngineExtensions
 		// shows as "000012".
 		if (info.LinkType.HasFlag(LinkType.broken) || info.LinkType.HasFlag(LinkType.corrupt))
 		{
-			engine.Reporting.AddFindingPdf(action, sourceFile, sourceFile, exception: false, engine.Localization.AddWrapper(key: "i18n_txt_rpt_pdf_bookmark_is_not_working", parameters: [info.Page.ToString(format: "000000"), info.TargetFile]));
+			engine.Reporting.AddFindingPdf(action, sourceFile, sourceFile, overrideActivitySubject: false, engine.Localization.AddWrapper(i18NCode: "i18n_txt_rpt_pdf_bookmark_is_not_working", parameters: [info.Page.ToString(format: "000000"), info.TargetFile]));
 		}
 	}
 
@@ -102,7 +102,7 @@ internal static class WorkflowEngineExtensions
 	{
 		if (info.LinkType.HasFlag(LinkType.broken) || info.LinkType.HasFlag(LinkType.corrupt))
 		{
-			engine.Reporting.AddFindingPdf(action, sourceFile, sourceFile, exception: false, engine.Localization.AddWrapper(key: "i18n_txt_rpt_pdf_hyperlink_is_not_working", parameters: [info.Page.ToString(format: "000000"), info.TargetFile]));
+			engine.Reporting.AddFindingPdf(action, sourceFile, sourceFile, overrideActivitySubject: false, engine.Localization.AddWrapper(i18NCode: "i18n_txt_rpt_pdf_hyperlink_is_not_working", parameters: [info.Page.ToString(format: "000000"), info.TargetFile]));
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System.Management.Automation;
+using Microsoft.Extensions.Logging;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 
 namespace Zalvavia.Workflow.Extension.PowerShell;

@@ -104,8 +104,8 @@ public class ChecksumValue_SingleFileAction : IWorkflowExtensionAction
                 
                 _engine.Reporting.AddFinding(action,
                     findingTarget,
-                    targetReferences: _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_missing_checksum"),
-                    message: message);
+                    findingItems: _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_missing_checksum"),
+                    subjectDetailsText: message);
             }
             else
             {
@@ -131,8 +131,8 @@ public class ChecksumValue_SingleFileAction : IWorkflowExtensionAction
                     
                     _engine.Reporting.AddFinding(action,
                         findingTarget,
-                        targetReferences: _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + sha256Hash + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum")+ referencedChecksum,
-                        message: message);
+                        findingItems: _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + sha256Hash + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum")+ referencedChecksum,
+                        subjectDetailsText: message);
                 }
             }
         }

@@ -60,16 +60,16 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
         /// </summary>
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            var xmlFile = parameters.GetParameterResolved("xml_file", execWfKeys: false);
-            var region = parameters.GetParameterResolved("region", execWfKeys: false);
-            var appNumber = parameters.GetParameterResolved("application_number", execWfKeys: false);
-            var appType = parameters.GetParameterResolved("application_type", execWfKeys: false);
-            var appRootId = parameters.GetParameterResolved("application_root_id", execWfKeys: false);
-            var submissionRootId = parameters.GetParameterResolved("submission_root_id", execWfKeys: false);
-            var saveSuccessTo = parameters.GetParameterResolved("save_success_to", execWfKeys:false);
-            var saveErrorTo = parameters.GetParameterResolved("save_error_to", execWfKeys:false);
+            var xmlFile = parameters.GetParameterResolved("xml_file", escape: false);
+            var region = parameters.GetParameterResolved("region", escape: false);
+            var appNumber = parameters.GetParameterResolved("application_number", escape: false);
+            var appType = parameters.GetParameterResolved("application_type", escape: false);
+            var appRootId = parameters.GetParameterResolved("application_root_id", escape: false);
+            var submissionRootId = parameters.GetParameterResolved("submission_root_id", escape: false);
+            var saveSuccessTo = parameters.GetParameterResolved("save_success_to", escape:false);
+            var saveErrorTo = parameters.GetParameterResolved("save_error_to", escape:false);
             var reportError = _engine.BoolFromString(parameters.GetParameterResolved("report_error", defaultValue: "false"));
-            var mockValidSequencesXml = parameters.GetParameterResolved("mock_valid_sequences_xml", execWfKeys: false); // Doesn't need to be passed from the ActionProcessor, but is used when testing
+            var mockValidSequencesXml = parameters.GetParameterResolved("mock_valid_sequences_xml", escape: false); // Doesn't need to be passed from the ActionProcessor, but is used when testing
             var ignoreImportAttribute = _engine.BoolFromString(parameters.GetParameterResolved("ignore_import_attribute", defaultValue: "false"));
             var cvFolderPaths = parameters.GetParameterResolved("cv_folder_paths");
             var skipCvXmlCreation = _engine.BoolFromString(parameters.GetParameterResolved("skip_cv_xml_creation", defaultValue: "false"));

@@ -111,11 +111,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                 if (reportError)
                 {
                     engine.Reporting.AddFinding(action,
-                        message: engine.Localization.AddWrapper("i18n_rpt_cannot_find_file"),
-                        isException: true,
-                        notify: false,
-                        forward: false,
-                        tokens: zipFile);
+                        subjectDetailsText: engine.Localization.AddWrapper("i18n_rpt_cannot_find_file"),
+                        overrideActivitySubject: true,
+                        useRawText: false,
+                        allowDuplicates: false,
+                        findingItems: zipFile);
                 }
 
                 if (!string.IsNullOrEmpty(saveErrorTo))
@@ -139,11 +139,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                     if (reportError)
                     {
                         engine.Reporting.AddFinding(action,
-                            message: engine.Localization.AddWrapper("i18n_rpt_cannot_find_folder"),
-                            isException: true,
-                            notify: false,
-                            forward: false,
-                            tokens: extractPath);
+                            subjectDetailsText: engine.Localization.AddWrapper("i18n_rpt_cannot_find_folder"),
+                            overrideActivitySubject: true,
+                            useRawText: false,
+                            allowDuplicates: false,
+                            findingItems: extractPath);
                     }
 
                     if (!string.IsNullOrEmpty(saveErrorTo))
@@ -177,11 +177,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                     if (reportError)
                     {
                         engine.Reporting.AddFinding(action,
-                            message: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_folder_not_empty_and_could_not_be_deleted", "Target folder is not empty and content could not be deleted: "),
-                            isException: true,
-                            notify: false,
-                            forward: false,
-                            tokens: extractPath);
+                            subjectDetailsText: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_folder_not_empty_and_could_not_be_deleted", "Target folder is not empty and content could not be deleted: "),
+                            overrideActivitySubject: true,
+                            useRawText: false,
+                            allowDuplicates: false,
+                            findingItems: extractPath);
                     }
 
                     if (!string.IsNullOrEmpty(saveErrorTo))
@@ -200,11 +200,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                 if (reportError)
                 {
                     engine.Reporting.AddFinding(action,
-                        message: engine.Localization.AddWrapper("i18n_rpt_cannot_process_file"),
-                        isException: true,
-                        notify: false,
-                        forward: false,
-                        tokens: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_unsupported_compression_format", "Unsupported compression format"));
+                        subjectDetailsText: engine.Localization.AddWrapper("i18n_rpt_cannot_process_file"),
+                        overrideActivitySubject: true,
+                        useRawText: false,
+                        allowDuplicates: false,
+                        findingItems: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_unsupported_compression_format", "Unsupported compression format"));
                 }
 
                 if (!string.IsNullOrEmpty(saveErrorTo))
@@ -224,11 +224,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                 if (reportError)
                 {
                     engine.Reporting.AddFinding(action,
-                        message: engine.Localization.AddWrapper("i18n_rpt_cannot_process_file"),
-                        isException: true,
-                        notify: false,
-                        forward: false,
-                        tokens: finding);
+                        subjectDetailsText: engine.Localization.AddWrapper("i18n_rpt_cannot_process_file"),
+                        overrideActivitySubject: true,
+                        useRawText: false,
+                        allowDuplicates: false,
+                        findingItems: finding);
                 }
 
                 if (!string.IsNullOrEmpty(saveErrorTo))

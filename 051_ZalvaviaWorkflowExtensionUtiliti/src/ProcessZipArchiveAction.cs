@@ -60,11 +60,11 @@ public class ProcessZipArchiveAction(
             if (reportError)
             {
                 engine.Reporting.AddFinding(action,
-                    message: engine.Localization.AddWrapper("i18n_rpt_cannot_find_file"),
-                    isException: true,
-                    notify: false,
-                    forward: false,
-                    tokens: zipFile);
+                    subjectDetailsText: engine.Localization.AddWrapper("i18n_rpt_cannot_find_file"),
+                    overrideActivitySubject: true,
+                    useRawText: false,
+                    allowDuplicates: false,
+                    findingItems: zipFile);
             }
 
             if (!string.IsNullOrEmpty(saveErrorTo))
@@ -88,11 +88,11 @@ public class ProcessZipArchiveAction(
                 if (reportError)
                 {
                     engine.Reporting.AddFinding(action,
-                        message: engine.Localization.AddWrapper("i18n_rpt_cannot_find_folder"),
-                        isException: true,
-                        notify: false,
-                        forward: false,
-                        tokens: extractPath);
+                        subjectDetailsText: engine.Localization.AddWrapper("i18n_rpt_cannot_find_folder"),
+                        overrideActivitySubject: true,
+                        useRawText: false,
+                        allowDuplicates: false,
+                        findingItems: extractPath);
                 }
 
                 if (!string.IsNullOrEmpty(saveErrorTo))
@@ -124,11 +124,11 @@ public class ProcessZipArchiveAction(
                 if (reportError)
                 {
                     engine.Reporting.AddFinding(action,
-                        message: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_folder_not_empty_and_could_not_be_deleted", "Target folder is not empty and content could not be deleted: "),
-                        isException: true,
-                        notify: false,
-                        forward: false,
-                        tokens: extractPath);
+                        subjectDetailsText: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_folder_not_empty_and_could_not_be_deleted", "Target folder is not empty and content could not be deleted: "),
+                        overrideActivitySubject: true,
+                        useRawText: false,
+                        allowDuplicates: false,
+                        findingItems: extractPath);
                 }
 
                 if (!string.IsNullOrEmpty(saveErrorTo))
@@ -154,11 +154,11 @@ public class ProcessZipArchiveAction(
             if (reportError)
             {
                 engine.Reporting.AddFinding(action,
-                    message: engine.Localization.AddWrapper("i18n_rpt_cannot_process_file"),
-                    isException: true,
-                    notify: false,
-                    forward: false,
-                    tokens: exn.Message);
+                    subjectDetailsText: engine.Localization.AddWrapper("i18n_rpt_cannot_process_file"),
+                    overrideActivitySubject: true,
+                    useRawText: false,
+                    allowDuplicates: false,
+                    findingItems: exn.Message);
 
             }
 

@@ -64,7 +64,7 @@ namespace Zalvavia.Workflow.Extension.Utilities
             // handler instead.
             if (!string.IsNullOrEmpty(configFile) && !File.Exists(configFile))
             {
-                engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, tokens: string.Empty, message: $"{configFile}{engine.Localization.AddWrapper("i18n_does_not_exist")}");
+                engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, subject: string.Empty, wrappedErrorText: $"{configFile}{engine.Localization.AddWrapper("i18n_does_not_exist")}");
                 return;
             }
             try
@@ -125,11 +125,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                         foreach (var variableName in configRequiredVars!)
                         {
                             engine.Reporting.AddFinding(action,
-                                message: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_missing_variables", defaultValue: "Missing Variables"),
-                                isException: false,
-                                notify: false,
-                                forward: false,
-                                tokens: variableName);
+                                subjectDetailsText: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_missing_variables", defaultTranslation: "Missing Variables"),
+                                overrideActivitySubject: false,
+                                useRawText: false,
+                                allowDuplicates: false,
+                                findingItems: variableName);
                         }
                     }
 
@@ -154,11 +154,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                         foreach (var variableName in configEmptyVars)
                         {
                             engine.Reporting.AddFinding(action,
-                                message: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_empty_variables", defaultValue: "Empty Variables"),
-                                isException: false,
-                                notify: false,
-                                forward: false,
-                                tokens: variableName);
+                                subjectDetailsText: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_empty_variables", defaultTranslation: "Empty Variables"),
+                                overrideActivitySubject: false,
+                                useRawText: false,
+                                allowDuplicates: false,
+                                findingItems: variableName);
                         }
                     }
 
@@ -181,9 +181,9 @@ namespace Zalvavia.Workflow.Extension.Utilities
             }
             catch (Exception exn)
             {
-                engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, tokens: string.Empty,
-                    message: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_loading_config_file", defaultValue: "Error reading config file "),
-                    exn: exn);
+                engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, subject: string.Empty,
+                    wrappedErrorText: engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_error_loading_config_file", defaultTranslation: "Error reading config file "),
+                    exc: exn);
             }
         }
     }

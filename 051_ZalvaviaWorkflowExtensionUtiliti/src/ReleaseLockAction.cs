@@ -56,17 +56,17 @@ public class ReleaseLockAction(
         }
         catch (LockNameMissingException)
         {
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: "Missing lock name");
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: "Missing lock name");
         }
         catch (LockNotFoundException)
         {
             // Specific lock exceptions come before the general catch so each gets its own message;
             // reordering would hide them.
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: $"Lock not found:{lockName}");
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: $"Lock not found:{lockName}");
         }
         catch (Exception exn)
         {
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: "Error", exn: exn);
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: "Error", exc: exn);
         }
 
     }

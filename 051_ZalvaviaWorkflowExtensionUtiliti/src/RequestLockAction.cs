@@ -78,29 +78,29 @@ public class RequestLockAction(
         }
         catch (LockNameMissingException)
         {
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: "Missing lock name");
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: "Missing lock name");
         }
 
         catch (CreateLockDirectoryException exn)
         {
             // The inner exception is passed so the report shows the underlying cause rather than
             // the wrapper.
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: "Error creating lock path", exn: exn.InnerException);
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: "Error creating lock path", exc: exn.InnerException);
         }
         catch (LockAlreadyAcquiredException)
         {
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: $"Lock already set:{lockName}");
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: $"Lock already set:{lockName}");
         }
         catch (LockTimeoutException exn)
         {
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: "Could not obtain lock in time", exn: exn.InnerException);
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: "Could not obtain lock in time", exc: exn.InnerException);
 
         }
         catch (Exception exn)
         {
             // Must stay last; as the general Exception catch it would otherwise swallow the
             // specific lock exceptions above.
-            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, message: "Error requesting lock", exn: exn);
+            engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, wrappedErrorText: "Error requesting lock", exc: exn);
 
         }
     }

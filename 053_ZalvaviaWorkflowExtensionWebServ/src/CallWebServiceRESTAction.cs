@@ -208,7 +208,7 @@ namespace Zalvavia.Workflow.Extension.WebServices
                     if (reportError)
                         _engine.Reporting.AddFinding(
                             action,
-                            localizationResources: _engine.Localization.AddWrapperWithDefault(
+                            subjectDetailsText: _engine.Localization.AddWrapperWithDefault(
                                 LocalDef.I18N_TXT_RPT_ERROR_INVALID_AUTHENTICATIONLEVEL,
                                 "Invalid value for AuthenticationLevel"));
                     if (!string.IsNullOrEmpty(saveErrorTo))
@@ -232,7 +232,7 @@ namespace Zalvavia.Workflow.Extension.WebServices
                     if (reportError)
                         _engine.Reporting.AddFinding(
                             action,
-                            localizationResources: _engine.Localization.AddWrapperWithDefault(
+                            subjectDetailsText: _engine.Localization.AddWrapperWithDefault(
                                 LocalDef.I18N_TXT_RPT_ERROR_INVALID_AUTOMATICDECOMPRESSION,
                                 "Invalid value for AutomaticDecompression"));
                     if (!string.IsNullOrEmpty(saveErrorTo))
@@ -316,7 +316,7 @@ namespace Zalvavia.Workflow.Extension.WebServices
                             if (!DateTime.TryParse(val, out var dateTimeValue))
                             {
                                 _logger.LogError("Error invoking REST service: Invalid date format for Date");
-                                if (reportError) _engine.Reporting.AddFinding(action, localizationResources: "Invalid date format for header_date");
+                                if (reportError) _engine.Reporting.AddFinding(action, subjectDetailsText: "Invalid date format for header_date");
                                 if (!string.IsNullOrEmpty(saveErrorTo)) _engine.SetVariable(saveErrorTo, "Invalid date format for header_date");
                             }
                             else
@@ -329,7 +329,7 @@ namespace Zalvavia.Workflow.Extension.WebServices
                             if (!DateTime.TryParse(val, out var dateTimeValue))
                             {
                                 _logger.LogError("Error invoking REST service: Invalid date format for IfModifiedSince");
-                                if (reportError) _engine.Reporting.AddFinding(action, localizationResources: "Invalid date format for IfModifiedSince");
+                                if (reportError) _engine.Reporting.AddFinding(action, subjectDetailsText: "Invalid date format for IfModifiedSince");
                                 if (!string.IsNullOrEmpty(saveErrorTo)) _engine.SetVariable(saveErrorTo, "Invalid date format for IfModifiedSince");
                             }
                             else

@@ -58,7 +58,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             XmlNamespaceManager namespaceManager = _engine.GetXmlNameSpaceManager(sProp, bUseDtd);
             if (namespaceManager == null)
             {
-                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, localizationElements: [sProp]);
+                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, findingItems: [sProp]);
                 return;
             }
             List<string> appPaths = new();
@@ -123,7 +123,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                                 // "0011". The current sequence defaults to "0000".
                                 if (string.Compare(IO.GetSequenceFromFilePath(_engine, sRefFile), _engine.GetVariable<string>("r_app_sequence", "0000"), StringComparison.InvariantCulture) > 0)
                                 {
-                                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_href_file_in_future_seq"), true, localizationElements: [_engine.RemoveAppPathFromPath(sProp, false) + " : " + leafTitle]);
+                                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_href_file_in_future_seq"), true, findingItems: [_engine.RemoveAppPathFromPath(sProp, false) + " : " + leafTitle]);
                                 }
                             }
                         }

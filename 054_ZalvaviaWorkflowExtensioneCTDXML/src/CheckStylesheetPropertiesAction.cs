@@ -51,7 +51,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             XmlNamespaceManager namespaceManager = _engine.GetXmlNameSpaceManager(sProp, bUseDtd);
             if (namespaceManager == null)
             {
-                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, localizationElements: [sProp]);
+                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, findingItems: [sProp]);
                 return;
             }
 

@@ -43,15 +43,15 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             string xPath = parameters.GetParameterResolved("xpath");                     // xpath expression for a single value
             string customRelation = parameters.GetParameterResolved("custom_relation");  // greater, lower, false, true
             bool parseDtd = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd"));
-            string options = parameters.GetParameterResolved("options", required: false, "");  // one or multi-select options like check_all_sequences, check_against_previous_sequence, check_against_initial_sequence, check_against_next_sequence, check_against_all_next_sequences
-            bool hideFindings = _engine.BoolFromString(parameters.GetParameterResolved("hide_findings", required: false, "false"));
-            bool reportFirstFindingOnly = _engine.BoolFromString(parameters.GetParameterResolved("report_first_finding_only", required: false, "false"));
-            string saveResultTo = parameters.GetParameterResolved("save_result_to", required: false, "");
-            string xpathExcludedVersions = parameters.GetParameterResolved("xpath_excluded_dtd_versions", required: false, "");  // xpath expression to check if a document should be skipped
-            string requiredVersions = parameters.GetParameterResolved("xpath_required_value", required: false, ""); // xpath expression to check if values match for skipping a search
-            bool skipOnXPathError = _engine.BoolFromString(parameters.GetParameterResolved("skip_xpath_errors", required: false, "false")); // skip sequence on xpath errors when performing a complete validation
-            bool hideLoadErrors = _engine.BoolFromString(parameters.GetParameterResolved("hide_load_errors", required: false, "false"));
-            bool circularForCurrentSequenceOnly = _engine.BoolFromString(parameters.GetParameterResolved("circular_for_current_sequence_only", required: false, "false"));
+            string options = parameters.GetParameterResolved("options", escape: false, "");  // one or multi-select options like check_all_sequences, check_against_previous_sequence, check_against_initial_sequence, check_against_next_sequence, check_against_all_next_sequences
+            bool hideFindings = _engine.BoolFromString(parameters.GetParameterResolved("hide_findings", escape: false, "false"));
+            bool reportFirstFindingOnly = _engine.BoolFromString(parameters.GetParameterResolved("report_first_finding_only", escape: false, "false"));
+            string saveResultTo = parameters.GetParameterResolved("save_result_to", escape: false, "");
+            string xpathExcludedVersions = parameters.GetParameterResolved("xpath_excluded_dtd_versions", escape: false, "");  // xpath expression to check if a document should be skipped
+            string requiredVersions = parameters.GetParameterResolved("xpath_required_value", escape: false, ""); // xpath expression to check if values match for skipping a search
+            bool skipOnXPathError = _engine.BoolFromString(parameters.GetParameterResolved("skip_xpath_errors", escape: false, "false")); // skip sequence on xpath errors when performing a complete validation
+            bool hideLoadErrors = _engine.BoolFromString(parameters.GetParameterResolved("hide_load_errors", escape: false, "false"));
+            bool circularForCurrentSequenceOnly = _engine.BoolFromString(parameters.GetParameterResolved("circular_for_current_sequence_only", escape: false, "false"));
 
             // Without options there is no comparison to run.
             if (string.IsNullOrEmpty(options))

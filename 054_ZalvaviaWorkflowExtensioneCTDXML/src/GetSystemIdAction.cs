@@ -1,6 +1,5 @@
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
-using Zalvavia.Workflow.Engine.ExtensionContracts.Extensions;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using System.Xml.Linq;
 

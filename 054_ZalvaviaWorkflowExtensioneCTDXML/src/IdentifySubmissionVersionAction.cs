@@ -1,7 +1,6 @@
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common.Builtin;
 using Zalvavia.Workflow.Common;
-using Zalvavia.Workflow.Engine.ExtensionContracts.Extensions;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;
 using System.Text.RegularExpressions;

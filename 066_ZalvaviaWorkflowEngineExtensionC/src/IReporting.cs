@@ -16,7 +16,7 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1
 		/// allowDuplicates decides whether a repeated finding is added again; useRawText and
 		/// overrideActivitySubject control how the subject text is written.
 		/// </summary>
-		void AddFinding(IWorkflowAction action, FindingDto detail, IParameters modParams, string subjectDetailsText, bool overrideActivitySubject, bool useRawText, bool allowDuplicates, params string[] findingItems);
+		void AddFinding(IWorkflowAction action, FindingDto detail = null, IParameters modParams = null, string subjectDetailsText = null, bool overrideActivitySubject = false, bool useRawText = false, bool allowDuplicates = false, params string[] findingItems);
 		/// <summary>
 		/// Findings are addressed by rule id and subject title; findingsCounterUpdate changes the
 		/// finding count by that amount.

@@ -42,7 +42,7 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1
         /// Replaces variable references in text; isRegexContext marks text used as a regular
         /// expression.
         /// </summary>
-        string ResolveVariables(string text, bool isRegexContext, IParameters modParams = null);
+        string ResolveVariables(string text, bool isRegexContext = false, IParameters modParams = null);
 
         void SetVariable<T>(string name, T value);
         /// <summary>
@@ -109,8 +109,8 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1
             string saveSuccessTo, // var name
             string saveErrorTo, // var name
             bool reportError,
-            string subject,
-            string wrappedErrorText,
+            string subject = null,
+            string wrappedErrorText = null,
             Exception exc = null);
 
 		/// <summary>
@@ -121,8 +121,8 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1
         /// <summary>
         /// parseDtd controls DTD processing; namespaces are prefix and URI pairs to register.
         /// </summary>
-        XmlDocument GetXmlDocument(string file, bool parseDtd, IEnumerable<(string, string)> namespaces = null);
-        XmlNamespaceManager GetXmlNameSpaceManager(string file, bool parseDtd, IEnumerable<(string, string)> namespaces = null);
+        XmlDocument GetXmlDocument(string file, bool parseDtd = false, IEnumerable<(string, string)> namespaces = null);
+        XmlNamespaceManager GetXmlNameSpaceManager(string file, bool parseDtd = false, IEnumerable<(string, string)> namespaces = null);
         XPathNavigator GetXPathNavigator(string file, bool parseDtd, IEnumerable<(string, string)> namespaces = null);
 
         /// <summary>
@@ -134,7 +134,10 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1
 
         void CreatePdf(string config, string xslfo, string target);
 
-        void ChangeWorkflowItemStatus(string itemId, bool? isEnabled, bool? isVisible, int? severity);
+        /// <summary>
+        /// A null value leaves that property of the item unchanged.
+        /// </summary>
+        void ChangeWorkflowItemStatus(string itemId, bool? isEnabled = null, bool? isVisible = null, int? severity = null);
 
         /// <summary>
         /// Returns the user's preferred TimeZone, defaults to UTC

@@ -13,7 +13,8 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Client.Legacy.v1
     /// Implements the three service interfaces by forwarding each call to one of three generated
     /// base clients. The wrapper adds no caching or retries of its own. It only reorders arguments,
     /// wraps some of them into request objects, copies sequences into arrays and unwraps response
-    /// streams.
+    /// streams. Routes: POST {BaseAddress}/{Submission|SubmissionIO|SubmissionAdmin}/{Operation}
+    /// with the named arguments as a JSON object (see ApiClientBase).
     /// </summary>
     public class SubmissionServiceClient : ISubmissionService, ISubmissionIOService, ISubmissionAdminService
     {
@@ -593,16 +594,16 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Client.Legacy.v1
         /// The asynchronous counterpart of GetItem. A 204 should give a null ViewItemDTO here too,
         /// just as in the synchronous version.
         /// </summary>
-        public Task<ViewItemDTO> GetItemAsync(int viewId, string id)
+        public async Task<ViewItemDTO> GetItemAsync(int viewId, string id)
         {
             try
             {
-                return _client.GetItemAsync(viewId, id);
+                return await _client.GetItemAsync(viewId, id);
             }
             catch (ApiException ex)
             {
                 if (ex.StatusCode == 204)
-                    return System.Threading.Tasks.Task.FromResult<ViewItemDTO>(null);
+                    return null;
                 else
                     throw;
             }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using NJsonSchema.NewtonsoftJson.Converters;
 using Newtonsoft.Json.Converters;
 
 namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
@@ -126,5 +127,20 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
         public NoteDTO Note { get; set; }
 
 
+    }
+
+    /// <summary>
+    /// Annotation of a node's content: a hyperlink, note or colour marker, sent with the name of
+    /// its concrete type as discriminator.
+    /// </summary>
+    [JsonConverter(typeof(JsonInheritanceConverter), "discriminator")]
+    [JsonInheritance(nameof(HyperlinkDTO), typeof(HyperlinkDTO))]
+    [JsonInheritance(nameof(NoteDTO), typeof(NoteDTO))]
+    [JsonInheritance(nameof(ColormarkerDTO), typeof(ColormarkerDTO))]
+    [System.Runtime.Serialization.KnownType(typeof(HyperlinkDTO))]
+    [System.Runtime.Serialization.KnownType(typeof(NoteDTO))]
+    [System.Runtime.Serialization.KnownType(typeof(ColormarkerDTO))]
+    public abstract class AnnotationDTO
+    {
     }
 }

@@ -628,4 +628,70 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
         /// </summary>
         Edit
     }
+
+    /// <summary>
+    /// Which content of a node is output. No caller names a member, so the value travels as its number.
+    /// </summary>
+    public enum NodeContentOption
+    {
+    }
+
+    /// <summary>
+    /// How hyperlinks of a node or part are handled on publishing. No caller names a member, so the value travels as its number.
+    /// </summary>
+    public enum HyperlinkHandlingMode
+    {
+    }
+
+    /// <summary>
+    /// How bookmarks of a node or part are handled on publishing. No caller names a member, so the value travels as its number.
+    /// </summary>
+    public enum BookmarkHandlingMode
+    {
+    }
+
+    /// <summary>
+    /// Rights of the current user on a part. No caller names a member, so the value travels as its number.
+    /// </summary>
+    public enum PartUserRights
+    {
+    }
+
+    /// <summary>
+    /// Whether publishing reuses files of earlier sequences. No caller names a member, so the value travels as its number.
+    /// </summary>
+    public enum PublishFileReuseMode
+    {
+    }
+
+    /// <summary>
+    /// Whether nodes follow new versions of their documents. No caller names a member, so the value travels as its number.
+    /// </summary>
+    public enum AutoUpdateVersionMode
+    {
+    }
+
+    /// <summary>
+    /// Position of a new or moved item relative to another. No caller names a member, so the
+    /// value travels as its number.
+    /// </summary>
+    public enum NodeRelation
+    {
+    }
+
+    /// <summary>
+    /// Whether the service completes an update before it answers.
+    /// </summary>
+    public enum OperationMode
+    {
+        Synchronous
+    }
+
+    /// <summary>
+    /// Which usages of an object are looked up. No caller names a member, so the value travels as
+    /// its number.
+    /// </summary>
+    public enum ObjectUsageMode
+    {
+    }
 }

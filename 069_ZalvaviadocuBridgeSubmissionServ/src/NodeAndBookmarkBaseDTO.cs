@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
+using NJsonSchema.NewtonsoftJson.Converters;
 
 namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
 {

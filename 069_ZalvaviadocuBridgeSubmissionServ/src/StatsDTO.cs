@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using NJsonSchema.NewtonsoftJson.Converters;
 using Newtonsoft.Json.Converters;
 using System;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using NJsonSchema.NewtonsoftJson.Converters;
 using Newtonsoft.Json.Converters;
 using System.Text;
 

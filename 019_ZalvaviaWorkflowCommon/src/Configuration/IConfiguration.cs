@@ -10,7 +10,9 @@ namespace Zalvavia.Workflow.Common.Configuration
     public enum Context
     {
         Automator,
-        EValidator
+        EValidator,
+        Solution,
+        LiveEngine
     }
 
     /// <summary>

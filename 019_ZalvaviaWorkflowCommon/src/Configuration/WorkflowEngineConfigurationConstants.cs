@@ -11,7 +11,8 @@ namespace Zalvavia.Workflow.Common.Configuration
         public static readonly IReadOnlyDictionary<Context, string> ConfigBaseDirectoryNames =
             new Dictionary<Context, string>
             {
-                { Context.Automator, "Automator" }, { Context.EValidator, "eValidator" }
+                { Context.Automator, "Automator" }, { Context.EValidator, "eValidator" },
+                { Context.Solution, "Solution" }, { Context.LiveEngine, "LiveEngine" }
             };
     }
 }

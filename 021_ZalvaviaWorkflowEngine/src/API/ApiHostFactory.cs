@@ -24,11 +24,11 @@ namespace Zalvavia.Workflow.Engine.API
     {
         private readonly ILoggerFactory _loggerFactory;
 
-        private const string PipeNamePattern = @"ZALVAVIA\WorkflowEngine\{0}";
+        internal const string PipeNamePattern = @"ZALVAVIA\WorkflowEngine\{0}";
 
         private readonly bool _clientGenerationMode;
 
-        private readonly string _unixSocketBasePath = Path.Combine(Path.GetTempPath(), "ZALVAVIA", "WorkflowEngine");
+        internal static readonly string _unixSocketBasePath = Path.Combine(Path.GetTempPath(), "ZALVAVIA", "WorkflowEngine");
 
         public ApiHostFactory(ILoggerFactory loggerFactory)
         {

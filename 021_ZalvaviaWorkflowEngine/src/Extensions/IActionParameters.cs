@@ -6,5 +6,5 @@ public interface IActionParameters : IParameters, ExtensionContracts.v1.IParamet
     /// <summary>
     /// Null when no mod parameters apply.
     /// </summary>
-    IModParameters? ModParams { get; }
+    ExtensionContracts.v1.IModParameters? ModParams { get; }
 }

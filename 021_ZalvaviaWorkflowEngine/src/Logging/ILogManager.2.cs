@@ -5,7 +5,7 @@ namespace Zalvavia.Workflow.Engine.Logging;
 /// <summary>
 /// Controls file logging, log separation and an in-memory log.
 /// </summary>
-public interface ILogManager
+public partial interface ILogManager
 {
     string LogFilePath { get; }
 

@@ -4,7 +4,7 @@ namespace Zalvavia.Workflow.Engine.Logging
 	/// This interface exists so that the <see cref="LogManager"/> instance can be resolved from
 	/// the dependency injection system.
 	/// </summary>
-	public interface ILogManager
+	public partial interface ILogManager
 	{
 	}
 }

@@ -3,16 +3,10 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using Zalvavia.Workflow.Backbones.TextOpenXml.Extensions;
-using Zalvavia.Workflow.Backbones.TextOpenXml.Structure;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Common.Extensions;
-using Zalvavia.Workflow.Common.Repositories.ProfileRepository;
-using Zalvavia.Workflow.Common.Repositories.ProfileRepository.Exceptions;
-using Zalvavia.Workflow.Common.Repositories.ProfileRepository.Extensions;
 using Zalvavia.Workflow.Engine.Extensions;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
-using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Exceptions;
 using Zalvavia.Workflow.Engine.Licensing;
 using Zalvavia.Workflow.Engine.Profiles.Writers;
 using Zalvavia.Workflow.Engine.Reporting;
@@ -413,8 +407,8 @@ public class Profile : IProfile
 
         reportXmlDocument.Add(profile);
 
-        LegacyProfileWriter.WriteSettings(this, profile);
-        LegacyProfileWriter.WriteSeverities(this, profile);
+        LegacyProfileWriter.WriteSettings(this, profile, null, false);
+        LegacyProfileWriter.WriteSeverities(this, profile, null, false);
 
         // Write definitions to report even if there are no items that reference defined backbone type
         LegacyProfileWriter.WriteBackboneDefinitions(this, profile);
@@ -448,7 +442,7 @@ public class Profile : IProfile
         }
 
         foreach (var item in RootItems)
-            LegacyProfileWriter.WriteItem(_engine, this, item, profile, true, false);
+            LegacyProfileWriter.WriteItem(_engine, this, item, profile, true, false, null);
 
         foreach (var element in reportXmlDocument.XPathSelectElements("//group|//loop"))
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.Extensions;
 using Microsoft.Extensions.Logging;
+using IActivityResult = Zalvavia.Workflow.Engine.ExtensionContracts.v1.IActivityResult;
 
 namespace Zalvavia.Workflow.Engine.Profiles;
 

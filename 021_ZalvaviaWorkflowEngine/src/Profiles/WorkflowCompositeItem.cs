@@ -32,6 +32,15 @@ public abstract class WorkflowCompositeItem(ILogger logger, IEngineContainer eng
     public bool ContainsDescendant(string itemId) => GetDescendant(itemId) != null;
 
     /// <summary>
+    /// Makes this item the parent of each of its current children.
+    /// </summary>
+    public void SetAsParentOfChildren()
+    {
+        foreach (var child in Children)
+            child.Parent = this;
+    }
+
+    /// <summary>
     /// Depth-first search that checks a child before going into its subtree. Returns null when
     /// nothing matches.
     /// </summary>

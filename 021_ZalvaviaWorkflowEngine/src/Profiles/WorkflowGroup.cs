@@ -161,7 +161,7 @@ public class WorkflowGroup(ILogger<WorkflowGroup> logger, IEngineContainer engin
         // A negative anchor means this group does not add to the anchor progress count.
         if (ProgressAnchor >= 0)
         {
-            Engine.ReplaceVariable<int>("p_progress_anchors_completed", value => value + 1);
+            Engine.ReplaceVariable<int>("p_progress_anchors_completed", value => value + 1, 0);
         }
 
         try

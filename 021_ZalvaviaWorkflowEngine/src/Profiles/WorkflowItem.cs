@@ -334,7 +334,7 @@ public abstract class WorkflowItem : IWorkflowItem
                 Engine.Reporting.AddContext("__I18N_RPT_NOTE", Engine.Localization.Get("i18n_results_are_incomplete2"));
                 // The snapshot is taken after the context note is added, so the saved report
                 // carries the incomplete-results note.
-                Engine.Reporting.SaveReportSnapshot();
+                Engine.Reporting.SaveReportSnapshot(string.Empty, true, false, false);
 
                 // For example, a DependsOn of "[*]a,b" and a Guid of "g1" give
                 // "[*]a,b[resume_at]g1[text]i18n_execution_suspended". The "[text]" suffix is
@@ -346,7 +346,7 @@ public abstract class WorkflowItem : IWorkflowItem
                     progressMessageMain += "[text]i18n_execution_suspended";
 
 
-                Engine.ReportProgressMain(composite, Engine.ResolveVariables(progressMessageMain));
+                Engine.ReportProgressMain(composite, Engine.ResolveVariables(progressMessageMain, false));
 
                 // The method still returns true here. Suspension is signalled through
                 // Engine.IsSuspended, not through the return value.

@@ -9,9 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
-using Zalvavia.Workflow.Common.Report;
 using Microsoft.Extensions.Logging;
-using NaturalSort.Extension;
 
 namespace Zalvavia.Workflow.Engine.Profiles;
 
@@ -378,7 +376,7 @@ public class WorkflowLoop : WorkflowCompositeItem
                         continue;
                     }
 
-                    Guid guid = Guid.NewGuid();
+                    System.Guid guid = System.Guid.NewGuid();
                     // While the activity runs, the timer callback can repeat this note. The entry
                     // is removed once Execute returns normally.
                     _progressInfoItems[guid] = new ProgressInfo(item, GetLoopItemText(modParams[LoopParam]));
@@ -532,7 +530,7 @@ public class WorkflowLoop : WorkflowCompositeItem
     private IEnumerable<object> GetLoopEnumeration(string loopExpression)
     {
         // Resolve the loop expression first.
-        loopExpression = Engine.ResolveVariables(loopExpression);
+        loopExpression = Engine.ResolveVariables(loopExpression, false);
 
         Logger.LogInformation("Loop foreach expression resolved:{loopExpression}", loopExpression);
 

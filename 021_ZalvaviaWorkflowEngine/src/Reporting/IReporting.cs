@@ -6,6 +6,7 @@ using Zalvavia.Workflow.Engine.Profiles;
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
+using IActivityResult = Zalvavia.Workflow.Engine.ExtensionContracts.v1.IActivityResult;
 
 #endregion
 

@@ -5,10 +5,8 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Zalvavia.Configuration;
-using Zalvavia.Infrastructure.Xml;
 using Zalvavia.Workflow.Common.Extensions;
 using Zalvavia.Workflow.Engine.Extensions;
-using Zalvavia.Workflow.Engine.Translations;
 
 namespace Zalvavia.Workflow.Engine.Reporting
 {

@@ -10,28 +10,20 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using System.Xml.Xsl;
 using System.Xml.XPath;
-using Zalvavia.Data.Client.v3;
-using Zalvavia.Extensions.Library;
-using Zalvavia.JobManagementServices.API.Client.Client;
 using Zalvavia.JobManagementServices.Report.Contracts;
 using Zalvavia.JobManagementServices.Report.Contracts.Utils;
 using Zalvavia.JobManagementServices.Report.Contracts.XmlReport;
 using Zalvavia.JobManagementServices.Report.Contracts.XmlSubReport;
-using Zalvavia.Shared.Application.ObjectModel.License;
-using Zalvavia.Shared.IO;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Common.Configuration;
 using static Zalvavia.Workflow.Common.IO;
-using Zalvavia.Workflow.Common.Logging;
 using Zalvavia.Workflow.Engine.Extensions;
 using Zalvavia.Workflow.Engine.Profiles;
-using ZalvaviaLicense = Zalvavia.Shared.Application.ObjectModel.License.License;
 using Microsoft.Extensions.Logging;
-using Zalvavia.Workflow.Engine.RenditionServices.Library;
 using Zalvavia.Workflow.Engine.Reporting.ReportStorage;
-using Zalvavia.Workflow.Engine.Workflow;
 using IWorkflowItem = Zalvavia.Workflow.Engine.Profiles.IWorkflowItem;
 using IWorkflowActivity = Zalvavia.Workflow.Engine.Profiles.IWorkflowActivity;
+using IActivityResult = Zalvavia.Workflow.Engine.ExtensionContracts.v1.IActivityResult;
 
 namespace Zalvavia.Workflow.Engine.Reporting;
 
@@ -218,11 +210,11 @@ public class Reporting : ReportingBase
             }
 
             _context.Profile = Path.GetFileName(Engine.LoadedProfile.Path);
-            _context.SetAttribute("__I18N_RPT_PROFILE_PATH", Engine.LoadedProfile.Path);
-            _context.SetAttribute("system_version", Engine.Configuration.SystemVersion);
-            _context.SetAttribute("config_package_version", Engine.Configuration.ConfigPackageVersion);
+            _context.SetAttribute("__I18N_RPT_PROFILE_PATH", new[] { Engine.LoadedProfile.Path });
+            _context.SetAttribute("system_version", new[] { Engine.Configuration.SystemVersion });
+            _context.SetAttribute("config_package_version", new[] { Engine.Configuration.ConfigPackageVersion });
             _context.SetAttribute("__I18N_RPT_LICENSETEXT",
-                string.IsNullOrEmpty(strLicenseText) ? Engine.License.LicenseInfoText : strLicenseText);
+                new[] { string.IsNullOrEmpty(strLicenseText) ? Engine.License.LicenseInfoText : strLicenseText });
 
             ReportFolder = Engine.GetVariable<string>("r_report_path");
 
@@ -308,16 +300,16 @@ public class Reporting : ReportingBase
                         pdfCounter++;
                 }
 
-                _context.SetAttribute("__I18N_RPT_TOTAL_FILES", fileCounter.ToString());
-                _context.SetAttribute("__I18N_RPT_TOTAL_FOLDERS", folderCounter.ToString());
+                _context.SetAttribute("__I18N_RPT_TOTAL_FILES", new[] { fileCounter.ToString() });
+                _context.SetAttribute("__I18N_RPT_TOTAL_FOLDERS", new[] { folderCounter.ToString() });
                 // Size is reported in MiB with two decimals; for example, 5,242,880 bytes gives
                 // "5.00".
-                _context.SetAttribute("__I18N_RPT_TOTAL_SIZE", (totalFileSize / (1024 * 1024)).ToString("#0.00"));
+                _context.SetAttribute("__I18N_RPT_TOTAL_SIZE", new[] { (totalFileSize / (1024 * 1024)).ToString("#0.00") });
                 if (Engine.GetVariable("p_report_show_pdf_info", true))
                 {
                     if (pdfCounter > 0)
                     {
-                        _context.SetAttribute("__I18N_RPT_TOTAL_PDF_FILES", pdfCounter.ToString());
+                        _context.SetAttribute("__I18N_RPT_TOTAL_PDF_FILES", new[] { pdfCounter.ToString() });
                     }
                 }
             }
@@ -1317,7 +1309,7 @@ public class Reporting : ReportingBase
                 reportBranding = Engine.GetVariable("p_report_branding_text", string.Empty);
             }
 
-            context.SetAttribute("__I18N_RPT_BRANDINGTEXT", reportBranding);
+            context.SetAttribute("__I18N_RPT_BRANDINGTEXT", new[] { reportBranding });
             _reportTitle = Engine.GetVariable("p_report_title", string.Empty);
             _reportDescription = Engine.GetVariable("p_report_description", string.Empty);
 
@@ -1413,7 +1405,7 @@ public class Reporting : ReportingBase
                         })
                     .ToList();
 
-                ReportStorage.Persist(context);
+                ReportStorage.Persist(context, true);
             }
 
             TransformReportToHtml(styleSheetMain, Path.Combine(reportDirectoryPath, HtmlReportFileName), reportXml);
@@ -1946,7 +1938,7 @@ public class Reporting : ReportingBase
         {
             context.BasePath = singleFileResourceName;
             context.Application = Path.GetFileName(singleFileResourceName);
-            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", "---NOT CONFIGURED---");
+            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", new[] { "---NOT CONFIGURED---" });
         }
         else
         {
@@ -1984,7 +1976,7 @@ public class Reporting : ReportingBase
                 cutOffposterior = "---NOT CONFIGURED---";
             }
 
-            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", cutOffposterior);
+            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", new[] { cutOffposterior });
         }
 
         if (Engine.LoadedProfile!.Format.Equals("eCTD", StringComparison.InvariantCultureIgnoreCase) ||
@@ -2072,7 +2064,7 @@ public class Reporting : ReportingBase
         if (!string.IsNullOrEmpty(Engine.LoadedProfile.VersionString))
             AddContext(context, "profile_version", Engine.LoadedProfile.VersionString);
 
-        context.SetAttribute("__I18N_RPT_STYLESHEET_MAIN", Engine.GetVariable("p_report_stylesheet_main", DefaultReportStyleSheet));
+        context.SetAttribute("__I18N_RPT_STYLESHEET_MAIN", new[] { Engine.GetVariable("p_report_stylesheet_main", DefaultReportStyleSheet) });
     }
 
     internal string GetOptimizedSequenceList(string? appPath)

@@ -12,14 +12,11 @@ using Zalvavia.Workflow.Engine.Profiles;
 using Zalvavia.Workflow.Engine.Reporting.ReportStorage;
 using Microsoft.Extensions.Logging;
 using Zalvavia.JobManagementServices.Report.Contracts;
-using Zalvavia.JobManagementServices.Report.Contracts.Notifications;
 using Zalvavia.JobManagementServices.Report.Contracts.XmlReport;
 using Zalvavia.JobManagementServices.Report.Contracts.XmlSubReport;
 using Zalvavia.Workflow.Common;
-using Zalvavia.Workflow.Engine.Executables;
-using Zalvavia.Workflow.Engine.Notifications;
-using Zalvavia.Workflow.Engine.Translations;
-using JobReport = Zalvavia.JobManagementServices.Report.Contracts.JobReport;
+using Zalvavia.Workflow.Engine.Extensions;
+using IActivityResult = Zalvavia.Workflow.Engine.ExtensionContracts.v1.IActivityResult;
 
 namespace Zalvavia.Workflow.Engine.Reporting
 {

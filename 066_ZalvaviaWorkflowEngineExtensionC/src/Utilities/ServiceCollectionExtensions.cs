@@ -12,7 +12,8 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1.Utilities
         /// </summary>
         /// <param name="services"></param>
         /// <param name="assembly">The assembly to scan</param>
-        public static void AddWorkflowActions(this ServiceCollection services, Assembly assembly)
+        /// <returns>The same service collection, so calls can be chained.</returns>
+        public static IServiceCollection AddWorkflowActions(this IServiceCollection services, Assembly assembly)
         {
             // GetTypes can throw ReflectionTypeLoadException when some types fail to load, so one
             // bad type stops the whole scan.
@@ -28,6 +29,7 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1.Utilities
             // is one shared instance.
             foreach (var actionType in actionTypes)
                 services.AddSingleton(typeof(IWorkflowExtensionAction), actionType);
+            return services;
         }
     }
 }

@@ -1,7 +1,8 @@
 using Zalvavia.docuBridge.ExplorerService.API.Legacy.v1;
-using docuBridge;
+using Zalvavia.docuBridge;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using NJsonSchema.NewtonsoftJson.Converters;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Converters;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using zalvavia.DocuBridge.Types;
+using Zalvavia.docuBridge;
 using Newtonsoft.Json;
 using NJsonSchema.NewtonsoftJson.Converters;
 

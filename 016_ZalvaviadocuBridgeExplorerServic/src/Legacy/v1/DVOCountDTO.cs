@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using zalvavia.DocuBridge.Types;
+using Zalvavia.docuBridge;
 
 namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
 {

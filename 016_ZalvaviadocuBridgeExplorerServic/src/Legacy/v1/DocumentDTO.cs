@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using zalvavia.DocuBridge.Types;
+using Zalvavia.docuBridge;
 
 namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
 {

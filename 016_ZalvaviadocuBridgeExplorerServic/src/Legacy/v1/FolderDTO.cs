@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using zalvavia.DocuBridge.Types;
+using Zalvavia.docuBridge;
 
 namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using zalvavia.DocuBridge.Types;
+using Zalvavia.docuBridge;
 using Newtonsoft.Json;
 using NJsonSchema.NewtonsoftJson.Converters;
 

@@ -1,5 +1,6 @@
 using Zalvavia.Workflow.Engine.API.v1.Models;
 
+using Asp.Versioning;
 using Microsoft.AspNetCore.Mvc;
 
 // ReSharper disable RouteTemplates.ActionRouteTemplateCanBeUpdated

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalvavia.Workflow.Engine.API.v1.Models;
 
+using Asp.Versioning;
 using Microsoft.AspNetCore.Mvc;
 
 // ReSharper disable RouteTemplates.ActionRouteTemplateCanBeUpdated

@@ -1,4 +1,5 @@
 using Zalvavia.Workflow.Engine.API.v1.Models;
+using Asp.Versioning;
 using Microsoft.AspNetCore.Mvc;
 using System;
 

@@ -5,7 +5,6 @@ using System.Xml.XPath;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Configuration;
-using Zalvavia.Workflow.Engine.Runtime;
 
 namespace Zalvavia.Workflow.Engine.Extensions.v1
 {
@@ -17,7 +16,7 @@ namespace Zalvavia.Workflow.Engine.Extensions.v1
     {
         private readonly IEngineContainer _engineContainer;
 
-        public IWorkflowEngineLocalization Localization { get; }
+        public ExtensionContracts.v1.IWorkflowEngineLocalization Localization { get; }
         public IReporting Reporting { get; }
         public IConfiguration Config { get; }
         public ILicense License { get; }
@@ -126,27 +125,27 @@ namespace Zalvavia.Workflow.Engine.Extensions.v1
         public IJobManagementServicesClient GetJobManagementServicesClient(int? userId, string? userName = null, string? userToken = null)
             => _engineContainer.GetJobManagementServicesClient(userId, userName, userToken);
 
-        public XmlDocument GetXmlDocument(string file, bool parseDtd, IEnumerable<(string prefix, string ns)>? namespaces = null)
+        public XmlDocument GetXmlDocument(string file, bool parseDtd, IEnumerable<(string, string)>? namespaces = null)
         {
             // The same engine call serves all four XML getters; the object type selects what is
             // built, and outputs that are not needed are discarded.
             return _engineContainer.GetXmlDocument(file, parseDtd, out _, out _, namespaces, XmlObjectType.XmlDocument);
         }
 
-        public XmlNamespaceManager GetXmlNameSpaceManager(string file, bool parseDtd, IEnumerable<(string prefix, string ns)>? namespaces = null)
+        public XmlNamespaceManager GetXmlNameSpaceManager(string file, bool parseDtd, IEnumerable<(string, string)>? namespaces = null)
         {
             _engineContainer.GetXmlDocument(file, parseDtd, out var manager, out _, namespaces, XmlObjectType.XmlDocument);
             // Loads the document only to obtain its namespace manager.
             return manager;
         }
 
-        public XPathNavigator? GetXPathNavigator(string file, bool parseDtd, IEnumerable<(string prefix, string ns)>? namespaces = null)
+        public XPathNavigator? GetXPathNavigator(string file, bool parseDtd, IEnumerable<(string, string)>? namespaces = null)
         {
             _engineContainer.GetXmlDocument(file, parseDtd, out _, out var navigator, namespaces, XmlObjectType.XpathNavigator);
             return navigator;
         }
 
-        public XPathNavigator? GetXPathNavigator(string file, bool parseDtd, out XmlNamespaceManager namespaceManager, IEnumerable<(string prefix, string ns)>? namespaces = null)
+        public XPathNavigator? GetXPathNavigator(string file, bool parseDtd, out XmlNamespaceManager namespaceManager, IEnumerable<(string, string)>? namespaces = null)
         {
             _engineContainer.GetXmlDocument(file, parseDtd, out namespaceManager, out var navigator, namespaces, XmlObjectType.XpathNavigator);
             return navigator;

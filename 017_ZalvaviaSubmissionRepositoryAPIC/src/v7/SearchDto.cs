@@ -1,0 +1,9 @@
+namespace Zalvavia.SubmissionRepository.API.Client.v7
+{
+    /// <summary>
+    /// A saved search.
+    /// </summary>
+    public class SearchDto
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
+{
+    /// <summary>
+    /// Header or footer definition of the print settings.
+    /// </summary>
+    public class HeaderFooterDTO
+    {
+    }
+}

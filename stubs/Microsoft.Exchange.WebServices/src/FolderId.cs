@@ -1,0 +1,10 @@
+// Stands in for FolderId of the EWS Managed API (Microsoft.Exchange.WebServices, not served by the NuGet feed):
+// a well-known folder of a mailbox.
+namespace Microsoft.Exchange.WebServices.Data;
+
+public class FolderId
+{
+    public FolderId(WellKnownFolderName folderName, Mailbox mailbox)
+    {
+    }
+}
