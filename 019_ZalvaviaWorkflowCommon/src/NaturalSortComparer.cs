@@ -3,12 +3,13 @@ using System;
 namespace Zalvavia.Workflow.Common
 {
     /// <summary>
-    /// Ascending natural sort of strings with the given comparison for the text parts.
+    /// Natural sort of strings ("abc2" before "abc10") with the given comparison for the text
+    /// parts; the NaturalSort.Extension package's comparer under this library's namespace.
     /// </summary>
-    public class NaturalSortComparer : NaturalSortComparer<string>
+    public class NaturalSortComparer : NaturalSort.Extension.NaturalSortComparer
     {
         public NaturalSortComparer(StringComparison comparison)
-            : base(true, comparison)
+            : base(comparison)
         {
         }
     }

@@ -1,6 +1,6 @@
 using Zalvavia.CoreServices.API.Client.v8;
-using Zalvavia.JobManagementServices.API.Client.v3;
-using Zalvavia.StorageServices.API.Client.v2;
+using Zalvavia.JobManagementServices.API.Client.v5;
+using Zalvavia.StorageServices.API.Client.v5;
 using Zalvavia.UserInformation;
 
 namespace Zalvavia.Workflow.Engine;

@@ -154,7 +154,7 @@ namespace Zalvavia.Workflow.Extension.Mail
 			        // are ignored when message_ids is set.
 			        if (string.IsNullOrEmpty(messageIds()))
 			        {
-			            var query = client.Inbox.Search(messagesQuery());
+			            var query = ((ImapFolder)client.Inbox).Search(messagesQuery());
 			            var allMessages = query.UniqueIds;
 
 			            // Only ImapX mode trims the results, keeping the first N UIDs in the order
@@ -164,11 +164,11 @@ namespace Zalvavia.Workflow.Extension.Mail
 			                allMessages = allMessages.Take(messagesCount).ToList();
 			            }
 
-			            imap_messages = client.Inbox.Fetch(allMessages, MessageSummaryItems.UniqueId | MessageSummaryItems.BodyStructure | MessageSummaryItems.Flags);
+			            imap_messages = client.Inbox.Fetch(allMessages, new FetchRequest(MessageSummaryItems.UniqueId | MessageSummaryItems.BodyStructure | MessageSummaryItems.Flags));
 			        }
 			        else
 			        {
-			            var selectedIDs = new List<UniqueId>();
+			            var selectedIDs = new List<MailKit.UniqueId>();
 			            // Entries that do not parse as uint are skipped without an error. For
 			            // example, "12,abc,15" fetches UIDs 12 and 15. Entries with spaces around
 			            // them (" 15") also fail to parse and are dropped.
@@ -176,12 +176,12 @@ namespace Zalvavia.Workflow.Extension.Mail
 			            {
 			                if (uint.TryParse(stringId, out var id))
 			                {
-			                    var uniqueID = new UniqueId(id);
+			                    var uniqueID = new MailKit.UniqueId(id);
 			                    selectedIDs.Add(uniqueID);
 			                }
 			            }
 
-			            imap_messages = client.Inbox.Fetch(selectedIDs, MessageSummaryItems.UniqueId | MessageSummaryItems.Envelope | MessageSummaryItems.BodyStructure | MessageSummaryItems.Flags);
+			            imap_messages = client.Inbox.Fetch(selectedIDs, new FetchRequest(MessageSummaryItems.UniqueId | MessageSummaryItems.Envelope | MessageSummaryItems.BodyStructure | MessageSummaryItems.Flags));
 			        }
 
 			        foreach (var summary in imap_messages)

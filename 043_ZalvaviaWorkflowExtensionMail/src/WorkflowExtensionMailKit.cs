@@ -261,7 +261,7 @@ public class DeleteMessages_MailKitAction : IWorkflowExtensionAction
                     // is expunged right after it is flagged. In MailKit mode the flagged messages
                     // are expunged only when purge_deleted is true; otherwise they stay in the
                     // inbox, flagged.
-                    client.Inbox.AddFlags(iMessageUniqueId, MailKit.MessageFlags.Deleted, true);
+                    client.Inbox.Store(iMessageUniqueId, new MailKit.StoreFlagsRequest(MailKit.StoreAction.Add, MailKit.MessageFlags.Deleted) { Silent = true });
                     if (_compatMode == WorkflowExtensionMail.CompatMode.ImapX)
                     {
                         client.Inbox.Expunge();
@@ -370,9 +370,9 @@ public class GetMessage_MailKitAction : IWorkflowExtensionAction
                 {
                     msg.WriteTo(Path.Combine(emlPath.Trim(), $"{messageId}.eml"));
                 }
-                foreach (var summary in client.Inbox.Fetch(iMessageIds, MailKit.MessageSummaryItems.BodyStructure |
+                foreach (var summary in client.Inbox.Fetch(iMessageIds, new MailKit.FetchRequest(MailKit.MessageSummaryItems.BodyStructure |
                                      MailKit.MessageSummaryItems.UniqueId |
-                                     MailKit.MessageSummaryItems.Flags))
+                                     MailKit.MessageSummaryItems.Flags)))
                 {
                     if (!string.IsNullOrEmpty(attachmentsOutputFolder.Trim()))
                     {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
-using OfficeOpenXml.Drawing.Style.Effect;
 using OfficeOpenXml.Style;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 

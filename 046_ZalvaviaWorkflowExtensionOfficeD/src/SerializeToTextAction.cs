@@ -63,7 +63,7 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 
             try
             {
-                using var document = _wordManager.OpenDocument(filePath);
+                using var document = _wordManager.OpenDocument(filePath, false);
                 // A document with no main part or no body yields an empty result rather than an
                 // error.
                 var children = document.Document.MainDocumentPart?.Document.Body?.ChildElements;

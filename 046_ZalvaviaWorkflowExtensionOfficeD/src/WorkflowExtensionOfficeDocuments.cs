@@ -46,10 +46,6 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 
         public IEnumerable<IWorkflowExtensionAction> Initialize(IWorkflowEngine engine, ILockProvider lockProvider, ILoggerFactory loggerFactory)
         {
-            // EPPlus throws on first package use unless a license context is set, so this must run
-            // before any action opens a workbook.
-            ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
-
             var collection = new ServiceCollection();
             // The engine, lock provider and logger factory come from the host and are registered
             // as singletons so actions and managers can take them by constructor injection.

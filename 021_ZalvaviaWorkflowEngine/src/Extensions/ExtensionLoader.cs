@@ -19,9 +19,23 @@ public abstract class ExtensionLoader<T> : IExtensionLoader where T : class
         _logger = logger;
     }
 
+    /// <summary>
+    /// An assembly whose types cannot be loaded (a missing dependency) is logged and not taken.
+    /// </summary>
     public bool TryLoad(Assembly assembly)
     {
-        var types = assembly.GetTypes().Where(type => typeof(T).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract).ToArray();
+        Type[] assemblyTypes;
+        try
+        {
+            assemblyTypes = assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException exception)
+        {
+            _logger.LogError(exception, "Unable to load the types of '{extensionPath}'.", assembly.Location);
+            return false;
+        }
+
+        var types = assemblyTypes.Where(type => typeof(T).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract).ToArray();
         foreach (var type in types)
             _logger.LogDebug("Found extension '{extensionType}' in '{extensionPath}'.", type.FullName, assembly.Location);
 

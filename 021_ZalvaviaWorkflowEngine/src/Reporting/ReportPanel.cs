@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Zalvavia.Configuration;
+using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Common.Extensions;
 using Zalvavia.Workflow.Engine.Extensions;
 

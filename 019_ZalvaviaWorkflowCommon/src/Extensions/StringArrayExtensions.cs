@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Zalvavia.Workflow.Common
+namespace Zalvavia.Workflow.Common.Extensions
 {
     public static class StringArrayExtensions
     {

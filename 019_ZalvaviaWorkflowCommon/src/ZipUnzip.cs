@@ -22,11 +22,12 @@ namespace Zalvavia.Workflow.Common
         {
             try
             {
+                var files = GetFiles(path, filter, withoutRootFolder, Path.GetFullPath(zipFile));
                 using var zip = new ZipOutputStream(File.Create(zipFile));
                 if (!string.IsNullOrEmpty(password))
                     zip.Password = password;
 
-                foreach (var (file, entryName) in GetFiles(path, filter, withoutRootFolder, Path.GetFullPath(zipFile)))
+                foreach (var (file, entryName) in files)
                 {
                     zip.PutNextEntry(new ZipEntry(entryName) { DateTime = File.GetLastWriteTime(file) });
                     using var source = File.OpenRead(file);
@@ -48,9 +49,10 @@ namespace Zalvavia.Workflow.Common
 
         public void CreateTarGZ(string archiveName, string path, string filter, bool withoutRootFolder)
         {
+            var files = GetFiles(path, filter, withoutRootFolder, Path.GetFullPath(archiveName));
             using var gzip = new GZipStream(File.Create(archiveName), CompressionLevel.Optimal);
             using var tar = new TarWriter(gzip, TarEntryFormat.Pax);
-            foreach (var (file, entryName) in GetFiles(path, filter, withoutRootFolder, Path.GetFullPath(archiveName)))
+            foreach (var (file, entryName) in files)
                 tar.WriteEntry(file, entryName);
         }
 
