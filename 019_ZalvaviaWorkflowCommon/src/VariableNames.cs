@@ -123,6 +123,7 @@ namespace Zalvavia.Workflow.Common
         public const string R_OFFLINE_VALIDATION = "r_offline_validation";
         public const string R_IS_CONFIGURED_RESUMEPOINT = "r_is_configured_resumepoint";
         public const string R_BACKBONES_FOUND = "r_backbones_found";
+        public const string R_STF_LEAF_IDS = "r_stf_leaf_ids";
         public const string R_WEBLINK_PATTERN = "r_weblink_pattern";
 
 

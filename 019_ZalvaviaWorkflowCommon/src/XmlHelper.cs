@@ -172,7 +172,7 @@ namespace Zalvavia.Workflow.Common
         /// Removes (or replaces by <paramref name="replacement"/>) every character that XML 1.0
         /// does not allow, keeping valid surrogate pairs.
         /// </summary>
-        public static string MakeStringXmlCompliant(string value, string replacement = "")
+        public static string MakeStringXmlCompliant(this string value, string replacement = "")
         {
             if (string.IsNullOrEmpty(value))
             {

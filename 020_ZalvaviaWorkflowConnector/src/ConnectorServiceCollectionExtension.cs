@@ -6,14 +6,14 @@ namespace Zalvavia.Workflow.Connector
     using docuBridge.ExplorerService.API.Client.Legacy.v1;
     using docuBridge.InfoBroker.API.Client.Legacy.v4;
     using docuBridge.SubmissionService.API.Client.Legacy.v1;
-    using Zalvavia.SubmissionRepository.API.Client.v6;
+    using Zalvavia.SubmissionRepository.API.Client.v7;
     using Microsoft.Extensions.DependencyInjection;
-    using Zalvavia.CoreServices.API.Client.v6;
+    using Zalvavia.CoreServices.API.Client.v8;
     using CoreServices.API.AuthClient.v1;
     using Zalvavia.CoreServices;
-    using Zalvavia.SubmissionValidationServices.API.Client.v4;
-    using Zalvavia.JobManagementServices.API.Client.v3;
-    using Zalvavia.StorageServices.API.Client.v2;
+    using Zalvavia.SubmissionValidationServices.API.Client.v6;
+    using Zalvavia.JobManagementServices.API.Client.v5;
+    using Zalvavia.StorageServices.API.Client.v5;
 
     /// <summary>
     /// Registers the configuration store, the system and database clients, and one typed HTTP

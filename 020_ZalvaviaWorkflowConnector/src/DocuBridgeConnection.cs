@@ -16,9 +16,9 @@ using Microsoft.Extensions.Options;
 using NaturalSort.Extension;
 using Zalvavia.Api.Hosting;
 using Zalvavia.Api.Security;
-using Zalvavia.CoreServices.API.Client.v6;
-using Zalvavia.JobManagementServices.API.Client.v3;
-using Zalvavia.SubmissionRepository.API.Client.v6;
+using Zalvavia.CoreServices.API.Client.v8;
+using Zalvavia.JobManagementServices.API.Client.v5;
+using Zalvavia.SubmissionRepository.API.Client.v7;
 using Zalvavia.UserInformation;
 using Zalvavia.Workflow.Common.ComponentModel;
 using Zalvavia.Workflow.Common.ServiceAbstractions;
@@ -373,7 +373,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
     public IDictionary<string, ICollection<string>> GetJobResults(string jobId)
     {
-        Zalvavia.JobManagementServices.API.Client.v3.IJobManagementServicesClient client = this.Get<Zalvavia.JobManagementServices.API.Client.v3.IJobManagementServicesClient>();
+        Zalvavia.JobManagementServices.API.Client.v5.IJobManagementServicesClient client = this.Get<Zalvavia.JobManagementServices.API.Client.v5.IJobManagementServicesClient>();
         return client.Jobs_GetActivityResultsAsync(jobId).GetAwaiter().GetResult();
     }
 

@@ -3,14 +3,14 @@ using Zalvavia.Api.Hosting;
 using Zalvavia.Api.Security;
 using Zalvavia.CoreServices;
 using Zalvavia.CoreServices.API.AuthClient.v1;
-using Zalvavia.CoreServices.API.Client.v6;
+using Zalvavia.CoreServices.API.Client.v8;
 using Zalvavia.CoreServices.ClientExtensions;
 using Zalvavia.docuBridge.ExplorerService.API.Client.Legacy.v1;
 using Zalvavia.docuBridge.InfoBroker.API.Client.Legacy.v4;
 using Zalvavia.docuBridge.SubmissionService.API.Client.Legacy.v1;
-using Zalvavia.StorageServices.API.Client.v2;
-using Zalvavia.SubmissionRepository.API.Client.v6;
-using Zalvavia.SubmissionValidationServices.API.Client.v4;
+using Zalvavia.StorageServices.API.Client.v5;
+using Zalvavia.SubmissionRepository.API.Client.v7;
+using Zalvavia.SubmissionValidationServices.API.Client.v6;
 using Zalvavia.UserInformation;
 using Zalvavia.Workflow.ServiceAbstractions;
 using Microsoft.Extensions.Logging;
@@ -27,8 +27,8 @@ using ExploreAdminClient = Zalvavia.docuBridge.ExplorerService.API.Client.Legacy
 using ExploreClient = Zalvavia.docuBridge.ExplorerService.API.Client.Legacy.v1.ExploreClient;
 using IJobManagementServicesClient = Zalvavia.Workflow.Engine.ExtensionContracts.v1.IJobManagementServicesClient;
 using JobManagementServicesClient = Zalvavia.Workflow.ServiceAbstractions.JobManagementServicesClient;
-using IJobManagementServicesApiClient = Zalvavia.JobManagementServices.API.Client.v3.IJobManagementServicesClient;
-using JobManagementServicesApiClient = Zalvavia.JobManagementServices.API.Client.v3.JobManagementServicesClient;
+using IJobManagementServicesApiClient = Zalvavia.JobManagementServices.API.Client.v5.IJobManagementServicesClient;
+using JobManagementServicesApiClient = Zalvavia.JobManagementServices.API.Client.v5.JobManagementServicesClient;
 
 namespace Zalvavia.Workflow.Connector
 {

@@ -1,7 +1,7 @@
 namespace Zalvavia.Workflow.ServiceAbstractions
 {
     using System;
-    using Zalvavia.JobManagementServices.API.Client.v3;
+    using Zalvavia.JobManagementServices.API.Client.v5;
     using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Models;
 
     /// <summary>
@@ -21,7 +21,7 @@ namespace Zalvavia.Workflow.ServiceAbstractions
             // default.
             return type switch
                    {
-                       ActivityLogLevelDto.Debug => LogInfoType.Debug,
+                       ActivityLogLevelDto.Trace => LogInfoType.Trace,
                        ActivityLogLevelDto.Info => LogInfoType.Info,
                        ActivityLogLevelDto.Warning => LogInfoType.Warning,
                        ActivityLogLevelDto.Error => LogInfoType.Error,

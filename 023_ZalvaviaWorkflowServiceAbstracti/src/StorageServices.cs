@@ -1,4 +1,4 @@
-using Zalvavia.StorageServices.API.Client.v2;
+using Zalvavia.StorageServices.API.Client.v5;
 
 namespace Zalvavia.Workflow.ServiceAbstractions;
 

@@ -419,14 +419,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
                 string strID = XmlHelper.GetXmlValue(n, "@ID", nsmgr);
                 strHREF = XmlHelper.GetXmlValue(n, "@xlink:href", nsmgr);
                 lifecycleDoc = new PropertiesLCM(
-                    ID: strID,
-                    Title: XmlHelper.GetXmlValue(n, "jp:title", nsmgr),
-                    HREF: strHREF,
-                    Operation: XmlHelper.GetXmlValue(n, "jp:property[@name='operation' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    Checksum: XmlHelper.GetXmlValue(n, "jp:property[@name='checksum' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    ChecksumType: XmlHelper.GetXmlValue(n, "jp:property[@name='checksum-type' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    Modified: XmlHelper.GetXmlValue(n, "jp:property[@name='modified' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    SequenceNumber: XmlHelper.GetXmlValue(n, "jp:property[@name='sequencenumber' and @info-type='jp-regional-m1-toc']", nsmgr)
+                    id: strID,
+                    title: XmlHelper.GetXmlValue(n, "jp:title", nsmgr),
+                    href: strHREF,
+                    operation: XmlHelper.GetXmlValue(n, "jp:property[@name='operation' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    checksum: XmlHelper.GetXmlValue(n, "jp:property[@name='checksum' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    checksumType: XmlHelper.GetXmlValue(n, "jp:property[@name='checksum-type' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    modified: XmlHelper.GetXmlValue(n, "jp:property[@name='modified' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    sequenceNumber: XmlHelper.GetXmlValue(n, "jp:property[@name='sequencenumber' and @info-type='jp-regional-m1-toc']", nsmgr)
                 );
             }
             else
@@ -434,14 +434,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
                 string strID = XmlHelper.GetXmlValue(n, "@ID", nsmgr);
                 strHREF = XmlHelper.GetXmlValue(n, "@xlink:href", nsmgr);
                 lifecycleDoc = new PropertiesLCM(
-                    ID: strID,
-                    Title: XmlHelper.GetXmlValue(n, title, nsmgr),
-                    HREF: strHREF,
-                    Operation: XmlHelper.GetXmlValue(n, "@operation", nsmgr),
-                    Checksum: XmlHelper.GetXmlValue(n, "@checksum", nsmgr),
-                    ChecksumType: XmlHelper.GetXmlValue(n, "@checksum-type", nsmgr),
-                    Modified: XmlHelper.GetXmlValue(n, "@modified-file", nsmgr),
-                    SequenceNumber: XmlHelper.GetXmlValue(n, "@sequencenumber", nsmgr)
+                    id: strID,
+                    title: XmlHelper.GetXmlValue(n, title, nsmgr),
+                    href: strHREF,
+                    operation: XmlHelper.GetXmlValue(n, "@operation", nsmgr),
+                    checksum: XmlHelper.GetXmlValue(n, "@checksum", nsmgr),
+                    checksumType: XmlHelper.GetXmlValue(n, "@checksum-type", nsmgr),
+                    modified: XmlHelper.GetXmlValue(n, "@modified-file", nsmgr),
+                    sequenceNumber: XmlHelper.GetXmlValue(n, "@sequencenumber", nsmgr)
                 );
             }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Zalvavia.Cryptography.HashAlgorithms;
+using static Zalvavia.Cryptography.HashAlgorithms;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;

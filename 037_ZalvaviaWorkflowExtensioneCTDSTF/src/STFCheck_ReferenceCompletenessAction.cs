@@ -1,4 +1,5 @@
 using Zalvavia.Workflow.Backbones;
+using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;
 using System.Xml;
@@ -46,7 +47,7 @@ public class STFCheck_ReferenceCompletenessAction : IWorkflowExtensionAction
             return;
         }
 
-        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>(WorkflowVariables.RBackbonesFound);
+        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>(VariableNames.R_BACKBONES_FOUND);
         var leafIds = new List<string>();
 
         if (backbonesFound == null)

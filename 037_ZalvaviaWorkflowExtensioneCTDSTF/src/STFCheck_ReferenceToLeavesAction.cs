@@ -39,7 +39,7 @@ public class STFCheck_ReferenceToLeavesAction : IWorkflowExtensionAction
         var checkTargetExists = _engine.BoolFromString(parameters.GetParameterResolved("check_target_exists"));
         var parseDtd = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd"));
 
-        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>(WorkflowVariables.RBackbonesFound);
+        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>(VariableNames.R_BACKBONES_FOUND);
         if(backbonesFound == null)
         {
             _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rule_error_processing"), true, false, false, _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));
@@ -79,7 +79,7 @@ public class STFCheck_ReferenceToLeavesAction : IWorkflowExtensionAction
                 // we report a warning if the references to the other documents are defined as new
                 if (xmlNodes!.Count == 0)
                 {
-                    var indexFile = Path.Combine(_engine.GetVariable<string>(WorkflowVariables.RSequencePath), "index.xml");
+                    var indexFile = Path.Combine(_engine.GetVariable<string>(VariableNames.R_SEQUENCE_PATH), "index.xml");
                     var indexDoc = _engine.GetXmlDocument(indexFile, parseDtd);
                     var indexNm = _engine.GetXmlNameSpaceManager(indexFile, parseDtd);
                     if (indexNm != null)

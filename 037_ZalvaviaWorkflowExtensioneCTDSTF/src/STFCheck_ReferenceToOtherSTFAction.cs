@@ -38,10 +38,10 @@ public partial class STFCheck_ReferenceToOtherSTFAction : IWorkflowExtensionActi
         var codedVarWithStfLeaves = parameters.GetParameterResolved("variable_with_stf_leaf_ids", false, "");
         if(string.IsNullOrEmpty(codedVarWithStfLeaves))
         {
-            codedVarWithStfLeaves = WorkflowVariables.RStfLeafIds;
+            codedVarWithStfLeaves = VariableNames.R_STF_LEAF_IDS;
         }
 
-        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>(WorkflowVariables.RBackbonesFound);
+        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>(VariableNames.R_BACKBONES_FOUND);
         if(backbonesFound == null)
         {
             _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rule_error_processing"), true, false, false, _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));
@@ -98,7 +98,7 @@ public partial class STFCheck_ReferenceToOtherSTFAction : IWorkflowExtensionActi
                     string leafId = node.InnerText[(pos+1)..];
                     // The ID list is used only for targets inside the current sequence folder;
                     // otherwise, or with no IDs, the cited file is opened and its leaf inspected.
-                    if(stfLeafIds.Count == 0 || !_backboneManager.IsFileInContextFolder(fn, _engine.GetVariable<string>(WorkflowVariables.RSequencePathBackSlash, ""), true))
+                    if(stfLeafIds.Count == 0 || !_backboneManager.IsFileInContextFolder(fn, _engine.GetVariable<string>(VariableNames.R_SEQUENCE_PATH_BACKSLASH, ""), true))
                     {
                         // normal check
                         if(!string.IsNullOrEmpty(fn))

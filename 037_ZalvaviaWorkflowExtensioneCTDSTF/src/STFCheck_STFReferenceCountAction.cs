@@ -74,7 +74,7 @@ public class STFCheck_STFReferenceCountAction : IWorkflowExtensionAction
 
             // In the STF-specific mode the matched node is the parent element, so filtering
             // happens on it and the comparison then uses its xlink:href attribute.
-            if (stfSpecificXPath != WorkflowExtensionEctdStf.StfCheckFor.None)
+            if (stfSpecificXPath != (int)WorkflowExtensionEctdStf.StfCheckFor.None)
             {
                 if (WorkflowExtensionEctdStf.ShouldSkipStf(stfSpecificXPath, submissionTypeItems, n))
                     continue;

@@ -15,6 +15,16 @@ public sealed class WorkflowExtensionEctdStf : IWorkflowExtension
     private const int PROCESS_IDSTFVARIABLE = 1;
     private const int SKIP_IDSTFVARIABLE = -1;
 
+    /// <summary>
+    /// The modes GetStfSpecificXPath returns, as named values.
+    /// </summary>
+    internal enum StfCheckFor
+    {
+        None = NOT_PROCESSING_STF,
+        Process = PROCESS_IDSTFVARIABLE,
+        Skip = SKIP_IDSTFVARIABLE
+    }
+
     private ServiceProvider? _serviceProvider;
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
-using Zalvavia.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 
 

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Zalvavia.Infrastructure;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.DependencyInjection;

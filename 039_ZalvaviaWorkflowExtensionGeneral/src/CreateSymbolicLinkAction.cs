@@ -1,4 +1,3 @@
-using Zalvavia.Infrastructure;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.DependencyInjection;

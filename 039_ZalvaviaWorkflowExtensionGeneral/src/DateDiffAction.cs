@@ -6,7 +6,6 @@ using System.Collections;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using System.Globalization;
-using Zalvavia.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 
 

@@ -47,7 +47,7 @@ namespace Zalvavia.Workflow.Extension.General
 		};
 
 		public string Id
-			=> Enum.GetName(ActionIds.SetVariable);
+			=> ActionIds.SetVariable.ToString();
 
 		public string Category
 			=> "General";

@@ -24,7 +24,7 @@ namespace Zalvavia.Workflow.Extension.General
 			{"variable", "value", "regex", "modificator", "report_result", "culture", "regex_case_sensitive_mode"};
 
 		public string Id
-			=> Enum.GetName(ActionIds.SetVariableDouble);
+			=> ActionIds.SetVariableDouble.ToString();
 
 		public string Category
 			=> "General";

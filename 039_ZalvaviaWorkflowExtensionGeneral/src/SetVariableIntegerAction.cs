@@ -18,7 +18,7 @@ namespace Zalvavia.Workflow.Extension.General
 		}
 
 		public string Id
-			=> Enum.GetName(ActionIds.SetVariableInteger);
+			=> ActionIds.SetVariableInteger.ToString();
 
 		public string Category
 			=> "General";

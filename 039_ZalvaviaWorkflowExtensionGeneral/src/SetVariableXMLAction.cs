@@ -17,7 +17,7 @@ namespace Zalvavia.Workflow.Extension.General
 		}
 		
 		public string Id
-			=> Enum.GetName(ActionIds.SetVariableXML);
+			=> ActionIds.SetVariableXML.ToString();
 
 		public string Category
 			=> "General";

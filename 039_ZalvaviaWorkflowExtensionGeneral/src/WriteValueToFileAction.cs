@@ -21,7 +21,7 @@ namespace Zalvavia.Workflow.Extension.General
 		}
 
 		public string Id
-			=> Enum.GetName(ActionIds.WriteValueToFile);
+			=> ActionIds.WriteValueToFile.ToString();
 
 		public string Category
 			=> "General";

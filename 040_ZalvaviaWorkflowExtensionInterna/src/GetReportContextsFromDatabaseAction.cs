@@ -44,7 +44,7 @@ public class GetReportContextsFromDatabaseAction : IWorkflowExtensionAction
         _reportContextSerializer = new XmlSerializer(typeof(ReportContextWrapper));
     }
 
-    public string Id => nameof(ActionIds.GetReportContextsFromDatabase);
+    public string Id => ActionIds.GetReportContextsFromDatabase.ToString();
     public string Category => "Internal";
     public string Subject => "Reporting";
     public string Name => "Get Report Contexts from Database";

@@ -33,7 +33,7 @@ public class GetReportFromDatabaseAction : IWorkflowExtensionAction
         _logger = logger;
     }
 
-    public string Id => nameof(ActionIds.GetReportFromDatabase);
+    public string Id => ActionIds.GetReportFromDatabase.ToString();
     public string Category => "Internal";
     public string Subject => "Reporting";
     public string Name => "Get Report from Database";

@@ -56,7 +56,7 @@ namespace Zalvavia.Workflow.Extension.Internal
             Process? myParent = null;
             try
             {
-                // GetParent is an extension shown nowhere here; any exception it throws is logged,
+                // GetParent is the extension in ProcessExtensions; any exception it throws is logged,
                 // not rethrown, so the workflow carries on.
                 myParent = Process.GetCurrentProcess().GetParent();
             }

@@ -152,7 +152,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
 
                         // The main TOC at "gtoc.pdf" in the folder root is left out, since it
                         // cannot link to itself.
-                        foreach (var targetFile in Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger, false)
+                        foreach (var targetFile in Workflow.Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger, false)
                                 .Where(f => !f.Equals(Path.Combine(folder, "gtoc.pdf"), StringComparison.InvariantCultureIgnoreCase)))
                         {
                             // Without an ignore list, everything under an "add-info" folder is

@@ -1,3 +1,9 @@
+using Microsoft.Extensions.Logging;
+using Zalvavia.PDFiumCore;
+using Zalvavia.Workflow.Backbones;
+using Zalvavia.Workflow.Common;
+using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
+
 namespace Zalvavia.Workflow.Extension.Pdf;
 
 /// <summary>

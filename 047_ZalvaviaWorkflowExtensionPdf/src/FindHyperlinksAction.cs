@@ -1,3 +1,8 @@
+using Microsoft.Extensions.Logging;
+using Zalvavia.PDFiumCore;
+using Zalvavia.Workflow.Backbones;
+using Zalvavia.Workflow.Common;
+using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using System.Text.RegularExpressions;
 using System.Xml;
 

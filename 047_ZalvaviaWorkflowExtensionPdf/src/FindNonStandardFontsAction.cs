@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.Extensions;
+using static Zalvavia.PDFiumCore.Extensions;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.Backbones;
 using IWorkflowExtensionAction = Zalvavia.Workflow.Engine.ExtensionContracts.v1.IWorkflowExtensionAction;

@@ -1,5 +1,5 @@
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.PdfiumLib;
+using static Zalvavia.PDFiumCore.PdfiumLib;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;

@@ -2,7 +2,7 @@ using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;
 using System.Xml;
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.PdfiumLib;
+using static Zalvavia.PDFiumCore.PdfiumLib;
 using Zalvavia.Workflow.Common;
 
 namespace Zalvavia.Workflow.Extension.Pdf;

@@ -1,5 +1,5 @@
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.Extensions;
+using static Zalvavia.PDFiumCore.Extensions;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;

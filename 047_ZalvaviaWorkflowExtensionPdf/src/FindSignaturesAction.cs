@@ -1,8 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.Extensions;
+using static Zalvavia.PDFiumCore.Extensions;
 using System.Xml.Serialization;
-using static Zalvavia.Workflow.Extension.Pdf.PdfWorkflowContext;
 using System.Security.Cryptography.X509Certificates;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.Backbones;

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.PdfiumLib.Graph;
 
 namespace Zalvavia.Workflow.Extension.Pdf;
 

@@ -1,5 +1,5 @@
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.PdfiumLib.Native;
+using static Zalvavia.PDFiumCore.PdfiumLib.Native;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;

@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 using Zalvavia.PDFiumCore;
-using Zalvavia.PDFiumCore.PdfiumLib.Native;
+using static Zalvavia.PDFiumCore.PdfiumLib.Native;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;
 

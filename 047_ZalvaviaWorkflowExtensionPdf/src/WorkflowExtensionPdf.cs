@@ -630,7 +630,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
             {
                 if (!string.IsNullOrEmpty(caseSensitive))
                 {
-                    if (!Common.IO.ComparePathCaseSensitive(fullTargetPath, caseSensitive))
+                    if (!Workflow.Common.IO.ComparePathCaseSensitive(fullTargetPath, caseSensitive))
                         info.LinkType |= LinkType.broken;
                 }
                 if (IsCorruptedPdf(fullTargetPath, openFileIfNecessary: true, logger: logger))
@@ -1640,7 +1640,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                         }
                         else
                         {
-                            if (!string.IsNullOrEmpty(caseSensitive) && !Common.IO.ComparePathCaseSensitive(strTargetFile, caseSensitive))
+                            if (!string.IsNullOrEmpty(caseSensitive) && !Workflow.Common.IO.ComparePathCaseSensitive(strTargetFile, caseSensitive))
                                 objLinkInfo.LinkType |= LinkType.broken;
                             if (IsCorruptedPdf(strTargetFile, openFileIfNecessary: true, logger: logger))
                                 objLinkInfo.LinkType |= LinkType.corrupt;
@@ -2053,7 +2053,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
             return info;
         info = new(info);
         // extra case sensitive path validation
-        if (!Common.IO.ComparePathCaseSensitive(info.FullTargetPath, caseSensitive))
+        if (!Workflow.Common.IO.ComparePathCaseSensitive(info.FullTargetPath, caseSensitive))
             info.LinkType |= LinkType.broken;
         if (IsCorruptedPdf(info.FullTargetPath, openFileIfNecessary: true, logger: logger))
             info.LinkType |= LinkType.corrupt;
@@ -2538,7 +2538,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                         }
                         else
                         {
-                            if (!string.IsNullOrEmpty(caseSensitive) && !Common.IO.ComparePathCaseSensitive(strTargetFile, caseSensitive))
+                            if (!string.IsNullOrEmpty(caseSensitive) && !Workflow.Common.IO.ComparePathCaseSensitive(strTargetFile, caseSensitive))
                                 objLinkInfo.LinkType |= LinkType.broken;
                             if (IsCorruptedPdf(strTargetFile, openFileIfNecessary: true, logger: logger))
                                 objLinkInfo.LinkType |= LinkType.corrupt;

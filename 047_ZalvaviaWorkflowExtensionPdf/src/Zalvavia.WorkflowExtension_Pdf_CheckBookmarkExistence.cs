@@ -4,10 +4,8 @@ using System.Linq;
 using Zalvavia.PDFiumCore;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
-using Zalvavia.Workflow.Backbones.Entities.Cache;
 using Microsoft.Extensions.Logging;
 using Zalvavia.Workflow.Common;
-using Zalvavia.Workflow.Backbones.Entities;
 using Zalvavia.Workflow.Engine;
 
 namespace Zalvavia.Workflow.Extension.Pdf;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
-using Zalvavia.Workflow.Backbones.Entities.Cache;
 using Microsoft.Extensions.Logging;
 using Zalvavia.Workflow.Common;
 using System.Xml;

@@ -44,7 +44,7 @@ public class Check_VNeeS_011_CTDAction(IWorkflowEngine engine, IBackboneManager 
 
         // Each match of toc_file under r_app_path is one TOC; its own directory is the folder
         // whose files must all be referenced.
-        foreach (var file in Common.IO.EnumerateFiles(_engine.GetVariable<string>("r_app_path"), tocFile, SearchOption.AllDirectories, null, _logger))
+        foreach (var file in Workflow.Common.IO.EnumerateFiles(_engine.GetVariable<string>("r_app_path"), tocFile, SearchOption.AllDirectories, null, _logger))
         {
             // add the list of tocs
             folder = Path.GetDirectoryName(file);
@@ -127,7 +127,7 @@ public class Check_VNeeS_011_CTDAction(IWorkflowEngine engine, IBackboneManager 
                 }
 
                 // perform the checking
-                foreach (string filepdf in Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger).Where(f => !string.Equals(Path.GetFileName(f), "m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(Path.GetFileName(f), "m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !links.ContainsKey(f) && !bookmarks.ContainsKey(f)))
+                foreach (string filepdf in Workflow.Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger).Where(f => !string.Equals(Path.GetFileName(f), "m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(Path.GetFileName(f), "m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !links.ContainsKey(f) && !bookmarks.ContainsKey(f)))
                 {
                     // find absences of links to toc file
                     _engine.Reporting.AddFindingPdf(action, file, file, false, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + filepdf);

@@ -122,7 +122,7 @@ public class CheckElementHistoryAction : IWorkflowExtensionAction
 
             // The sequence label for findings is taken from the previous file's path rather than
             // from the variables.
-            checkAgainstIndexFile = _engine.GetSequenceFromFilePath(specifiedIndexFile);
+            checkAgainstIndexFile = IO.GetSequenceFromFilePath(_engine, specifiedIndexFile);
         }
 
         XmlDocument xDocSpecified;

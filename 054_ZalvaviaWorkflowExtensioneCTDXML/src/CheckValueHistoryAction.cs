@@ -1,6 +1,5 @@
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
-using Zalvavia.Workflow.Common.Models.Templates;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;
 using System.Xml;

@@ -1,5 +1,4 @@
 using Zalvavia.Workflow.Backbones;
-using Zalvavia.Workflow.Common.Builtin;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Microsoft.Extensions.Logging;

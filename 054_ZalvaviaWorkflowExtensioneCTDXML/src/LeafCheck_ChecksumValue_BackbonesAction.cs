@@ -1,4 +1,4 @@
-using Zalvavia.Cryptography.HashAlgorithms;
+using static Zalvavia.Cryptography.HashAlgorithms;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.XPath;
-using Zalvavia.Infrastructure;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;

@@ -20,10 +20,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public IEnumerable<string> Parameters { get; } = new HashSet<string>()
 		{
-			ParameterNames.XML_FILE,
-			ParameterNames.REGEX_SYNTAX,
-			ParameterNames.CHECK_MODE,
-			ParameterNames.PARSE_DTD
+			ParameterNames.XmlFile,
+			ParameterNames.RegexSyntax,
+			ParameterNames.CheckMode,
+			ParameterNames.ParseDtd
 		};
 
         public LeafCheck_PathAndFileSyntaxAction(IWorkflowEngine engine, IBackboneManager backboneManager)
@@ -39,10 +39,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public void Execute(IWorkflowAction action, IActionParameters parameters)
 		{
-			string pXmlFile = parameters.GetParameterResolved(ParameterNames.XML_FILE);
-			string pRegexSyntax = parameters.GetParameterResolved(ParameterNames.REGEX_SYNTAX, true);
-			bool pParseDTD = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.PARSE_DTD));
-			string pCheckMode = parameters.GetParameterResolved(ParameterNames.CHECK_MODE);
+			string pXmlFile = parameters.GetParameterResolved(ParameterNames.XmlFile);
+			string pRegexSyntax = parameters.GetParameterResolved(ParameterNames.RegexSyntax, true);
+			bool pParseDTD = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.ParseDtd));
+			string pCheckMode = parameters.GetParameterResolved(ParameterNames.CheckMode);
 
 			pXmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, pXmlFile, true);
 			if (string.IsNullOrEmpty(pXmlFile)) return;
@@ -86,7 +86,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 						for (int j = 0; j <= 44; j++)
 							if (splitted[i].Contains((char)j))
 							{
-								_engine.Reporting.AddFinding(action, null, null,$"{o_FileName} - "+ _engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
+								_engine.Reporting.AddFinding(action, null, null,$"{o_FileName} - "+ _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 									false,
 									false, new[] { n.InnerText });
 
@@ -98,7 +98,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 						for (int j = 58; j <= 96; j++)
 							if (splitted[i].Contains((char)j))
 							{
-								_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - " +_engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
+								_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - " +_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 									false,
 									false, new[] { n.InnerText });
 
@@ -108,7 +108,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 						for (int j = 123; j <= 255; j++)
 							if (splitted[i].Contains((char)j))
 							{
-								_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - "+_engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
+								_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - "+_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 									false,
 									false, new[] { n.InnerText});
 
@@ -129,13 +129,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 						// trailing whitespace is visible in the report.
 						if (n.InnerText.Equals(n.InnerText.Trim()))
 						{
-							_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - "+_engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
+							_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - "+_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 								false,
 								false, new[] { n.InnerText });
 						}
 						else
 						{
-							_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - " +_engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
+							_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - " +_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 								false,
 								false, new[] { "[" + n.InnerText + "]" });
 						}

@@ -20,12 +20,12 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public IEnumerable<string> Parameters { get; } = new HashSet<string>()
 		{
-			ParameterNames.XML_FILE,
-			ParameterNames.MAX_VALUE_PATH,
-			ParameterNames.MAX_VALUE_FOLDER,
-			ParameterNames.MAX_VALUE_FILE,
-			ParameterNames.START_COUNTING_AFTER,
-			ParameterNames.PARSE_DTD
+			ParameterNames.XmlFile,
+			ParameterNames.MaxValuePath,
+			ParameterNames.MaxValueFolder,
+			ParameterNames.MaxValueFile,
+			ParameterNames.StartCountingAfter,
+			ParameterNames.ParseDtd
 		};
 
         public LeafCheck_PathLengthAction(IWorkflowEngine engine, IBackboneManager backboneManager)
@@ -41,14 +41,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public void Execute(IWorkflowAction action, IActionParameters parameters)
 		{
-			string pXmlFile = parameters.GetParameterResolved(ParameterNames.XML_FILE);
-			string pStartCountingAfter = parameters.GetParameterResolved(ParameterNames.START_COUNTING_AFTER);
-			bool pParseDTD = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.PARSE_DTD));
+			string pXmlFile = parameters.GetParameterResolved(ParameterNames.XmlFile);
+			string pStartCountingAfter = parameters.GetParameterResolved(ParameterNames.StartCountingAfter);
+			bool pParseDTD = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.ParseDtd));
 			// A missing parameter resolves to "-1", which turns that check off; only a value that
 			// does not parse as an integer falls back to 230, 64 or 64.
-			int pMaxValuePath = int.TryParse(parameters.GetParameterResolved(ParameterNames.MAX_VALUE_PATH, false, "-1"), out var pMaxValuePath_p) ? pMaxValuePath_p : 230;
-			int pMaxValueFolder = int.TryParse(parameters.GetParameterResolved(ParameterNames.MAX_VALUE_FOLDER, false, "-1"), out var pMaxValueFolder_p) ? pMaxValueFolder_p : 64;
-			int pMaxValueFile = int.TryParse(parameters.GetParameterResolved(ParameterNames.MAX_VALUE_FILE, false, "-1"), out var pMaxValueFile_p) ? pMaxValueFile_p : 64;
+			int pMaxValuePath = int.TryParse(parameters.GetParameterResolved(ParameterNames.MaxValuePath, false, "-1"), out var pMaxValuePath_p) ? pMaxValuePath_p : 230;
+			int pMaxValueFolder = int.TryParse(parameters.GetParameterResolved(ParameterNames.MaxValueFolder, false, "-1"), out var pMaxValueFolder_p) ? pMaxValueFolder_p : 64;
+			int pMaxValueFile = int.TryParse(parameters.GetParameterResolved(ParameterNames.MaxValueFile, false, "-1"), out var pMaxValueFile_p) ? pMaxValueFile_p : 64;
 
 			pXmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, pXmlFile, true);
 			if (string.IsNullOrEmpty(pXmlFile)) return;
@@ -76,7 +76,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 					// This adjustment applies only when the raw parameter is exactly the
 					// r_app_path_parent placeholder followed by the separator, so the prefix
 					// length matches the part to be cut off.
-					if (parameters.GetParameter(ParameterNames.START_COUNTING_AFTER, null).Equals($@"{{{{r_app_path_parent}}}}{Path.DirectorySeparatorChar}"))
+					if (parameters.GetParameter(ParameterNames.StartCountingAfter, null).Equals($@"{{{{r_app_path_parent}}}}{Path.DirectorySeparatorChar}"))
 					{
 						if (OperatingSystem.IsWindows())
 						{
@@ -116,7 +116,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 					if (checkPath.Length > pMaxValuePath && pMaxValuePath > -1)
 					{
-						_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_MAX_PATH_LENGTH), false,
+						_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_MAX_PATH_LENGTH), false,
 							false,
 							false, new[] { checkPath });
 					}
@@ -129,7 +129,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 						// folder with the same name as the file is therefore skipped too.
 						if (spl.Length > pMaxValueFolder && pMaxValueFolder > -1 && !Path.GetFileName(checkPath).Equals(spl))
 						{
-							_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_MAX_FOLDER_LENGTH), false,
+							_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_MAX_FOLDER_LENGTH), false,
 								false,
 								false, new[] { checkPath + " [" + spl + "]" });
 						}
@@ -137,7 +137,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 					if (Path.GetFileName(checkPath).Length > pMaxValueFile && pMaxValueFile > -1)
 					{
-						_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_MAX_FILENAME_LENGTH), false,
+						_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_MAX_FILENAME_LENGTH), false,
 							false,
 							false, new[] { checkPath });
 					}

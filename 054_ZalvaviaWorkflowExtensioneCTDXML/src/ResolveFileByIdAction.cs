@@ -20,11 +20,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public IEnumerable<string> Parameters { get;  } = new HashSet<string>()
 		{
-			ParameterNames.ID,
-			ParameterNames.BACKBONE_ID,
-			ParameterNames.LEAF_XPATH,
-			ParameterNames.PARSE_DTD,
-			ParameterNames.SAVE_RESULT_TO
+			ParameterNames.Id,
+			ParameterNames.BackboneId,
+			ParameterNames.LeafXpath,
+			ParameterNames.ParseDtd,
+			ParameterNames.SaveResultTo
 		};
 
         public ResolveFileByIdAction(IWorkflowEngine engine, ILogger<ResolveFileByIdAction> logger, IBackboneManager backboneManager)
@@ -41,12 +41,12 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public void Execute(IWorkflowAction action, IActionParameters parameters)
 		{
-			string pId = parameters.GetParameterResolved(ParameterNames.ID, false, "");
-			string pBackboneId = parameters.GetParameterResolved(ParameterNames.BACKBONE_ID, false, "");
-			string pLeafXPath = parameters.GetParameterResolved(ParameterNames.LEAF_XPATH, false, "//leaf");
+			string pId = parameters.GetParameterResolved(ParameterNames.Id, false, "");
+			string pBackboneId = parameters.GetParameterResolved(ParameterNames.BackboneId, false, "");
+			string pLeafXPath = parameters.GetParameterResolved(ParameterNames.LeafXpath, false, "//leaf");
 			// Trim means SAVE_RESULT_TO must resolve to a non-null string.
-			string pOutputVariable = parameters.GetParameterResolved(ParameterNames.SAVE_RESULT_TO, false).Trim();
-			bool pParseDTD = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.PARSE_DTD));
+			string pOutputVariable = parameters.GetParameterResolved(ParameterNames.SaveResultTo, false).Trim();
+			bool pParseDTD = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.ParseDtd));
 
 			if (string.IsNullOrEmpty(pLeafXPath)) pLeafXPath = "//leaf";
 
@@ -97,7 +97,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 			if (node == null)
 			{
-				_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(KeyValues.I18N_TXT_RPT_XMLANALYSIS_REF_LEAF_NOT_FOUND),
+				_engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_LEAF_NOT_FOUND),
 					true, false, false, new[] { pId });
 				
 				if (!string.IsNullOrEmpty(pOutputVariable)) _engine.SetVariable(pOutputVariable, _engine.Localization.Get("I18N_TXT_RPT_XMLANALYSIS_REF_FILE_NOT_FOUND"));

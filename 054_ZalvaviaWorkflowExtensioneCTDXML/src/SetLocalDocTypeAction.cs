@@ -21,15 +21,15 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public IEnumerable<string> Parameters { get; } = new HashSet<string>()
 		{
-			ParameterNames.XML_FILE,
-			ParameterNames.REPORT_ERROR,
-			ParameterNames.SAVE_ERROR_TO,
-			ParameterNames.NAME,
-			ParameterNames.PUBLIC_ID,
-			ParameterNames.SYSTEM_ID,
-			ParameterNames.INTERNAL_SUBSET,
-			ParameterNames.SAVE_SUCCESS_TO,
-			ParameterNames.SAVE_XML_FILE_TO
+			ParameterNames.XmlFile,
+			ParameterNames.ReportError,
+			ParameterNames.SaveErrorTo,
+			ParameterNames.Name,
+			ParameterNames.PublicId,
+			ParameterNames.SystemId,
+			ParameterNames.InternalSubset,
+			ParameterNames.SaveSuccessTo,
+			ParameterNames.SaveXmlFileTo
 		};
 
         public SetLocalDocTypeAction(IWorkflowEngine engine, IBackboneManager backboneManager)
@@ -45,17 +45,17 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
 		public void Execute(IWorkflowAction action, IActionParameters parameters)
 		{
-			string pFile = parameters.GetParameterResolved(ParameterNames.XML_FILE, false, "");
+			string pFile = parameters.GetParameterResolved(ParameterNames.XmlFile, false, "");
 			// The literal "null" for NAME leaves the DOCTYPE unchanged, and for the public or
 			// system ID it omits that ID.
-			string pName = parameters.GetParameterResolved(ParameterNames.NAME, false, "fda-regional:fda-regional");
-			string pPublicId = parameters.GetParameterResolved(ParameterNames.PUBLIC_ID, false, "");
-			string pSystemId = parameters.GetParameterResolved(ParameterNames.SYSTEM_ID, false, "SYSTEM http://www.accessdata.fda.gov/static/eCTD/us-regional-v3-3.dtd");
-			string pInternalSubset = parameters.GetParameterResolved(ParameterNames.INTERNAL_SUBSET, false, "");
-			bool pReportError = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.REPORT_ERROR, false, "false"));
-			string pSaveErrorTo = parameters.GetParameterResolved(ParameterNames.SAVE_ERROR_TO, false, "");
-			string pSaveXMLFileTo = parameters.GetParameterResolved(ParameterNames.SAVE_XML_FILE_TO, false, "");
-			string pSaveSuccessTo = parameters.GetParameterResolved(ParameterNames.SAVE_SUCCESS_TO, false, "");
+			string pName = parameters.GetParameterResolved(ParameterNames.Name, false, "fda-regional:fda-regional");
+			string pPublicId = parameters.GetParameterResolved(ParameterNames.PublicId, false, "");
+			string pSystemId = parameters.GetParameterResolved(ParameterNames.SystemId, false, "SYSTEM http://www.accessdata.fda.gov/static/eCTD/us-regional-v3-3.dtd");
+			string pInternalSubset = parameters.GetParameterResolved(ParameterNames.InternalSubset, false, "");
+			bool pReportError = _engine.BoolFromString(parameters.GetParameterResolved(ParameterNames.ReportError, false, "false"));
+			string pSaveErrorTo = parameters.GetParameterResolved(ParameterNames.SaveErrorTo, false, "");
+			string pSaveXMLFileTo = parameters.GetParameterResolved(ParameterNames.SaveXmlFileTo, false, "");
+			string pSaveSuccessTo = parameters.GetParameterResolved(ParameterNames.SaveSuccessTo, false, "");
 
 
 			pFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, pFile);

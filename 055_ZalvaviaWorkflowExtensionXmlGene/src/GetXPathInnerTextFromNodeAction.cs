@@ -84,7 +84,7 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
                 // match the names in that document. A document node has no OwnerDocument, which
                 // would fail here.
                 var nsmgr = new XmlNamespaceManager(xmlNode.OwnerDocument.NameTable);
-                nsmgr.SetNamespaces(xmlNode.OwnerDocument, namespacesRaw);
+                XmlHelper.SetNamespaces(nsmgr, xmlNode.OwnerDocument, namespacesRaw);
 
                 // The XPath is evaluated only when a result variable is named.
                 if (!string.IsNullOrEmpty(saveResultToVariable))

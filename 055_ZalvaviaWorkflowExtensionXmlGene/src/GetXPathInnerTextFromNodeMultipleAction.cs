@@ -84,7 +84,7 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
                 var xmlNode = (XmlNode)parameters.ModParams.GetParameterRaw(loopVarName);
 
                 var nsmgr = new XmlNamespaceManager(xmlNode.OwnerDocument.NameTable);
-                nsmgr.SetNamespaces(xmlNode.OwnerDocument, namespacesRaw);
+                XmlHelper.SetNamespaces(nsmgr, xmlNode.OwnerDocument, namespacesRaw);
 
                 // With no matches the loop body never runs. Variables keep their earlier values
                 // and the item is not invoked.

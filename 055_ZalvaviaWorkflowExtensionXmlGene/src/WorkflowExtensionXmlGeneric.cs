@@ -631,6 +631,65 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
         }
 
         /// <summary>
+        /// Writes one line per node the XPath selects (or the XPath's value when it selects no
+        /// nodes): the node's value, then a tab and the value of each non-empty relative xpath_N
+        /// evaluated against the node, in natural xpath_N order. With a regex only values it
+        /// matches are kept, as the matched part. The lines are appended to saveToFile, so repeated
+        /// calls collect into one file, and replace the value of saveToVariable.
+        /// </summary>
+        public static void RetrieveXmlData(IWorkflowAction action, IWorkflowEngine engine, ILogger logger, XPathNavigator navigator, XmlNamespaceManager namespaceManager,
+            string xPath, string saveToFile, string saveToVariable, string regex, bool reportProgress, Dictionary<string, string> relativeXPaths)
+        {
+            var rex = string.IsNullOrEmpty(regex) ? null : new Regex(regex);
+            var relatives = relativeXPaths.Where(r => !string.IsNullOrWhiteSpace(r.Value))
+                .OrderBy(r => r.Key, new NaturalSortComparer(StringComparison.Ordinal)).Select(r => r.Value).ToList();
+            var expression = navigator.Compile(xPath);
+            expression.SetContext(namespaceManager);
+            var nodes = expression.ReturnType == XPathResultType.NodeSet
+                ? navigator.Select(expression).Cast<XPathNavigator>().Select(n => n.Clone()).ToList()
+                : new List<XPathNavigator>();
+            var lines = new List<string>();
+            if (expression.ReturnType != XPathResultType.NodeSet)
+            {
+                AddRetrievedValue(lines, rex, Convert.ToString(navigator.Evaluate(expression), System.Globalization.CultureInfo.InvariantCulture) ?? "", []);
+            }
+
+            for (var i = 0; i < nodes.Count; i++)
+            {
+                if (reportProgress)
+                {
+                    engine.SetProgressText(action, new Progress { Message = xPath, Current = i + 1, Total = nodes.Count });
+                }
+
+                var node = nodes[i];
+                AddRetrievedValue(lines, rex, node.Value, relatives.Select(r => node.SelectSingleNode(r, namespaceManager)?.Value ?? ""));
+            }
+
+            logger.LogDebug("Retrieved {count} value(s) for {xPath}", lines.Count, xPath);
+            if (!string.IsNullOrEmpty(saveToFile))
+            {
+                File.AppendAllLines(saveToFile, lines);
+            }
+
+            if (!string.IsNullOrEmpty(saveToVariable))
+            {
+                engine.SetVariable(saveToVariable, string.Join(Environment.NewLine, lines));
+            }
+        }
+
+        private static void AddRetrievedValue(List<string> lines, Regex? rex, string value, IEnumerable<string> relativeValues)
+        {
+            if (rex != null)
+            {
+                var match = rex.Match(value);
+                if (!match.Success) return;
+                value = match.Value;
+            }
+
+            lines.Add(string.Join("\t", relativeValues.Prepend(value)));
+        }
+
+        /// <summary>
         /// Repeats the replacement until no "{name}" token remains; a replacement value that itself
         /// contains the token would keep the loop running.
         /// </summary>

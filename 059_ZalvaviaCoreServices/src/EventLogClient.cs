@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Http;
-using Zalvavia.CoreServices.API.Client.v5;
+using Zalvavia.CoreServices.API.Client.v8;
 
 namespace Zalvavia.CoreServices
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
-using Zalvavia.CoreServices.API.Client.v5;
+using Zalvavia.CoreServices.API.Client.v8;
 
 namespace Zalvavia.CoreServices
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using Zalvavia.CoreServices.API.Client.v5;
+using Zalvavia.CoreServices.API.Client.v8;
 using Zalvavia.UserInformation;
 using Microsoft.Extensions.Logging;
 

@@ -4,9 +4,9 @@ namespace Zalvavia.Workflow.Common.Configuration
 {
     public enum EngineAuthorizationExceptionReason
     {
-        VersionDefinitionInvalid,
-        SystemVersionNotValid,
-        HostNotAllowed,
+        VersionFileInvalid,
+        VersionNotAvailable,
+        CallerNotRegistered,
         RequiresOtherLicense
     }
 

@@ -125,5 +125,10 @@ namespace Zalvavia.Workflow.Common.Configuration
         Automatic,
         Disabled,
         Forced,
+
+        /// <summary>
+        /// The name the engine uses for its default: no configuration updates, as Disabled.
+        /// </summary>
+        Off = Disabled,
     }
 }

@@ -1,4 +1,3 @@
-extern alias pdfium;
 
 using System;
 using System.Collections.Generic;
@@ -50,12 +49,12 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
             {
                 return;
             }
-            pdfium::Zalvavia.PDFiumCore.PdfDocument pdfDoc;
+            Zalvavia.PDFiumCore.PdfDocument pdfDoc;
             try
             {
                 // A load failure is only logged, not reported as a finding, unlike the hyperlink
                 // and bookmark failures further down.
-                pdfDoc = pdfium::Zalvavia.PDFiumCore.PdfDocument.Load(_pdfium, tocFile, null);
+                pdfDoc = Zalvavia.PDFiumCore.PdfDocument.Load(_pdfium, tocFile, null);
             }
             catch (Exception ex)
             {

@@ -4,21 +4,21 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using Zalvavia.JobManagementServices.API.Client.v3;
+using Zalvavia.JobManagementServices.API.Client.v5;
 using Zalvavia.UserInformation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Models = ZALVAVIA.Automator.Models;
+using Models = Zalvavia.Workflow.Engine.ExtensionContracts.v1.Models;
 
-namespace ZALVAVIA.Automator.DocuBridge222
+namespace Zalvavia.Workflow.ServiceAbstractions
 {
-    public class JobManagementServicesClient : IJobManagementServicesClient
+    public class JobManagementServicesClient : Zalvavia.Workflow.Engine.ExtensionContracts.v1.IJobManagementServicesClient
     {
-        private readonly Zalvavia.JobManagementServices.API.Client.v3.JobManagementServicesClient _baseClient;
+        private readonly IJobManagementServicesClient _baseClient;
         private readonly IUserInformation _userInformation;
         private readonly IStorageServices _storageServices;
 
-        public JobManagementServicesClient(Zalvavia.JobManagementServices.API.Client.v3.JobManagementServicesClient baseClient,
+        public JobManagementServicesClient(IJobManagementServicesClient baseClient,
             IUserInformation userInformation, IStorageServices storageServices)
         {
             _baseClient = baseClient;
@@ -187,9 +187,9 @@ namespace ZALVAVIA.Automator.DocuBridge222
 
             // When no status was recognised, null is passed so that no status filter applies. A
             // missing limit becomes int.MaxValue.
-            var job = _baseClient.Jobs_GetJobsAsync(from: fromDate, to: toDate, results, assignedToIds?.ToArray(), jobTypes: jobTypes,
-                    jobRunners: default, ordering: default, statusFilters: statusFilter.Any() ? statusFilter : null, limit: limit ?? int.MaxValue, skip: default,
-                    descriptionFilter: description, profileNameFilter: profileName, includeAssignmentInformation: true, includeRecentlyCompleted: default, runnerId:runnerId, includeRunByJobs: default)
+            var job = _baseClient.Jobs_GetJobsAsync(dateFrom: fromDate, dateTo: toDate, results, assignedToIds?.ToArray(), types: jobTypes,
+                    orderings: default, status: statusFilter.Any() ? statusFilter : null, pageSize: limit ?? int.MaxValue, pageIndex: default,
+                    text: description, templateName: profileName, includeAttributes: true, runnerId:runnerId)
                 .GetAwaiter().GetResult();
 
             var result = new Dictionary<string, Dictionary<string, string>>();
@@ -338,7 +338,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
                 userId = u.Id;
             }
 
-            var records = _baseClient.AuditTrail_GetAuditTrailAsync(from: from, to: to, jobId, eventText, eventCode, userId: userId).GetAwaiter().GetResult();
+            var records = _baseClient.AuditTrail_GetAuditTrailAsync(dateFrom: from, dateTo: to, jobId, eventText, eventCode, userId: userId).GetAwaiter().GetResult();
             var resultXmlDoc = new XDocument();
             var recordsElement = new XElement("audit");
             // The output is an "audit" root with one "record" per entry. The time uses the
@@ -494,7 +494,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
 
         public IEnumerable<Models.JobTemplateDto> GetAllowedTemplates()
         {
-            var templates = _baseClient.JobTemplates_GetTemplatesAsync(onlyUserSelectable: true).GetAwaiter().GetResult();
+            var templates = _baseClient.JobTemplates_GetTemplatesAsync(includeNonUserSelectable: false).GetAwaiter().GetResult();
             // The mapping is deferred and runs on each enumeration. Categories are copied into a
             // new array.
             return templates.Select(template =>
@@ -546,6 +546,13 @@ namespace ZALVAVIA.Automator.DocuBridge222
         public void DeleteReportContextFromDatabase(string jobId)
         {
             _baseClient.ReportContexts_DeleteReportContextAsync(jobId).GetAwaiter().GetResult();
+        }
+
+        public IEnumerable<Models.JobLogEntry> GetJobLog(string jobId, string language, int skip, int take)
+        {
+            // The service's activity log takes no language: the entries come with the texts it
+            // stored.
+            return _baseClient.Jobs_GetActivityLogAsync(jobId, skip, take).GetAwaiter().GetResult().Select(entry => entry.FromDto()).ToList();
         }
 
         private static string NormalizeProfilePath(string profilePath)
