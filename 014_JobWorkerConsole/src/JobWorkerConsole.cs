@@ -21,9 +21,10 @@ using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Configuration;
 using Zalvavia.Workflow.Engine.Licensing;
 using Zalvavia.Workflow.Engine.Profiles;
 using Zalvavia.Workflow.Engine.Reporting;
-using Zalvavia.Workflow.Engine.Reporting.Data;
 using Zalvavia.Workflow.Engine.Utils;
 using Microsoft.Extensions.Logging;
+using IWorkflowActivity = Zalvavia.Workflow.Engine.Profiles.IWorkflowActivity;
+using IWorkflowCompositeItem = Zalvavia.Workflow.Engine.Profiles.IWorkflowCompositeItem;
 
 namespace JobWorkerConsole;
 
@@ -151,11 +152,11 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
         _culture = config.Get<string>("culture", string.Empty);
 
         _applicationPath = config.Get<string>("application", string.Empty);
-        _isCompressReportsToZip = config.Get<bool>("report_compress");
-        _isKeepXmlReports = config.Get<bool>("report_keep_xml");
-        _isAddPdfReport = config.Get<bool>("generate_pdf_report");
-        _isCopyZipToAppFolder = config.Get<bool>("config_key_report_copyziptoapp");
-        _isCreateDateTimeFolder = config.Get<bool>("report_create_date_time_folder");
+        _isCompressReportsToZip = config.Get<bool>("report_compress", false);
+        _isKeepXmlReports = config.Get<bool>("report_keep_xml", false);
+        _isAddPdfReport = config.Get<bool>("generate_pdf_report", false);
+        _isCopyZipToAppFolder = config.Get<bool>("config_key_report_copyziptoapp", false);
+        _isCreateDateTimeFolder = config.Get<bool>("report_create_date_time_folder", false);
 
         _serialNumber = config.SerialNumber;
         _initialSequenceNumber = config.Get<string>("initial_sequence_number", string.Empty);
@@ -163,18 +164,18 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
         _maxThreads = config.Get<int>("max_threads", -1);
         _maxPdfCacheCount = config.Get<int>("max_cache_count", -1);
 
-        _showStepProgressValue = config.Get<bool>("show_step_progress_value");
-        _showProgressInfo = config.Get<bool>("show_progress_info");
+        _showStepProgressValue = config.Get<bool>("show_step_progress_value", false);
+        _showProgressInfo = config.Get<bool>("show_progress_info", false);
         _progressTimerMilliseconds = config.Get<int>("jobworkerconsole_progress_timer", 500);
         _stepProgressFrequency = config.Get<int>("step_progress_ratio", 1);
 
-        IsAutoClose = config.Get<bool>("auto_close");
+        IsAutoClose = config.Get<bool>("auto_close", false);
 
         _profileForAutoDetection = config.Get<string>("profile_for_auto_detection", string.Empty);
 
-        _useBaselineOptimization = config.Get<bool>("use_baseline_optimization");
+        _useBaselineOptimization = config.Get<bool>("use_baseline_optimization", false);
 
-        _preferExtendedProfiles = config.Get<bool>("prefer_extended_profiles");
+        _preferExtendedProfiles = config.Get<bool>("prefer_extended_profiles", false);
 
         _copyProfileToReport = config.Get<bool>("p_copy_profile_to_report", true);
 
@@ -629,7 +630,7 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
                 _progressTimer.Change(Timeout.Infinite, Timeout.Infinite);
             }
             _backgroundWorker.RunWorkerCompleted -= ProfileCompleted;
-            _engine.Abort();
+            _engine.Abort(false);
         }
         catch (Exception exception)
         {
@@ -1348,7 +1349,7 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
     private void GetDetails(Dictionary<string, int[]> details)
     {
 
-        foreach (var item in _engine.LoadedProfile.GetRootGroups(getAllSwitches: false))
+        foreach (var item in _engine.LoadedProfile.GetRootGroups(unpackConditionTrees: false))
         {
                 GetDetails(item, details);
         }

@@ -29,5 +29,12 @@ namespace Zalvavia.Workflow.Common
             result = Regex.Replace(result, "(?<=^|/)-+|-+(?=/|$)", string.Empty);
             return Regex.Replace(result, "/{2,}", "/");
         }
+
+        /// <summary>
+        /// Puts <paramref name="escapeChar"/> before each character of the text that is one of
+        /// <paramref name="charsToEscape"/>, e.g. "a.b" with '\' and '.' gives "a\.b".
+        /// </summary>
+        public static string Escape(this string value, char escapeChar, ICollection<char> charsToEscape)
+            => string.Concat(value.Select(c => charsToEscape.Contains(c) ? $"{escapeChar}{c}" : c.ToString()));
     }
 }

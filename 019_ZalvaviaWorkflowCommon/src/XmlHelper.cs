@@ -204,7 +204,7 @@ namespace Zalvavia.Workflow.Common
         /// allow, so they survive <see cref="MakeStringXmlCompliant"/>. <see cref="RestoreNonXmlChars"/>
         /// reverses it.
         /// </summary>
-        public static string ReplaceNonXmlChars(string value, bool includeInvalidChars = false)
+        public static string ReplaceNonXmlChars(this string value, bool includeInvalidChars = false)
         {
             if (string.IsNullOrEmpty(value))
             {

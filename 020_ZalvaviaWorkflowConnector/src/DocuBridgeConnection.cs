@@ -20,8 +20,6 @@ using Zalvavia.CoreServices.API.Client.v8;
 using Zalvavia.JobManagementServices.API.Client.v5;
 using Zalvavia.SubmissionRepository.API.Client.v7;
 using Zalvavia.UserInformation;
-using Zalvavia.Workflow.Common.ComponentModel;
-using Zalvavia.Workflow.Common.ServiceAbstractions;
 using Zalvavia.Workflow.Connector.DataTypes;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Models;
@@ -243,12 +241,12 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         // the caller's casing.
         string searchCriteria = new docuBridge.ExplorerService.API.Legacy.v1.SearchCriteria
         {
-            ObjectTypes = docuBridge.ExplorerService.API.Legacy.v1.SearchObjectType.Folder,
-            PermissionType = docuBridge.ExplorerService.API.Legacy.v1.SearchPermissionType.Any,
+            ObjectTypes = docuBridge.ExplorerService.API.Legacy.v1.SearchObjectType.Submission,
+            PermissionType = docuBridge.ExplorerService.API.Legacy.v1.SearchPermissionType.System,
             Condition = new docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeCondition
             {
                 Key = "XAF",
-                Operator = docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeConditionOperator.Is,
+                Operator = docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeConditionOperator.Equal,
                 Value = app.ToUpper()
             }
         }.ToString();
@@ -269,19 +267,19 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         conditionGroup.Conditions.Add(new docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeCondition
         {
             Key = "XAF",
-            Operator = docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeConditionOperator.Is,
+            Operator = docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeConditionOperator.Equal,
             Value = app.ToUpper()
         });
         conditionGroup.Conditions.Add(new docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeCondition
         {
             Key = "XSF",
-            Operator = docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeConditionOperator.Is,
+            Operator = docuBridge.ExplorerService.API.Legacy.v1.SearchAttributeConditionOperator.Equal,
             Value = seq.ToUpper()
         });
         string searchCriteria = new docuBridge.ExplorerService.API.Legacy.v1.SearchCriteria
         {
-            ObjectTypes = docuBridge.ExplorerService.API.Legacy.v1.SearchObjectType.Folder,
-            PermissionType = docuBridge.ExplorerService.API.Legacy.v1.SearchPermissionType.Any,
+            ObjectTypes = docuBridge.ExplorerService.API.Legacy.v1.SearchObjectType.Submission,
+            PermissionType = docuBridge.ExplorerService.API.Legacy.v1.SearchPermissionType.System,
             Condition = conditionGroup
         }.ToString();
         // The search matches documents, and their info objects are then flattened. Only the folder
@@ -403,7 +401,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
         // Partial results are followed with ContinueSearch on the same ResultId until the state is
         // no longer Partialresult. Only document items are yielded from any page.
-        while (resultDto.State.Equals(docuBridge.ExplorerService.API.Legacy.v1.PartitionedResultState.Partialresult))
+        while (resultDto.State.Equals(docuBridge.ExplorerService.API.Legacy.v1.PartitionedResultState.More))
         {
             resultDto = this.Get<IExplore>().ContinueSearch(resultDto.ResultId);
 
@@ -839,23 +837,23 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         // Make also marks the new version as current. Create adds it without changing the current
         // version.
         Dictionary<docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum, string> result = Get<IExplore>().Create(
-            setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Make
-                : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Create,
+            setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.SetCurrentVersion
+                : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.None,
             document, version2, infoObject);
 
         // The object is read back to get the RefFile path assigned by the backend. The upload then
         // goes to that path, and content properties are refreshed only after the bytes are there.
-        docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO obj = (docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO)Get<IExplore>().Get(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]).First();
+        docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO obj = (docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO)Get<IExplore>().Get(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]).First();
 
         UploadFile(FileLocationTypeEnumDTO.MainStorage, obj.RefFile, path);
 
-        Get<IAccess>().UpdateContentProperties(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]);
+        Get<IAccess>().UpdateContentProperties(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]);
 
         List<string> createResult = new List<string>
         {
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.DocumentId],
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.VersionId],
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Document],
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Version],
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]
         };
 
         return createResult;
@@ -918,21 +916,21 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         }
 
         Dictionary<docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum, string> result = Get<IExplore>().Create(
-            setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Make
-                : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Create,
+            setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.SetCurrentVersion
+                : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.None,
             null, version2, infoObject);
 
-        docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO obj = (docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO)Get<IExplore>().Get(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]).First();
+        docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO obj = (docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO)Get<IExplore>().Get(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]).First();
 
         UploadFile(FileLocationTypeEnumDTO.MainStorage, obj.RefFile, path);
 
-        Get<IAccess>().UpdateContentProperties(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]);
+        Get<IAccess>().UpdateContentProperties(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]);
 
         List<string> createResult = new List<string>
         {
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.DocumentId],
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.VersionId],
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Document],
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Version],
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]
         };
 
         return createResult;
@@ -953,21 +951,21 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         };
 
         Dictionary<docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum, string> result = Get<IExplore>().Create(
-            setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Make
-                : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Create,
+            setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.SetCurrentVersion
+                : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.None,
             null, null, infoObject);
 
-        docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO obj = (docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO)Get<IExplore>().Get(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]).First();
+        docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO obj = (docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO)Get<IExplore>().Get(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]).First();
 
         UploadFile(FileLocationTypeEnumDTO.MainStorage, obj.RefFile, path);
 
-        Get<IAccess>().UpdateContentProperties(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]);
+        Get<IAccess>().UpdateContentProperties(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]);
 
         List<string> createResult = new List<string>
         {
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.DocumentId],
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.VersionId],
-            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.ObjectId]
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Document],
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Version],
+            result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]
         };
 
         return createResult;
@@ -1053,8 +1051,8 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         // Otherwise the source is a Link under a new document built from description and type.
         string id = Get<IExplore>().Copy(
             sourceObjectId,
-            createAsNewVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateMethod.Copy : docuBridge.ExplorerService.API.Legacy.v1.CreateMethod.Link,
-            createAsTemplate ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Template : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Create,
+            createAsNewVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateMethod.AsNewVersion : docuBridge.ExplorerService.API.Legacy.v1.CreateMethod.AsNewDocument,
+            createAsTemplate ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Template : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.None,
             createAsNewVersion ? null : document,
             version2,
             null
@@ -1225,7 +1223,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
     public Tuple<string, string> GetPreviousSequenceAndFolderId(string appNo, string sequence, string searchAttribute)
     {
         docuBridge.ExplorerService.API.Legacy.v1.SearchBuilderGroup criteria =
-            docuBridge.ExplorerService.API.Legacy.v1.SearchCriteria.For(docuBridge.ExplorerService.API.Legacy.v1.SearchObjectType.Folder)
+            docuBridge.ExplorerService.API.Legacy.v1.SearchCriteria.For(docuBridge.ExplorerService.API.Legacy.v1.SearchObjectType.Submission)
             .WithAnyPermission()
             .Where(searchAttribute).Is(appNo)
             .And("2VN").IsLess(sequence);
@@ -1319,12 +1317,12 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
         if (userIdType.Equals("public", StringComparison.InvariantCultureIgnoreCase))
         {
-            subjectType = docuBridge.ExplorerService.API.Legacy.v1.SubjectType.Public;
+            subjectType = docuBridge.ExplorerService.API.Legacy.v1.SubjectType.World;
         }
         
         if (userIdType.Equals("world", StringComparison.InvariantCultureIgnoreCase))
         {
-            subjectType = docuBridge.ExplorerService.API.Legacy.v1.SubjectType.Public;
+            subjectType = docuBridge.ExplorerService.API.Legacy.v1.SubjectType.World;
         }
 
         // The integer is cast directly to Permissions, so its bit meaning is that of the backend

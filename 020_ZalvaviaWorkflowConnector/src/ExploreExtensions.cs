@@ -25,7 +25,7 @@ namespace Zalvavia.Workflow.Connector
             {
                 // With children requested, a read-access search on the 1ID attribute is used
                 // instead of a plain Get; a result that is not a DocumentDTO gives null.
-                case 'D': return includeChildren ? explore.Search(new SearchCriteria() { PermissionType = SearchPermissionType.ReadAccess, Condition = new SearchAttributeCondition() { Key = "1ID", Value = dvoId } }.CriteriaString).Items.FirstOrDefault() as DocumentDTO : explore.Get(new[] { dvoId }).FirstOrDefault() as DocumentDTO;
+                case 'D': return includeChildren ? explore.Search(new SearchCriteria() { PermissionType = SearchPermissionType.Default, Condition = new SearchAttributeCondition() { Key = "1ID", Value = dvoId } }.CriteriaString).Items.FirstOrDefault() as DocumentDTO : explore.Get(new[] { dvoId }).FirstOrDefault() as DocumentDTO;
                 default:
                     {
                         // Any id not starting with D is resolved to its version first, and the
@@ -54,7 +54,7 @@ namespace Zalvavia.Workflow.Connector
                     // With children requested, the document owning the version is found by a
                     // search on 2ID and its first listed version is returned; null when no
                     // document matches.
-                    return includeChildren ? explore.Search(new SearchCriteria() { PermissionType = SearchPermissionType.ReadAccess, Condition = new SearchAttributeCondition() { Key = "2ID", Value = dvoId } }.CriteriaString).Items.FirstOrDefault() as DocumentDTO is { } document ? document.Versions.FirstOrDefault() : null : explore.Get(new[] { dvoId }).FirstOrDefault() as VersionDTO;
+                    return includeChildren ? explore.Search(new SearchCriteria() { PermissionType = SearchPermissionType.Default, Condition = new SearchAttributeCondition() { Key = "2ID", Value = dvoId } }.CriteriaString).Items.FirstOrDefault() as DocumentDTO is { } document ? document.Versions.FirstOrDefault() : null : explore.Get(new[] { dvoId }).FirstOrDefault() as VersionDTO;
                 default:
                     {
                         // Other ids are read as info objects and followed through their VersionId;
@@ -97,7 +97,7 @@ namespace Zalvavia.Workflow.Connector
                 {
                     Key = key,
                     Value = values?.ToArray(),
-                    Options = automaticallySelectLevel ? AttributeUpdateActionOptionsDTO.AutomaticLevel : AttributeUpdateActionOptionsDTO.None
+                    Options = automaticallySelectLevel ? AttributeUpdateActionOptionsDTO.AutoLevel : AttributeUpdateActionOptionsDTO.None
                 };
             explore.Update(dvoIds, action);
         }

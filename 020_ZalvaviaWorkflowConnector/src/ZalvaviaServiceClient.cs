@@ -4,7 +4,6 @@ using Zalvavia.Api.Security;
 using Zalvavia.CoreServices;
 using Zalvavia.CoreServices.API.AuthClient.v1;
 using Zalvavia.CoreServices.API.Client.v8;
-using Zalvavia.CoreServices.ClientExtensions;
 using Zalvavia.docuBridge.ExplorerService.API.Client.Legacy.v1;
 using Zalvavia.docuBridge.InfoBroker.API.Client.Legacy.v4;
 using Zalvavia.docuBridge.SubmissionService.API.Client.Legacy.v1;

@@ -25,7 +25,7 @@ public interface IWorkflowEngineListener
     /// <summary>
     /// actionIndex is the position of the action within the activity identified by activityId.
     /// </summary>
-    void SetActionParam(string activityId, int actionIndex, string paramName, string value, bool isAdvancedMode);
+    void SetActionParam(string activityId, int actionIndex, string paramName, string value, bool isAdvancedMode = false);
 
     void Reset(bool isResetExtensions, bool isResetProfileVariables, bool isResetRuntimeVariables, bool isInitEngine = false);
 

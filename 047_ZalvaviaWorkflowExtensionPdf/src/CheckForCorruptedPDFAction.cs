@@ -40,7 +40,7 @@ public class CheckForCorruptedPDFAction :
     public virtual void Execute(
         IWorkflowAction action, IActionParameters parameters)
     {
-        var pdfpath = parameters.GetParameterResolvedEx("pdf", rawValue: false, string.Empty);
+        var pdfpath = parameters.GetParameterResolvedEx("pdf", isRegexScope: false, string.Empty);
 
         string ignoreFileList = parameters.GetParameter("ignore_file_list", string.Empty);
         var showIgnored = _engine.BoolFromString(parameters.GetParameter(

@@ -123,7 +123,7 @@ public class CheckForImageCompressionAction :
                         _engine.GetVariable(
                         "r_pdfium_max_resource_depth",
                         300))
-                        .Select(t => t.Resource?.AsStream()?.GetDictionary()!)
+                        .Select(t => t.resource?.AsStream()?.GetDictionary()!)
                         .Where(xObject => xObject != null)
                         .Cast<PdfDictionary>())
                     {

@@ -114,7 +114,7 @@ public class CheckForReferenceXObjectsAction :
                         _engine.GetVariable(
                         "r_pdfium_max_resource_depth",
                         300))
-                        .Select(t => t.Resource.AsStream()?.GetDictionary()!)
+                        .Select(t => t.resource.AsStream()?.GetDictionary()!)
                         .Where(xObject => xObject != null)
                         .Cast<PdfDictionary>())
                 {

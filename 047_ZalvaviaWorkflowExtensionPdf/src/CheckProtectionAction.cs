@@ -177,7 +177,7 @@ public partial class CheckProtectionAction : PdfiumAction, IWorkflowExtensionAct
             // Permissions are evaluated when no password is needed, or when compatibility mode is
             // on and the fallback does not apply; otherwise the permission values of a locked
             // document are not checked.
-            if ((_compatMode is not CompatibilityMode.Off && !_context.PdfiumFallbackApplicable(doc, true)) || !needsPassword)
+            if ((_compatMode is not CompatMode.Pdfium && !_context.PdfiumFallbackApplicable(doc, true)) || !needsPassword)
             {
                 if (checkModeEnum.HasFlag(CheckMode.no_print))
                 {

@@ -22,7 +22,7 @@ public static class Common
     /// <summary>
     /// True when opening failed because the file is missing, which callers only log.
     /// </summary>
-    public static bool PdfFileNotFound(Exception ex, string file)
+    public static bool PdfFileNotFound(this Exception ex, string file)
     {
         return ex is FileNotFoundException or DirectoryNotFoundException
                || (ex is PdfLoadException loadException && loadException.Error == PdfLoadError.File)
@@ -89,7 +89,7 @@ public static class Common
     /// <summary>
     /// AES-256 is security handler version 5 (revisions 5 and 6), whose crypt filter is AESV3.
     /// </summary>
-    public static bool IsAes256Encrypted(PdfDocument doc)
+    public static bool IsAes256Encrypted(this PdfDocument doc)
     {
         var encrypt = doc.GetEncryptDictionary();
         if (encrypt == null)
@@ -195,14 +195,14 @@ public static class Common
     }
 
     /// <summary>
-    /// Groups the links that pass filter by the full path of their target file (a "#page" part
-    /// dropped, relative targets taken from folder), ignoring case. IncludeTargetExists true keeps
-    /// only targets that exist, false only missing ones, null all.
+    /// Groups the links that pass the iLinkInfos filter (all when null) by the full path of their
+    /// target file (a "#page" part dropped, relative targets taken from folder), ignoring case.
+    /// IncludeTargetExists true keeps only targets that exist, false only missing ones, null all.
     /// </summary>
-    public static Dictionary<string, IEnumerable<LinkInfo>> GetLinkDictionary(IBackboneManager backboneManager, IEnumerable<LinkInfo> links, string folder, bool? IncludeTargetExists, Func<LinkInfo, bool> filter)
+    public static Dictionary<string, IEnumerable<LinkInfo>> GetLinkDictionary(this IBackboneManager backboneManager, IEnumerable<LinkInfo> links, string folder, bool? IncludeTargetExists = null, Func<LinkInfo, bool>? iLinkInfos = null)
     {
         return links
-            .Where(filter)
+            .Where(iLinkInfos ?? (_ => true))
             .GroupBy(info =>
             {
                 var target = info.TargetFile ?? string.Empty;

@@ -106,7 +106,7 @@ public class FindCorruptedAction : PdfiumAction, IWorkflowExtensionAction
         }
         catch (Exception ex)
         {
-            if (ex is PdfLoadException { Error: PdfLoadError.PASSWORD })
+            if (ex is PdfLoadException { Error: PdfLoadError.Password })
             {
                 // At this point we would not know if a password is needed / not correct / exhausted
                 // Must be handled in other actions (or set independently)

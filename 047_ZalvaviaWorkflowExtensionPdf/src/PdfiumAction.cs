@@ -16,6 +16,15 @@ public abstract class PdfiumAction(IWorkflowEngine engine, IBackboneManager back
     protected readonly IPdfWorkflowContext _context = context;
     protected readonly ILogger _logger = logger;
 
+    protected const string Pdf = ParameterNames.Pdf;
+    protected const string IgnoreFileList = ParameterNames.IgnoreFileList;
+    protected const string ShowIgnored = ParameterNames.ShowIgnored;
+    protected const string ItemName = ParameterNames.ItemName;
+    protected const string ItemValue = ParameterNames.ItemValue;
+    protected const string SaveSuccessTo = ParameterNames.SaveSuccessTo;
+    protected const string SaveErrorTo = ParameterNames.SaveErrorTo;
+    protected const string ReportError = ParameterNames.ReportError;
+
     protected virtual CompatMode _compatMode => CompatMode.Pdfium;
 
     protected PdfiumLib _pdfium => _context.GetPdfium();

@@ -158,7 +158,7 @@ public class PdfiumPool
         if (hwnd == IntPtr.Zero)
             throw new DllNotFoundException("Could not load pdfium native library");
 
-        var lib = new PdfiumLib(hwnd, isDynamicLoad: false);
+        var lib = new PdfiumLib(hwnd, threadSafe: false);
         // The library must be initialised before any other PDFium call on this instance.
         lib.FPDF_InitLibrary();
 

@@ -23,7 +23,7 @@ internal static class WorkflowEngineExtensions
 		return engine.GetVariable(name: "r_pdf_include_encrypted_compatible", defaultValue: false);
 	}
 
-	public static string? GetParameterResolvedEx(this IActionParameters parameters, string name, bool isRegexScope)
+	public static string? GetParameterResolvedEx(this IActionParameters parameters, string name, bool isRegexScope = false)
 	{
 		// Module parameters win over action parameters; an empty module value counts as unset and
 		// falls through.

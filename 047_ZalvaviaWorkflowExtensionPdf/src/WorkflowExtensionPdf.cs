@@ -933,7 +933,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
         {
             cached = doc?.EnumeratePageDictionaries().SelectMany((page, pageIndex) =>
                     page.EnumerateResources(PdfResourceType.Font, _engine.GetVariable("r_pdfium_max_resource_depth", 300))
-                        .Select(t => GetFontInfo(t.Resource.AsDictionary(), pageIndex))
+                        .Select(t => GetFontInfo(t.resource.AsDictionary(), pageIndex))
                         .Where(info =>
                         {
                             if (info == null)

@@ -17,5 +17,11 @@ namespace Zalvavia.Workflow.Common.Extensions
         /// </summary>
         public static string GetElementValueOrDefault(this XElement element, string defaultValue = "")
             => element?.Value ?? defaultValue;
+
+        /// <summary>
+        /// The element's content as XML text (its child nodes, without the element's own tags).
+        /// </summary>
+        public static string InnerXml(this XElement element)
+            => string.Concat(element.Nodes());
     }
 }

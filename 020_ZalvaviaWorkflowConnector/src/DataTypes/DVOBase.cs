@@ -3,6 +3,7 @@ namespace Zalvavia.Workflow.Connector.DataTypes
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Attribute = Zalvavia.Workflow.Connector.Attribute;
 
     /// <summary>
     /// Base DVO class containing standard properties.

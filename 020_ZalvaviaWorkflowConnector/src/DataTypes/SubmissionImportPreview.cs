@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Attribute = Zalvavia.Workflow.Connector.DataTypes.Attribute;
+using Attribute = Zalvavia.Workflow.Connector.Attribute;
 
 namespace Zalvavia.Workflow.Connector.DataTypes
 {
