@@ -400,7 +400,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         }
 
         // Partial results are followed with ContinueSearch on the same ResultId until the state is
-        // no longer Partialresult. Only document items are yielded from any page.
+        // no longer More. Only document items are yielded from any page.
         while (resultDto.State.Equals(docuBridge.ExplorerService.API.Legacy.v1.PartitionedResultState.More))
         {
             resultDto = this.Get<IExplore>().ContinueSearch(resultDto.ResultId);
@@ -744,7 +744,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
     public string GetGroup(string groupName)
     {
-        Group group = _zalvaviaClient.GetGroup(groupName);
+        Zalvavia.UserInformation.Group group = _zalvaviaClient.GetGroup(groupName);
 
         if (group == null)
         {
@@ -834,7 +834,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
             version2.VersionNo = version;
         }
 
-        // Make also marks the new version as current. Create adds it without changing the current
+        // SetCurrentVersion also marks the new version as current; None adds it without changing the current
         // version.
         Dictionary<docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum, string> result = Get<IExplore>().Create(
             setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.SetCurrentVersion
@@ -1308,7 +1308,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
         docuBridge.ExplorerService.API.Legacy.v1.SubjectType subjectType = docuBridge.ExplorerService.API.Legacy.v1.SubjectType.User;
 
-        // These checks run in order without else, and "public" and "world" both map to Public. Any
+        // These checks run in order without else, and "public" and "world" both map to World. Any
         // other value, including "user", keeps the User subject type.
         if (userIdType.Equals("group", StringComparison.InvariantCultureIgnoreCase))
         {

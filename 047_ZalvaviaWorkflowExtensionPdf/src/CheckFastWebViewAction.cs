@@ -68,7 +68,7 @@ public class CheckFastWebViewAction :
             _engine.SetVariable(saveResultTo, string.Empty);
 
         if (_context.IgnoreThisDocument(
-            action, parameters.GetImplementationIndex(), pdfpath, ignoreFileList,
+            action, parameters.GetImplementationIndex(), true, pdfpath, ignoreFileList,
             showIgnored, _logger))
             return;
 

@@ -82,7 +82,7 @@ public class CheckForCorruptedPDFAction :
         if (!string.IsNullOrEmpty(saveTrailerErrorTo))
             _engine.SetVariable(saveTrailerErrorTo, string.Empty);
 
-        if (_context.IgnoreThisDocumentEx(action, parameters.GetImplementationIndex(), pdfpath, ignoreFileList, showIgnored: showIgnored, logger: _logger))
+        if (_context.IgnoreThisDocumentEx(action, parameters.GetImplementationIndex(), false, pdfpath, ignoreFileList, false, showIgnored: showIgnored, logger: _logger))
             return;
 
         // Files without a .pdf extension are skipped silently, after the variables above were

@@ -81,7 +81,7 @@ public class CheckForImageCompressionAction :
             _engine.SetVariable(saveSuccessTo, "true");
 
         if (_context.IgnoreThisDocument(action,
-            parameters.GetImplementationIndex(), pdfpath, ignoreFileList,
+            parameters.GetImplementationIndex(), true, pdfpath, ignoreFileList,
             showIgnored, _logger))
             return;
 

@@ -74,7 +74,7 @@ public class CheckForReferenceXObjectsAction :
             _engine.SetVariable(saveSuccessTo, "true");
 
         if (_context.IgnoreThisDocument(action,
-            parameters.GetImplementationIndex(), pdfpath, ignoreFileList,
+            parameters.GetImplementationIndex(), true, pdfpath, ignoreFileList,
             showIgnored, _logger))
             return;
 

@@ -58,7 +58,7 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
 
         using (doc) {
           var childLinks = _context.GetHyperlinks(f, doc, processMultiAction, caseSensitive, logger: _logger);
-          return GetLinkDictionary(_backboneManager, childLinks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
+          return Common.GetLinkDictionary(_backboneManager, childLinks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
         }
       }, StringComparer.InvariantCultureIgnoreCase);
 
@@ -69,7 +69,7 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
 
         using (doc) {
           var childBookmarks = _context.GetBookmarks(f, doc, processMultiAction, caseSensitive, logger: _logger);
-          return GetLinkDictionary(_backboneManager, childBookmarks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
+          return Common.GetLinkDictionary(_backboneManager, childBookmarks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
         }
       }, StringComparer.InvariantCultureIgnoreCase);
 
@@ -115,7 +115,7 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
 
         using (doc) {
           var childLinks = _context.GetHyperlinks(f, doc, processMultiAction, caseSensitive, logger: _logger);
-          return GetLinkDictionary(_backboneManager, childLinks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
+          return Common.GetLinkDictionary(_backboneManager, childLinks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
         }
       }, StringComparer.InvariantCultureIgnoreCase); // if one of gtoc and p3en-gmo/p3e-toc are not valid, an empty dictionary is used
 
@@ -127,7 +127,7 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
 
         using (doc) {
           var childBookmarks = _context.GetBookmarks(f, doc, processMultiAction, caseSensitive, logger: _logger);
-          return GetLinkDictionary(_backboneManager, childBookmarks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
+          return Common.GetLinkDictionary(_backboneManager, childBookmarks, Path.GetDirectoryName(f), iLinkInfos: info => info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
         }
       }, StringComparer.InvariantCultureIgnoreCase); // if one of gtoc and p3en-gmo/p3e-toc are not valid, an empty dictionary is used
 

@@ -143,7 +143,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
 		/// BookmarkChilds, ID and ObjectNumber start at 0, and GenerationNumber keeps its default
 		/// of 0.
 		/// </summary>
-		public LinkInfo(int page, string target, LinkType type, int targetPage, string name, string destRaw, bool isInternal, string destName, string fullTargetPath, string action, string jsCode)
+		public LinkInfo(int page, string target, LinkType type, int targetPage, string name, string destRaw, bool isInternal, string destName, string fullTargetPath, string action = "", string jsCode = "")
 		{
 			Page = page;
 			Target = target;

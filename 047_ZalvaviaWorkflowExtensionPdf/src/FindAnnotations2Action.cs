@@ -114,7 +114,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
 
                 foreach (var info in _engine.GetAnnotations(pdfFile, doc1, process_multi_actions,
 					includeDetails, ((_compatMode == CompatMode.Pdfium ||
-						_context.PdfiumFallbackApplicable(doc, altTestResult: true))), _logger))
+						_context.PdfiumFallbackApplicable(doc, onlyWhenYappCouldNotOpenPdf: true))), _logger))
 				{
 					// The filter depends on the mode. In PDFium mode both the annotation type and
 					// the action type must match. Otherwise only the annotation type counts,

@@ -95,7 +95,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
 					StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 				foreach (var info in _engine.GetAnnotations(pdfFile, doc1, false,
 					false, (_compatMode == CompatMode.Pdfium ||
-						_context.PdfiumFallbackApplicable(doc, altTestResult: true)), _logger)
+						_context.PdfiumFallbackApplicable(doc, onlyWhenYappCouldNotOpenPdf: true)), _logger)
 					.Where(info => !ignoredTypes.Any(s => String.Equals(s, info.AnnotationType,
 					StringComparison.InvariantCultureIgnoreCase))))
 				{

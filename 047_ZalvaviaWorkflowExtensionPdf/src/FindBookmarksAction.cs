@@ -171,7 +171,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
 						}
 						if (!String.IsNullOrEmpty(saveResultTo))
 						{
-							link.AddLinkToVar(xmlDoc, noOriginFile: true);
+							link.AddLinkToVar(xmlDoc, isBookmark: true);
 						}
 						// Despite its name, this count is of the type and pattern matches; syntax
 						// issues are not added to it.
@@ -191,7 +191,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
 							}
 							if (!String.IsNullOrEmpty(saveResultTo))
 							{
-								link.AddLinkToVar(xmlDoc, noOriginFile: true);
+								link.AddLinkToVar(xmlDoc, isBookmark: true);
 							}
 						}
 					}

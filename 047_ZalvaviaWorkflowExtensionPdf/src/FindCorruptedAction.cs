@@ -152,7 +152,7 @@ public class FindCorruptedAction : PdfiumAction, IWorkflowExtensionAction
             // documents.
             if (pageCount > 0)
             {
-                _engine.ReplaceVariable<long>("r_pdf_total_pages", oldCount => oldCount + pageCount);
+                _engine.ReplaceVariable<long>("r_pdf_total_pages", oldCount => oldCount + pageCount, 0);
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
 
                             using (tocPdf)
                             {
-                                var hyperlinks = _context.YappGetHyperlinks(f, tocPdf, processMultiAction, caseSensitive, CheckForCorrupted: false, CheckForBroken: false, CheckExternalMailtoTarget: true);
+                                var hyperlinks = _context.YappGetHyperlinks(f, tocPdf, processMultiAction, caseSensitive, checkDestinations: false, totalCountOnly: false, includeEncrypted: true);
                                 return Common.GetLinkDictionary(
                                     _backboneManager,
                                     hyperlinks,
@@ -89,7 +89,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
 
                         using (tocPdf)
                         {
-                            var bookmarks = _context.YappGetBookmarks(f, tocPdf, processMultiAction, caseSensitive, CheckForFirstPageLink: false, CheckForCorrupted: false, includeEncrypted, _logger);
+                            var bookmarks = _context.YappGetBookmarks(f, tocPdf, processMultiAction, caseSensitive, checkDestinations: false, totalCountOnly: false, includeEncrypted, _logger);
                             return Common.GetLinkDictionary(
                                 _backboneManager,
                                 bookmarks,
@@ -135,7 +135,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
 
                 // The document is disposed before the base call because the base implementation
                 // opens the file itself.
-                if (this._context.PdfiumFallbackApplicable(pdfiumDoc, CheckRtl: false))
+                if (this._context.PdfiumFallbackApplicable(pdfiumDoc, onlyWhenYappCouldNotOpenPdf: false))
                 {
                     pdfiumDoc.Dispose();
                     base.Execute(action, parameters);
@@ -150,7 +150,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                         // The main page is expected one level above the module folder, e.g.
                         // m2/m2-toc.pdf gives ctd-toc.pdf in its parent.
                         var mainToc = Path.Combine(Path.GetDirectoryName(folder), "ctd-toc.pdf");
-                        var hyperlinks = _context.YappGetHyperlinks(tocFile, doc, processMultiAction, caseSensitive, CheckForCorrupted: false, CheckForBroken: false, CheckExternalMailtoTarget: true);
+                        var hyperlinks = _context.YappGetHyperlinks(tocFile, doc, processMultiAction, caseSensitive, checkDestinations: false, totalCountOnly: false, includeEncrypted: true);
                         // Broken and corrupt links are reported even when hide_findings is set.
                         foreach (var info in hyperlinks.Where(info => info.LinkType.HasFlag(LinkType.broken) || info.LinkType.HasFlag(LinkType.corrupt)))
                         {

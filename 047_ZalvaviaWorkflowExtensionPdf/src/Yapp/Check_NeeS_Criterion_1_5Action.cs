@@ -52,7 +52,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                 return;
             }
 
-            if (this._context.PdfiumFallbackApplicable(pdfiumDoc, CheckRtl: false))
+            if (this._context.PdfiumFallbackApplicable(pdfiumDoc, onlyWhenYappCouldNotOpenPdf: false))
             {
                 pdfiumDoc.Dispose();
                 base.Execute(action, parameters);
@@ -66,7 +66,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                 {
                     // CheckExternalMailtoTarget takes the include_encrypted value here, so both
                     // settings vary together.
-                    hyperlinks = _context.YappGetHyperlinks(pdfFile, doc, processMultiAction, caseSensitive, CheckForCorrupted: false, CheckForBroken: false, CheckExternalMailtoTarget: includeEncrypted, _logger);
+                    hyperlinks = _context.YappGetHyperlinks(pdfFile, doc, processMultiAction, caseSensitive, checkDestinations: false, totalCountOnly: false, includeEncrypted: includeEncrypted, _logger);
                 }
                 catch (Exception ex)
                 {
