@@ -189,9 +189,9 @@ public static class Common
         if (PathsHelper.IsPathRooted(target))
         {
             info.LinkType |= LinkType.rooted;
-            return Path.GetFullPath(target);
+            return target;
         }
-        return backboneManager.BuildFullPath(Path.GetDirectoryName(Path.GetFullPath(filename))!, target);
+        return backboneManager.BuildFullPath(new FileInfo(filename).DirectoryName!, target);
     }
 
     /// <summary>

@@ -77,15 +77,15 @@ public class FindSignaturesAction(
 
         var signers = signature
             .Verify2(documentStream)
-            .Select(t => t.error == null ?
+            .Select(t => t.doesntVerify == null ?
                 new PdfSigner(
-                    t.cert,
+                    t.signer,
                     new PdfSignatureValidationResult()
                     )
                 :
                 new PdfSigner(
-                    t.cert,
-                    new PdfSignatureValidationResult(t.error.Message)
+                    t.signer,
+                    new PdfSignatureValidationResult(t.doesntVerify.Message)
                     )
             )
             .ToArray();

@@ -65,7 +65,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
         /// With a null certificate only ValidationResult is set, and all certificate fields stay
         /// null or 0.
         /// </summary>
-        public PdfSigner(X509Certificate2 cert, PdfSignatureValidationResult validationResult)
+        public PdfSigner(X509Certificate2 cert, PdfSignatureValidationResult validationResult = null)
         {
 			if (cert != null)
 			{

@@ -12,6 +12,7 @@ using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Asn1.GM;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.Tsp;
+using Org.BouncyCastle.Asn1.UA;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Asn1.X9;
 using Org.BouncyCastle.Crypto;
@@ -264,7 +265,7 @@ internal static class PdfSignatureExtensions
         var parameters = seq[0] is DerInteger
             ? X9ECParameters.GetInstance(seq)
             : (seq[0] is DerObjectIdentifier oid
-                ? Dstu4145NamedCurves.GetByOid(oid)
+                ? (Dstu4145NamedCurves.GetByOid(oid) is { } named ? new X9ECParameters(named.Curve, new X9ECPoint(named.G, false), named.N, named.H, named.GetSeed()) : null)
                 : GetBinaryEcParameters(seq,
                     info.Algorithm.Algorithm.On(UAObjectIdentifiers.Dstu4145WithGost34311)));
 
@@ -323,7 +324,7 @@ internal static class PdfSignatureExtensions
     /// Joins the two ByteRange segments, [0]+[1] and [2]+[3], which surround the Contents hex
     /// string. The gap between them is excluded from the signed bytes.
     /// </summary>
-    internal static Stream GetByteRangeStream(this PdfSignature signature, Stream documentStream)
+    internal static Stream GetByteRangeStream(this PDFiumCore.PdfSignature signature, Stream documentStream)
     {
         var byteRange = signature.GetByteRange();
 
@@ -335,7 +336,7 @@ internal static class PdfSignatureExtensions
     /// Parses Contents only, with no detached content attached. This is enough to list certificates
     /// but not to verify a detached signature.
     /// </summary>
-    internal static CmsSignedData? GetCmsSignedData(this PdfSignature signature)
+    internal static CmsSignedData? GetCmsSignedData(this PDFiumCore.PdfSignature signature)
     {
         if (signature.IsPkcs1())
             return null;
@@ -348,7 +349,7 @@ internal static class PdfSignatureExtensions
         return null;
     }
 
-    internal static CmsSignedData? GetCmsSignedData(this PdfSignature signature, Stream documentStream)
+    internal static CmsSignedData? GetCmsSignedData(this PDFiumCore.PdfSignature signature, Stream documentStream)
     {
         if (signature.IsPkcs1())
             return null;
@@ -376,7 +377,7 @@ internal static class PdfSignatureExtensions
         return DigestUtilities.DoFinal(digest);
     }
 
-    internal static IEnumerable<X509Certificate2> GetSignerCertificates2(this PdfSignature signature)
+    internal static IEnumerable<X509Certificate2> GetSignerCertificates2(this PDFiumCore.PdfSignature signature)
     {
         return signature.GetSignerCertificates().Select(cert => new X509Certificate2(DotNetUtilities.ToX509Certificate(cert)));
     }
@@ -385,7 +386,7 @@ internal static class PdfSignatureExtensions
     /// Signers whose certificate is not in the CMS certificate set are skipped silently, so the
     /// result can hold fewer entries than there are signers.
     /// </summary>
-    internal static IEnumerable<Org.BouncyCastle.X509.X509Certificate> GetSignerCertificates(this PdfSignature signature)
+    internal static IEnumerable<Org.BouncyCastle.X509.X509Certificate> GetSignerCertificates(this PDFiumCore.PdfSignature signature)
     {
         if (signature.IsPkcs1())
             return
@@ -405,17 +406,17 @@ internal static class PdfSignatureExtensions
             .Cast<Org.BouncyCastle.X509.X509Certificate>();
     }
 
-    internal static bool IsPkcs1(this PdfSignature signature)
+    internal static bool IsPkcs1(this PDFiumCore.PdfSignature signature)
     {
         return string.Equals("adbe.x509.rsa_sha1", signature.GetSubFilter(), StringComparison.Ordinal);
     }
 
-    internal static bool IsPkcs7Encapsulated(this PdfSignature signature)
+    internal static bool IsPkcs7Encapsulated(this PDFiumCore.PdfSignature signature)
     {
         return string.Equals("adbe.pkcs7.sha1", signature.GetSubFilter(), StringComparison.Ordinal);
     }
 
-    internal static bool IsTimestampSignature(this PdfSignature signature)
+    internal static bool IsTimestampSignature(this PDFiumCore.PdfSignature signature)
     {
         return string.Equals("DocTimeStamp", signature.GetDictionaryValue("V")?.GetByteStringValue("Type"), StringComparison.Ordinal);
     }
@@ -423,7 +424,7 @@ internal static class PdfSignatureExtensions
     /// <summary>
     /// Converts the result of Verify into .NET certificates, with one entry for each signer.
     /// </summary>
-    internal static IEnumerable<(X509Certificate2? signer, Exception? doesntVerify)> Verify2(this PdfSignature signature, Stream documentStream)
+    internal static IEnumerable<(X509Certificate2? signer, Exception? doesntVerify)> Verify2(this PDFiumCore.PdfSignature signature, Stream documentStream)
     {
         return signature.Verify(documentStream)
             .Select(t => (t.signer == null ? null : new X509Certificate2(DotNetUtilities.ToX509Certificate(t.signer)),
@@ -435,7 +436,7 @@ internal static class PdfSignatureExtensions
     /// being thrown. PKCS#1 signatures always give exactly one entry. An empty Contents gives none.
     /// </summary>
     internal static IEnumerable<(Org.BouncyCastle.X509.X509Certificate? signer, Exception? doesntVerify)> Verify(
-        this PdfSignature signature, Stream documentStream)
+        this PDFiumCore.PdfSignature signature, Stream documentStream)
     {
         if (signature.IsPkcs1())
         {
@@ -523,7 +524,7 @@ internal static class PdfSignatureExtensions
         return start1 == 0 && length1 > 0 && start2 > end1 && end2 < documentSize;
     }
 
-    internal static bool Verify(this PdfSignature signature, CmsSignedData cms, SignerInformation signer,
+    internal static bool Verify(this PDFiumCore.PdfSignature signature, CmsSignedData cms, SignerInformation signer,
         Stream documentStream)
     {
         var certs = cms.GetCertificates();
@@ -657,7 +658,7 @@ internal static class PdfSignatureExtensions
     /// checked over the ByteRange data with the certificate key, using the certificate's own
     /// signature algorithm.
     /// </summary>
-    internal static bool VerifyPkcs1(this PdfSignature signature, Org.BouncyCastle.X509.X509Certificate cert, Stream documentStream)
+    internal static bool VerifyPkcs1(this PDFiumCore.PdfSignature signature, Org.BouncyCastle.X509.X509Certificate cert, Stream documentStream)
     {
         if (!signature.IsPkcs1())
             return false;

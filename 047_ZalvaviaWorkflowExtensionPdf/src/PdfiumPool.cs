@@ -146,11 +146,14 @@ public class PdfiumPool
     }
 
     /// <summary>
-    /// Blocks until a library path is free; when Capacity is 0 this never returns. Each acquired
-    /// instance must be passed to Release, or its path is lost from the pool.
+    /// Blocks until a library path is free; when Capacity is 0 (no native copy found) it throws
+    /// instead of waiting for good. Each acquired instance must be passed to Release, or its path
+    /// is lost from the pool.
     /// </summary>
     public PdfiumLib Acquire()
     {
+        if (Capacity == 0)
+            throw new DllNotFoundException("Could not load pdfium native library");
         var path = _availableInstances.Take();
 
         var hwnd = NativeLibrary.Load(path);

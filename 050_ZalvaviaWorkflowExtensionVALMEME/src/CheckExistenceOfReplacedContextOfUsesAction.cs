@@ -67,7 +67,7 @@ public class CheckExistenceOfReplacedContextOfUsesAction : IWorkflowExtensionAct
                                 new XAttribute("error_code", "replaced_cou_same_submission_unit")));
                         WorkflowEngineExtension.AddFinding(_engine, action, saveTo_Success, reportAsError,
                             _engine.Localization.AddWrapper("i18n_txt_rpt_existence_of_replaced_cou_same_submission_unit"),
-                            false, args: rep.ReplaceIdRoot ?? string.Empty);
+                            false, findingItems: rep.ReplaceIdRoot ?? string.Empty);
                     }
                 }
             }

@@ -1,6 +1,6 @@
 using System.Xml;
 using System.Xml.XPath;
-using Zalvavia.Cryptography.HashAlgorithms;
+using static Zalvavia.Cryptography.HashAlgorithms;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;

@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache;
 using Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models;

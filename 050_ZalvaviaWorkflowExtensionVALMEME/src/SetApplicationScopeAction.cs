@@ -122,9 +122,9 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
             submissionRootId = string.IsNullOrEmpty(submissionRootId) ? null : submissionRootId;
             try
             {
-                var submissions = new SubmissionUnit(engine: _engine, regionSettings: _submissionCacheConfiguration.GetRegionSettings(region), applicationCode: appNumber, applicationIdExtension: appType, applicationIdRoot: appRootId, idRoot: submissionRootId, applicationGroupIdRoot: null, path: xmlFile);
+                var submissions = new SubmissionUnit(engine: _engine, regionSettings: _submissionCacheConfiguration.GetRegionSettings(region), applicationNumber: appNumber, applicationType: appType, applicationRootId: appRootId, submissionRootId: submissionRootId, legacyRegulatoryActivityReference: null, submissionUnitPath: xmlFile);
                 
-                var submissionOperationReference = _submissionCacheConfiguration.GetLegacyRegulatoryActivityReference(submissionUnit: submissions, submissionIdRoot: submissionRootId);
+                var submissionOperationReference = _submissionCacheConfiguration.GetLegacyRegulatoryActivityReference(submissionUnit: submissions, submissionRootId: submissionRootId);
 
                 // The mode defaults to "all", which takes the else branch and passes null
                 // sequences. The modes "imported", "file" and "endpoint", or a test XML, make the
@@ -200,7 +200,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
                             }
                             else
                             {
-                                using var connection = _connectionManager.GetConnection();
+                                using var connection = _connectionManager.GetConnection(null, null, false, false, null);
                                 importedSequencesXml = connection.GetApplicationSequencesFromRepository(applicationPath);
                             }
                         }

@@ -57,8 +57,10 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
                 var submissionCacheConfiguration = serviceProvider.GetRequiredService<ISubmissionCacheConfiguration>();
                 if (submissionCacheConfiguration.IsSubmissionCacheType(SubmissionCacheType.Local))
                     return new LocalSubmissionCache(submissionCacheConfiguration, engine, loggerFactory.CreateLogger<LocalSubmissionCache>());
+#if DATABASE_SUBMISSION_CACHE
                 if (submissionCacheConfiguration.IsSubmissionCacheType(SubmissionCacheType.Database))
                     return new DatabaseSubmissionCache(serviceProvider.GetRequiredService<IConnectionManager>(), submissionCacheConfiguration, engine, loggerFactory.CreateLogger<DatabaseSubmissionCache>());
+#endif
                 throw new Exception("No matching submission cache type set.");
             });
 

@@ -7,6 +7,7 @@
 #include <fpdf_attachment.h>
 #include <fpdf_dataavail.h>
 #include <fpdf_doc.h>
+#include <fpdf_formfill.h>
 #include <fpdf_save.h>
 #include <fpdf_signature.h>
 #include <fpdfview.h>
@@ -55,10 +56,12 @@ void* handle_of(Doc* d, QPDFObjectHandle o, bool ref = false, QPDFObjGen root = 
 void* child_of(Obj* parent, QPDFObjectHandle c, bool resolve);
 void touch(Obj* o);
 void alias(const void* stock, void* handle);
+extern "C" void* FPDFAnnot_GetDict(FPDF_ANNOTATION annot);
 Doc* page_doc(FPDF_PAGE page, QPDFObjectHandle* dict);
 
 std::string utf16le(const std::string& utf8);  // with the two-byte terminator
 std::string from_wide(FPDF_WIDESTRING s);
+QPDFObjectHandle get(QPDFObjectHandle o, const std::string& key);  // null unless o is a dictionary holding key
 std::string raw_text(QPDFObjectHandle o);
 std::string text_of(QPDFObjectHandle o);
 unsigned long put(const std::string& s, void* buffer, unsigned long length);

@@ -1,5 +1,4 @@
 using System;
-using Zalvavia.Workflow.Common.Utils;
 
 namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models;
 

@@ -5,7 +5,7 @@ using System.Text;
 using Common.Logging;
 using Zalvavia.Data.ORMapper;
 
-namespace ZALVAVIA.eValidator.SubmissionCache
+namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 {
     /// <summary>
     /// Writes every intercepted command to the trace log together with its parameter names, types

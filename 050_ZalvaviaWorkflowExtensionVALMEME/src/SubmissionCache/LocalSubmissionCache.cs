@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using ZALVAVIA.eValidator.SubmissionCache.Models;
+using Microsoft.Extensions.Logging;
+using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
+using Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models;
 
-namespace ZALVAVIA.eValidator.SubmissionCache
+namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 {
     /// <summary>
     /// Submission cache held in memory and filled from folders. It serves reads only, and the write
@@ -17,9 +19,9 @@ namespace ZALVAVIA.eValidator.SubmissionCache
         /// </summary>
         private static int _currentId = 1;
 
-        public LocalSubmissionCache(ISubmissionCacheConfiguration submissionCacheConfiguration)
+        public LocalSubmissionCache(ISubmissionCacheConfiguration submissionCacheConfiguration, IWorkflowEngine engine, ILogger<LocalSubmissionCache> logger)
+            : base(submissionCacheConfiguration, engine, logger)
         {
-            _submissionCacheConfiguration = submissionCacheConfiguration;
         }
 
         public override void SetApplicationScope(
@@ -30,27 +32,27 @@ namespace ZALVAVIA.eValidator.SubmissionCache
             string applicationFolder,
             string alternativeRootPath,
             string submissionRootId,
-            string legacySubmissionRootId,
+            string legacyRegulatoryActivityReference,
             Dictionary<int, string> validSequences = null)
         {
             SetApplicationScopeException = null;
-            _applicationFolder = applicationFolder;
-            _alternativeRootPath = alternativeRootPath;
-            _submissionRootId = submissionRootId;
-            _legacySubmissionRootId = legacySubmissionRootId;
+            ApplicationFolder = applicationFolder;
+            AlternativeRootPath = alternativeRootPath;
+            SubmissionRootId = submissionRootId;
+            LegacyRegulatoryActivityReference = legacyRegulatoryActivityReference;
             // int.Parse throws a FormatException on a sequence number that is not numeric, and
             // this happens before any state is loaded.
-            _sequenceNumberInt = int.Parse(currentSubmissionUnit.SequenceNumber);
-            _validSequences = validSequences;
+            SequenceNumberInt = int.Parse(currentSubmissionUnit.SequenceNumber);
+            ValidSequences = validSequences;
 
             // The view is reset before loading so that units from an earlier scope do not get
             // merged into this one.
-            _currentView = new SubmissionUnit();
+            CurrentView = new SubmissionUnit();
             CurrentSubmissionUnit = currentSubmissionUnit;
             // GetRegionSettings throws an ArgumentException for an unknown region, which leaves
             // the fields above already overwritten.
-            _currentRegionSettings = _submissionCacheConfiguration.GetRegionSettings(CurrentSubmissionUnit.Region);
-            _enforceAlternativePath = enforceAlternativePath;
+            CurrentRegionSettings = SubmissionCacheConfiguration.GetRegionSettings(CurrentSubmissionUnit.Region);
+            EnforceAlternativePath = enforceAlternativePath;
 
             var sequencesToLoad = GetSequencesToLoad();
             // The folder lookup may change sequencesToLoad through ref, so the list is not
@@ -63,32 +65,32 @@ namespace ZALVAVIA.eValidator.SubmissionCache
 
             // This runs after ids are assigned, so units it reports on already carry their final
             // ids.
-            CheckStillMissingSequences(missingSubmissionUnits, true);
+            CheckStillMissingSequences(missingSubmissionUnits);
 
-            _submissionUnits = missingSubmissionUnits.ToArray();
+            SubmissionUnits = missingSubmissionUnits.ToArray();
 
-            // Each unit is layered onto the view built so far, so the order of _submissionUnits
+            // Each unit is layered onto the view built so far, so the order of SubmissionUnits
             // decides which unit's data comes out on top.
-            foreach (var submissionUnit in _submissionUnits)
+            foreach (var submissionUnit in SubmissionUnits)
             {
-                _currentView = new SubmissionUnit(_currentView, submissionUnit);
+                CurrentView = new SubmissionUnit(CurrentView, submissionUnit);
             }
         }
 
         public override void DeleteSubmissionUnitTemplate(SubmissionUnit submissionUnitTemplateToDelete, IEnumerable<PropertyInfo> propertiesToUse)
         {
-            Logger.Warn("Local submission cache does not support deleting");
+            Logger.LogWarning("Local submission cache does not support deleting");
         }
 
         public override void PersistCurrentSubmissionUnit()
         {
-            Logger.Warn("Local submission cache does not support persisting");
+            Logger.LogWarning("Local submission cache does not support persisting");
         }
 
         public override SubmissionUnit GetSubmissionUnit(long id)
         {
             // Returns null when no loaded unit has this id.
-            return _submissionUnits.FirstOrDefault(submissionUnit => id == submissionUnit.Id);
+            return SubmissionUnits.FirstOrDefault(submissionUnit => id == submissionUnit.Id);
         }
 
         /// <summary>
@@ -96,7 +98,7 @@ namespace ZALVAVIA.eValidator.SubmissionCache
         /// </summary>
         public override SubmissionUnit GetSubmissionUnitWithSameSubmissionUnitIdRoot(bool useGlobalScope)
         {
-            return _submissionUnits.FirstOrDefault(submissionUnit => CurrentSubmissionUnit.SubmissionUnitIdRoot == submissionUnit.SubmissionUnitIdRoot);
+            return SubmissionUnits.FirstOrDefault(submissionUnit => CurrentSubmissionUnit.SubmissionUnitIdRoot == submissionUnit.SubmissionUnitIdRoot);
         }
 
         public override SubmissionUnit GetSubmissionUnitWithSameSubmissionIdRoot()
@@ -123,7 +125,7 @@ namespace ZALVAVIA.eValidator.SubmissionCache
         {
             // The cached array is copied, so following sequences loaded below are never added to
             // the cache.
-            var submissionUnits = _submissionUnits.ToList();
+            var submissionUnits = SubmissionUnits.ToList();
             List<SubmissionUnit> missingSubmissionUnits = new List<SubmissionUnit>();
             if (includeFollowingSequences)
             {
@@ -138,15 +140,33 @@ namespace ZALVAVIA.eValidator.SubmissionCache
         {
             // Only looks in the merged view, so a context of use that exists only in a unit
             // overlaid earlier is not found.
-            return _currentView.ContextOfUses.FirstOrDefault(context => context.IdRoot == id);
+            return CurrentView.ContextOfUses.FirstOrDefault(context => context.IdRoot == id);
         }
 
-        public override Document GetDocument(string id)
+        public override Document GetDocument(string id, bool ignoreOtherRegions = false)
         {
-            var documents = _submissionUnits.SelectMany(s => s.Documents).Where(d => d.IdRoot == id).ToArray();
+            var documents = GetDocuments(id, true, ignoreOtherRegions);
             // When several documents share the id root, the first one that is not an update wins.
             // This returns null if every match is an update.
             return documents.Length != 1 ? documents.FirstOrDefault(d => !d.IsUpdate) : documents[0];
+        }
+
+        /// <summary>
+        /// Every version of the document in the loaded units, in sequence order. All loaded units
+        /// are read with the current unit's region, so ignoreOtherRegions only matters for units of
+        /// another region.
+        /// </summary>
+        public override Document[] GetDocuments(string documentId, bool includeUpdates = true, bool ignoreOtherRegions = false)
+        {
+            return SubmissionUnits.Where(s => !ignoreOtherRegions || s.Region == CurrentSubmissionUnit.Region)
+                                  .SelectMany(s => s.Documents)
+                                  .Where(d => d.IdRoot == documentId && (includeUpdates || !d.IsUpdate))
+                                  .ToArray();
+        }
+
+        public override void Dispose()
+        {
+            // Nothing to release: the cache holds only objects read from files.
         }
     }
 }

@@ -9,10 +9,10 @@ using Common.Logging;
 using Zalvavia.Data;
 using Zalvavia.Data.ORMapper;
 using Zalvavia.Data.Schema;
-using ZALVAVIA.eValidator.SubmissionCache.Models;
+using Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models;
 using Version = System.Version;
 
-namespace ZALVAVIA.eValidator.SubmissionCache
+namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 {
     public class DatabaseSubmissionCache : BaseSubmissionCache
     {

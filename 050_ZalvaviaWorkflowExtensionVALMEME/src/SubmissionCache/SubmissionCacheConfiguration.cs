@@ -3,21 +3,27 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using ZALVAVIA.eValidator.SubmissionCache.Models;
+using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
+using Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models;
 
-namespace ZALVAVIA.eValidator.SubmissionCache
+namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 {
     /// <summary>
-    /// Region settings read once from XML in the constructor and looked up by region id.
+    /// Region settings read once from XML (DTD/eCTD4_settings.xml under the configuration root) in
+    /// the constructor and looked up by region id.
     /// </summary>
     public class SubmissionCacheConfiguration : ISubmissionCacheConfiguration
     {
         private readonly Dictionary<string, RegionSettings> _regionSettingsDictionary;
 
+        private readonly IWorkflowEngine _engine;
+
         private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(Regions));
 
-        public SubmissionCacheConfiguration(string configFilePath)
+        public SubmissionCacheConfiguration(IWorkflowEngine engine)
         {
+            _engine = engine;
+            var configFilePath = Path.Combine(engine.Config.ConfigPath, "DTD", "eCTD4_settings.xml");
             // FileShare.ReadWrite lets the file be opened while another process has it open for
             // writing.
             using (var fileStream = new FileStream(configFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -26,6 +32,22 @@ namespace ZALVAVIA.eValidator.SubmissionCache
                 // ToDictionary throws on a duplicate region id. Lookups are case sensitive.
                 _regionSettingsDictionary = configuration.RegionSettingsList.ToDictionary(region => region.Id, region => region);
             }
+        }
+
+        /// <summary>
+        /// The type comes from r_submission_cache (default local); database_reset_application is
+        /// Database | ResetApplication. Every flag of typeToCheck must be set.
+        /// </summary>
+        public bool IsSubmissionCacheType(SubmissionCacheType typeToCheck)
+        {
+            var cacheType = _engine.GetVariable(LocalDef.R_SUBMISSION_CACHE, LocalDef.SUBMISSION_CACHE_TYPE_LOCAL).ToLowerInvariant() switch
+            {
+                LocalDef.SUBMISSION_CACHE_TYPE_LOCAL => SubmissionCacheType.Local,
+                LocalDef.SUBMISSION_CACHE_TYPE_DATABASE => SubmissionCacheType.Database,
+                LocalDef.SUBMISSION_CACHE_TYPE_DATABASE_RESET_APPLICATION => SubmissionCacheType.Database | SubmissionCacheType.ResetApplication,
+                _ => (SubmissionCacheType)0
+            };
+            return (cacheType & typeToCheck) == typeToCheck;
         }
 
         public RegionSettings GetRegionSettings(string regionCode)
@@ -45,6 +67,24 @@ namespace ZALVAVIA.eValidator.SubmissionCache
             return _regionSettingsDictionary.TryGetValue(submissionUnit.Region, out var regionSettings)
                 ? regionSettings.ApplicationIdentifierProperty.GetValue(submissionUnit)?.ToString()
                 : "unknown";
+        }
+
+        /// <summary>
+        /// The legacy (eCTD 3.x) regulatory activity a unit continues is carried in its submission
+        /// id extension.
+        /// </summary>
+        public string GetLegacyRegulatoryActivityReference(SubmissionUnit submissionUnit)
+        {
+            return submissionUnit.SubmissionIdExtension;
+        }
+
+        /// <summary>
+        /// Null when the unit belongs to another regulatory activity than submissionRootId; without
+        /// a submissionRootId the unit's own reference is returned.
+        /// </summary>
+        public string GetLegacyRegulatoryActivityReference(SubmissionUnit submissionUnit, string submissionRootId)
+        {
+            return submissionRootId == null || submissionRootId == submissionUnit.SubmissionIdRoot ? GetLegacyRegulatoryActivityReference(submissionUnit) : null;
         }
 
         public bool IsForwardCompatibilityAllowed(SubmissionUnit submissionUnit)
@@ -223,26 +263,5 @@ namespace ZALVAVIA.eValidator.SubmissionCache
 
         [XmlElement("value_mapping")]
         public List<ValueMapping> ValueMappings { get; set; }
-    }
-
-    public class SectionMapping
-    {
-        [XmlAttribute("legacy")]
-        public string Legacy { get; set; }
-
-        [XmlAttribute("ectd4_code")]
-        public string Code { get; set; }
-
-        [XmlElement]
-        public List<AdditionalKeyword> KeywordsToAdd { get; set; } = new List<AdditionalKeyword>();
-    }
-
-    public class AdditionalKeyword
-    {
-        [XmlAttribute("ectd4_keyword_type")]
-        public string KeywordType { get; set; }
-
-        [XmlAttribute("ectd4_type")]
-        public string Type { get; set; }
     }
 }

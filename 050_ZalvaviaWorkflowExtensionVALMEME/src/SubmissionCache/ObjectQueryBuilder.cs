@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using Zalvavia.Data.ORMapper;
 
-namespace ZALVAVIA.eValidator.SubmissionCache
+namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 {
     /// <summary>
     /// Collects WHERE conditions, sort terms and named parameters for T, then builds one
