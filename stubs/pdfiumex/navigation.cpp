@@ -43,6 +43,14 @@ EXPORT FPDF_BOOKMARK FPDFBookmark_GetNextSibling(FPDF_DOCUMENT document, FPDF_BO
 EXPORT unsigned long FPDFBookmark_GetTitle(FPDF_BOOKMARK bookmark, void* buffer, unsigned long length) { OBJ(bookmark, 0); return put(utf16le(text_of(get(o, "/Title"))), buffer, length); }
 EXPORT int FPDFBookmark_GetCount(FPDF_BOOKMARK bookmark) { OBJ(bookmark, 0); auto c = get(o, "/Count"); return c.isInteger() ? c.getIntValueAsInt() : 0; }
 EXPORT FPDF_ACTION FPDFBookmark_GetAction(FPDF_BOOKMARK bookmark) { OBJ(bookmark, nullptr); return dict_in(p, "/A"); }
+EXPORT FPDF_DEST FPDFBookmark_GetDest(FPDF_DOCUMENT document, FPDF_BOOKMARK bookmark) {
+  DOC(nullptr);
+  Obj* p = obj_of(bookmark);
+  if (!p) return nullptr;
+  if (AnyH dest = dest_handle(d, get(p->o, "/Dest")); dest.p) return dest;
+  AnyH action = dict_in(p, "/A");
+  return action.p ? FPDFAction_GetDest(document, action) : nullptr;
+}
 EXPORT FPDF_BOOKMARK FPDFBookmark_Find(FPDF_DOCUMENT document, FPDF_WIDESTRING title) {
   DOC(nullptr);
   std::string wanted = from_wide(title);

@@ -1,0 +1,134 @@
+using System.Runtime.InteropServices;
+using System.Text;
+using Xunit;
+using Zalvavia.PDFiumCore;
+
+namespace Zalvavia.PDFiumCore.Tests;
+
+// Runs PdfiumLib over the pdfiumex stand-in (stubs/pdfiumex) that the build puts beside the tests.
+public class ObjectLayerTests : IDisposable
+{
+    static readonly Lazy<PdfiumLib> Shared = new(() =>
+    {
+        var rid = "linux-" + RuntimeInformation.ProcessArchitecture.ToString().ToLowerInvariant();
+        var lib = PdfiumLib.Load(Path.Combine(AppContext.BaseDirectory, "runtimes", rid, "native", "libpdfiumex.so"));
+        lib.FPDF_InitLibrary();
+        return lib;
+    });
+    static PdfiumLib Lib => Shared.Value;
+
+    readonly string _dir = Directory.CreateTempSubdirectory("pdfiumex").FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    // One page with a link to a URI, content that draws an XObject its resources lack, one bookmark
+    // to a named destination, and an Info dictionary.
+    string MakePdf()
+    {
+        string[] objects =
+        [
+            "<< /Type /Catalog /Pages 2 0 R /Outlines 5 0 R /Names << /Dests << /Names [(chap1) [3 0 R /XYZ 0 792 0]] >> >> >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Resources << >> /Contents 4 0 R /Annots [7 0 R] >>",
+            "<< /Length 13 >>\nstream\nq /Im9 Do Q\n\nendstream",
+            "<< /Type /Outlines /First 6 0 R /Last 6 0 R /Count 1 >>",
+            "<< /Title (Chapter 1) /Parent 5 0 R /Dest (chap1) >>",
+            "<< /Type /Annot /Subtype /Link /Rect [10 10 100 50] /A << /S /URI /URI (https://example.org/) >> >>",
+            "<< /Title (Hand made) /Author (Tester) >>",
+        ];
+        var pdf = new StringBuilder("%PDF-1.7\n");
+        var offsets = new List<int>();
+        for (var i = 0; i < objects.Length; i++)
+        {
+            offsets.Add(pdf.Length);
+            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+        }
+        var xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        foreach (var offset in offsets)
+            pdf.Append($"{offset:D10} 00000 n \n");
+        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R /Info 8 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+        var path = Path.Combine(_dir, "made.pdf");
+        File.WriteAllText(path, pdf.ToString(), Encoding.Latin1);
+        return path;
+    }
+
+    [Fact]
+    public void PdfiumLib_BindsEveryNameOfTheStandIn()
+    {
+        Assert.NotEqual(nint.Zero, Lib.Instance);
+    }
+
+    [Fact]
+    public void ObjectLayer_ReadsCatalogInfoPageAndTheStockHandlesAsObjects()
+    {
+        using var doc = PdfDocument.Load(Lib, MakePdf());
+
+        Assert.Equal("Catalog", doc.GetCatalog()!.GetNameValue("Type"));
+        Assert.Equal("Hand made", doc.GetInfo()!.GetStringValue("Title"));
+        var pageDict = Assert.Single(doc.EnumeratePageDictionaries());
+        Assert.Equal(792f, pageDict.GetArrayValue("MediaBox")!.GetFloatAt(3));
+
+        using var page = doc.LoadPage(0)!;
+        Assert.Equal(pageDict.Handle, ((PdfObject)page).Handle);
+        Assert.Equal(1, page.GetUnresolvedResourceCount("XObject"));
+        using var annotation = Assert.Single(page.EnumerateAnnotations());
+        Assert.Equal("Link", annotation.GetNameValue("Subtype"));
+        // A dictionary from the object layer serves as a link, and the other way round.
+        var link = new PdfLink(page, ((PdfObject)annotation).Handle);
+        Assert.Equal("https://example.org/", link.GetAction().GetUriPath());
+        Assert.Equal(link.Handle, Assert.Single(page.EnumerateLinks()).Handle);
+        Assert.Equal(PdfActionType.Uri, link.GetAction().GetActionType());
+
+        var bookmark = Assert.Single(doc.EnumerateBookmarks());
+        Assert.Equal("Chapter 1", bookmark.GetTitle());
+        Assert.Equal("chap1", bookmark.GetDestName());
+        Assert.Equal(0, bookmark.GetDest().GetPageIndex());
+        Assert.Equal("Chapter 1", bookmark.GetStringValue("Title"));
+    }
+
+    [Fact]
+    public void SetMetaText_IsSavedAndReadBackAfterReload()
+    {
+        var saved = Path.Combine(_dir, "saved.pdf");
+        using (var doc = PdfDocument.Load(Lib, MakePdf()))
+        {
+            Assert.True(doc.SetMetaText("Subject", "Dossier \u00e9 7"));
+            Assert.True(doc.Save(saved, PdfSaveFlags.NoIncremental));
+        }
+
+        using var again = PdfDocument.Load(Lib, saved);
+        Assert.Equal("Dossier \u00e9 7", again.GetInfo()!.GetStringValue("Subject"));
+        Assert.Equal("Hand made", again.GetInfo()!.GetStringValue("Title"));
+    }
+
+    [Fact]
+    public void Save_KeepsStockEditsBesideObjectLayerEdits()
+    {
+        var saved = Path.Combine(_dir, "saved.pdf");
+        using (var doc = PdfDocument.Load(Lib, MakePdf()))
+        {
+            using (var page = doc.LoadPage(0)!)
+                Assert.True(page.RemoveAnnotation(0));
+            Assert.True(doc.GetInfo()!.DeleteValue("Author"));
+            Assert.True(doc.Save(saved, PdfSaveFlags.FPDF_SAVE_FLAG_REMOVE_UNREFERENCED));
+        }
+
+        using var again = PdfDocument.Load(Lib, saved);
+        Assert.False(again.GetInfo()!.HasKey("Author"));
+        using var reloaded = again.LoadPage(0)!;
+        Assert.Empty(reloaded.EnumerateAnnotations());
+    }
+
+    [Fact]
+    public void Load_ReportsPdfiumsErrorForMissingAndDamagedFiles()
+    {
+        Assert.False(PdfDocument.TryLoad(Lib, Path.Combine(_dir, "none.pdf"), null, out _, out var missing));
+        Assert.Equal(PdfLoadError.File, missing);
+
+        var junk = Path.Combine(_dir, "junk.pdf");
+        File.WriteAllText(junk, "not a pdf at all");
+        Assert.False(PdfDocument.TryLoad(Lib, junk, null, out _, out var damaged));
+        Assert.Equal(PdfLoadError.Format, damaged);
+    }
+}
