@@ -6,6 +6,7 @@
 set -e
 pkg="$1"; rid="$2"; out="$3"
 here=$(dirname "$0")
+[ -f /usr/include/qpdf/QPDF.hh ] || { echo "pdfiumex: needs Debian's libqpdf-dev and a C++ compiler (apt-get install libqpdf-dev g++)" >&2; exit 1; }
 mkdir -p "$(dirname "$out")"
 ${CXX:-c++} -std=c++17 -O2 -fPIC -shared -fvisibility=hidden -Wall -Wno-unused-parameter -DPOINTERHOLDER_TRANSITION=4 \
   -I"$pkg/build/native/include/pdfium" "$here"/core.cpp "$here"/objects.cpp "$here"/navigation.cpp \

@@ -104,7 +104,10 @@ static FPDF_DOCUMENT loaded(FPDF_DOCUMENT document, const char* path, const void
       d->data.assign((const char*)data, size);
       d->q->processMemoryFile("memory", d->data.data(), d->data.size(), d->password.c_str());
     }
-    for (auto& [og, entry] : d->q->getXRefTable()) d->firstNew = std::max(d->firstNew, og.getObj() + 1);
+    for (auto& [og, entry] : d->q->getXRefTable()) {
+      d->generations[og.getObj()] = og.getGen();
+      d->firstNew = std::max(d->firstNew, og.getObj() + 1);
+    }
   } catch (std::exception&) { d->q.reset(); }
   docs[document] = d;
   return document;
@@ -354,7 +357,7 @@ static int save(FPDF_DOCUMENT document, FPDF_FILEWRITE* file, FPDF_DWORD flags, 
   try {
     QPDF out;
     out.setSuppressWarnings(true);
-    out.processMemoryFile("saved", sink.bytes.data(), sink.bytes.size(), (flags & FPDF_REMOVE_SECURITY) ? "" : d->password.c_str());
+    out.processMemoryFile("saved", sink.bytes.data(), sink.bytes.size(), flags == FPDF_REMOVE_SECURITY ? "" : d->password.c_str());
     merge(d, out);
     QPDFWriter writer(out);
     writer.setOutputMemory();

@@ -71,9 +71,8 @@ EXPORT int FPDF_GetLastObjNum(FPDF_DOCUMENT document) { DOC(0); return (int)d->q
 EXPORT H FPDF_GetIndirectObject(FPDF_DOCUMENT document, int number) {
   DOC(nullptr);
   try {
-    int generation = 0;
-    for (auto& [og, entry] : d->q->getXRefTable()) if (og.getObj() == number) generation = og.getGen();
-    auto o = d->q->getObject(number, generation);
+    auto at = d->generations.find(number);
+    auto o = d->q->getObject(number, at != d->generations.end() ? at->second : 0);
     return o.isNull() ? nullptr : handle_of(d, o);
   } catch (std::exception&) { return nullptr; }
 }

@@ -41,6 +41,7 @@ struct Doc {
   bool trailerDirty = false;
   int firstNew = 1;  // object numbers from here on were made by the object layer
   std::vector<QPDFObjectHandle> pages;
+  std::map<int, int> generations;  // object number -> generation in the file
 };
 
 extern std::recursive_mutex mu;

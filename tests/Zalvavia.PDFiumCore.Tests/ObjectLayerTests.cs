@@ -22,12 +22,12 @@ public class ObjectLayerTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, true);
 
     // One page with a link to a URI, content that draws an XObject its resources lack, one bookmark
-    // to a named destination, and an Info dictionary.
+    // to a named destination, an attached file and an Info dictionary.
     string MakePdf()
     {
         string[] objects =
         [
-            "<< /Type /Catalog /Pages 2 0 R /Outlines 5 0 R /Names << /Dests << /Names [(chap1) [3 0 R /XYZ 0 792 0]] >> >> >>",
+            "<< /Type /Catalog /Pages 2 0 R /Outlines 5 0 R /Names << /Dests << /Names [(chap1) [3 0 R /XYZ 0 792 0]] >> /EmbeddedFiles << /Names [(a.txt) 9 0 R] >> >> >>",
             "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
             "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Resources << >> /Contents 4 0 R /Annots [7 0 R] >>",
             "<< /Length 13 >>\nstream\nq /Im9 Do Q\n\nendstream",
@@ -35,6 +35,8 @@ public class ObjectLayerTests : IDisposable
             "<< /Title (Chapter 1) /Parent 5 0 R /Dest (chap1) >>",
             "<< /Type /Annot /Subtype /Link /Rect [10 10 100 50] /A << /S /URI /URI (https://example.org/) >> >>",
             "<< /Title (Hand made) /Author (Tester) >>",
+            "<< /Type /Filespec /F (a.txt) /UF (a.txt) /EF << /F 10 0 R >> >>",
+            "<< /Type /EmbeddedFile /Length 5 >>\nstream\nhello\nendstream",
         ];
         var pdf = new StringBuilder("%PDF-1.7\n");
         var offsets = new List<int>();
@@ -85,6 +87,10 @@ public class ObjectLayerTests : IDisposable
         Assert.Equal("chap1", bookmark.GetDestName());
         Assert.Equal(0, bookmark.GetDest().GetPageIndex());
         Assert.Equal("Chapter 1", bookmark.GetStringValue("Title"));
+
+        var attachment = Assert.Single(doc.EnumerateAttachments());
+        Assert.Equal("a.txt", attachment.GetStringValue("UF"));
+        Assert.Equal(10, attachment.GetDictionaryValue("EF")!.GetValue("F")!.GetObjNum());
     }
 
     [Fact]
@@ -111,11 +117,15 @@ public class ObjectLayerTests : IDisposable
             using (var page = doc.LoadPage(0)!)
                 Assert.True(page.RemoveAnnotation(0));
             Assert.True(doc.GetInfo()!.DeleteValue("Author"));
+            Assert.True(doc.DeleteAttachment(0));
             Assert.True(doc.Save(saved, PdfSaveFlags.FPDF_SAVE_FLAG_REMOVE_UNREFERENCED));
         }
 
         using var again = PdfDocument.Load(Lib, saved);
         Assert.False(again.GetInfo()!.HasKey("Author"));
+        Assert.Equal(0, again.GetAttachmentCount());
+        // The embedded file is no longer referred to, so it is left out.
+        Assert.DoesNotContain(again.EnumerateIndirectObjects(), o => o.IsStream() && o.AsStream().GetDictionary()!.GetNameValue("Type") == "EmbeddedFile");
         using var reloaded = again.LoadPage(0)!;
         Assert.Empty(reloaded.EnumerateAnnotations());
     }
