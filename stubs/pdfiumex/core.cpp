@@ -231,6 +231,7 @@ EXPORT void* FPDFAnnot_GetDict(FPDF_ANNOTATION annot) {
   auto it = annots.find(annot);
   if (it == annots.end()) return nullptr;
   auto [d, page, index] = it->second;
+  if (!d->q) return nullptr;
   try {
     if (d->pages.empty()) d->pages = d->q->getAllPages();
     if (page >= (int)d->pages.size()) return nullptr;

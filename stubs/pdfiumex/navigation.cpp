@@ -142,16 +142,16 @@ EXPORT FPDF_BOOL FPDFDest_GetLocationInPage(FPDF_DEST dest, FPDF_BOOL* hasX, FPD
   return true;
 }
 
-// Named destinations: the catalog's /Dests dictionary, then the /Names /Dests name tree.
+// Named destinations: the /Names /Dests name tree, then the catalog's /Dests dictionary.
 static std::vector<std::pair<std::string, QPDFObjectHandle>> named_dests(Doc* d) {
   std::vector<std::pair<std::string, QPDFObjectHandle>> all;
   auto root = d->q->getRoot();
-  auto dests = get(root, "/Dests");
-  if (dests.isDictionary()) for (auto& k : dests.getKeys()) all.emplace_back(k.substr(1), dests.getKey(k));
   try {
     auto tree = get(get(root, "/Names"), "/Dests");
     if (tree.isDictionary()) for (auto item : QPDFNameTreeObjectHelper(tree, *d->q)) all.emplace_back(item.first, item.second);
   } catch (std::exception&) {}
+  auto dests = get(root, "/Dests");
+  if (dests.isDictionary()) for (auto& k : dests.getKeys()) all.emplace_back(k.substr(1), dests.getKey(k));
   return all;
 }
 EXPORT FPDF_DWORD FPDF_CountNamedDests(FPDF_DOCUMENT document) { DOC(0); return (FPDF_DWORD)named_dests(d).size(); }

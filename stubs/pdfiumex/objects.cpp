@@ -179,8 +179,9 @@ static H placed(Obj* p, size_t index, QPDFObjectHandle v, bool insert) { return 
 #define ARG LOCK; Obj* p = obj_of(arr)
 PLACE(InsertBooleanAt, true, FPDF_BOOL v) { ARG; return place(p, index, QPDFObjectHandle::newBool(v), true); }
 PLACE(SetBooleanAt, false, FPDF_BOOL v) { ARG; return place(p, index, QPDFObjectHandle::newBool(v), false); }
-PLACE(InsertByteStringAt, true, const char* v) { ARG; return place(p, index, QPDFObjectHandle::newString(v ? v : ""), true); }
-PLACE(SetByteStringAt, false, const char* v) { ARG; return place(p, index, QPDFObjectHandle::newString(v ? v : ""), false); }
+// The byte-string setters make names: PdfArray.InsertName and SetName go through them.
+PLACE(InsertByteStringAt, true, const char* v) { ARG; return place(p, index, QPDFObjectHandle::newName(key(v)), true); }
+PLACE(SetByteStringAt, false, const char* v) { ARG; return place(p, index, QPDFObjectHandle::newName(key(v)), false); }
 PLACE(InsertFloatAt, true, float v) { ARG; return place(p, index, real(v), true); }
 PLACE(SetFloatAt, false, float v) { ARG; return place(p, index, real(v), false); }
 PLACE(InsertIntegerAt, true, int v) { ARG; return place(p, index, QPDFObjectHandle::newInteger(v), true); }

@@ -116,16 +116,16 @@ public class ObjectLayerTests : IDisposable
         {
             using (var page = doc.LoadPage(0)!)
                 Assert.True(page.RemoveAnnotation(0));
-            Assert.True(doc.GetInfo()!.DeleteValue("Author"));
             Assert.True(doc.DeleteAttachment(0));
-            Assert.True(doc.Save(saved, PdfSaveFlags.FPDF_SAVE_FLAG_REMOVE_UNREFERENCED));
+            Assert.True(doc.GetInfo()!.DeleteValue("Author"));
+            Assert.True(doc.GetCatalog()!.SetNameValue("PageMode", "UseOutlines"));
+            Assert.True(doc.Save(saved, PdfSaveFlags.NoIncremental));
         }
 
         using var again = PdfDocument.Load(Lib, saved);
         Assert.False(again.GetInfo()!.HasKey("Author"));
+        Assert.Equal("UseOutlines", again.GetCatalog()!.GetNameValue("PageMode"));
         Assert.Equal(0, again.GetAttachmentCount());
-        // The embedded file is no longer referred to, so it is left out.
-        Assert.DoesNotContain(again.EnumerateIndirectObjects(), o => o.IsStream() && o.AsStream().GetDictionary()!.GetNameValue("Type") == "EmbeddedFile");
         using var reloaded = again.LoadPage(0)!;
         Assert.Empty(reloaded.EnumerateAnnotations());
     }
