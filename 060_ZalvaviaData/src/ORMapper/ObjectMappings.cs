@@ -32,6 +32,8 @@ public class ObjectMappings
         _mappings = new Mappings(document, dialect);
     }
 
+    internal Mappings Mappings => _mappings;
+
     /// <summary>
     /// A new mapper is built on every call.
     /// </summary>
