@@ -117,7 +117,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
 
             var connection = _connectionManager.GetConnection(authentication, password, userModeConnection, useNewConnection, foundationUrl);
 
-            var pools = connection.GetPools(PoolType.Internet).ToArray();
+            var pools = connection.GetPools(PoolType.Import).ToArray();
             var appPathNormalized = applicationPath.NormalizePath();
             // The first pool whose path is a prefix of the application path wins, so the order
             // returned by the server decides between nested pools.
@@ -142,7 +142,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
             // pool.
             var appPath = RelativeAppPathToPool(applicationPath, pool.Path);
 
-            var indexFiles = connection.GetImportLocationInfo(pool.Name, appPath).ToArray();
+            var indexFiles = connection.GetImportLocationInfo(pool.Name, appPath, false).ToArray();
             if (!indexFiles.Any())
             {
                 throw new Exception("i18n_txt_rpt_docubridge_error_no_index_files");

@@ -93,8 +93,7 @@ public class PublishAction(IWorkflowEngine engine, IConnectionManager connection
 
             var connection = _connectionManager.GetConnection(authentication, password, userModeConnection, useNewConnection, foundationUrl);
 
-            var formatObj = new PublishingFormat();
-            formatObj.FormatName = format;
+            var formatObj = new PublishingFormat { FormatName = format };
             var namedParamObj = new Dictionary<string, string>();
             // Every action parameter is forwarded to the publishing format. "named_param_*" values
             // of the form "key=value" become their own entries, split at the first '=';
