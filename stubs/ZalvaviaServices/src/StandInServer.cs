@@ -1,0 +1,70 @@
+// Stand-in for the suite's back-end services and the docuBridge document-management server, which
+// can't be had: CoreServices (v8, system v1, authentication v1), JobManagementServices v5,
+// StorageServices v5, SubmissionRepository v7, SubmissionValidationServices v6, and docuBridge's
+// ExplorerService (Explore, ExploreAdmin), InfoBroker and SubmissionService's import. One web server on the address given with
+// --urls (e.g. http://127.0.0.1:5123), keeping what is written in memory and files in a temporary
+// folder, answering only the routes that the product's clients call.
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+
+namespace Zalvavia.StandIn.Services;
+
+/// <summary>
+/// The web server with the state of each service. Every route but the password login needs a
+/// credential (Authorization header "Scheme token" or the "zalvavia_user" cookie) that
+/// CoreServices accepts; a request without one gets 401.
+/// </summary>
+public sealed class StandInServer : IAsyncDisposable
+{
+    public const string UserIdItem = "standin.userId";
+    public const string TokenItem = "standin.token";
+
+    public CoreServicesStandIn Core { get; } = new();
+    public JobManagementStandIn JobManagement { get; }
+    public StorageStandIn Storage { get; } = new();
+    public SubmissionStandIn Submissions { get; } = new();
+    public DocuBridgeStandIn DocuBridge { get; } = new();
+    public SubmissionImportStandIn SubmissionImport { get; }
+    public WebApplication App { get; }
+
+    public StandInServer(string[] args)
+    {
+        JobManagement = new JobManagementStandIn(Core);
+        SubmissionImport = new SubmissionImportStandIn(DocuBridge, JobManagement);
+        var builder = WebApplication.CreateSlimBuilder(args);
+        builder.Logging.SetMinimumLevel(LogLevel.Warning);
+        App = builder.Build();
+        App.Use(Authenticate);
+        Core.Map(App);
+        JobManagement.Map(App);
+        Storage.Map(App);
+        Submissions.Map(App);
+        DocuBridge.Map(App);
+        SubmissionImport.Map(App);
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await App.DisposeAsync();
+        DocuBridge.Dispose();
+    }
+
+    private async Task Authenticate(HttpContext context, RequestDelegate next)
+    {
+        if (!context.Request.Path.Value!.EndsWith("/BasicAuth/Login", StringComparison.OrdinalIgnoreCase))
+        {
+            var header = context.Request.Headers.Authorization.ToString();
+            var token = header.Contains(' ') ? header[(header.IndexOf(' ') + 1)..] : context.Request.Cookies["zalvavia_user"];
+            var (accepted, userId) = Core.Authenticate(token);
+            if (!accepted)
+            {
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                return;
+            }
+            context.Items[UserIdItem] = userId;
+            context.Items[TokenItem] = token;
+        }
+        await next(context);
+    }
+}
