@@ -13,8 +13,9 @@ namespace Zalvavia.Workflow.Engine.Testing;
 /// Runs the workflow engine in the test process as JobWorkerConsole does: the services come from
 /// AddWorkflowEngine with the console's appsettings.json, then the test registers its own licence
 /// (and configuration) doubles through <c>register</c>. The configuration root (ZALVAVIA_CONFIG) is
-/// a temporary copy of the repository's config/ folder, made once per process, whose system.config
-/// also names the extension DLLs built beside the test (Extensions/, see CopyExtensions.targets).
+/// a temporary copy of the repository's config/ folder, made once per process. The engine finds the
+/// extension DLLs built beside the test (Extensions/, see 014's CopyExtensions.targets) as it finds
+/// them beside the console.
 /// </summary>
 public sealed class EngineHarness : IDisposable
 {
@@ -26,7 +27,8 @@ public sealed class EngineHarness : IDisposable
     public ServiceProvider Services { get; }
 
     /// <summary>Folder for the files a test writes (profiles, applications, reports).</summary>
-    public string WorkFolder { get; } = Directory.CreateTempSubdirectory("zalvavia-engine-test-").FullName;
+    /// <remarks>Lower case, since the engine lower-cases application paths.</remarks>
+    public string WorkFolder { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zalvavia-engine-test-" + Guid.NewGuid().ToString("N"))).FullName;
 
     public EngineHarness(Action<IServiceCollection> register)
     {
@@ -65,14 +67,18 @@ public sealed class EngineHarness : IDisposable
         {
             var output = new StringWriter();
             var previousOut = Console.Out;
+            var previousContext = SynchronizationContext.Current;
             Console.SetOut(TextWriter.Synchronized(output));
+            // As in the console process: no synchronization context, so the background worker
+            // reports its completion on the thread pool, not to the blocked test thread.
+            SynchronizationContext.SetSynchronizationContext(null);
             try
             {
                 using var console = ActivatorUtilities.CreateInstance<global::JobWorkerConsole.JobWorkerConsole>(Services, CreateEngine());
                 console.ApplyConfigSettings();
                 console.ApplyCommandLineParameters(parameters);
                 var started = console.StartProcessing();
-                var deadline = DateTime.UtcNow.AddMinutes(3);
+                var deadline = DateTime.UtcNow.AddMinutes(2);
                 while (started && !console.IsCompleted && DateTime.UtcNow < deadline)
                     Thread.Sleep(50);
 
@@ -81,6 +87,7 @@ public sealed class EngineHarness : IDisposable
             finally
             {
                 Console.SetOut(previousOut);
+                SynchronizationContext.SetSynchronizationContext(previousContext);
             }
         }
     }
@@ -108,15 +115,8 @@ public sealed class EngineHarness : IDisposable
             File.Copy(file, target);
         }
 
-        var extensions = Path.Combine(AppContext.BaseDirectory, "Extensions");
-        foreach (var systemConfig in Directory.EnumerateFiles(root, "system.config", SearchOption.AllDirectories))
-        {
-            var document = XDocument.Load(systemConfig);
-            document.Root!.Element("appSettings")!.Add(new XElement("add", new XAttribute("key", "workflow_extensions"), new XAttribute("value", extensions)));
-            document.Save(systemConfig);
-        }
-
         Environment.SetEnvironmentVariable(ZalvaviaConfigFolder.EnvironmentVariableName, root);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(root, true);
         return root;
     }
 }

@@ -19,8 +19,15 @@ public class JobTests : IDisposable
     /// A group with a JSON rule, a loop over two file names whose check reports the missing one,
     /// and a conditional rule that only runs when the escaped JSON came out as expected.
     /// </summary>
-    internal static string JobProfile(string condition = "{{p_escaped}}=={{p_expected}}") => $$$"""
+    internal static string JobProfile(string condition = "eq_str[{{p_escaped}},{{p_expected}}]") => $$$"""
         <profile name="Json job" format="AppBased" version="1.0" is_protected="false">
+          <settings>
+            <setting name="r_editor_debug">false</setting>
+            <setting name="r_module_context_activity"></setting>
+            <setting name="r_invoke_item_context_activity"></setting>
+            <setting name="r_keep_raw_xml_reports">false</setting>
+            <setting name="r_report_copy_to_zip_application">false</setting>
+          </settings>
           <severities default_color="Green">
             <severity level="1" name="info" reportcolor="Blue" />
             <severity level="3" name="error" reportcolor="Red" />
@@ -46,34 +53,88 @@ public class JobTests : IDisposable
                   <meta name="id">{{{FileExistence}}}</meta>
                   <param name="path">{{r_app_path_original}}</param>
                   <param name="filter">{{p_current_file}}$</param>
-                  <param name="check_mode">files</param>
-                  <param name="check_type">1</param>
+                  <param name="check_mode">files_in_folder</param>
+                  <param name="check_type">?</param>
                 </implementation>
               </rule>
             </loop>
             <rule guid="r3" id="R3" name="Escaped as expected" enabled="true" visible="true" progress_anchor="0" severity="1" condition="{{{condition}}}">
               <implementation internal_id="a4">
                 <meta name="id">{{{FileExistence}}}</meta>
-                <param name="path">{{r_app_path_original}}/no-such-folder</param>
-                <param name="check_mode">files</param>
+                <param name="path" enable_user_edit="true">{{r_app_path_original}}/no-such-folder</param>
+                <param name="check_mode">single_folder</param>
               </implementation>
             </rule>
           </group>
         </profile>
         """;
 
-    [Fact]
-    public void Job_runs_profile_to_html_and_xml_report_with_its_findings()
+    private JobRun Run(params string[] arguments)
     {
         var profile = _harness.WriteFile("profiles/job.xml", JobProfile());
         var application = Path.GetDirectoryName(_harness.WriteFile("app/data.json", "{}"))!;
+        return _harness.RunJob(profile, application, arguments.Prepend("/p_expected:say \\\"hi\\\"\\/bye").ToArray());
+    }
 
-        var run = _harness.RunJob(profile, application, "/p_expected:say \\\"hi\\\"\\/bye", "/report_keep_xml");
+    private static string[] Findings(XDocument report, string checkId)
+        => report.Descendants("check").Single(check => (string?)check.Element("id") == checkId)
+            .Elements("findings").Elements("subject").Elements("finding").Select(finding => finding.Value).ToArray();
+
+    [Fact]
+    public void Job_runs_profile_to_html_and_xml_report_with_its_findings()
+    {
+        var run = Run();
 
         Assert.True(run.Completed, run.Output);
-        Assert.Contains("Results:", run.Output);
+        Assert.Equal("1:1;3:1;", run.Line("Results"));
+        var report = run.XmlReport;
+        Assert.Empty(Findings(report, "r1"));
+        Assert.Equal(new[] { "missing.json" }, Findings(report, "r2"));
+        Assert.Single(Findings(report, "r3"), finding => finding.EndsWith("/app/no-such-folder"));
         var html = run.Html;
-        var xml = run.XmlReport;
-        Assert.Contains("missing.json", xml.ToString());
+        Assert.Contains("<h3 style=\"color: Red\">File exists</h3>", html);
+        Assert.Contains("<td>missing.json</td>", html);
+        Assert.Contains("i18n_txt_rpt_general_missing_files", html);
+        var profileCopy = XDocument.Load(Path.Combine(run.ReportFolder, "files", "profile.xml"));
+        Assert.Equal(new[] { "r1", "l1init", "r2", "r3" }, profileCopy.Descendants("rule").Select(rule => (string?)rule.Attribute("guid")));
+    }
+
+    [Fact]
+    public void Job_asked_for_a_pdf_report_renders_it_with_fop()
+    {
+        var run = Run("/generate_pdf_report");
+
+        var pdf = File.ReadAllBytes(Path.ChangeExtension(run.HtmlReportPath, ".pdf"));
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+    }
+
+    [Fact]
+    public void Rule_under_a_false_condition_does_not_run()
+    {
+        var run = Run("/p_expected:something else");
+
+        Assert.Equal("1:0;3:1;", run.Line("Results"));
+        Assert.Empty(Findings(run.XmlReport, "r3"));
+    }
+
+    [Fact]
+    public void Command_line_sets_action_parameters_and_disables_items()
+    {
+        var run = Run("/set_param_r3!0_path:{{r_app_path_original}}", "/disable_item:r2");
+
+        Assert.Equal("1:0;3:0;", run.Line("Results"));
+        Assert.DoesNotContain(run.XmlReport.Descendants("check"), check => (string?)check.Element("id") == "r2");
+    }
+
+    [Fact]
+    public void Report_folder_is_named_after_application_and_job_when_asked()
+    {
+        var jobId = "job" + Guid.NewGuid().ToString("N");
+        var byJob = Run("/p_report_folder_mode:jobid", $"/r_job_id:{jobId}");
+        var plain = Run("/nodatetimefolder");
+
+        Assert.Equal(Path.Combine(byJob.ReportBase, "app", jobId, "Report.html"), byJob.HtmlReportPath);
+        Assert.Equal(Path.Combine(plain.ReportBase, "app", "Report.html"), plain.HtmlReportPath);
+        Assert.Matches(@"^\d{4}-\d\d-\d\d--\d\d-\d\d-\d\d-\d{1,3}$", Path.GetFileName(Run().ReportFolder));
     }
 }
