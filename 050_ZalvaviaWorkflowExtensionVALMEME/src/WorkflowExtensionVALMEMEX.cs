@@ -50,19 +50,17 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
 
             serviceCollection.AddSingleton<ICvMappingManager, CvMappingManager>();
 
-            // The cache is created on first request, from configuration. Local takes precedence if
-            // both types match, and any other type fails resolution with an exception.
-            serviceCollection.AddSingleton<ISubmissionCache>(serviceProvider =>
+            // The cache is created on first use, from configuration (r_submission_cache). Local takes
+            // precedence if both types match, and any other type fails that first use with an exception.
+            serviceCollection.AddSingleton<ISubmissionCache>(serviceProvider => DeferredSubmissionCache.Create(() =>
             {
                 var submissionCacheConfiguration = serviceProvider.GetRequiredService<ISubmissionCacheConfiguration>();
                 if (submissionCacheConfiguration.IsSubmissionCacheType(SubmissionCacheType.Local))
                     return new LocalSubmissionCache(submissionCacheConfiguration, engine, loggerFactory.CreateLogger<LocalSubmissionCache>());
-#if DATABASE_SUBMISSION_CACHE
                 if (submissionCacheConfiguration.IsSubmissionCacheType(SubmissionCacheType.Database))
                     return new DatabaseSubmissionCache(serviceProvider.GetRequiredService<IConnectionManager>(), submissionCacheConfiguration, engine, loggerFactory.CreateLogger<DatabaseSubmissionCache>());
-#endif
                 throw new Exception("No matching submission cache type set.");
-            });
+            }));
 
             serviceCollection.AddWorkflowActions(typeof(WorkflowExtensionVALMEMEX).Assembly);
 
@@ -95,8 +93,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
 
         public void Dispose()
         {
-            // The cache is disposed explicitly before the provider. GetService creates it if it
-            // was never requested, so a bad cache configuration can throw here.
+            // The cache is disposed explicitly before the provider; one never used is not made.
             _serviceProvider?.GetService<ISubmissionCache>()?.Dispose();
             _serviceProvider?.Dispose();
             // Clearing the field makes a second Dispose or a later Cleanup do nothing.

@@ -327,7 +327,18 @@ public abstract class BaseSubmissionCache : ISubmissionCache, IDisposable
 
     public abstract Document? GetDocument(string id, bool ignoreOtherRegions = false);
 
-    public abstract Document[] GetDocuments(string documentId, bool includeUpdates = true, bool ignoreOtherRegions = false);
+    /// <summary>
+    /// Every version of the document in the loaded units, in sequence order. All loaded units
+    /// are read with the current unit's region, so ignoreOtherRegions only matters for units of
+    /// another region.
+    /// </summary>
+    public virtual Document[] GetDocuments(string documentId, bool includeUpdates = true, bool ignoreOtherRegions = false)
+    {
+        return SubmissionUnits.Where(s => !ignoreOtherRegions || s.Region == CurrentSubmissionUnit.Region)
+                              .SelectMany(s => s.Documents)
+                              .Where(d => d.IdRoot == documentId && (includeUpdates || !d.IsUpdate))
+                              .ToArray();
+    }
 
     public abstract void Dispose();
 

@@ -5,7 +5,9 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Common.Logging;
+using Microsoft.Extensions.Logging;
+using Zalvavia.Workflow.Connector;
+using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 using Zalvavia.Data;
 using Zalvavia.Data.ORMapper;
 using Zalvavia.Data.Schema;
@@ -25,11 +27,21 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
         private readonly object _lock = new object();
         private ObjectSpace _objectSpace;
 
-        public DatabaseSubmissionCache(System.Configuration.ConnectionStringSettings connectionString, bool resetApplication, ISubmissionCacheConfiguration submissionCacheConfiguration)
+        /// <summary>
+        /// The database is the one named by the engine variable
+        /// r_submission_cache_db_connection_string_settings (a ConnectionStringSettings) when it is
+        /// set, otherwise the Foundation database of the docuBridge connection (service mode). Its
+        /// schema EVALIDATOR_SUBMISSION_CACHE must exist (see <see cref="CreateSchema"/>).
+        /// </summary>
+        public DatabaseSubmissionCache(IConnectionManager connectionManager, ISubmissionCacheConfiguration submissionCacheConfiguration, IWorkflowEngine engine, ILogger<DatabaseSubmissionCache> logger)
+            : base(submissionCacheConfiguration, engine, logger)
         {
+            _resetApplication = submissionCacheConfiguration.IsSubmissionCacheType(SubmissionCacheType.Database | SubmissionCacheType.ResetApplication);
+            var connectionString = engine.GetVariable<System.Configuration.ConnectionStringSettings>(LocalDef.R_SUBMISSION_CACHE_DB_CONNECTION_STRING_SETTINGS, null);
+            // The connection stays with the connection manager, which closes it at cleanup.
+            connectionString ??= connectionManager.GetConnection(null, null, false, false, null).GetDbConnectionStringSettings();
+
             Connect(connectionString);
-            _resetApplication = resetApplication;
-            _submissionCacheConfiguration = submissionCacheConfiguration;
         }
 
         public static Stream GetMappingStream()
@@ -37,18 +49,29 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             return typeof(DatabaseSubmissionCache).Assembly.GetManifestResourceStream(typeof(DatabaseSubmissionCache), "mappings.xml");
         }
 
+        /// <summary>
+        /// Creates the schema EVALIDATOR_SUBMISSION_CACHE (tables and version rows) where it does not
+        /// exist yet, from the PostgreSQL script schema.sql beside the mappings.
+        /// </summary>
+        public static void CreateSchema(System.Configuration.ConnectionStringSettings connectionString)
+        {
+            using var reader = new StreamReader(typeof(DatabaseSubmissionCache).Assembly.GetManifestResourceStream(typeof(DatabaseSubmissionCache), "schema.sql")!);
+            using var connector = new DbConnector(connectionString);
+            connector.ExecuteCommand(reader.ReadToEnd());
+        }
+
         private void Connect(System.Configuration.ConnectionStringSettings connectionString)
         {
             // The mapping resource is read from this assembly next to this type.
             _objectSpace = new ObjectSpace(GetMappingStream(), connectionString, 0, 5);
-            Logger.Info("Established database connection");
+            Logger.LogInformation("Established database connection");
 
             Version databaseVersion = ZalvaviaSchema.Specifics.ReadVersionFromDb(connectionString, SchemaName);
 
-            Logger.Info($"Database is version {databaseVersion}");
+            Logger.LogInformation("Database is version {databaseVersion}", databaseVersion);
         }
 
-        public void Close()
+        public override void Dispose()
         {
             _objectSpace?.Dispose();
             _objectSpace = null;
@@ -60,19 +83,19 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             {
                 SetApplicationScopeException = null;
 
-                _applicationFolder = applicationFolder;
-                _alternativeRootPath = alternativeRootPath;
-                _submissionRootId = submissionRootId;
-                _legacySubmissionRootId = legacySubmissionRootId;
+                ApplicationFolder = applicationFolder;
+                AlternativeRootPath = alternativeRootPath;
+                SubmissionRootId = submissionRootId;
+                LegacyRegulatoryActivityReference = legacySubmissionRootId;
                 // The sequence number must parse as an integer; a non-numeric value throws here
                 // before any state is loaded.
-                _sequenceNumberInt = int.Parse(currentSubmissionUnit.SequenceNumber);
-                _validSequences = validSequences;
-                _currentView = new SubmissionUnit();
+                SequenceNumberInt = int.Parse(currentSubmissionUnit.SequenceNumber);
+                ValidSequences = validSequences;
+                CurrentView = new SubmissionUnit();
                 CurrentSubmissionUnit = currentSubmissionUnit;
-                _currentRegionSettings = _submissionCacheConfiguration.GetRegionSettings(CurrentSubmissionUnit.Region);
+                CurrentRegionSettings = SubmissionCacheConfiguration.GetRegionSettings(CurrentSubmissionUnit.Region);
 
-                _submissionUnits = new SubmissionUnit[] {};
+                SubmissionUnits = new SubmissionUnit[] {};
 
                 // The setting is a '|'-separated list of rules, each a ','-separated list of
                 // SubmissionUnit property names. A name that is not a property yields a null entry
@@ -85,13 +108,13 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                     .ToArray();
 
                 _isStagingContext = isStagingContext;
-                _enforceAlternativePath = enforceAlternativePath;
+                EnforceAlternativePath = enforceAlternativePath;
 
                 // Computed before the database is read and passed on as the set of sequences still
                 // missing; it is recomputed later because loading may change what is needed.
                 HashSet<int> sequencesToLoad = GetSequencesToLoad();
 
-                List<SubmissionUnit> cachedRelevantSubmissionUnits = GetSubmissionUnits(currentSubmissionUnit, _currentRegionSettings.ApplicationScopeResolvedProperties).ToList();
+                List<SubmissionUnit> cachedRelevantSubmissionUnits = GetSubmissionUnits(currentSubmissionUnit, CurrentRegionSettings.ApplicationScopeResolvedProperties).ToList();
 
                 // When the caller supplies the list of valid sequences, cached rows for any other
                 // sequence number are deleted first; deletion errors are ignored.
@@ -104,18 +127,18 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 // do not change it.
                 foreach (SubmissionUnit cachedRelevantSubmissionUnit in cachedRelevantSubmissionUnits)
                 {
-                    _legacySubmissionRootId = _legacySubmissionRootId ?? GetLegacySubmissionIdRoot(cachedRelevantSubmissionUnit, _submissionRootId);
+                    LegacyRegulatoryActivityReference = LegacyRegulatoryActivityReference ?? SubmissionCacheConfiguration.GetLegacyRegulatoryActivityReference(cachedRelevantSubmissionUnit, SubmissionRootId);
                 }
 
                 // Several cached rows can share a sequence number. Per number the row whose
                 // SubmissionIdRoot equals the current or legacy root wins; otherwise the first one
                 // found is used.
                 List<SubmissionUnit> cachedRelevantSubmissionUnitsWithHighestPriority = cachedRelevantSubmissionUnits
-                    .Where(s => IsSequenceValid(s.SequenceNumber))
+                    .Where(s => IsSequenceValid(s.SequenceNumberInt))
                     .GroupBy(s => s.SequenceNumber)
                     .Select(group => group.FirstOrDefault(s =>
-                        s.SubmissionIdRoot?.Equals(_submissionRootId) == true ||
-                        s.SubmissionIdRoot?.Equals(_legacySubmissionRootId) == true) ?? group.FirstOrDefault())
+                        s.SubmissionIdRoot?.Equals(SubmissionRootId) == true ||
+                        s.SubmissionIdRoot?.Equals(LegacyRegulatoryActivityReference) == true) ?? group.FirstOrDefault())
                     .ToList();
 
                 // Refreshes stale rows, loads missing sequences from disk, and with a reset
@@ -126,29 +149,29 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
                 // Read again with only the application folder name matched in the path, so units
                 // stored under other root folders of the same application are found too.
-                List<SubmissionUnit> allRelatedSubmissionUnits = GetSubmissionUnits(currentSubmissionUnit, _currentRegionSettings.ApplicationScopeResolvedProperties, false).ToList();
+                List<SubmissionUnit> allRelatedSubmissionUnits = GetSubmissionUnits(currentSubmissionUnit, CurrentRegionSettings.ApplicationScopeResolvedProperties, false).ToList();
 
                 List<SubmissionUnit> allRelatedSubmissionUnitsWithHighestPriority = allRelatedSubmissionUnits
                     .GroupBy(s => s.SequenceNumber)
                     .Select(group => group.FirstOrDefault(s =>
-                        s.SubmissionIdRoot?.Equals(_submissionRootId) == true ||
-                        s.SubmissionIdRoot?.Equals(_legacySubmissionRootId) == true) ?? group.FirstOrDefault())
+                        s.SubmissionIdRoot?.Equals(SubmissionRootId) == true ||
+                        s.SubmissionIdRoot?.Equals(LegacyRegulatoryActivityReference) == true) ?? group.FirstOrDefault())
                     .ToList();
 
                 // Second pass with the wider set of units, run after the database was refilled.
-                CheckStillMissingSequences(allRelatedSubmissionUnitsWithHighestPriority, true);
+                CheckStillMissingSequences(allRelatedSubmissionUnitsWithHighestPriority);
 
                 HashSet<int> sequencesToLoad2 = GetSequencesToLoad();
                 // Only sequences still wanted after loading are kept, ordered by their numeric
                 // value so "0010" sorts after "0009".
-                _submissionUnits = allRelatedSubmissionUnitsWithHighestPriority.Where(s => sequencesToLoad2.Contains(int.Parse(s.SequenceNumber))).OrderBy(s => int.Parse(s.SequenceNumber)).ToArray();
+                SubmissionUnits = allRelatedSubmissionUnitsWithHighestPriority.Where(s => sequencesToLoad2.Contains(int.Parse(s.SequenceNumber))).OrderBy(s => int.Parse(s.SequenceNumber)).ToArray();
             }
 
             // Each sequence is layered onto the previous view in ascending order, so later
-            // sequences override earlier ones in _currentView.
-            foreach (var submissionUnit in _submissionUnits)
+            // sequences override earlier ones in CurrentView.
+            foreach (var submissionUnit in SubmissionUnits)
             {
-                _currentView = new SubmissionUnit(_currentView, submissionUnit);
+                CurrentView = new SubmissionUnit(CurrentView, submissionUnit);
             }
         }
 
@@ -181,7 +204,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 }
                 catch (Exception e)
                 {
-                    Logger.WarnFormat("Unable to persist previous sequence submission unit from '{0}'.", e, missingSubmissionUnit.Path);
+                    Logger.LogWarning(e, "Unable to persist previous sequence submission unit from '{path}'.", missingSubmissionUnit.Path);
                 }
             }
 
@@ -206,7 +229,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                         {
                             try
                             {
-                                SubmissionUnit submissionUnit = new SubmissionUnit(_currentRegionSettings, CurrentSubmissionUnit.ApplicationIdExtension, CurrentSubmissionUnit.ApplicationCode, CurrentSubmissionUnit.ApplicationIdRoot, _submissionRootId, _legacySubmissionRootId, indexXmlFilePath);
+                                SubmissionUnit submissionUnit = new SubmissionUnit(Engine, CurrentRegionSettings, CurrentSubmissionUnit.ApplicationIdExtension, CurrentSubmissionUnit.ApplicationCode, CurrentSubmissionUnit.ApplicationIdRoot, SubmissionRootId, LegacyRegulatoryActivityReference, indexXmlFilePath);
                                 int sequenceNumber = int.Parse(submissionUnit.SequenceNumber);
 
                                 // The guessed folder is only accepted if the file inside really
@@ -258,20 +281,20 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 }
                 catch (Exception e)
                 {
-                    Logger.WarnFormat("Unable to get previous sequence submission unit from '{0}'. Removing it from cache.", e, missingDbSubmissionUnit.Path);
+                    Logger.LogWarning(e, "Unable to get previous sequence submission unit from '{path}'. Removing it from cache.", missingDbSubmissionUnit.Path);
                     DeleteSubmissionUnit(missingDbSubmissionUnit);
                 }
             }
 
             if (refreshedSequences.Any())
             {
-                Logger.Debug(handler => handler($"Reloaded submission unit(s) '{IntegerListToRangeString(refreshedSequences)}' from cache."));
+                Logger.LogDebug("Reloaded submission unit(s) '{sequences}' from cache.", IntegerListToRangeString(refreshedSequences));
             }
         }
 
         private SubmissionUnit ReloadSubmissionUnit(string region, string applicationNumber, string applicationType, string path, string expectedSequence)
         {
-            SubmissionUnit submissionUnit = new SubmissionUnit(_submissionCacheConfiguration.GetRegionSettings(region), applicationNumber, applicationType, CurrentSubmissionUnit.ApplicationIdRoot, _submissionRootId, _legacySubmissionRootId, path);
+            SubmissionUnit submissionUnit = new SubmissionUnit(Engine, SubmissionCacheConfiguration.GetRegionSettings(region), applicationNumber, applicationType, CurrentSubmissionUnit.ApplicationIdRoot, SubmissionRootId, LegacyRegulatoryActivityReference, path);
             // A file whose sequence number differs from the expected one is never persisted; null
             // tells callers the reload failed.
             if (submissionUnit.SequenceNumber != expectedSequence)
@@ -288,9 +311,9 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
         {
             // The order decides which location is checked first: the alternative root when
             // enforced, otherwise the application folder. Empty entries are dropped.
-            List<string> possiblePaths = _enforceAlternativePath
-                ? new List<string> { _alternativeRootPath, _applicationFolder }
-                : new List<string> { _applicationFolder, _alternativeRootPath };
+            List<string> possiblePaths = EnforceAlternativePath
+                ? new List<string> { AlternativeRootPath, ApplicationFolder }
+                : new List<string> { ApplicationFolder, AlternativeRootPath };
 
             string relativePath = GetRelativeApplicationSequencePath(submissionUnitPath);
 
@@ -418,32 +441,32 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                                 // persisted before it can be marked for deletion. Children go
                                 // first, then contexts of use and leaves, and the unit itself
                                 // last, so no row is deleted while rows still point at it.
-                                isolatedContext.StartTracking(submissionUnit.Documents.ToArray(), InitialState.Persisted);
+                                isolatedContext.StartTracking(submissionUnit.Documents.ToArray(), InitialState.Unchanged);
                                 isolatedContext.MarkForDeletion(submissionUnit.Documents.ToArray());
-                                isolatedContext.StartTracking(submissionUnit.Keywords.ToArray(), InitialState.Persisted);
+                                isolatedContext.StartTracking(submissionUnit.Keywords.ToArray(), InitialState.Unchanged);
                                 isolatedContext.MarkForDeletion(submissionUnit.Keywords.ToArray());
                                 foreach (ContextOfUse contextOfUse in submissionUnit.ContextOfUses)
                                 {
-                                    isolatedContext.StartTracking(contextOfUse.Keywords.ToArray(), InitialState.Persisted);
+                                    isolatedContext.StartTracking(contextOfUse.Keywords.ToArray(), InitialState.Unchanged);
                                     isolatedContext.MarkForDeletion(contextOfUse.Keywords.ToArray());
-                                    isolatedContext.StartTracking(contextOfUse.Replaces.ToArray(), InitialState.Persisted);
+                                    isolatedContext.StartTracking(contextOfUse.Replaces.ToArray(), InitialState.Unchanged);
                                     isolatedContext.MarkForDeletion(contextOfUse.Replaces.ToArray());
 
-                                    isolatedContext.StartTracking(contextOfUse, InitialState.Persisted);
+                                    isolatedContext.StartTracking(contextOfUse, InitialState.Unchanged);
                                     isolatedContext.MarkForDeletion(contextOfUse);
                                 }
-                                isolatedContext.StartTracking(submissionUnit.Contacts.ToArray(), InitialState.Persisted);
+                                isolatedContext.StartTracking(submissionUnit.Contacts.ToArray(), InitialState.Unchanged);
                                 isolatedContext.MarkForDeletion(submissionUnit.Contacts.ToArray());
                                 foreach (Leaf leaf in submissionUnit.Leafs)
                                 {
-                                    isolatedContext.StartTracking(leaf.Keywords.ToArray(), InitialState.Persisted);
+                                    isolatedContext.StartTracking(leaf.Keywords.ToArray(), InitialState.Unchanged);
                                     isolatedContext.MarkForDeletion(leaf.Keywords.ToArray());
 
-                                    isolatedContext.StartTracking(leaf, InitialState.Persisted);
+                                    isolatedContext.StartTracking(leaf, InitialState.Unchanged);
                                     isolatedContext.MarkForDeletion(leaf);
                                 }
 
-                                isolatedContext.StartTracking(submissionUnit, InitialState.Persisted);
+                                isolatedContext.StartTracking(submissionUnit, InitialState.Unchanged);
                                 isolatedContext.MarkForDeletion(submissionUnit);
                                 // All deletions are written in one transaction; on any failure it
                                 // is rolled back and the exception is logged and rethrown to the
@@ -461,7 +484,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 }
                 catch (Exception e)
                 {
-                    Logger.Error(handler => handler($"Error deleting submission unit: {_submissionCacheConfiguration.GetApplicationIdentifier(submissionUnit)} / {submissionUnit.SequenceNumber}"), e);
+                    Logger.LogError(e, "Error deleting submission unit: {application} / {sequence}", SubmissionCacheConfiguration.GetApplicationIdentifier(submissionUnit), submissionUnit.SequenceNumber);
                     throw;
                 }
             }
@@ -571,28 +594,28 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                                         // DeleteSubmissionUnit, dependents before their owners,
                                         // and are replaced by the incoming unit's children further
                                         // down.
-                                        isolatedContext.StartTracking(persistedSubmissionUnit.Documents.ToArray(), InitialState.Persisted);
+                                        isolatedContext.StartTracking(persistedSubmissionUnit.Documents.ToArray(), InitialState.Unchanged);
                                         isolatedContext.MarkForDeletion(persistedSubmissionUnit.Documents.ToArray());
-                                        isolatedContext.StartTracking(persistedSubmissionUnit.Keywords.ToArray(), InitialState.Persisted);
+                                        isolatedContext.StartTracking(persistedSubmissionUnit.Keywords.ToArray(), InitialState.Unchanged);
                                         isolatedContext.MarkForDeletion(persistedSubmissionUnit.Keywords.ToArray());
                                         foreach (ContextOfUse contextOfUse in persistedSubmissionUnit.ContextOfUses)
                                         {
-                                            isolatedContext.StartTracking(contextOfUse.Keywords.ToArray(), InitialState.Persisted);
+                                            isolatedContext.StartTracking(contextOfUse.Keywords.ToArray(), InitialState.Unchanged);
                                             isolatedContext.MarkForDeletion(contextOfUse.Keywords.ToArray());
-                                            isolatedContext.StartTracking(contextOfUse.Replaces.ToArray(), InitialState.Persisted);
+                                            isolatedContext.StartTracking(contextOfUse.Replaces.ToArray(), InitialState.Unchanged);
                                             isolatedContext.MarkForDeletion(contextOfUse.Replaces.ToArray());
 
-                                            isolatedContext.StartTracking(contextOfUse, InitialState.Persisted);
+                                            isolatedContext.StartTracking(contextOfUse, InitialState.Unchanged);
                                             isolatedContext.MarkForDeletion(contextOfUse);
                                         }
-                                        isolatedContext.StartTracking(persistedSubmissionUnit.Contacts.ToArray(), InitialState.Persisted);
+                                        isolatedContext.StartTracking(persistedSubmissionUnit.Contacts.ToArray(), InitialState.Unchanged);
                                         isolatedContext.MarkForDeletion(persistedSubmissionUnit.Contacts.ToArray());
                                         foreach (Leaf leaf in persistedSubmissionUnit.Leafs)
                                         {
-                                            isolatedContext.StartTracking(leaf.Keywords.ToArray(), InitialState.Persisted);
+                                            isolatedContext.StartTracking(leaf.Keywords.ToArray(), InitialState.Unchanged);
                                             isolatedContext.MarkForDeletion(leaf.Keywords.ToArray());
 
-                                            isolatedContext.StartTracking(leaf, InitialState.Persisted);
+                                            isolatedContext.StartTracking(leaf, InitialState.Unchanged);
                                             isolatedContext.MarkForDeletion(leaf);
                                         }
                                     }
@@ -601,20 +624,20 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                                     // incoming unit, which is then tracked as dirty so the update
                                     // targets the same database row instead of inserting a new
                                     // one.
-                                    isolatedContext.StartTracking(persistedSubmissionUnit, InitialState.Persisted);
+                                    isolatedContext.StartTracking(persistedSubmissionUnit, InitialState.Unchanged);
                                     loadingTransaction.PersistChanges(persistedSubmissionUnit);
                                     submissionUnit.Id = persistedSubmissionUnit.Id;
-                                    isolatedContext.StartTracking(submissionUnit, InitialState.PersistedDirty);
+                                    isolatedContext.StartTracking(submissionUnit, InitialState.Updated);
                                 }
                                 else
                                 {
-                                    isolatedContext.StartTracking(submissionUnit, InitialState.New);
+                                    isolatedContext.StartTracking(submissionUnit, InitialState.Inserted);
                                 }
 
-                                // PersistDepth.None writes only the submission unit row; children
+                                // PersistDepth.SingleObject writes only the submission unit row; children
                                 // are written one by one below, because each needs the parent Id
                                 // set first.
-                                loadingTransaction.PersistChanges(submissionUnit, PersistDepth.None);
+                                loadingTransaction.PersistChanges(submissionUnit, PersistDepth.SingleObject);
                                 // SetId is called with the Id assigned by the insert or taken over
                                 // from the stored row; it runs before the children are written so
                                 // they can use it.
@@ -628,20 +651,20 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
                                 foreach (Document persistedSubmissionUnitDocument in submissionUnit.Documents)
                                 {
-                                    isolatedContext.StartTracking(persistedSubmissionUnitDocument, InitialState.New);
-                                    loadingTransaction.PersistChanges(persistedSubmissionUnitDocument, PersistDepth.None);
+                                    isolatedContext.StartTracking(persistedSubmissionUnitDocument, InitialState.Inserted);
+                                    loadingTransaction.PersistChanges(persistedSubmissionUnitDocument, PersistDepth.SingleObject);
                                 }
 
                                 foreach (Keyword persistedSubmissionUnitKeyword in submissionUnit.Keywords)
                                 {
-                                    isolatedContext.StartTracking(persistedSubmissionUnitKeyword, InitialState.New);
-                                    loadingTransaction.PersistChanges(persistedSubmissionUnitKeyword, PersistDepth.None);
+                                    isolatedContext.StartTracking(persistedSubmissionUnitKeyword, InitialState.Inserted);
+                                    loadingTransaction.PersistChanges(persistedSubmissionUnitKeyword, PersistDepth.SingleObject);
                                 }
 
                                 foreach (ContextOfUse contextOfUse in submissionUnit.ContextOfUses)
                                 {
-                                    isolatedContext.StartTracking(contextOfUse, InitialState.New);
-                                    loadingTransaction.PersistChanges(contextOfUse, PersistDepth.None);
+                                    isolatedContext.StartTracking(contextOfUse, InitialState.Inserted);
+                                    loadingTransaction.PersistChanges(contextOfUse, PersistDepth.SingleObject);
 
                                     foreach (ContextOfUseKeyword contextOfUseKeyword in contextOfUse.Keywords)
                                     {
@@ -649,36 +672,36 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                                         // each keyword and replace row gets that Id as foreign key
                                         // before it is inserted.
                                         contextOfUseKeyword.ContextOfUseId = contextOfUse.Id;
-                                        isolatedContext.StartTracking(contextOfUseKeyword, InitialState.New);
-                                        loadingTransaction.PersistChanges(contextOfUseKeyword, PersistDepth.None);
+                                        isolatedContext.StartTracking(contextOfUseKeyword, InitialState.Inserted);
+                                        loadingTransaction.PersistChanges(contextOfUseKeyword, PersistDepth.SingleObject);
                                     }
 
                                     foreach (ContextOfUseReplace contextOfUseReplace in contextOfUse.Replaces)
                                     {
                                         contextOfUseReplace.ContextOfUseId = contextOfUse.Id;
-                                        isolatedContext.StartTracking(contextOfUseReplace, InitialState.New);
-                                        loadingTransaction.PersistChanges(contextOfUseReplace, PersistDepth.None);
+                                        isolatedContext.StartTracking(contextOfUseReplace, InitialState.Inserted);
+                                        loadingTransaction.PersistChanges(contextOfUseReplace, PersistDepth.SingleObject);
                                     }
                                 }
 
                                 foreach (Contact persistedSubmissionUnitContact in submissionUnit.Contacts)
                                 {
-                                    isolatedContext.StartTracking(persistedSubmissionUnitContact, InitialState.New);
-                                    loadingTransaction.PersistChanges(persistedSubmissionUnitContact, PersistDepth.None);
+                                    isolatedContext.StartTracking(persistedSubmissionUnitContact, InitialState.Inserted);
+                                    loadingTransaction.PersistChanges(persistedSubmissionUnitContact, PersistDepth.SingleObject);
                                 }
 
                                 foreach (Leaf persistedSubmissionUnitLeaf in submissionUnit.Leafs)
                                 {
-                                    isolatedContext.StartTracking(persistedSubmissionUnitLeaf, InitialState.New);
-                                    loadingTransaction.PersistChanges(persistedSubmissionUnitLeaf, PersistDepth.None);
+                                    isolatedContext.StartTracking(persistedSubmissionUnitLeaf, InitialState.Inserted);
+                                    loadingTransaction.PersistChanges(persistedSubmissionUnitLeaf, PersistDepth.SingleObject);
                                     foreach (LeafKeyword persistedSubmissionUnitLeafKeyword in persistedSubmissionUnitLeaf.Keywords)
                                     {
                                         // The leaf must be written before its keywords so the
                                         // generated leaf Id can be copied into each keyword's
                                         // LeafId.
                                         persistedSubmissionUnitLeafKeyword.LeafId = persistedSubmissionUnitLeaf.Id;
-                                        isolatedContext.StartTracking(persistedSubmissionUnitLeafKeyword, InitialState.New);
-                                        loadingTransaction.PersistChanges(persistedSubmissionUnitLeafKeyword, PersistDepth.None);
+                                        isolatedContext.StartTracking(persistedSubmissionUnitLeafKeyword, InitialState.Inserted);
+                                        loadingTransaction.PersistChanges(persistedSubmissionUnitLeafKeyword, PersistDepth.SingleObject);
                                     }
                                 }
 
@@ -694,7 +717,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 }
                 catch (Exception e)
                 {
-                    Logger.Error(handler => handler($"Error persisting submission unit: {_submissionCacheConfiguration.GetApplicationIdentifier(submissionUnit)} / {submissionUnit.SequenceNumber}"), e);
+                    Logger.LogError(e, "Error persisting submission unit: {application} / {sequence}", SubmissionCacheConfiguration.GetApplicationIdentifier(submissionUnit), submissionUnit.SequenceNumber);
                     throw;
                 }
             }
@@ -720,13 +743,13 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
                 possiblePaths.Add(Path.Combine(sequenceFolder.Parent.FullName, paddedVersion, "submissionunit.xml"));
                 possiblePaths.Add(Path.Combine(sequenceFolder.Parent.FullName, unpaddedVersion, "index.xml"));
-                possiblePaths.Add(Path.Combine(_alternativeRootPath, paddedVersion, "submissionunit.xml"));
-                possiblePaths.Add(Path.Combine(_alternativeRootPath, unpaddedVersion, "index.xml"));
+                possiblePaths.Add(Path.Combine(AlternativeRootPath, paddedVersion, "submissionunit.xml"));
+                possiblePaths.Add(Path.Combine(AlternativeRootPath, unpaddedVersion, "index.xml"));
 
                 string relativeCurrentApplicationPath = sequenceFolder.Parent.Name;
 
-                possiblePaths.Add(Path.Combine(_alternativeRootPath, relativeCurrentApplicationPath, paddedVersion, "submissionunit.xml"));
-                possiblePaths.Add(Path.Combine(_alternativeRootPath, relativeCurrentApplicationPath, unpaddedVersion, "index.xml"));
+                possiblePaths.Add(Path.Combine(AlternativeRootPath, relativeCurrentApplicationPath, paddedVersion, "submissionunit.xml"));
+                possiblePaths.Add(Path.Combine(AlternativeRootPath, relativeCurrentApplicationPath, unpaddedVersion, "index.xml"));
             }
 
             return possiblePaths.ToArray();
@@ -738,7 +761,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             {
                 // The in-memory scope is searched first; only ids outside it are read from the
                 // database.
-                return _submissionUnits.FirstOrDefault(s => s.Id == id) ?? _objectSpace.GetObject<SubmissionUnit>(id);
+                return SubmissionUnits.FirstOrDefault(s => s.Id == id) ?? _objectSpace.GetObject<SubmissionUnit>(id);
             }
         }
 
@@ -747,7 +770,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             // Without global scope only the loaded sequences of the current scope are searched.
             if (!useGlobalScope)
             {
-                return _submissionUnits.FirstOrDefault(submissionUnit => CurrentSubmissionUnit.SubmissionUnitIdRoot == submissionUnit.SubmissionUnitIdRoot);
+                return SubmissionUnits.FirstOrDefault(submissionUnit => CurrentSubmissionUnit.SubmissionUnitIdRoot == submissionUnit.SubmissionUnitIdRoot);
             }
 
             lock (_lock)
@@ -812,7 +835,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
         {
             lock (_lock)
             {
-                Collection<SubmissionUnit> existingSubmissionUnits = GetSubmissionUnits(CurrentSubmissionUnit, _currentRegionSettings.ApplicationScopeResolvedPropertiesWithSequence);
+                Collection<SubmissionUnit> existingSubmissionUnits = GetSubmissionUnits(CurrentSubmissionUnit, CurrentRegionSettings.ApplicationScopeResolvedPropertiesWithSequence);
 
                 if (!existingSubmissionUnits.Any())
                 {
@@ -825,7 +848,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 {
                     try
                     {
-                        SubmissionUnit loadedSubmissionUnit = new SubmissionUnit(_currentRegionSettings, CurrentSubmissionUnit.ApplicationIdExtension, CurrentSubmissionUnit.ApplicationCode, CurrentSubmissionUnit.ApplicationIdRoot, CurrentSubmissionUnit.SubmissionIdRoot, null, submissionUnit.Path);
+                        SubmissionUnit loadedSubmissionUnit = new SubmissionUnit(Engine, CurrentRegionSettings, CurrentSubmissionUnit.ApplicationIdExtension, CurrentSubmissionUnit.ApplicationCode, CurrentSubmissionUnit.ApplicationIdRoot, CurrentSubmissionUnit.SubmissionIdRoot, null, submissionUnit.Path);
                         if (loadedSubmissionUnit.SequenceNumber == CurrentSubmissionUnit.SequenceNumber)
                         {
                             return loadedSubmissionUnit;
@@ -866,7 +889,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             string legacyRegulatoryActivityId = null,
             bool includeFollowingSequences = false)
         {
-            List<SubmissionUnit> allLoadedSubmissionUnits = _submissionUnits.ToList();
+            List<SubmissionUnit> allLoadedSubmissionUnits = SubmissionUnits.ToList();
             List<SubmissionUnit> submissionUnitsFollowingCurrent = new List<SubmissionUnit>();
 
             if (includeFollowingSequences)
@@ -878,14 +901,14 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                     HashSet<int> sequencesToLoad = GetFollowingSequencesToLoad();
 
                     Collection<SubmissionUnit> cachedRelevantSubmissionUnits =
-                        GetSubmissionUnits(CurrentSubmissionUnit, _currentRegionSettings.ApplicationScopeResolvedProperties);
+                        GetSubmissionUnits(CurrentSubmissionUnit, CurrentRegionSettings.ApplicationScopeResolvedProperties);
                     List<SubmissionUnit> missingDbSubmissionUnits = cachedRelevantSubmissionUnits
-                        .Where(s => int.Parse(s.SequenceNumber) > _sequenceNumberInt).ToList();
+                        .Where(s => int.Parse(s.SequenceNumber) > SequenceNumberInt).ToList();
 
                     ResetLoadAndFillGaps(missingDbSubmissionUnits, 
                         sequencesToLoad, cachedRelevantSubmissionUnits, true);
 
-                    submissionUnitsFollowingCurrent = GetSubmissionUnits(CurrentSubmissionUnit, _currentRegionSettings.ApplicationScopeResolvedProperties).Where(s => int.Parse(s.SequenceNumber) > _sequenceNumberInt).ToList();
+                    submissionUnitsFollowingCurrent = GetSubmissionUnits(CurrentSubmissionUnit, CurrentRegionSettings.ApplicationScopeResolvedProperties).Where(s => int.Parse(s.SequenceNumber) > SequenceNumberInt).ToList();
                 }
             }
 
@@ -897,7 +920,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
         {
             if (!useGlobalScope)
             {
-                return _currentView.ContextOfUses.FirstOrDefault(context => context.IdRoot == id);
+                return CurrentView.ContextOfUses.FirstOrDefault(context => context.IdRoot == id);
             }
 
             lock (_lock)
@@ -933,13 +956,17 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 }
                 catch (Exception e)
                 {
-                    Logger.Warn(handler => handler($"Could not get context of use with id '{id}'"), e);
+                    Logger.LogWarning(e, "Could not get context of use with id '{id}'", id);
                     return null;
                 }
             }
         }
 
-        public override Document GetDocument(string id)
+        /// <summary>
+        /// Searches all cached applications; units of another region are never relevant, so
+        /// ignoreOtherRegions changes nothing here.
+        /// </summary>
+        public override Document GetDocument(string id, bool ignoreOtherRegions = false)
         {
             lock (_lock)
             {
@@ -974,13 +1001,13 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 }
                 catch (Exception e)
                 {
-                    Logger.Warn(handler => handler($"Could not get document with id '{id}'"), e);
+                    Logger.LogWarning(e, "Could not get document with id '{id}'", id);
                     return null;
                 }
             }
         }
 
-        public override Leaf GetLeaf(string applicationNumber, string applicationType, string sequenceNumber, string leafId, string sectionPrefix, string indexXmlPath)
+        public override Leaf GetLeaf(string applicationNumber, string applicationType, string sequenceNumber, string leafId, bool shouldBeInIchSection, string indexXmlPath)
         {
             lock (_lock)
             {
@@ -990,7 +1017,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                     // use the base lookup.
                     if (CurrentSubmissionUnit.Region != "US")
                     {
-                        return base.GetLeaf(applicationNumber, applicationType, sequenceNumber, leafId, sectionPrefix, indexXmlPath);
+                        return base.GetLeaf(applicationNumber, applicationType, sequenceNumber, leafId, shouldBeInIchSection, indexXmlPath);
                     }
                     
                     SubmissionUnit template = CurrentSubmissionUnit.CreateTemplate();
@@ -998,7 +1025,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                     template.ApplicationCode = applicationType;
                     // SingleOrDefault throws when two rows share the sequence number; the catch
                     // below then returns null.
-                    SubmissionUnit submissionUnit = GetSubmissionUnits(template, _currentRegionSettings.ApplicationScopeResolvedProperties).SingleOrDefault(s => s.SequenceNumber == sequenceNumber);
+                    SubmissionUnit submissionUnit = GetSubmissionUnits(template, CurrentRegionSettings.ApplicationScopeResolvedProperties).SingleOrDefault(s => s.SequenceNumber == sequenceNumber);
                     if (submissionUnit == null)
                     {
                         // A sequence of the current application that is not in the cache is not
@@ -1013,9 +1040,9 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                         submissionUnit = RefreshSubmissionUnit(submissionUnit, false, true, CurrentSubmissionUnit.Region, applicationNumber, applicationType, indexXmlPath);
                     }
 
-                    // The leaf must match the id and its section must start with the prefix;
+                    // The leaf must match the id and lie in the ICH or regional section as asked;
                     // leaves without a section never match.
-                    return submissionUnit?.Leafs.FirstOrDefault(leaf => leaf.LeafId == leafId && (leaf.Section?.StartsWith(sectionPrefix) ?? false));
+                    return submissionUnit?.Leafs.FirstOrDefault(leaf => leaf.LeafId == leafId && leaf.CheckSectionGroup(shouldBeInIchSection));
                 }
                 catch (Exception)
                 {
@@ -1040,7 +1067,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             {
                 // With the application scope ignored, units already in the current scope or
                 // identical to the current unit are returned unchanged.
-                if ( _submissionUnits.Any(s => s.Id == submissionUnit.Id) || CurrentSubmissionUnit.Checksum.Equals(submissionUnit.Checksum))
+                if ( SubmissionUnits.Any(s => s.Id == submissionUnit.Id) || CurrentSubmissionUnit.Checksum.Equals(submissionUnit.Checksum))
                 {
                     return submissionUnit;
                 }
@@ -1048,7 +1075,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
             string[] possiblePaths = GetAllPathsToSearchChecksum(submissionUnit.Path);
             // Outputs changedPath when the file was found at another candidate location.
-            if (force || submissionUnit.IsCacheRefreshNeeded(_submissionCacheConfiguration.IsForwardCompatibilityAllowed(submissionUnit), _submissionRootId, _legacySubmissionRootId, possiblePaths, out string changedPath))
+            if (force || submissionUnit.IsCacheRefreshNeeded(SubmissionCacheConfiguration.IsForwardCompatibilityAllowed(submissionUnit), SubmissionRootId, LegacyRegulatoryActivityReference, possiblePaths, out string changedPath))
             {
                 SubmissionUnit reloadedSubmissionUnit = ReloadSubmissionUnit(region ?? CurrentSubmissionUnit.Region, 
                     applicationNumber ?? CurrentSubmissionUnit.ApplicationIdExtension,
@@ -1109,7 +1136,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             // Within the same application only earlier sequences count.
             if (IsSubmissionUnitBelongingToCurrentApplication(submissionUnit))
             {
-                return int.Parse(submissionUnit.SequenceNumber) < _sequenceNumberInt;
+                return int.Parse(submissionUnit.SequenceNumber) < SequenceNumberInt;
             }
 
             if (documentToCheck != null)
@@ -1132,7 +1159,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
         private bool IsSubmissionUnitBelongingToCurrentApplication(SubmissionUnit submissionUnit)
         {
-            RegionSettings regionSettings = _submissionCacheConfiguration.GetRegionSettings(CurrentSubmissionUnit.Region);
+            RegionSettings regionSettings = SubmissionCacheConfiguration.GetRegionSettings(CurrentSubmissionUnit.Region);
 
             foreach (PropertyInfo pi in regionSettings.ApplicationScopeResolvedProperties)
             {

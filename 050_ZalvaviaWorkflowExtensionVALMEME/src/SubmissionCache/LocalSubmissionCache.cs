@@ -151,19 +151,6 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
             return documents.Length != 1 ? documents.FirstOrDefault(d => !d.IsUpdate) : documents[0];
         }
 
-        /// <summary>
-        /// Every version of the document in the loaded units, in sequence order. All loaded units
-        /// are read with the current unit's region, so ignoreOtherRegions only matters for units of
-        /// another region.
-        /// </summary>
-        public override Document[] GetDocuments(string documentId, bool includeUpdates = true, bool ignoreOtherRegions = false)
-        {
-            return SubmissionUnits.Where(s => !ignoreOtherRegions || s.Region == CurrentSubmissionUnit.Region)
-                                  .SelectMany(s => s.Documents)
-                                  .Where(d => d.IdRoot == documentId && (includeUpdates || !d.IsUpdate))
-                                  .ToArray();
-        }
-
         public override void Dispose()
         {
             // Nothing to release: the cache holds only objects read from files.

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using Common.Logging;
+using Microsoft.Extensions.Logging;
 using Zalvavia.Data.ORMapper;
 
 namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
@@ -13,9 +13,12 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
     /// </summary>
     public class ZalvaviaDataLoggingInterceptor : IInterceptCommand
     {
-        private static readonly Lazy<ILog> LoggerLazy = new Lazy<ILog>(LogManager.GetLogger<ZalvaviaDataLoggingInterceptor>);
+        private readonly ILogger<ZalvaviaDataLoggingInterceptor> _logger;
 
-        private static ILog Logger => LoggerLazy.Value;
+        public ZalvaviaDataLoggingInterceptor(ILogger<ZalvaviaDataLoggingInterceptor> logger)
+        {
+            _logger = logger;
+        }
 
         public void InterceptCommand(Guid transactionId, Type entityType, CommandInfo commandInfo, IDbCommand dbCommand)
         {
@@ -30,7 +33,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 }
                 // Trace level only. The text holds the raw parameter values, so trace output can
                 // contain submission data.
-                Logger.Trace($@"TransactionId: {transactionId}; Type: {entityType}; CommandInfo:{commandInfo}; Query: ""{dbCommand.CommandText}""; Parameters: {parameters}");
+                _logger.LogTrace(@"TransactionId: {transactionId}; Type: {entityType}; CommandInfo:{commandInfo}; Query: ""{commandText}""; Parameters: {parameters}", transactionId, entityType, commandInfo, dbCommand.CommandText, parameters);
             }
 
         }
