@@ -7,8 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using Zalvavia.eValidator.SharedLib.Utilities;
 using Zalvavia.Workflow.Engine;
-using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Loggin;
-using Zalvavia.Workflow.Engine.Utilities.Loggin;
 using Microsoft.Extensions.Logging;
 
 namespace Zalvavia.eValidator.SharedLib;

@@ -1,10 +1,8 @@
-namespace eValidatorBatchProcessing
+namespace Zalvavia.eValidator.BatchProcessing
 {
     using ComponentOwl.BetterListView;
 
-    using eValidator.SharedLib.WinForms;
-
-    using ZALVAVIA.eValidator.UIControls;
+    using Zalvavia.eValidator.BatchProcessing.UIControls;
 
     partial class MainForm
     {
@@ -61,7 +59,7 @@ namespace eValidatorBatchProcessing
             this.timer1 = new System.Windows.Forms.Timer(this.components);
             this.panel1 = new System.Windows.Forms.Panel();
             this.toolStripStatusLabel1 = new System.Windows.Forms.ToolStripStatusLabel();
-            this.betterListView1 = new ZALVAVIA.eValidator.UIControls.ListViewJWD();
+            this.betterListView1 = new ListViewJWD();
             this.betterListViewColumnHeader1 = new ComponentOwl.BetterListView.BetterListViewColumnHeader();
             this.betterListViewColumnHeader2 = new ComponentOwl.BetterListView.BetterListViewColumnHeader();
             this.betterListViewColumnHeader3 = new ComponentOwl.BetterListView.BetterListViewColumnHeader();

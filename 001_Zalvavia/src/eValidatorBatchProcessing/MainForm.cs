@@ -6,33 +6,31 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 
-using eValidatorBatchProcessing.Model;
-
-using Common.Logging;
-
 using ComponentOwl.BetterListView;
 
-using eValidator.SharedLib.WinForms;
-using eValidator.SharedLib.WinForms.Utilities;
-
-using ZALVAVIA.Automator;
-using ZALVAVIA.Automator.Globals;
-using ZALVAVIA.eValidator.UIControls;
+using Microsoft.Extensions.Logging;
 
 using RibbonLib;
 using RibbonLib.Controls;
 using RibbonLib.Controls.Events;
 using RibbonLib.Interop;
 
-namespace eValidatorBatchProcessing
+using Zalvavia.eValidator.BatchProcessing.UIControls;
+using Zalvavia.eValidator.SharedLib;
+using Zalvavia.eValidator.SharedLib.Utilities;
+using Zalvavia.Workflow.Backbones.AutoDetect;
+using Zalvavia.Workflow.Common;
+using Zalvavia.Workflow.Engine;
+using Zalvavia.Workflow.Engine.Logging;
+
+namespace Zalvavia.eValidator.BatchProcessing
 {
-    public partial class MainForm : Form, IMainForm, IDialogManager
+    public partial class MainForm : Form, IMainForm
     {
         /// <summary>
         /// True only from the start button until RunCheckedRows has handed over all checked rows.
@@ -48,12 +46,11 @@ namespace eValidatorBatchProcessing
         /// </summary>
         public static Model.ProfileHandler ProfileHandler;
 
-        private static readonly Lazy<ILog> LoggerLazy = new Lazy<ILog>(LogManager.GetLogger<MainForm>);
-
-        private static ILog Logger
-        {
-            get { return LoggerLazy.Value; }
-        }
+        private readonly IEngineContainer _engine;
+        private readonly ILogger _logger;
+        private readonly IUtility _utility;
+        private readonly IAutoDetect _autoDetect;
+        private readonly ILogManager _logManager;
 
         /// <summary>
         /// Each value is a command id that must match the ribbon markup loaded through
@@ -99,13 +96,18 @@ namespace eValidatorBatchProcessing
         }
 
         
-        public MainForm()
+        public MainForm(IEngineContainer engine, ILogger logger, IUtility utility, IAutoDetect autoDetect, ILogManager logManager)
         {
+            _engine = engine;
+            _logger = logger;
+            _utility = utility;
+            _autoDetect = autoDetect;
+            _logManager = logManager;
             InitializeComponent();
 
             InitializeRibbon();
             this.MouseWheel += new MouseEventHandler(MainForm_MouseWheel);
-            _presenter = new PMainForm(this);
+            _presenter = new PMainForm(this, engine, logger, utility);
         }
 
         private void MainForm_Load(object sender, EventArgs e)
@@ -113,7 +115,7 @@ namespace eValidatorBatchProcessing
             // The list stays hidden and the ribbon minimized until Shown.
             DisableEnableControls();
             InitRecentItems();
-            SplashScreen.SplashScreen.CloseForm();
+            SplashScreen.CloseForm();
             ribbon1.Minimized = true;
             this.betterListView1.Hide();
             this.Show();
@@ -129,7 +131,7 @@ namespace eValidatorBatchProcessing
         {
             // Rows need ProfileHandler for names and pictures, so nothing that adds rows may run
             // before this point.
-            ProfileHandler = new Model.ProfileHandler();
+            ProfileHandler = new Model.ProfileHandler(Program.CreateProfileContainer(), Program.CreateLogger<Model.ProfileHandler>(), _utility);
             ProfileHandler.Initialize();
             SetFont();
             DisableEnableControls();
@@ -153,7 +155,7 @@ namespace eValidatorBatchProcessing
                 // Above 25 dropped items a cancellable wait dialog with progress is shown. At 25
                 // or fewer, SetWaitProgress finds no live dialog and does nothing.
                 if (files.Length > 25)
-                    ShowWait(I18N.L10NEx("i18n_batch_loading_list", "Loading ..."), true, true);
+                    ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ..."), true, true);
                 int count = 0;
                 // Wait.IsCancel is static. It is cleared here so a cancel from an earlier load
                 // does not stop this loop at its first item.
@@ -169,7 +171,7 @@ namespace eValidatorBatchProcessing
                         break;
                 }
                 if (files.Length > 25)
-                    ShowWait(I18N.L10NEx("i18n_batch_loading_list", "Loading ..."), false, false);
+                    ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ..."), false, false);
                 DisableEnableControls();
             }
         }
@@ -188,7 +190,7 @@ namespace eValidatorBatchProcessing
             // ignored so the settings are still saved.
             if (_presenter.IsValidationRunning())
             {
-                if (ShowMessagePrompt(I18N.L10NEx("i18n_prompt_abort_validation", "Abort validation?")) == DialogResult.No)
+                if (ShowMessagePrompt(_engine.Localization.GetWithDefault("i18n_prompt_abort_validation", "Abort validation?")) == DialogResult.No)
                 {
                     e.Cancel = true;
                     return;
@@ -205,7 +207,7 @@ namespace eValidatorBatchProcessing
             // A failing save never blocks closing.
             try
             {
-                Util.SaveConfig();
+                _utility.SaveConfig();
             }
             catch { }
         }
@@ -257,7 +259,7 @@ namespace eValidatorBatchProcessing
                 if (_presenter.IsValidationRunning((string)link.Item.Key))
                     return;
 
-                var profileSelect = new ProfileSelect() { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+                var profileSelect = new ProfileSelect(_engine) { Owner = this, View = this, Pictures = Properties.Resources.ResourceManager, StartPosition = FormStartPosition.CenterParent };
                 // SelectedProfile is static and is preset with the row's current profile. An empty
                 // value after the dialog means nothing was chosen.
                 ProfileSelect.SelectedProfile = (string)link.Tag;
@@ -266,7 +268,7 @@ namespace eValidatorBatchProcessing
                 if (!string.IsNullOrEmpty(ProfileSelect.SelectedProfile))
                 {
                     if (!Path.IsPathRooted(ProfileSelect.SelectedProfile))
-                        ProfileSelect.SelectedProfile = Path.Combine(Config.ConfigPath, "Profiles", ProfileSelect.SelectedProfile);
+                        ProfileSelect.SelectedProfile = Path.Combine(_engine.Configuration.ConfigPath, "Profiles", ProfileSelect.SelectedProfile);
 
                     // Compared only with the first selected row's profile. When they are equal, no
                     // selected row is changed.
@@ -283,12 +285,12 @@ namespace eValidatorBatchProcessing
 
                 if (ProfileSelect.LicenseChangeRequested)
                 {
-                    var licenseForm = new LicenseForm() { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+                    var licenseForm = new LicenseForm(_engine, _utility) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
                     licenseForm.ShowDialog();
                 }
             }
 
-            if (link.Name.Equals("Progress", StringComparison.InvariantCultureIgnoreCase))
+            if (link.Name.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
             {
                 string progress = (string)link.Tag;
                 string message = "";
@@ -299,7 +301,7 @@ namespace eValidatorBatchProcessing
                 {
                     try
                     {
-                        UrlUtility.OpenInDefaultBrowser((string)link.Key, Util.AllowedBrowsers, this);
+                        UrlUtility.OpenInDefaultBrowser((string)link.Key, _engine.Configuration.AllowedBrowsers, this, _engine.Localization);
                     }
                     catch (Exception ex)
                     {
@@ -315,13 +317,13 @@ namespace eValidatorBatchProcessing
                         // field is the step progress. "40%;a.xml;3/9;x" gives total "40%", file
                         // "a.xml", step "3/9". With fewer than two separators Substring throws and
                         // the catch shows nothing.
-                        message = message + I18N.L10NEx("i18n_batch_total_progress", "Total Progress: ") + progress.Substring(0, progress.IndexOf(";")) + Environment.NewLine;
+                        message = message + _engine.Localization.GetWithDefault("i18n_batch_total_progress", "Total Progress: ") + progress.Substring(0, progress.IndexOf(";")) + Environment.NewLine;
                         progress = progress.Substring(progress.IndexOf(";") + 1);
                         currentFile += progress.Substring(0, progress.IndexOf(";"));
                         progress = progress.Substring(0, progress.LastIndexOf(";"));
                         progress = progress.Substring(progress.IndexOf(";") + 1);
-                        message = message + I18N.L10NEx("i18n_batch_step_progress", "Step Progress: ") + progress + Environment.NewLine;
-                        message = message + I18N.L10NEx("i18n_batch_currently_checking", "Currently checking: ") + currentFile;
+                        message = message + _engine.Localization.GetWithDefault("i18n_batch_step_progress", "Step Progress: ") + progress + Environment.NewLine;
+                        message = message + _engine.Localization.GetWithDefault("i18n_batch_currently_checking", "Currently checking: ") + currentFile;
                         ShowMessage(message, MessageBoxIcon.None);
                     }
                     catch { }
@@ -372,7 +374,7 @@ namespace eValidatorBatchProcessing
             {
                 // Rows cannot be removed while a validation runs.
                 if (_presenter.IsValidationRunning())
-                    ShowMessage(I18N.L10NEx("i18n_batch_delete_currently_disabled", "Currently not possible"), MessageBoxIcon.Exclamation);
+                    ShowMessage(_engine.Localization.GetWithDefault("i18n_batch_delete_currently_disabled", "Currently not possible"), MessageBoxIcon.Exclamation);
                 else
                     DeleteSelectedRows();
             }
@@ -463,7 +465,7 @@ namespace eValidatorBatchProcessing
                     if (Regex.IsMatch(subFolders[0], "\\\\[0-9]{1,}$"))
                     {
                         if (subFolders.Length > 25)
-                            ShowWait(I18N.L10NEx("i18n_batch_loading_list", "Loading ..."), true, true);
+                            ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ..."), true, true);
                         int count = 0;
                         Wait.IsCancel = false;
                         foreach (string subFolder in subFolders)
@@ -475,7 +477,7 @@ namespace eValidatorBatchProcessing
                         }
                         isAdded = true;
                         if (subFolders.Length > 25)
-                            ShowWait(I18N.L10NEx("i18n_batch_loading_list", "Loading ..."), false, false);
+                            ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ..."), false, false);
                     }
                 }
             }
@@ -503,7 +505,7 @@ namespace eValidatorBatchProcessing
             };
 
             string format = GetFormat(path);
-            string displayFormat = Util.GetDisplayFormat(format);
+            string displayFormat = _utility.GetDisplayFormat(format);
 
             item.SubItems.Add(new LinkSubItem() { Tag = "", Text = "", Name = "StartStop", Image = Properties.Resources.start16, AlignHorizontalImage = BetterListViewImageAlignmentHorizontal.AfterTextRight });
             item.SubItems.Add(new BetterListViewSubItem() { Text = path, Name = "application" });
@@ -523,7 +525,7 @@ namespace eValidatorBatchProcessing
             }
 
             item.SubItems.Add(GetProfileItem(format, isGrouped));
-            item.SubItems.Add(new LinkSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Progress" });
+            item.SubItems.Add(new LinkSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Progress/Result" });
             item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result1" });
             item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result2" });
             item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result3" });
@@ -546,7 +548,7 @@ namespace eValidatorBatchProcessing
             // Folders go through auto-detection. A file maps to "format_" plus its extension, so
             // "x.pdf" gives "format_pdf" and a file without extension gives "format_".
             if (attributes.HasFlag(FileAttributes.Directory))
-                return AutoDetect.GetSubmissionFormat(path, Config.GetAppSetting("auto_detection_mode"), null);
+                return _autoDetect.GetSubmissionFormat(path, _engine.Configuration.Get("auto_detection_mode", ""), _utility.Configuration.OfflineValidation, _engine.Configuration.ConfigPath);
             else
                 return "format_" + Path.GetExtension(path).TrimStart('.');
         }
@@ -555,7 +557,7 @@ namespace eValidatorBatchProcessing
         {
             string profile = format;
             XmlDocument mappings = new XmlDocument();
-            mappings.Load(Path.Combine(Config.ConfigPath, "Profiles", "AutoDetectMappings.xml"));
+            mappings.Load(Path.Combine(_engine.Configuration.ConfigPath, "Profiles", "AutoDetectMappings.xml"));
 
             // Mapping keys are the lower-cased format. "Please select" is the sentinel for an
             // unmapped format and is compared literally below, before the localized text replaces
@@ -582,20 +584,20 @@ namespace eValidatorBatchProcessing
                 profile = XmlHelper.GetXmlValue(mappings.DocumentElement, "//appSettings/add[@key='" + format.ToLower() + "|grouped']/@value", "Please select");
 
             if (!profile.Equals("Please select") && !Path.IsPathRooted(profile))
-                profile = Path.Combine(Config.ConfigPath, "Profiles", profile);
+                profile = Path.Combine(_engine.Configuration.ConfigPath, "Profiles", profile);
 
             if (profile.Equals("Please select"))
             {
-                profile = I18N.L10NEx("i18n_batch_please_select", "Please select");
+                profile = _engine.Localization.GetWithDefault("i18n_batch_please_select", "Please select");
             }
             else
             {
                 // A profile missing under Profiles is looked for under Profiles\Expired. The
                 // replacement works on lower-cased strings, so a match returns the whole path in
                 // lower case.
-                if (!File.Exists(profile) && profile.StartsWith(Path.Combine(Config.ConfigPath, "Profiles"), StringComparison.CurrentCultureIgnoreCase))
+                if (!File.Exists(profile) && profile.StartsWith(Path.Combine(_engine.Configuration.ConfigPath, "Profiles"), StringComparison.CurrentCultureIgnoreCase))
                 {
-                    string expiredProfile = profile.ToLower().Replace(Path.Combine(Config.ConfigPath, "Profiles").ToLower(), Path.Combine(Config.ConfigPath, "Profiles\\Expired").ToLower());
+                    string expiredProfile = profile.ToLower().Replace(Path.Combine(_engine.Configuration.ConfigPath, "Profiles").ToLower(), Path.Combine(_engine.Configuration.ConfigPath, "Profiles\\Expired").ToLower());
                     if (File.Exists(expiredProfile))
                         profile = expiredProfile;
                 }
@@ -603,7 +605,7 @@ namespace eValidatorBatchProcessing
 
             // With the preference on, "<name>_Extended.xml" beside the chosen profile is used when
             // it exists. The localized sentinel has no ".xml" and is left alone.
-            if (Util.PreferExtendedProfiles)
+            if (_utility.Configuration.PreferExtendedProfiles)
             {
                 if (File.Exists(profile.Replace(".xml", "_Extended.xml")))
                     profile = profile.Replace(".xml", "_Extended.xml");
@@ -622,13 +624,13 @@ namespace eValidatorBatchProcessing
 
         private void Localize()
         {
-            this.Text = I18N.L10NEx("i18n_batch_title", "ZALVAVIA eValidator Batch Processing");
-            this.betterListView1.Columns[0].Text = I18N.L10NEx("i18n_batch_listview_check", "Check");
-            this.betterListView1.Columns[1].Text = I18N.L10NEx("i18n_batch_listview_startstop", "Start/Stop");
-            this.betterListView1.Columns[2].Text = I18N.L10NEx("i18n_batch_listview_application", "Application/File");
-            this.betterListView1.Columns[3].Text = I18N.L10NEx("i18n_batch_listview_format", "Format");
-            this.betterListView1.Columns[4].Text = I18N.L10NEx("i18n_batch_listview_profile", "Profile");
-            this.betterListView1.Columns[5].Text = I18N.L10NEx("i18n_batch_listview_progress", "Progress/Result");
+            this.Text = _engine.Localization.GetWithDefault("i18n_batch_title", "ZALVAVIA eValidator Batch Processing");
+            this.betterListView1.Columns[0].Text = _engine.Localization.GetWithDefault("i18n_batch_listview_check", "Check");
+            this.betterListView1.Columns[1].Text = _engine.Localization.GetWithDefault("i18n_batch_listview_startstop", "Start/Stop");
+            this.betterListView1.Columns[2].Text = _engine.Localization.GetWithDefault("i18n_batch_listview_application", "Application/File");
+            this.betterListView1.Columns[3].Text = _engine.Localization.GetWithDefault("i18n_batch_listview_format", "Format");
+            this.betterListView1.Columns[4].Text = _engine.Localization.GetWithDefault("i18n_batch_listview_profile", "Profile");
+            this.betterListView1.Columns[5].Text = _engine.Localization.GetWithDefault("i18n_batch_listview_progress", "Progress/Result");
 
             foreach (BetterListViewColumnHeader column in this.betterListView1.Columns)
             {
@@ -732,15 +734,15 @@ namespace eValidatorBatchProcessing
         public void SelectReportFolder()
         {
             string tempLocation = "";
-            if (!string.IsNullOrEmpty(Util.ReportFolder) && Directory.Exists(Util.ReportFolder))
-                tempLocation = Path.GetFullPath(Util.ReportFolder);
+            if (!string.IsNullOrEmpty(_utility.Configuration.ReportFolder) && Directory.Exists(_utility.Configuration.ReportFolder))
+                tempLocation = Path.GetFullPath(_utility.Configuration.ReportFolder);
             else
                 tempLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            string fileLoc = ExtendedFolderBrowser.GetFolder(tempLocation, I18N.L10N("i18n_title_please_select_report_folder"), true);
+            string fileLoc = ExtendedFolderBrowser.GetFolder(tempLocation, _engine.Localization.Get("i18n_title_please_select_report_folder"), true);
             if (!string.IsNullOrEmpty(fileLoc))
             {
-                Util.ReportFolder = fileLoc;
+                _utility.Configuration.ReportFolder = fileLoc;
             }
             else
                 this.Focus();
@@ -755,6 +757,22 @@ namespace eValidatorBatchProcessing
         {
         }
 
+        /// <summary>
+        /// Detects each listed row's format and profile anew.
+        /// </summary>
+        public void LoadAndPopulateProfile()
+        {
+            _presenter.LoadListWithRescan(false);
+        }
+
+        /// <summary>
+        /// Fits the columns to the list again once a list is loaded.
+        /// </summary>
+        public void EnableRowResizing()
+        {
+            betterListView1_Resize(this, EventArgs.Empty);
+        }
+
         public PMainForm GetPresenter()
         {
             return _presenter;
@@ -762,7 +780,7 @@ namespace eValidatorBatchProcessing
 
         /// <summary>
         /// The file path is the identity. An existing entry with the same LabelDescription is
-        /// removed and the new one put first, in both the ribbon list and Util.MostRecentLists.
+        /// removed and the new one put first, in both the ribbon list and _utility.Configuration.RecentLists.
         /// </summary>
         public void AddToRecentItems(string file, string label)
         {
@@ -779,10 +797,10 @@ namespace eValidatorBatchProcessing
             _ribbonRecentItems.RecentItems = _recentItems;
             try
             {
-                Util.MostRecentLists.Remove(file);
+                _utility.Configuration.RecentLists.Remove(file);
             }
             catch { }
-            Util.MostRecentLists.Insert(0, file);
+            _utility.Configuration.RecentLists.Insert(0, file);
         }
 
         public void SetCursor(bool isWait = false)
@@ -794,7 +812,7 @@ namespace eValidatorBatchProcessing
         {
             try
             {
-                SplashScreen.SplashScreen.CloseForm();
+                SplashScreen.CloseForm();
             }
             catch { }
 
@@ -817,30 +835,37 @@ namespace eValidatorBatchProcessing
         /// </summary>
         public void RefreshRow(string key, string setting)
         {
+            // The presenter calls this from the job threads: the list and the timer belong to the
+            // window's thread.
+            if (InvokeRequired)
+            {
+                BeginInvoke(() => RefreshRow(key, setting));
+                return;
+            }
             var item = GetItemByKey(key);
             if (item != null)
             {
-                if (setting.Equals("progress", StringComparison.InvariantCultureIgnoreCase))
+                if (setting.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    string progress = _presenter.GetJobRow(key)["Progress"];
+                    string progress = _presenter.GetJobRow(key)["Progress/Result"];
 
                     
                     // Completed rows get the result colour image plus the report path in both Tag
                     // and Key. A non-null Image is what ListView_LinkClicked and the
                     // open-report-folder button test for a finished row.
-                    if (progress.Contains(I18N.L10NEx("i18n_batch_completed", "Completed")) || progress.Contains(I18N.L10NEx("i18n_batch_completed", "Aborted")))
+                    if (progress.Contains(_engine.Localization.GetWithDefault("i18n_batch_completed", "Completed")) || progress.Contains(_engine.Localization.GetWithDefault("i18n_batch_aborted", "Aborted")))
                     {
-                        ((LinkSubItem)item.SubItems["Progress"]).Image = _presenter.GetReportAndColor(key).Item2;
-                        ((LinkSubItem)item.SubItems["Progress"]).Tag = _presenter.GetReportAndColor(key).Item1;
-                        item.SubItems["Progress"].Text = progress;
-                        item.SubItems["Progress"].Key = _presenter.GetReportAndColor(key).Item1;
+                        ((LinkSubItem)item.SubItems["Progress/Result"]).Image = _presenter.GetReportAndColor(key).Item2;
+                        ((LinkSubItem)item.SubItems["Progress/Result"]).Tag = _presenter.GetReportAndColor(key).Item1;
+                        item.SubItems["Progress/Result"].Text = progress;
+                        item.SubItems["Progress/Result"].Key = _presenter.GetReportAndColor(key).Item1;
                     }
                     else
                     {
                         // The row is touched only when the first field of the new record differs
                         // from the stored one. The visible percentage never goes down: old "60%"
                         // and new "55%" keeps "60%", though Tag still takes the new record.
-                        if (!progress.Split(';')[0].Equals(((string)((LinkSubItem)item.SubItems["Progress"]).Tag).Split(';')[0]))
+                        if (!progress.Split(';')[0].Equals(((string)((LinkSubItem)item.SubItems["Progress/Result"]).Tag).Split(';')[0]))
                         {
                             try
                             {
@@ -850,16 +875,16 @@ namespace eValidatorBatchProcessing
                                 // interface language. Text without a leading number counts as 0,
                                 // so it only replaces an old value that is also 0 or unparseable.
                                 float prog_new = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out prog_new) ? prog_new : 0;
-                                txt = item.SubItems["Progress"].Text.Split('%');
+                                txt = item.SubItems["Progress/Result"].Text.Split('%');
                                 if (txt.Any() && !string.IsNullOrEmpty(txt[0])) txt[0] = txt[0].Trim();
                                 float prog_old = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out prog_old) ? prog_old : 0;
                                 if (prog_old <= prog_new && prog_new >= 0)
-                                    item.SubItems["Progress"].Text = progress.Split(';')[0];
+                                    item.SubItems["Progress/Result"].Text = progress.Split(';')[0];
                     
                             }
                             catch{}
 
-                            ((LinkSubItem)item.SubItems["Progress"]).Tag = progress;
+                            ((LinkSubItem)item.SubItems["Progress/Result"]).Tag = progress;
                         }
                     }
                 }
@@ -907,7 +932,7 @@ namespace eValidatorBatchProcessing
                     dt.Add("profile", subItem.Tag);
                     dt.Add("profile_name", subItem.Tag);
                 }
-                else if (subItem.Name.Equals("Progress", StringComparison.InvariantCultureIgnoreCase))
+                else if (subItem.Name.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
                 {
                     dt.Add(subItem.Name, subItem.Tag);
                     if (subItem.Key != null)
@@ -967,7 +992,7 @@ namespace eValidatorBatchProcessing
                     if (subItem.Tag != null)
                         dt.Add("format_tag", (string)subItem.Tag);
                 }
-                else if (subItem.Name.Equals("Progress", StringComparison.InvariantCultureIgnoreCase))
+                else if (subItem.Name.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
                 {
                     dt.Add(subItem.Name, subItem.Text);
                     if (subItem.Key != null)
@@ -991,6 +1016,13 @@ namespace eValidatorBatchProcessing
         /// </summary>
         public void SetRunOrStop(string key, bool isRun)
         {
+            // The presenter calls this from the job threads: the list and the timer belong to the
+            // window's thread.
+            if (InvokeRequired)
+            {
+                BeginInvoke(() => SetRunOrStop(key, isRun));
+                return;
+            }
             this.betterListView1.BeginUpdate();
             var item = GetItemByKey(key);
             LinkSubItem subItem = (LinkSubItem)item.SubItems[1];
@@ -1016,7 +1048,7 @@ namespace eValidatorBatchProcessing
             if (string.IsNullOrEmpty(fileName))
             {
                 FileDialog dlg = new OpenFileDialog();
-                dlg.Filter = I18N.L10NEx("i18n_batch_lists_in_file_dialog", "Lists (*.xml)|*.xml"); ;
+                dlg.Filter = _engine.Localization.GetWithDefault("i18n_batch_lists_in_file_dialog", "Lists (*.xml)|*.xml"); ;
                 if (!string.IsNullOrEmpty(_presenter.ListFile))
                 {
                     dlg.InitialDirectory = Path.GetDirectoryName(_presenter.ListFile);
@@ -1061,7 +1093,7 @@ namespace eValidatorBatchProcessing
         public bool SaveListAs()
         {
             FileDialog dlg = new SaveFileDialog();
-            dlg.Filter = I18N.L10NEx("i18n_batch_profiles_in_file_dialog", "Profiles (*.xml)|*.xml"); ;
+            dlg.Filter = _engine.Localization.GetWithDefault("i18n_batch_profiles_in_file_dialog", "Profiles (*.xml)|*.xml"); ;
             if (!string.IsNullOrEmpty(_presenter.ListFile))
             {
                 dlg.InitialDirectory = Path.GetDirectoryName(_presenter.ListFile);
@@ -1093,7 +1125,7 @@ namespace eValidatorBatchProcessing
                 Text = "", 
                 CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                 CheckEnabled = true,
-                CheckState = Misc.BoolFromString(nRow.SelectSingleNode("item[@name='Checked']").InnerText) ? CheckState.Checked : CheckState.Unchecked
+                CheckState = nRow.SelectSingleNode("item[@name='Checked']").InnerText.ToBool() ? CheckState.Checked : CheckState.Unchecked
             };
 
             var nApp = nRow.SelectSingleNode("item[@name='application']");
@@ -1111,7 +1143,7 @@ namespace eValidatorBatchProcessing
         /// Entries folded into another column (profile_name, report, color, Checked, format_tag)
         /// add no cell of their own. A row that fails to load is logged and left out.
         /// </summary>
-        public void AddRowFromFile(XmlNode nRow)
+        public bool AddRowFromFile(XmlNode nRow)
         {
             try
             {
@@ -1121,7 +1153,7 @@ namespace eValidatorBatchProcessing
                     Text = "",
                     CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                     CheckEnabled = true,
-                    CheckState = Misc.BoolFromString(nRow.SelectSingleNode("item[@name='Checked']").InnerText) ? CheckState.Checked : CheckState.Unchecked
+                    CheckState = nRow.SelectSingleNode("item[@name='Checked']").InnerText.ToBool() ? CheckState.Checked : CheckState.Unchecked
                 };
 
                 foreach (XmlNode subItemNode in nRow.SelectNodes("item"))
@@ -1133,7 +1165,7 @@ namespace eValidatorBatchProcessing
                         // A saved "Please select" is shown in the current language. Any other
                         // profile name is shown as saved.
                         if (profileName.ToLower().Contains("please"))
-                            profileName = I18N.L10NEx("i18n_batch_please_select", profileName);
+                            profileName = _engine.Localization.GetWithDefault("i18n_batch_please_select", profileName);
 
                         item.SubItems.Add(new LinkSubItem() { 
                             Key = (IComparable)"Profile", 
@@ -1168,9 +1200,9 @@ namespace eValidatorBatchProcessing
                         // lower-cased form, so "Completed" looks up "i18n_batch_completed" and
                         // falls back to itself.
                         if (!string.IsNullOrEmpty(subItemNode.InnerText))
-                            progressText = I18N.L10NEx("i18n_batch_" + progressText.ToLower(), progressText);
+                            progressText = _engine.Localization.GetWithDefault("i18n_batch_" + progressText.ToLower(), progressText);
 
-                        item.SubItems.Add(new LinkSubItem() { Tag = "", Key = (IComparable)report, Name = subItemNode.Attributes["name"].Value, Text = progressText, Image = img });
+                        item.SubItems.Add(new LinkSubItem() { Tag = "", Key = (IComparable)report, Name = "Progress/Result", Text = progressText, Image = img });
                     }
                     else if (subItemNode.Attributes["name"].Value.Equals("report"))
                     {
@@ -1213,10 +1245,12 @@ namespace eValidatorBatchProcessing
                 this.betterListView1.Items.Add(item);
                 // The presenter learns the key only after the row is in the list.
                 _presenter.AddJobRow((string)item.Key);
+                return true;
             }
             catch (Exception ex)
             {
-                Logger.Error(handler => handler("Error loading row from file{0}", nRow.InnerXml), ex);
+                _logger.LogError(ex, "Error loading row from file{0}", nRow.InnerXml);
+                return false;
             }
 
         }
@@ -1248,6 +1282,13 @@ namespace eValidatorBatchProcessing
         /// </summary>
         public void AddRowCell(string key, string name, string text)
         {
+            // The presenter calls this from the job threads: the list and the timer belong to the
+            // window's thread.
+            if (InvokeRequired)
+            {
+                BeginInvoke(() => AddRowCell(key, name, text));
+                return;
+            }
             this.betterListView1.BeginUpdate();
             var item = GetItemByKey(key);
             if (item != null)
@@ -1298,9 +1339,9 @@ namespace eValidatorBatchProcessing
             {
                 foreach (BetterListViewItem _item in this.betterListView1.Items)
                 {
-                    _item.SubItems["Progress"].Text = "";
-                    ((LinkSubItem)_item.SubItems["Progress"]).Tag = "";
-                    ((LinkSubItem)_item.SubItems["Progress"]).Image = null;
+                    _item.SubItems["Progress/Result"].Text = "";
+                    ((LinkSubItem)_item.SubItems["Progress/Result"]).Tag = "";
+                    ((LinkSubItem)_item.SubItems["Progress/Result"]).Image = null;
 
                     _item.SubItems[6].Text = "";
                     _item.SubItems[7].Text = "";
@@ -1312,9 +1353,9 @@ namespace eValidatorBatchProcessing
             }
             else
             {
-                item.SubItems["Progress"].Text = "";
-                ((LinkSubItem)item.SubItems["Progress"]).Tag = "";
-                ((LinkSubItem)item.SubItems["Progress"]).Image = null;
+                item.SubItems["Progress/Result"].Text = "";
+                ((LinkSubItem)item.SubItems["Progress/Result"]).Tag = "";
+                ((LinkSubItem)item.SubItems["Progress/Result"]).Image = null;
 
                 item.SubItems[6].Text = "";
                 item.SubItems[7].Text = "";
@@ -1400,7 +1441,7 @@ namespace eValidatorBatchProcessing
                 }
                 catch { }
 
-                WaitDialog = new Wait();
+                WaitDialog = new Wait(_engine);
                 WaitDialog.ShowProgress = showProgress;
                 this.StartPosition = FormStartPosition.Manual;
                 WaitDialog.Owner = this;
@@ -1453,7 +1494,7 @@ namespace eValidatorBatchProcessing
         {
             if (k.Equals(Keys.F1))
             {
-                var aboutForm = new AboutForm() { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+                var aboutForm = new AboutForm(_engine) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
                 aboutForm.ShowDialog();
             }
             else if (Control.ModifierKeys.HasFlag(Keys.Control) &&  (k.Equals(Keys.F8)))
@@ -1461,8 +1502,8 @@ namespace eValidatorBatchProcessing
                 //Disable LogFile
                 try
                 {
-                    ZALVAVIA.Automator.Globals.Logg.IsLogFileEnabled = false;
-                    ShowMessage(ZALVAVIA.Automator.Globals.I18N.L10NEx("i18n_log_disabled", "Log file disabled"), System.Windows.Forms.MessageBoxIcon.Information);
+                    _logManager.UpdateSettings(false, false, null);
+                    ShowMessage(_engine.Localization.GetWithDefault("i18n_log_disabled", "Log file disabled"), MessageBoxIcon.Information);
                 }
                 catch { }
             }
@@ -1473,20 +1514,20 @@ namespace eValidatorBatchProcessing
                 {
                     // Ctrl+F7 asks for a folder when no log path is set or its folder is gone;
                     // otherwise it re-enables the existing log file.
-                    if (string.IsNullOrEmpty(ZALVAVIA.Automator.Globals.Logg.LogFile) || !Directory.Exists(Path.GetDirectoryName(ZALVAVIA.Automator.Globals.Logg.LogFile)))
+                    if (string.IsNullOrEmpty(_logManager.LogFilePath) || !Directory.Exists(Path.GetDirectoryName(_logManager.LogFilePath)))
                     { 
-                        string tempLocation = ExtendedFolderBrowser.GetFolder("", ZALVAVIA.Automator.Globals.I18N.L10N("i18n_log_select", "Please select output folder for log file"), true);
+                        string tempLocation = ExtendedFolderBrowser.GetFolder("", _engine.Localization.GetWithDefault("i18n_log_select", "Please select output folder for log file"), true);
                         if (!string.IsNullOrEmpty(tempLocation))
                         {
-                            ZALVAVIA.Automator.Globals.Logg.Initialize(Path.Combine(tempLocation, "eV5_log.txt"), true, ZALVAVIA.Automator.Globals.Logg.IsLogDebug, string.Empty, ZALVAVIA.Automator.Globals.Logg.LogLevel, ZALVAVIA.Automator.Globals.Logg.LogSplitSize, ZALVAVIA.Automator.Globals.Logg.IsLogSeparationEnabled);
-                            ShowMessage(ZALVAVIA.Automator.Globals.I18N.L10NEx("i18n_log_enabled", "Log file enabled: ") + ZALVAVIA.Automator.Globals.Logg.ActualLogFile, System.Windows.Forms.MessageBoxIcon.Information);
+                            _logManager.UpdateSettings(true, false, Path.Combine(tempLocation, "eV5_log.txt"));
+                            ShowMessage(_engine.Localization.GetWithDefault("i18n_log_enabled", "Log file enabled: ") + _logManager.ActualLogFilePath, MessageBoxIcon.Information);
                         }
                         Focus();
                     }
                     else
                     {
-                        ZALVAVIA.Automator.Globals.Logg.IsLogFileEnabled = true;
-                        ShowMessage(ZALVAVIA.Automator.Globals.I18N.L10NEx("i18n_log_enabled", "Log file enabled: ") + ZALVAVIA.Automator.Globals.Logg.ActualLogFile, System.Windows.Forms.MessageBoxIcon.Information);
+                        _logManager.UpdateSettings(true, false, null);
+                        ShowMessage(_engine.Localization.GetWithDefault("i18n_log_enabled", "Log file enabled: ") + _logManager.ActualLogFilePath, MessageBoxIcon.Information);
                     }
                 }
                 catch { }
@@ -1499,7 +1540,7 @@ namespace eValidatorBatchProcessing
                 //Shortcut to open Logfile
                 try
                 {
-                    Process.Start(ZALVAVIA.Automator.Globals.Logg.ActualLogFile);
+                    Process.Start(new ProcessStartInfo(_logManager.ActualLogFilePath) { UseShellExecute = true });
                 }
                 catch { }
             }
@@ -1508,7 +1549,7 @@ namespace eValidatorBatchProcessing
                 //Shortcut to open Logfile folder
                 try
                 {
-                    Process.Start("Explorer", Path.GetDirectoryName(ZALVAVIA.Automator.Globals.Logg.LogFile));
+                    Process.Start("Explorer", Path.GetDirectoryName(_logManager.LogFilePath));
                 }
                 catch { }
             }
@@ -1517,7 +1558,7 @@ namespace eValidatorBatchProcessing
                 //Shortcut to open system.config
                 try
                 {
-                    Process.Start(Path.Combine(ZALVAVIA.Automator.Globals.Config.GetDefaultConfigPathForUser(), "system.config"));
+                    Process.Start(new ProcessStartInfo(Path.Combine(_engine.Configuration.GetDefaultConfigPathForUser(), "system.config")) { UseShellExecute = true });
                 }
                 catch { }
             }
@@ -1526,7 +1567,7 @@ namespace eValidatorBatchProcessing
                 //Shortcut to open config folder
                 try
                 {
-                    Process.Start("Explorer", ZALVAVIA.Automator.Globals.Config.ConfigPath);
+                    Process.Start("Explorer", _engine.Configuration.ConfigPath);
                 }
                 catch { }
             }
@@ -1653,9 +1694,9 @@ namespace eValidatorBatchProcessing
             _checkPreferExtendedProfiles = new RibbonCheckBox(ribbon1, (uint)RibbonMarkupCommands.cmdCheckBox_PreferExtendedProfiles);
             _checkPreferExtendedProfiles.ExecuteEvent += new EventHandler<ExecuteEventArgs>(_checkPreferExtendedProfiles_ExecuteEvent);
 
-            _checkCopyZip.BooleanValue = Util.IsCopyZipFileToAppFolder;
-            _checkCompressReport.BooleanValue = Util.IsCompressReportsToZip;
-            _checkPreferExtendedProfiles.BooleanValue = Util.PreferExtendedProfiles;
+            _checkCopyZip.BooleanValue = _utility.Configuration.CopyZipToAppFolder;
+            _checkCompressReport.BooleanValue = _utility.Configuration.CompressReportsToZip;
+            _checkPreferExtendedProfiles.BooleanValue = _utility.Configuration.PreferExtendedProfiles;
 
             _buttonLicense = new RibbonButton(ribbon1, (uint)RibbonMarkupCommands.cmdButtonManageLicense);
             _buttonLicense.ExecuteEvent += new EventHandler<ExecuteEventArgs>(_buttonLicense_ExecuteEvent);
@@ -1788,7 +1829,7 @@ namespace eValidatorBatchProcessing
         void InitRecentItems()
         { 
             _recentItems = new List<RecentItemsPropertySet>();
-            foreach (var list in Util.MostRecentLists)
+            foreach (var list in _utility.Configuration.RecentLists)
             {
                 if (string.IsNullOrEmpty(list)) continue;
                 _recentItems.Add(new RecentItemsPropertySet() { Label = list, LabelDescription = list });
@@ -1799,15 +1840,15 @@ namespace eValidatorBatchProcessing
         void _buttonSelectAppFolder_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
             string tempLocation = "";
-            if (!string.IsNullOrEmpty(Util.ApplicationPath) && Directory.Exists(Util.ApplicationPath))
-                tempLocation = Util.ApplicationPath;
+            if (!string.IsNullOrEmpty(_utility.Configuration.ApplicationPath) && Directory.Exists(_utility.Configuration.ApplicationPath))
+                tempLocation = _utility.Configuration.ApplicationPath;
             else
                 tempLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            string fileLoc = ExtendedFolderBrowser.GetFolder(tempLocation, I18N.L10N("i18n_title_please_select_application_folder"), true);
+            string fileLoc = ExtendedFolderBrowser.GetFolder(tempLocation, _engine.Localization.Get("i18n_title_please_select_application_folder"), true);
             if (!string.IsNullOrEmpty(fileLoc))
             {
-                Util.ApplicationPath = fileLoc;
+                _utility.Configuration.ApplicationPath = fileLoc;
                 AddRowsByPath(fileLoc);
             }
             else
@@ -1821,15 +1862,15 @@ namespace eValidatorBatchProcessing
         void _buttonSelectFile_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
             string tempLocation = "";
-            if (!string.IsNullOrEmpty(Util.ApplicationPath) && Directory.Exists(Util.ApplicationPath))
-                tempLocation = Util.ApplicationPath;
+            if (!string.IsNullOrEmpty(_utility.Configuration.ApplicationPath) && Directory.Exists(_utility.Configuration.ApplicationPath))
+                tempLocation = _utility.Configuration.ApplicationPath;
             else
                 tempLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            string fileLoc = ExtendedFolderBrowser.GetFile(tempLocation, I18N.L10N("i18n_title_please_select_application_file"));
+            string fileLoc = ExtendedFolderBrowser.GetFile(tempLocation, _engine.Localization.Get("i18n_title_please_select_application_file"));
             if (!string.IsNullOrEmpty(fileLoc))
             {
-                Util.ApplicationPath = fileLoc;
+                _utility.Configuration.ApplicationPath = fileLoc;
                 AddRow(Guid.NewGuid().ToString(), fileLoc, "", "", "");
                 DisableEnableControls();
             }
@@ -1847,7 +1888,7 @@ namespace eValidatorBatchProcessing
         void _buttonDeleteAll_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
             // Only Yes clears the list; No and Cancel keep it.
-            if (DialogResult.Yes == ShowMessagePrompt(I18N.L10NEx("i18n_batch_clear_list_confirmation", "Remove all items from the list?"), true))
+            if (DialogResult.Yes == ShowMessagePrompt(_engine.Localization.GetWithDefault("i18n_batch_clear_list_confirmation", "Remove all items from the list?"), true))
                 DeleteSelectedRows(true);
         }
 
@@ -1893,36 +1934,36 @@ namespace eValidatorBatchProcessing
         {
             try
             {
-                string tempLocation = Path.GetFullPath(Util.ReportFolder);
+                string tempLocation = Path.GetFullPath(_utility.Configuration.ReportFolder);
                 // For a selected row whose run has finished (Image set), the folder of its report
                 // is opened; otherwise the report folder setting is used.
                 if (this.betterListView1.SelectedItems != null && this.betterListView1.SelectedItems.Count > 0)
                 {
-                    if (((LinkSubItem)this.betterListView1.SelectedItems[0].SubItems["Progress"]).Image != null)
+                    if (((LinkSubItem)this.betterListView1.SelectedItems[0].SubItems["Progress/Result"]).Image != null)
                     {
-                        tempLocation = Path.GetDirectoryName((string)this.betterListView1.SelectedItems[0].SubItems["Progress"].Key);
+                        tempLocation = Path.GetDirectoryName((string)this.betterListView1.SelectedItems[0].SubItems["Progress/Result"].Key);
                     }
                 }
-                Process.Start(tempLocation);
+                Process.Start(new ProcessStartInfo(tempLocation) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
-                ShowMessage(ex.Message, System.Windows.Forms.MessageBoxIcon.Error);
+                ShowMessage(ex.Message, MessageBoxIcon.Error);
             }
         }
 
         void _buttonSelectReportFolder_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
             string tempLocation = "";
-            if (!string.IsNullOrEmpty(Util.ReportFolder) && Directory.Exists(Util.ReportFolder))
-                tempLocation = Path.GetFullPath(Util.ReportFolder);
+            if (!string.IsNullOrEmpty(_utility.Configuration.ReportFolder) && Directory.Exists(_utility.Configuration.ReportFolder))
+                tempLocation = Path.GetFullPath(_utility.Configuration.ReportFolder);
             else
                 tempLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            string fileLoc = ExtendedFolderBrowser.GetFolder(tempLocation, I18N.L10N("i18n_title_please_select_report_folder"), true);
+            string fileLoc = ExtendedFolderBrowser.GetFolder(tempLocation, _engine.Localization.Get("i18n_title_please_select_report_folder"), true);
             if (!string.IsNullOrEmpty(fileLoc))
             {
-                Util.ReportFolder = fileLoc;
+                _utility.Configuration.ReportFolder = fileLoc;
             }
             else
                 this.Focus();
@@ -1931,7 +1972,7 @@ namespace eValidatorBatchProcessing
 
         void _buttonMoreOptions_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var Options = new Options() { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+            var Options = new Options(_engine, _logger, _utility) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
             Options.ShowDialog();
         }
 
@@ -1942,20 +1983,20 @@ namespace eValidatorBatchProcessing
         /// </summary>
         void _checkCopyZip_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            Util.IsCopyZipFileToAppFolder = _checkCopyZip.BooleanValue;
-            if (Util.IsCopyZipFileToAppFolder)
+            _utility.Configuration.CopyZipToAppFolder = _checkCopyZip.BooleanValue;
+            if (_utility.Configuration.CopyZipToAppFolder)
             {
-                Util.IsCompressReportsToZip = true;
+                _utility.Configuration.CompressReportsToZip = true;
                 _checkCompressReport.BooleanValue = true;
             }
         }
 
         void _checkCompressReport_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            Util.IsCompressReportsToZip = _checkCompressReport.BooleanValue;
-            if (!Util.IsCompressReportsToZip)
+            _utility.Configuration.CompressReportsToZip = _checkCompressReport.BooleanValue;
+            if (!_utility.Configuration.CompressReportsToZip)
             {
-                Util.IsCopyZipFileToAppFolder = false;
+                _utility.Configuration.CopyZipToAppFolder = false;
                 _checkCopyZip.BooleanValue = false;
             }
         }
@@ -1968,15 +2009,15 @@ namespace eValidatorBatchProcessing
         /// </summary>
         void _checkPreferExtendedProfiles_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            Util.PreferExtendedProfiles = _checkPreferExtendedProfiles.BooleanValue;
-            if (!Util.PreferExtendedProfiles)
+            _utility.Configuration.PreferExtendedProfiles = _checkPreferExtendedProfiles.BooleanValue;
+            if (!_utility.Configuration.PreferExtendedProfiles)
             {
-                Util.PreferExtendedProfiles = false;
+                _utility.Configuration.PreferExtendedProfiles = false;
                 _checkPreferExtendedProfiles.BooleanValue = false;
             }
             if (this.betterListView1.Items.Count > 0)
             {
-                if (ShowMessagePrompt(I18N.L10NEx("i18n_batch_prompt_reassign", "Re-assign the Profiles?")).Equals(DialogResult.Yes))
+                if (ShowMessagePrompt(_engine.Localization.GetWithDefault("i18n_batch_prompt_reassign", "Re-assign the Profiles?")).Equals(DialogResult.Yes))
                 {
                     if (_buttonOpenList.Enabled)
                     {
@@ -1988,13 +2029,13 @@ namespace eValidatorBatchProcessing
 
         void _buttonLicense_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var dlg = new LicenseForm() { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+            var dlg = new LicenseForm(_engine, _utility) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
             dlg.ShowDialog();
         }
 
         void _buttonSupport_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            UrlUtility.OpenInDefaultBrowser("http://www.validator-vendor.example/support/", Util.AllowedBrowsers, this);
+            UrlUtility.OpenInDefaultBrowser("http://www.validator-vendor.example/support/", _engine.Configuration.AllowedBrowsers, this, _engine.Localization);
         }
 
         void _buttonUserGuide_ExecuteEvent(object sender, ExecuteEventArgs e)
@@ -2004,11 +2045,11 @@ namespace eValidatorBatchProcessing
             try
             {
                 path = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "Documentation", "ZALVAVIA eValidator User Guide.pdf");
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception agg_exc)
             {
-                Logger.Error(handler => handler("Error opening user guide: {0}", path), agg_exc);
+                _logger.LogError(agg_exc, "Error opening user guide: {0}", path);
             }
             
         }
@@ -2022,16 +2063,16 @@ namespace eValidatorBatchProcessing
             RibbonLib.Interop.IUICollection currentSource = _dropDownGallery.ItemsSource;
 
             currentSource.Clear();
-            foreach (var entry in Util.Localizations)
+            foreach (var entry in _utility.Languages)
             {
-                GalleryItemPropertySet item = new GalleryItemPropertySet() { Label = entry.Value };
-                if (item.Label.Equals(Util.Localizations[Util.Culture]))
+                GalleryItemPropertySet item = new GalleryItemPropertySet() { Label = entry };
+                if (item.Label.Equals(_utility.Configuration.Culture))
                 {
-                    item.ItemImage = ribbon1.ConvertToUIImage(global::eValidatorBatchProcessing.Properties.Resources.navigate_check);
+                    item.ItemImage = ribbon1.ConvertToUIImage(Properties.Resources.navigate_check);
                 }
                 else
                 {
-                    item.ItemImage = ribbon1.ConvertToUIImage(global::eValidatorBatchProcessing.Properties.Resources.notselectedLanguage);
+                    item.ItemImage = ribbon1.ConvertToUIImage(Properties.Resources.notselectedLanguage);
                 }
                 currentSource.Add(item);
             }
@@ -2051,20 +2092,20 @@ namespace eValidatorBatchProcessing
             _dropDownGallery.ItemsSource.GetItem(_dropDownGallery.SelectedItem, out value);
 
             // Maps the chosen label back to its culture key, so labels must be unique.
-            Util.Culture = Util.Localizations.Where(x => x.Value.Equals((value as GalleryItemPropertySet).Label)).First().Key;
+            _utility.Configuration.Culture = (value as GalleryItemPropertySet).Label;
             
-            I18N.ChangeResourceCulture(Util.Culture);
+            _engine.Localization.DefaultLanguage = _utility.Configuration.Culture;
 
             Localize();
             // Rebuilds the gallery so the check mark moves to the new language.
             _dropDownGallery_ItemsSourceReady(null, null);
-            ShowMessage(I18N.L10NEx("i18n_restart_to_apply_language_change", "You need to restart the program to fully apply the new language setting."), MessageBoxIcon.Information);
+            ShowMessage(_engine.Localization.GetWithDefault("i18n_restart_to_apply_language_change", "You need to restart the program to fully apply the new language setting."), MessageBoxIcon.Information);
             
         }
 
         void _buttonHelp_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var aboutForm = new AboutForm() { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+            var aboutForm = new AboutForm(_engine) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
             aboutForm.ShowDialog();
         }
 

@@ -49,7 +49,7 @@ namespace Zalvavia.eValidator.SharedLib.Client
 
                 // Apply Logging:
                 builder.Services.AddLogging();
-                builder.Services.AddWorkflowEngine(builder.Configuration);
+                builder.Services.AddWorkflowEngine(builder.Configuration, true);
                 builder.Services.AddSingleton<Utilities.IUtility, Utilities.Utility>();
                 builder.Services.AddSingleton<IAutoDetect, AutoDetect>();
                 builder.Services.AddSingleton<IWorkflowEngine, WorkflowEngineAdapter>();
@@ -96,7 +96,7 @@ namespace Zalvavia.eValidator.SharedLib.Client
 
                 ClientLogger = Host.Services.GetRequiredService<ILogger<T>>();
                 // Logging is configured from the command line before the client starts.
-                Host.Services.GetRequiredService<ILogManager>().Configure(args: parsedArgs);
+                Host.Services.GetRequiredService<ILogManager>().Configure(commandLineArgs: parsedArgs);
 
                 // Exceptions thrown by the client start are also caught below and only shown in a
                 // message box.

@@ -1,18 +1,13 @@
 using IsolatedStorageHandler;
 
-using Zalvavia.Computer;
-using Zalvavia.Cryptography.HashAlgorithms;
+using static Zalvavia.Cryptography.HashAlgorithms;
 using Zalvavia.eValidator.SharedLib.Models.Configuration;
-using Zalvavia.IO.FileSystem.StreamExtensions;
-using Zalvavia.Transfer.Http;
 using Zalvavia.Workflow.Backbones;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine;
 using Zalvavia.Workflow.Engine.Configuration;
 using Zalvavia.Workflow.Engine.Licensing;
-using Zalvavia.Workflow.Engine.Services;
 using Zalvavia.Workflow.Engine.Utils;
-using Zalvavia.Workflow.Services.Impl.Archiving;
 
 using Microsoft.Extensions.Logging;
 
@@ -30,6 +25,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Security;
+using System.Text;
 using System.Security.Principal;
 using System.Windows.Forms;
 using System.Xml;
@@ -130,7 +126,7 @@ namespace Zalvavia.eValidator.SharedLib.Utilities
 
             // system.config is read from the engine's config folder, which is also copied to
             // ConfigPath.
-            GlobalConfiguration = new ValidatorConfiguration(Path.Combine(_engine.Configuration.ConfigPath, "system.config"));
+            GlobalConfiguration = new ValidatorConfiguration(Path.Combine(_engine.Configuration.ConfigPath, "system.config"), ConfigurationUserLevel.None);
 
             CreateFonts();
             ConfigPath = _engine.Configuration.ConfigPath;
@@ -584,7 +580,7 @@ namespace Zalvavia.eValidator.SharedLib.Utilities
                 // no settings. can not find out if in binder mode => allow switching
                 return true;
             }
-            else if (isoStore.GetFileNames(MD5.ComputeHashString(path)).Length == 0)
+            else if (isoStore.GetFileNames(MD5.ComputeHashString(Encoding.UTF8.GetBytes(path))).Length == 0)
             {
                 // not defined by current path => binder switching => deny
                 return false;
@@ -663,7 +659,7 @@ namespace Zalvavia.eValidator.SharedLib.Utilities
             {
                 // Only the file's name matters; its content stays empty. FileMode.Create replaces
                 // an existing file, so recording the same path twice is harmless.
-                using (var isoStream = new IsolatedStorageFileStream(MD5.ComputeHashString(profileOrBinder), FileMode.Create, isoStore))
+                using (var isoStream = new IsolatedStorageFileStream(MD5.ComputeHashString(Encoding.UTF8.GetBytes(profileOrBinder)), FileMode.Create, isoStore))
                 { }
             }
             catch (Exception e)

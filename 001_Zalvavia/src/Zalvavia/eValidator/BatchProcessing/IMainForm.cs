@@ -5,8 +5,6 @@ using System.Xml;
 using Zalvavia.eValidator.BatchProcessing.Model;
 using Zalvavia.eValidator.BatchProcessing.Properties;
 using Zalvavia.eValidator.SharedLib;
-using Zalvavia.Ribbon;
-using Zalvavia.Ribbon.ComponentModel;
 
 namespace Zalvavia.eValidator.BatchProcessing;
 

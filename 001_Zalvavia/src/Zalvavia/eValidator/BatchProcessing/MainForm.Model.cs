@@ -79,7 +79,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                 {"r_use_new_reporting", _utility.Configuration.UseNewReporting.ToString()},
             };
 
-            var formatTag = (string)_view.GetRowDataTags(key)["Format"];
+            var formatTag = (string)_view.GetRowDataTags(key)["format"];
 
             if (!string.IsNullOrEmpty(formatTag))
             {
@@ -235,7 +235,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                 _rowDetails[key]["color"] = color;
             }
 
-            _view.SetRunOrStop(key);
+            _view.SetRunOrStop(key, true);
             _view.RefreshRow(key, "Progress/Result");
         }
 
@@ -280,7 +280,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                 }
                 if (count > 25)
                 {
-                    _view.ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ...") , true);
+                    _view.ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ...") , true, false);
                 }
                 _view.EnableRowResizing();
                 return true;
@@ -331,7 +331,7 @@ namespace Zalvavia.eValidator.BatchProcessing
             }
             if (count > 25)
             {
-                _view.ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ...") , true);
+                _view.ShowWait(_engine.Localization.GetWithDefault("i18n_batch_loading_list", "Loading ...") , true, false);
             }
         }
 

@@ -58,7 +58,7 @@ public class ProfileHandler
 	/// Returns null when no flag image is found; a "picture" attribute on the profile root is
 	/// passed as the default picture name.
 	/// </summary>
-	public object GetPicture(string path)
+	public Image GetPicture(string path)
 	{
 		Image img = null;
 

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Timer = System.Threading.Timer;
 using Zalvavia.Workflow.Engine;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Configuration;
 using Microsoft.Extensions.Logging;

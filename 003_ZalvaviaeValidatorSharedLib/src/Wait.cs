@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Zalvavia.Workflow.Engine;
 
-namespace Zalvavia.eValidator.Workstation
+namespace Zalvavia.eValidator.SharedLib
 {
     /// <summary>
     /// Modal wait dialog. It shows either the progress bar or the lbl2 label, and the cancel button

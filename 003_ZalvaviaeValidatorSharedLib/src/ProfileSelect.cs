@@ -10,12 +10,12 @@ using Zalvavia.eValidator.SharedLib;
 using Zalvavia.eValidator.SharedLib.CustomControls;
 using Zalvavia.eValidator.SharedLib.Extensions;
 using Zalvavia.eValidator.SharedLib.Utilities;
-using Zalvavia.eValidator.Workstation.Properties;
+using System.Resources;
 using Zalvavia.Workflow.Engine;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Configuration;
 using Zalvavia.Workflow.Engine.Licensing;
 
-namespace Zalvavia.eValidator.Workstation
+namespace Zalvavia.eValidator.SharedLib
 {
     public partial class ProfileSelect : Form
     {
@@ -24,7 +24,11 @@ namespace Zalvavia.eValidator.Workstation
         /// over between instances. It holds the full path of the chosen profile file.
         /// </summary>
         public static string SelectedProfile;
-        public IMainForm View;
+        public IForm View;
+        /// <summary>
+        /// The program's resources that hold the profile flag pictures.
+        /// </summary>
+        public ResourceManager Pictures;
         readonly IEngineContainer _engine;
         private Dictionary<string, string> _binders;
         private Dictionary<string, Image> _pictures;
@@ -111,7 +115,7 @@ namespace Zalvavia.eValidator.Workstation
             treeViewProfileBrowser.ImageList = imageList;
 
             // Empty image for children
-            imageList.Images.Add("empty", Resources.empty);
+            imageList.Images.Add("empty", new Bitmap(24, 24));
 
             // Nodes are sorted by display name. Tag and the image key both carry the full file
             // path, which is what ends up in SelectedProfile.
@@ -233,7 +237,7 @@ namespace Zalvavia.eValidator.Workstation
                         profileimageName = profileXmlDoc.DocumentElement.Attributes["picture"].Value;
                     }
 
-                    var picture = ProfileUtility.GetProfileFlag(_engine.Configuration.ConfigPath, Resources.ResourceManager, fileName, ref profileimageName);
+                    var picture = ProfileUtility.GetProfileFlag(_engine.Configuration.ConfigPath, Pictures, fileName, ref profileimageName);
 
                     _pictures?.Add(fileName, picture);
                 }

@@ -1,4 +1,4 @@
-namespace Zalvavia.eValidator.Workstation
+namespace Zalvavia.eValidator.SharedLib
 {
     partial class ProfileSelect
     {
