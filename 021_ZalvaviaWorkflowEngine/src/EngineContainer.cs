@@ -1614,7 +1614,9 @@ public class EngineContainer : IEngineContainer, IDisposable
             {
                 if (string.IsNullOrEmpty(xmlContent))
                 {
-                    xmlDocument = XmlHelper.LoadXmlFile(file, parseDtd ? DtdProcessing.Parse : DtdProcessing.Ignore);
+                    // DTDs resolve through the configuration's URI mappings (offline: only those).
+                    xmlDocument = XmlHelper.LoadXmlFile(file, parseDtd ? DtdProcessing.Parse : DtdProcessing.Ignore, GetVariable("r_offline_validation", false),
+                        Path.Combine(Configuration.ConfigPath, "DTD", "UriMappings.xml"));
                 }
                 else
                 {

@@ -86,7 +86,9 @@ namespace Zalvavia.Workflow.Engine.API
             builder.Services.AddSingleton(baseListener);
             builder.Services.AddZalvaviaApiVersioning().AddZalvaviaApiSpec("api", "WorkflowEngine", null).AddVersions(1);
 			
-			builder.Services.AddControllers();
+			// The request models leave unset strings null (e.g. GetVariableRequest.DefaultValue): under the
+			// build's nullable annotations they are not taken as required.
+			builder.Services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 	        builder.Services.AddEndpointsApiExplorer();
             
             var webApp = builder.Build();

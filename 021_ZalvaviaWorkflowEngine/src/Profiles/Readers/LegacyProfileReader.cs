@@ -144,17 +144,20 @@ public class LegacyProfileReader : IProfileReader
 
    /// <summary>
    /// Reads the second top-level group of a module file as its implementation, and converts its
-   /// conditions under that group. Returns null if the file or the group is missing.
+   /// conditions under that group. Returns null if the file or the group is missing. A rooted path
+   /// is read from the file system as it stands (the config file system would make it relative
+   /// to the config root on Linux).
    /// </summary>
    public IWorkflowCompositeItem LoadModule(IEngineContainer engine, string path, bool isLoopContext)
    {
-      if (!_configFileSystem.FileExists(path))
+      var isRooted = Path.IsPathRooted(path);
+      if (isRooted ? !File.Exists(path) : !_configFileSystem.FileExists(path))
       {
          _logger.LogWarning("Unable to find module at '{path}'.", path);
          return null;
       }
 
-      using var stream = _configFileSystem.OpenStream(path);
+      using var stream = isRooted ? File.OpenRead(path) : _configFileSystem.OpenStream(path);
       var document = XDocument.Load(stream);
       var group = document.XPathSelectElement("/profile/group[2]");
       if (group == null)
