@@ -92,7 +92,7 @@ public class AboutForm : Form
 
     private string GetConfigurationPackageVersion()
     {
-        var configurationPackageVersion = UpdateProfileUtils.GetCurrentConfigurationPackageVersion(_engine, _logger);
+        var configurationPackageVersion = Version.TryParse(_engine.Configuration.ConfigPackageVersion, out var version) ? version : new Version();
 
         // A version whose major and minor parts are both zero counts as unknown, whatever its
         // other parts. For example, 0.0.7 shows the localized "Unknown", while 0.1.0 is shown as

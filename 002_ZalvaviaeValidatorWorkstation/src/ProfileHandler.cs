@@ -4,9 +4,6 @@ using Zalvavia.eValidator.Workstation.Properties;
 using Zalvavia.Workflow.Common;
 using Zalvavia.Workflow.Engine;
 using Zalvavia.Workflow.Engine.Extensions;
-using Zalvavia.Workflow.Engine.Profiles.Actions;
-using Zalvavia.Workflow.Engine.Utilities;
-using Zalvavia.Workflow.Logging;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -124,7 +121,7 @@ namespace Zalvavia.eValidator.Workstation
                             _profileEngine.SetVariable("p_profile_name", Path.GetFileNameWithoutExtension(_profileEngine.LoadedProfile!.Path));
 
                         var xpeFile = xpeFileName.Value;
-                        xpeFile = _profileEngine.ResolveVariables(xpeFile);
+                        xpeFile = _profileEngine.ResolveVariables(xpeFile, false);
                         // Paths in the profile may point into the shared program-data folder. They
                         // are rewritten to the per-user config path so each user keeps a private,
                         // writable copy.
@@ -296,7 +293,7 @@ namespace Zalvavia.eValidator.Workstation
             return _profileEngine.LoadedProfile?.GetItem(guid);
         }
 
-        public LE.IActivityResult? GetActivityResults(string guid)
+        public LE.ExtensionContracts.v1.IActivityResult? GetActivityResults(string guid)
         {
             return _profileEngine.Reporting.GetActivityResult(guid);
         }
@@ -470,7 +467,7 @@ namespace Zalvavia.eValidator.Workstation
                     return;
                 
                 var xpeFile = xpeFileName.Value;
-                xpeFile = _profileEngine.ResolveVariables(xpeFile);
+                xpeFile = _profileEngine.ResolveVariables(xpeFile, false);
                 var oriProgramData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZALVAVIA Life Sciences", "eValidator") + Path.DirectorySeparatorChar;
                 xpeFile = xpeFile.Replace(oriProgramData, _profileEngine.Configuration.GetDefaultConfigPathForUser());
                 if (!Directory.Exists(Path.Combine(_profileEngine.Configuration.GetDefaultConfigPathForUser(), Path.Combine("Repositories", "ProfileParameters"))))
@@ -511,7 +508,7 @@ namespace Zalvavia.eValidator.Workstation
                         // A failure here is swallowed. Whatever the engine managed to write at
                         // path is then loaded and encrypted, so path must already hold a readable
                         // profile or the Load below throws.
-                        _profileEngine.SaveProfile(path, updateResources: updateResources, switchToSavedProfile: switchToSavedProfile);
+                        _profileEngine.SaveProfile(path, false, updateResX: updateResources, switchToSavedProfile: switchToSavedProfile);
                     }
                     catch
                     {
@@ -531,12 +528,12 @@ namespace Zalvavia.eValidator.Workstation
                 }
                 else
                 {
-                    _profileEngine.SaveProfile(path, updateResources: updateResources, switchToSavedProfile: switchToSavedProfile);
+                    _profileEngine.SaveProfile(path, false, updateResX: updateResources, switchToSavedProfile: switchToSavedProfile);
                 }
             }
             else
             {
-                _profileEngine.SaveProfile(path, updateResources: updateResources, switchToSavedProfile: switchToSavedProfile);
+                _profileEngine.SaveProfile(path, false, updateResX: updateResources, switchToSavedProfile: switchToSavedProfile);
             }
         }
 
@@ -629,7 +626,7 @@ namespace Zalvavia.eValidator.Workstation
 
         internal void Reset()
         {
-            _profileEngine.Reset(unloadProfile: false, stopExecution: true, disposeActions: false);
+            _profileEngine.Reset(isResetExtensions: false, isResetProfileVariables: false, isResetRuntimeVariables: true, isInitEngine: false);
         }
     }
 }

@@ -1,12 +1,16 @@
-using Common;
-using Common.Logging;
-using eValidator.SharedLib.WinForms.Wait;
-using eValidatorWorkstation.ViewsPresenters.Updates;
-using ZALVAVIA.Automator;
-using ZALVAVIA.Automator.Globals;
-using ZALVAVIA.eValidator.eVSharedLib;
-using eVSharedLib = ZALVAVIA.eValidator.eVSharedLib.Models;
-using eVSharedModels = ZALVAVIA.eValidator.eVSharedLib.Models;
+using Zalvavia.eValidator.SharedLib;
+using Zalvavia.eValidator.SharedLib.Client;
+using Zalvavia.eValidator.SharedLib.Extensions;
+using Zalvavia.eValidator.SharedLib.Utilities;
+using Zalvavia.eValidator.Workstation.ViewsPresenters.Updates;
+using Zalvavia.Workflow.Backbones.AutoDetect;
+using Zalvavia.Workflow.Common;
+using Zalvavia.Workflow.Common.Configuration;
+using Zalvavia.Workflow.Engine;
+using Zalvavia.Workflow.Engine.Profiles;
+using Zalvavia.Workflow.Engine.Reporting;
+using Microsoft.Extensions.Logging;
+using eVSharedModels = Zalvavia.eValidator.SharedLib.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,12 +23,19 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 
-namespace eValidatorWorkstation
+namespace Zalvavia.eValidator.Workstation
 {
+	/// <summary>
+	/// Presenter of the main window: loads profiles and binders into one ProfileHandler (engine
+	/// container) each, runs the selected one on a WorkflowBackgroundWorker, keeps the per-item
+	/// results for the rule tree and finalizes the report.
+	/// </summary>
 	public class PMainForm
 	{
-		private static readonly Lazy<ILog> LoggerLazy = new Lazy<ILog>(LogManager.GetLogger<PMainForm>);
-
+		private readonly IEngineContainer _engine;
+		private readonly ILogger _logger;
+		private readonly IUtility _utility;
+		private readonly IAutoDetect _autoDetect;
 		private const int RECHECK_FOR_UPDATES_AFTER_SECONDS = 300;
 
 		private Dictionary<string, ProfileHandler> _profiles;
@@ -36,7 +47,7 @@ namespace eValidatorWorkstation
 		public string SelectedProfile;
 		private static ProfileHandler SelectedProfileHandler;
 		private SemaphoreSlim _updateCheckSemaphore = new SemaphoreSlim(1, 1);
-		private EngineContainer _configurationUpdateEngineContainer;
+		private IEngineContainer _configurationUpdateEngineContainer;
 		private WorkflowBackgroundWorker _configurationUpdateWorker;
 		private bool _configurationUpdateProfileWasLoadableBefore = false;
 		private eVSharedModels.AvailableUpdatesDto _availableUpdates;
@@ -45,31 +56,35 @@ namespace eValidatorWorkstation
 
 		public bool IsConfigurationUpdateRunning => this._configurationUpdateWorker != null;
 
-		public PMainForm (IMainForm view)
+		public PMainForm (IMainForm view, IEngineContainer engine, ILogger logger, IUtility utility, IAutoDetect autoDetect)
 		{
 			_view = view;
+			_engine = engine;
+			_logger = logger;
+			_utility = utility;
+			_autoDetect = autoDetect;
 			_profiles = new Dictionary<string, ProfileHandler>();
 			ProfileInfoSet = new List<ProfileInfo>();
 		}
 
 		public string LoadBinderOrProfile (string path)
 		{
-			if (!Util.CanLoadBinder(path))
+			if (!_utility.CanLoadBinder(path))
 				return null;
 
-			_view.ShowWait(I18N.L10NEx("i18n_msg_loading", "Loading..."), true, true);
+			_view.ShowWait(_engine.Localization.GetWithDefault("i18n_msg_loading", "Loading..."), true, true);
 
 			XmlDocument doc = new XmlDocument();
 			string path1 = path;
 			// The expired flag is reset on every load. If the file is missing at the given path,
 			// the same file name is looked up under Profiles\Expired; if it is found there, that
 			// path is used and the flag is set.
-			Util.ProfileExpired = false;
+			_utility.ProfileExpired = false;
 			if (!File.Exists(path)) {
 				string fileName = Path.GetFileName(path);
-				path = Path.Combine(Config.ConfigPath, "Profiles\\Expired\\" + fileName);
+				path = Path.Combine(_engine.Configuration.ConfigPath, "Profiles\\Expired\\" + fileName);
 				if (File.Exists(path)) {
-					Util.ProfileExpired = true;
+					_utility.ProfileExpired = true;
 				} else {
 					path = path1;
 				}
@@ -77,7 +92,7 @@ namespace eValidatorWorkstation
 
 			if (!File.Exists(path)) {
 				_view.ShowWait("", false, false);
-				_view.ShowMessage(I18N.L10NEx("i18n_cannot_load_removed_profile", "You cannot load a removed profile"), MessageBoxIcon.Exclamation);
+				_view.ShowMessage(_engine.Localization.GetWithDefault("i18n_cannot_load_removed_profile", "You cannot load a removed profile"), MessageBoxIcon.Exclamation);
 				return null;
 			}
 
@@ -90,10 +105,10 @@ namespace eValidatorWorkstation
 			// "nothing loaded".
 			if (doc.DocumentElement.Name.Equals("EncryptedData")) {
 				try {
-					wasEncrypted = Util.DecryptProfile(doc);
+					wasEncrypted = _utility.DecryptProfile(doc);
 				} catch (Exception ex) {
 					_view.ShowWait("", false, false);
-					Logger.Error(ex.Message, ex);
+					_logger.LogError(ex, ex.Message);
 					return null;
 				}
 			}
@@ -104,7 +119,7 @@ namespace eValidatorWorkstation
 			}
 			// The display name is localised with the file name as the key and the name attribute
 			// as the fallback.
-			name = I18N.L10NEx(Path.GetFileName(path), name);
+			name = _engine.Localization.GetWithDefault(Path.GetFileName(path), name);
 
 			// For a binder, the progress upper bound is the number of Profile nodes. Progress
 			// starts at 1 and advances once per profile, so the final explicit set brings the bar
@@ -115,15 +130,15 @@ namespace eValidatorWorkstation
 				_view.SetWaitProgress(upper, pos++, null);
 				PurgeProfiles();
 
-				// Util.Binder is set before the profiles are added, so a binder with no loadable
-				// profiles still leaves Binder pointing at it; the empty check below then returns
-				// null.
-				Util.Binder = path;
+				// The binder (ProfileBinder) is set before the profiles are added, so a binder with no
+				// loadable profiles still leaves Binder pointing at it; the empty check below then
+				// returns null.
+				_utility.Configuration.ProfileBinder = path;
 
 				foreach (XmlNode node in doc.SelectNodes("//Profile")) {
 					string path2 = Path.Combine(Path.GetDirectoryName(path), Path.Combine(node.Attributes["file"].Value));
                     if (node.Attributes["default"] != null) {
-						AddProfile(path2, Misc.BoolFromString(node.Attributes["default"].Value));
+						AddProfile(path2, node.Attributes["default"].Value.ToBool());
 					} else {
 						AddProfile(path2, false);
 					}
@@ -153,7 +168,7 @@ namespace eValidatorWorkstation
                 System.Threading.Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(100);
-				Util.Profile = path;
+				_utility.Configuration.Profile = path;
                 _view.SetWaitProgress(profilesCount, profilesCount, null);
                 System.Threading.Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
@@ -161,7 +176,7 @@ namespace eValidatorWorkstation
 				// Binder is cleared only when the profile was added, so a failed single load
 				// leaves the previous binder value in place.
 				if (profilesAdd)
-				    Util.Binder = "";
+				    _utility.Configuration.ProfileBinder = "";
 			}
 			
 			_view.ShowWait("", false, false);
@@ -177,7 +192,7 @@ namespace eValidatorWorkstation
 
 		public bool AddProfile (string path, bool isDefault = false)
 		{
-			ProfileHandler ph = new ProfileHandler();
+			ProfileHandler ph = ProfileHandler.CreateInstance(Client.CreateProfileContainer(), Client.CreateLogger<ProfileHandler>(), _utility);
 			try {
 				var docProfile = new XmlDocument();
 				docProfile.Load(path);
@@ -185,21 +200,21 @@ namespace eValidatorWorkstation
 
 				if (docProfile.DocumentElement.Name.Equals("EncryptedData")) {
 					try {
-						wasEncrypted = Util.DecryptProfile(docProfile);
+						wasEncrypted = _utility.DecryptProfile(docProfile);
 					} catch (Exception ex) {
 						_view.ShowWait("", false, false);
-						Logger.Error(ex.Message, ex);
+						_logger.LogError(ex, ex.Message);
 					}
 				}
 				// The name attribute is read without a null check, so a profile without it throws;
 				// the outer catch then logs the error and returns false. A decryption failure
 				// above is only logged, and loading continues on the undecrypted document.
 				var name = docProfile.DocumentElement.Attributes["name"].Value;
-				name = I18N.L10NEx(Path.GetFileName(path), name);
+				name = _engine.Localization.GetWithDefault(Path.GetFileName(path), name);
 				ph.LoadProfile(path);
 
 				//[License] If the license is not activated, only protected profiles are listed
-				if (EngineContainer.LicenseData.IsActivated || ph.IsProtected()) {
+				if (_engine.License.IsActivated || ph.IsProtected()) {
 					// The info entry is added even when the name is empty, but the handler is only
 					// registered for a non-empty name, so ProfileInfoSet and _profiles can differ
 					// in size. A duplicate path makes Add throw, and the method then returns false
@@ -209,7 +224,7 @@ namespace eValidatorWorkstation
 						_profiles.Add(path, ph);
 				}
 			} catch (Exception e) {
-				Logger.Error(h => h("Could not load profile {0}", path), e);
+				_logger.LogError(e, "Could not load profile {0}", path);
 				ph = null;
 				return false;
 			}
@@ -218,11 +233,10 @@ namespace eValidatorWorkstation
 
 		public void PurgeProfiles ()
 		{
-			// Errors from stopping or disposing each handler are swallowed, so one failing handler
+			// Errors from disposing each handler are swallowed, so one failing handler
 			// does not stop the rest from being cleaned up.
 			foreach (var kvp in _profiles) {
 				try {
-                    kvp.Value.StopServiceHost();
                     kvp.Value.Dispose();
 				} catch {
 				}
@@ -254,13 +268,13 @@ namespace eValidatorWorkstation
 
 		public string GetFirstNodeWithDetails ()
 		{
-			return _profiles[SelectedProfile].GetFirstGroupWithActivities();
+			return GetRootGroups().FirstOrDefault(g => GetCompositeChildren(g).OfType<IWorkflowActivity>().Any())?.Guid;
 		}
 
 		public Dictionary<int, string> GetSeverities (string path)
 		{
 			Dictionary<int, string> sevs = new Dictionary<int, string>();
-			foreach (Severity s in _profiles[path].GetSeverities()) {
+			foreach (Severity s in _profiles[path].GetSeverities().Levels) {
 				sevs.Add(s.Level, s.Color);
 			}
 			// Level 0 is always added with the profile default colour. A profile that also defines
@@ -271,7 +285,7 @@ namespace eValidatorWorkstation
 
 		public List<Severity> GetSeveritiesFull (string path = null)
 		{
-			return GetProfileHandler(path).GetSeverities();
+			return GetProfileHandler(path).GetSeverities().Levels;
 		}
 
 		#region Actions
@@ -330,7 +344,7 @@ namespace eValidatorWorkstation
 				// starts the 300 s window.
 				if (!force && this._lastCheckForUpdateTime.AddSeconds(RECHECK_FOR_UPDATES_AFTER_SECONDS) > DateTime.Now) return;
 
-				if (Util.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled)
+				if (_engine.Configuration.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled)
 				{
 					this._availableUpdates = new eVSharedModels.AvailableUpdatesDto();
 					return;
@@ -340,17 +354,17 @@ namespace eValidatorWorkstation
 
 				if (showDialogs)
 				{
-					this._view.ShowWait(I18N.L10NEx("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, true);
+					this._view.ShowWait(_engine.Localization.GetWithDefault("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, true);
 				}
 
 				try
 				{
-					LicenseType keyType = EngineContainer.LicenseData.LicenseType;
-					this._availableUpdates = await UpdateProfileUtils.CheckForUpdates(keyType.ToString());
+					var keyType = _engine.License.LicenseType;
+					this._availableUpdates = await UpdateProfileUtils.CheckForUpdates(_engine, keyType.ToString());
 
 					if (showDialogs)
 					{
-						this._view.ShowWait(I18N.L10NEx("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, false);
+						this._view.ShowWait(_engine.Localization.GetWithDefault("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, false);
 					}
 				}
 				catch (Exception ex)
@@ -362,11 +376,11 @@ namespace eValidatorWorkstation
 
 					if (showDialogs)
 					{
-						this._view.ShowWait(I18N.L10NEx("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, false);
-						this._view.ShowMessage(I18N.L10N("i18n_updates_error") + ex.Message, MessageBoxIcon.Error);
+						this._view.ShowWait(_engine.Localization.GetWithDefault("i18n_checking_zalvavia_website", "Checking ZALVAVIA Web Site "), false, false);
+						this._view.ShowMessage(_engine.Localization.Get("i18n_updates_error") + ex.Message, MessageBoxIcon.Error);
 					}
 
-					Logger.Error("Error getting product update information!", ex);
+					_logger.LogError(ex, "Error getting product update information!");
 
 					throw;
 				}
@@ -391,17 +405,17 @@ namespace eValidatorWorkstation
 			{
 				if (showMessageIfNoUpdateFound)
 				{
-					this._view.ShowMessage(I18N.L10N("i18n_updates_nothing"), MessageBoxIcon.Information);
+					this._view.ShowMessage(_engine.Localization.Get("i18n_updates_nothing"), MessageBoxIcon.Information);
 				}
 				return;
 			}
 
 			// With configuration updates disabled, only a software version matters.
-			if (Util.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled && string.IsNullOrEmpty(this._availableUpdates?.SoftwareUpdate?.Version))
+			if (_engine.Configuration.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled && string.IsNullOrEmpty(this._availableUpdates?.SoftwareUpdate?.Version))
 			{
 				if (showMessageIfNoUpdateFound)
 				{
-					this._view.ShowMessage(I18N.L10N("i18n_updates_nothing"), MessageBoxIcon.Information);
+					this._view.ShowMessage(_engine.Localization.Get("i18n_updates_nothing"), MessageBoxIcon.Information);
 				}
 				return;
 			}
@@ -413,7 +427,7 @@ namespace eValidatorWorkstation
 				return;
 			}
 
-			UpdatesForm selectUpdateDialog = new UpdatesForm(this._availableUpdates, Util.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled, this._view);
+			UpdatesForm selectUpdateDialog = new UpdatesForm(_engine, _logger, _utility, this._availableUpdates, _engine.Configuration.ConfigurationUpdateMode == ConfigurationUpdateMode.Disabled, this._view);
 			selectUpdateDialog.ShowDialog();
 			switch (selectUpdateDialog.Result)
 			{
@@ -428,32 +442,32 @@ namespace eValidatorWorkstation
 
 		public void ExecuteConfigurationUpdate()
 		{
-			this._view.ShowWait(I18N.L10N("i18n_configuration_updates_wait_message"), true, true);
+			this._view.ShowWait(_engine.Localization.Get("i18n_configuration_updates_wait_message"), true, true);
 
-			var currentConfiguration = !string.IsNullOrEmpty(Util.Binder) ? Util.Binder : Util.Profile;
+			var currentConfiguration = !string.IsNullOrEmpty(_utility.Configuration.ProfileBinder) ? _utility.Configuration.ProfileBinder : _utility.Configuration.Profile;
 			// This records whether the current binder or profile could be loaded before the
 			// update, preferring the binder when one is set.
-			this._configurationUpdateProfileWasLoadableBefore = !string.IsNullOrEmpty(currentConfiguration) && Util.CanLoadBinder(currentConfiguration);
+			this._configurationUpdateProfileWasLoadableBefore = !string.IsNullOrEmpty(currentConfiguration) && _utility.CanLoadBinder(currentConfiguration);
 
 			// A separate engine container runs the update profile, so the loaded validation
 			// profiles are not reset by it. The container and worker stay in fields until the
 			// completion handler, and IsConfigurationUpdateRunning reports true while the worker
 			// field is non-null.
-			this._configurationUpdateEngineContainer = new EngineContainer();
-			this._configurationUpdateEngineContainer.Initialize(Config.ConfigPath);
+			this._configurationUpdateEngineContainer = Client.CreateProfileContainer();
+			this._configurationUpdateEngineContainer.Initialize();
 
 			//** force folder structure in config_updates **/
-			this._configurationUpdateEngineContainer.RuntimeData.Set("r_create_datetime_folder", true);
+			this._configurationUpdateEngineContainer.SetVariable("r_create_datetime_folder", true);
 
 			if (!string.IsNullOrEmpty(this._availableUpdates.ConfigurationUpdate.DownloadUrl))
 			{
-				this._configurationUpdateEngineContainer.RuntimeData.Set("r_profile_update_location_overwrite", this._availableUpdates.ConfigurationUpdate.DownloadUrl);
+				this._configurationUpdateEngineContainer.SetVariable("r_profile_update_location_overwrite", this._availableUpdates.ConfigurationUpdate.DownloadUrl);
 			}
 
-			this._configurationUpdateEngineContainer.SetupValidationProfile(Path.Combine(Config.GetDefaultConfigPath(), "Profiles", "Profile_ConfigurationUpdate.xml"), System.Globalization.CultureInfo.CurrentCulture.Name);
-			this._configurationUpdateEngineContainer.SetupApplication(UpdateProfileUtils.GetApplicationPath(), "", Environment.GetFolderPath(Environment.SpecialFolder.Personal), "HTML");
+			this._configurationUpdateEngineContainer.LoadProfile(Path.Combine(_engine.Configuration.ConfigPath, "Profiles", "Profile_ConfigurationUpdate.xml"), System.Globalization.CultureInfo.CurrentCulture.Name);
+			this._configurationUpdateEngineContainer.SetupApplication(UpdateProfileUtils.GetApplicationPath(_engine), "", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
 
-			this._configurationUpdateWorker = new WorkflowBackgroundWorker(this._configurationUpdateEngineContainer)
+			this._configurationUpdateWorker = new WorkflowBackgroundWorker(this._configurationUpdateEngineContainer, Client.CreateLogger<WorkflowBackgroundWorker>())
 			{
 				WorkerReportsProgress = true,
 				WorkerSupportsCancellation = true
@@ -468,20 +482,20 @@ namespace eValidatorWorkstation
 			this._view.ShowWait(string.Empty, false, false);
 			if (e.Error != null)
 			{
-				Logger.Error("Unexpected error while updating the configuration package.", e.Error);
-				this._view.ShowMessage(I18N.L10N("i18n_configuration_updates_error_unknown"), MessageBoxIcon.Error);
+				_logger.LogError(e.Error, "Unexpected error while updating the configuration package.");
+				this._view.ShowMessage(_engine.Localization.Get("i18n_configuration_updates_error_unknown"), MessageBoxIcon.Error);
 			}
 			else
 			{
 				Dictionary<int, int> resultsTotalsBySeverity = new Dictionary<int, int>();
-				foreach (IWorkflowCompositeItem item in this._configurationUpdateEngineContainer.ProfileData.GetRootGroups())
+				foreach (IWorkflowCompositeItem item in this._configurationUpdateEngineContainer.LoadedProfile.GetRootGroups())
 				{
 					if (!item.IsEnabled)
 					{
 						continue;
 					}
 
-					foreach (var sev in this._configurationUpdateEngineContainer.RuntimeData.Reporting.GetGroupResults(item.GUID))
+					foreach (var sev in this._configurationUpdateEngineContainer.Reporting.GetGroupResults(item.Guid))
 					{
 						if (!resultsTotalsBySeverity.ContainsKey(sev.Level))
 						{
@@ -497,18 +511,18 @@ namespace eValidatorWorkstation
 				// report" prompt. Levels 0 and 1 alone count as success.
 				if (resultsTotalsBySeverity.Any(result => result.Key > 1 && result.Value > 0))
 				{
-					DialogResult showReportPromptResult = this._view.ShowMessagePrompt(I18N.L10N("i18n_configuration_updates_error_in_report"), false, MessageBoxIcon.Question);
+					DialogResult showReportPromptResult = this._view.ShowMessagePrompt(_engine.Localization.Get("i18n_configuration_updates_error_in_report"), false, MessageBoxIcon.Question);
 					showReport = showReportPromptResult == DialogResult.Yes;
 				}
 				else
 				{
-					DialogResult showReportPromptResult = this._view.ShowMessagePrompt(I18N.L10N("i18n_configuration_updates_success"), false, MessageBoxIcon.Question);
+					DialogResult showReportPromptResult = this._view.ShowMessagePrompt(_engine.Localization.Get("i18n_configuration_updates_success"), false, MessageBoxIcon.Question);
 					showReport = showReportPromptResult == DialogResult.Yes;
 				}
 
 				if (showReport)
 				{
-					Process.Start(this._configurationUpdateEngineContainer.RuntimeData.Reporting.GetMainReportFilePath());
+					this._configurationUpdateEngineContainer.Reporting.GetMainReportFilePath().OpenWithDefaultApplication();
 				}
 
 				// The worker and container are disposed and nulled only on the success branch.
@@ -519,9 +533,9 @@ namespace eValidatorWorkstation
 				this._configurationUpdateEngineContainer.Dispose();
 				this._configurationUpdateEngineContainer = null;
 
-				Util.UpdateIsolatedStorage("", true);
+				_utility.UpdateIsolatedStorage("", true);
 
-				DialogResult restartPromptResult = this._view.ShowMessagePrompt(I18N.L10N("i18n_configuration_updates_restart"), false, MessageBoxIcon.Question);
+				DialogResult restartPromptResult = this._view.ShowMessagePrompt(_engine.Localization.Get("i18n_configuration_updates_restart"), false, MessageBoxIcon.Question);
 				if (restartPromptResult == DialogResult.Yes)
 				{
 					this.RestartProgram();
@@ -575,7 +589,7 @@ namespace eValidatorWorkstation
 				Bitmap img = new Bitmap(16, 16);
 				Graphics g = Graphics.FromImage(img);
 				if (!_brushesSeverity.ContainsKey(kvp.Value)) {
-					_brushesSeverity.Add(kvp.Value, new SolidBrush(Config.GetColor(kvp.Value, kvp.Value)));
+					_brushesSeverity.Add(kvp.Value, new SolidBrush(_engine.Configuration.GetColor(kvp.Value, kvp.Value)));
 				}
 				g.FillEllipse(_brushesSeverity[kvp.Value], 0, 0, 16, 16);
 				_images.Add(kvp.Key, img);
@@ -593,7 +607,7 @@ namespace eValidatorWorkstation
 		{
 			// Severity 0 (no findings) uses the check icon when the red/green helper is enabled.
 			// Any other key not built by CreateImages throws KeyNotFoundException.
-			if (severity == 0 && Util.ShowRedGreenHelper) {
+			if (severity == 0 && _utility.ShowRedGreenHelper) {
 				return Properties.Resources.check24;
 			} else
 				return _images[severity];
@@ -608,14 +622,14 @@ namespace eValidatorWorkstation
 			}
 		}
 
-		internal T GetProfileVariable<T>(string key, T defaultValue)
+		internal static T GetProfileVariable<T>(string key, T defaultValue)
 		{
 			return SelectedProfileHandler.GetProfileVariable<T>(key, defaultValue);
 		}
 
-		internal void SetProfileVariable(string key, object value, bool ignoreLicense, bool trackChanges = false)
+		internal static void SetProfileVariable(string key, object value, bool trackChanges = false)
 		{
-			SelectedProfileHandler.SetProfileVariable(key, value, ignoreLicense, trackChanges);
+			SelectedProfileHandler.SetProfileVariable(key, value, trackChanges);
 		}
 
 		internal bool IsProtected(string path = null)
@@ -623,7 +637,7 @@ namespace eValidatorWorkstation
 			try {
 				// Lookup failures, such as no selection or an unknown path, report the profile as
 				// not protected.
-				return this.GetProfileHandler(path).IsProtected() || Config.GetAppSetting("lock_all_profiles", false);
+				return this.GetProfileHandler(path).IsProtected() || _engine.Configuration.Get("lock_all_profiles", false);
 			} catch {
 				return false;
 			}
@@ -644,7 +658,7 @@ namespace eValidatorWorkstation
 			return _profiles[SelectedProfile].ProfileParameters;
 		}
 
-		internal IEnumerable<WorkflowCompositeItem> GetRootGroups(string path = null)
+		internal IEnumerable<IWorkflowCompositeItem> GetRootGroups(string path = null)
 		{
 			return GetProfileHandler(path).GetRootGroups();
 		}
@@ -654,19 +668,19 @@ namespace eValidatorWorkstation
 			return GetProfileHandler(path).GetCompositeChildren(c);
 		}
 
-		internal Severity GetSeverity(int sev, string path = null)
+		internal Workflow.Engine.ExtensionContracts.v1.ISeverity GetSeverity(int sev, string path = null)
 		{
 			return GetProfileHandler(path).GetSeverity(sev);
 		}
 
-		internal Severity GetSeverity(string name, string path = null)
+		internal Workflow.Engine.ExtensionContracts.v1.ISeverity GetSeverity(string name, string path = null)
 		{
 			return GetProfileHandler(path).GetSeverity(name);
 		}
 
 		public bool DisableEnableItem(string guid, bool isEnable, bool isToggle)
 		{
-			var toReturn = GetProfileHandler(null).DisableEnableItem(guid, isEnable, isToggle);
+			var toReturn = GetProfileHandler(null).DisableEnableItem(guid, isEnable, isToggle) ?? false;
 			_view.DisableEnableControls(false);
 			return toReturn;
 		}
@@ -678,7 +692,7 @@ namespace eValidatorWorkstation
 
         public void SetActionParameter(string ruleGUID, int implIndex, string paramName, object value)
         {
-			GetProfileHandler(null).SetActionParameter(ruleGUID, implIndex, paramName, value);
+			GetProfileHandler(null).SetActionParameter(ruleGUID, implIndex, paramName, value?.ToString());
         }
 
 		public void ChangeRuleSeverity(string guid, int sev)
@@ -686,17 +700,17 @@ namespace eValidatorWorkstation
 			(GetProfileHandler(null).GetItem(guid) as IWorkflowActivity).Severity = sev;
 		}
 
-		public string GetProfileDescription()
+		public static string GetProfileDescription()
 		{
 			return SelectedProfileHandler.GetProfileName();
 		}
 
-		public void SetProfileDescription(string newName)
+		public static void SetProfileDescription(string newName)
 		{
 			SelectedProfileHandler.SetProfileName(newName);
 		}
 
-		public bool CanChangeProfileDescription()
+		public static bool CanChangeProfileDescription()
 		{
 			return SelectedProfileHandler.CanChangeProfileName();
 		}
@@ -772,8 +786,6 @@ namespace eValidatorWorkstation
 
 		#region Run
 
-		private static ILog Logger => LoggerLazy.Value;
-
 		public string AltRootPath;
 
 		public bool IsValidationRunning;
@@ -803,15 +815,15 @@ namespace eValidatorWorkstation
 			// Auto-detection is skipped for profile file names matching the ignore_autodetect
 			// pattern. With the empty default, the pattern matches every name, so auto-detection
 			// only runs when that setting is configured.
-			if (!System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(SelectedProfile), Config.GetAppSetting("ignore_autodetect", ""))) {
-				if (Util.UseAutoDetection && !AutoDetectProfile()) return false;
+			if (!System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(SelectedProfile), _engine.Configuration.Get("ignore_autodetect", ""))) {
+				if (_utility.Configuration.UseAutoDetection && !AutoDetectProfile()) return false;
 			}
 
 			HiddenSeverities = new List<int>();
 			string appPath, seq;
 			string format = _profiles[SelectedProfile].GetFormat();
-			if (string.IsNullOrEmpty(Util.ReportFolder))
-				Util.ReportFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+			if (string.IsNullOrEmpty(_utility.Configuration.ReportFolder))
+				_utility.Configuration.ReportFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 			if (!AnalyzeApplicationPath(out appPath, out seq, format, false))
 				return false;
 
@@ -823,7 +835,7 @@ namespace eValidatorWorkstation
             try {
 				this.SetupValidationEngine(this._profiles[SelectedProfile], appPath, seq);
 			} catch (Exception ex) {
-				Logger.Error("Error initializing validation engine", ex);
+				_logger.LogError(ex, "Error initializing validation engine");
 				_view.ShowMessage(ex.Message, MessageBoxIcon.Error);
 				return false;
 			}
@@ -836,9 +848,8 @@ namespace eValidatorWorkstation
 				IsValidationRunning = false;
 				_view.DisableEnableControls(false);
 			} else {
-				// Any earlier handlers are detached and the old worker thread aborted before the
-				// handlers are attached again, so the same worker never fires a completion twice.
-				// Errors while doing this are ignored.
+				// Any earlier handlers are detached before the handlers are attached again, so the
+				// same worker never fires a completion twice. Errors while doing this are ignored.
 				WorkflowBackgroundWorker bw = _profiles[SelectedProfile].CreateWorkflowWorker();
 				ProgressMain = 0.0;
 				ProgressStep = 0.0;
@@ -850,7 +861,6 @@ namespace eValidatorWorkstation
 						bw.ProgressChanged -= ValidationProgressChanged;
 					}
 					bw.RunWorkerCompleted -= ValidationCompleted;
-					bw.WorkerThread.Abort();
 				} catch { }
 				IsValidationRunning = true;
 				_view.DisableEnableControls(false);
@@ -873,18 +883,18 @@ namespace eValidatorWorkstation
             // built-in runtime variables, so the override values win over what this method sets.
             this.ApplyModifiedRuntimeSettings(profileHandler);
 			profileHandler.SetRuntimeVariable("r_app_format", format);
-			profileHandler.SetRuntimeVariable("r_create_datetime_folder", Util.IsCreateDateTimeFolder);
-			profileHandler.SetRuntimeVariable("r_app_sequence_initial", Util.InitialSequenceNumber);
-			profileHandler.SetRuntimeVariable("r_max_threads", Util.MaxThreads);
-			profileHandler.SetRuntimeVariable("r_int_max_cached_pdf", Util.MaxCache);
-			profileHandler.SetRuntimeVariable("r_show_threads", Util.ShowThreads);
+			profileHandler.SetRuntimeVariable("r_create_datetime_folder", _utility.Configuration.CreateDateTimeFolder);
+			profileHandler.SetRuntimeVariable("r_app_sequence_initial", _utility.Configuration.InitialSequenceNumber);
+			profileHandler.SetRuntimeVariable("r_max_threads", _utility.MaxThreads);
+			profileHandler.SetRuntimeVariable("r_int_max_cached_pdf", _utility.MaxCache);
+			profileHandler.SetRuntimeVariable("r_show_threads", _utility.ShowThreads);
 			profileHandler.SetRuntimeVariable("r_alternative_root_paths", AltRootPath);
 			profileHandler.SetRuntimeVariable("r_triggered_profile_wait_before_switch", true);
-			profileHandler.SetRuntimeVariable("r_baseline_optimization_enabled", Util.UseBaselineOptimization);
-			profileHandler.SetRuntimeVariable("r_offline_validation", Util.IsOfflineValidation);
-			profileHandler.SetRuntimeVariable("r_use_new_reporting", Util.UseNewReporting);
+			profileHandler.SetRuntimeVariable("r_baseline_optimization_enabled", _utility.Configuration.UseBaselineOptimization);
+			profileHandler.SetRuntimeVariable("r_offline_validation", _utility.Configuration.OfflineValidation);
+			profileHandler.SetRuntimeVariable("r_use_new_reporting", _utility.Configuration.UseNewReporting);
 			profileHandler.SetRuntimeVariable("r_engine_listener_id", profileHandler.ContainerListenerId);
-			profileHandler.SetRuntimeVariable("r_log_file_actual", Logg.ActualLogFile);
+			profileHandler.SetRuntimeVariable("r_log_file_actual", _engine.GetActualLogFilePath());
 			var isParm = false;
 			// Parameters are read from the selected handler but written to the handler passed in.
 			// Names starting with "p_" become profile variables; all others become runtime
@@ -892,36 +902,33 @@ namespace eValidatorWorkstation
 			foreach (XmlNode n in SelectedProfileHandler.ProfileParameters.SelectNodes("//parameter")) {
 				try {
 					if (n.Attributes["variable"].Value.StartsWith("p_")) {
-						profileHandler.SetProfileVariable(n.Attributes["variable"].Value, n.SelectSingleNode("value").InnerText, true, false);
+						profileHandler.SetProfileVariable(n.Attributes["variable"].Value, n.SelectSingleNode("value").InnerText, false);
 						isParm = true;
 					} else {
 						profileHandler.SetRuntimeVariable(n.Attributes["variable"].Value, n.SelectSingleNode("value").InnerText);
 						isParm = true;
 					}
 				} catch (Exception ex) {
-					Logger.Error("Error setting custom profile parameters", ex);
+					_logger.LogError(ex, "Error setting custom profile parameters");
 				}
 			}
 			if (isParm) {
 				profileHandler.SetRuntimeVariable("r_profile_parameters_already_loaded", "true");
 			}
 			this.ApplyCommandLineSwitches(profileHandler);
-			if (Util.IsUseOldStylesheet) {
-				profileHandler.SetRuntimeVariable("r_report_use_old_stylesheet", "true");
-			}
-			profileHandler.SetupApplication(appPath, seq, Util.ReportFolder, "HTML");
+			profileHandler.SetupApplication(appPath, seq, _utility.Configuration.ReportFolder);
 			this.ApplyModifiedRuntimeSettings(profileHandler);
 		}
 
 		private bool AnalyzeApplicationPath(out string appPath, out string seq, string format, bool isAutoDetectMode = false)
 		{
-			appPath = Util.ApplicationPath;
+			appPath = _utility.Configuration.ApplicationPath;
 			seq = "";
 			AltRootPath = "";
 
-            if (!Util.GlobalConfiguration.IsApplicationPathAllowed(appPath))
+            if (!_utility.GlobalConfiguration.IsApplicationPathAllowed(appPath))
             {
-                _view.ShowMessage(I18N.L10N("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
+                _view.ShowMessage(_engine.Localization.Get("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
                 return false;
             }
 
@@ -970,63 +977,63 @@ namespace eValidatorWorkstation
 		private bool CheckAppFolder(string appPathWithoutSequence, string format, bool isAutoDetectMode, string sequence)
 		{
 			if (format.Equals("File")) {
-				if (!File.Exists(Util.ApplicationPath)) {
-					_view.ShowMessage(I18N.L10N("i18n_application_file_does_not_exist"), MessageBoxIcon.Error);
+				if (!File.Exists(_utility.Configuration.ApplicationPath)) {
+					_view.ShowMessage(_engine.Localization.Get("i18n_application_file_does_not_exist"), MessageBoxIcon.Error);
 					return false;
 				}
 			}
 
 			if (!format.Equals("File")) {
-				if (!Directory.Exists(Util.ApplicationPath)) {
-					_view.ShowMessage(I18N.L10N("i18n_application_does_not_exist"), MessageBoxIcon.Warning);
+				if (!Directory.Exists(_utility.Configuration.ApplicationPath)) {
+					_view.ShowMessage(_engine.Localization.Get("i18n_application_does_not_exist"), MessageBoxIcon.Warning);
 					return false;
 				}
 
-				if(!Misc.IsReportFolderCollision(Util.ApplicationPath, Util.ReportFolder, format))
+				if(!Reporting.IsReportFolderCollisionFree(_utility.Configuration.ApplicationPath, _utility.Configuration.ReportFolder, format))
                 {
-					_view.ShowMessage(I18N.L10N("i18n_report_folder_collision"), MessageBoxIcon.Warning);
+					_view.ShowMessage(_engine.Localization.Get("i18n_report_folder_collision"), MessageBoxIcon.Warning);
 					return false;
 				}
 
-				string app = Path.Combine(Util.ApplicationPath, "");
-                if(!Util.GlobalConfiguration.IsApplicationPathAllowed(app))
+				string app = Path.Combine(_utility.Configuration.ApplicationPath, "");
+                if(!_utility.GlobalConfiguration.IsApplicationPathAllowed(app))
                 {
-                    _view.ShowMessage(I18N.L10N("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
+                    _view.ShowMessage(_engine.Localization.Get("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
                     return false;
                 }
 
                 var dzpzp = new DirectoryInfo(appPathWithoutSequence).Name;
-				if (!string.IsNullOrEmpty(Util.AltRootFolder)) {
-					AltRootPath = Util.AltRootFolder;
-					if (!AltRootPath.EndsWith("\\" + dzpzp) && Directory.Exists(Path.Combine(Util.AltRootFolder, dzpzp))) {
-						AltRootPath = Path.Combine(Util.AltRootFolder, dzpzp);
+				if (!string.IsNullOrEmpty(_utility.Configuration.AltRootFolder)) {
+					AltRootPath = _utility.Configuration.AltRootFolder;
+					if (!AltRootPath.EndsWith("\\" + dzpzp) && Directory.Exists(Path.Combine(_utility.Configuration.AltRootFolder, dzpzp))) {
+						AltRootPath = Path.Combine(_utility.Configuration.AltRootFolder, dzpzp);
 					}
 				}
 				// The alternative root is only checked for follow-up sequences, that is, anything
 				// other than the initial sequence or "0001".
-				if (!string.IsNullOrEmpty(AltRootPath) && !sequence.Equals(Util.InitialSequenceNumber) && !sequence.Equals("0001")) {
-					if (!Util.GlobalConfiguration.IsApplicationPathAllowed(AltRootPath)) {
-						_view.ShowMessage(I18N.L10N("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
+				if (!string.IsNullOrEmpty(AltRootPath) && !sequence.Equals(_utility.Configuration.InitialSequenceNumber) && !sequence.Equals("0001")) {
+					if (!_utility.GlobalConfiguration.IsApplicationPathAllowed(AltRootPath)) {
+						_view.ShowMessage(_engine.Localization.Get("i18n_application_path_not_allowed"), MessageBoxIcon.Error);
 						return false;
 					}
 
 					string checker = new DirectoryInfo(AltRootPath).Name;
 
 					if (!dzpzp.Equals(checker)) {
-						if (!_view.ShowMessagePrompt(I18N.L10N("i18n_altroot_folder_mismatch") + Environment.NewLine + AltRootPath, false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+						if (!_view.ShowMessagePrompt(_engine.Localization.Get("i18n_altroot_folder_mismatch") + Environment.NewLine + AltRootPath, false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
 							return false;
 					}
 					if (!Directory.Exists(AltRootPath)) {
 						// Answering yes to a missing alternative root accepts it and skips the
 						// remaining checks below.
-						if (_view.ShowMessagePrompt(I18N.L10N("i18n_altroot_folder_not_found") + Environment.NewLine + AltRootPath, false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+						if (_view.ShowMessagePrompt(_engine.Localization.Get("i18n_altroot_folder_not_found") + Environment.NewLine + AltRootPath, false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
 							return true;
 						return false;
 					}
 				}
 
 				if (app.EndsWith(":\\") || app.EndsWith(":")) {
-					if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_is_root_drive"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+					if (_view.ShowMessagePrompt(_engine.Localization.Get("i18n_application_is_root_drive"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
 						return true;
 					return false;
 
@@ -1036,7 +1043,7 @@ namespace eValidatorWorkstation
 				// about outside auto-detect mode, and a yes answer ends the checks early.
 				if (!new DirectoryInfo(app).Name.IsNumeric() && (format.Equals("eCTD") || format.Equals("NeeS") || format.Equals("SequenceBased"))) {
 					if (!isAutoDetectMode) {
-						if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_sequence_not_numeric"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+						if (_view.ShowMessagePrompt(_engine.Localization.Get("i18n_application_sequence_not_numeric"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
 							return true;
 						return false;
 					}
@@ -1044,14 +1051,14 @@ namespace eValidatorWorkstation
 			}
 
 			if (format.Equals("eCTD") && !isAutoDetectMode) {
-				DirectoryInfo m1 = new DirectoryInfo(Path.Combine(Util.ApplicationPath, "m1"));
+				DirectoryInfo m1 = new DirectoryInfo(Path.Combine(_utility.Configuration.ApplicationPath, "m1"));
 				if (!m1.Exists) {
-					if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_does_not_have_m1"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+					if (_view.ShowMessagePrompt(_engine.Localization.Get("i18n_application_does_not_have_m1"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
 						return true;
 					return false;
 				}
 				bool ok = false;
-				foreach (string f in IO.EnumerateFiles(Path.Combine(Util.ApplicationPath, "m1"), "*-regional*.xml", SearchOption.AllDirectories)) {
+				foreach (string f in IO.EnumerateFiles(Path.Combine(_utility.Configuration.ApplicationPath, "m1"), "*-regional*.xml", SearchOption.AllDirectories)) {
 					foreach (var bb in _profiles[SelectedProfile].GetDefinedBackbones()) {
 						// A regional file matches a backbone when its name starts with the
 						// backbone key up to its first underscore, followed by "-". For example,
@@ -1065,7 +1072,7 @@ namespace eValidatorWorkstation
 					}
 				}
 				if (!ok) {
-					if (_view.ShowMessagePrompt(I18N.L10N("i18n_application_does_not_match_profile"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
+					if (_view.ShowMessagePrompt(_engine.Localization.Get("i18n_application_does_not_match_profile"), false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
 						return true;
 					return false;
 				}
@@ -1075,7 +1082,7 @@ namespace eValidatorWorkstation
 
 		private void ApplyCommandLineSwitches(ProfileHandler profileHandler)
 		{
-			foreach (var kvpCustomSetting in Util.CustomSettings) {
+			foreach (var kvpCustomSetting in _utility.CustomSettings) {
 				if (!kvpCustomSetting.Key.StartsWith("p_")) continue;
 				try {
 					profileHandler.SetProfileVariable(kvpCustomSetting.Key, kvpCustomSetting.Value, false);
@@ -1084,7 +1091,7 @@ namespace eValidatorWorkstation
 				}
 			}
 
-			foreach (var kvp in Util.CustomParams) {
+			foreach (var kvp in _utility.CustomParams) {
 				try {
 					// A parameter key is read as "guid[!index]_param". For example, "abc!2_level"
 					// sets parameter "level" on implementation 2 of abc; without "!", the index is
@@ -1099,26 +1106,26 @@ namespace eValidatorWorkstation
 					}
 					profileHandler.SetActionParameter(s, i, p, kvp.Value);
 				} catch (Exception ex) {
-					Logger.Error(h => h("Error in set_param {0}", kvp.Key), ex);
+					_logger.LogError(ex, "Error in set_param {0}", kvp.Key);
 				}
 			}
 
-			foreach (string g in Util.CustomEnable) {
+			foreach (string g in _utility.CustomEnable) {
 				profileHandler.DisableEnableItem(g, true, false);
 			}
 
-			foreach (string g in Util.CustomDisable) {
+			foreach (string g in _utility.CustomDisable) {
 				profileHandler.DisableEnableItem(g, false, false);
 			}
 
-			foreach (var kvp in Util.CustomSeverity) {
+			foreach (var kvp in _utility.CustomSeverity) {
 				profileHandler.ChangeActivitySeverity(kvp.Key, kvp.Value);
 			}
 		}
 
 		private void ApplyModifiedRuntimeSettings(ProfileHandler profileHandler)
         {
-			foreach (var kvpCustomSetting in Util.CustomSettings)
+			foreach (var kvpCustomSetting in _utility.CustomSettings)
 			{
 				if (!kvpCustomSetting.Key.StartsWith("r_"))
 					continue;
@@ -1129,7 +1136,7 @@ namespace eValidatorWorkstation
 				if (kvpCustomSetting.Key.StartsWith("r_int_"))
 					profileHandler.SetRuntimeVariable(kvpCustomSetting.Key, Convert.ToInt32(kvpCustomSetting.Value));
 				else if (kvpCustomSetting.Key.StartsWith("r_bool_"))
-					profileHandler.SetRuntimeVariable(kvpCustomSetting.Key, Misc.BoolFromString(kvpCustomSetting.Value.ToString()));
+					profileHandler.SetRuntimeVariable(kvpCustomSetting.Key, kvpCustomSetting.Value.ToString().ToBool());
 				else
 					profileHandler.SetRuntimeVariable(kvpCustomSetting.Key, kvpCustomSetting.Value.ToString());
 			}
@@ -1137,38 +1144,38 @@ namespace eValidatorWorkstation
         
         private bool AssertUsage ()
 		{
-			if (string.IsNullOrEmpty(Util.ApplicationPath)) {
+			if (string.IsNullOrEmpty(_utility.Configuration.ApplicationPath)) {
 				if (_profiles[SelectedProfile].GetFormat().Equals("None")) {
 					// Profiles with format "None" need no input, so the temp folder is used as the
 					// application path.
-					Util.ApplicationPath = Path.GetTempPath();
+					_utility.Configuration.ApplicationPath = Path.GetTempPath();
 				} else {
-					_view.ShowMessage(I18N.L10N("i18n_application_does_not_exist"), MessageBoxIcon.Warning);
+					_view.ShowMessage(_engine.Localization.Get("i18n_application_does_not_exist"), MessageBoxIcon.Warning);
 					return false;
 				}
 			}
 
 
-			if (string.IsNullOrEmpty(Util.ReportFolder) || !Directory.Exists(Util.ReportFolder)) {
-				_view.ShowMessage(I18N.L10N("i18n_report_folder_does_not_exist") + Util.ReportFolder, MessageBoxIcon.Error);
+			if (string.IsNullOrEmpty(_utility.Configuration.ReportFolder) || !Directory.Exists(_utility.Configuration.ReportFolder)) {
+				_view.ShowMessage(_engine.Localization.Get("i18n_report_folder_does_not_exist") + _utility.Configuration.ReportFolder, MessageBoxIcon.Error);
 				_view.SelectReportFolder();
 				return false;
 			}
 
-			OperatingSystemVersion version = OperatingSystemVersion.Current;
-			if (version.OSProductType.Equals(OSProductType.Server) && !Misc.BoolFromString( EngineContainer.LicenseData.GetLicenseValue("lickey_feature_allow_validation_on_server"))) {
-				_view.ShowMessage(I18N.L10N("i18n_txt_license_not_for_server"), MessageBoxIcon.Error);
+			var installationType = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "InstallationType", null) as string;
+			if (installationType != null && installationType.StartsWith("Server") && !_engine.License.GetLicenseValue("lickey_feature_allow_validation_on_server").ToBool()) {
+				_view.ShowMessage(_engine.Localization.Get("i18n_txt_license_not_for_server"), MessageBoxIcon.Error);
 				return false;
 			}
 
 
-			if (!EngineContainer.LicenseData.IsActivated && !Misc.BoolFromString(EngineContainer.LicenseData.GetLicenseValue("lickey_feature_allow_resx_changes"))) {
+			if (!_engine.License.IsActivated && !_engine.License.GetLicenseValue("lickey_feature_allow_resx_changes").ToBool()) {
 				if (
-				!XmlHelper.VerifyXmlFile(Path.Combine(Path.Combine(Config.ConfigPath, "Styles"), "eValidator5MainReport.xslt"), "<RSAKeyValue><Modulus>7RnuOz/IPS9ZW+A3OM1whawjABwas81fKokbQHSZPwL52zZXqxkZjPeykjYV/ZcCzF8A2kTGH56L6T0YcAQ5vt4d2nOGUf9JmbAO5IpoF05rrj9g/84r5Hl+B8DSPpy+kKqSIoLm0/pRdxtJrdNJGt7BIUIg+QWEeDn4cgy9IH8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>", true, true)
+				!XmlHelper.VerifyXmlFile(Path.Combine(Path.Combine(_engine.Configuration.ConfigPath, "Styles"), "eValidator5MainReport.xslt"), "<RSAKeyValue><Modulus>7RnuOz/IPS9ZW+A3OM1whawjABwas81fKokbQHSZPwL52zZXqxkZjPeykjYV/ZcCzF8A2kTGH56L6T0YcAQ5vt4d2nOGUf9JmbAO5IpoF05rrj9g/84r5Hl+B8DSPpy+kKqSIoLm0/pRdxtJrdNJGt7BIUIg+QWEeDn4cgy9IH8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>", true, true)
 				||
-				!XmlHelper.VerifyXmlFile(Path.Combine(Path.Combine(Config.ConfigPath, "Styles"), "logo.sd7"), "<RSAKeyValue><Modulus>7RnuOz/IPS9ZW+A3OM1whawjABwas81fKokbQHSZPwL52zZXqxkZjPeykjYV/ZcCzF8A2kTGH56L6T0YcAQ5vt4d2nOGUf9JmbAO5IpoF05rrj9g/84r5Hl+B8DSPpy+kKqSIoLm0/pRdxtJrdNJGt7BIUIg+QWEeDn4cgy9IH8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>", true, true)
+				!XmlHelper.VerifyXmlFile(Path.Combine(Path.Combine(_engine.Configuration.ConfigPath, "Styles"), "logo.sd7"), "<RSAKeyValue><Modulus>7RnuOz/IPS9ZW+A3OM1whawjABwas81fKokbQHSZPwL52zZXqxkZjPeykjYV/ZcCzF8A2kTGH56L6T0YcAQ5vt4d2nOGUf9JmbAO5IpoF05rrj9g/84r5Hl+B8DSPpy+kKqSIoLm0/pRdxtJrdNJGt7BIUIg+QWEeDn4cgy9IH8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>", true, true)
 				) {
-					_view.ShowMessage(I18N.L10N("i18n_msg_xslt_signature_invalid"), MessageBoxIcon.Error);
+					_view.ShowMessage(_engine.Localization.Get("i18n_msg_xslt_signature_invalid"), MessageBoxIcon.Error);
 					return false;
 				}
 			}
@@ -1189,20 +1196,20 @@ namespace eValidatorWorkstation
 				// When the group changes to another progress anchor, the previous group's results
 				// are refreshed before the text is reset. CurrentItemGUID is used here without a
 				// null check, and any exception is swallowed by the outer catch.
-				if (!string.IsNullOrEmpty(CurrentGroupGUID) && !CurrentItemGUID.Equals(groupguid) && _profiles[SelectedProfile].GetItem(groupguid).ProgressAnchor != -1) {
+				if (!string.IsNullOrEmpty(CurrentGroupGUID) && !CurrentItemGUID.Equals(groupguid) && (_profiles[SelectedProfile].GetItem(groupguid) as IWorkflowCompositeItem).ProgressAnchor != -1) {
 					ProgressTextStep = "";
 					ProgressTextStepNote = "";
 
 					try {
 						RefreshResults(CurrentGroupGUID, groupguid);
 					} catch (Exception ex) {
-						Logger.Error(h => h("Error updating results for {0}", CurrentGroupGUID), ex);
+						_logger.LogError(ex, "Error updating results for {0}", CurrentGroupGUID);
 					}
 
 					_view.UpdateProgress(null, null);
 				}
 
-				if (_profiles[SelectedProfile].GetItem(groupguid).ProgressAnchor != -1)
+				if ((_profiles[SelectedProfile].GetItem(groupguid) as IWorkflowCompositeItem).ProgressAnchor != -1)
 					CurrentGroupGUID = groupguid;
 				CurrentItemGUID = activityguid;
 
@@ -1235,7 +1242,7 @@ namespace eValidatorWorkstation
 							try {
 								RefreshResults(CurrentItemGUID, (string)states[1]);
 							} catch (Exception ex) {
-								Logger.Error(h => h("Error updating results for {0}", CurrentItemGUID), ex);
+								_logger.LogError(ex, "Error updating results for {0}", CurrentItemGUID);
 							}
 						}
 						CurrentItemGUID = (string)states[1];
@@ -1256,7 +1263,7 @@ namespace eValidatorWorkstation
 
 		private void ValidationCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			Logger.Info("Completed");
+			_logger.LogInformation("Completed");
 			IsValidationCompleted = true;
 			IsValidationRunning = false;
 			IsValidationAborted = false;
@@ -1275,10 +1282,10 @@ namespace eValidatorWorkstation
 		private void FinalizeIt()
 		{
 			var finalizationOptions = new List<string>();
-			if (Util.IsKeepXmlReports) finalizationOptions.Add("r_keep_raw_xml_reports");
-			if (Util.IsCompressReportsToZip) finalizationOptions.Add("r_compress_to_zip");
-			if (Util.IsCopyZipFileToAppFolder) finalizationOptions.Add("r_report_copy_to_zip_application");
-			if (Util.IsAddPDFReport) finalizationOptions.Add("r_report_generate_pdf");
+			if (_utility.Configuration.KeepXmlReports) finalizationOptions.Add("r_keep_raw_xml_reports");
+			if (_utility.Configuration.CompressReportsToZip) finalizationOptions.Add("r_compress_to_zip");
+			if (_utility.Configuration.CopyZipToAppFolder) finalizationOptions.Add("r_report_copy_to_zip_application");
+			if (_utility.Configuration.GeneratePdfReport) finalizationOptions.Add("r_report_generate_pdf");
 
 			if (finalizationOptions.Contains("r_compress_to_zip")) {
 				// some kind of sanity check for zipping really large amounts of files in a directory (i.e. index.xml points to C:\Windows\System32)
@@ -1286,7 +1293,7 @@ namespace eValidatorWorkstation
 				// Zipping more than 100 report files requires confirmation; answering no drops
 				// only the zip option.
 				if (counter > 100) {
-					if (DialogResult.No == _view.ShowMessagePrompt(I18N.L10N("i18n_prompt_proceed_zip"), false, MessageBoxIcon.Question)) {
+					if (DialogResult.No == _view.ShowMessagePrompt(_engine.Localization.Get("i18n_prompt_proceed_zip"), false, MessageBoxIcon.Question)) {
 						finalizationOptions.Remove("r_compress_to_zip");
 					}
 				}
@@ -1295,8 +1302,8 @@ namespace eValidatorWorkstation
 			if (!_profiles[SelectedProfile].GetProfileVariable("p_profile_is_trigger", false)) {
 				int total = 0;
 
-				if (Util.IsAddPDFReport) {
-					_view.ShowWaitExt(I18N.L10NEx("i18n_generating_pdf_report", "Generating PDF Report"), true, true, true);
+				if (_utility.Configuration.GeneratePdfReport) {
+					_view.ShowWaitExt(_engine.Localization.GetWithDefault("i18n_generating_pdf_report", "Generating PDF Report"), true, true, true);
 					_finalizationCompleted = false;
 					Wait.IsCancel = false;
 					foreach (FileInfo f in new DirectoryInfo(_profiles[SelectedProfile].GetReportPath()).GetFiles("*.xml", SearchOption.AllDirectories)) {
@@ -1307,18 +1314,18 @@ namespace eValidatorWorkstation
 					}
 					total /= 1024;
 				}
-				if (!_isFOPInitialized) total += Config.GetAppSetting("r_fop_engine_init_lag", 5200);
+				if (!_isFOPInitialized) total += _engine.Configuration.Get("r_fop_engine_init_lag", 5200);
 
 				var thr = new System.Threading.Thread(FinalizeReport);
 				thr.Start(finalizationOptions);
 				var t = 0;
-				if (Util.IsAddPDFReport) {
+				if (_utility.Configuration.GeneratePdfReport) {
 					// The loop waits for the finalize thread to finish, for cancellation, or for
 					// the PDF file to appear, advancing a simulated counter each 100 ms that is
 					// capped at the total.
 					while (!_finalizationCompleted && !Wait.IsCancel && !File.Exists(Path.Combine(_profiles[SelectedProfile].GetReportPath(), _profiles[SelectedProfile].GetMainXmlReportFileName().Replace(".xml", ".pdf")))) {
 						System.Threading.Thread.Sleep(100);
-						t += Config.GetAppSetting("r_fop_rendering_progress", 50);
+						t += _engine.Configuration.Get("r_fop_rendering_progress", 50);
 						_view.SetWaitProgress(total, t < total ? t : total, null);
 						System.Windows.Forms.Application.DoEvents();
 					}
@@ -1338,7 +1345,7 @@ namespace eValidatorWorkstation
 				System.Threading.Thread.Sleep(500);
 				System.Windows.Forms.Application.DoEvents();
 
-				if (Util.IsAutoClose) {
+				if (_utility.IsAutoClose) {
 					_view.ShowWait("Wait", false, false);
 					_view.CloseProgram();
 				}
@@ -1351,18 +1358,14 @@ namespace eValidatorWorkstation
 
 		private void FinalizeReport(object finalizationOptions)
 		{
-			_profiles[SelectedProfile].FinalizeReport(((List<string>)finalizationOptions).ToArray());
+			var options = (List<string>)finalizationOptions;
+			_profiles[SelectedProfile].FinalizeReport(options.Contains("r_keep_raw_xml_reports"), options.Contains("r_compress_to_zip"), options.Contains("r_report_copy_to_zip_application"), options.Contains("r_report_generate_pdf"));
 			_finalizationCompleted = true;
 		}
 
 		internal void AbortValidation()
 		{
 			if (!IsValidationRunning) return;
-
-			try {
-				_profiles[SelectedProfile].GetWorkflowWorker().WorkerThread.Abort();
-			} catch {
-			}
 
             try
             {
@@ -1386,17 +1389,17 @@ namespace eValidatorWorkstation
             // handler can finish the run while the prompt is open.
             if (!IsValidationRunning) return;
 
-            DialogResult result = _view.ShowMessagePrompt(I18N.L10N("i18n_prompt_keep_report_files"), false, MessageBoxIcon.Question);
+            DialogResult result = _view.ShowMessagePrompt(_engine.Localization.Get("i18n_prompt_keep_report_files"), false, MessageBoxIcon.Question);
 			if (result.Equals(DialogResult.Yes)) {
 				if (!IsValidationRunning) return;
 				try {
 					_profiles[SelectedProfile].Save(Path.Combine(_profiles[SelectedProfile].GetReportPath(), @"files\profile.xml"), true, false, false);
 				} catch (Exception ex) {
 					if (!_profiles[SelectedProfile].IsEncrypted()) {
-						Logger.Error(h => h("Error saving profile as {0}", @"files\profile.xml"), ex);
+						_logger.LogError(ex, "Error saving profile as {0}", @"files\profile.xml");
 					}
 				}
-				_profiles[SelectedProfile].AddReportContext("__I18N_RPT_NOTE", I18N.L10N("i18n_results_are_incomplete"));
+				_profiles[SelectedProfile].AddReportContext("__I18N_RPT_NOTE", _engine.Localization.Get("i18n_results_are_incomplete"));
 				_profiles[SelectedProfile].SaveReport();
 				FinalizeIt();
 				IsValidationCompleted = true;
@@ -1422,7 +1425,7 @@ namespace eValidatorWorkstation
 					string path = _profiles[SelectedProfile].GetReportPath();
 					// Deletion is limited to folders below the report folder and never the report
 					// folder itself. Locked files are retried up to 10 times, 500 ms apart.
-					if (path.StartsWith(Util.ReportFolder, StringComparison.OrdinalIgnoreCase) && !path.Equals(Util.ReportFolder, StringComparison.OrdinalIgnoreCase)) {
+					if (path.StartsWith(_utility.Configuration.ReportFolder, StringComparison.OrdinalIgnoreCase) && !path.Equals(_utility.Configuration.ReportFolder, StringComparison.OrdinalIgnoreCase)) {
 						int attempts = 0;
 						while (Directory.Exists(path) && attempts < 10) {
 							try {
@@ -1438,13 +1441,13 @@ namespace eValidatorWorkstation
 						string parent2 = Directory.GetParent(path).Parent.FullName;
 						//files
 						if (Directory.GetFiles(parent2, "*.*", SearchOption.AllDirectories).GetUpperBound(0) < 0) {
-							if (DialogResult.Yes.Equals(_view.ShowMessagePrompt(parent2 + I18N.L10N("i18n_prompt_folder_delete"), false, MessageBoxIcon.Question)))
+							if (DialogResult.Yes.Equals(_view.ShowMessagePrompt(parent2 + _engine.Localization.Get("i18n_prompt_folder_delete"), false, MessageBoxIcon.Question)))
 								Directory.Delete(parent2, true);
 						}
 						//date or datetime
 						if (Directory.GetFiles(parent, "*.*", SearchOption.AllDirectories).GetUpperBound(0) < 0) {
-							if (!parent.Equals(Util.ReportFolder, StringComparison.CurrentCultureIgnoreCase))
-								if (DialogResult.Yes.Equals(_view.ShowMessagePrompt(parent + I18N.L10N("i18n_prompt_folder_delete"), false, MessageBoxIcon.Question)))
+							if (!parent.Equals(_utility.Configuration.ReportFolder, StringComparison.CurrentCultureIgnoreCase))
+								if (DialogResult.Yes.Equals(_view.ShowMessagePrompt(parent + _engine.Localization.Get("i18n_prompt_folder_delete"), false, MessageBoxIcon.Question)))
 									Directory.Delete(parent, true);
 						}
 					}
@@ -1462,8 +1465,8 @@ namespace eValidatorWorkstation
 		{
 			_results = new Dictionary<string, Result>();
 			if (SelectedProfile != null && _profiles.ContainsKey(SelectedProfile)) {
-				foreach (WorkflowGroup g in _profiles[SelectedProfile].GetRootGroups()) {
-					_results.Add(g.GUID, new Result(-1, 0, true, g.IsEnabled && g.Skipped, g.IsVisible));
+				foreach (var g in _profiles[SelectedProfile].GetRootGroups()) {
+					_results.Add(g.Guid, new Result(-1, 0, true, g.IsEnabled && g.IsSkipped, g.IsVisible));
 					if (isFullReset) g.IsCompleted = false;
 					if (isFullReset) g.IsExecutedAtLeastOnceWhenInLoop = false;
 					ResetResults(g, isFullReset);
@@ -1477,18 +1480,18 @@ namespace eValidatorWorkstation
 			_view.SetResults(null, null);
 		}
 
-		private void ResetResults(WorkflowCompositeItem c, bool isFullReset = false)
+		private void ResetResults(IWorkflowCompositeItem c, bool isFullReset = false)
 		{
-			foreach (WorkflowItem item in c.Children) {
+			foreach (var item in SelectedProfileHandler.GetCompositeChildren(c).OfType<IWorkflowCompositeItem>()) {
 				// A child counts as skipped when it is skipped and never ran in a loop under an
 				// enabled parent, or when its parent is skipped and enabled. Disabled items in
 				// protected profiles are not counted as skipped.
-				_results.Add(item.GUID, new Result(-1, 0, item is IWorkflowCompositeItem, (!(!item.IsEnabled && SelectedProfileHandler.IsProtected()) && item.Skipped && !item.IsExecutedAtLeastOnceWhenInLoop && c.IsEnabled) || (c.Skipped && c.IsEnabled), item.IsVisible && c.IsVisible));
+				_results.Add(item.Guid, new Result(-1, 0, item is not IWorkflowActivity, (!(!item.IsEnabled && SelectedProfileHandler.IsProtected()) && item.IsSkipped && !item.IsExecutedAtLeastOnceWhenInLoop && c.IsEnabled) || (c.IsSkipped && c.IsEnabled), item.IsVisible && c.IsVisible));
 
 				if (isFullReset) item.IsCompleted = false;
 				if (isFullReset) item.IsExecutedAtLeastOnceWhenInLoop = false;
-				if (item is IWorkflowCompositeItem)
-					ResetResults(item as WorkflowCompositeItem, isFullReset);
+				if (item is not IWorkflowActivity)
+					ResetResults(item, isFullReset);
 			}
 		}
 
@@ -1552,7 +1555,7 @@ namespace eValidatorWorkstation
 
 		public void UpdateResults(string guid)
 		{
-			WorkflowItem item;
+			IWorkflowItem item;
 			if (guid == null) {
 				foreach (Result result in _results.Values.ToList()) {
 					result.FindingsCount = 0;
@@ -1562,7 +1565,7 @@ namespace eValidatorWorkstation
 			HasResults = true;
 			if (string.IsNullOrEmpty(guid)) {
 				foreach (IWorkflowCompositeItem wfc in _profiles[SelectedProfile].GetRootGroups()) {
-					UpdateResults(wfc.GUID);
+					UpdateResults(wfc.Guid);
 				}
 			} else {
 				// A composite starts at -2 and takes the highest visible child severity. Children
@@ -1575,44 +1578,44 @@ namespace eValidatorWorkstation
 
 				// An item counts as skipped only while it has no findings, so a loop item that
 				// reported findings stays visible.
-				_results[item.GUID].IsSkipped = (item.Skipped || !item.IsCompleted) && !item.IsExecutedAtLeastOnceWhenInLoop && _results[item.GUID].FindingsCount == 0;
+				_results[item.Guid].IsSkipped = (item.IsSkipped || !item.IsCompleted) && !item.IsExecutedAtLeastOnceWhenInLoop && _results[item.Guid].FindingsCount == 0;
 
-				if (item is IWorkflowCompositeItem && item.IsVisible && item.IsEnabled) {
+				if (item is IWorkflowCompositeItem composite && composite is not IWorkflowActivity && composite.IsVisible && item.IsEnabled) {
 
-					foreach (WorkflowItem wfi in (item as IWorkflowCompositeItem).Children) {
+					foreach (var wfi in _profiles[SelectedProfile].GetCompositeChildren(composite).OfType<IWorkflowCompositeItem>()) {
 						if (!wfi.IsVisible) continue;
-						_results[wfi.GUID].IsSkipped = (wfi.Skipped || !wfi.IsCompleted) && !wfi.IsExecutedAtLeastOnceWhenInLoop && _results[wfi.GUID].FindingsCount == 0;
+						_results[wfi.Guid].IsSkipped = (wfi.IsSkipped || !wfi.IsCompleted) && !wfi.IsExecutedAtLeastOnceWhenInLoop && _results[wfi.Guid].FindingsCount == 0;
 
 						if (wfi is IWorkflowActivity) {
 							try {
-								ActivityResults results = null;
+								Workflow.Engine.ExtensionContracts.v1.IActivityResult results = null;
 								try {
-									results = _profiles[SelectedProfile].GetActivityResults(wfi.GUID);
+									results = _profiles[SelectedProfile].GetActivityResults(wfi.Guid);
 								} catch {
 								}
 
 								if (results != null && results.FindingsCounter > 0) {
-									_results[wfi.GUID].Severity = (wfi as IWorkflowActivity).Severity;
+									_results[wfi.Guid].Severity = (wfi as IWorkflowActivity).Severity;
 									if (wfi.IsLoopContext)
-										_results[wfi.GUID].FindingsCount += results.FindingsCounter;
+										_results[wfi.Guid].FindingsCount += results.FindingsCounter;
 									else
-										_results[wfi.GUID].FindingsCount = results.FindingsCounter;
-									_results[wfi.GUID].IsSkipped = false;
+										_results[wfi.Guid].FindingsCount = results.FindingsCounter;
+									_results[wfi.Guid].IsSkipped = false;
 								} else {
-									if (_results[wfi.GUID].FindingsCount == 0) {
-										_results[wfi.GUID].Severity = (!wfi.Skipped && wfi.IsCompleted && wfi.IsEnabled) || (wfi.IsExecutedAtLeastOnceWhenInLoop) ? 0 : -1;
+									if (_results[wfi.Guid].FindingsCount == 0) {
+										_results[wfi.Guid].Severity = (!wfi.IsSkipped && wfi.IsCompleted && wfi.IsEnabled) || (wfi.IsExecutedAtLeastOnceWhenInLoop) ? 0 : -1;
 									}
 								}
-								_results[wfi.GUID].IsHiddenFromResults = HiddenSeverities.Contains(_results[wfi.GUID].Severity);
+								_results[wfi.Guid].IsHiddenFromResults = HiddenSeverities.Contains(_results[wfi.Guid].Severity);
 							} catch (Exception ex) {
-								Logger.Error(wfi.GUID, ex);
+								_logger.LogError(ex, wfi.Guid);
 							}
 						} else {
-							UpdateResults(wfi.GUID);
+							UpdateResults(wfi.Guid);
 						}
 
-						if (_results[guid].Severity < _results[wfi.GUID].Severity && !HiddenSeverities.Contains(_results[wfi.GUID].Severity)) {
-							_results[guid].Severity = _results[wfi.GUID].Severity;
+						if (_results[guid].Severity < _results[wfi.Guid].Severity && !HiddenSeverities.Contains(_results[wfi.Guid].Severity)) {
+							_results[guid].Severity = _results[wfi.Guid].Severity;
 						}
 					}
 					_results[guid].IsHiddenFromResults = HiddenSeverities.Contains(_results[guid].Severity);
@@ -1630,7 +1633,7 @@ namespace eValidatorWorkstation
 				if (_results != null && (guid == null || _results.ContainsKey(guid)))
 					UpdateResults(guid);
 			} catch (Exception ex) {
-				Logger.Error("Error updating results", ex);
+				_logger.LogError(ex, "Error updating results");
 			}
 			_view.SetResults(guid, newGuid);
 		}
@@ -1641,7 +1644,7 @@ namespace eValidatorWorkstation
 		// note this will also update the UI as needed
 		private bool AutoDetectProfile()
 		{
-			if (!Util.UseAutoDetection) return false;
+			if (!_utility.Configuration.UseAutoDetection) return false;
 			try {
 				string appPath, seq;
 
@@ -1660,21 +1663,21 @@ namespace eValidatorWorkstation
 						doc.Load(profilePath);
 						profileName = doc.SelectSingleNode("profile/@name").Value;
 					} catch {
-						_view.ShowMessage(I18N.L10NEx("i18n_msg_mapped_profile_not_found", "The matching profile for this submission could not be loaded. Please check that the profile exists.") + System.Environment.NewLine + System.Environment.NewLine + profilePath, MessageBoxIcon.Warning);
+						_view.ShowMessage(_engine.Localization.GetWithDefault("i18n_msg_mapped_profile_not_found", "The matching profile for this submission could not be loaded. Please check that the profile exists.") + System.Environment.NewLine + System.Environment.NewLine + profilePath, MessageBoxIcon.Warning);
 						return false;
 					}
 				}
 
 				if (string.IsNullOrEmpty(profilePath)) {
-					_view.ShowMessage(I18N.L10N("i18n_msg_auto_detect_not_successful"), MessageBoxIcon.Warning);
+					_view.ShowMessage(_engine.Localization.Get("i18n_msg_auto_detect_not_successful"), MessageBoxIcon.Warning);
 					return false;
 				}
 
 				// The profile is already selected, so no switch or prompt is needed.
 				if (profilePath.Equals(SelectedProfile, StringComparison.InvariantCultureIgnoreCase)) return true;
 				var result = DialogResult.Yes;
-				if (Util.PromptBeforeTrigger) {
-					result = _view.ShowMessagePrompt(string.Format(I18N.L10N("i18n_msg_auto_detect_confirm_switch"), profileName), true, MessageBoxIcon.Question);
+				if (_utility.Configuration.PromptBeforeStartingTriggeredProfile) {
+					result = _view.ShowMessagePrompt(string.Format(_engine.Localization.Get("i18n_msg_auto_detect_confirm_switch"), profileName), true, MessageBoxIcon.Question);
 					if (result == DialogResult.Cancel) return false;
 				}
 				if (result == DialogResult.Yes) {
@@ -1686,13 +1689,13 @@ namespace eValidatorWorkstation
 						LoadBinderOrProfile(profilePath);
 					}
 					_view.AddToRecentItems(profilePath, profileName);
-					Util.Profile = profileName;
+					_utility.Configuration.Profile = profileName;
 					_view.PopulateBinderPanel(false);
 					ResetResults(false);
 				}
 				return true;
 			} catch (Exception e) {
-				_view.ShowMessage(I18N.L10N("i18n_msg_auto_detect_not_successful") + "\n" + e.Message, MessageBoxIcon.Warning);
+				_view.ShowMessage(_engine.Localization.Get("i18n_msg_auto_detect_not_successful") + "\n" + e.Message, MessageBoxIcon.Warning);
 				return false;
 			}
 		}
@@ -1701,7 +1704,7 @@ namespace eValidatorWorkstation
 		{
 			var attr = File.GetAttributes(path);
 			if (((FileAttributes)attr).HasFlag(FileAttributes.Directory)) {
-				return AutoDetect.GetSubmissionFormat(path, Config.GetAppSetting("auto_detection_mode"));
+				return _autoDetect.GetSubmissionFormat(path, _engine.Configuration.Get("auto_detection_mode", ""), _utility.Configuration.OfflineValidation, _engine.Configuration.ConfigPath);
 			} else {
 				// Files map to "format_" plus their extension, for example "format_pdf". A file
 				// without an extension makes Substring throw.
@@ -1713,7 +1716,7 @@ namespace eValidatorWorkstation
 		{
 			var profileName = format;
 			var mapDoc = new XmlDocument();
-			mapDoc.Load(Path.Combine(Config.ConfigPath, "Profiles", "AutoDetectMappings.xml"));
+			mapDoc.Load(Path.Combine(_engine.Configuration.ConfigPath, "Profiles", "AutoDetectMappings.xml"));
 			profileName = XmlHelper.GetXmlValue(mapDoc.DocumentElement, "//appSettings/add[@key='" + profileName.ToLower() + "']/@value", "");
 
 			var newProfileName = XmlHelper.GetXmlValue(mapDoc.DocumentElement, "//appSettings/add[@key='" + format.ToLower() + "']/@new_value", "");
@@ -1730,17 +1733,17 @@ namespace eValidatorWorkstation
 				profileName = profileName.Substring(1);
 			}
 			if (!string.IsNullOrEmpty(profileName) && !Path.IsPathRooted(profileName)) {
-				profileName = Path.Combine(Config.ConfigPath, "Profiles", profileName);
+				profileName = Path.Combine(_engine.Configuration.ConfigPath, "Profiles", profileName);
 			}
 			// A mapped profile that is missing under Profiles is looked up under Profiles\Expired.
 			// The replacement lowercases the whole path.
-			if (!File.Exists(profileName) && profileName.StartsWith(Path.Combine(Config.ConfigPath, "Profiles"), StringComparison.CurrentCultureIgnoreCase)) {
-				string pnExp = profileName.ToLower().Replace(System.IO.Path.Combine(Config.ConfigPath, "Profiles").ToLower(),
-						System.IO.Path.Combine(Config.ConfigPath, "Profiles\\Expired").ToLower());
+			if (!File.Exists(profileName) && profileName.StartsWith(Path.Combine(_engine.Configuration.ConfigPath, "Profiles"), StringComparison.CurrentCultureIgnoreCase)) {
+				string pnExp = profileName.ToLower().Replace(System.IO.Path.Combine(_engine.Configuration.ConfigPath, "Profiles").ToLower(),
+						System.IO.Path.Combine(_engine.Configuration.ConfigPath, "Profiles\\Expired").ToLower());
 				if (File.Exists(pnExp))
 					profileName = pnExp;
 			}
-			if (Util.PreferExtendedProfiles) {
+			if (_utility.Configuration.PreferExtendedProfiles) {
 				if (File.Exists(profileName.Replace(".xml", "_Extended.xml")))
 					profileName = profileName.Replace(".xml", "_Extended.xml");
 			}

@@ -9,8 +9,6 @@ using Zalvavia.eValidator.SharedLib;
 using Zalvavia.eValidator.SharedLib.Extensions;
 using Zalvavia.eValidator.SharedLib.Models;
 using Zalvavia.eValidator.SharedLib.Utilities;
-using Zalvavia.eValidator.Workstation.Common;
-using Zalvavia.eValidator.Workstation.Resources;
 using Zalvavia.Workflow.Engine;
 using Microsoft.Extensions.Logging;
 
@@ -58,7 +56,7 @@ public class UpdatesForm : Form
             }
         }
         
-        var currentConfigVersion = _engine.GetCurrentConfigurationPackageVersion(logger).ToString();
+        var currentConfigVersion = _engine.Configuration.ConfigPackageVersion;
         labelCurrentConfigurationUpdate.Text = string.Format(_engine.Localization.GetWithDefault("i18n_configuration_updates_currently_installed", "Currently installed Regulatory Update Package: {0}"), currentConfigVersion);
 
         if (onlySoftwareUpdates)
@@ -135,14 +133,14 @@ public class UpdatesForm : Form
 
     private void linkLabelSoftwareUpdateNotes_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
-        UrlUtility.OpenInDefaultBrowser(_engine.Localization, _logger, _availableUpdates?.SoftwareUpdate?.ReleaseNotesUrl,
-            _engine.Configuration.AllowedBrowsers, _dialogManager);
+        UrlUtility.OpenInDefaultBrowser(_availableUpdates?.SoftwareUpdate?.ReleaseNotesUrl,
+            _engine.Configuration.AllowedBrowsers, _dialogManager, _engine.Localization);
     }
 
     private void linkLabelConfigurationUpdateNotes_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
-        UrlUtility.OpenInDefaultBrowser(_engine.Localization, _logger, SelectedConfigurationReleaseNotes,
-            _engine.Configuration.AllowedBrowsers, _dialogManager);
+        UrlUtility.OpenInDefaultBrowser(SelectedConfigurationReleaseNotes,
+            _engine.Configuration.AllowedBrowsers, _dialogManager, _engine.Localization);
     }
     
     private void DropDownAvailableConfigurationUpdatesPackagesSelectedIndexChanged(object sender, EventArgs e)
@@ -177,7 +175,7 @@ public class UpdatesForm : Form
         client.DownloadFileCompleted += SoftwareUpdate_OnDownloadFileCompleted;
         var tempPath = Path.GetTempPath() + "eValidatorSetup.msi";
 
-        _downloadProgress = new Wait { ShowProgress = true };
+        _downloadProgress = new Wait(_engine) { ShowProgress = true };
         _downloadProgress.SetProgress(1, 0);
         _downloadProgress.SetText(_engine.Localization.Get("i18n_software_update_download"));
         _downloadProgress.StartPosition = FormStartPosition.CenterScreen;
@@ -270,7 +268,7 @@ public class UpdatesForm : Form
             .Replace(_engine.Localization.GetWithDefault("i18n_configuration_updates_recommended", " (recommended)"), string.Empty);
 
         if (SelectedConfigurationVersion == configurationVersion 
-            && _engine.GetCurrentConfigurationPackageVersion(_logger).ToString() != configurationVersion)
+            && _engine.Configuration.ConfigPackageVersion != configurationVersion)
         {
             if(!ConfirmImportantSectionsRead(_availableUpdates?.ConfigurationUpdate?.ImportantSections))
                 return;
@@ -279,7 +277,7 @@ public class UpdatesForm : Form
         if (MessageBox.Show(
                 string.Format(_engine.Localization.GetWithDefault(
                     "i18n_configuration_updates_confirm_dlg_text",
-                    "Your current configuration (RUP {0}) will be overwritten by {1}. Are you sure?"), _engine.GetCurrentConfigurationPackageVersion(_logger), dropDownAvailableConfigurationUpdatesPackages.Text),
+                    "Your current configuration (RUP {0}) will be overwritten by {1}. Are you sure?"), _engine.Configuration.ConfigPackageVersion, dropDownAvailableConfigurationUpdatesPackages.Text),
                 _engine.Localization.GetWithDefault(
                     "i18n_configuration_updates_confirm_dlg_caption",
                     "Please confirm"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) ==
