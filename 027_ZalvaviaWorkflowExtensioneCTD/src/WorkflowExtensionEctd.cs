@@ -25,7 +25,7 @@ public sealed class WorkflowExtensionEctd : IWorkflowExtension, IDisposable
     {
         // clear any pre-existing data used by actions in this extension
         engine.GetVariable<SortedDictionary<string, string>>(
-            "r_app_sequence_folders_combined")?.Clear();
+            "r_app_sequence_folders_combined", null)?.Clear();
 
         ServiceCollection serviceCollection = new();
         _ = serviceCollection.AddSingleton(engine);

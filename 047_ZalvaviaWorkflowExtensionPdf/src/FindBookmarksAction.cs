@@ -124,7 +124,9 @@ namespace Zalvavia.Workflow.Extension.Pdf
 
 			using (var doc1 = doc)
 			{
-				var links = _context.GetBookmarks(pdfFile, doc1, multiAction, caseSensitive, typeList.Contains("destproblem"), totalNumberOfBookmarksOnly, _logger).ToArray();
+				// The full list also in threshold mode: its count is checked below, and a count-only
+				// list (empty) would be cached as this file's bookmarks.
+				var links = _context.GetBookmarks(pdfFile, doc1, multiAction, caseSensitive, typeList.Contains("destproblem"), false, _logger).ToArray();
 
 				var xmlDoc = new System.Xml.XmlDocument();
 				xmlDoc.AppendChild(XmlHelper.Child(xmlDoc, "root", ""));

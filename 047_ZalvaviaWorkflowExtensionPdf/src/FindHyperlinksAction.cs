@@ -119,7 +119,9 @@ public class FindHyperlinksAction : PdfiumAction, IWorkflowExtensionAction
         {
             // "destproblem" anywhere in the type list is passed on as a flag, even inside a longer
             // list.
-            var links = _context.GetHyperlinks(file, doc, processMultiActions, caseSensitive!, typeList.Contains("destproblem"), scanAllLinks, _logger).ToArray();
+            // The full list also in "excessive usage" mode: its count is checked below, and a
+            // count-only list (empty) would be cached as this file's links.
+            var links = _context.GetHyperlinks(file, doc, processMultiActions, caseSensitive!, typeList.Contains("destproblem"), false, _logger).ToArray();
             var linksXml = new XmlDocument();
             linksXml.AppendChild(linksXml.Child("root"));
 

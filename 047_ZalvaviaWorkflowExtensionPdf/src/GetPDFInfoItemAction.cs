@@ -95,7 +95,8 @@ namespace Zalvavia.Workflow.Extension.Pdf
                 if (!string.IsNullOrEmpty(saveSuccessTo))
                     _engine.SetVariable(saveSuccessTo, "true");
 
-                string value = info?.GetByteStringValue(itemName) ?? string.Empty;
+                // As text: Info strings are often UTF-16 or PDFDocEncoding, which the raw bytes are not.
+                string value = info?.GetStringValue(itemName) ?? string.Empty;
                 // The listed names are accepted even when the entry is missing, giving an empty
                 // value with no error. Any other name is an error only if the Info dictionary
                 // lacks that key.

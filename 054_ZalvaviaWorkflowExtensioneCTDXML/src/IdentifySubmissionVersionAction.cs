@@ -60,10 +60,10 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
         string? responseVariable = parameters.GetParameterResolved("save_results_to_var", false, "");
 
         //  Get/Initialize Variables
-        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>("r_backbones_found");
+        var backbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>("r_backbones_found", null);
         // This reads the same variable as backbonesFound. It keeps the list from the previous run
         // so its entries can be merged back in after a re-parse.
-        var addBackbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>("r_backbones_found");
+        var addBackbonesFound = _engine.GetVariable<List<IdentifiedBackbone>>("r_backbones_found", null);
         string backbonesFoundCurrentSequenceList = _engine.GetVariable<string>("r_backbones_found_current_sequence", "");
         string backbonesFoundPreviousSequencesList = _engine.GetVariable<string>("r_backbones_found_previous_sequences", "");
         string backbonesFoundNextSequencesList = _engine.GetVariable<string>("r_backbones_found_next_sequences", "");
@@ -330,7 +330,7 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
                     XmlDocument doc;
                     try
                     {
-                        doc = XmlHelper.LoadXmlFile(file, parseDtd ? DtdProcessing.Parse : DtdProcessing.Ignore, _engine.GetVariable<bool>("r_offline_validation"),
+                        doc = XmlHelper.LoadXmlFile(file, parseDtd ? DtdProcessing.Parse : DtdProcessing.Ignore, _engine.GetVariable("r_offline_validation", false),
                             Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
                     }
                     catch (Exception)
@@ -428,7 +428,7 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
                     // Check if there is a DTD Issue
                     try
                     {
-                        XmlDocument doc = XmlHelper.LoadXmlFile(file, DtdProcessing.Ignore, _engine.GetVariable<bool>("r_offline_validation"),
+                        XmlDocument doc = XmlHelper.LoadXmlFile(file, DtdProcessing.Ignore, _engine.GetVariable("r_offline_validation", false),
                             Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
 
                         // A missing dtd-version attribute throws here. The empty catch swallows

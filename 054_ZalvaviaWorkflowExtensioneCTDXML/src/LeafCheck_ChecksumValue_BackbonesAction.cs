@@ -55,7 +55,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
             // The list of backbones is read from an engine variable filled elsewhere; when it is
             // absent, one error finding is reported and nothing is checked.
-            var backbones_found = _engine.GetVariable<List<IdentifiedBackbone>>("r_backbones_found");
+            var backbones_found = _engine.GetVariable<List<IdentifiedBackbone>>("r_backbones_found", null);
             if (backbones_found == null)
             {
                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rule_error_processing"), true, false, false, _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));

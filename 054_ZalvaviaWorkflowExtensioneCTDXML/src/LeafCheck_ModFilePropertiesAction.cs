@@ -195,7 +195,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 // is the document treated as unloadable.
                 try
                 {
-                    indexDocument = XmlHelper.LoadXmlFile(referencedIndexFilePath, DtdProcessing.Parse, _engine.GetVariable<bool>("r_offline_validation"), Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
+                    indexDocument = XmlHelper.LoadXmlFile(referencedIndexFilePath, DtdProcessing.Parse, _engine.GetVariable("r_offline_validation", false), Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
                     namespaceManager = new XmlNamespaceManager(indexDocument!.NameTable);
                     XmlHelper.SetNamespaces(namespaceManager, indexDocument);
                 }
@@ -203,7 +203,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 {
                     try
                     {
-                        indexDocument = XmlHelper.LoadXmlFile(referencedIndexFilePath, DtdProcessing.Ignore, _engine.GetVariable<bool>("r_offline_validation"), Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
+                        indexDocument = XmlHelper.LoadXmlFile(referencedIndexFilePath, DtdProcessing.Ignore, _engine.GetVariable("r_offline_validation", false), Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
                         namespaceManager = new XmlNamespaceManager(indexDocument!.NameTable);
                         XmlHelper.SetNamespaces(namespaceManager, indexDocument);
                     }

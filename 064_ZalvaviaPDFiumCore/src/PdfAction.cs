@@ -57,7 +57,8 @@ public class PdfAction : PdfDictionary
             document = Document;
         }
 
-        var handle = Library.FPDFAction_GetDest(document.Handle, Handle);
+        // A destination array (an OpenAction may be one) is its own destination.
+        var handle = GetObjectType() == PdfObjectType.Array ? Handle : Library.FPDFAction_GetDest(document.Handle, Handle);
 
         if (handle != 0)
         {

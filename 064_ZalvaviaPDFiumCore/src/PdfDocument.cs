@@ -180,11 +180,14 @@ public class PdfDocument : IDisposable
         return action != null ? new PdfAction(this, action.Handle) : null;
     }
 
-    /// <summary> Gets the catalog's OpenAction when it is an action dictionary. </summary>
+    /// <summary>
+    /// Gets the catalog's OpenAction: an action dictionary, or a destination array, which
+    /// <see cref="PdfAction.GetDest"/> gives back as its own destination.
+    /// </summary>
     public PdfAction? GetOpenAction()
     {
-        var action = GetCatalog()?.GetDictionaryValue("OpenAction");
-        return action != null ? new PdfAction(this, action.Handle) : null;
+        var action = GetCatalog()?.GetValue("OpenAction")?.Resolve();
+        return action?.GetObjectType() is PdfObjectType.Dictionary or PdfObjectType.Array ? new PdfAction(this, action.Handle) : null;
     }
 
     /// <summary> Enumerates the named destinations of the document (Dests dictionary and name tree). </summary>
