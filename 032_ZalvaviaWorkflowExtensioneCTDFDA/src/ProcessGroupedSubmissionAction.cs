@@ -68,7 +68,7 @@ public class ProcessGroupedSubmissionAction : IWorkflowExtensionAction
         try
         {
             var uriMappingFile = Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml");
-            var regionalXmlDoc = XmlHelper.LoadXmlFile(regionalXmlPath, ignoreDtd ? DtdProcessing.Ignore : DtdProcessing.Parse, _engine.GetVariable<bool>("r_offline_validation"), uriMappingFile);
+            var regionalXmlDoc = XmlHelper.LoadXmlFile(regionalXmlPath, ignoreDtd ? DtdProcessing.Ignore : DtdProcessing.Parse, _engine.GetVariable<bool>("r_offline_validation", false), uriMappingFile);
             // Only applications marked application-containing-files='false' are listed. These are
             // the grouped entries that refer to other application folders.
             var regionalApplications = regionalXmlDoc.SelectNodes("//application[@application-containing-files='false']")!;

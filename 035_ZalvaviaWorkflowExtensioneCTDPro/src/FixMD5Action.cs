@@ -158,7 +158,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
             // happen per leaf, and only when a checksum was present.
             foreach (XmlNode leafWithOperation in xDoc?.SelectNodes("//jw:leaf[@operation='delete']", nsmgr))
             {
-                if (!string.IsNullOrEmpty(leafWithOperation.Attributes["checksum"].Value))
+                if (!string.IsNullOrEmpty(leafWithOperation.Attributes["checksum"]?.Value))
                 {
                     leafWithOperation.Attributes["checksum"].Value = "";
                     try
@@ -181,8 +181,8 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
             }
 
             // This is the regional counterpart: checksum properties of doc-content entries whose
-            // operation property is delete.
-            foreach (XmlNode probContentTypeWithOperation in xDoc?.SelectNodes("//jp:doc-content[jp:property[@name='operation']='delete']/jp:property[@name='checksum']", nsmgr))
+            // operation property is delete (only in files that bind the "jp" prefix).
+            foreach (XmlNode probContentTypeWithOperation in nsmgr.HasNamespace("jp") ? xDoc?.SelectNodes("//jp:doc-content[jp:property[@name='operation']='delete']/jp:property[@name='checksum']", nsmgr) : new XmlDocument().ChildNodes)
             {
                 if (!string.IsNullOrEmpty(probContentTypeWithOperation.InnerText))
                 {

@@ -70,8 +70,8 @@ public class ChangeSeverityAction : IWorkflowExtensionAction
 	{
 		var activityGuid = parameters.GetParameterResolved("activity_guid", false);
 		var severity = parameters.GetParameterResolved("severity", false);
-		var successVarName = parameters.GetParameterResolved("save_success_to", false).Trim();
-		var errorNameVarName = parameters.GetParameterResolved("save_error_to", false).Trim();
+		var successVarName = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
+		var errorNameVarName = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim();
 		var reportError = _engine.BoolFromString(parameters.GetParameterResolved("report_error", false, "false"));
 
 		var wi = action.Activity;

@@ -73,8 +73,8 @@ public class ChangeWorkflowItemStatusAction : IWorkflowExtensionAction
 		var itemGuid = parameters.GetParameterResolved("item_guid", false);
 		var isEnabled = parameters.GetParameterResolved("is_enabled", false);
 		var isVisible = parameters.GetParameterResolved("is_visible", false);
-		var successVarName = parameters.GetParameterResolved("save_success_to", false).Trim();
-		var errorNameVarName = parameters.GetParameterResolved("save_error_to", false).Trim();
+		var successVarName = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
+		var errorNameVarName = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim();
 		var reportError = _engine.BoolFromString(parameters.GetParameterResolved("report_error", false, "false"));
 
 		// Unlike ChangeSeverityAction, success is set to "true" before the change; HandleError

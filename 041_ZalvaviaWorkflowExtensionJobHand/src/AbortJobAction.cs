@@ -20,8 +20,8 @@ namespace Zalvavia.Workflow.Extension.JobHandling
             var jobId = parameters.GetParameterResolved("job_id");
             // The default here is read from r_user_id. An empty result is still replaced by
             // r_user_id below, so a blank parameter counts the same as an absent one.
-            var userId = parameters.GetParameterResolved("user_id", false, _engine.GetVariable<string>("r_user_id"));
-            var userName = parameters.GetParameterResolved("user_name", false, _engine.GetVariable<string>("r_user_name"));
+            var userId = parameters.GetParameterResolved("user_id", false, _engine.GetVariable<string>("r_user_id", ""));
+            var userName = parameters.GetParameterResolved("user_name", false, _engine.GetVariable<string>("r_user_name", ""));
             bool reportFinding = _engine.BoolFromString(parameters.GetParameterResolved("report_finding", false, "false"));
             string saveSuccessTo = parameters.GetParameterResolved("save_success_to", false, "").Trim();
 

@@ -40,8 +40,8 @@ namespace Zalvavia.Workflow.Extension.JobHandling
             var jobId = parameters.GetParameterResolved("job_id");
             // r_user_id supplies the default, and an empty value also falls back to r_user_id
             // below. A caller therefore cannot force a blank user.
-            var userId = parameters.GetParameterResolved("user_id", false, _engine.GetVariable<string>("r_user_id"));
-            var userName = parameters.GetParameterResolved("user_name", false, _engine.GetVariable<string>("r_user_name"));
+            var userId = parameters.GetParameterResolved("user_id", false, _engine.GetVariable<string>("r_user_id", ""));
+            var userName = parameters.GetParameterResolved("user_name", false, _engine.GetVariable<string>("r_user_name", ""));
             bool reportFinding = _engine.BoolFromString(parameters.GetParameterResolved("report_finding", false, "false"));
             string saveSuccessTo = parameters.GetParameterResolved("save_success_to", false, "").Trim();
 

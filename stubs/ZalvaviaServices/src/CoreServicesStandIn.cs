@@ -100,6 +100,9 @@ public sealed class CoreServicesStandIn
         });
         ServiceCall.Map(app, "api/system/v1/Session/GetClaims", _gate, call =>
         {
+            // User 0 is the services' own account, which the programs act as when no user is given.
+            if ((call.Int("userId") ?? 0) == 0)
+                return new[] { Claim("userId", "0"), Claim("userName", "system") };
             var user = User(call.Int("userId") ?? 0);
             return new[] { Claim("userId", user.Id.ToString()), Claim("userName", user.Name) }
                 .Concat((user.Groups ?? []).Select(g => Claim("group", g.Name)))

@@ -41,7 +41,8 @@ public sealed class ServiceCall
 
     public HttpResponse Response => _context.Response;
 
-    public string Query(string name) => _context.Request.Query[name].FirstOrDefault();
+    /// <summary>The query value; empty counts as not given, as ASP.NET Core model binding has it.</summary>
+    public string Query(string name) => _context.Request.Query[name].FirstOrDefault() is { Length: > 0 } value ? value : null;
 
     public string[] Queries(string name) => _context.Request.Query[name].Where(v => v != null).ToArray()!;
 

@@ -1,7 +1,7 @@
 // Stand-in for the suite's back-end services and the docuBridge document-management server, which
 // can't be had: CoreServices (v8, system v1, authentication v1), JobManagementServices v5,
 // StorageServices v5, SubmissionRepository v7, SubmissionValidationServices v6, and docuBridge's
-// ExplorerService (Explore, ExploreAdmin), InfoBroker and SubmissionService's import. One web server on the address given with
+// ExplorerService (Explore, ExploreAdmin), InfoBroker and SubmissionService (import, views). One web server on the address given with
 // --urls (e.g. http://127.0.0.1:5123), keeping what is written in memory and files in a temporary
 // folder, answering only the routes that the product's clients call.
 using Microsoft.AspNetCore.Builder;
@@ -26,12 +26,14 @@ public sealed class StandInServer : IAsyncDisposable
     public SubmissionStandIn Submissions { get; } = new();
     public DocuBridgeStandIn DocuBridge { get; } = new();
     public SubmissionImportStandIn SubmissionImport { get; }
+    public SubmissionViewStandIn SubmissionViews { get; }
     public WebApplication App { get; }
 
     public StandInServer(string[] args)
     {
         JobManagement = new JobManagementStandIn(Core);
-        SubmissionImport = new SubmissionImportStandIn(DocuBridge, JobManagement);
+        SubmissionViews = new SubmissionViewStandIn(DocuBridge);
+        SubmissionImport = new SubmissionImportStandIn(DocuBridge, JobManagement, SubmissionViews);
         var builder = WebApplication.CreateSlimBuilder(args);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         App = builder.Build();
@@ -42,6 +44,7 @@ public sealed class StandInServer : IAsyncDisposable
         Submissions.Map(App);
         DocuBridge.Map(App);
         SubmissionImport.Map(App);
+        SubmissionViews.Map(App);
     }
 
     public async ValueTask DisposeAsync()

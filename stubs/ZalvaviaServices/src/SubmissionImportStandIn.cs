@@ -12,10 +12,10 @@ namespace Zalvavia.StandIn.Services;
 /// Pools are local folders the test names. A submission is a sequence folder holding an index.xml
 /// below an application folder of the pool ("app/0001/index.xml"). Importing one makes, in the
 /// docuBridge store, a version (the sequence) with a folder object below the application's document
-/// (attributes XAF = application folder with '\', XSF = sequence), and a finished import job at
+/// (attributes XAF = application folder with '\', XSF = sequence) whose nodes the views show, and a finished import job at
 /// JobManagementServices whose id is the answer and whose results name the folders.
 /// </summary>
-public sealed class SubmissionImportStandIn(DocuBridgeStandIn docuBridge, JobManagementStandIn jobManagement)
+public sealed class SubmissionImportStandIn(DocuBridgeStandIn docuBridge, JobManagementStandIn jobManagement, SubmissionViewStandIn views)
 {
     public List<PoolDTO> Pools { get; } = [];
 
@@ -67,6 +67,7 @@ public sealed class SubmissionImportStandIn(DocuBridgeStandIn docuBridge, JobMan
                 });
                 containerId = ids[CreateResultEnum.Document];
                 ((FolderDTO)docuBridge.Items[ids[CreateResultEnum.Object]]).ContainerId = containerId;
+                views.AddPart(containerId, ids[CreateResultEnum.Object], Path.Combine(pool.Path, submission.Path), backbone, application, sequence);
                 folders.Add(ids[CreateResultEnum.Object]);
             }
             return jobManagement.AddEndedJob("docuBridge.Import", $"Import into {containerId}", call.UserId,

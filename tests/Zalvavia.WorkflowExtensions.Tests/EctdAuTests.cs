@@ -1,0 +1,62 @@
+using System.Xml.Linq;
+using Zalvavia.Workflow.Engine.Testing;
+using Zalvavia.Workflow.Engine.Tests;
+using Xunit;
+using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
+
+namespace Zalvavia.WorkflowExtensions.Tests;
+
+/// <summary>028 eCTD AU: envelope codes, withdrawal constraints and regulatory activity operations.</summary>
+public class EctdAuTests : IDisposable
+{
+    // ActionIds of 028
+    private const string CheckEnvelopeCodes = "4d47fb9a-849e-4d4d-970f-82380c8b6fb7";
+    private const string CheckWithdrawalConstraints = "6c7d01ac-edd4-48ab-b659-58c0aedd82c8";
+    private const string GetRegulatoryActivityOperations = "072bb7fe-2181-45f2-bf47-b37d06637ab7";
+
+    /// <summary>Code list: submission type st-1 needs an "arn" and an "esub" value of format "arn".</summary>
+    private const string Codes = """<codes><formats><format name="arn">^\d{6}$</format></formats><version number="1" /><item code="st-1">{arn:arn} {esub:arn}</item></codes>""";
+
+    private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
+
+    public void Dispose() => _harness.Dispose();
+
+    private static string Regional(string sequence, string related, string arn) => $"""
+        <au:au-backbone xmlns:au="http://www.tga.gov.au/ectd" dtd-version="3.1"><au-envelope>
+          <sequence-number>{sequence}</sequence-number><related-sequence-number>{related}</related-sequence-number>
+          <submission-type code="st-1" code-version="1"><data use="arn">{arn}</data></submission-type>
+        </au-envelope></au:au-backbone>
+        """;
+
+    /// <summary>
+    /// 0002 starts a new regulatory activity (related to itself), so only 0001 belongs to the one
+    /// 0000 started; 0002's envelope has an ARN of the wrong format and lacks the "esub" value.
+    /// </summary>
+    [Fact]
+    public void Job_checks_envelope_codes_and_collects_operation_histories()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("a", "m2/a.pdf")], Regional("0000", "0000", "123456"), "au");
+        app.WriteSequence("0001", [new Leaf("a1", "m2/a.pdf", "replace", ModifiedFile: "../0000/index.xml#a")], Regional("0001", "0000", "123456"), "au");
+        app.WriteSequence("0002", [new Leaf("b", "m2/b.pdf")], Regional("0002", "0002", "12-456"), "au");
+        var codes = _harness.WriteFile("codes.xml", Codes);
+        string withdrawals = Path.Combine(_harness.WorkFolder, "withdrawals.xml"), activity = Path.Combine(_harness.WorkFolder, "activity.xml");
+        var profile = _harness.WriteFile("profiles/au.xml", Profile(string.Concat(
+            Rule("envelope", CheckEnvelopeCodes, ("xml_file", "{{r_sequence_path}}/m1/au/au-regional.xml"), ("code_file", codes), ("element", "//jw:au-envelope/jw:submission-type")),
+            Rule("withdrawal", CheckWithdrawalConstraints, ("xml_file", "{{r_sequence_path}}/index.xml"), ("xpath", "//xxx:leaf/@operation"), ("save_result_to_file", withdrawals)),
+            Rule("activity", GetRegulatoryActivityOperations, ("xml_file", "{{r_sequence_path}}/index.xml"), ("xpath", "//xxx:leaf"), ("current_sequence", "0002"),
+                ("related_sequence", "0000"), ("save_result_to_file", activity)))));
+
+        var run = _harness.RunJob(profile, app.SequenceFolder("0002"));
+
+        Assert.True(run.Completed, run.Output);
+        var report = run.XmlReport;
+        Assert.Equal(["i18n_txt_rpt_error_in_envelope_element | i18n_txt_rpt_invalid_value_format_for_envelope_element",
+            "i18n_txt_rpt_error_in_envelope_element | i18n_txt_rpt_missing_value_for_envelope_element"], Findings(report, "envelope"));
+        Assert.Equal(["0000:a=new", "0001:a1=replace", "0002:b=new"], XDocument.Load(withdrawals).Root!.Elements("seq")
+            .SelectMany(seq => seq.Elements("value").Where(value => (string?)value.Attribute("href") != "m1/au/au-regional.xml").Select(value => $"{seq.Attribute("no")!.Value}:{value.Attribute("ID")!.Value}={value.Value}")));
+        var sequence = Assert.Single(XDocument.Load(activity).Root!.Elements("sequence"));
+        Assert.Equal("0001", (string?)sequence.Attribute("number"));
+        Assert.Equal(Md5("content of 0000/m2/a.pdf"u8.ToArray()), (string?)sequence.Elements("leaf").Single(leaf => (string?)leaf.Attribute("id") == "a1").Attribute("checksum_org"));
+    }
+}

@@ -1,0 +1,85 @@
+using System.Text;
+using Zalvavia.Workflow.Engine.Testing;
+using Zalvavia.Workflow.Engine.Tests;
+using Xunit;
+using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
+
+namespace Zalvavia.WorkflowExtensions.Tests;
+
+/// <summary>033 eCTD JP: leaf checks on a JP regional file (doc-content elements with jp:property values).</summary>
+public class JpTests : IDisposable
+{
+    private const string HrefExistence = "2A8DB0BB-BA31-4366-9357-41D86A4A5F25", Checksum = "A7FEB4DC-534A-4E4F-AFEF-E76F49B03027",
+        ModFileExistence = "2DF8C4DF-7409-4E8A-98AC-6EAD502071CB", ModFileProperties = "F8EBCF48-CBC8-49C9-8C06-A014428B31FE", PathLength = "EB9300ED-000D-4970-AE71-35CB81F992E8",
+        M1AndIch = "9FAAFB8F-B975-4C6E-A8DE-4027B5AF10E7";
+
+    /// <summary>The profile's own JP backbone definition (the actions' default key jp_1.0).</summary>
+    private const string Definition = """
+        <resx><definitions><version id="jp_1.0" description="JP regional" versionno="1.0"><xpath_leaf>//jp:content-block/jp:doc-content</xpath_leaf>
+        <xpath_checksum>jp:property[@name='checksum']</xpath_checksum><xpath_operation>jp:property[@name='operation']</xpath_operation>
+        <xpath_modified_file>jp:property[@name='modified']</xpath_modified_file></version></definitions></resx>
+        """;
+
+    private const string LongFile = "averyveryverylongfolder/long-file-name-here.pdf";
+
+    private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
+
+    public void Dispose() => _harness.Dispose();
+
+    private static string DocContent(string href, string title, string operation, string? checksum, string? modified = null) => $"""
+        <jp:doc-content xlink:href="{href}"><jp:title>{title}</jp:title><jp:property name="operation">{operation}</jp:property>
+        {(checksum == null ? "" : $"<jp:property name=\"checksum\">{checksum}</jp:property>")}{(modified == null ? "" : $"<jp:property name=\"modified\">{modified}</jp:property>")}</jp:doc-content>
+        """;
+
+    /// <summary>In 0001 (the initial sequence): missing.pdf does not exist, b.pdf has a wrong checksum,
+    /// c.pdf replaces a file that does not exist (an operation other than new), and the long one breaks the length limits.</summary>
+    [Fact]
+    public void Job_reports_missing_files_checksums_modified_files_and_path_lengths()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0001", [new Leaf("m2", "m2/m2.pdf")]);
+        var jp = Path.Combine(app.SequenceFolder("0001"), "m1", "jp");
+        var sums = new Dictionary<string, string>();
+        foreach (var file in new[] { "a.pdf", "b.pdf", "c.pdf", LongFile })
+            sums[file] = Md5(Encoding.UTF8.GetBytes(File.ReadAllText(_harness.WriteFile(Path.Combine(jp, file), $"content {file}"))));
+        File.WriteAllText(Path.Combine(jp, "jp-regional.xml"), $"""
+            <jp:jp-regional xmlns:jp="http://www.pmda.go.jp/ectd/jp" xmlns:xlink="http://www.w3c.org/1999/xlink"><jp:content-block param="m1/jp">
+            {DocContent("a.pdf", "A", "new", sums["a.pdf"])}{DocContent("missing.pdf", "Missing", "new", new string('0', 32))}{DocContent("b.pdf", "B", "new", new string('0', 32))}
+            {DocContent("c.pdf", "C", "replace", sums["c.pdf"], "../../../0000/m1/jp/gone.pdf")}{DocContent(LongFile, "Long", "new", sums[LongFile])}
+            </jp:content-block></jp:jp-regional>
+            """);
+        var regional = "{{r_sequence_path}}/m1/jp/jp-regional.xml";
+        var profile = _harness.WriteFile("profiles/jp.xml", Profile(string.Concat(
+            Rule("href", HrefExistence, ("xml_file", regional)),
+            Rule("md5", Checksum, ("xml_file", regional)),
+            Rule("modexists", ModFileExistence, ("xml_file", regional), ("operations", "replace")),
+            Rule("modprops", ModFileProperties, ("xml_file", regional), ("xpath", "//jp:doc-content")),
+            Rule("length", PathLength, ("xml_file", regional), ("start_counting_after", "{{r_sequence_path_backslash}}"), ("max_value_path", "40"), ("max_value_folder", "20"), ("max_value_file", "20")))).Replace("<definitions>", Definition + "<definitions>"));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0001").XmlReport;
+
+        Assert.Equal([$"{jp}/jp-regional.xml | Missing (missing.pdf)"], Findings(report, "href"));
+        Assert.Equal([$"xlink:href=[b.pdf] operation=[new] Title=[B] | i18n_txt_rpt_xmlanalysis_correct_checksum{sums["b.pdf"]} / i18n_txt_rpt_xmlanalysis_provided_checksum{new string('0', 32)}"], Findings(report, "md5"));
+        Assert.Equal(["i18n_txt_rpt_xmlanalysis_ref_file_not_found | modified: ../../../0000/m1/jp/gone.pdf (xlink:href:c.pdf)"], Findings(report, "modexists"));
+        Assert.Equal(["i18n_txt_rpt_xmlanalysis_op_in_initial_must_be_new | xlink:href=[c.pdf] operation=[replace] Title=[C]"], Findings(report, "modprops"));
+        Assert.Equal([$"i18n_txt_rpt_xmlanalysis_ref_max_path_length | {LongFile}", $"i18n_txt_rpt_xmlanalysis_ref_max_folder_length | {LongFile} [averyveryverylongfolder]",
+            $"i18n_txt_rpt_xmlanalysis_ref_max_filename_length | {LongFile}"], Findings(report, "length"));
+    }
+
+    /// <summary>JP index files are cumulative: 0001 repeats 0000's leaves a, b (b with another title) but not d,
+    /// and adds c pointing into 0000.</summary>
+    [Fact]
+    public void Cumulative_index_keeps_earlier_leaves_unchanged_and_new_ones_in_the_sequence()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("a", "../0000/m2/a.pdf", Content: "A"), new Leaf("b", "../0000/m2/b.pdf", Content: "B"), new Leaf("d", "../0000/m2/d.pdf", Content: "D")]);
+        app.WriteSequence("0001", [new Leaf("a", "../0000/m2/a.pdf", Content: "A", WriteFile: false), new Leaf("b", "../0000/m2/b.pdf", Content: "B", WriteFile: false, Title: "B changed"),
+            new Leaf("c", "../0000/m2/c.pdf", Content: "C")]);
+        var profile = _harness.WriteFile("profiles/jp-lcm.xml", Profile(Rule("lcm", M1AndIch, ("xml_file", "{{r_sequence_path}}/index.xml"))));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0000").XmlReport;
+
+        Assert.Equal(["B changed: i18n_txt_jp_rpt_lcm_nomatch_title_in_current", "c: ../0000/m2/c.pdf - i18n_txt_jp_rpt_href_must_point_to_current_seq",
+            "d: ../0000/m2/d.pdf - i18n_txt_jp_rpt_lcm_reference_missing_in_current"], Findings(report, "lcm").Select(f => f.Replace(app.IndexFile("0001") + " | ", "")));
+    }
+}

@@ -1,0 +1,405 @@
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Zalvavia.Workflow.Engine.Testing;
+using Zalvavia.Workflow.Engine.Tests;
+using Xunit;
+
+namespace Zalvavia.WorkflowExtensions.Tests;
+
+/// <summary>047 PDF: its jobs through the engine over the pdfiumex stand-in, on PDFs written here.</summary>
+public class PdfTests : IDisposable
+{
+    // ActionIds of 047
+    private const string FindBookmarks = "D0614068-DF20-48C8-9AC4-3C4B4C91F053";
+    private const string CheckBookmarkExistence = "4A6A7E4E-9F98-4AA0-BF34-F8DC3090B248";
+    private const string FindHyperlinks = "5329383A-C78F-4F70-9B64-CB52733F40E5";
+    private const string CheckFastWebView = "1DF9EEB8-A85B-4BCF-A70D-5E901557265A";
+    private const string GetPageDimensions = "DC60B379-0F9F-415A-AD34-5D263355C53A";
+    private const string CheckPageDimensions = "49C5B49C-450B-4309-AF9E-310CBC004348";
+    private const string FindNonStandardFonts = "41F59A8C-A8BB-40EA-A9CE-E483AF27AB93";
+    private const string FindBlankPages = "856F7C1A-48C6-4955-811C-471B7A96ED25";
+    private const string GetPDFInfoItem = "A7391039-E8BC-4CEC-9570-7C1ABA8EB294";
+    private const string SetPDFInfoItem = "1EFF9A90-FAED-40A5-9DBD-810EE56086C8";
+    private const string RemoveInfoItem = "260FC28F-9E17-4253-945D-0F1E5694F245";
+    private const string GetLayoutAndMagnification = "E383C202-992F-42BD-AF88-765C46AA21A0";
+    private const string SetLayoutAndMagnification = "B911A903-006D-4097-B1AD-74EED730C00C";
+    private const string FindAnnotations = "95954588-52EA-4C46-AD0F-861E11D35A84";
+    private const string RemoveAnnotations = "DC0822D4-A432-4FBB-B2C1-FC5752FB60F1";
+    private const string RemoveAttachments = "0E42B9DB-9C0B-44E3-B8C5-BBA152B782CA";
+    private const string CheckInitialView = "C7E8A9D2-2288-4B07-8510-2FC6EE8BCE36";
+    private const string CheckProtection = "CC93AAD7-8AC1-4C7B-837E-AEE7C6AFC68B";
+    private const string FindTextOnPages = "5921B789-BA36-432D-9A78-EC071143F5A0";
+
+    private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
+
+    private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
+
+    public void Dispose() => _harness.Dispose();
+
+    /// <summary>Writes a PDF of the given object bodies (object n is objects[n-1]) with a classic xref table.</summary>
+    private string WritePdf(string name, string trailer, params string[] objects)
+    {
+        var pdf = new StringBuilder("%PDF-1.7\n");
+        var offsets = new List<int>();
+        foreach (var body in objects)
+        {
+            offsets.Add(pdf.Length);
+            pdf.Append($"{offsets.Count} 0 obj\n{body}\nendobj\n");
+        }
+        var xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        offsets.ForEach(offset => pdf.Append($"{offset:D10} 00000 n \n"));
+        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R {trailer} >>\nstartxref\n{xref}\n%%EOF\n");
+        var path = Path.Combine(_harness.WorkFolder, "app", name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllBytes(path, Encoding.Latin1.GetBytes(pdf.ToString()));
+        return path;
+    }
+
+    /// <summary>Puts a linearization dictionary (fast web view) in front of a written PDF and moves its offsets.</summary>
+    private static void Linearize(string path)
+    {
+        const string Dictionary = "99 0 obj\n<< /Linearized 1 /L {0:D10} /H [{1:D10} 0000000020] /O 3 /E {2:D10} /N 1 /T {2:D10} >>\nendobj\n";
+        var shift = string.Format(Dictionary, 0, 0, 0).Length;
+        var text = Regex.Replace(File.ReadAllText(path, Encoding.Latin1), @"\d{10}(?= 00000 n)", m => (long.Parse(m.Value) + shift).ToString("D10"));
+        text = Regex.Replace(text, @"(?<=startxref\n)\d+", m => (long.Parse(m.Value) + shift).ToString());
+        File.WriteAllText(path, text.Insert(9, string.Format(Dictionary, text.Length + shift, 9 + shift, text.IndexOf("\nxref") + 1 + shift)), Encoding.Latin1);
+    }
+
+    private static readonly string[] OnePage = ["<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>", "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] >>"];
+
+    private static string Stream(string content, string dict = "") => $"<< {dict} /Length {content.Length} >>\nstream\n{content}\nendstream";
+
+    /// <summary>
+    /// Three pages: a Letter page with text in Helvetica and a non-embedded, non-standard font and
+    /// links to page 2, to a web site, to a missing file and to a missing place in other.pdf; a blank
+    /// A4 page; a small square page with a note.
+    /// Bookmarks to page 1, to a web site and to a missing file; Info items (the title in UTF-16); one
+    /// attached file.
+    /// </summary>
+    private string WriteSample(string name = "sample.pdf", string catalog = "/PageMode /UseOutlines") => WritePdf(name, "/Info 14 0 R",
+        $"<< /Type /Catalog /Pages 2 0 R /Outlines 6 0 R {catalog} /Names << /EmbeddedFiles << /Names [(notes.txt) 15 0 R] >> >> >>",
+        "<< /Type /Pages /Kids [3 0 R 4 0 R 5 0 R] /Count 3 >>",
+        "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Contents 10 0 R /Annots [11 0 R 12 0 R 13 0 R 20 0 R] /Resources << /Font << /F1 17 0 R /F2 18 0 R >> >> >>",
+        "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] >>",
+        "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 300] /Contents 19 0 R /Annots [21 0 R] /Resources << /Font << /F1 17 0 R >> >> >>",
+        "<< /Type /Outlines /First 7 0 R /Last 9 0 R /Count 3 >>",
+        "<< /Title (Introduction) /Parent 6 0 R /Next 8 0 R /Dest [3 0 R /XYZ 0 792 0] >>",
+        "<< /Title (Web site) /Parent 6 0 R /Prev 7 0 R /Next 9 0 R /A << /S /URI /URI (https://example.org/) >> >>",
+        "<< /Title (Annex) /Parent 6 0 R /Prev 8 0 R /A << /S /GoToR /F (missing.pdf) /D [0 /Fit] >> >>",
+        Stream("BT /F1 24 Tf 72 700 Td (Hello Zalvavia) Tj /F2 12 Tf 0 -40 Td (Second font) Tj ET"),
+        "<< /Type /Annot /Subtype /Link /Rect [72 600 200 620] /Border [0 0 0] /Dest [4 0 R /Fit] >>",
+        "<< /Type /Annot /Subtype /Link /Rect [72 560 200 580] /Border [0 0 0] /A << /S /URI /URI (https://example.org/page) >> >>",
+        "<< /Type /Annot /Subtype /Link /Rect [72 520 200 540] /Border [0 0 0] /A << /S /GoToR /F (missing.pdf) /D [0 /Fit] >> >>",
+        "<< /Title <FEFF00530061006D0070006C006500200064006F0073007300690065007200> /Author (Tester) /Producer (PdfTests) >>",
+        "<< /Type /Filespec /F (notes.txt) /UF (notes.txt) /EF << /F 16 0 R >> >>",
+        Stream("hello", "/Type /EmbeddedFile"),
+        "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+        "<< /Type /Font /Subtype /TrueType /BaseFont /ComicNeue /FirstChar 32 /LastChar 126 /Widths [] >>",
+        Stream("BT /F1 10 Tf 20 150 Td (Appendix text) Tj ET"),
+        "<< /Type /Annot /Subtype /Link /Rect [72 480 200 500] /Border [0 0 0] /A << /S /GoToR /F (other.pdf) /D (nowhere) >> >>",
+        "<< /Type /Annot /Subtype /Text /Rect [20 250 40 270] /Contents (Please check) >>");
+
+    private static string Rule(string id, string actionId, params (string Name, string Value)[] parameters) => $"""
+        <rule guid="{id}" id="{id}" name="{id}" enabled="true" visible="true" progress_anchor="0" severity="3">
+          <implementation internal_id="i{id}">
+            <meta name="id">{actionId}</meta>
+            {string.Concat(parameters.Select(p => $"<param name=\"{p.Name}\">{System.Security.SecurityElement.Escape(p.Value)}</param>"))}
+          </implementation>
+        </rule>
+        """;
+
+    private JobRun Run(params string[] rules)
+    {
+        var profile = _harness.WriteFile("profiles/pdf.xml", $"""
+            <profile name="Pdf job" format="AppBased" version="1.0" is_protected="false">
+              <settings><setting name="r_editor_debug">false</setting><setting name="r_module_context_activity"></setting><setting name="r_invoke_item_context_activity"></setting><setting name="r_keep_raw_xml_reports">false</setting><setting name="r_report_copy_to_zip_application">false</setting></settings>
+              <severities default_color="Green"><severity level="3" name="error" reportcolor="Red" /></severities>
+              <group guid="g" id="G" name="Pdf" enabled="true" visible="true" progress_anchor="0" show_in_summary="true">{string.Concat(rules)}</group>
+            </profile>
+            """);
+        var run = _harness.RunJob(profile, Directory.CreateDirectory(Path.Combine(_harness.WorkFolder, "app")).FullName);
+        Assert.True(run.Completed, run.Output);
+        return run;
+    }
+
+    /// <summary>The non-empty finding texts of a check.</summary>
+    private static string[] Findings(JobRun run, string checkId)
+        => run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == checkId)
+            .Elements("findings").Elements("subject").Elements("finding").Select(finding => finding.Value).Where(text => text != "").ToArray();
+
+    /// <summary>A rule that writes a variable to a file, read back with <see cref="Variable"/>.</summary>
+    private string Dump(string variable) => Rule("dump_" + variable, WriteValueToFile, ("value", "{{" + variable + "}}"), ("save_to_file", Path.Combine(_harness.WorkFolder, variable + ".txt")), ("encoding", "utf-8"));
+
+    private string Variable(string variable) => File.ReadAllText(Path.Combine(_harness.WorkFolder, variable + ".txt"));
+
+    private string Output(string name) => Path.Combine(_harness.WorkFolder, name);
+
+    [Fact]
+    public void Bookmarks_are_listed_by_type_and_checked_for_existence()
+    {
+        var pdf = WriteSample();
+        var bare = WritePdf("bare.pdf", "", OnePage);
+        var run = Run(
+            Rule("many", FindBookmarks, ("pdf", pdf), ("type_list", "excessiveusage"), ("threshold", "2")),
+            Rule("all", FindBookmarks, ("pdf", pdf), ("type_list", "*"), ("save_count_to", "p_count")),
+            Rule("web", FindBookmarks, ("pdf", pdf), ("type_list", "extwww")),
+            Rule("broken", FindBookmarks, ("pdf", pdf), ("type_list", "broken")),
+            Rule("exists", CheckBookmarkExistence, ("pdf", pdf), ("page_threshold", "2")),
+            Rule("none", CheckBookmarkExistence, ("pdf", bare), ("page_threshold", "0"), ("save_result_to", "p_none")),
+            Rule("junk", FindBookmarks, ("pdf", _harness.WriteFile("app/junk.pdf", "not a pdf")), ("type_list", "*")),
+            Rule("missing", FindBookmarks, ("pdf", Output("app/missing.pdf")), ("type_list", "*")),
+            Dump("p_count"), Dump("p_none"));
+
+        Assert.Equal(new[] { pdf, "3", "3" }, Findings(run, "many"));
+        Assert.Equal("3", Variable("p_count"));
+        Assert.Equal(new[] { pdf, "Introduction", pdf, "Web site", "https://example.org/", pdf, "Annex", "missing.pdf" }, Findings(run, "all"));
+        Assert.Equal(new[] { pdf, "Web site", "https://example.org/" }, Findings(run, "web"));
+        Assert.Equal(new[] { pdf, "Annex", "missing.pdf" }, Findings(run, "broken"));
+        Assert.Empty(Findings(run, "exists"));
+        Assert.Equal("no bookmarks|1", Variable("p_none"));
+        Assert.Equal(new[] { bare, "1" }, Findings(run, "none"));
+        Assert.Equal(new[] { Output("app/junk.pdf") }, Findings(run, "junk"));
+        Assert.Empty(Findings(run, "missing"));
+    }
+
+    [Fact]
+    public void Hyperlinks_are_counted_and_broken_targets_and_destinations_found()
+    {
+        var pdf = WriteSample();
+        WritePdf("other.pdf", "", OnePage);
+        var run = Run(
+            Rule("many", FindHyperlinks, ("pdf", pdf), ("type_list", "excessiveusage"), ("threshold", "2")),
+            Rule("all", FindHyperlinks, ("pdf", pdf), ("type_list", "*"), ("save_count_to", "p_count")),
+            Rule("broken", FindHyperlinks, ("pdf", pdf), ("type_list", "broken")),
+            Rule("dest", FindHyperlinks, ("pdf", pdf), ("type_list", "destproblem")),
+            Rule("web", FindHyperlinks, ("pdf", pdf), ("type_list", "extwww"), ("save_matching_count_to", "p_web")),
+            Rule("syntax", FindHyperlinks, ("pdf", pdf), ("type_list", "*"), ("invalid_link_syntax", "/page$")),
+            Dump("p_count"), Dump("p_web"));
+
+        Assert.Equal("4", Variable("p_count"));
+        Assert.Equal("1", Variable("p_web"));
+        Assert.Equal(new[] { pdf, "000001", "missing.pdf" }, Findings(run, "broken"));
+        Assert.Equal(new[] { pdf, "000001", "other.pdf" }, Findings(run, "dest"));
+        Assert.Equal(new[] { pdf, "000001", "https://example.org/page" }, Findings(run, "syntax")[^3..]);
+        Assert.Equal(new[] { pdf, "4", "4" }, Findings(run, "many"));
+    }
+
+    [Fact]
+    public void Fast_web_view_is_reported_missing_only_where_the_file_is_not_linearized()
+    {
+        var pdf = WriteSample();
+        var linearized = WritePdf("linearized.pdf", "", OnePage);
+        Linearize(linearized);
+        var run = Run(Rule("fwv", CheckFastWebView, ("pdf", pdf), ("save_result_to", "p_fwv")), Rule("lin", CheckFastWebView, ("pdf", linearized)), Dump("p_fwv"));
+
+        Assert.Equal(new[] { pdf }, Findings(run, "fwv"));
+        Assert.Equal("not linearized", Variable("p_fwv"));
+        Assert.Empty(Findings(run, "lin"));
+    }
+
+    [Fact]
+    public void Page_dimensions_are_measured_and_checked_against_A4_and_Letter()
+    {
+        var pdf = WriteSample();
+        var run = Run(
+            Rule("get", GetPageDimensions, ("pdf", pdf), ("page_number", "*"), ("save_result_to_file", Output("dims.xml"))),
+            Rule("check", CheckPageDimensions, ("pdf", pdf), ("page_number", "*"), ("allow_mix", "true")),
+            Rule("mixed", CheckPageDimensions, ("pdf", pdf), ("page_number", "*")),
+            Rule("page2", CheckPageDimensions, ("pdf", pdf), ("page_number", "1"), ("save_result_to", "p_page2")),
+            Rule("page3", CheckPageDimensions, ("pdf", pdf), ("page_number", "2"), ("save_result_to", "p_page3")),
+            Dump("p_page2"), Dump("p_page3"));
+
+        var pages = XDocument.Load(Output("dims.xml")).Root!.Elements("page").Select(page => $"{page.Attribute("width")?.Value}x{page.Attribute("height")?.Value}");
+        Assert.Equal(new[] { "612x792", "595x842", "300x300" }, pages);
+        Assert.Equal(new[] { pdf, "3" }, Findings(run, "check"));
+        Assert.Equal(new[] { pdf, "2, 3" }, Findings(run, "mixed"));
+        Assert.Equal("A4", Variable("p_page2"));
+        Assert.Equal("Invalid", Variable("p_page3"));
+    }
+
+    [Fact]
+    public void Fonts_of_the_page_resources_are_listed_and_non_standard_ones_reported()
+    {
+        var pdf = WriteSample();
+        var run = Run(
+            Rule("all", FindNonStandardFonts, ("pdf", pdf), ("check_type", "list_all")),
+            Rule("nonstd", FindNonStandardFonts, ("pdf", pdf), ("check_type", "not_embedded"), ("save_result_to", "p_fonts")),
+            Rule("valid", FindNonStandardFonts, ("pdf", pdf), ("check_type", "not_embedded"), ("valid_fonts_list", "ComicNeue")),
+            Dump("p_fonts"));
+
+        Assert.Equal(new[] { pdf, "[ComicNeue,1] [Helvetica,1]" }, Findings(run, "all"));
+        Assert.Equal("[ComicNeue]", Variable("p_fonts"));
+        Assert.Empty(Findings(run, "valid"));
+    }
+
+    [Fact]
+    public void Blank_pages_are_found_and_margins_narrow_the_area_looked_at()
+    {
+        var pdf = WriteSample();
+        var run = Run(
+            Rule("blank", FindBlankPages, ("pdf", pdf), ("save_result_to_file", Output("blank.xml")), ("show_in_report", "true")),
+            Rule("margins", FindBlankPages, ("pdf", pdf), ("pages", "2-3"), ("margin_left", "40"), ("save_result_to_file", Output("margins.xml"))));
+
+        static string[] Blank(string file) => XDocument.Load(file).Root!.Elements("page").Select(page => page.Attribute("number")!.Value).ToArray();
+        Assert.Equal(new[] { "2" }, Blank(Output("blank.xml")));
+        Assert.Equal(new[] { pdf, "2" }, Findings(run, "blank"));
+        Assert.Equal(new[] { "2", "3" }, Blank(Output("margins.xml")));
+    }
+
+    [Fact]
+    public void Info_items_are_read_and_set_and_removed_items_are_saved_and_read_back()
+    {
+        var pdf = WriteSample();
+        var run = Run(
+            Rule("title", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Title"), ("save_value_to", "p_title")),
+            Rule("set", SetPDFInfoItem, ("pdf", pdf), ("item_name", "Subject"), ("item_value", "Checked \u00e9"), ("save_success_to", "p_set")),
+            Rule("subject", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Subject"), ("save_value_to", "p_subject")),
+            Rule("author", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Author"), ("save_value_to", "p_author")),
+            Rule("unknown", GetPDFInfoItem, ("pdf", pdf), ("item_name", "NoSuchItem"), ("report_error", "true"), ("save_success_to", "p_unknown")),
+            Dump("p_title"), Dump("p_set"), Dump("p_subject"), Dump("p_author"), Dump("p_unknown"),
+            Rule("remove", RemoveInfoItem, ("pdf", pdf), ("item_name", "Author"), ("save_success_to", "p_removed")),
+            Rule("removed", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Author"), ("save_value_to", "p_author")),
+            Rule("remove_again", RemoveInfoItem, ("pdf", pdf), ("item_name", "Author"), ("report_error", "true")),
+            Rule("after", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Subject"), ("save_value_to", "p_after")),
+            Dump("p_removed"), Rule("dump_author2", WriteValueToFile, ("value", "[{{p_author}}]"), ("save_to_file", Output("author2.txt"))), Dump("p_after"));
+
+        Assert.Equal("Sample dossier", Variable("p_title"));
+        Assert.Equal("True", Variable("p_set"));
+        Assert.Equal("Checked \u00e9", Variable("p_subject"));
+        Assert.Equal("Tester", Variable("p_author"));
+        Assert.Equal("False", Variable("p_unknown"));
+        Assert.Contains("Unknown metadata item name", Findings(run, "unknown"));
+        Assert.Equal("true", Variable("p_removed"));
+        Assert.Equal("[]", File.ReadAllText(Output("author2.txt")));
+        Assert.Contains("Item not found: Author", run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "remove_again").Value);
+        Assert.Equal("Checked \u00e9", Variable("p_after"));
+        Assert.False(File.Exists(Path.ChangeExtension(pdf, ".~pdf")));
+    }
+
+    [Fact]
+    public void Annotations_other_than_links_are_found_and_removed_by_type()
+    {
+        var pdf = WriteSample();
+        var run = Run(
+            Rule("find", FindAnnotations, ("pdf", pdf), ("save_result_to", "p_notes")),
+            Rule("remove", RemoveAnnotations, ("pdf", pdf), ("annotation_types", "Text"), ("show_in_report", "true")),
+            Rule("again", FindAnnotations, ("pdf", pdf)),
+            Rule("links", FindHyperlinks, ("pdf", pdf), ("type_list", "excessiveusage"), ("save_count_to", "p_links")),
+            Dump("p_notes"), Dump("p_links"));
+
+        Assert.Equal(new[] { pdf, "000003", "Please check" }, Findings(run, "find"));
+        Assert.Equal("Please check|", Variable("p_notes"));
+        Assert.Equal(new[] { pdf, "3", "1" }, Findings(run, "remove"));
+        Assert.Empty(Findings(run, "again"));
+        Assert.Equal("4", Variable("p_links"));
+    }
+
+    [Fact]
+    public void Attachments_are_removed_and_the_file_stays_readable()
+    {
+        var pdf = WriteSample();
+        var run = Run(
+            Rule("remove", RemoveAttachments, ("pdf", pdf), ("show_in_report", "true")),
+            Rule("again", RemoveAttachments, ("pdf", pdf), ("show_in_report", "true")),
+            Rule("title", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Title"), ("save_value_to", "p_title")),
+            Dump("p_title"));
+
+        Assert.Equal(new[] { pdf, "notes.txt" }, Findings(run, "remove"));
+        Assert.Empty(Findings(run, "again"));
+        Assert.Equal("Sample dossier", Variable("p_title"));
+        Assert.DoesNotContain("notes.txt", File.ReadAllText(pdf, Encoding.Latin1));
+    }
+
+    [Fact]
+    public void Initial_view_is_read_from_the_catalog_and_set_to_the_default()
+    {
+        var good = WriteSample("good.pdf");
+        var bad = WriteSample("bad.pdf", "/PageMode /UseNone /PageLayout /TwoColumnLeft /OpenAction [3 0 R /XYZ 0 792 2]");
+        var run = Run(
+            Rule("good", CheckInitialView, ("pdf", good), ("options", "layout,bookmarks_pane")),
+            Rule("bad", CheckInitialView, ("pdf", bad), ("options", "layout,bookmarks_pane"), ("save_result_to", "p_bad")),
+            Rule("get", GetLayoutAndMagnification, ("pdf", bad), ("save_layout_to", "p_layout"), ("save_magnification_to", "p_zoom"), ("save_navigationmode_to", "p_mode")),
+            Rule("dump", WriteValueToFile, ("value", "{{p_layout}} {{p_zoom}} {{p_mode}}"), ("save_to_file", Output("before.txt"))),
+            Rule("set", SetLayoutAndMagnification, ("pdf", bad), ("save_success_to", "p_set")),
+            Rule("again", CheckInitialView, ("pdf", bad), ("options", "layout,bookmarks_pane")),
+            Rule("get2", GetLayoutAndMagnification, ("pdf", bad), ("save_layout_to", "p_layout"), ("save_magnification_to", "p_zoom"), ("save_navigationmode_to", "p_mode")),
+            Rule("dump2", WriteValueToFile, ("value", "{{p_layout}} {{p_zoom}} {{p_mode}}"), ("save_to_file", Output("after.txt"))),
+            Dump("p_bad"));
+
+        Assert.Empty(Findings(run, "good"));
+        Assert.Equal("[layout][bookmarks_but_pane_not_visible]", Variable("p_bad"));
+        Assert.Equal(2, Findings(run, "bad").Count(text => text == bad));
+        Assert.Equal("TwoColumnLeft Page:1/Zoom:2 UseNone", File.ReadAllText(Output("before.txt")));
+        Assert.Equal(new[] { bad, "Opening settings have been updated." }, Findings(run, "set"));
+        Assert.Empty(Findings(run, "again"));
+        Assert.Equal("null null UseOutlines", File.ReadAllText(Output("after.txt")));
+    }
+
+    [Fact]
+    public void Protection_reports_encryption_owner_password_and_denied_rights()
+    {
+        var plain = WriteSample();
+        // Allows modifying, commenting, forms, accessibility and assembly; denies printing (both kinds) and copying.
+        var locked = WriteEncrypted("locked.pdf", permissions: unchecked((int)0xFFFFF0C0) | 0x728);
+        var run = Run(
+            Rule("plain", CheckProtection, ("pdf", plain), ("check_mode", "encrypted, no_print, owner_password")),
+            Rule("locked", CheckProtection, ("pdf", locked), ("check_mode", "encrypted, no_print, no_copy_content, no_modify_content, owner_password"), ("save_result_to", "p_locked")),
+            Dump("p_locked"));
+
+        Assert.Empty(Findings(run, "plain"));
+        var expected = "i18n_txt_rpt_pdf_document_denies_printing" + "i18n_txt_rpt_pdf_document_denies_copycontent" + "i18n_txt_rpt_pdf_document_is_encrypted" + "i18n_txt_rpt_pdf_document_has_ownerpw";
+        Assert.Equal(new[] { locked, expected }, Findings(run, "locked"));
+        Assert.Equal(expected, Variable("p_locked"));
+    }
+
+    [Fact]
+    public void Text_is_found_on_the_pages_it_stands_on()
+    {
+        var pdf = WriteSample();
+        var run = Run(Rule("find", FindTextOnPages, ("pdf", pdf), ("text", "Zalvavia;Appendix;absent"), ("separator", ";"), ("save_result_to_file", Output("text.xml"))));
+
+        var pages = XDocument.Load(Output("text.xml")).Root!.Elements("page").Select(page => $"{page.Attribute("number")!.Value}:{page.Attribute("text_found")!.Value}");
+        Assert.Equal(new[] { "1:Zalvavia", "3:Appendix" }, pages);
+    }
+
+    /// <summary>
+    /// A one-page PDF encrypted with the standard security handler (RC4 128 bit, revision 3), an empty
+    /// user password and an unknown owner password; it holds no strings or streams, so nothing else
+    /// needs encrypting.
+    /// </summary>
+    private string WriteEncrypted(string name, int permissions)
+    {
+        byte[] pad = Convert.FromHexString("28BF4E5E4E758A4164004E56FFFA01082E2E00B6D0683E802F0CA9FE6453697A");
+        var owner = Enumerable.Repeat((byte)0x41, 32).ToArray();
+        var id = Convert.FromHexString("00112233445566778899AABBCCDDEEFF");
+        var key = System.Security.Cryptography.MD5.HashData([.. pad, .. owner, .. BitConverter.GetBytes(permissions), .. id]);
+        for (var i = 0; i < 50; i++)
+            key = System.Security.Cryptography.MD5.HashData(key);
+        var user = System.Security.Cryptography.MD5.HashData([.. pad, .. id]);
+        for (var i = 0; i < 20; i++)
+            user = Rc4(key.Select(b => (byte)(b ^ i)).ToArray(), user);
+        return WritePdf(name, $"/Encrypt 4 0 R /ID [<{Convert.ToHexString(id)}> <{Convert.ToHexString(id)}>]",
+            [.. OnePage, $"<< /Filter /Standard /V 2 /R 3 /Length 128 /O <{Convert.ToHexString(owner)}> /U <{Convert.ToHexString(user)}{new string('0', 32)}> /P {permissions} >>"]);
+    }
+
+    private static byte[] Rc4(byte[] key, byte[] data)
+    {
+        var s = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
+        for (int i = 0, j = 0; i < 256; i++)
+        {
+            j = (j + s[i] + key[i % key.Length]) & 255;
+            (s[i], s[j]) = (s[j], s[i]);
+        }
+        var output = new byte[data.Length];
+        for (int k = 0, i = 0, j = 0; k < data.Length; k++)
+        {
+            i = (i + 1) & 255;
+            j = (j + s[i]) & 255;
+            (s[i], s[j]) = (s[j], s[i]);
+            output[k] = (byte)(data[k] ^ s[(s[i] + s[j]) & 255]);
+        }
+        return output;
+    }
+}

@@ -1,0 +1,49 @@
+using Zalvavia.Workflow.Engine.Testing;
+using Zalvavia.Workflow.Engine.Tests;
+using Xunit;
+using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
+
+namespace Zalvavia.WorkflowExtensions.Tests;
+
+/// <summary>035 eCTD Proofreader: FixMD5 rewrites the checksums a previous report found wrong.</summary>
+public class ProofreaderTests : IDisposable
+{
+    private const string FixMD5 = "B84FEA4C-0A5E-4677-AE73-1A464BC00F24";
+
+    private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
+
+    public void Dispose() => _harness.Dispose();
+
+    /// <summary>0001's leaf b has a wrong checksum (reported by the snapshot), its regional m1 file
+    /// changed after index.xml was written, and one of its delete leaves carries a checksum.</summary>
+    [Fact]
+    public void Job_fixes_reported_checksums_the_regional_leaf_and_index_md5()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("a", "m2/a.pdf"), new Leaf("a2", "m2/a2.pdf")]);
+        var index = app.WriteSequence("0001", [new Leaf("b", "m2/b.pdf", Checksum: new string('0', 32)), new Leaf("del", "m2/a.pdf", "delete", ModifiedFile: "../0000/index.xml#a"),
+            new Leaf("del2", "", "delete", ModifiedFile: "../0000/index.xml#a2")],
+            regional: "<us-regional/>");
+        var xml = File.ReadAllText(index).Replace("ID=\"del\" operation=\"delete\"", "ID=\"del\" operation=\"delete\" checksum=\"" + new string('1', 32) + "\"");
+        File.WriteAllText(index, xml);
+        var regional = Path.Combine(app.SequenceFolder("0001"), "m1", "us", "us-regional.xml");
+        File.WriteAllText(regional, "<us-regional changed=\"yes\"/>");
+        var b = Md5(File.ReadAllBytes(Path.Combine(app.SequenceFolder("0001"), "m2", "b.pdf")));
+        var snapshot = _harness.WriteFile("snapshot.xml", $"""
+            <report><check><id>md5</id><findings><subject>
+            <details>\0001\index.xml: ID=[b] xlink:href=[m2/b.pdf] operation=[new]</details><finding>Correct (calculated) checksum: {b}</finding>
+            </subject></findings></check></report>
+            """);
+        var profile = _harness.WriteFile("profiles/fix.xml", Profile(Rule("fix", FixMD5, ("backbone_id", "{{r_sequence_path}}/index.xml"), ("report_snapshot", snapshot), ("rule_with_findings", "md5"), ("ignore_dtd", "true"))));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
+
+        var fixedIndex = File.ReadAllText(index);
+        Assert.Contains($"checksum=\"{b}\"", fixedIndex);
+        Assert.Contains($"checksum=\"{Md5(File.ReadAllBytes(regional))}\"", fixedIndex);
+        Assert.DoesNotContain(new string('1', 32), fixedIndex);
+        Assert.Equal(Md5(File.ReadAllBytes(index)), File.ReadAllText(Path.Combine(app.SequenceFolder("0001"), "index-md5.txt")));
+        Assert.Equal(["Fixed Checksums | /0001/index.xml: ID=[b] xlink:href=[m2/b.pdf] operation=[new]", "Fixed Checksums | /0001/index.xml: m1-us-0001 (m1/us/us-regional.xml)",
+            "Fixed Checksums | /0001/index-md5.txt", "Removed Checksums | /0001/index.xml: del"], Findings(report, "fix"));
+    }
+}

@@ -1,0 +1,56 @@
+using Zalvavia.Workflow.Engine.Testing;
+using Zalvavia.Workflow.Engine.Tests;
+using Xunit;
+using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
+
+namespace Zalvavia.WorkflowExtensions.Tests;
+
+/// <summary>036 eCTD ReferencedFiles: where the index's references point, and the files nothing references,
+/// over the backbones 054 identified (r_backbones_found).</summary>
+public class ReferencedFilesTests : IDisposable
+{
+    private const string CheckReferencedFile = "B55C4D69-98E2-4B36-96FE-756998613C3D", FindUnreferencedFiles = "FE8B38BC-927A-46A9-AE99-FCFDB008D546",
+        FindUnreferencedFilesUsingIdentifiedBackbones = "66BB8224-0895-4EDC-AAE6-F5A52B199DC5", IdentifySubmissionVersion = "69663057-8894-4C77-B419-81F7F14D7DBE";
+
+    /// <summary>The profile's own backbone definition: the ICH index with its references (content XPath).</summary>
+    private const string Refs = "ich-refs", Definition = $"""
+        <resx><definitions><version id="{Refs}" description="ICH index references" versionno="3.2"><indexfiles>index\.xml$</indexfiles>
+        <xpath_identify>/ectd:ectd[@dtd-version='3.2']</xpath_identify><xpath_contentelements>//leaf/@xlink:href</xpath_contentelements>
+        <namespace tag="ectd">http://www.ich.org/ectd</namespace><namespace tag="xlink">http://www.w3c.org/1999/xlink</namespace></version></definitions></resx>
+        """;
+
+    private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
+
+    public void Dispose() => _harness.Dispose();
+
+    /// <summary>0001 references its own a.pdf, 0000's old.pdf (other sequence), a file outside the
+    /// application, a rooted path, and replaces and deletes the same 0000 leaf; stray.pdf is unreferenced.</summary>
+    [Fact]
+    public void Job_reports_references_outside_sequence_or_application_and_unreferenced_files()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("old", "m2/old.pdf")]);
+        app.WriteSequence("0001", [new Leaf("a", "m2/a.pdf"), new Leaf("prev", "../0000/m2/old.pdf", WriteFile: false), new Leaf("out", "../../other/z.pdf"),
+            new Leaf("root", "/abs/r.pdf", WriteFile: false), new Leaf("rep", "m2/a.pdf", "replace", ModifiedFile: "../0000/index.xml#old"),
+            new Leaf("del", "", "delete", ModifiedFile: "../0000/index.xml#old")]);
+        File.WriteAllText(Path.Combine(app.SequenceFolder("0001"), "m2", "stray.pdf"), "stray");
+        const string ignore = @"index(-md5\.txt|\.xml)$|/util/";
+        var profile = _harness.WriteFile("profiles/refs.xml", Profile(string.Concat(
+            Rule("identify", IdentifySubmissionVersion, ("backbones", Refs), ("check_transition_for", ""), ("parse_dtd", "false")),
+            Rule("refs", CheckReferencedFile, ("backbone_key", Refs), ("check_mode", "xapp,iapp,rooted,multiple_operations_on_same_target"), ("parse_dtd", "false")),
+            Rule("unref", FindUnreferencedFilesUsingIdentifiedBackbones, ("path", "{{r_sequence_path}}"), ("backbones", Refs), ("filter_ignore", ignore), ("parse_dtd", "false")),
+            Rule("unref2", FindUnreferencedFiles, ("path", "{{r_sequence_path}}"), ("leaves", "{{r_sequence_path}}/index.xml|//leaf/@xlink:href"), ("filter_ignore", ignore), ("parse_dtd", "false")),
+            Rule("nopath", FindUnreferencedFiles, ("path", "{{r_sequence_path}}/none"))), Refs).Replace("<definitions>", Definition + "<definitions>"));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
+
+        var index = app.IndexFile("0001");
+        Assert.Equal(["i18n_txt_rpt_reffile_is_not_in_this_app | ../../other/z.pdf", "i18n_txt_rpt_reffile_is_not_in_this_app | /abs/r.pdf",
+            "i18n_txt_rpt_reffile_is_not_in_this_sequence | ../0000/m2/old.pdf", "i18n_txt_rpt_reffile_is_rooted | /abs/r.pdf",
+            $"i18n_txt_rpt_reffile_multiple_operations | {index}: del - ../0000/index.xml#old (delete)", $"i18n_txt_rpt_reffile_multiple_operations | {index}: rep - ../0000/index.xml#old (replace)"],
+            Findings(report, "refs").Order());
+        Assert.Equal(["i18n_txt_rpt_reffiles_not_referenced | /0001/m2/stray.pdf"], Findings(report, "unref"));
+        Assert.Equal([$"i18n_txt_rpt_reffiles_not_referenced | {app.SequenceFolder("0001")}/m2/stray.pdf"], Findings(report, "unref2"));
+        Assert.Contains("i18n_rpt_cannot_find_folder", Assert.Single(Findings(report, "nopath")));
+    }
+}
