@@ -4,6 +4,7 @@ using Zalvavia.Data.Tests;
 using Zalvavia.Testing;
 using Zalvavia.Workflow.Engine.Testing;
 using Zalvavia.Workflow.Engine.Tests;
+using Zalvavia.Workflow.Extension.VALMEMEX;
 using Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache;
 
 namespace Zalvavia.WorkflowExtension.VALMEMEX.Tests;
@@ -72,61 +73,9 @@ public sealed class EngineRunTests : IClassFixture<PostgresServer>, IDisposable
     {
         using var harness = TestConfiguration.CreateHarness();
         var cvFolder = Directory.CreateDirectory(Path.Combine(_work, "cv")).FullName;
-        var profile = harness.WriteFile("profiles/valmemex.xml", $$$"""
-            <profile name="VALMEMEX" format="AppBased" version="1.0" is_protected="false">
-              <settings>
-                <setting name="r_editor_debug">false</setting>
-                <setting name="r_module_context_activity"></setting>
-                <setting name="r_invoke_item_context_activity"></setting>
-                <setting name="r_keep_raw_xml_reports">false</setting>
-                <setting name="r_report_copy_to_zip_application">false</setting>
-                <setting name="r_submission_cache">{{{cacheType}}}</setting>
-              </settings>
-              <severities default_color="Green">
-                <severity level="3" name="error" reportcolor="Red" />
-              </severities>
-              <group guid="g1" id="G1" name="eCTD 4.0" enabled="true" visible="true" progress_anchor="0" show_in_summary="true">
-                <rule guid="scope" id="SCOPE" name="Application scope" enabled="true" visible="true" progress_anchor="0" severity="3">
-                  <implementation internal_id="a1">
-                    <meta name="id">{8256EA22-32F7-466B-8D23-4895B96E782C}</meta>
-                    <param name="xml_file">{{r_app_path}}/{{{sequence}}}/submissionunit.xml</param>
-                    <param name="region">US</param>
-                    <param name="application_number">123456</param>
-                    <param name="application_type">nda</param>
-                    <param name="application_root_id">app-root</param>
-                    <param name="submission_root_id">sub-root</param>
-                    <param name="cv_folder_paths">{{{cvFolder}}}</param>
-                    <param name="ovewrite_sequence_based_on">ApplicationIdExtension,ApplicationCode,SequenceNumber</param>
-                    <param name="report_error">true</param>
-                  </implementation>
-                </rule>
-                <rule guid="{{{ReferencedDocumentsCheck}}}" id="DOCS" name="Referenced documents defined" enabled="true" visible="true" progress_anchor="0" severity="3">
-                  <implementation internal_id="a2">
-                    <meta name="id">{E12FFFB6-FF88-4355-A776-FA3D90FBCDFC}</meta>
-                    <param name="report_error">true</param>
-                  </implementation>
-                </rule>
-                <rule guid="persist" id="PERSIST" name="Persist sequence" enabled="true" visible="true" progress_anchor="0" severity="3">
-                  <implementation internal_id="a3">
-                    <meta name="id">{D604188A-DD86-4542-AC02-79FC1821986D}</meta>
-                    <param name="report_error">true</param>
-                  </implementation>
-                </rule>
-              </group>
-            </profile>
-            """);
-        var run = harness.RunJob(profile, _application);
-        Assert.True(run.Completed, run.Output);
-        Assert.Empty(Findings(run, "scope"));
-        Assert.Empty(Findings(run, "persist"));
-        return Findings(run, ReferencedDocumentsCheck);
+        var rules = EctdApplication.Rule(ReferencedDocumentsCheck, ActionIds.CheckReferencedDocumentIdentifiersDefined) + EctdApplication.Rule("persist", ActionIds.PersistCurrentApplicationSequence);
+        var findings = EctdApplication.Findings(harness.RunJob(harness.WriteFile("profiles/valmemex.xml", EctdApplication.Profile(cacheType, sequence, cvFolder, rules)), _application));
+        Assert.Empty(findings["persist"]);
+        return findings[ReferencedDocumentsCheck];
     }
-
-    /// <summary>
-    /// The findings of the check in the XML report (beside which the scope writes cv.xml).
-    /// </summary>
-    private static string[] Findings(JobRun run, string check)
-        => XDocument.Load(Directory.EnumerateFiles(run.ReportFolder, "*.xml").Single(path => !path.EndsWith("profile.xml") && !path.EndsWith("cv.xml")))
-            .Descendants("check").Single(c => (string?)c.Element("id") == check)
-            .Elements("findings").Elements("subject").Elements("finding").Select(finding => finding.Value).ToArray();
 }

@@ -1,0 +1,104 @@
+using Zalvavia.Workflow.Engine.Testing;
+using Zalvavia.Workflow.Engine.Tests;
+using Zalvavia.Workflow.Extension.VALMEMEX;
+using static Zalvavia.WorkflowExtension.VALMEMEX.Tests.EctdApplication;
+
+// The engine runs share the config copy whose region settings the tests write.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Zalvavia.WorkflowExtension.VALMEMEX.Tests;
+
+/// <summary>
+/// VALMEMEX's lifecycle checks through the engine with the local submission cache, against the
+/// sample vocabularies shipped in config/Automator/DTD/ectd-4.0/cv (keyword code systems
+/// 2.999.2.1 with a1 and 2.999.3.1 with b1, b2; sample_cou_a allows both and requires the first,
+/// sample_cou_b only allows and requires the first). The local cache reads sequence 1 from its
+/// folder when sequence 2 is validated; persisting leaves it as it is.
+/// </summary>
+public sealed class LifecycleChecksTests : IDisposable
+{
+    private const string A = "2.999.2.1", B = "2.999.3.1";
+
+    private static readonly (string Check, Guid Action)[] Checks =
+    [
+        ("replaced", ActionIds.CheckExistenceOfReplacedContextOfUses),
+        ("allowed", ActionIds.CheckAllowedKeywords),
+        ("required", ActionIds.CheckRequiredKeywords),
+        ("once", ActionIds.CheckKeywordsProvidedOnce),
+        ("codes", ActionIds.ValidateKeywordCodes),
+        ("code-systems", ActionIds.ValidateKeywordCodeSystems),
+        ("documents", ActionIds.CheckUniquenessOfDocumentIdentifiers),
+        ("priority", ActionIds.CheckUniquenessOfPriorityNumber),
+        ("unit-id", ActionIds.CheckUniquenessOfSubmissionUnitIdentifier),
+        ("submission-referenced", ActionIds.CheckSubmissionIdentifierReferenced),
+        ("persist", ActionIds.PersistCurrentApplicationSequence),
+    ];
+
+    // The profile's own texts for the findings, so that the report shows their arguments.
+    private static readonly (string Key, int Arguments)[] Texts =
+    [
+        ("keyword_context_of_use_allowed_invalid_finding", 3), ("keyword_context_of_use_required_missing_finding", 3),
+        ("keyword_context_of_use_provided_once_duplicate_finding", 3), ("keyword_context_of_use_code_invalid_finding", 3),
+        ("keyword_context_of_use_codesystem_invalid_finding", 3), ("uniqueness_of_document_id_duplicate_global_finding", 3),
+        ("check_priority_number_unique_duplicate_application_finding", 5), ("check_submission_unit_id_unique_duplicate_finding", 3),
+        ("check_submission_referenced_not_found_finding", 1),
+    ];
+
+    // Lower case: the engine and the cache keep application paths lowercased.
+    private readonly string _application = Path.Combine(Path.GetTempPath(), "valmemex-" + Guid.NewGuid().ToString("N"), "123456");
+
+    public LifecycleChecksTests()
+    {
+        File.WriteAllText(Path.Combine(EngineHarness.ConfigRoot, "Automator", "DTD", "eCTD4_settings.xml"), RegionSettings);
+        WriteSubmissionUnit(_application, 1, "su-1", Document("doc-1", "One") + Document("doc-2", "Two"),
+            ContextOfUse("cou-1", "sample_cou_a", 1, "doc-1", Keyword("a1", A)) +
+            ContextOfUse("cou-2", "sample_cou_a", 2, "doc-2", Keyword("a1", A) + Keyword("b1", B)));
+        // One fault per check: the unit id of sequence 1 again, doc-1 defined again, cou-4 with
+        // cou-2's priority, code and keywords, cou-5 with a keyword its code does not allow, cou-6
+        // without the required keyword but with two of one code system, and replacing cou-5 of the
+        // same unit, cou-7 with a code its code system lacks, cou-8 with an unknown code system.
+        WriteSubmissionUnit(_application, 2, "su-1", Document("doc-3", "Three") + Document("doc-1", "One again"),
+            ContextOfUse("cou-3", "sample_cou_a", 1, "doc-3", Keyword("a1", A), replaces: "cou-1") +
+            ContextOfUse("cou-4", "sample_cou_a", 2, "doc-3", Keyword("a1", A) + Keyword("b1", B)) +
+            ContextOfUse("cou-5", "sample_cou_b", 5, "doc-3", Keyword("a1", A) + Keyword("b1", B)) +
+            ContextOfUse("cou-6", "sample_cou_a", 6, "doc-3", Keyword("b1", B) + Keyword("b2", B), replaces: "cou-5") +
+            ContextOfUse("cou-7", "sample_cou_a", 7, "doc-3", Keyword("a9", A)) +
+            ContextOfUse("cou-8", "sample_cou_a", 8, "doc-3", Keyword("a1", A) + Keyword("x1", "2.999.7.1")));
+    }
+
+    [Fact]
+    public void SequenceTwoIsValidatedAgainstSequenceOne()
+    {
+        // Sequence 1 is clean, but as the first unit of its submission no earlier one holds its id.
+        var first = Run(1);
+        Assert.All(Checks.Where(c => c.Check != "submission-referenced"), c => Assert.Empty(first[c.Check]));
+        Assert.Equal(new[] { "sub-root" }, first["submission-referenced"]);
+
+        var second = Run(2);
+        Assert.Equal(new[] { "cou-5" }, second["replaced"]);
+        Assert.Equal(new[] { "sample keyword b|cou-5|sample_cou_b", "2.999.7.1|cou-8|sample_cou_a" }, second["allowed"]);
+        Assert.Equal(new[] { "sample keyword a|cou-6|sample_cou_a" }, second["required"]);
+        Assert.Equal(new[] { "sample keyword b|cou-6|sample_cou_a" }, second["once"]);
+        Assert.Equal(new[] { "a9|2.999.2.1|cou-7", "x1|2.999.7.1|cou-8" }, second["codes"]);
+        Assert.Equal(new[] { "2.999.7.1|cou-8|x1" }, second["code-systems"]);
+        Assert.Equal(new[] { "doc-1|123456|1" }, second["documents"]);
+        // cou-3 takes cou-1's priority but replaces it.
+        Assert.Equal(new[] { "2|cou-4|sample_cou_a|cou-2|1" }, second["priority"]);
+        Assert.Equal(new[] { "su-1|123456|1" }, second["unit-id"]);
+        Assert.Empty(second["submission-referenced"]);
+        Assert.Empty(second["persist"]);
+    }
+
+    public void Dispose() => Directory.Delete(Path.GetDirectoryName(_application)!, true);
+
+    /// <summary>Sets the scope on sequence N, runs every check and persists the sequence; the findings by check.</summary>
+    private Dictionary<string, string[]> Run(int sequence)
+    {
+        using var harness = TestConfiguration.CreateHarness();
+        var rules = string.Concat(Checks.Select(c => Rule(c.Check, c.Action,
+            $"""<param name="save_success_to">p_{c.Check}_valid</param><param name="save_error_to" /><param name="save_result_to" />""")));
+        var texts = string.Concat(Texts.Select(t => $"<data name=\"i18n_txt_rpt_{t.Key}\"><value>{string.Join("|", Enumerable.Range(0, t.Arguments).Select(i => $"{{{i}}}"))}</value></data>"));
+        var profile = harness.WriteFile("profiles/lifecycle.xml", Profile("local", sequence, "{{r_config_path}}/DTD/ectd-4.0/cv", rules, texts));
+        return Findings(harness.RunJob(profile, _application));
+    }
+}
