@@ -17,8 +17,9 @@ public class ActionParameters(IEngineContainer engine, IEnumerable<ActionParamet
     public string? GetParameter(string name, string? valueForLegacyProfiles = null)
         => Find(name)?.Value ?? valueForLegacyProfiles;
 
+    /// <summary>A missing parameter gives "", so the actions can trim the result.</summary>
     public string? GetParameterResolved(string name, bool isRegexScope)
-        => Find(name) is { } parameter ? Resolve(parameter.Value, isRegexScope) : null;
+        => Resolve(Find(name)?.Value ?? string.Empty, isRegexScope);
 
     public string? GetParameterResolved(string name, bool isRegexScope, string? valueForLegacyProfiles)
         => Resolve(GetParameter(name, valueForLegacyProfiles), isRegexScope);

@@ -265,12 +265,13 @@ namespace Zalvavia.Data.ORMapper.Internals
         }
 
         /// <summary>
-        /// A member value to write: null, and the mapping's null value, are written as NULL.
+        /// A member value to write: null, and the mapping's null value, are written as NULL; an enum
+        /// as its number (as <see cref="Instance.ChangeType"/> reads it back).
         /// </summary>
         private static object? Value(EntityMap entity, object entityObject, FieldMap field)
         {
             var value = Instance.GetField(entity, entityObject, field.Member);
-            return value == null || Equals(value, field.NullValue) ? null : value;
+            return value == null || Equals(value, field.NullValue) ? null : value is Enum ? Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType())) : value;
         }
 
         private static DbParameter[] Parameters(DbConnector connector, IEnumerable<object?> values)

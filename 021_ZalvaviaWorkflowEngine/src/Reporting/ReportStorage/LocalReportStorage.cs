@@ -1,17 +1,23 @@
 using System;
+using System.Xml.Linq;
+using Microsoft.Extensions.Logging;
 using Zalvavia.JobManagementServices.Report.Contracts;
 
-namespace ZALVAVIA.Automator.ReportStorage
+namespace Zalvavia.Workflow.Engine.Reporting.ReportStorage
 {
     public class LocalReportStorage : BaseReportStorage
     {
+        public LocalReportStorage(ILogger<LocalReportStorage> logger) : base(logger)
+        {
+        }
+
         public override ReportContext GetReportContext(string jobId)
         {
             // Lookups of stored or earlier reports are only possible with a persistent storage.
             throw new NotSupportedException("Local report storage does not support getting report context by ID.");
         }
 
-        public override ReportContext GetReportContext(string jobId, string reportName, string application = null, string sequence = null)
+        public override ReportContext GetReportContext(string jobId, string application = null, string sequence = null)
         {
             throw new NotSupportedException("Local report storage does not support querying old reports.");
         }
@@ -22,7 +28,7 @@ namespace ZALVAVIA.Automator.ReportStorage
             CachedReportContext = null;
         }
 
-        public override string GetAppSequencesFromDatabase(string application)
+        public override XDocument GetAppSequencesFromDatabase(string application)
         {
             throw new NotSupportedException("Local report storage does not support querying sequences.");
         }

@@ -1,13 +1,19 @@
 using System;
 using System.Linq;
-using Common.Logging;
+using System.Xml.Linq;
+using Microsoft.Extensions.Logging;
 using Zalvavia.JobManagementServices.Report.Contracts;
 
-namespace ZALVAVIA.Automator.ReportStorage
+namespace Zalvavia.Workflow.Engine.Reporting.ReportStorage
 {
     public abstract class BaseReportStorage : IReportStorage
     {
         protected ReportContext CachedReportContext;
+
+        protected BaseReportStorage(ILogger logger)
+        {
+            Logger = logger;
+        }
 
         public ReportContext Create(ReportContext reportContext)
         {
@@ -30,7 +36,7 @@ namespace ZALVAVIA.Automator.ReportStorage
             {
                 // A missing item is not an error: the call only logs and leaves the context
                 // unchanged.
-                Logger.Warn("Unable to find GUID '" + guid + "' to update 'completed' status.");
+                Logger.LogWarning("Unable to find GUID '{guid}' to update 'completed' status.", guid);
                 return;
             }
 
@@ -45,10 +51,9 @@ namespace ZALVAVIA.Automator.ReportStorage
         public abstract void Persist(ReportContext updatedContext, bool removePrevious);
         public abstract ReportContext GetReportContext(string jobId);
 
-        public abstract ReportContext GetReportContext(string jobId, string reportName, string application = null,
-            string sequence = null);
+        public abstract ReportContext GetReportContext(string jobId, string application = null, string sequence = null);
 
-        public abstract string GetAppSequencesFromDatabase(string application);
+        public abstract XDocument GetAppSequencesFromDatabase(string application);
         public abstract void Delete(ReportContext reportContext);
         public void UpdateReportStructureItemSeverity(string guid, int updatedSeverity)
         {
@@ -70,7 +75,10 @@ namespace ZALVAVIA.Automator.ReportStorage
         public abstract string GetTranslation(string context, int revision, string i18N, string language);
         public abstract int GetCurrentRevision(string contextIdentifier);
 
-        private static Lazy<ILog> LoggerLazy = new Lazy<ILog>(LogManager.GetLogger<BaseReportStorage>);
-        protected static ILog Logger => LoggerLazy.Value;
+        public virtual void Dispose()
+        {
+        }
+
+        protected ILogger Logger { get; }
     }
 }

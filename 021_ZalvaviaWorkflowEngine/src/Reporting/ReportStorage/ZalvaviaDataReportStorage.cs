@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -10,9 +9,9 @@ using System.Xml.Linq;
 using Zalvavia.Data.ORMapper;
 using Zalvavia.Data.Schema;
 using Zalvavia.JobManagementServices.Report.Contracts;
-using Common.Logging;
+using Microsoft.Extensions.Logging;
 
-namespace ZALVAVIA.Automator.ReportStorage
+namespace Zalvavia.Workflow.Engine.Reporting.ReportStorage
 {
     /// <summary>
     /// Storing of report contexts in a database using Zalvavia.Data
@@ -22,25 +21,35 @@ namespace ZALVAVIA.Automator.ReportStorage
         private const string SchemaName = "FOUNDATION";
         private ObjectSpace _objectSpace;
 
-        public ZalvaviaDataReportStorage(ConnectionStringSettings connectionString)
+        public ZalvaviaDataReportStorage(ConnectionStringSettings connectionString, ILogger<ZalvaviaDataReportStorage> logger) : base(logger)
         {
             Connect(connectionString);
         }
 
         private static Stream GetMappingStream()
         {
-            return typeof(ReportContext).Assembly.GetManifestResourceStream(typeof(ReportContext), "mappings.xml");
+            return typeof(ZalvaviaDataReportStorage).Assembly.GetManifestResourceStream(typeof(ZalvaviaDataReportStorage), "mappings.xml");
+        }
+
+        /// <summary>
+        /// Creates the schema FOUNDATION's report tables (and its version rows) where they do not
+        /// exist yet, from the PostgreSQL script schema.sql beside the mappings.
+        /// </summary>
+        public static void CreateSchema(ConnectionStringSettings connectionString)
+        {
+            using var reader = new StreamReader(typeof(ZalvaviaDataReportStorage).Assembly.GetManifestResourceStream(typeof(ZalvaviaDataReportStorage), "schema.sql")!);
+            using var connector = new Zalvavia.Data.DbConnector(connectionString);
+            connector.ExecuteCommand(reader.ReadToEnd());
         }
 
         private void Connect(ConnectionStringSettings connectionString)
         {
-            // The mapping XML is read from a resource embedded next to ReportContext, so the
-            // mappings always come from that assembly.
+            // The mapping XML is read from a resource embedded next to this class.
             _objectSpace = new ObjectSpace(GetMappingStream(), connectionString, 0, 5);
-            Logger.Info("Established database connection");
+            Logger.LogInformation("Established database connection");
 
             var dbVersion = ZalvaviaSchema.Specifics.ReadVersionFromDb(connectionString, SchemaName);
-            Logger.InfoFormat("Database is version {0}", dbVersion);
+            Logger.LogInformation("Database is version {dbVersion}", dbVersion);
 
             // Schema versions below 24.1 are rejected at construction, so no instance ever runs
             // against an older database.
@@ -61,7 +70,7 @@ namespace ZALVAVIA.Automator.ReportStorage
         }
 
         /// <inheritdoc />
-        public override ReportContext GetReportContext(string jobId, string reportName, string application = null, string sequence = null)
+        public override ReportContext GetReportContext(string jobId, string application = null, string sequence = null)
         {
             ReportContext result;
             if (string.IsNullOrEmpty(jobId))
@@ -86,12 +95,11 @@ namespace ZALVAVIA.Automator.ReportStorage
                 result = _objectSpace.GetObject<ReportContext>(jobId);
 
             }
-            // Both lookup paths must yield a context whose first "main_report_file" value equals
-            // reportName exactly (case-sensitive); a missing context, missing attribute or other
-            // name all raise the same ArgumentException.
-            if (result == null || !result.TryGetAttribute("main_report_file", out string[] mainReportFileName) || !mainReportFileName.First().Equals(reportName))
+            // The report name is chosen by the caller (ReportingBase.GetReportFromDatabase); only a
+            // missing context raises the ArgumentException.
+            if (result == null)
             {
-                throw new ArgumentException("Could not get report '" + reportName + "' for job with search parameters: ID '" + jobId + "', application '" + application + "', sequence '" + sequence + "'.");
+                throw new ArgumentException("Could not get report for job with search parameters: ID '" + jobId + "', application '" + application + "', sequence '" + sequence + "'.");
             }
             return result;
         }
@@ -111,7 +119,7 @@ namespace ZALVAVIA.Automator.ReportStorage
                     }
                     catch (Exception ex)
                     {
-                        Logger.Error("Error removing Results from database.", ex);
+                        Logger.LogError(ex, "Error removing Results from database.");
                         transaction.Rollback();
                     }
                 }
@@ -119,7 +127,7 @@ namespace ZALVAVIA.Automator.ReportStorage
         }
 
         /// <inheritdoc />
-        public override string GetAppSequencesFromDatabase(string application)
+        public override XDocument GetAppSequencesFromDatabase(string application)
         {
             var jobs = _objectSpace.GetCollection<ReportContext>(_objectSpace.GetExpression<ReportContext>("Application", application));
             var xDocument = new XElement("NewDataSet");
@@ -134,7 +142,7 @@ namespace ZALVAVIA.Automator.ReportStorage
                                                   new XElement("sSequence", table.Sequence)));
             }
 
-            return new XDocument(xDocument).ToString();
+            return new XDocument(xDocument);
         }
 
         public override void Persist(ReportContext updatedContext, bool removePrevious)
@@ -198,7 +206,7 @@ namespace ZALVAVIA.Automator.ReportStorage
                     }
                     catch (Exception ex)
                     {
-                        Logger.Error("Unable to update report context.", ex);
+                        Logger.LogError(ex, "Unable to update report context.");
                         transaction?.Rollback();
                         // The exception is rethrown after rollback, so callers see a failed
                         // persist, unlike Delete, which only logs.
@@ -214,7 +222,7 @@ namespace ZALVAVIA.Automator.ReportStorage
             var reportTranslations = _objectSpace.GetCollection<ReportTranslation>(
                 _objectSpace.GetExpression<ReportTranslation>("Context", context) + " AND " +
                 _objectSpace.GetExpression<ReportTranslation>("I18N", i18N) + " AND " +
-                _objectSpace.GetExpression<ReportTranslation>("Revision", revision, ComparisonOperators.LessOrEqual));
+                _objectSpace.GetExpression<ReportTranslation>("Revision", revision, ComparisonOperators.LessThanEqual));
 
             // With no translation at or below the requested revision, the i18N key itself is
             // returned as the text.
@@ -249,6 +257,11 @@ namespace ZALVAVIA.Automator.ReportStorage
                 // DefaultIfEmpty makes a context with no rows return 0 instead of Max throwing.
                 return listcol.DefaultIfEmpty().Max();
             }
+        }
+
+        public override void Dispose()
+        {
+            _objectSpace?.Dispose();
         }
     }
 
@@ -285,7 +298,7 @@ namespace ZALVAVIA.Automator.ReportStorage
                     continue;
                 }
 
-                os.StartTracking(oldChild, InitialState.Deleted);
+                os.StartTracking(oldChild, InitialState.Unchanged);
                 os.MarkForDeletion(oldChild);
                 transaction.PersistChanges(oldChild);
             }
@@ -294,7 +307,7 @@ namespace ZALVAVIA.Automator.ReportStorage
             {
                 if (!oldChildren.Contains(newChild, keyComparer))
                 {
-                    os.StartTracking(newChild, InitialState.New);
+                    os.StartTracking(newChild, InitialState.Inserted);
                     transaction.PersistChanges(newChild);
                 }
             }
@@ -308,7 +321,7 @@ namespace ZALVAVIA.Automator.ReportStorage
             return typeof(T).Name + "." + propertyName;
         }
 
-        public static string GetExpression<T>(this ObjectSpace os, string propertyName, object value, ComparisonOperators comparison = ComparisonOperators.Equal)
+        public static string GetExpression<T>(this ObjectSpace os, string propertyName, object value, ComparisonOperators comparison = ComparisonOperators.Equals)
         {
             return os.QueryHelper.GetExpression(GetEntityAlias<T>(propertyName), value, comparison);
         }
