@@ -20,7 +20,7 @@ public sealed record Leaf(string Id, string Href, string Operation = "new", stri
 /// </summary>
 public sealed class EctdApplication(string folder)
 {
-    public const string Ich = "ich-ectd-3-2";
+    public const string Ich = "ich_ectd_3-2";
     private const string EctdNs = "http://www.ich.org/ectd", XlinkNs = "http://www.w3c.org/1999/xlink";
     private const string Stylesheet = """<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform"><xsl:template match="/">eCTD</xsl:template></xsl:stylesheet>""";
 

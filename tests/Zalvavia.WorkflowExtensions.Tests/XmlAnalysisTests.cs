@@ -113,8 +113,8 @@ public class XmlAnalysisTests : IDisposable
         var current = app.WriteSequence("0001", [new Leaf("b", "m2/b.pdf")]);
         File.WriteAllText(current, File.ReadAllText(current).Replace("dtd-version=\"3.2\"", "dtd-version=\"3.1\""));
         var profile = _harness.WriteFile("profiles/transition.xml", Profile(string.Concat(
-            Rule("identify", IdentifySubmissionVersion, ("backbones", "ich-ectd"), ("include_history", "false"), ("check_transition_for", "ich-ectd"), ("parse_dtd", "false")),
-            Rule("transition", CheckTransition, ("check_transition_for", "ich-ectd"))), Ich, "ich-ectd-3-1"));
+            Rule("identify", IdentifySubmissionVersion, ("backbones", "ich_ectd"), ("include_history", "false"), ("check_transition_for", "ich_ectd"), ("parse_dtd", "false")),
+            Rule("transition", CheckTransition, ("check_transition_for", "ich_ectd"))), Ich, "ich_ectd_3-1"));
 
         var run = _harness.RunJob(profile, app.SequenceFolder("0001"));
 
