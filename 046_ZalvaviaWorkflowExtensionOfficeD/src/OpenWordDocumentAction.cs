@@ -53,11 +53,10 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 				if ( !string.IsNullOrEmpty( saveReferences ) )
 				{
 					// Settings-part targets come first, then main-part ones, joined with "|"; an
-					// empty result is an empty string. A document without a settings part yields
-					// null and stores an empty string, even if the main part has external links.
-					var references = document.Document.MainDocumentPart?.DocumentSettingsPart?.ExternalRelationships.Select( reference => reference.Uri )
-						.Concat( document.Document.MainDocumentPart.ExternalRelationships.Select( reference => reference.Uri ) );
-					string stringReferences = references == null ? string.Empty : string.Join( "|", references );
+					// empty result is an empty string. A missing part adds no targets.
+					var references = ( document.Document.MainDocumentPart?.DocumentSettingsPart?.ExternalRelationships ?? [] ).Select( reference => reference.Uri )
+						.Concat( ( document.Document.MainDocumentPart?.ExternalRelationships ?? [] ).Select( reference => reference.Uri ) );
+					string stringReferences = string.Join( "|", references );
 					_engine.SetVariable( saveReferences, stringReferences );
 				}
 			}

@@ -101,12 +101,13 @@ public sealed class MailTests : IClassFixture<MailTests.MailServer>, IDisposable
         Assert.Contains("Authentication failed", v["p_error"]);
         Assert.Equal("false", v["p_ical_ok"], ignoreCase: true);
         Assert.Equal("Invalid date format", v["p_ical_error"]!.Trim());
-        Assert.Contains("EWS", v["p_cal_error"]);
+        Assert.Contains("The request failed. GetFolder could not be sent", v["p_cal_error"]);
     }
 
     /// <summary>
     /// dovecot serving a maildir over IMAP (user and password in a passwd-file) and a small SMTP
     /// receiver (test scaffolding) that accepts AUTH LOGIN and drops each message into the maildir.
+    /// The closed anvil-auth-penalty socket turns off dovecot's growing delay after a failed login.
     /// </summary>
     public sealed class MailServer : IDisposable
     {
@@ -156,6 +157,11 @@ public sealed class MailTests : IClassFixture<MailTests.MailServer>, IDisposable
                   chroot =
                   inet_listener imap {
                     port = {{ImapPort}}
+                  }
+                }
+                service anvil {
+                  unix_listener anvil-auth-penalty {
+                    mode = 0
                   }
                 }
                 """);
