@@ -1,6 +1,7 @@
 // Part of the stand-in for the suite's back-end services (see StandInServer): JobManagementServices
 // v5 (jobs made from templates, their progress, settings, comments, archive state, audit trail,
-// scheduled jobs, report contexts and findings).
+// scheduled jobs, report contexts and findings: from the report database where the config root names
+// one, see ReportDatabase).
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json;
@@ -151,16 +152,24 @@ public sealed class JobManagementStandIn(CoreServicesStandIn core)
             .Where(j => call.Query("searchText") is not { Length: > 0 } text || $"{j.Title} {j.Comment}".Contains(text, StringComparison.OrdinalIgnoreCase)).ToArray());
         ServiceCall.Map(app, "api/v5/ScheduledJobs/DeleteScheduledJob", _gate, call =>
             _scheduledJobs.Remove(call.Query("jobId")) ? null : throw ServiceError.NotFound("Scheduled job", call.Query("jobId")));
-        ServiceCall.Map(app, "api/v5/ReportContexts/GetContexts", _gate, call => ReportContexts.Where(c =>
+        // Where the config root names a report database, the report routes answer from it (ReportDatabase).
+        ServiceCall.Map(app, "api/v5/ReportContexts/GetContexts", _gate, call => ReportDatabase.Configured() is { } database
+            ? database.GetContexts(call.Query("application"), call.Query("sequence"), call.Query("jobDescription"), call.Query("context"))
+            : ReportContexts.Where(c =>
                 Matches(call.Query("application"), c.Application) && Matches(call.Query("sequence"), c.Sequence)
                 && Matches(call.Query("jobDescription"), c.JobDescription) && Matches(call.Query("context"), c.TranslationContext))
             .ToArray());
         ServiceCall.Map(app, "api/v5/ReportContexts/DeleteReportContext", _gate, call =>
         {
-            ReportContexts.RemoveAll(c => c.JobId == call.Query("reportContextId"));
+            if (ReportDatabase.Configured() is { } database)
+                database.DeleteContext(call.Query("reportContextId"));
+            else
+                ReportContexts.RemoveAll(c => c.JobId == call.Query("reportContextId"));
             return null;
         });
-        ServiceCall.Map(app, "api/v5/Findings/GetFindings", _gate, call => Findings.Where(f =>
+        ServiceCall.Map(app, "api/v5/Findings/GetFindings", _gate, call => ReportDatabase.Configured() is { } database
+            ? database.GetFindings(call.Query("jobId"), call.Query("application"), call.Query("sequence"), call.Query("structureName"), call.Query("structurePath"))
+            : Findings.Where(f =>
                 Matches(call.Query("jobId"), f.JobId) && Matches(call.Query("structurePath"), f.StructurePath))
             .ToArray());
     }
@@ -200,5 +209,5 @@ public sealed class JobManagementStandIn(CoreServicesStandIn core)
 
     private static bool Among(string[] filter, string value) => filter.Length == 0 || filter.Contains(value);
 
-    private static bool Matches(string filter, string value) => filter == null || string.Equals(filter, value, StringComparison.OrdinalIgnoreCase);
+    internal static bool Matches(string filter, string value) => filter == null || string.Equals(filter, value, StringComparison.OrdinalIgnoreCase);
 }
