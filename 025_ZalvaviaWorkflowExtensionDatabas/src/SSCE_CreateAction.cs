@@ -43,8 +43,8 @@ namespace Zalvavia.Workflow.Extension.Database
             string conectionString = parameters.GetParameterResolved("connection_string", false);
             string password = parameters.GetParameterResolved("password", false);
             bool reportFindings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
-            string varTo_errorMessage = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim();
-            string varTo_success = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
+            string varTo_errorMessage = parameters.GetParameterResolved("save_error_to", false).Trim();
+            string varTo_success = parameters.GetParameterResolved("save_success_to", false).Trim();
 
             // Outputs are preset to failure and an empty message, so every early return leaves
             // them in a defined state and only the final step sets success.

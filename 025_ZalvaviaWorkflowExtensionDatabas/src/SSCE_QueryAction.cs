@@ -53,10 +53,10 @@ namespace Zalvavia.Workflow.Extension.Database
             string password = parameters.GetParameterResolved("password", false);
             string sqlQuery = parameters.GetParameterResolved("sql_query", false);
             string saveResultToFile = parameters.GetParameterResolved("save_result_to_file", false);
-            string varToSave = parameters.GetParameterResolved("save_result_to_variable", false, string.Empty).Trim();
-            string varTo_errorMessage = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim();
+            string varToSave = parameters.GetParameterResolved("save_result_to_variable", false).Trim();
+            string varTo_errorMessage = parameters.GetParameterResolved("save_error_to", false).Trim();
             bool reportFindings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
-            string varTo_success = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
+            string varTo_success = parameters.GetParameterResolved("save_success_to", false).Trim();
             bool keepConnection = _engine.BoolFromString(parameters.GetParameterResolved("keep_connection", false, "false"));
             bool useExistingConnection = _engine.BoolFromString(parameters.GetParameterResolved("use_existing_connection", false, "false"));
             bool useNewConnectionIfNecessary = _engine.BoolFromString(parameters.GetParameterResolved("use_new_connection_if_necessary", false, "false"));

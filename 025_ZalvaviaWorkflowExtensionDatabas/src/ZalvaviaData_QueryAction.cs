@@ -64,12 +64,12 @@ namespace Zalvavia.Workflow.Extension.Database
             var connection = parameters.GetParameterResolved("connection_string", false);
             var password = parameters.GetParameterResolved("password", false);
             var sql = parameters.GetParameterResolved("sql_query", false);
-            var result_variablename = parameters.GetParameterResolved("save_result_to_variable", false, string.Empty).Trim();
+            var result_variablename = parameters.GetParameterResolved("save_result_to_variable", false).Trim();
             // report_findings defaults to "false" here, so an absent value never turns on
             // reporting.
             var report_findings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
-            string save_success_to = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim(),
-                save_error_to = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim();
+            string save_success_to = parameters.GetParameterResolved("save_success_to", false).Trim(),
+                save_error_to = parameters.GetParameterResolved("save_error_to", false).Trim();
 
             var keep_connection = _engine.BoolFromString(parameters.GetParameterResolved("keep_connection", false, "false"));
             var try_use_existing_connection = _engine.BoolFromString(parameters.GetParameterResolved("use_existing_connection", false, "false"));

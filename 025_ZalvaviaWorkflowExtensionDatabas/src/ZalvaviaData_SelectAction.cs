@@ -63,12 +63,12 @@ namespace Zalvavia.Workflow.Extension.Database
             var password = parameters.GetParameterResolved("password", false);
             var sql = parameters.GetParameterResolved("sql_query", false);
             var xml_file = parameters.GetParameterResolved("save_result_to_file", false);
-            var result_variablename = parameters.GetParameterResolved("save_result_to_variable", false, string.Empty).Trim();
+            var result_variablename = parameters.GetParameterResolved("save_result_to_variable", false).Trim();
             // Unlike the other flags, this read has no "false" default, so an absent parameter
             // gets whatever BoolFromString returns for the engine's default value.
             var report_findings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false));
-            string save_error_to = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim(),
-                save_success_to = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
+            string save_error_to = parameters.GetParameterResolved("save_error_to", false).Trim(),
+                save_success_to = parameters.GetParameterResolved("save_success_to", false).Trim();
 
             var keep_connection = _engine.BoolFromString(parameters.GetParameterResolved("keep_connection", false, "false"));
             var try_use_existing_connection = _engine.BoolFromString(parameters.GetParameterResolved("use_existing_connection", false, "false"));
