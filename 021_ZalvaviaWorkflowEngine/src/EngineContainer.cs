@@ -391,15 +391,11 @@ public class EngineContainer : IEngineContainer, IDisposable
             SetVariable("r_app_single_file", applicationPath);
 
             SetVariable("r_app_path_backslash", $"{applicationPathDir}{Path.DirectorySeparatorChar}");
-            // r_app_path is lower-cased while r_app_path_original keeps the case. Comparisons use
-            // the lower-case form and file access uses the original.
-            SetVariable("r_app_path", applicationPathDir.ToLower());
+            SetVariable("r_app_path", applicationPathDir);
             SetVariable("r_app_path_original", applicationPathDir);
 
             SetVariable("r_sequence_path", fileInfoDir);
-            // In single-file mode r_sequence_path keeps its case, while its backslash variant is
-            // lower-cased.
-            SetVariable("r_sequence_path_backslash", $"{fileInfoDir.ToLower()}{Path.DirectorySeparatorChar}");
+            SetVariable("r_sequence_path_backslash", $"{fileInfoDir}{Path.DirectorySeparatorChar}");
             SetVariable("r_sequence_path_original", fileInfoDir);
 
             SetVariable("r_app_name", fileInfo.Name);
@@ -407,7 +403,7 @@ public class EngineContainer : IEngineContainer, IDisposable
 
             if (fileInfo.Directory?.Parent != null)
             {
-                applicationPathParent = fileInfo.Directory.Parent.FullName.ToLower();
+                applicationPathParent = fileInfo.Directory.Parent.FullName;
                 SetVariable("r_app_path_parent", applicationPathParent);
             }
         }
@@ -419,25 +415,22 @@ public class EngineContainer : IEngineContainer, IDisposable
             var applicationPathDir = applicationDir.FullName.EndsWith(Path.DirectorySeparatorChar)
                 ? applicationDir.FullName[..^1]
                 : applicationDir.FullName;
-            var applicationPathLowercase = applicationPathDir.ToLower();
-            // The sequence path lower-cases both parts. For example, "C:\Apps\X" with sequence
-            // "0001" gives "c:\apps\x\0001".
-            var applicationSequencePathLowercase = Path.Combine(applicationPathLowercase, sequence.ToLower());
+            var applicationSequencePath = Path.Combine(applicationPathDir, sequence);
 
-            SetVariable("r_app_path", applicationPathLowercase);
-            SetVariable("r_app_path_backslash", $"{applicationPathLowercase}{Path.DirectorySeparatorChar}");
+            SetVariable("r_app_path", applicationPathDir);
+            SetVariable("r_app_path_backslash", $"{applicationPathDir}{Path.DirectorySeparatorChar}");
             SetVariable("r_app_path_original", applicationPathDir);
 
-            SetVariable("r_sequence_path", applicationSequencePathLowercase);
-            SetVariable("r_sequence_path_backslash", $"{applicationSequencePathLowercase}{Path.DirectorySeparatorChar}");
+            SetVariable("r_sequence_path", applicationSequencePath);
+            SetVariable("r_sequence_path_backslash", $"{applicationSequencePath}{Path.DirectorySeparatorChar}");
             SetVariable("r_sequence_path_original", Path.Combine(applicationPathDir, sequence));
 
             SetVariable("r_app_name", new DirectoryInfo(applicationPath).Name);
-            SetVariable("r_app_folder", new DirectoryInfo(applicationPath).Name.ToLower());
+            SetVariable("r_app_folder", new DirectoryInfo(applicationPath).Name);
 
             if (applicationDir.Parent != null)
             {
-                applicationPathParent = applicationDir.Parent.FullName.ToLower();
+                applicationPathParent = applicationDir.Parent.FullName;
             }
 
             SetVariable("r_app_path_parent", applicationPathParent);
@@ -492,8 +485,8 @@ public class EngineContainer : IEngineContainer, IDisposable
             reportPath = reportPath[..^1];
         }
 
-        SetVariable("r_report_path", reportPath.ToLower());
-        SetVariable("r_report_path_backslash", $"{reportPath.ToLower()}{Path.DirectorySeparatorChar}");
+        SetVariable("r_report_path", reportPath);
+        SetVariable("r_report_path_backslash", $"{reportPath}{Path.DirectorySeparatorChar}");
         SetVariable("r_report_path_org", reportPath);
         SetVariable("p_name", LoadedProfile.LocalizedName);
 

@@ -114,7 +114,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
                                     // example "../0001/index.xml#abc" gives "<seq>/ectd:ectd/abc".
                                     // A value without '#' throws and ends the whole action.
                                     var fullPath = _backboneManager.BuildFullPath(Path.Combine(appPathParent, sequence), modifiedFile.Substring(0, modifiedFile.LastIndexOf('#')), false);
-                                    hashList.Add(Path.Combine(IO.GetSequenceFromFilePath(_engine, fullPath.ToLower()),"ectd:ectd",modifiedFile[(modifiedFile.LastIndexOf('#')+1)..]));
+                                    hashList.Add(Path.Combine(IO.GetSequenceFromFilePath(_engine, fullPath),"ectd:ectd",modifiedFile[(modifiedFile.LastIndexOf('#')+1)..]));
                                 }
                             }
                         }

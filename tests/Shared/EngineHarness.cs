@@ -27,8 +27,8 @@ public sealed class EngineHarness : IDisposable
     public ServiceProvider Services { get; }
 
     /// <summary>Folder for the files a test writes (profiles, applications, reports).</summary>
-    /// <remarks>Lower case, since the engine lower-cases application paths.</remarks>
-    public string WorkFolder { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zalvavia-engine-test-" + Guid.NewGuid().ToString("N"))).FullName;
+    /// <remarks>With capitals, as a user's paths have them: the engine keeps their case.</remarks>
+    public string WorkFolder { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Zalvavia-Engine-Test-" + Guid.NewGuid().ToString("N"))).FullName;
 
     public EngineHarness(Action<IServiceCollection> register)
     {

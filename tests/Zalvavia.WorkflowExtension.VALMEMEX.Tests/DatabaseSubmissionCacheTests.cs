@@ -21,8 +21,8 @@ public sealed class DatabaseSubmissionCacheTests : IClassFixture<PostgresServer>
     private const string OverwriteSequenceBasedOn = "ApplicationIdExtension,ApplicationCode,SequenceNumber";
 
     private readonly ConnectionStringSettings _connectionString;
-    // Lower case: the cache keeps submission unit paths lowercased.
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "valmemex-" + Guid.NewGuid().ToString("N"));
+    // With capitals: the cache keeps the case of submission unit paths.
+    private readonly string _root = Path.Combine(Path.GetTempPath(), "Valmemex-" + Guid.NewGuid().ToString("N"));
     private readonly string _application;
     private readonly Dictionary<string, object> _variables = new();
     private readonly IWorkflowEngine _engine;

@@ -21,8 +21,8 @@ public sealed class EngineRunTests : IClassFixture<PostgresServer>, IDisposable
     private readonly PostgresServer _server;
     private readonly ServicesStandIn _standIn;
     private readonly string _work;
-    // Lower case: the engine and the cache keep application paths lowercased.
-    private readonly string _application = Path.Combine(Path.GetTempPath(), "valmemex-" + Guid.NewGuid().ToString("N"), "123456");
+    // With capitals: the engine and the cache keep the case of application paths.
+    private readonly string _application = Path.Combine(Path.GetTempPath(), "Valmemex-" + Guid.NewGuid().ToString("N"), "123456");
 
     public EngineRunTests(PostgresServer server)
     {

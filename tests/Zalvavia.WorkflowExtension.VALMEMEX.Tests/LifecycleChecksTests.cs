@@ -44,8 +44,8 @@ public sealed class LifecycleChecksTests : IDisposable
         ("check_submission_referenced_not_found_finding", 1),
     ];
 
-    // Lower case: the engine and the cache keep application paths lowercased.
-    private readonly string _application = Path.Combine(Path.GetTempPath(), "valmemex-" + Guid.NewGuid().ToString("N"), "123456");
+    // With capitals: the engine and the cache keep the case of application paths.
+    private readonly string _application = Path.Combine(Path.GetTempPath(), "Valmemex-" + Guid.NewGuid().ToString("N"), "123456");
 
     public LifecycleChecksTests()
     {

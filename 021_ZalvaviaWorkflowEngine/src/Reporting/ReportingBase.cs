@@ -296,7 +296,7 @@ namespace Zalvavia.Workflow.Engine.Reporting
                             {
                                 foundInCache = true;
                             }
-                            if (column.InnerText.Contains(@"//") && FixUrlPathSeparator(column.InnerText.ToLower()).Contains(file.ToLower().Replace(Engine.GetVariable("r_app_path", string.Empty), string.Empty).ToLower()))
+                            if (column.InnerText.Contains(@"//") && FixUrlPathSeparator(column.InnerText.ToLower()).Contains(file.ToLower().Replace(Engine.GetVariable("r_app_path", string.Empty).ToLower(), string.Empty)))
                             {
                                 foundInCache = true;
                             }
@@ -313,7 +313,7 @@ namespace Zalvavia.Workflow.Engine.Reporting
                         {
                             AddFindingPdf(action, file, finding.ParentNode.SelectSingleNode("details").InnerText, false, finding.InnerText);
                         }
-                        if (finding.InnerText != null && finding.InnerText.Contains(@"//") && FixUrlPathSeparator(finding.InnerText.ToLower()).Contains(file.ToLower().Replace(Engine.GetVariable("r_app_path", string.Empty), string.Empty).ToLower()))
+                        if (finding.InnerText != null && finding.InnerText.Contains(@"//") && FixUrlPathSeparator(finding.InnerText.ToLower()).Contains(file.ToLower().Replace(Engine.GetVariable("r_app_path", string.Empty).ToLower(), string.Empty)))
                         {
                             AddFindingPdf(action, file, finding.ParentNode.SelectSingleNode("details").InnerText, false, finding.InnerText);
                         }

@@ -525,7 +525,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                                     {
                                         string[] possiblePaths = GeneratePossiblePaths(submissionUnit.Path);
 
-                                        persistedSubmissionUnitsToCheck = persistedSubmissionUnitsToCheck.Where(s => possiblePaths.Contains(s.Path)).ToList();
+                                        persistedSubmissionUnitsToCheck = persistedSubmissionUnitsToCheck.Where(s => possiblePaths.Contains(s.Path, StringComparer.OrdinalIgnoreCase)).ToList();
                                     }
 
                                     persistedSubmissionUnits = persistedSubmissionUnits.Concat(persistedSubmissionUnitsToCheck).ToList();
@@ -545,7 +545,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                                 // rethrown by the outer catch after rollback.
                                 if (_isStagingContext)
                                 {
-                                    SubmissionUnit sameButDifferentSubmissionUnit = persistedSubmissionUnits.FirstOrDefault(s => !s.Path.Equals(submissionUnit.Path));
+                                    SubmissionUnit sameButDifferentSubmissionUnit = persistedSubmissionUnits.FirstOrDefault(s => !s.Path.Equals(submissionUnit.Path, StringComparison.OrdinalIgnoreCase));
                                     if (sameButDifferentSubmissionUnit != null)
                                     {
                                         throw new StagingModeViolationException($"Cannot overwrite submission unit at other location '{sameButDifferentSubmissionUnit.Path}' in staging mode.");
@@ -877,7 +877,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
             // The current unit's own file does not count as another location, and the other file
             // must still exist on disk.
-            if (string.Equals(existingSubmissionUnitAbsolutePath, submissionUnitPath))
+            if (string.Equals(existingSubmissionUnitAbsolutePath, submissionUnitPath, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }

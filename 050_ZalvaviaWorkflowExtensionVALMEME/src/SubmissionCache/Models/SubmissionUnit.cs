@@ -16,14 +16,8 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models
     public class SubmissionUnit
     {
         public long Id { get; set; }
-        private string _lowerPath;
-        public string Path
-        {
-            get => _lowerPath;
-            // Path is always stored lowercased, so a null value throws here. Casing is lost, which
-            // matters on case-sensitive file systems when the path is used to open files.
-            set => _lowerPath = value.ToLower();
-        }
+        // Kept with the case given, as it opens files; paths are compared ignoring case.
+        public string Path { get; set; }
 
         public string ApplicationIdRoot { get; set; } = string.Empty;
         public string SchemaVersion { get; set; }
