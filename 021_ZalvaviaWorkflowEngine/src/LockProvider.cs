@@ -51,8 +51,9 @@ internal class LockEntry
 }
 
 /// <summary>
-/// File-based named locks. The open stream with FileShare.Read is the lock, and _locks tracks the
-/// locks held by this instance under its own monitor.
+/// File-based named locks. The open stream with FileShare.None is the lock (an exclusive lock on the
+/// file, also against other processes), and _locks tracks the locks held by this instance under its
+/// own monitor.
 /// </summary>
 public class LockProvider : ILockProvider, Zalvavia.Workflow.Engine.ExtensionContracts.v1.ILockProvider
 {
@@ -115,10 +116,12 @@ public class LockProvider : ILockProvider, Zalvavia.Workflow.Engine.ExtensionCon
             // the _locks monitor, which blocks every other acquire and release.
             while (true)
             {
-                var fileStream = File.Open(Path.Combine(path, name), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+                FileStream? fileStream = null;
 
                 try
                 {
+                    fileStream = File.Open(Path.Combine(path, name), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+
                     // The timer fires once after the timeout and releases the lock; errors are
                     // dropped because nothing can receive them.
                     var autoReleaseTimer = autoReleaseTimeoutSeconds > 0
@@ -151,9 +154,11 @@ public class LockProvider : ILockProvider, Zalvavia.Workflow.Engine.ExtensionCon
                     _locks.Add(name, new LockEntry(fileStream, autoReleaseTimer));
                     break;
                 }
-                catch (Exception e)
+                // A lock file held by another job fails to open with a plain IOException (sharing
+                // violation) and is tried again; other errors opening it end the request.
+                catch (Exception e) when (fileStream != null || e.GetType() == typeof(IOException))
                 {
-                    fileStream.Close();
+                    fileStream?.Close();
                     _logger.LogError(e, "Error acquiring lock \"{LockName}\"", name);
                     Thread.Sleep(500);
                     // The elapsed time is measured from before the directory setup, so that setup

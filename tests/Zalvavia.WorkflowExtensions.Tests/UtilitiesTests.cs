@@ -3,7 +3,9 @@ using System.Text;
 using System.Xml.Linq;
 using Zalvavia.Workflow.Engine.Testing;
 using Zalvavia.Workflow.Engine.Tests;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using Zalvavia.Workflow.Engine;
 using static Zalvavia.WorkflowExtensions.Tests.GeneralTests;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
@@ -142,16 +144,21 @@ public sealed class UtilitiesTests : IDisposable
     [Fact]
     public void Lock_is_held_once_and_released_once()
     {
-        (string, string)[] Lock(string step) =>
-            [("lock_name", "batch"), ("lock_path", Path.Combine(_harness.WorkFolder, "locks")), ("create_lock_folder", "true"), ("save_success_to", $"p_{step}_ok"), ("save_error_to", $"p_{step}_error")];
-        var (_, variables) = RunJob(_harness, ["p_first_ok", "p_second_ok", "p_second_error", "p_release_ok", "p_again_ok", "p_again_error"],
+        (string, string)[] Lock(string step, string wait = "") =>
+            [("lock_name", "batch"), ("lock_path", Path.Combine(_harness.WorkFolder, "locks")), ("create_lock_folder", "true"), ("save_success_to", $"p_{step}_ok"), ("save_error_to", $"p_{step}_error"), ("timeout_wait", wait)];
+        // Another job holds the lock for 5 s: its own provider with its own handle on the lock file, as another process has.
+        ActivatorUtilities.CreateInstance<LockProvider>(_harness.Services).AcquireLock("batch", Path.Combine(_harness.WorkFolder, "locks"), true, 0, 5, "other");
+        var (_, variables) = RunJob(_harness, ["p_blocked_ok", "p_blocked_error", "p_first_ok", "p_second_ok", "p_second_error", "p_release_ok", "p_again_ok", "p_again_error"],
         [
-            Rule("first", RequestLock, Lock("first")),
+            Rule("blocked", RequestLock, Lock("blocked", "1")),
+            Rule("first", RequestLock, Lock("first", "20")),
             Rule("second", RequestLock, Lock("second")),
             Rule("release", ReleaseLock, Lock("release")),
             Rule("again", ReleaseLock, Lock("again")),
         ]);
 
+        Assert.Equal("False", variables["p_blocked_ok"]);
+        Assert.StartsWith("Could not obtain lock in time", variables["p_blocked_error"]);
         Assert.Equal(("true", "False", "true", "False"), (variables["p_first_ok"], variables["p_second_ok"], variables["p_release_ok"], variables["p_again_ok"]));
         Assert.Equal("Lock already set:batch", variables["p_second_error"]);
         Assert.Equal("Lock not found:batch", variables["p_again_error"]);
