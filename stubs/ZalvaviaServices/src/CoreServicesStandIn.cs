@@ -19,12 +19,15 @@ namespace Zalvavia.StandIn.Services;
 public sealed class CoreServicesStandIn
 {
     private readonly object _gate = new();
-    private readonly Dictionary<int, string> _passwords = [];
     private readonly Dictionary<string, int> _sessions = [];
     private readonly List<string> _closedSessions = [];
     private readonly Dictionary<(int User, string Application), Dictionary<string, string>> _userSettings = [];
 
     public List<UserInfoDto> Users { get; } = [];
+
+    /// <summary>User id → password.</summary>
+    public Dictionary<int, string> Passwords { get; } = [];
+
     public List<GroupDto> Groups { get; } = [];
     public List<RoleDto> Roles { get; } = [];
     public List<ModuleDto> Modules { get; } = [];
@@ -43,7 +46,7 @@ public sealed class CoreServicesStandIn
                 Roles = [], FunctionKeys = [], Attributes = []
             };
             Users.Add(user);
-            _passwords[user.Id] = password;
+            Passwords[user.Id] = password;
             return user;
         }
     }
@@ -85,7 +88,7 @@ public sealed class CoreServicesStandIn
         {
             var login = call.Body<JObject>();
             var user = Users.FirstOrDefault(u => !u.Deleted && string.Equals(u.Name, login?.Value<string>("userName"), StringComparison.OrdinalIgnoreCase));
-            if (user == null || _passwords[user.Id] != login.Value<string>("password"))
+            if (user == null || Passwords.GetValueOrDefault(user.Id) != login.Value<string>("password"))
                 throw new ServiceError(412, "Invalid user name or password.");
             var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
             _sessions[token] = user.Id;

@@ -3,10 +3,12 @@
 // StorageServices v5, SubmissionRepository v7, SubmissionValidationServices v6, and docuBridge's
 // ExplorerService (Explore, ExploreAdmin), InfoBroker and SubmissionService (import, views). One web server on the address given with
 // --urls (e.g. http://127.0.0.1:5123), keeping what is written in memory and files in a temporary
-// folder, answering only the routes that the product's clients call.
+// folder, answering only the routes that the product's clients call. Its data (users, templates, pools
+// ...) comes from the JSON file named with --data (see example-data.json) or is put in by the caller.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 
 namespace Zalvavia.StandIn.Services;
 
@@ -36,6 +38,8 @@ public sealed class StandInServer : IAsyncDisposable
         SubmissionImport = new SubmissionImportStandIn(DocuBridge, JobManagement, SubmissionViews);
         var builder = WebApplication.CreateSlimBuilder(args);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
+        if (builder.Configuration["data"] is { } data)
+            Load(data);
         App = builder.Build();
         App.Use(Authenticate);
         Core.Map(App);
@@ -52,6 +56,14 @@ public sealed class StandInServer : IAsyncDisposable
         await App.DisposeAsync();
         DocuBridge.Dispose();
     }
+
+    /// <summary>
+    /// Reads the data file into the services' properties: its top-level names are those of this
+    /// class ("core", "jobManagement" ...), below them those of each service's properties. With
+    /// Json.NET, as the answers are written, so that untyped values (a dictionary entry's key and
+    /// value) are plain values.
+    /// </summary>
+    private void Load(string file) => JsonConvert.PopulateObject(File.ReadAllText(file), this);
 
     private async Task Authenticate(HttpContext context, RequestDelegate next)
     {
