@@ -141,7 +141,9 @@ public sealed class JobManagementStandIn(CoreServicesStandIn core)
             var id = string.IsNullOrEmpty(request.Id) ? Guid.NewGuid().ToString() : request.Id;
             _scheduledJobs[id] = new ScheduledJobSearchResultDto
             {
-                Id = id, Title = template.Name, Categories = template.Categories, Schedule = request.Schedule, Comment = request.Comment, TimeZone = request.TimeZone,
+                Id = id, Title = template.Name, Categories = template.Categories, Schedule = request.Schedule, Comment = request.Comment,
+                // Without a time zone in the request the schedule is reckoned in the service's own.
+                TimeZone = request.TimeZone ?? TimeZoneInfo.Local.Id,
                 IsEditable = request.IsScheduleEditable, IsActive = true, UserId = call.UserId ?? 0, StartTime = request.StartAt ?? DateTimeOffset.Now,
                 TriggerTime = request.StartAt ?? DateTimeOffset.Now, ConfigurationData = JToken.FromObject(request.ConfigurationData ?? new object())
             };
