@@ -13,7 +13,7 @@ namespace ZalvaviaServices.Tests;
 
 /// <summary>
 /// Made once per process because the config root (ZALVAVIA_CONFIG) is read once: a config root with
-/// the stand-in's servicehosts.xml, the stand-in, and the clients registered as the programs
+/// the shipped schemas and the stand-in's settings, the stand-in, and the clients registered as the programs
 /// register them (system client, one typed client per service found through servicehosts.xml).
 /// </summary>
 internal static class StandInEnvironment
@@ -25,6 +25,9 @@ internal static class StandInEnvironment
     {
         var root = Directory.CreateTempSubdirectory("zalvavia-services-tests-").FullName;
         Environment.SetEnvironmentVariable(ZalvaviaConfigFolder.EnvironmentVariableName, root);
+        var schemas = Directory.CreateDirectory(Path.Combine(root, "Foundation", "Schemas")).FullName;
+        foreach (var schema in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "config", "Foundation", "Schemas")))
+            File.Copy(schema, Path.Combine(schemas, Path.GetFileName(schema)));
         StandIn = new ServicesStandIn(root);
         var services = new ServiceCollection();
         services.AddLogging();
