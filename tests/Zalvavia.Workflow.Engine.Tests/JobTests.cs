@@ -108,6 +108,27 @@ public class JobTests : IDisposable
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
     }
 
+    /// <summary>/format: without a profile looks the format up in the shipped
+    /// Profiles/AutoDetectMappings.xml, which maps none: the console asks for the profile.</summary>
+    [Fact]
+    public void Unmapped_format_asks_for_the_profile()
+    {
+        var input = Console.In;
+        Console.SetIn(new StringReader(Path.Combine(_harness.WorkFolder, "profiles", "job.xml") + Environment.NewLine));
+        try
+        {
+            var run = Run("/profile:", "/format:ectd", "/batch_mode:false");
+
+            Assert.True(run.Completed, run.Output);
+            Assert.Contains("Profile:", run.Lines);
+            Assert.Equal("1:1;3:1;", run.Line("Results"));
+        }
+        finally
+        {
+            Console.SetIn(input);
+        }
+    }
+
     [Fact]
     public void Rule_under_a_false_condition_does_not_run()
     {
