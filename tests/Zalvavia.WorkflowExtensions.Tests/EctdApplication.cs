@@ -14,9 +14,10 @@ public sealed record Leaf(string Id, string Href, string Operation = "new", stri
 
 /// <summary>
 /// The tests' eCTD 3.2 application: sequence folders (0000, 0001 ...) with index.xml (DOCTYPE
-/// util/dtd/ich-ectd-3-2.dtd, a copy of config's small DTD; stylesheet util/style/ectd-2-0.xsl),
-/// index-md5.txt, leaf files and an optional regional m1 XML. Backbone id <see cref="Ich"/> is
-/// defined in config/Automator/DTD/Definitions.xml; <see cref="Profile"/> allows it.
+/// util/dtd/ich-ectd-3-2.dtd; util/dtd holds copies of config's DTDs, the ICH, regional and STF ones;
+/// stylesheet util/style/ectd-2-0.xsl), index-md5.txt, leaf files and an optional regional m1 XML.
+/// The backbones (<see cref="Ich"/>, the regional and STF ones) are defined in
+/// config/Automator/DTD/Definitions.xml; <see cref="Profile"/> allows them.
 /// </summary>
 public sealed class EctdApplication(string folder)
 {
@@ -33,9 +34,9 @@ public sealed class EctdApplication(string folder)
     public static string Md5(byte[] data) => Convert.ToHexString(MD5.HashData(data)).ToLowerInvariant();
 
     /// <summary>
-    /// Writes a sequence and returns its index.xml path. The DTD is written where a relative
-    /// <paramref name="dtdReference"/> points (a web address resolves through config's
-    /// DTD/UriMappings.xml). A regional XML (full text) goes to m1/&lt;region&gt;/&lt;region&gt;-regional.xml
+    /// Writes a sequence and returns its index.xml path. The ICH DTD is written where a relative
+    /// <paramref name="dtdReference"/> points, the other DTDs beside it (a web address resolves
+    /// through config's DTD/UriMappings.xml). A regional XML (full text) goes to m1/&lt;region&gt;/&lt;region&gt;-regional.xml
     /// with an m1 leaf pointing at it.
     /// </summary>
     public string WriteSequence(string sequence, IEnumerable<Leaf> leaves, string? regional = null, string region = "us",
@@ -43,7 +44,8 @@ public sealed class EctdApplication(string folder)
     {
         var root = Directory.CreateDirectory(SequenceFolder(sequence)).FullName;
         if (!dtdReference.Contains("://"))
-            Write(root, dtdReference, File.ReadAllText(Path.Combine(EngineHarness.ConfigRoot, "Automator", "DTD", "ich-ectd-3-2.dtd")));
+            foreach (var dtd in Directory.EnumerateFiles(Path.Combine(EngineHarness.ConfigRoot, "Automator", "DTD"), "*.dtd"))
+                Write(root, Path.GetFileName(dtd) == "ich-ectd-3-2.dtd" ? dtdReference : Path.Combine(Path.GetDirectoryName(dtdReference)!, Path.GetFileName(dtd)), File.ReadAllText(dtd));
         Write(root, "util/style/ectd-2-0.xsl", Stylesheet);
         var all = leaves.ToList();
         if (regional != null)

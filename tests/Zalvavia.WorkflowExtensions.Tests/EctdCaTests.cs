@@ -11,7 +11,7 @@ public class EctdCaTests : IDisposable
 {
     // ActionIds of 029
     private const string CheckHistoryOfNodeExtensionAndSTF = "a055e318-97cd-4218-b02d-a3ca08437cd1";
-    private const string Ba = "m5-clinical-study-reports/m5-3-clinical-study-reports/m5-3-1-1-reports-of-bioavailability-studies";
+    private const string Ba = "m5-clinical-study-reports/m5-3-clinical-study-reports/m5-3-1-reports-of-biopharmaceutic-studies/m5-3-1-1-bioavailability-study-reports";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 

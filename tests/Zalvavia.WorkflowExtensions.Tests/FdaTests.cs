@@ -14,13 +14,7 @@ public class FdaTests : IDisposable
         ProcessGroupedSubmission = "A8AD12F9-F6A5-4B9C-8B41-4C95C8ECC3B5",
         GroupedFolderNames = "C34EB6DC-4664-4F8D-9020-DD2898A41FC4", GroupedApplications = "ED92D5BE-B8CF-483F-8AD1-95AE0D67BD5A", WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3", IdentifySubmissionVersion = "69663057-8894-4C77-B419-81F7F14D7DBE";
 
-    /// <summary>The profile's own ICH backbone definition under an "ich_" id, the prefix the FDA actions look for.</summary>
-    private const string IchUs = "ich_us", Definition = $"""
-        <resx><definitions><version id="{IchUs}" description="ICH index" versionno="3.2"><indexfiles>index\.xml$</indexfiles>
-        <xpath_identify>/ectd:ectd[@dtd-version='3.2']</xpath_identify><namespace tag="ectd">http://www.ich.org/ectd</namespace></version></definitions></resx>
-        """;
-
-    private const string Studies = "m5-clinical-study-reports/m5-3-clinical-study-reports/m5-3-1-1-bioavailability-study-reports";
+    private const string Studies = "m5-clinical-study-reports/m5-3-clinical-study-reports/m5-3-1-reports-of-biopharmaceutic-studies/m5-3-1-1-bioavailability-study-reports";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 
@@ -43,11 +37,10 @@ public class FdaTests : IDisposable
             new Leaf("form2", "m1/us/356h-b.pdf", Section: "m1-administrative-information-and-prescribing-information/fda-form-356h")], Regional("original", "0000", "0009"));
         var views = Directory.CreateDirectory(Path.Combine(_harness.WorkFolder, "views")).FullName;
         var profile = _harness.WriteFile("profiles/fda.xml", Profile(string.Concat(
-            Rule("identify", IdentifySubmissionVersion, ("backbones", IchUs), ("check_transition_for", ""), ("parse_dtd", "false")),
+            Rule("identify", IdentifySubmissionVersion, ("backbones", Ich), ("check_transition_for", ""), ("parse_dtd", "false")),
             Rule("view", BuildCurrentView, ("application_path", "{{r_app_path}}"), ("save_currentview_to_folder", views)),
             Rule("form", CheckApplicationFormLocation, ("xml_file", "{{r_sequence_path}}/index.xml"), ("app_forms", "356h"), ("parse_dtd", "false")),
-            Rule("parent", CheckParentSequence, ("xml_file", "{{r_sequence_path}}/m1/us/us-regional.xml"), ("parent_types", "^original$"), ("parse_dtd", "false"))), IchUs)
-            .Replace("<definitions>", Definition + "<definitions>"));
+            Rule("parent", CheckParentSequence, ("xml_file", "{{r_sequence_path}}/m1/us/us-regional.xml"), ("parent_types", "^original$"), ("parse_dtd", "false"))), Ich));
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 

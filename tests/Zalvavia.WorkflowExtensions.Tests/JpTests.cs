@@ -13,13 +13,6 @@ public class JpTests : IDisposable
         ModFileExistence = "2DF8C4DF-7409-4E8A-98AC-6EAD502071CB", ModFileProperties = "F8EBCF48-CBC8-49C9-8C06-A014428B31FE", PathLength = "EB9300ED-000D-4970-AE71-35CB81F992E8",
         M1AndIch = "9FAAFB8F-B975-4C6E-A8DE-4027B5AF10E7";
 
-    /// <summary>The profile's own JP backbone definition (the actions' default key jp_1.0).</summary>
-    private const string Definition = """
-        <resx><definitions><version id="jp_1.0" description="JP regional" versionno="1.0"><xpath_leaf>//jp:content-block/jp:doc-content</xpath_leaf>
-        <xpath_checksum>jp:property[@name='checksum']</xpath_checksum><xpath_operation>jp:property[@name='operation']</xpath_operation>
-        <xpath_modified_file>jp:property[@name='modified']</xpath_modified_file></version></definitions></resx>
-        """;
-
     private const string LongFile = "averyveryverylongfolder/long-file-name-here.pdf";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
@@ -54,7 +47,7 @@ public class JpTests : IDisposable
             Rule("md5", Checksum, ("xml_file", regional)),
             Rule("modexists", ModFileExistence, ("xml_file", regional), ("operations", "replace")),
             Rule("modprops", ModFileProperties, ("xml_file", regional), ("xpath", "//jp:doc-content")),
-            Rule("length", PathLength, ("xml_file", regional), ("start_counting_after", "{{r_sequence_path_backslash}}"), ("max_value_path", "40"), ("max_value_folder", "20"), ("max_value_file", "20")))).Replace("<definitions>", Definition + "<definitions>"));
+            Rule("length", PathLength, ("xml_file", regional), ("start_counting_after", "{{r_sequence_path_backslash}}"), ("max_value_path", "40"), ("max_value_folder", "20"), ("max_value_file", "20")))));
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0001").XmlReport;
 

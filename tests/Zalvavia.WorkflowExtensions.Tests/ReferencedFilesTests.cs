@@ -6,18 +6,11 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 namespace Zalvavia.WorkflowExtensions.Tests;
 
 /// <summary>036 eCTD ReferencedFiles: where the index's references point, and the files nothing references,
-/// over the backbones 054 identified (r_backbones_found).</summary>
+/// over the backbones 054 identified (r_backbones_found) with config's ICH definition (its content XPath).</summary>
 public class ReferencedFilesTests : IDisposable
 {
     private const string CheckReferencedFile = "B55C4D69-98E2-4B36-96FE-756998613C3D", FindUnreferencedFiles = "FE8B38BC-927A-46A9-AE99-FCFDB008D546",
         FindUnreferencedFilesUsingIdentifiedBackbones = "66BB8224-0895-4EDC-AAE6-F5A52B199DC5", IdentifySubmissionVersion = "69663057-8894-4C77-B419-81F7F14D7DBE";
-
-    /// <summary>The profile's own backbone definition: the ICH index with its references (content XPath).</summary>
-    private const string Refs = "ich-refs", Definition = $"""
-        <resx><definitions><version id="{Refs}" description="ICH index references" versionno="3.2"><indexfiles>index\.xml$</indexfiles>
-        <xpath_identify>/ectd:ectd[@dtd-version='3.2']</xpath_identify><xpath_contentelements>//leaf/@xlink:href</xpath_contentelements>
-        <namespace tag="ectd">http://www.ich.org/ectd</namespace><namespace tag="xlink">http://www.w3c.org/1999/xlink</namespace></version></definitions></resx>
-        """;
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 
@@ -36,11 +29,11 @@ public class ReferencedFilesTests : IDisposable
         File.WriteAllText(Path.Combine(app.SequenceFolder("0001"), "m2", "stray.pdf"), "stray");
         const string ignore = @"index(-md5\.txt|\.xml)$|/util/";
         var profile = _harness.WriteFile("profiles/refs.xml", Profile(string.Concat(
-            Rule("identify", IdentifySubmissionVersion, ("backbones", Refs), ("check_transition_for", ""), ("parse_dtd", "false")),
-            Rule("refs", CheckReferencedFile, ("backbone_key", Refs), ("check_mode", "xapp,iapp,rooted,multiple_operations_on_same_target"), ("parse_dtd", "false")),
-            Rule("unref", FindUnreferencedFilesUsingIdentifiedBackbones, ("path", "{{r_sequence_path}}"), ("backbones", Refs), ("filter_ignore", ignore), ("parse_dtd", "false")),
+            Rule("identify", IdentifySubmissionVersion, ("backbones", Ich), ("check_transition_for", ""), ("parse_dtd", "false")),
+            Rule("refs", CheckReferencedFile, ("backbone_key", Ich), ("check_mode", "xapp,iapp,rooted,multiple_operations_on_same_target"), ("parse_dtd", "false")),
+            Rule("unref", FindUnreferencedFilesUsingIdentifiedBackbones, ("path", "{{r_sequence_path}}"), ("backbones", Ich), ("filter_ignore", ignore), ("parse_dtd", "false")),
             Rule("unref2", FindUnreferencedFiles, ("path", "{{r_sequence_path}}"), ("leaves", "{{r_sequence_path}}/index.xml|//leaf/@xlink:href"), ("filter_ignore", ignore), ("parse_dtd", "false")),
-            Rule("nopath", FindUnreferencedFiles, ("path", "{{r_sequence_path}}/none"))), Refs).Replace("<definitions>", Definition + "<definitions>"));
+            Rule("nopath", FindUnreferencedFiles, ("path", "{{r_sequence_path}}/none")))));
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 

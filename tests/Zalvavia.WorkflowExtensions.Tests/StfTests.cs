@@ -16,11 +16,8 @@ public class StfTests : IDisposable
         DocContentTitleUsed = "B7EF7626-347B-488D-B25C-0A39B487EF5F", ReferenceCount = "5E1CDD04-B2F5-4012-843D-4FF22016AA90", StylesheetVersion = "6C762EC0-FF44-4138-B47A-17FC66102BB7",
         DtdVersionInLeaf = "DEE395E7-1BFF-48D6-972D-0A026FE966FE", IdentifySubmissionVersion = "69663057-8894-4C77-B419-81F7F14D7DBE";
 
-    /// <summary>The profile's own STF backbone definition.</summary>
-    private const string IchStf = "ich-stf", Definition = $"""
-        <resx><definitions><version id="{IchStf}" description="ICH STF" versionno="2.2"><indexfiles>\.xml$</indexfiles>
-        <xpath_identify>/ectd:study</xpath_identify><namespace tag="ectd">http://www.ich.org/ectd</namespace></version></definitions></resx>
-        """;
+    /// <summary>config's STF backbone.</summary>
+    private const string IchStf = "stf_2.2";
 
     private const string Folder = "m5/53-clin-stud-rep", Studies = "m5-clinical-study-reports/m5-3-clinical-study-reports";
 
@@ -70,7 +67,7 @@ public class StfTests : IDisposable
             Rule("doctitles", TitleMatchDocContent, ("backbones", IchStf), ("xpath_to_href", "@xlink:href"), ("parse_dtd", "false")),
             Rule("otherstf", ReferenceToOtherStf, ("backbones", IchStf), ("parse_dtd", "false")),
             Rule("cumulative", Cumulative, ("backbones", IchStf), ("xpath", "//doc-content/@xlink:href"), ("parse_dtd", "false")),
-            Rule("version", DtdVersionInLeaf, ("xml_file", index), ("xpath", "//leaf[contains(@xlink:href,'stf-')]"), ("parse_dtd", "false"))), IchStf).Replace("<definitions>", Definition + "<definitions>"));
+            Rule("version", DtdVersionInLeaf, ("xml_file", index), ("xpath", "//leaf[contains(@xlink:href,'stf-')]"), ("parse_dtd", "false"))), IchStf));
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 

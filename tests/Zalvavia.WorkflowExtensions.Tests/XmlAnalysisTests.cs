@@ -1,3 +1,4 @@
+using System.Text;
 using Zalvavia.Workflow.Engine.Testing;
 using Zalvavia.Workflow.Engine.Tests;
 using Xunit;
@@ -21,6 +22,8 @@ public class XmlAnalysisTests : IDisposable
     private const string CheckValueHistory = "2fe44dcd-99a5-40be-ad6b-f0f5f8307429";
     private const string CheckElementHistory = "2c86a49e-1305-40aa-85bd-c7cf770e150a";
     private const string CheckTransition = "570d9ffb-ef8c-46dd-898b-e31b7fdbee99";
+    private const string AutoDetectFormat = "b1806836-b0b0-42cf-a1ce-ecf15bcff194", WriteValueToFile = "31ed659c-293f-4a4b-9a26-2cd54804cdc3",
+        FindUnreferencedFilesUsingIdentifiedBackbones = "66BB8224-0895-4EDC-AAE6-F5A52B199DC5";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 
@@ -122,5 +125,97 @@ public class XmlAnalysisTests : IDisposable
         const string error = "i18n_txt_rpt_identified_xml_files_with_transition_error_subject | i18n_txt_rpt_identified_xml_files_with_transition_error";
         Assert.Contains(error, Findings(report, "identify"));
         Assert.Equal([error], Findings(report, "transition"));
+    }
+
+    private const string Ba = "m5-clinical-study-reports/m5-3-clinical-study-reports/m5-3-1-reports-of-biopharmaceutic-studies/m5-3-1-1-bioavailability-study-reports",
+        StudyFolder = "m5/53-clin-stud-rep/531-rep-biopharm-stud/5311-ba-stud-rep";
+
+    private static string EuRegional(string coverMd5) => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <!DOCTYPE eu:eu-backbone SYSTEM "../../util/dtd/eu-regional.dtd">
+        <eu:eu-backbone xmlns:eu="http://europa.eu.int" xmlns:xlink="http://www.w3c.org/1999/xlink" dtd-version="3.0.4" xml:lang="en">
+          <eu-envelope><envelope country="de">
+            <submission type="maa" mode="single"><number>DE/H/1234/001/DC</number></submission><submission-unit type="initial" />
+            <applicant>Example Pharma GmbH</applicant><agency code="DE-BFARM" /><procedure type="decentralised" />
+            <invented-name>Examplan</invented-name><inn>examplanib</inn><sequence>0000</sequence>
+            <submission-description>Initial marketing authorisation application</submission-description>
+          </envelope></eu-envelope>
+          <m1-eu><m1-0-cover><specific country="de">
+            <leaf ID="eu-cover-de" operation="new" checksum-type="md5" checksum="{coverMd5}" xlink:type="simple" xlink:href="10-cover/de/de-cover.pdf" application-version="PDF 1.7" xml:lang="de"><title>Anschreiben</title></leaf>
+          </specific></m1-0-cover></m1-eu>
+        </eu:eu-backbone>
+        """;
+
+    private static string UsRegional(string coverMd5) => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <!DOCTYPE fda-regional:fda-regional SYSTEM "https://www.accessdata.fda.gov/static/eCTD/us-regional-v3-3.dtd">
+        <fda-regional:fda-regional xmlns:fda-regional="http://www.ich.org/fda" xmlns:xlink="http://www.w3c.org/1999/xlink" dtd-version="3.3" xml:lang="en">
+          <admin><applicant-info><id>123456789</id><company-name>Example Pharma Inc.</company-name><submission-description>Original application</submission-description>
+            <applicant-contacts><applicant-contact><applicant-contact-name applicant-contact-type="fdaact1">Jane Doe</applicant-contact-name>
+              <telephones><telephone telephone-number-type="fdatnt1">+1-555-0100</telephone></telephones><emails><email>jane.doe@example.com</email></emails></applicant-contact></applicant-contacts></applicant-info>
+            <application-set><application application-containing-files="true"><application-information><application-number application-type="fdaat1">123456</application-number></application-information>
+              <submission-information><submission-id submission-type="fdast1">0001</submission-id><sequence-number submission-sub-type="fdasst1">0001</sequence-number></submission-information></application></application-set></admin>
+          <m1-regional><m1-2-cover-letters>
+            <leaf ID="us-cover" operation="new" checksum-type="md5" checksum="{coverMd5}" xlink:type="simple" xlink:href="cover.pdf" application-version="PDF 1.7"><title>Cover letter</title></leaf>
+          </m1-2-cover-letters></m1-regional>
+        </fda-regional:fda-regional>
+        """;
+
+    /// <summary>A study tagging file in <see cref="StudyFolder"/>/&lt;study&gt; tagging the report leaf; without file tags when <paramref name="tagged"/> is false.</summary>
+    private static string Stf(string study, bool tagged = true) => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <!DOCTYPE ectd:study SYSTEM "../../../../../util/dtd/ich-stf-v2-2.dtd">
+        <ectd:study xmlns:ectd="http://www.ich.org/ectd" xmlns:xlink="http://www.w3c.org/1999/xlink" xml:lang="en" dtd-version="2.2">
+          <study-identifier><title>Bioavailability study {study}</title><study-id>{study}</study-id><category name="species" info-type="ich">human</category></study-identifier>
+          <study-document><doc-content xlink:href="../../../../../index.xml#rep-{study}"><title>Study report</title>{(tagged ? "<file-tag name=\"study-report\" info-type=\"ich\" />" : "")}</doc-content></study-document>
+        </ectd:study>
+        """;
+
+    /// <summary>
+    /// A real-form application: 0000 with an EU regional file and an STF, 0001 with a US regional file, a
+    /// replaced clinical overview and an STF without file tags (invalid). The job finds every backbone by
+    /// config's definitions, validates them against config's DTDs, detects each sequence's format and region,
+    /// and finds 0001's draft.pdf unreferenced (cover.pdf is referenced by the US regional file only).
+    /// </summary>
+    [Fact]
+    public void Real_form_application_is_identified_validated_detected_and_its_references_followed()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        const string euCover = "EU cover letter", usCover = "US cover letter";
+        const string m22 = "m2-common-technical-document-summaries/m2-2-introduction", m25 = "m2-common-technical-document-summaries/m2-5-clinical-overview";
+        string[] indexes =
+        [
+            app.WriteSequence("0000", [new Leaf("intro", "m2/22-intro/introduction.pdf", Section: m22), new Leaf("co", "m2/25-clin-over/clinical-overview.pdf", Section: m25),
+                new Leaf("stf-EX101", $"{StudyFolder}/ex101/stf-ex101.xml", Section: Ba, Content: Stf("EX101")), new Leaf("rep-EX101", $"{StudyFolder}/ex101/report.pdf", Section: Ba)],
+                EuRegional(Md5(Encoding.UTF8.GetBytes(euCover))), "eu"),
+            app.WriteSequence("0001", [new Leaf("co2", "m2/25-clin-over/clinical-overview.pdf", "replace", m25, "../0000/index.xml#co"),
+                new Leaf("stf-EX102", $"{StudyFolder}/ex102/stf-ex102.xml", Section: Ba, Content: Stf("EX102", false)), new Leaf("rep-EX102", $"{StudyFolder}/ex102/report.pdf", Section: Ba)],
+                UsRegional(Md5(Encoding.UTF8.GetBytes(usCover))), "us"),
+        ];
+        foreach (var index in indexes)
+            File.WriteAllText(index, File.ReadAllText(index).Replace("checksum-type=", "application-version=\"PDF 1.7\" version=\"1\" keywords=\"examplanib\" xml:lang=\"en\" checksum-type="));
+        _harness.WriteFile(Path.Combine(app.SequenceFolder("0000"), "m1", "eu", "10-cover", "de", "de-cover.pdf"), euCover);
+        File.WriteAllText(Path.Combine(app.SequenceFolder("0001"), "m1", "us", "cover.pdf"), usCover);
+        File.WriteAllText(Path.Combine(app.SequenceFolder("0001"), "m2", "25-clin-over", "draft.pdf"), "draft");
+        var detected = Path.Combine(_harness.WorkFolder, "detected.txt");
+        var profile = _harness.WriteFile("profiles/real-form.xml", Profile(string.Concat(
+            Rule("identify", IdentifySubmissionVersion, ("backbones", ""), ("include_history", "true"), ("report_history", "true"), ("check_transition_for", ""), ("parse_dtd", "true")),
+            Rule("valid", ValidateAllBackbones, ("backbones", ""), ("use_delivered_dtd_or_schema", "false"), ("include_history", "true")),
+            Rule("unref", FindUnreferencedFilesUsingIdentifiedBackbones, ("path", "{{r_sequence_path}}"), ("backbones", "ich_,us_"), ("filter_ignore", @"index(-md5\.txt|\.xml)$|/util/")),
+            Rule("detect0", AutoDetectFormat, ("path", "{{r_app_path}}/0000"), ("save_result_to", "p_detect0")),
+            Rule("detect1", AutoDetectFormat, ("path", "{{r_app_path}}/0001"), ("save_result_to", "p_detect1")),
+            Rule("write", WriteValueToFile, ("value", "{{p_detect0}} {{p_detect1}}"), ("save_to_file", detected))), Ich, "eu_3.0", "us_3.3", "stf_2.2"));
+
+        var run = _harness.RunJob(profile, app.SequenceFolder("0001"), "/r_offline_validation:true");
+
+        Assert.True(run.Completed, run.Output);
+        var report = run.XmlReport;
+        string Found(string sequence, string description, string file) => $"{sequence} | {description} - {Path.Combine(app.SequenceFolder(sequence == "0000" ? "0000" : "0001"), file)}";
+        Assert.Equal([Found("i18n_txt_rpt_identified_xml_files_in_sequence0001", "ICH eCTD 3.2 index", "index.xml"), Found("i18n_txt_rpt_identified_xml_files_in_sequence0001", "US FDA Module 1 3.3 regional", "m1/us/us-regional.xml"),
+            Found("i18n_txt_rpt_identified_xml_files_in_sequence0001", "ICH study tagging file 2.2", $"{StudyFolder}/ex102/stf-ex102.xml"), Found("0000", "ICH eCTD 3.2 index", "index.xml"),
+            Found("0000", "EU Module 1 3.0 regional", "m1/eu/eu-regional.xml"), Found("0000", "ICH study tagging file 2.2", $"{StudyFolder}/ex101/stf-ex101.xml")], Findings(report, "identify"));
+        Assert.Equal([$"/0001/{StudyFolder}/ex102/stf-ex102.xml | i18n_txt_rpt_xmlanalysis_validation_error"], Findings(report, "valid"));
+        Assert.Equal(["i18n_txt_rpt_reffiles_not_referenced | /0001/m2/25-clin-over/draft.pdf"], Findings(report, "unref"));
+        Assert.Equal("format_ectd|eu|3.0 format_ectd|us|3.3", File.ReadAllText(detected));
     }
 }
