@@ -35,7 +35,7 @@ public class NamingTests : IDisposable
             Rule("folders", Naming, ("xml_file", index), ("backbone_key", Ich), ("check_type", "folders"), ("ignore_dtd", "true")),
             Rule("ext", Extensions, ("xml_file", index), ("backbone_key", Ich), ("ignore_dtd", "true")),
             Rule("reuse", Reuse, ("xml_file", index), ("backbone_key", Ich), ("ignore_dtd", "true")),
-            Rule("norules", Naming, ("xml_file", index), ("backbone_key", "no-such-rules"), ("ignore_dtd", "true")))).Replace($"<version id=\"{Ich}\" />", $"<version id=\"{Ich}\" naming_file=\"ich_ectd_3-2.xml\" />"));
+            Rule("norules", Naming, ("xml_file", index), ("backbone_key", "no-such-rules"), ("ignore_dtd", "true")))));
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 
