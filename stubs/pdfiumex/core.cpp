@@ -3,6 +3,7 @@
 // qpdf, keeps the stock document <-> qpdf mapping and the object handles, and writes qpdf's edits
 // into what the stock save writes (FPDF_SaveAsCopy / FPDF_SaveWithVersion).
 #include "pdfiumex.h"
+#include <fpdf_edit.h>
 #include <qpdf/QPDFNameTreeObjectHelper.hh>
 #include <qpdf/QPDFWriter.hh>
 #include <cerrno>
@@ -86,18 +87,24 @@ EXPORT void FPDF_ReleaseObjects(FPDF_DOCUMENT document) {
 }
 
 // Registers a document that stock pdfium opened, or sets errno to pdfium's error when it did not.
+// A file whose password pdfium refused opens locked, as in the maker's build: an empty stock document
+// stands for it, qpdf reads its unencrypted structure (the encryption dictionary, the page tree) with
+// a dummy key in place of the password, and FPDF_GetSecurityHandlerError gives FPDF_ERR_PASSWORD.
 static FPDF_DOCUMENT loaded(FPDF_DOCUMENT document, const char* path, const void* data, size_t size, FPDF_BYTESTRING password) {
+  unsigned long error = document ? FPDF_ERR_SUCCESS : FPDF_GetLastError();
+  if (error == FPDF_ERR_PASSWORD) document = FPDF_CreateNewDocument();
   if (!document) {
-    int error = (int)FPDF_GetLastError();
-    errno = error;
+    errno = (int)error;
     return nullptr;
   }
   LOCK;
   auto* d = new Doc();
   d->stock = document;
-  d->password = password ? password : "";
+  d->error = error;
+  d->password = error ? std::string(64, '0') : password ? password : "";
   d->q = std::make_unique<QPDF>();
   d->q->setSuppressWarnings(true);
+  d->q->setPasswordIsHexKey(error);
   try {
     if (path) d->q->processFile(path, d->password.c_str());
     else {
@@ -108,7 +115,15 @@ static FPDF_DOCUMENT loaded(FPDF_DOCUMENT document, const char* path, const void
       d->generations[og.getObj()] = og.getGen();
       d->firstNew = std::max(d->firstNew, og.getObj() + 1);
     }
-  } catch (std::exception&) { d->q.reset(); }
+  } catch (std::exception&) {
+    d->q.reset();
+    if (error) {  // unreadable as well: refused as stock pdfium refuses it
+      delete d;
+      FPDF_CloseDocument(document);
+      errno = (int)error;
+      return nullptr;
+    }
+  }
   docs[document] = d;
   return document;
 }
@@ -137,7 +152,7 @@ EXPORT FPDF_DOCUMENT FPDF_LoadMemDocument64(const void* data_buf, size_t size, F
 EXPORT FPDF_DOCUMENT FPDF_LoadCustomDocument(FPDF_FILEACCESS* file, FPDF_BYTESTRING password) {
   STOCK(FPDF_LoadCustomDocument);
   FPDF_DOCUMENT document = real(file, password);
-  std::string data = document ? read_all(file) : std::string();
+  std::string data = document || FPDF_GetLastError() == FPDF_ERR_PASSWORD ? read_all(file) : std::string();
   return loaded(document, nullptr, data.data(), data.size(), password);
 }
 
@@ -159,7 +174,7 @@ EXPORT FPDF_DOCUMENT FPDFAvail_GetDocument(FPDF_AVAIL avail, FPDF_BYTESTRING pas
   STOCK(FPDFAvail_GetDocument);
   FPDF_DOCUMENT document = real(avail, password);
   std::string data;
-  if (document) { LOCK; auto it = avails.find(avail); if (it != avails.end()) data = read_all(it->second); }
+  if (document || FPDF_GetLastError() == FPDF_ERR_PASSWORD) { LOCK; auto it = avails.find(avail); if (it != avails.end()) data = read_all(it->second); }
   return loaded(document, nullptr, data.data(), data.size(), password);
 }
 

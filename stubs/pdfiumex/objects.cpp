@@ -64,8 +64,7 @@ EXPORT H FPDF_GetEncryptDict(FPDF_DOCUMENT document) {
   auto encrypt = d->q->getTrailer().getKey("/Encrypt");
   return encrypt.isDictionary() ? handle_of(d, encrypt) : nullptr;
 }
-// A document that stock pdfium opened passed its security handler.
-EXPORT unsigned long FPDF_GetSecurityHandlerError(FPDF_DOCUMENT document) { return FPDF_ERR_SUCCESS; }
+EXPORT unsigned long FPDF_GetSecurityHandlerError(FPDF_DOCUMENT document) { DOC(FPDF_ERR_SUCCESS); return d->error; }
 EXPORT FPDF_BOOL FPDF_IsOwnerUnlocked(FPDF_DOCUMENT document) { DOC(false); return !d->q->isEncrypted() || d->q->ownerPasswordMatched(); }
 EXPORT int FPDF_GetLastObjNum(FPDF_DOCUMENT document) { DOC(0); return (int)d->q->getObjectCount(); }
 EXPORT H FPDF_GetIndirectObject(FPDF_DOCUMENT document, int number) {

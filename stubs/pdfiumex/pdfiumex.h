@@ -36,6 +36,7 @@ struct Doc {
   FPDF_DOCUMENT stock = nullptr;
   std::unique_ptr<QPDF> q;  // null when qpdf could not open what pdfium opened
   std::string data, password;
+  unsigned long error = FPDF_ERR_SUCCESS;  // the security handler's: FPDF_ERR_PASSWORD when opened locked
   std::map<std::tuple<const void*, int, int, bool>, Obj*> handles;
   std::set<QPDFObjGen> dirty;
   bool trailerDirty = false;

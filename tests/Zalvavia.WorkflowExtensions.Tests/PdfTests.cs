@@ -338,20 +338,26 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
-    public void Protection_reports_encryption_owner_password_and_denied_rights()
+    public void Protection_reports_a_needed_password_encryption_owner_password_and_denied_rights()
     {
         var plain = WriteSample();
         // Allows modifying, commenting, forms, accessibility and assembly; denies printing (both kinds) and copying.
         var locked = WriteEncrypted("locked.pdf", permissions: unchecked((int)0xFFFFF0C0) | 0x728);
+        var closed = WriteEncrypted("closed.pdf", permissions: -4, userPassword: "secret");
         var run = Run(
             Rule("plain", CheckProtection, ("pdf", plain), ("check_mode", "encrypted, no_print, owner_password")),
             Rule("locked", CheckProtection, ("pdf", locked), ("check_mode", "encrypted, no_print, no_copy_content, no_modify_content, owner_password"), ("save_result_to", "p_locked")),
-            Dump("p_locked"));
+            Rule("closed", CheckProtection, ("pdf", closed), ("check_mode", "cannot_open, encrypted, owner_password"), ("save_result_to", "p_closed")),
+            Dump("p_locked"), Dump("p_closed"));
 
         Assert.Empty(Findings(run, "plain"));
         var expected = "i18n_txt_rpt_pdf_document_denies_printing" + "i18n_txt_rpt_pdf_document_denies_copycontent" + "i18n_txt_rpt_pdf_document_is_encrypted" + "i18n_txt_rpt_pdf_document_has_ownerpw";
         Assert.Equal(new[] { locked, expected }, Findings(run, "locked"));
         Assert.Equal(expected, Variable("p_locked"));
+
+        var needed = run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "closed").Descendants("subject").Single();
+        Assert.Equal(("i18n_txt_rpt_pdf_document_requires_password", closed), ((string?)needed.Element("details"), (string?)needed.Element("finding")));
+        Assert.Equal("[Open Password]", Variable("p_closed"));
     }
 
     [Fact]
@@ -364,42 +370,10 @@ public class PdfTests : IDisposable
         Assert.Equal(new[] { "1:Zalvavia", "3:Appendix" }, pages);
     }
 
-    /// <summary>
-    /// A one-page PDF encrypted with the standard security handler (RC4 128 bit, revision 3), an empty
-    /// user password and an unknown owner password; it holds no strings or streams, so nothing else
-    /// needs encrypting.
-    /// </summary>
-    private string WriteEncrypted(string name, int permissions)
+    /// <summary>A one-page PDF encrypted with the standard security handler (<see cref="StandardSecurity"/>).</summary>
+    private string WriteEncrypted(string name, int permissions, string userPassword = "")
     {
-        byte[] pad = Convert.FromHexString("28BF4E5E4E758A4164004E56FFFA01082E2E00B6D0683E802F0CA9FE6453697A");
-        var owner = Enumerable.Repeat((byte)0x41, 32).ToArray();
-        var id = Convert.FromHexString("00112233445566778899AABBCCDDEEFF");
-        var key = System.Security.Cryptography.MD5.HashData([.. pad, .. owner, .. BitConverter.GetBytes(permissions), .. id]);
-        for (var i = 0; i < 50; i++)
-            key = System.Security.Cryptography.MD5.HashData(key);
-        var user = System.Security.Cryptography.MD5.HashData([.. pad, .. id]);
-        for (var i = 0; i < 20; i++)
-            user = Rc4(key.Select(b => (byte)(b ^ i)).ToArray(), user);
-        return WritePdf(name, $"/Encrypt 4 0 R /ID [<{Convert.ToHexString(id)}> <{Convert.ToHexString(id)}>]",
-            [.. OnePage, $"<< /Filter /Standard /V 2 /R 3 /Length 128 /O <{Convert.ToHexString(owner)}> /U <{Convert.ToHexString(user)}{new string('0', 32)}> /P {permissions} >>"]);
-    }
-
-    private static byte[] Rc4(byte[] key, byte[] data)
-    {
-        var s = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
-        for (int i = 0, j = 0; i < 256; i++)
-        {
-            j = (j + s[i] + key[i % key.Length]) & 255;
-            (s[i], s[j]) = (s[j], s[i]);
-        }
-        var output = new byte[data.Length];
-        for (int k = 0, i = 0, j = 0; k < data.Length; k++)
-        {
-            i = (i + 1) & 255;
-            j = (j + s[i]) & 255;
-            (s[i], s[j]) = (s[j], s[i]);
-            output[k] = (byte)(data[k] ^ s[(s[i] + s[j]) & 255]);
-        }
-        return output;
+        var (trailer, dictionary) = StandardSecurity.Encrypt(4, permissions, userPassword);
+        return WritePdf(name, trailer, [.. OnePage, dictionary]);
     }
 }
