@@ -334,7 +334,8 @@ internal static class PdfSignatureExtensions
 
     /// <summary>
     /// Parses Contents only, with no detached content attached. This is enough to list certificates
-    /// but not to verify a detached signature.
+    /// but not to verify a detached signature. Signers pad Contents with zeros, so the CMS is read as
+    /// the first object of the stream and the padding after it is left alone.
     /// </summary>
     internal static CmsSignedData? GetCmsSignedData(this PDFiumCore.PdfSignature signature)
     {
@@ -344,7 +345,7 @@ internal static class PdfSignatureExtensions
         var data = signature.GetContents();
 
         if (data.Length != 0)
-            return new CmsSignedData(data);
+            return new CmsSignedData(new MemoryStream(data));
 
         return null;
     }
@@ -362,9 +363,9 @@ internal static class PdfSignatureExtensions
         // Encapsulated and timestamp signatures carry their content inside the CMS. Detached
         // signatures need the ByteRange data supplied as the signed content.
         return signature.IsPkcs1() || signature.IsPkcs7Encapsulated() || signature.IsTimestampSignature()
-            ? new CmsSignedData(signedData)
+            ? new CmsSignedData(new MemoryStream(signedData))
             : new CmsSignedData(new CmsProcessableInputStream(signature.GetByteRangeStream(documentStream)),
-                signedData);
+                new MemoryStream(signedData));
     }
 
     internal static byte[] GetContentDigest(IDigest digest, CmsProcessable content)

@@ -2,6 +2,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Xunit;
 using Zalvavia.PDFiumCore;
+using Zalvavia.Workflow.Engine.Testing;
 
 namespace Zalvavia.PDFiumCore.Tests;
 
@@ -22,9 +23,11 @@ public class ObjectLayerTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, true);
 
     // One page with a link to a URI, content that draws an XObject its resources lack, one bookmark
-    // to a named destination, an attached file and an Info dictionary.
-    string MakePdf()
+    // to a named destination, an attached file and an Info dictionary; with a user password, encrypted
+    // (its dictionary only: strings and streams stay plain).
+    string MakePdf(string? userPassword = null)
     {
+        var (encrypt, dictionary) = userPassword != null ? StandardSecurity.Encrypt(11, -4, userPassword) : ("", "");
         string[] objects =
         [
             "<< /Type /Catalog /Pages 2 0 R /Outlines 5 0 R /Names << /Dests << /Names [(chap1) [3 0 R /XYZ 0 792 0]] >> /EmbeddedFiles << /Names [(a.txt) 9 0 R] >> >> >>",
@@ -38,6 +41,8 @@ public class ObjectLayerTests : IDisposable
             "<< /Type /Filespec /F (a.txt) /UF (a.txt) /EF << /F 10 0 R >> >>",
             "<< /Type /EmbeddedFile /Length 5 >>\nstream\nhello\nendstream",
         ];
+        if (userPassword != null)
+            objects = [.. objects, dictionary];
         var pdf = new StringBuilder("%PDF-1.7\n");
         var offsets = new List<int>();
         for (var i = 0; i < objects.Length; i++)
@@ -49,7 +54,7 @@ public class ObjectLayerTests : IDisposable
         pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
         foreach (var offset in offsets)
             pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R /Info 8 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R /Info 8 0 R {encrypt} >>\nstartxref\n{xref}\n%%EOF\n");
         var path = Path.Combine(_dir, "made.pdf");
         File.WriteAllText(path, pdf.ToString(), Encoding.Latin1);
         return path;
@@ -131,8 +136,14 @@ public class ObjectLayerTests : IDisposable
     }
 
     [Fact]
-    public void Load_ReportsPdfiumsErrorForMissingAndDamagedFiles()
+    public void Load_ReportsPdfiumsErrorForMissingDamagedAndPasswordProtectedFiles()
     {
+        var closed = MakePdf("secret");
+        using (var locked = PdfDocument.Load(Lib, closed))
+            Assert.True(locked.IsEncrypted() && locked.PasswordFailed());
+        using (var opened = PdfDocument.Load(Lib, closed, "secret"))
+            Assert.False(opened.PasswordFailed());
+
         Assert.False(PdfDocument.TryLoad(Lib, Path.Combine(_dir, "none.pdf"), null, out _, out var missing));
         Assert.Equal(PdfLoadError.File, missing);
 

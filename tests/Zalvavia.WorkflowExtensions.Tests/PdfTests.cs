@@ -1,6 +1,8 @@
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Security;
 using Zalvavia.Workflow.Engine.Testing;
 using Zalvavia.Workflow.Engine.Tests;
 using Xunit;
@@ -30,6 +32,7 @@ public class PdfTests : IDisposable
     private const string CheckInitialView = "C7E8A9D2-2288-4B07-8510-2FC6EE8BCE36";
     private const string CheckProtection = "CC93AAD7-8AC1-4C7B-837E-AEE7C6AFC68B";
     private const string FindTextOnPages = "5921B789-BA36-432D-9A78-EC071143F5A0";
+    private const string FindSignatures = "B878C146-AC74-4D7F-812F-1057F8556753";
 
     private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
 
@@ -361,6 +364,22 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
+    public void Signatures_are_listed_with_their_signer_and_verified()
+    {
+        var pdf = WriteSigned("signed.pdf", "CN=Test Signer");
+        var run = Run(
+            Rule("list", FindSignatures, ("pdf", pdf), ("save_result_to", "p_list")),
+            Rule("verify", FindSignatures, ("pdf", pdf), ("check_validity", "true"), ("save_result_to", "p_verified")),
+            Dump("p_list_"), Dump("p_verified_"));
+
+        var signature = Assert.Single(XDocument.Parse(Variable("p_list_")).Descendants("Signature"));
+        Assert.Equal(("adbe.pkcs7.detached", "Approved"), ((string?)signature.Element("SubFilter"), (string?)signature.Element("Reason")));
+        Assert.Equal("CN=Test Signer", Assert.Single(signature.Descendants("Signer")).Element("SubjectName")?.Value);
+        var verified = Assert.Single(XDocument.Parse(Variable("p_verified_")).Descendants("Signer"));
+        Assert.Equal(("CN=Test Signer", "true"), (verified.Element("SubjectName")?.Value, verified.Element("ValidationResult")?.Element("SignatureValid")?.Value));
+    }
+
+    [Fact]
     public void Text_is_found_on_the_pages_it_stands_on()
     {
         var pdf = WriteSample();
@@ -375,5 +394,37 @@ public class PdfTests : IDisposable
     {
         var (trailer, dictionary) = StandardSecurity.Encrypt(4, permissions, userPassword);
         return WritePdf(name, trailer, [.. OnePage, dictionary]);
+    }
+
+    /// <summary>
+    /// A one-page PDF signed as signers sign: a detached CMS signature (SHA-256, self-signed RSA
+    /// certificate) over the ByteRange, written into a /Contents placeholder larger than it, whose
+    /// rest stays zeros.
+    /// </summary>
+    private string WriteSigned(string name, string subject)
+    {
+        const int Room = 8192; // hex digits of /Contents
+        const string ByteRange = "[0 0000000000 0000000000 0000000000]";
+        var path = WritePdf(name, "",
+            "<< /Type /Catalog /Pages 2 0 R /AcroForm << /Fields [4 0 R] /SigFlags 3 >> >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            "<< /FT /Sig /T (Signature1) /Type /Annot /Subtype /Widget /Rect [0 0 0 0] /P 3 0 R /V 5 0 R >>",
+            $"<< /Type /Sig /Filter /Adobe.PPKLite /SubFilter /adbe.pkcs7.detached /Reason (Approved) /M (D:20260101120000Z) /ByteRange {ByteRange} /Contents <{new string('0', Room)}> >>");
+        var bytes = File.ReadAllBytes(path);
+        var text = Encoding.Latin1.GetString(bytes);
+        int start = text.IndexOf("/Contents <") + 10, end = start + Room + 2;
+        Encoding.Latin1.GetBytes($"[0 {start} {end} {bytes.Length - end}]".PadRight(ByteRange.Length)).CopyTo(bytes, text.IndexOf(ByteRange));
+
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        var certificate = DotNetUtilities.FromX509Certificate(new System.Security.Cryptography.X509Certificates.CertificateRequest(subject, rsa,
+            System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)));
+        var generator = new CmsSignedDataGenerator();
+        generator.AddSigner(DotNetUtilities.GetRsaKeyPair(rsa).Private, certificate, CmsSignedGenerator.DigestSha256);
+        generator.AddCertificate(certificate);
+        var cms = generator.Generate(new CmsProcessableByteArray([.. bytes[..start], .. bytes[end..]])).GetEncoded();
+        Encoding.Latin1.GetBytes(Convert.ToHexString(cms)).CopyTo(bytes, start + 1);
+        File.WriteAllBytes(path, bytes);
+        return path;
     }
 }
