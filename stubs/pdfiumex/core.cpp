@@ -359,6 +359,7 @@ static int save(FPDF_DOCUMENT document, FPDF_FILEWRITE* file, FPDF_DWORD flags, 
   const FPDF_DWORD removeUnreferenced = 1u << 4;  // pdfiumex only: qpdf writes only what is referred to
   LOCK;
   Doc* d = doc_of(document);
+  if (d && d->error) return false;  // opened locked: what it holds cannot be written back
   bool edited = d && (!d->dirty.empty() || d->trailerDirty || (flags & removeUnreferenced));
   flags &= ~removeUnreferenced;
   Sink sink;

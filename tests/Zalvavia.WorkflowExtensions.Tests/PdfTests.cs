@@ -255,7 +255,10 @@ public class PdfTests : IDisposable
     public void Info_items_are_read_and_set_and_removed_items_are_saved_and_read_back()
     {
         var pdf = WriteSample();
+        var closed = WriteEncrypted("closed.pdf", permissions: -4, userPassword: "secret");
+        var untouched = File.ReadAllBytes(closed);
         var run = Run(
+            Rule("closed", SetPDFInfoItem, ("pdf", closed), ("item_name", "Subject"), ("item_value", "Opened without its password")),
             Rule("title", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Title"), ("save_value_to", "p_title")),
             Rule("set", SetPDFInfoItem, ("pdf", pdf), ("item_name", "Subject"), ("item_value", "Checked \u00e9"), ("save_success_to", "p_set")),
             Rule("subject", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Subject"), ("save_value_to", "p_subject")),
@@ -279,6 +282,8 @@ public class PdfTests : IDisposable
         Assert.Contains("Item not found: Author", run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "remove_again").Value);
         Assert.Equal("Checked \u00e9", Variable("p_after"));
         Assert.False(File.Exists(Path.ChangeExtension(pdf, ".~pdf")));
+        // A file opened without its user password is not written over.
+        Assert.Equal(untouched, File.ReadAllBytes(closed));
     }
 
     [Fact]
