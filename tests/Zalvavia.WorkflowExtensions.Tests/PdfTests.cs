@@ -1,6 +1,8 @@
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Security;
 using Zalvavia.Workflow.Engine.Testing;
 using Zalvavia.Workflow.Engine.Tests;
 using Xunit;
@@ -30,6 +32,7 @@ public class PdfTests : IDisposable
     private const string CheckInitialView = "C7E8A9D2-2288-4B07-8510-2FC6EE8BCE36";
     private const string CheckProtection = "CC93AAD7-8AC1-4C7B-837E-AEE7C6AFC68B";
     private const string FindTextOnPages = "5921B789-BA36-432D-9A78-EC071143F5A0";
+    private const string FindSignatures = "B878C146-AC74-4D7F-812F-1057F8556753";
 
     private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
 
@@ -252,7 +255,10 @@ public class PdfTests : IDisposable
     public void Info_items_are_read_and_set_and_removed_items_are_saved_and_read_back()
     {
         var pdf = WriteSample();
+        var closed = WriteEncrypted("closed.pdf", permissions: -4, userPassword: "secret");
+        var untouched = File.ReadAllBytes(closed);
         var run = Run(
+            Rule("closed", SetPDFInfoItem, ("pdf", closed), ("item_name", "Subject"), ("item_value", "Opened without its password")),
             Rule("title", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Title"), ("save_value_to", "p_title")),
             Rule("set", SetPDFInfoItem, ("pdf", pdf), ("item_name", "Subject"), ("item_value", "Checked \u00e9"), ("save_success_to", "p_set")),
             Rule("subject", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Subject"), ("save_value_to", "p_subject")),
@@ -276,6 +282,8 @@ public class PdfTests : IDisposable
         Assert.Contains("Item not found: Author", run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "remove_again").Value);
         Assert.Equal("Checked \u00e9", Variable("p_after"));
         Assert.False(File.Exists(Path.ChangeExtension(pdf, ".~pdf")));
+        // A file opened without its user password is not written over.
+        Assert.Equal(untouched, File.ReadAllBytes(closed));
     }
 
     [Fact]
@@ -338,20 +346,42 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
-    public void Protection_reports_encryption_owner_password_and_denied_rights()
+    public void Protection_reports_a_needed_password_encryption_owner_password_and_denied_rights()
     {
         var plain = WriteSample();
         // Allows modifying, commenting, forms, accessibility and assembly; denies printing (both kinds) and copying.
         var locked = WriteEncrypted("locked.pdf", permissions: unchecked((int)0xFFFFF0C0) | 0x728);
+        var closed = WriteEncrypted("closed.pdf", permissions: -4, userPassword: "secret");
         var run = Run(
             Rule("plain", CheckProtection, ("pdf", plain), ("check_mode", "encrypted, no_print, owner_password")),
             Rule("locked", CheckProtection, ("pdf", locked), ("check_mode", "encrypted, no_print, no_copy_content, no_modify_content, owner_password"), ("save_result_to", "p_locked")),
-            Dump("p_locked"));
+            Rule("closed", CheckProtection, ("pdf", closed), ("check_mode", "cannot_open, encrypted, owner_password"), ("save_result_to", "p_closed")),
+            Dump("p_locked"), Dump("p_closed"));
 
         Assert.Empty(Findings(run, "plain"));
         var expected = "i18n_txt_rpt_pdf_document_denies_printing" + "i18n_txt_rpt_pdf_document_denies_copycontent" + "i18n_txt_rpt_pdf_document_is_encrypted" + "i18n_txt_rpt_pdf_document_has_ownerpw";
         Assert.Equal(new[] { locked, expected }, Findings(run, "locked"));
         Assert.Equal(expected, Variable("p_locked"));
+
+        var needed = run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "closed").Descendants("subject").Single();
+        Assert.Equal(("i18n_txt_rpt_pdf_document_requires_password", closed), ((string?)needed.Element("details"), (string?)needed.Element("finding")));
+        Assert.Equal("[Open Password]", Variable("p_closed"));
+    }
+
+    [Fact]
+    public void Signatures_are_listed_with_their_signer_and_verified()
+    {
+        var pdf = WriteSigned("signed.pdf", "CN=Test Signer");
+        var run = Run(
+            Rule("list", FindSignatures, ("pdf", pdf), ("save_result_to", "p_list")),
+            Rule("verify", FindSignatures, ("pdf", pdf), ("check_validity", "true"), ("save_result_to", "p_verified")),
+            Dump("p_list_"), Dump("p_verified_"));
+
+        var signature = Assert.Single(XDocument.Parse(Variable("p_list_")).Descendants("Signature"));
+        Assert.Equal(("adbe.pkcs7.detached", "Approved"), ((string?)signature.Element("SubFilter"), (string?)signature.Element("Reason")));
+        Assert.Equal("CN=Test Signer", Assert.Single(signature.Descendants("Signer")).Element("SubjectName")?.Value);
+        var verified = Assert.Single(XDocument.Parse(Variable("p_verified_")).Descendants("Signer"));
+        Assert.Equal(("CN=Test Signer", "true"), (verified.Element("SubjectName")?.Value, verified.Element("ValidationResult")?.Element("SignatureValid")?.Value));
     }
 
     [Fact]
@@ -364,42 +394,42 @@ public class PdfTests : IDisposable
         Assert.Equal(new[] { "1:Zalvavia", "3:Appendix" }, pages);
     }
 
-    /// <summary>
-    /// A one-page PDF encrypted with the standard security handler (RC4 128 bit, revision 3), an empty
-    /// user password and an unknown owner password; it holds no strings or streams, so nothing else
-    /// needs encrypting.
-    /// </summary>
-    private string WriteEncrypted(string name, int permissions)
+    /// <summary>A one-page PDF encrypted with the standard security handler (<see cref="StandardSecurity"/>).</summary>
+    private string WriteEncrypted(string name, int permissions, string userPassword = "")
     {
-        byte[] pad = Convert.FromHexString("28BF4E5E4E758A4164004E56FFFA01082E2E00B6D0683E802F0CA9FE6453697A");
-        var owner = Enumerable.Repeat((byte)0x41, 32).ToArray();
-        var id = Convert.FromHexString("00112233445566778899AABBCCDDEEFF");
-        var key = System.Security.Cryptography.MD5.HashData([.. pad, .. owner, .. BitConverter.GetBytes(permissions), .. id]);
-        for (var i = 0; i < 50; i++)
-            key = System.Security.Cryptography.MD5.HashData(key);
-        var user = System.Security.Cryptography.MD5.HashData([.. pad, .. id]);
-        for (var i = 0; i < 20; i++)
-            user = Rc4(key.Select(b => (byte)(b ^ i)).ToArray(), user);
-        return WritePdf(name, $"/Encrypt 4 0 R /ID [<{Convert.ToHexString(id)}> <{Convert.ToHexString(id)}>]",
-            [.. OnePage, $"<< /Filter /Standard /V 2 /R 3 /Length 128 /O <{Convert.ToHexString(owner)}> /U <{Convert.ToHexString(user)}{new string('0', 32)}> /P {permissions} >>"]);
+        var (trailer, dictionary) = StandardSecurity.Encrypt(4, permissions, userPassword);
+        return WritePdf(name, trailer, [.. OnePage, dictionary]);
     }
 
-    private static byte[] Rc4(byte[] key, byte[] data)
+    /// <summary>
+    /// A one-page PDF signed as signers sign: a detached CMS signature (SHA-256, self-signed RSA
+    /// certificate) over the ByteRange, written into a /Contents placeholder larger than it, whose
+    /// rest stays zeros.
+    /// </summary>
+    private string WriteSigned(string name, string subject)
     {
-        var s = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
-        for (int i = 0, j = 0; i < 256; i++)
-        {
-            j = (j + s[i] + key[i % key.Length]) & 255;
-            (s[i], s[j]) = (s[j], s[i]);
-        }
-        var output = new byte[data.Length];
-        for (int k = 0, i = 0, j = 0; k < data.Length; k++)
-        {
-            i = (i + 1) & 255;
-            j = (j + s[i]) & 255;
-            (s[i], s[j]) = (s[j], s[i]);
-            output[k] = (byte)(data[k] ^ s[(s[i] + s[j]) & 255]);
-        }
-        return output;
+        const int Room = 8192; // hex digits of /Contents
+        const string ByteRange = "[0 0000000000 0000000000 0000000000]";
+        var path = WritePdf(name, "",
+            "<< /Type /Catalog /Pages 2 0 R /AcroForm << /Fields [4 0 R] /SigFlags 3 >> >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            "<< /FT /Sig /T (Signature1) /Type /Annot /Subtype /Widget /Rect [0 0 0 0] /P 3 0 R /V 5 0 R >>",
+            $"<< /Type /Sig /Filter /Adobe.PPKLite /SubFilter /adbe.pkcs7.detached /Reason (Approved) /M (D:20260101120000Z) /ByteRange {ByteRange} /Contents <{new string('0', Room)}> >>");
+        var bytes = File.ReadAllBytes(path);
+        var text = Encoding.Latin1.GetString(bytes);
+        int start = text.IndexOf("/Contents <") + 10, end = start + Room + 2;
+        Encoding.Latin1.GetBytes($"[0 {start} {end} {bytes.Length - end}]".PadRight(ByteRange.Length)).CopyTo(bytes, text.IndexOf(ByteRange));
+
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        var certificate = DotNetUtilities.FromX509Certificate(new System.Security.Cryptography.X509Certificates.CertificateRequest(subject, rsa,
+            System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)));
+        var generator = new CmsSignedDataGenerator();
+        generator.AddSigner(DotNetUtilities.GetRsaKeyPair(rsa).Private, certificate, CmsSignedGenerator.DigestSha256);
+        generator.AddCertificate(certificate);
+        var cms = generator.Generate(new CmsProcessableByteArray([.. bytes[..start], .. bytes[end..]])).GetEncoded();
+        Encoding.Latin1.GetBytes(Convert.ToHexString(cms)).CopyTo(bytes, start + 1);
+        File.WriteAllBytes(path, bytes);
+        return path;
     }
 }
