@@ -264,8 +264,10 @@ namespace Zalvavia.Workflow.Common
         }
 
         /// <summary>
-        /// Human readable description of a leaf for findings: its title (title element text or
-        /// title/@value) followed by its href in brackets.
+        /// Description of a leaf for findings: its ID, href, operation and title (title element
+        /// text or title/@value), each as name=[value], empty ones left out, e.g.
+        /// "ID=[a1] xlink:href=[m2/a.pdf] operation=[new] Title=[A]". The eCTD Proofreader's FixMD5
+        /// reads the ID and href back out of checksum findings in this form.
         /// </summary>
         public static string GetLeafDescription(this XmlNode leaf, XmlNamespaceManager nsmgr)
         {
@@ -275,9 +277,15 @@ namespace Zalvavia.Workflow.Common
             }
 
             var titleNode = leaf.SelectSingleNode("*[local-name()='title']");
-            var title = titleNode == null ? string.Empty : ValueFromNode(titleNode.Attributes?["value"] ?? titleNode).Trim();
-            var href = ValueFromNode(leaf.SelectSingleNode("@*[local-name()='href']")).Trim();
-            return string.IsNullOrEmpty(href) ? title : $"{title} ({href})".TrimStart();
+            var title = titleNode == null ? string.Empty : ValueFromNode(titleNode.Attributes?["value"] ?? titleNode);
+            return LeafDescription(ValueFromNode(leaf.SelectSingleNode("@ID")), ValueFromNode(leaf.SelectSingleNode("@*[local-name()='href']")),
+                ValueFromNode(leaf.SelectSingleNode("@operation")), title);
+        }
+
+        private static string LeafDescription(string id, string href, string operation, string title)
+        {
+            var parts = new[] { ("ID", id), ("xlink:href", href), ("operation", operation), ("Title", title) };
+            return string.Join(" ", parts.Where(p => !string.IsNullOrWhiteSpace(p.Item2)).Select(p => $"{p.Item1}=[{p.Item2.Trim()}]"));
         }
 
         public static string GetLeafDescriptionModifiedFile(this XmlNode leaf, XmlNamespaceManager nsmgr)
@@ -294,9 +302,8 @@ namespace Zalvavia.Workflow.Common
             }
 
             var title = leaf?.SelectSingleNode("*[local-name()='title']");
-            var titleText = (title?.SelectSingleNode("@value")?.Value ?? title?.Value ?? string.Empty).Trim();
-            var href = (leaf?.SelectSingleNode("@*[local-name()='href']")?.Value ?? string.Empty).Trim();
-            return string.IsNullOrEmpty(href) ? titleText : $"{titleText} ({href})".TrimStart();
+            return LeafDescription(leaf?.GetAttribute("ID", string.Empty), leaf?.SelectSingleNode("@*[local-name()='href']")?.Value,
+                leaf?.GetAttribute("operation", string.Empty), title?.SelectSingleNode("@value")?.Value ?? title?.Value);
         }
 
         /// <summary>

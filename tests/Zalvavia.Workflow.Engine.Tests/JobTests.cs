@@ -87,6 +87,7 @@ public class JobTests : IDisposable
 
         Assert.True(run.Completed, run.Output);
         Assert.Equal("1:1;3:1;", run.Line("Results"));
+        Assert.StartsWith("Info:1;Error:1|", run.Line("L10NResults"));
         var report = run.XmlReport;
         Assert.Empty(Findings(report, "r1"));
         Assert.Equal(new[] { "missing.json" }, Findings(report, "r2"));
@@ -94,7 +95,9 @@ public class JobTests : IDisposable
         var html = run.Html;
         Assert.Contains("<h3 style=\"color: Red\">File exists</h3>", html);
         Assert.Contains("<td>missing.json</td>", html);
-        Assert.Contains("i18n_txt_rpt_general_missing_files", html);
+        Assert.Contains("Missing files", html);
+        Assert.Contains("<title>job.xml - app</title>", html);
+        Assert.Contains("<th>Profile path</th>", html);
         var profileCopy = XDocument.Load(Path.Combine(run.ReportFolder, "files", "profile.xml"));
         Assert.Equal(new[] { "r1", "l1init", "r2", "r3" }, profileCopy.Descendants("rule").Select(rule => (string?)rule.Attribute("guid")));
     }

@@ -48,7 +48,7 @@ public class RuleTests : IDisposable
         var profile = _harness.WriteFile("profiles/bad.xml", JobTests.JobProfile().Replace(" progress_anchor=\"0\"", string.Empty));
 
         var exception = Assert.ThrowsAny<Exception>(() => engine.LoadProfile(profile, "en-US"));
-        Assert.Equal("i18n_profile_not_valid", exception.Message);
+        Assert.Equal("The profile is not valid.", exception.Message);
         Assert.Null(engine.LoadedProfile);
     }
 

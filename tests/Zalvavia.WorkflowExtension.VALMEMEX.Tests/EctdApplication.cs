@@ -98,9 +98,9 @@ internal static class EctdApplication
 
     /// <summary>
     /// A VALMEMEX job with the given cache: it sets the application scope on sequence N with the
-    /// vocabularies of the CV folder, then runs the rules; resx holds the profile's own texts.
+    /// vocabularies of the CV folder, then runs the rules.
     /// </summary>
-    public static string Profile(string cacheType, int sequence, string cvFolder, string rules, string resx = "")
+    public static string Profile(string cacheType, int sequence, string cvFolder, string rules)
     {
         var scope = Rule("scope", ActionIds.SetApplicationScope, $$$"""
             <param name="xml_file">{{r_app_path}}/{{{sequence}}}/submissionunit.xml</param>
@@ -123,7 +123,7 @@ internal static class EctdApplication
                 <setting name="r_submission_cache">{cacheType}</setting>
               </settings>
               <severities default_color="Green"><severity level="3" name="error" reportcolor="Red" /></severities>
-              <resx><root>{resx}</root></resx>
+              <resx><root /></resx>
               <group guid="g1" id="G1" name="eCTD 4.0" enabled="true" visible="true" progress_anchor="0" show_in_summary="true">
                 {scope}
                 {rules}

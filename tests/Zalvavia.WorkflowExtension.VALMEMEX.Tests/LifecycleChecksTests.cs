@@ -34,16 +34,6 @@ public sealed class LifecycleChecksTests : IDisposable
         ("persist", ActionIds.PersistCurrentApplicationSequence),
     ];
 
-    // The profile's own texts for the findings, so that the report shows their arguments.
-    private static readonly (string Key, int Arguments)[] Texts =
-    [
-        ("keyword_context_of_use_allowed_invalid_finding", 3), ("keyword_context_of_use_required_missing_finding", 3),
-        ("keyword_context_of_use_provided_once_duplicate_finding", 3), ("keyword_context_of_use_code_invalid_finding", 3),
-        ("keyword_context_of_use_codesystem_invalid_finding", 3), ("uniqueness_of_document_id_duplicate_global_finding", 3),
-        ("check_priority_number_unique_duplicate_application_finding", 5), ("check_submission_unit_id_unique_duplicate_finding", 3),
-        ("check_submission_referenced_not_found_finding", 1),
-    ];
-
     // Lower case: the engine and the cache keep application paths lowercased.
     private readonly string _application = Path.Combine(Path.GetTempPath(), "valmemex-" + Guid.NewGuid().ToString("N"), "123456");
 
@@ -72,19 +62,21 @@ public sealed class LifecycleChecksTests : IDisposable
         // Sequence 1 is clean, but as the first unit of its submission no earlier one holds its id.
         var first = Run(1);
         Assert.All(Checks.Where(c => c.Check != "submission-referenced"), c => Assert.Empty(first[c.Check]));
-        Assert.Equal(new[] { "sub-root" }, first["submission-referenced"]);
+        Assert.Equal(new[] { "No submission with the identifier sub-root was found." }, first["submission-referenced"]);
 
         var second = Run(2);
         Assert.Equal(new[] { "cou-5" }, second["replaced"]);
-        Assert.Equal(new[] { "sample keyword b|cou-5|sample_cou_b", "2.999.7.1|cou-8|sample_cou_a" }, second["allowed"]);
-        Assert.Equal(new[] { "sample keyword a|cou-6|sample_cou_a" }, second["required"]);
-        Assert.Equal(new[] { "sample keyword b|cou-6|sample_cou_a" }, second["once"]);
-        Assert.Equal(new[] { "a9|2.999.2.1|cou-7", "x1|2.999.7.1|cou-8" }, second["codes"]);
-        Assert.Equal(new[] { "2.999.7.1|cou-8|x1" }, second["code-systems"]);
-        Assert.Equal(new[] { "doc-1|123456|1" }, second["documents"]);
+        Assert.Equal(new[] { "A keyword of sample keyword b is not allowed for context of use cou-5 (code sample_cou_b).",
+            "A keyword of 2.999.7.1 is not allowed for context of use cou-8 (code sample_cou_a)." }, second["allowed"]);
+        Assert.Equal(new[] { "A keyword of sample keyword a is required for context of use cou-6 (code sample_cou_a)." }, second["required"]);
+        Assert.Equal(new[] { "More than one keyword of sample keyword b is given for context of use cou-6 (code sample_cou_a)." }, second["once"]);
+        Assert.Equal(new[] { "The keyword code a9 is not defined in code system 2.999.2.1 (context of use cou-7).",
+            "The keyword code x1 is not defined in code system 2.999.7.1 (context of use cou-8)." }, second["codes"]);
+        Assert.Equal(new[] { "The code system 2.999.7.1 of context of use cou-8 is not defined (keyword code x1)." }, second["code-systems"]);
+        Assert.Equal(new[] { "The document identifier doc-1 is already used in application 123456, sequence 1." }, second["documents"]);
         // cou-3 takes cou-1's priority but replaces it.
-        Assert.Equal(new[] { "2|cou-4|sample_cou_a|cou-2|1" }, second["priority"]);
-        Assert.Equal(new[] { "su-1|123456|1" }, second["unit-id"]);
+        Assert.Equal(new[] { "The priority number 2 of context of use cou-4 is already used by context of use cou-2 (code sample_cou_a) in sequence 1." }, second["priority"]);
+        Assert.Equal(new[] { "The submission unit identifier su-1 is already used by application 123456, sequence 1." }, second["unit-id"]);
         Assert.Empty(second["submission-referenced"]);
         Assert.Empty(second["persist"]);
     }
@@ -97,8 +89,7 @@ public sealed class LifecycleChecksTests : IDisposable
         using var harness = TestConfiguration.CreateHarness();
         var rules = string.Concat(Checks.Select(c => Rule(c.Check, c.Action,
             $"""<param name="save_success_to">p_{c.Check}_valid</param><param name="save_error_to" /><param name="save_result_to" />""")));
-        var texts = string.Concat(Texts.Select(t => $"<data name=\"i18n_txt_rpt_{t.Key}\"><value>{string.Join("|", Enumerable.Range(0, t.Arguments).Select(i => $"{{{i}}}"))}</value></data>"));
-        var profile = harness.WriteFile("profiles/lifecycle.xml", Profile("local", sequence, "{{r_config_path}}/DTD/ectd-4.0/cv", rules, texts));
+        var profile = harness.WriteFile("profiles/lifecycle.xml", Profile("local", sequence, "{{r_config_path}}/DTD/ectd-4.0/cv", rules));
         return Findings(harness.RunJob(profile, _application));
     }
 }

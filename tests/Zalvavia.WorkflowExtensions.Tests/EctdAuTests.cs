@@ -51,8 +51,8 @@ public class EctdAuTests : IDisposable
 
         Assert.True(run.Completed, run.Output);
         var report = run.XmlReport;
-        Assert.Equal(["i18n_txt_rpt_error_in_envelope_element | i18n_txt_rpt_invalid_value_format_for_envelope_element",
-            "i18n_txt_rpt_error_in_envelope_element | i18n_txt_rpt_missing_value_for_envelope_element"], Findings(report, "envelope"));
+        Assert.Equal(["Error in the envelope element submission-type | Invalid value format 12-456 for arn",
+            "Error in the envelope element submission-type | No value given for esub"], Findings(report, "envelope"));
         Assert.Equal(["0000:a=new", "0001:a1=replace", "0002:b=new"], XDocument.Load(withdrawals).Root!.Elements("seq")
             .SelectMany(seq => seq.Elements("value").Where(value => (string?)value.Attribute("href") != "m1/au/au-regional.xml").Select(value => $"{seq.Attribute("no")!.Value}:{value.Attribute("ID")!.Value}={value.Value}")));
         var sequence = Assert.Single(XDocument.Load(activity).Root!.Elements("sequence"));

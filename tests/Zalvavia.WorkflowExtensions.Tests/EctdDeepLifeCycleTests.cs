@@ -38,12 +38,12 @@ public class EctdDeepLifeCycleTests : IDisposable
 
         Assert.True(run.Completed, run.Output);
         var report = run.XmlReport;
-        Assert.Equal(["0000#ai18n_txt_rpt_lcm_deleted_at0001#a1", "0000#ai18n_txt_rpt_lcm_deleted_at0002#a2"], Findings(report, "MultipleDelete").Select(Finding));
-        Assert.Equal(["0002#a2i18n_txt_rpt_lcm_target_already_deleted_at0001#a1"], Findings(report, "OperationOnDeleted").Select(Finding));
+        Assert.Equal(["0000#a deleted at 0001#a1", "0000#a deleted at 0002#a2"], Findings(report, "MultipleDelete").Select(Finding));
+        Assert.Equal(["0002#a2 targets a leaf already deleted at 0001#a1"], Findings(report, "OperationOnDeleted").Select(Finding));
         Assert.Equal(["0002#b2"], Findings(report, "AppendOnAppend").Select(Finding));
-        Assert.Equal(["0002#c2 (m2/c2.pdf) i18n_txt_rpt_lcm_leaf_causes_branch_at0000#ci18n_txt_rpt_lcm_leaf_already_replaced_in_sequence"], Findings(report, "BranchingAppend").Select(Finding));
-        Assert.Equal(["0002#d2 (m2/d2.pdf) i18n_txt_rpt_lcm_leaf_causes_branch_at0000#di18n_txt_rpt_lcm_leaf_already_replaced_in_sequence"], Findings(report, "BranchingReplace").Select(Finding));
-        Assert.Equal(["0002#f2i18n_txt_rpt_lcm_leaf_causes_branch_at0000#fi18n_txt_rpt_lcm_leaf_already_deleted_in_sequence"], Findings(report, "BranchingDelete").Select(Finding));
+        Assert.Equal(["0002#c2 (m2/c2.pdf)  causes a branch at 0000#c, already replaced in sequence 0001"], Findings(report, "BranchingAppend").Select(Finding));
+        Assert.Equal(["0002#d2 (m2/d2.pdf)  causes a branch at 0000#d, already replaced in sequence 0001"], Findings(report, "BranchingReplace").Select(Finding));
+        Assert.Equal(["0002#f2 causes a branch at 0000#f, already deleted in sequence 0001"], Findings(report, "BranchingDelete").Select(Finding));
     }
 
     private static string Finding(string subjectAndFinding) => subjectAndFinding[(subjectAndFinding.IndexOf(" | ") + 3)..];

@@ -46,13 +46,13 @@ public class EctdTests : IDisposable
         Assert.Equal(["0000", "0002"], XDocument.Load(sequences).Root!.Elements("sequence").Select(sequence => (string?)sequence.Attribute("number")));
         Assert.Equal(["a1", "b"], File.ReadAllLines(leafIds));
         Assert.Equal([$"../0000/m2/a.pdf | {app.Folder}/0000/m2/a.pdf"], Findings(report, "resolve"));
-        Assert.Equal([$"i18n_txt_rpt_general_file_does_not_exist | {app.Folder}/0000/m2/b.pdf"], Findings(report, "missing"));
+        Assert.Equal([$"File does not exist | {app.Folder}/0000/m2/b.pdf"], Findings(report, "missing"));
     }
 
     /// <summary>A sequence folder that is not a number, or a later sequence without earlier ones.</summary>
     [Theory]
-    [InlineData("draft", "i18n_txt_rpt_general_sequence_folder_not_numeric")]
-    [InlineData("0003", "i18n_txt_rpt_general_sequence_not_initial")]
+    [InlineData("draft", "The sequence folder name is not numeric")]
+    [InlineData("0003", "The sequence is not the initial sequence")]
     public void Sequence_check_reports_a_faulty_sequence_folder(string sequence, string finding)
     {
         var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));

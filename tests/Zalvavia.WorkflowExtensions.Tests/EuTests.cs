@@ -26,7 +26,7 @@ public class EuTests : IDisposable
         var noPdf = Findings(_harness.RunJob(profile, app.SequenceFolder("0000")).XmlReport, "qos");
 
         var finding = Assert.Single(qos);
-        Assert.StartsWith("i18n_txt_rpt_custom_illegal_files | ", finding);
+        Assert.StartsWith("Files that are not allowed | ", finding);
         Assert.Equal(["notes.doc", "other.pdf"], finding.Split(" | ")[1].Split("; ").Order());
         Assert.Empty(noPdf);
     }

@@ -55,8 +55,8 @@ public class FdaTests : IDisposable
         Assert.Equal("0001", (string?)view.Attribute("sequence"));
         Assert.Equal(["dm.xpt 0001 dm2", "ae.xpt 0001 ae"], view.Elements("document").Select(d => $"{d.Element("file")?.Value} {d.Element("sequence")?.Value} {d.Element("id")?.Value}"));
         Assert.Equal([$"{app.IndexFile("0001")} | [m1-administrative-information-and-prescribing-information] m1/us/356h.pdf"], Findings(report, "form"));
-        Assert.Equal([$"{app.SequenceFolder("0000")}/m1/us/us-regional.xml | i18n_txt_rpt_fda_parent_subm_typeamendment",
-            $"{app.SequenceFolder("0001")}/m1/us/us-regional.xml | i18n_txt_rpt_cannot_load_index_file_for_related_sequence"], Findings(report, "parent"));
+        Assert.Equal([$"{app.SequenceFolder("0000")}/m1/us/us-regional.xml | Submission type of the parent sequence: amendment",
+            $"{app.SequenceFolder("0001")}/m1/us/us-regional.xml | Cannot load the index file of the related sequence 0009"], Findings(report, "parent"));
     }
 
     /// <summary>An FDA regional 3.3 file naming the regulatory activity (submission-id) a sequence belongs to,
@@ -118,9 +118,9 @@ public class FdaTests : IDisposable
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 
-        Assert.Equal(["i18n_txt_rpt_xmlanalysis_invalid_file_ref_syntax | 'ind654321' was expected in the link to the previous file at: g1 (m2/b.pdf) [modified-file: ../../bla654321/0000/index.xml#x]"],
+        Assert.Equal(["Invalid syntax of the file reference | 'ind654321' was expected in the link to the previous file at: ID=[g1] xlink:href=[m2/b.pdf] operation=[replace] Title=[g1] [modified-file: ../../bla654321/0000/index.xml#x]"],
             Findings(report, "names"));
-        Assert.Equal(["Modified file specified was not submitted to this application | g2 (m2/c.pdf) [modified-file: ../../ind777777/0000/index.xml#x]",
-            "The referenced submission was not a grouped submission | g3 (m2/d.pdf) [modified-file: ../../ind888888/0000/index.xml#x]"], Findings(report, "apps"));
+        Assert.Equal(["Modified file specified was not submitted to this application | ID=[g2] xlink:href=[m2/c.pdf] operation=[replace] Title=[g2] [modified-file: ../../ind777777/0000/index.xml#x]",
+            "The referenced submission was not a grouped submission | ID=[g3] xlink:href=[m2/d.pdf] operation=[replace] Title=[g3] [modified-file: ../../ind888888/0000/index.xml#x]"], Findings(report, "apps"));
     }
 }

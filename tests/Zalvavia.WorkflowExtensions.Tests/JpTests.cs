@@ -58,12 +58,12 @@ public class JpTests : IDisposable
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0001").XmlReport;
 
-        Assert.Equal([$"{jp}/jp-regional.xml | Missing (missing.pdf)"], Findings(report, "href"));
-        Assert.Equal([$"xlink:href=[b.pdf] operation=[new] Title=[B] | i18n_txt_rpt_xmlanalysis_correct_checksum{sums["b.pdf"]} / i18n_txt_rpt_xmlanalysis_provided_checksum{new string('0', 32)}"], Findings(report, "md5"));
-        Assert.Equal(["i18n_txt_rpt_xmlanalysis_ref_file_not_found | modified: ../../../0000/m1/jp/gone.pdf (xlink:href:c.pdf)"], Findings(report, "modexists"));
-        Assert.Equal(["i18n_txt_rpt_xmlanalysis_op_in_initial_must_be_new | xlink:href=[c.pdf] operation=[replace] Title=[C]"], Findings(report, "modprops"));
-        Assert.Equal([$"i18n_txt_rpt_xmlanalysis_ref_max_path_length | {LongFile}", $"i18n_txt_rpt_xmlanalysis_ref_max_folder_length | {LongFile} [averyveryverylongfolder]",
-            $"i18n_txt_rpt_xmlanalysis_ref_max_filename_length | {LongFile}"], Findings(report, "length"));
+        Assert.Equal([$"{jp}/jp-regional.xml | xlink:href=[missing.pdf] Title=[Missing]"], Findings(report, "href"));
+        Assert.Equal([$"xlink:href=[b.pdf] operation=[new] Title=[B] | Correct (calculated) checksum: {sums["b.pdf"]} / Provided checksum: {new string('0', 32)}"], Findings(report, "md5"));
+        Assert.Equal(["The referenced file was not found | modified: ../../../0000/m1/jp/gone.pdf (xlink:href:c.pdf)"], Findings(report, "modexists"));
+        Assert.Equal(["The operation in the initial sequence must be new | xlink:href=[c.pdf] operation=[replace] Title=[C]"], Findings(report, "modprops"));
+        Assert.Equal([$"The path exceeds the maximum length | {LongFile}", $"The folder name exceeds the maximum length | {LongFile} [averyveryverylongfolder]",
+            $"The file name exceeds the maximum length | {LongFile}"], Findings(report, "length"));
     }
 
     /// <summary>JP index files are cumulative: 0001 repeats 0000's leaves a, b (b with another title) but not d,
@@ -79,7 +79,7 @@ public class JpTests : IDisposable
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0000").XmlReport;
 
-        Assert.Equal(["B changed: i18n_txt_jp_rpt_lcm_nomatch_title_in_current", "c: ../0000/m2/c.pdf - i18n_txt_jp_rpt_href_must_point_to_current_seq",
-            "d: ../0000/m2/d.pdf - i18n_txt_jp_rpt_lcm_reference_missing_in_current"], Findings(report, "lcm").Select(f => f.Replace(app.IndexFile("0001") + " | ", "")));
+        Assert.Equal(["B changed: The title does not match the one in the current sequence", "c: ../0000/m2/c.pdf - The href must point to the current sequence",
+            "d: ../0000/m2/d.pdf - The reference is missing in the current sequence"], Findings(report, "lcm").Select(f => f.Replace(app.IndexFile("0001") + " | ", "")));
     }
 }

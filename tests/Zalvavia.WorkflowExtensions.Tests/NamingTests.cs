@@ -39,10 +39,10 @@ public class NamingTests : IDisposable
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 
         string[] Lines(string rule, string error) => Findings(report, rule).Select(f => f.Replace("/0001/index.xml | m2-common-technical-document-summaries " + error, "")).Order().ToArray();
-        Assert.Equal(["m2/Bad.pdf", "m2/c.doc", "m9/d.pdf"], Lines("full", "i18n_txt_rpt_leaf_elem_error"));
-        Assert.Equal(["m9/d.pdf"], Lines("folders", "i18n_txt_rpt_leaf_elem_error"));
-        Assert.Equal(["m2/Bad.pdf", "m2/c.doc"], Lines("ext", "i18n_txt_rpt_leaf_elem_error2"));
+        Assert.Equal(["m2/Bad.pdf", "m2/c.doc", "m9/d.pdf"], Lines("full", "does not match the naming rules: "));
+        Assert.Equal(["m9/d.pdf"], Lines("folders", "does not match the naming rules: "));
+        Assert.Equal(["m2/Bad.pdf", "m2/c.doc"], Lines("ext", "has a file extension that is not allowed: "));
         Assert.Equal(["../0000/m2/old.pdf <=== [reused]", "m2/a.pdf <=== [a]", "m2/a.pdf <=== [a2]"], Findings(report, "reuse").Select(f => f[18..^39]));
-        Assert.Contains("i18n_txt_rpt_naming_could_not_load_naming_file", Assert.Single(Findings(report, "norules")));
+        Assert.Contains("Could not load the naming file", Assert.Single(Findings(report, "norules")));
     }
 }

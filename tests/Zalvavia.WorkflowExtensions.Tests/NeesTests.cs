@@ -27,7 +27,7 @@ public class NeesTests : IDisposable
         var report = _harness.RunJob(profile, Path.Combine(_harness.WorkFolder, "app", "0001")).XmlReport;
         var noToc = _harness.RunJob(profile, Path.Combine(_harness.WorkFolder, "app", "0000")).XmlReport;
 
-        Assert.Equal(["i18n_txt_rpt_missing_tocs | i18n_txt_rpt_missing_m3_toc"], Findings(report, "toc"));
+        Assert.Equal(["Missing tables of contents | Missing module 3 table of contents"], Findings(report, "toc"));
         Assert.Equal(new[] { "m2/p1/p2-toc.pdf", "m3/m2-toc.pdf" }, Findings(report, "where").Select(f => f.Split(": ")[^1].Replace(Path.Combine(_harness.WorkFolder, "app", "0001") + "/", "")).Order());
         Assert.Empty(Findings(noToc, "toc"));
     }

@@ -349,7 +349,7 @@ public class PdfTests : IDisposable
             Dump("p_locked"));
 
         Assert.Empty(Findings(run, "plain"));
-        var expected = "i18n_txt_rpt_pdf_document_denies_printing" + "i18n_txt_rpt_pdf_document_denies_copycontent" + "i18n_txt_rpt_pdf_document_is_encrypted" + "i18n_txt_rpt_pdf_document_has_ownerpw";
+        var expected = "Printing is denied. " + "Copying content is denied. " + "The document is encrypted. " + "The document has an owner password. ";
         Assert.Equal(new[] { locked, expected }, Findings(run, "locked"));
         Assert.Equal(expected, Variable("p_locked"));
     }

@@ -45,12 +45,12 @@ public class ReferencedFilesTests : IDisposable
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 
         var index = app.IndexFile("0001");
-        Assert.Equal(["i18n_txt_rpt_reffile_is_not_in_this_app | ../../other/z.pdf", "i18n_txt_rpt_reffile_is_not_in_this_app | /abs/r.pdf",
-            "i18n_txt_rpt_reffile_is_not_in_this_sequence | ../0000/m2/old.pdf", "i18n_txt_rpt_reffile_is_rooted | /abs/r.pdf",
-            $"i18n_txt_rpt_reffile_multiple_operations | {index}: del - ../0000/index.xml#old (delete)", $"i18n_txt_rpt_reffile_multiple_operations | {index}: rep - ../0000/index.xml#old (replace)"],
+        Assert.Equal([$"Multiple operations on the referenced file | {index}: del - ../0000/index.xml#old (delete)", $"Multiple operations on the referenced file | {index}: rep - ../0000/index.xml#old (replace)",
+            "The reference is an absolute path | /abs/r.pdf", "The referenced file is not in this application | ../../other/z.pdf",
+            "The referenced file is not in this application | /abs/r.pdf", "The referenced file is not in this sequence | ../0000/m2/old.pdf"],
             Findings(report, "refs").Order());
-        Assert.Equal(["i18n_txt_rpt_reffiles_not_referenced | /0001/m2/stray.pdf"], Findings(report, "unref"));
-        Assert.Equal([$"i18n_txt_rpt_reffiles_not_referenced | {app.SequenceFolder("0001")}/m2/stray.pdf"], Findings(report, "unref2"));
-        Assert.Contains("i18n_rpt_cannot_find_folder", Assert.Single(Findings(report, "nopath")));
+        Assert.Equal(["Files not referenced | /0001/m2/stray.pdf"], Findings(report, "unref"));
+        Assert.Equal([$"Files not referenced | {app.SequenceFolder("0001")}/m2/stray.pdf"], Findings(report, "unref2"));
+        Assert.Contains("Cannot find the folder", Assert.Single(Findings(report, "nopath")));
     }
 }

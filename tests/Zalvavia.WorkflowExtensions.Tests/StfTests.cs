@@ -74,20 +74,20 @@ public class StfTests : IDisposable
 
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 
-        Assert.Equal([$"i18n_txt_rpt_stf_study_id_changed | 0001: [S1] ===> [S1X] (/{Folder}/stf-s1.xml)"], Findings(report, "ids"));
-        Assert.Equal([$"i18n_txt_rpt_stf_file_name_incorrect | /0001/{Folder}/STF_S2.xml"], Findings(report, "name"));
-        Assert.Equal([$"i18n_rpt_cannot_find_file | {Folder}/stf-s3.xml"], Findings(report, "exists"));
-        Assert.Equal([$"i18n_txt_rpt_stf_missing_metadata | /0001/{Folder}/STF_S2.xml"], Findings(report, "meta"));
-        Assert.Equal(["i18n_txt_rpt_stf_study_title_mismatch | stf2: [] / [Study 2]"], Findings(report, "titles"));
+        Assert.Equal([$"The study ID changed | 0001: [S1] ===> [S1X] (/{Folder}/stf-s1.xml)"], Findings(report, "ids"));
+        Assert.Equal([$"The STF file name is incorrect | /0001/{Folder}/STF_S2.xml"], Findings(report, "name"));
+        Assert.Equal([$"Cannot find the file | {Folder}/stf-s3.xml"], Findings(report, "exists"));
+        Assert.Equal([$"Missing STF metadata | /0001/{Folder}/STF_S2.xml"], Findings(report, "meta"));
+        Assert.Equal(["The study title does not match | stf2: [] / [Study 2]"], Findings(report, "titles"));
         Assert.Equal([$"/0001/{Folder}/STF_S2.xml | ../../../0000/index.xml#nope"], Findings(report, "targets"));
         Assert.Equal([$"/0001/{Folder}/stf-s1.xml | ../../index.xml#rep: [rep] / [Report]"], Findings(report, "doctitles"));
         Assert.Equal([$"/0001/{Folder}/STF_S2.xml | ../../index.xml#stf1"], Findings(report, "otherstf"));
-        Assert.Equal([$"i18n_txt_rpt_stf_referencing_other_sequence | /0001/{Folder}/STF_S2.xml ==> ../../../0000/index.xml#nope"], Findings(report, "cumulative"));
-        Assert.Equal([$"i18n_txt_rpt_issues_found | {Folder}/orphan.pdf [orphan]"], Findings(report, "complete"));
-        Assert.Equal([$"i18n_txt_rpt_issues_found | /0001/{Folder}/STF_S2.xml"], Findings(report, "doctitle"));
-        Assert.Equal([$"i18n_txt_rpt_issues_found | {Folder}/stf-s1.xml"], Findings(report, "count"));
+        Assert.Equal([$"The STF references another sequence | /0001/{Folder}/STF_S2.xml ==> ../../../0000/index.xml#nope"], Findings(report, "cumulative"));
+        Assert.Equal([$"Issues found | {Folder}/orphan.pdf [orphan]"], Findings(report, "complete"));
+        Assert.Equal([$"Issues found | /0001/{Folder}/STF_S2.xml"], Findings(report, "doctitle"));
+        Assert.Equal([$"Issues found | {Folder}/stf-s1.xml"], Findings(report, "count"));
         Assert.Equal([$"Error | /{Folder}/STF_S2.xml: ../../util/style/missing.xsl"], Findings(report, "style"));
         Assert.Equal([$"/0001/{Folder}/stf-s1.xml | Version in STF leaf in index.xml: / Version in STF:2.2"], Findings(report, "version"));
-        Assert.Equal([$"/0001/{Folder}/STF_S2.xml | I18N_TXT_RPT_XMLANALYSIS_INVALID_VALUE: <category name=\"species\" info-type=\"ich\">martian</category>"], Findings(report, "values"));
+        Assert.Equal([$"/0001/{Folder}/STF_S2.xml | Invalid value: <category name=\"species\" info-type=\"ich\">martian</category>"], Findings(report, "values"));
     }
 }

@@ -62,8 +62,8 @@ public class StudyDataTests : IDisposable
         Assert.Equal(["USUBJID;AGE", "S1;34", "S2;42", "S3;42"], File.ReadAllLines(Path.Combine(data, "dm.csv")));
         foreach (var rule in new[] { "create", "valid", "subjects", "csv", "probe" })
             Assert.Empty(Findings(report, rule));
-        Assert.Contains("i18n_txt_rpt_ectd_xpt_file_not_readable", Assert.Single(Findings(report, "broken")));
-        Assert.Contains("i18n_txt_rpt_ectd_xpt_search_column_value_not_found", Assert.Single(Findings(report, "missing")));
-        Assert.Contains("i18n_txt_rpt_ectd_xpt_convert_invalid_output_format", Assert.Single(Findings(report, "format")));
+        Assert.Contains("broken.xpt is not readable / Error reading the library header.", Assert.Single(Findings(report, "broken")));
+        Assert.Contains("was not found in column", Assert.Single(Findings(report, "missing")));
+        Assert.Contains("Invalid output format: ", Assert.Single(Findings(report, "format")));
     }
 }

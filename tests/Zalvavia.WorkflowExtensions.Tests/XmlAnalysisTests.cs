@@ -66,20 +66,20 @@ public class XmlAnalysisTests : IDisposable
 
         Assert.True(run.Completed, run.Output);
         var report = run.XmlReport;
-        Assert.Equal([$"i18n_txt_rpt_identified_xml_files_in_sequence0001 | ICH eCTD 3.2 index - {app.IndexFile("0001")}", $"0000 | ICH eCTD 3.2 index - {initial}"], Findings(report, "identify"));
+        Assert.Equal([$"Identified XML files in the sequence0001 | ICH eCTD 3.2 index - {app.IndexFile("0001")}", $"0000 | ICH eCTD 3.2 index - {initial}"], Findings(report, "identify"));
         Assert.Empty(Findings(report, "dtd"));
-        Assert.Equal([@"DTD Reference | http://www.ich.org/ectd/ich-ectd-3-2.dtd : i18n_txt_rpt_dtd_path_invalidutil/dtd/ich-ectd-3-2.dtd"], Findings(report, "dtd0"));
+        Assert.Equal([@"DTD Reference | http://www.ich.org/ectd/ich-ectd-3-2.dtd : Invalid DTD path: util/dtd/ich-ectd-3-2.dtd"], Findings(report, "dtd0"));
         Assert.Empty(Findings(report, "style"));
-        Assert.Equal(["Stylesheet Reference | util/style/ECTD-2-0.xsl : i18n_txt_rpt_style_path_invalid_casesensitiveutil/style/ectd-2-0.xsl"], Findings(report, "style0"));
-        Assert.Equal(["/0001/index.xml | c (m2/c.pdf)"], Findings(report, "href"));
+        Assert.Equal(["Stylesheet Reference | util/style/ECTD-2-0.xsl : Invalid stylesheet path (case differs): util/style/ectd-2-0.xsl"], Findings(report, "style0"));
+        Assert.Equal(["/0001/index.xml | ID=[c] xlink:href=[m2/c.pdf] operation=[new] Title=[c]"], Findings(report, "href"));
         var md5 = Assert.Single(Findings(report, "md5"));
-        Assert.StartsWith($"/0001/index.xml: d (m2/d.pdf) | i18n_txt_rpt_xmlanalysis_correct_checksum{Md5("content of 0001/m2/d.pdf"u8.ToArray())} / ", md5);
-        Assert.Equal(["index.xml - i18n_txt_rpt_xmlanalysis_ref_invalid_characters | m2/E File.pdf"], Findings(report, "syntax"));
-        Assert.Equal(["i18n_txt_rpt_xmlanalysis_ref_max_filename_length | app/0001/m2/a-much-too-long-file-name.pdf"], Findings(report, "length"));
-        Assert.Single(Findings(report, "modfile"), finding => finding.StartsWith("i18n_txt_rpt_xmlanalysis_ref_leaf_not_found | /0001/index.xml : ../0000/index.xml#nope - b1"));
-        Assert.Equal(["i18n_txt_rpt_xmlanalysis_comparing_initial | [a] / [a1]"], Findings(report, "values"));
-        Assert.Equal(["i18n_txt_rpt_xmlanalysis_invalidhistory | ectd:ectd[1]/m3-quality[1]"], Findings(report, "elements"));
-        Assert.Equal(["/0001/index.xml | i18n_txt_rpt_xmlanalysis_validation_error"], Findings(report, "valid"));
+        Assert.StartsWith($"/0001/index.xml: ID=[d] xlink:href=[m2/d.pdf] operation=[new] Title=[d] | Correct (calculated) checksum: {Md5("content of 0001/m2/d.pdf"u8.ToArray())} / ", md5);
+        Assert.Equal(["index.xml - Invalid characters in the reference | m2/E File.pdf"], Findings(report, "syntax"));
+        Assert.Equal(["The file name exceeds the maximum length | app/0001/m2/a-much-too-long-file-name.pdf"], Findings(report, "length"));
+        Assert.Single(Findings(report, "modfile"), finding => finding.StartsWith("The referenced leaf was not found | /0001/index.xml : ../0000/index.xml#nope - ID=[b1] xlink:href=[m2/b.pdf] operation=[replace]"));
+        Assert.Equal(["Compared with the initial sequence 0000 | [a] / [a1]"], Findings(report, "values"));
+        Assert.Equal(["Invalid history between sequence 0000 and sequence 0001 | ectd:ectd[1]/m3-quality[1]"], Findings(report, "elements"));
+        Assert.Equal(["/0001/index.xml | Line 21, column 18: 'remove' is not in the enumeration list."], Findings(report, "valid"));
     }
 
     /// <summary>
@@ -99,9 +99,9 @@ public class XmlAnalysisTests : IDisposable
 
         var findings = Findings(run.XmlReport, "identify");
         Assert.Equal(2, findings.Length);
-        Assert.StartsWith($"i18n_rpt_cannot_load_file {initial} | ", findings[0]);
+        Assert.StartsWith($"Cannot load the file {initial} | ", findings[0]);
         Assert.EndsWith("/Offline validation: 'http://www.example.org/unmapped.dtd' is not mapped to a local file.", findings[0]);
-        Assert.Equal($"i18n_txt_rpt_identified_xml_files_in_sequence_inappropriate0001 | ICH eCTD 3.2 index - {app.IndexFile("0001")}", findings[1]);
+        Assert.Equal($"Identified XML files not appropriate for the sequence0001 | ICH eCTD 3.2 index - {app.IndexFile("0001")}", findings[1]);
     }
 
     /// <summary>0001 goes back from the 3.2 index of 0000 to 3.1: a transition error for both checks.</summary>
@@ -119,7 +119,7 @@ public class XmlAnalysisTests : IDisposable
         var run = _harness.RunJob(profile, app.SequenceFolder("0001"));
 
         var report = run.XmlReport;
-        const string error = "i18n_txt_rpt_identified_xml_files_with_transition_error_subject | i18n_txt_rpt_identified_xml_files_with_transition_error";
+        const string error = "Not allowed transition between backbone versions | Not allowed transition from ICH eCTD 3.2 index in sequence 0000";
         Assert.Contains(error, Findings(report, "identify"));
         Assert.Equal([error], Findings(report, "transition"));
     }

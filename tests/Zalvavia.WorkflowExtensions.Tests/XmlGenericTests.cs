@@ -90,17 +90,17 @@ public class XmlGenericTests : IDisposable
         Assert.True(run.Completed, run.Output);
         var report = run.XmlReport;
         Assert.Equal([$"{catalog} | [01] <price>30</price>"], Findings(report, "price"));
-        Assert.Equal([$"I18N_TXT_RPT_XMLANALYSIS_INVALID_VALUE | {catalog}: 3i18n_txt_rpt_xmlanalysis_found_matches"], Findings(report, "count"));
+        Assert.Equal([$"Invalid value | {catalog}: 3Found matches"], Findings(report, "count"));
         Assert.Equal([" | Duplicate(s) found for:2"], Findings(report, "unique"));
         Assert.Equal(["Alpha\t10\t1", "Beta\t30\t2"], File.ReadAllLines(retrieved));
         Assert.Equal("""<item id="2"><name>Beta</name><price>30</price></item>""", File.ReadAllText(outer));
         Assert.Equal("Alpha|Beta", File.ReadAllText(jsonRetrieved));
         Assert.Empty(Findings(report, "valid"));
-        Assert.Equal([$"{invalid} | i18n_txt_rpt_xmlanalysis_validation_error"], Findings(report, "invalid"));
-        Assert.Single(Findings(report, "dtd"), finding => finding.StartsWith($"{app.IndexFile("0000")} | i18n_txt_rpt_xmlanalysis_validation_error"));
+        Assert.Equal([$"{invalid} | Line 1, column 163: The 'price' element is invalid - The value 'five' is invalid according to its datatype 'http://www.w3.org/2001/XMLSchema:int' - The string 'five' is not a valid Int32 value."], Findings(report, "invalid"));
+        Assert.Single(Findings(report, "dtd"), finding => finding.StartsWith($"{app.IndexFile("0000")} | Line 15, column 18: 'remove' is not in the enumeration list."));
         Assert.Single(Findings(report, "signed_ok"));
         Assert.Empty(Findings(report, "tampered_ok"));
         Assert.Equal([" | Duplicate(s) found for:Same"], Findings(report, "titles"));
-        Assert.Equal(["/0000/index.xml | d (m2/d.pdf)"], Findings(report, "operations"));
+        Assert.Equal(["/0000/index.xml | ID=[d] xlink:href=[m2/d.pdf] operation=[remove] Title=[d]"], Findings(report, "operations"));
     }
 }

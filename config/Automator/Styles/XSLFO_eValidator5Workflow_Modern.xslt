@@ -14,7 +14,7 @@
       <fo:page-sequence master-reference="page">
         <fo:flow flow-name="xsl-region-body" font-family="sans-serif" font-size="9pt">
           <fo:block font-size="16pt" font-weight="bold" space-after="8pt">
-            <xsl:value-of select="context/item[@name='__I18N_RPT_PROFILE']" />: <xsl:value-of select="results/@report_result_text" />
+            <xsl:value-of select="context/item[@i18n='__I18N_RPT_PROFILE']" />: <xsl:value-of select="results/@report_result_text" />
           </fo:block>
           <xsl:for-each select="context/item[normalize-space(.) != '']">
             <fo:block><fo:inline font-weight="bold"><xsl:value-of select="@name" />: </fo:inline><xsl:value-of select="." /></fo:block>

@@ -8,7 +8,7 @@
     <html>
       <head>
         <meta charset="utf-8" />
-        <title><xsl:value-of select="context/item[@name='__I18N_RPT_PROFILE']" /> - <xsl:value-of select="context/item[@name='__I18N_RPT_APPLICATION']" /></title>
+        <title><xsl:value-of select="context/item[@i18n='__I18N_RPT_PROFILE']" /> - <xsl:value-of select="context/item[@i18n='__I18N_RPT_APPLICATION']" /></title>
         <style>
           body { font-family: sans-serif; margin: 2em; }
           table { border-collapse: collapse; margin-bottom: 1em; }
@@ -18,7 +18,7 @@
       </head>
       <body>
         <h1 style="color: {results/@reportcolor_toplevel}">
-          <xsl:value-of select="context/item[@name='__I18N_RPT_PROFILE']" />: <xsl:value-of select="results/@report_result_text" />
+          <xsl:value-of select="context/item[@i18n='__I18N_RPT_PROFILE']" />: <xsl:value-of select="results/@report_result_text" />
         </h1>
         <table class="context">
           <xsl:for-each select="context/item[normalize-space(.) != '']">
