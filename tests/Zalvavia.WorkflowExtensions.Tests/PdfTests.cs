@@ -359,12 +359,12 @@ public class PdfTests : IDisposable
             Dump("p_locked"), Dump("p_closed"));
 
         Assert.Empty(Findings(run, "plain"));
-        var expected = "i18n_txt_rpt_pdf_document_denies_printing" + "i18n_txt_rpt_pdf_document_denies_copycontent" + "i18n_txt_rpt_pdf_document_is_encrypted" + "i18n_txt_rpt_pdf_document_has_ownerpw";
+        var expected = "Printing is denied. " + "Copying content is denied. " + "The document is encrypted. " + "The document has an owner password. ";
         Assert.Equal(new[] { locked, expected }, Findings(run, "locked"));
         Assert.Equal(expected, Variable("p_locked"));
 
         var needed = run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "closed").Descendants("subject").Single();
-        Assert.Equal(("i18n_txt_rpt_pdf_document_requires_password", closed), ((string?)needed.Element("details"), (string?)needed.Element("finding")));
+        Assert.Equal(("The document requires a password to open", closed), ((string?)needed.Element("details"), (string?)needed.Element("finding")));
         Assert.Equal("[Open Password]", Variable("p_closed"));
     }
 
