@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 namespace Zalvavia.Workflow.Extension.eCTD.AU;
 
 /// <summary>
-/// Lists leaf operations for the sequences after related_sequence up to current_sequence, reading
+/// Lists leaf operations for the sequences from related_sequence up to current_sequence, reading
 /// each sequence's regional envelope to decide inclusion.
 /// </summary>
 public class GetRegulatoryActivityOperationsAction : IWorkflowExtensionAction
@@ -93,7 +93,7 @@ public class GetRegulatoryActivityOperationsAction : IWorkflowExtensionAction
         results.AppendChild(results.CreateElement("root"));
 
         // the "relevant sequences" are the related ones + the current one
-        while (minSequence++ <= maxSequence)
+        for (; minSequence <= maxSequence; minSequence++)
         {
             xmlFilespec = _backboneManager.GetSpecifiedIndexFile(minSequence.ToString("0000"), seqBasePath);
             // When the index lookup returns index.xml, the path is redirected to
@@ -188,9 +188,7 @@ public class GetRegulatoryActivityOperationsAction : IWorkflowExtensionAction
 
         if (!string.IsNullOrEmpty(saveResultToVariable))
         {
-            // The variable name is suffixed with the engine's string form and an underscore before
-            // indirection.
-            _engine.SetVariableWithIndirection(saveResultToVariable + _engine + "_", results.OuterXml);
+            _engine.SetVariableWithIndirection(saveResultToVariable, results.OuterXml);
         }
     }
 }

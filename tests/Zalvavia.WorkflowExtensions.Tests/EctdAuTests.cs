@@ -13,6 +13,7 @@ public class EctdAuTests : IDisposable
     private const string CheckEnvelopeCodes = "4d47fb9a-849e-4d4d-970f-82380c8b6fb7";
     private const string CheckWithdrawalConstraints = "6c7d01ac-edd4-48ab-b659-58c0aedd82c8";
     private const string GetRegulatoryActivityOperations = "072bb7fe-2181-45f2-bf47-b37d06637ab7";
+    private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
 
     /// <summary>Code list: submission type st-1 needs an "arn" and an "esub" value of format "arn".</summary>
     private const string Codes = """<codes><formats><format name="arn">^\d{6}$</format></formats><version number="1" /><item code="st-1">{arn:arn} {esub:arn}</item></codes>""";
@@ -29,8 +30,8 @@ public class EctdAuTests : IDisposable
         """;
 
     /// <summary>
-    /// 0002 starts a new regulatory activity (related to itself), so only 0001 belongs to the one
-    /// 0000 started; 0002's envelope has an ARN of the wrong format and lacks the "esub" value.
+    /// 0002 starts a new regulatory activity (related to itself), so the one 0000 started holds 0000
+    /// and 0001; 0002's envelope has an ARN of the wrong format and lacks the "esub" value.
     /// </summary>
     [Fact]
     public void Job_checks_envelope_codes_and_collects_operation_histories()
@@ -45,7 +46,8 @@ public class EctdAuTests : IDisposable
             Rule("envelope", CheckEnvelopeCodes, ("xml_file", "{{r_sequence_path}}/m1/au/au-regional.xml"), ("code_file", codes), ("element", "//jw:au-envelope/jw:submission-type")),
             Rule("withdrawal", CheckWithdrawalConstraints, ("xml_file", "{{r_sequence_path}}/index.xml"), ("xpath", "//xxx:leaf/@operation"), ("save_result_to_file", withdrawals)),
             Rule("activity", GetRegulatoryActivityOperations, ("xml_file", "{{r_sequence_path}}/index.xml"), ("xpath", "//xxx:leaf"), ("current_sequence", "0002"),
-                ("related_sequence", "0000"), ("save_result_to_file", activity)))));
+                ("related_sequence", "0000"), ("save_result_to_file", activity), ("save_result_to_variable", "p_activity")),
+            Rule("probe", WriteValueToFile, ("value", "{{p_activity_}}"), ("save_to_file", activity + ".variable")))));
 
         var run = _harness.RunJob(profile, app.SequenceFolder("0002"));
 
@@ -55,8 +57,9 @@ public class EctdAuTests : IDisposable
             "i18n_txt_rpt_error_in_envelope_element | i18n_txt_rpt_missing_value_for_envelope_element"], Findings(report, "envelope"));
         Assert.Equal(["0000:a=new", "0001:a1=replace", "0002:b=new"], XDocument.Load(withdrawals).Root!.Elements("seq")
             .SelectMany(seq => seq.Elements("value").Where(value => (string?)value.Attribute("href") != "m1/au/au-regional.xml").Select(value => $"{seq.Attribute("no")!.Value}:{value.Attribute("ID")!.Value}={value.Value}")));
-        var sequence = Assert.Single(XDocument.Load(activity).Root!.Elements("sequence"));
-        Assert.Equal("0001", (string?)sequence.Attribute("number"));
-        Assert.Equal(Md5("content of 0000/m2/a.pdf"u8.ToArray()), (string?)sequence.Elements("leaf").Single(leaf => (string?)leaf.Attribute("id") == "a1").Attribute("checksum_org"));
+        var sequences = XDocument.Load(activity).Root!.Elements("sequence").ToList();
+        Assert.Equal(["0000", "0001"], sequences.Select(sequence => (string?)sequence.Attribute("number")));
+        Assert.Equal(Md5("content of 0000/m2/a.pdf"u8.ToArray()), (string?)sequences[1].Elements("leaf").Single(leaf => (string?)leaf.Attribute("id") == "a1").Attribute("checksum_org"));
+        Assert.Equal(XDocument.Load(activity).ToString(), XDocument.Parse(File.ReadAllText(activity + ".variable")).ToString());
     }
 }
