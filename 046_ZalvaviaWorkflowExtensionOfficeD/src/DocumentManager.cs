@@ -7,8 +7,8 @@ using Zalvavia.Workflow.Engine.ExtensionContracts.v1;
 namespace Zalvavia.Workflow.Extension.OfficeDocuments
 {
     /// <summary>
-    /// Keeps one EPPlus package per file path. The cache owns each package: Remove and Add dispose
-    /// the one being dropped or replaced.
+    /// Keeps one EPPlus package per file path. The cache owns each package: Remove (unless told not
+    /// to) and Add dispose the one being dropped or replaced.
     /// </summary>
     public class DocumentManager : IDocumentManager
     {
@@ -131,14 +131,15 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             _openDocuments.Add(filePath, package);
         }
 
-        public virtual bool Remove(string filePath)
+        public virtual bool Remove(string filePath, bool dispose = true)
         {
             if (!_openDocuments.Remove(filePath, out var package))
             {
                 return false;
             }
 
-            package.Dispose();
+            if (dispose)
+                package.Dispose();
             return true;
         }
 

@@ -15,7 +15,7 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
         ExcelRange GetAddressedCells(IParameters parameters);
         ExcelPackage GetPackageFromCache(string filePath);
         void Add(string filePath, ExcelPackage package);
-        bool Remove(string filePath);
+        bool Remove(string filePath, bool dispose = true);
         void Open(FileInfo fileInfo, string? initialWorksheet, bool calculateFormulas);
         IEnumerable<string> GetAllExcelDocumentPaths();
         void Clear();

@@ -63,9 +63,9 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                 if (!string.IsNullOrEmpty(saveAs))
                 {
                     package.File = new FileInfo(saveAs);
-                    // Remove comes before Add so the same package object is never registered under
-                    // both paths at once.
-                    _documentManager.Remove(filePath);
+                    // The package stays open: it is dropped from the old path without disposing
+                    // it, then held under the new one.
+                    _documentManager.Remove(filePath, false);
                     _documentManager.Add(saveAs, package);
                 }
 

@@ -34,10 +34,11 @@ public sealed class OfficeDocumentsTests : IDisposable
     public void Job_creates_writes_styles_saves_and_converts_a_workbook()
     {
         var book = Path.Combine(_harness.WorkFolder, "book.xlsx");
+        var copy = Path.Combine(_harness.WorkFolder, "Copy.xlsx");
         var image = Path.Combine(_harness.WorkFolder, "logo.png");
         File.WriteAllBytes(image, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
 
-        var (_, v) = RunJob(_harness, ["p_open", "p_b3", "p_style_", "p_rich_", "p_image", "p_saved", "p_closed", "p_xml_"], [
+        var (_, v) = RunJob(_harness, ["p_open", "p_b3", "p_style_", "p_rich_", "p_image", "p_saved", "p_saved_as", "p_closed", "p_xml_"], [
             Rule("open", Open, ("file_path", book), ("create_if_not_exists", "true"), ("worksheet", "Data"), ("save_success_to", "p_open")),
             Rule("sheet", AddWorksheet, ("file_path", book), ("worksheet", "Summary")),
             Cell("a1", SetContent, book, "A1", ("value", "Name")), Cell("b1", SetContent, book, "B1", ("value", "Count")),
@@ -52,12 +53,14 @@ public sealed class OfficeDocumentsTests : IDisposable
             Cell("getstyle", GetStyle, book, "B1", ("save_result_to", "p_style")),
             Cell("rich", GetContent, book, "A6", ("save_rich_text_to", "p_rich")),
             Rule("save", Save, ("file_path", book), ("save_success_to", "p_saved")),
-            Rule("close", Close, ("file_path", book), ("save_success_to", "p_closed")),
+            // Save As keeps the workbook open under the new path.
+            Rule("saveas", Save, ("file_path", book), ("save_as", copy), ("save_success_to", "p_saved_as"), ("save_error_to", "p_saved_as")),
+            Rule("close", Close, ("file_path", copy), ("save_success_to", "p_closed")),
             Rule("reopen", Open, ("file_path", book)),
             Cell("getb3", GetContent, book, "B3", ("save_result_to", "p_b3")),
             Rule("xml", ExcelToXml, ("file_path", book), ("worksheets", "Data"), ("clean_cell_values", "true"), ("row_to", "3"), ("save_result_to", "p_xml"))]);
 
-        Assert.Equal("true|true|true|true", $"{v["p_open"]}|{v["p_image"]}|{v["p_saved"]}|{v["p_closed"]}", ignoreCase: true);
+        Assert.Equal("true|true|true|true|true", $"{v["p_open"]}|{v["p_image"]}|{v["p_saved"]}|{v["p_saved_as"]}|{v["p_closed"]}", ignoreCase: true);
         Assert.Equal("42", v["p_b3"]);
         var style = XElement.Parse(v["p_style_"]!);
         Assert.Equal(("#FFFFFF00", "Thin", "Center", "true"), ((string)style.Element("BackgroundColor")!, (string)style.Element("Border")!.Element("Bottom")!.Element("Style")!,
@@ -68,10 +71,13 @@ public sealed class OfficeDocumentsTests : IDisposable
                 new XElement("row", new XAttribute("id", "1"), Item(1, "Name"), Item(2, "Count")),
                 new XElement("row", new XAttribute("id", "2"), Item(1, "alpha beta"), Item(2, "21")),
                 new XElement("row", new XAttribute("id", "3"), Item(2, "42")))).ToString(), XElement.Parse(v["p_xml_"]!).ToString());
-        using var saved = ZipFile.OpenRead(book);
-        Assert.Contains(saved.Entries, entry => entry.FullName.StartsWith("xl/media/"));
-        Assert.Equal(["Data", "Summary"], XDocument.Load(saved.GetEntry("xl/workbook.xml")!.Open()).Descendants().Where(e => e.Name.LocalName == "sheet").Select(e => (string)e.Attribute("name")!));
-        Assert.Contains("A5:B5", new StreamReader(saved.GetEntry("xl/worksheets/sheet1.xml")!.Open()).ReadToEnd());
+        foreach (var file in new[] { book, copy })
+        {
+            using var saved = ZipFile.OpenRead(file);
+            Assert.Contains(saved.Entries, entry => entry.FullName.StartsWith("xl/media/"));
+            Assert.Equal(["Data", "Summary"], XDocument.Load(saved.GetEntry("xl/workbook.xml")!.Open()).Descendants().Where(e => e.Name.LocalName == "sheet").Select(e => (string)e.Attribute("name")!));
+            Assert.Contains("A5:B5", new StreamReader(saved.GetEntry("xl/worksheets/sheet1.xml")!.Open()).ReadToEnd());
+        }
 
         static XElement Item(int column, string value) => new("item", new XAttribute("column", column), value);
     }
