@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Xml;
@@ -276,6 +277,31 @@ namespace Zalvavia.Data
                 throw new Exception("Error parsing mapping file.", ex);
             }
         }
+
+        /// <summary>
+        /// Reads the instance fields of T named by the source columns (as the Oracle loader does),
+        /// through a table of those columns.
+        /// </summary>
+        protected static IDataReader ReadFields<T>(T[] objects, IEnumerable<string> sourceColumns)
+        {
+            if (sourceColumns.Any(string.IsNullOrEmpty))
+                throw new ArgumentException("Source columns refering to object members must be named.");
+
+            var table = new DataTable();
+            var fields = sourceColumns.Distinct().Select(name =>
+            {
+                table.Columns.Add(name, typeof(object));
+                return GetField(typeof(T), name) ?? throw new ArgumentException("Unable to resolve member mapping.");
+            }).ToArray();
+
+            foreach (var obj in objects)
+                table.Rows.Add(fields.Select(f => f.GetValue(obj) ?? DBNull.Value).ToArray());
+
+            return table.CreateDataReader();
+        }
+
+        static System.Reflection.FieldInfo? GetField(Type? type, string name) =>
+            type is null ? null : type.GetField(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? GetField(type.BaseType, name);
 
         /// <summary>
         /// Throws an ArgumentException if missing necessary parameters.

@@ -93,7 +93,8 @@ public class DatabaseTests : IDisposable, IClassFixture<PostgresServer>
             Rule("pgbad", PgSelect, ("connection_string", _postgres), ("sql_query", "SELECT * FROM missing_table"), ("save_error_to", "p_pgbad")),
             Rule("type", PgProcedure, ("connection_string", _postgres), ("procedure_name", "add_one"), ("input_parameter", "Int;a=1"), ("save_error_to", "p_type")),
             Rule("oracle", OracleQuery, ("connection_string", "User Id=u;Password=p;Data Source=127.0.0.1:1/XE;Connection Timeout=5"), ("sql_query", "SELECT 1 FROM dual"), ("save_error_to", "p_oracle")),
-            WriteOut(_harness, "{{p_bad_ok}}|{{p_bad}}|{{p_unbound}}|{{p_nopath}}|{{p_nokept}}|{{p_pgbad}}|{{p_type}}|{{p_oracle}}"));
+            Rule("mssql", DataQuery, ("provider", "MsSql"), ("connection_string", "Server=127.0.0.1,1;Database=Reports;User ID=u;Password=p;Encrypt=false;Connect Timeout=2"), ("sql_query", "SELECT 1"), ("save_error_to", "p_mssql")),
+            WriteOut(_harness, "{{p_bad_ok}}|{{p_bad}}|{{p_unbound}}|{{p_nopath}}|{{p_nokept}}|{{p_pgbad}}|{{p_type}}|{{p_oracle}}|{{p_mssql}}"));
 
         var lines = ReadOut(_harness).Split('|');
         Assert.Equal("false", lines[0]);
@@ -103,6 +104,8 @@ public class DatabaseTests : IDisposable, IClassFixture<PostgresServer>
         Assert.Contains("missing_table", lines[5]);
         Assert.StartsWith("Invalid input type \"Int\"", lines[6]);
         Assert.Equal("Error connecting to database", lines[7]);
+        // SQL Server through Zalvavia.Data: the provider is found and the connection goes to the network.
+        Assert.Contains("network-related", lines[8]);
         Assert.Contains("SELEC 1", Assert.Single(Findings(report, "bad")));
     }
 }

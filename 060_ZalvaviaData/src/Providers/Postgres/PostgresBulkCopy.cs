@@ -132,25 +132,9 @@ namespace Zalvavia.Data.Providers.Postgres
         /// </summary>
         public override void WriteToServer<T>(T[] objects)
         {
-            if (_columnMappings.Any(m => m.SourceColumn == null))
-                throw new ArgumentException("Source columns refering to object members must be named.");
-
-            var table = new DataTable();
-            var fields = _columnMappings.Select(m => m.SourceColumn).Distinct().Select(name =>
-            {
-                table.Columns.Add(name, typeof(object));
-                return GetField(typeof(T), name) ?? throw new ArgumentException("Unable to resolve member mapping.");
-            }).ToArray();
-
-            foreach (var obj in objects)
-                table.Rows.Add(fields.Select(f => f.GetValue(obj) ?? DBNull.Value).ToArray());
-
-            using var reader = table.CreateDataReader();
+            using var reader = ReadFields(objects, _columnMappings.Select(m => m.SourceColumn));
             WriteToServer(reader);
         }
-
-        static System.Reflection.FieldInfo? GetField(Type? type, string name) =>
-            type is null ? null : type.GetField(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? GetField(type.BaseType, name);
 
         bool WriteBatch(NpgsqlConnection? connection, NpgsqlTransaction? outerTransaction, IDataReader reader)
         {
