@@ -666,14 +666,10 @@ internal static class PdfSignatureExtensions
 
         var signedData = signature.GetContents();
 
-        // Contents is padded with zeros in the file, so a trailing 0x00 is stripped before DER
-        // parsing.
-        if (signedData.Length != 0 && signedData[^1] == 0x00)
-            signedData = signedData.Take(signedData.Length - 1).ToArray();
-
-        // Anything that is not an octet string is treated as an empty signature, which then fails
-        // verification.
-        var sigoctet = Asn1Object.FromByteArray(signedData) is Org.BouncyCastle.Asn1.Asn1OctetString oct ? oct.GetOctets() : Array.Empty<byte>();
+        // Contents is padded with zeros in the file, so the octet string is read as the first object
+        // of the stream and the padding after it is left alone. Anything that is not an octet string
+        // is treated as an empty signature, which then fails verification.
+        var sigoctet = Asn1Object.FromStream(new MemoryStream(signedData)) is Org.BouncyCastle.Asn1.Asn1OctetString oct ? oct.GetOctets() : Array.Empty<byte>();
 
         var calc = new Asn1VerifierFactoryProvider(cert.GetPublicKey())
             .CreateVerifierFactory(cert.SignatureAlgorithm)

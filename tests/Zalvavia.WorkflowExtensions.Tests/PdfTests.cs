@@ -1,6 +1,7 @@
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Security;
 using Zalvavia.Workflow.Engine.Testing;
@@ -371,17 +372,21 @@ public class PdfTests : IDisposable
     [Fact]
     public void Signatures_are_listed_with_their_signer_and_verified()
     {
-        var pdf = WriteSigned("signed.pdf", "CN=Test Signer");
+        var pdf = WriteSigned("signed.pdf", "CN=Test Signer", false);
+        var pkcs1 = WriteSigned("signed-pkcs1.pdf", "CN=Legacy Signer", true);
         var run = Run(
             Rule("list", FindSignatures, ("pdf", pdf), ("save_result_to", "p_list")),
             Rule("verify", FindSignatures, ("pdf", pdf), ("check_validity", "true"), ("save_result_to", "p_verified")),
-            Dump("p_list_"), Dump("p_verified_"));
+            Rule("legacy", FindSignatures, ("pdf", pkcs1), ("check_validity", "true"), ("save_result_to", "p_legacy")),
+            Dump("p_list_"), Dump("p_verified_"), Dump("p_legacy_"));
 
         var signature = Assert.Single(XDocument.Parse(Variable("p_list_")).Descendants("Signature"));
         Assert.Equal(("adbe.pkcs7.detached", "Approved"), ((string?)signature.Element("SubFilter"), (string?)signature.Element("Reason")));
         Assert.Equal("CN=Test Signer", Assert.Single(signature.Descendants("Signer")).Element("SubjectName")?.Value);
         var verified = Assert.Single(XDocument.Parse(Variable("p_verified_")).Descendants("Signer"));
         Assert.Equal(("CN=Test Signer", "true"), (verified.Element("SubjectName")?.Value, verified.Element("ValidationResult")?.Element("SignatureValid")?.Value));
+        var legacy = Assert.Single(XDocument.Parse(Variable("p_legacy_")).Descendants("Signer"));
+        Assert.Equal(("CN=Legacy Signer", "true"), (legacy.Element("SubjectName")?.Value, legacy.Element("ValidationResult")?.Element("SignatureValid")?.Value));
     }
 
     [Fact]
@@ -403,32 +408,40 @@ public class PdfTests : IDisposable
 
     /// <summary>
     /// A one-page PDF signed as signers sign: a detached CMS signature (SHA-256, self-signed RSA
-    /// certificate) over the ByteRange, written into a /Contents placeholder larger than it, whose
-    /// rest stays zeros.
+    /// certificate) over the ByteRange, or with <paramref name="pkcs1"/> a legacy adbe.x509.rsa_sha1
+    /// one (the raw signature as an octet string, the certificate in /Cert), written into a /Contents
+    /// placeholder larger than it, whose rest stays zeros.
     /// </summary>
-    private string WriteSigned(string name, string subject)
+    private string WriteSigned(string name, string subject, bool pkcs1)
     {
         const int Room = 8192; // hex digits of /Contents
         const string ByteRange = "[0 0000000000 0000000000 0000000000]";
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        var certificate = DotNetUtilities.FromX509Certificate(new System.Security.Cryptography.X509Certificates.CertificateRequest(subject, rsa,
+            System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)));
+        var subFilter = pkcs1 ? $"/adbe.x509.rsa_sha1 /Cert <{Convert.ToHexString(certificate.GetEncoded())}>" : "/adbe.pkcs7.detached";
         var path = WritePdf(name, "",
             "<< /Type /Catalog /Pages 2 0 R /AcroForm << /Fields [4 0 R] /SigFlags 3 >> >>",
             "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
             "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
             "<< /FT /Sig /T (Signature1) /Type /Annot /Subtype /Widget /Rect [0 0 0 0] /P 3 0 R /V 5 0 R >>",
-            $"<< /Type /Sig /Filter /Adobe.PPKLite /SubFilter /adbe.pkcs7.detached /Reason (Approved) /M (D:20260101120000Z) /ByteRange {ByteRange} /Contents <{new string('0', Room)}> >>");
+            $"<< /Type /Sig /Filter /Adobe.PPKLite /SubFilter {subFilter} /Reason (Approved) /M (D:20260101120000Z) /ByteRange {ByteRange} /Contents <{new string('0', Room)}> >>");
         var bytes = File.ReadAllBytes(path);
         var text = Encoding.Latin1.GetString(bytes);
         int start = text.IndexOf("/Contents <") + 10, end = start + Room + 2;
         Encoding.Latin1.GetBytes($"[0 {start} {end} {bytes.Length - end}]".PadRight(ByteRange.Length)).CopyTo(bytes, text.IndexOf(ByteRange));
 
-        using var rsa = System.Security.Cryptography.RSA.Create(2048);
-        var certificate = DotNetUtilities.FromX509Certificate(new System.Security.Cryptography.X509Certificates.CertificateRequest(subject, rsa,
-            System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)));
-        var generator = new CmsSignedDataGenerator();
-        generator.AddSigner(DotNetUtilities.GetRsaKeyPair(rsa).Private, certificate, CmsSignedGenerator.DigestSha256);
-        generator.AddCertificate(certificate);
-        var cms = generator.Generate(new CmsProcessableByteArray([.. bytes[..start], .. bytes[end..]])).GetEncoded();
-        Encoding.Latin1.GetBytes(Convert.ToHexString(cms)).CopyTo(bytes, start + 1);
+        byte[] signed = [.. bytes[..start], .. bytes[end..]], contents;
+        if (pkcs1)
+            contents = new DerOctetString(rsa.SignData(signed, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)).GetEncoded();
+        else
+        {
+            var generator = new CmsSignedDataGenerator();
+            generator.AddSigner(DotNetUtilities.GetRsaKeyPair(rsa).Private, certificate, CmsSignedGenerator.DigestSha256);
+            generator.AddCertificate(certificate);
+            contents = generator.Generate(new CmsProcessableByteArray(signed)).GetEncoded();
+        }
+        Encoding.Latin1.GetBytes(Convert.ToHexString(contents)).CopyTo(bytes, start + 1);
         File.WriteAllBytes(path, bytes);
         return path;
     }
