@@ -86,7 +86,7 @@ public class FindCorruptedAction : PdfiumAction, IWorkflowExtensionAction
                     // This deeper scan runs only when the variable is set and nothing has flagged
                     // the document yet. It stops at the first page with an unresolved XObject and
                     // keeps that page index.
-                    if (_engine.GetVariable<bool>("r_pdf_content_stream_analysis"))
+                    if (_engine.GetVariable<bool>("r_pdf_content_stream_analysis", false))
                     {
                         for (var i = 0; i < pageCount; i++)
                         {

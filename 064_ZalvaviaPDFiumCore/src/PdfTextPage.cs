@@ -44,7 +44,11 @@ public class PdfTextPage(PdfPage page, nint handle) : IDisposable
     public string GetVisibleText(double left, double top, double width, double height)
     {
         if (width <= 0 || height <= 0)
-            return Library.FPDFText_GetText(Handle, 0, Library.FPDFText_CountChars(Handle));
+        {
+            // A page without text gives an empty string: pdfium writes nothing for a count of 0.
+            var count = Library.FPDFText_CountChars(Handle);
+            return count > 0 ? Library.FPDFText_GetText(Handle, 0, count) : string.Empty;
+        }
 
         return Library.FPDFText_GetBoundedText(Handle, left, top, left + width, top - height);
     }

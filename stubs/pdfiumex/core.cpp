@@ -90,6 +90,7 @@ EXPORT void FPDF_ReleaseObjects(FPDF_DOCUMENT document) {
 // A file whose password pdfium refused opens locked, as in the maker's build: an empty stock document
 // stands for it, qpdf reads its unencrypted structure (the encryption dictionary, the page tree) with
 // a dummy key in place of the password, and FPDF_GetSecurityHandlerError gives FPDF_ERR_PASSWORD.
+// Whether qpdf had to rebuild the cross-reference table is kept for the structural check.
 static FPDF_DOCUMENT loaded(FPDF_DOCUMENT document, const char* path, const void* data, size_t size, FPDF_BYTESTRING password) {
   unsigned long error = document ? FPDF_ERR_SUCCESS : FPDF_GetLastError();
   if (error == FPDF_ERR_PASSWORD) document = FPDF_CreateNewDocument();
@@ -115,6 +116,8 @@ static FPDF_DOCUMENT loaded(FPDF_DOCUMENT document, const char* path, const void
       d->generations[og.getObj()] = og.getGen();
       d->firstNew = std::max(d->firstNew, og.getObj() + 1);
     }
+    for (auto& warning : d->q->getWarnings())
+      d->xrefRebuilt |= warning.getMessageDetail().find("reconstruct cross-reference table") != std::string::npos;
   } catch (std::exception&) {
     d->q.reset();
     if (error) {  // unreadable as well: refused as stock pdfium refuses it
@@ -126,6 +129,17 @@ static FPDF_DOCUMENT loaded(FPDF_DOCUMENT document, const char* path, const void
   }
   docs[document] = d;
   return document;
+}
+
+// A locked document is judged by the file's own cross-reference table, not by the empty stand-in.
+EXPORT FPDF_BOOL FPDF_DocumentHasValidCrossReferenceTable(FPDF_DOCUMENT document) {
+  STOCK(FPDF_DocumentHasValidCrossReferenceTable);
+  {
+    LOCK;
+    Doc* d = doc_of(document);
+    if (d && d->error) return !d->xrefRebuilt;
+  }
+  return real(document);
 }
 
 static std::string read_all(FPDF_FILEACCESS* file) {

@@ -37,6 +37,7 @@ struct Doc {
   std::unique_ptr<QPDF> q;  // null when qpdf could not open what pdfium opened
   std::string data, password;
   unsigned long error = FPDF_ERR_SUCCESS;  // the security handler's: FPDF_ERR_PASSWORD when opened locked
+  bool xrefRebuilt = false;  // qpdf had to reconstruct the cross-reference table
   std::map<std::tuple<const void*, int, int, bool>, Obj*> handles;
   std::set<QPDFObjGen> dirty;
   bool trailerDirty = false;

@@ -34,6 +34,7 @@ public class PdfTests : IDisposable
     private const string CheckProtection = "CC93AAD7-8AC1-4C7B-837E-AEE7C6AFC68B";
     private const string FindTextOnPages = "5921B789-BA36-432D-9A78-EC071143F5A0";
     private const string FindSignatures = "B878C146-AC74-4D7F-812F-1057F8556753";
+    private const string FindCorrupted = "81234F63-9368-4A4D-A7D9-F964C46D33B1";
 
     private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
 
@@ -367,6 +368,28 @@ public class PdfTests : IDisposable
         var needed = run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "closed").Descendants("subject").Single();
         Assert.Equal(("The document requires a password to open", closed), ((string?)needed.Element("details"), (string?)needed.Element("finding")));
         Assert.Equal("[Open Password]", Variable("p_closed"));
+    }
+
+    [Fact]
+    public void Corrupted_files_are_flagged_and_a_sound_password_protected_one_is_not()
+    {
+        var junk = _harness.WriteFile("app/junk.pdf", "not a pdf");
+        var sound = WriteSample();
+        var closed = WriteEncrypted("closed.pdf", permissions: -4, userPassword: "secret");
+        // The same protected file with its startxref pointing nowhere: the table has to be rebuilt.
+        var damaged = WriteEncrypted("damaged.pdf", permissions: -4, userPassword: "secret");
+        File.WriteAllText(damaged, Regex.Replace(File.ReadAllText(damaged, Encoding.Latin1), @"(?<=startxref\n)\d+", "7"), Encoding.Latin1);
+        var run = Run(
+            Rule("junk", FindCorrupted, ("pdf", junk), ("save_result_to", "p_junk")),
+            Rule("sound", FindCorrupted, ("pdf", sound), ("save_result_to", "p_sound")),
+            Rule("closed", FindCorrupted, ("pdf", closed), ("save_result_to", "p_closed")),
+            Rule("damaged", FindCorrupted, ("pdf", damaged), ("save_result_to", "p_damaged")),
+            Dump("p_junk"), Dump("p_sound"), Dump("p_closed"), Dump("p_damaged"));
+
+        Assert.Equal(new[] { "corrupted", junk }, new[] { Variable("p_junk") }.Concat(Findings(run, "junk")));
+        Assert.Equal(("", ""), (Variable("p_sound"), Variable("p_closed")));
+        Assert.Empty(Findings(run, "sound").Concat(Findings(run, "closed")));
+        Assert.Equal(new[] { "corrupted", damaged }, new[] { Variable("p_damaged") }.Concat(Findings(run, "damaged")));
     }
 
     [Fact]
