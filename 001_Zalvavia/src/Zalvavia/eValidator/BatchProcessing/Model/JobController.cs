@@ -80,13 +80,19 @@ public class JobController
 			while (!isFinish && !IsAbort)
 			{
 				keys.Clear();
-				keys.AddRange(_multiRun.Keys);
+				lock (_jobLock)
+				{
+					keys.AddRange(_multiRun.Keys);
+				}
 				// An empty key list ends the loop; IsAbort set by StopAll or an abort also ends it
 				// between attempts.
 				if (keys.Count <= 0)
 				{
 					isFinish = true;
-					_multiRun.Clear();
+					lock (_jobLock)
+					{
+						_multiRun.Clear();
+					}
 				}
 				else
 				{
@@ -95,8 +101,14 @@ public class JobController
 					{
 						try
 						{
+							Dictionary<string, string> queuedSettings;
+							lock (_jobLock)
+							{
+								queuedSettings = _multiRun[keys[0]];
+							}
+
 							// ReSharper disable once AccessToModifiedClosure - Intended
-							isAdded = StartJob(keys[0], _multiRun[keys[0]]);
+							isAdded = StartJob(keys[0], queuedSettings);
 						}
 						catch
 						{
@@ -109,7 +121,10 @@ public class JobController
 						}
 						else
 						{
-							_multiRun.Remove(keys[0]);
+							lock (_jobLock)
+							{
+								_multiRun.Remove(keys[0]);
+							}
 						}
 					}
 				}
@@ -124,9 +139,15 @@ public class JobController
 	/// </summary>
 	public void StopAll()
 	{
-		_multiRun.Clear();
+		List<string> keys;
+		lock (_jobLock)
+		{
+			_multiRun.Clear();
+			keys = _threads.Keys.ToList();
+		}
+
 		IsAbort = true;
-		foreach (var key in _threads.Keys)
+		foreach (var key in keys)
 		{
 			AbortJob(key);
 		}
@@ -142,6 +163,7 @@ public class JobController
 	public bool StartJob(string jobId, Dictionary<string, string> jobSettings)
 	{
 		lock (ControllerLock)
+		lock (_jobLock)
 		{
 			_maxJobs = _utility.Configuration.MaxParallel;
 
