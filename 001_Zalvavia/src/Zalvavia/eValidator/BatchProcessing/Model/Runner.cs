@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Text.RegularExpressions;
 using Timer = System.Threading.Timer;
 using Zalvavia.Workflow.Engine;
 using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Configuration;
@@ -367,9 +368,12 @@ public class Runner
 		}
 
 		var descConsoleParams = _engine.Configuration.Get("jobhandler_svc_console_params", string.Empty);
-		// The configured extra console parameters are added as a single argument padded with
-		// spaces, empty when not set.
-		arguments.Add(" " + descConsoleParams + " ");
+		// The configured extra console parameters are split at spaces outside double quotes, as a
+		// command line is, and added as separate arguments without the quotes, none when not set.
+		foreach (Match consoleParam in Regex.Matches(descConsoleParams, "(?:\"[^\"]*\"|[^\\s\"])+"))
+		{
+			arguments.Add(consoleParam.Value.Replace("\"", string.Empty));
+		}
 
 		var argumentsString = string.Join(' ', arguments);
 
