@@ -197,6 +197,14 @@ public class UpdatesForm : Form
         var isSigned = false;
         var path = e.UserState.ToString();
 
+        if (e.Error != null || e.Cancelled)
+        {
+            _logger.LogError(e.Error, "Unable to download software update.");
+            _downloadProgress?.Close();
+            Close();
+            return;
+        }
+
         try
         {
             var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(path).Handle);
