@@ -39,6 +39,7 @@ namespace Zalvavia.eValidator.SharedLib
 
         public Wait()
         {
+            InitializeComponent();
 
         }
 
