@@ -49,9 +49,17 @@ namespace Zalvavia.eValidator.SharedLib.Models.Configuration
                 return false;
             }
 
-            // Plain prefix match ignoring case; "C:\App" also matches "C:\Apps\x.exe" because no
-            // separator is required.
-            return AllowedApplicationPaths.Any(path => applicationPath.StartsWith(path, StringComparison.InvariantCultureIgnoreCase));
+            // Prefix match ignoring case on the normalized path; the prefix must end at a separator,
+            // so "C:\App" does not match "C:\Apps\x.exe".
+            var fullPath = Path.GetFullPath(applicationPath);
+            return AllowedApplicationPaths.Any(path => IsUnderPrefix(fullPath, path));
+        }
+
+        private static bool IsUnderPrefix(string fullPath, string prefix)
+        {
+            var normalizedPrefix = Path.GetFullPath(prefix).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            return fullPath.Equals(normalizedPrefix, StringComparison.InvariantCultureIgnoreCase)
+                || fullPath.StartsWith(normalizedPrefix + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase);
         }
     }
 }
