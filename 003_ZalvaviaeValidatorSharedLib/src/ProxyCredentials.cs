@@ -163,7 +163,7 @@ public partial class ProxyCredentials : Form
                 certStore = StoreName.My;
 
             // The LocalMachine store is searched first and CurrentUser second. Encryption looks up
-            // certificates in CurrentUser only.
+            // certificates in CurrentUser first and LocalMachine second.
             var store = new X509Store(certStore, StoreLocation.LocalMachine);
             store.Open(OpenFlags.OpenExistingOnly);
 
@@ -277,7 +277,17 @@ public partial class ProxyCredentials : Form
 
                     store.Close();
 
-                    // If the certificate is not in CurrentUser, the password is cleared rather
+                    if (certs.Count == 0)
+                    {
+                        store = new X509Store(certStore, StoreLocation.LocalMachine);
+                        store.Open(OpenFlags.OpenExistingOnly);
+
+                        certs = store.Certificates.Find(X509FindType.FindByThumbprint, _certThumbprint, false);
+
+                        store.Close();
+                    }
+
+                    // If the certificate is in neither store, the password is cleared rather
                     // than kept.
                     if (certs.Count > 0)
                     {
@@ -290,6 +300,10 @@ public partial class ProxyCredentials : Form
                     else
                         txtProxyPassword.Text = string.Empty;
                 }
+            }
+            else
+            {
+                txtProxyPassword.Text = _utility.Configuration.ProxyPassword;
             }
         }
 
