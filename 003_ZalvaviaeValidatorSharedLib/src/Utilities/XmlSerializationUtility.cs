@@ -67,13 +67,14 @@ namespace Zalvavia.eValidator.SharedLib.Utilities
         {
             using (Stream stream = new MemoryStream())
             {
-                // Bytes are written as UTF-8, so a declaration naming another encoding can misread
-                // non-ASCII text.
+                // Bytes are written as UTF-8 and read back through a UTF-8 reader, so the
+                // encoding named in the declaration is not used.
                 byte[] data = System.Text.Encoding.UTF8.GetBytes(serializedObject);
                 stream.Write(data, 0, data.Length);
                 stream.Position = 0;
                 var serializer = new XmlSerializer(typeof(T));
-                return (T)serializer.Deserialize(stream);
+                using var reader = new StreamReader(stream, System.Text.Encoding.UTF8);
+                return (T)serializer.Deserialize(reader);
             }
         }
 
