@@ -3,7 +3,7 @@ namespace ZALVAVIA.Automator
     class LocalDef
     {
         public const string TXT_XML_VERSION = "1.0";
-        public const string TXT_XML_ENCODING= "Encoding.UTF8.HeaderName";
+        public const string TXT_XML_ENCODING= "utf-8";
         // static inforamtion
         public const string I18N_TXT_UI_COPYRIGHT = "__I18N_REPORT_COPYRIGHT";
         public const string I18N_TXT_VALIDATOR_EXCEPTION = "__I18N_REPORT_EXCEPTION";
