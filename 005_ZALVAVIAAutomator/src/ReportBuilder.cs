@@ -590,6 +590,7 @@ namespace ZALVAVIA.Automator
                 SummaryReportFileName = System.IO.Path.Combine(ReportFolder, ReportSummaryPrefix + ".xml");
 
                 ReportPrefix = orgReportPrefix;
+                XmlDocument liveReport = Report;
 
                 try
                 {
@@ -609,6 +610,7 @@ namespace ZALVAVIA.Automator
                     // while all levels have the same number of digits.
                     if (!string.IsNullOrEmpty(min_sev))
                     {
+                        Report = (XmlDocument)Report.CloneNode(true);
                         // cleanup checks
                         foreach (XmlNode nCheck in Report.SelectNodes("//check"))
                         {
@@ -703,6 +705,7 @@ namespace ZALVAVIA.Automator
                     Logger.Error(h => h(I18N.L10N("__I18N_REPORT_EXCEPTION")));
                     Logger.Error(ex.Message);
                 }
+                Report = liveReport;
 
 
             }
@@ -2020,8 +2023,8 @@ namespace ZALVAVIA.Automator
         }
 
         /// <summary>
-        /// An empty guid recomputes the whole report. A guid is looked up only among direct
-        /// children of the document, so nested groups are not found by id here.
+        /// An empty guid recomputes the whole report. A guid is looked up only among the top-level
+        /// groups (children of the report's root element), so nested groups are not found by id here.
         /// </summary>
         public void SetGroupResults(string guid)
         {
@@ -2032,7 +2035,7 @@ namespace ZALVAVIA.Automator
             }
             else
             {
-                SetGroupResults(Report.SelectSingleNode("group[id='" + guid + "']"));
+                SetGroupResults(Report.DocumentElement.SelectSingleNode("group[id='" + guid + "']"));
             }
 
         }
@@ -2392,7 +2395,7 @@ namespace ZALVAVIA.Automator
                     n.AppendChild(XmlHelper.Child(Report, "title", title));
                     XmlNode xTable = n.AppendChild(XmlHelper.Child(Report, "table", ""));
                     XmlNode xTr = xTable.AppendChild(XmlHelper.Child(Report, "tr", ""));
-                    foreach (var htitle in headers)
+                    foreach (var htitle in headers ?? new string[0])
                     {
                         string newTitle = htitle;
                         string styleAttribute = "";
