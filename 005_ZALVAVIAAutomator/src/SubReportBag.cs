@@ -234,7 +234,7 @@ namespace ZALVAVIA.Automator
             XmlNode subjectNode = null;
             foreach (XmlNode node in Report.SelectNodes("//subject/details"))
             {
-                if (node.InnerText.Equals(strSubject))
+                if (node.InnerText.Equals(I18N.L10N(strSubject)))
                     subjectNode = node.ParentNode;
             }
 
@@ -299,7 +299,7 @@ namespace ZALVAVIA.Automator
 
             foreach (XmlNode node in Report.SelectNodes("//subject/details"))
             {
-                if (node.InnerText.Equals(strSubject))
+                if (node.InnerText.Equals(I18N.L10N(strSubject)))
                     foundEntry = node.ParentNode;
             }
 
