@@ -1190,7 +1190,7 @@ namespace ZALVAVIA.Automator
         public bool AddSection(string panelId, string sectionId, string title, string fromXml, string[] headers)
         {
             title = I18N.L10NWrapper(title);
-            for (int i = 0; i<headers.Length; i++)
+            for (int i = 0; headers != null && i<headers.Length; i++)
                 headers[i] = I18N.L10NWrapper(headers[i]);
             return _reportBuilder.AddSection(panelId, sectionId, title, fromXml, headers);
         }
@@ -1230,7 +1230,7 @@ namespace ZALVAVIA.Automator
             if(string.IsNullOrEmpty(value))return;
 
             _reportContext.TryGetAttribute(_tempLastAttributeKey, out var currentValues);
-            _reportContext.SetAttribute(_tempLastAttributeKey, currentValues.Append(value).ToArray());
+            _reportContext.SetAttribute(_tempLastAttributeKey, (currentValues ?? Enumerable.Empty<string>()).Append(value).ToArray());
         }
 
         /// <summary>
