@@ -29,7 +29,7 @@ namespace ZALVAVIA.Automator
 
         protected override byte[] HashFinal()
         {
-            byte[] m = new byte[HashSize];
+            byte[] m = new byte[_digest.GetDigestSize()];
             // DoFinal writes the digest into m and resets the digest state.
             _digest.DoFinal(m, 0);
             return m;
@@ -43,6 +43,6 @@ namespace ZALVAVIA.Automator
             _digest.Reset();
         }
 
-        public override int HashSize => _digest.GetDigestSize();
+        public override int HashSize => _digest.GetDigestSize() * 8;
     }
 }
