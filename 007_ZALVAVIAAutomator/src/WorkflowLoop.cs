@@ -352,9 +352,8 @@ namespace ZALVAVIA.Automator {
                 while (waiting) {
                     waiting = false;
                     lock (RuntimeData.Container.ThisLock) {
-                        if (Completions < current) {
+                        if (Completions < current && !ProfileData.IsSuspended) {
                             waiting = true;
-                            break;
                         }
                     }
                     if (waiting) {
