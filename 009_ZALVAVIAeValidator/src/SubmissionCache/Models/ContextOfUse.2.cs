@@ -32,16 +32,14 @@ namespace ZALVAVIA.eValidator.SubmissionCache.Models
                 return false;
             }
 
-            // Except runs from the longer list only; when both lists have the same count, a
-            // keyword present only in the second list is not seen, and duplicates count toward the
-            // length.
+            // Except runs in both directions, so a keyword present in only one list is always seen.
             if (cou1.Keywords.Count >= cou2.Keywords.Count)
             {
-                return !cou1.Keywords.Except(cou2.Keywords).Any();
+                return !cou1.Keywords.Except(cou2.Keywords).Any() && !cou2.Keywords.Except(cou1.Keywords).Any();
             }
             else
             {
-                return !cou2.Keywords.Except(cou1.Keywords).Any();
+                return !cou2.Keywords.Except(cou1.Keywords).Any() && !cou1.Keywords.Except(cou2.Keywords).Any();
             }
         }
 
@@ -125,13 +123,12 @@ namespace ZALVAVIA.eValidator.SubmissionCache.Models
         public override bool Equals(object obj) => Equals(obj as ContextOfUseKeyword);
 
         /// <summary>
-        /// The hash strips the version whenever this keyword is pre-defined, matching
-        /// CodeSystemEquals only when both sides agree on IsPreDefined.
+        /// The hash always strips the version, so keywords matched by CodeSystemEquals share a hash.
         /// </summary>
         public override int GetHashCode()
         {
             var code = Code;
-            var codeSystem = IsPreDefined ? CodeSystemWithoutVersion() : CodeSystem;
+            var codeSystem = CodeSystemWithoutVersion();
 
             return (code, codeSystem).GetHashCode();
         }
@@ -213,18 +210,17 @@ namespace ZALVAVIA.eValidator.SubmissionCache.Models
         }
 
         /// <summary>
-        /// A null CodeSystem on a sender-defined keyword throws here, whereas the pre-defined
-        /// branch hashes a null result as null.GetHashCode, which also throws.
+        /// Both branches hash the code system without version, and a null CodeSystem hashes as 0.
         /// </summary>
         public int GetHashCode(ContextOfUseKeyword couKeyword)
         {
             if (!couKeyword.IsPreDefined)
             {
-                return couKeyword.CodeSystem.GetHashCode();
+                return couKeyword.CodeSystemWithoutVersion()?.GetHashCode() ?? 0;
             }
             else
             {
-                return (couKeyword.CodeSystemWithoutVersion()).GetHashCode();
+                return (couKeyword.CodeSystemWithoutVersion())?.GetHashCode() ?? 0;
             }
         }
     }
