@@ -147,8 +147,8 @@ namespace ZALVAVIA.eValidator.SubmissionCache.Models
 
             foreach (var newContextOfUse in newSubmissionUnit.ContextOfUses)
             {
-                // Contexts of use match on the pair IdRoot and IdExtension. The merged item keeps
-                // the old IdExtension only implicitly, because it is never assigned.
+                // Contexts of use match on the pair IdRoot and IdExtension. The merged item takes
+                // the new IdExtension, with a fallback to the old one.
                 var oldContextOfUse = ContextOfUses.FirstOrDefault(context => context.IdRoot == newContextOfUse.IdRoot && context.IdExtension == newContextOfUse.IdExtension);
                 if (oldContextOfUse == null)
                 {
@@ -163,9 +163,11 @@ namespace ZALVAVIA.eValidator.SubmissionCache.Models
                 {
                     SubmissionUnitIdFk = newContextOfUse.SubmissionUnitIdFk,
                     IdRoot = newContextOfUse.IdRoot ?? oldContextOfUse.IdRoot,
+                    IdExtension = newContextOfUse.IdExtension ?? oldContextOfUse.IdExtension,
                     Code = newContextOfUse.Code ?? oldContextOfUse.Code,
                     StatusCode = "suspended".Equals(oldContextOfUse.StatusCode, StringComparison.OrdinalIgnoreCase) ? oldContextOfUse.StatusCode : newContextOfUse.StatusCode ?? oldContextOfUse.StatusCode,
                     DocumentReferenceIdRoot = newContextOfUse.DocumentReferenceIdRoot ?? oldContextOfUse.DocumentReferenceIdRoot,
+                    DocumentReferenceIdExtension = newContextOfUse.DocumentReferenceIdExtension ?? oldContextOfUse.DocumentReferenceIdExtension,
                     PriorityNumber = newContextOfUse.PriorityNumber ?? oldContextOfUse.PriorityNumber,
                     IsUpdate = false,
                     Keywords = new List<ContextOfUseKeyword>(oldContextOfUse.Keywords),
