@@ -73,9 +73,9 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
             for (var i = 0; i < conditions.Length; ++i)
             {
-                // These names depend only on the index and ignore _parameters, so two OR groups on
-                // the same property produce the same names.
-                var parameterName = $"@p_{conditions[i].property}_{i}";
+                // The index separates names within a group, and the current parameter count separates
+                // them from earlier groups on the same property.
+                var parameterName = $"@p_{conditions[i].property}_{i}_{_parameters.Count}";
                 var (condition, parsedValue) = CreateCondition(conditions[i].property, parameterName, conditions[i].value, conditions[i].op, conditions[i].toUpper);
 
                 subConditions.Add(condition);
