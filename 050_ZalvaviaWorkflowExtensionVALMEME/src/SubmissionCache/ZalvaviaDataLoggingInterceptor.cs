@@ -27,9 +27,9 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 var parameters = new StringBuilder();
                 foreach (DbParameter dbCommandParameter in dbCommand.Parameters)
                 {
-                    // A parameter whose Value is null throws a NullReferenceException at GetType()
+                    // A parameter whose Value is null is logged with an empty type
                     // here. A DBNull value is logged as System.DBNull.
-                    parameters.Append(dbCommandParameter.ParameterName).Append($":{{Type: {dbCommandParameter.Value.GetType().FullName} Value: \"{dbCommandParameter.Value}\"}} ");
+                    parameters.Append(dbCommandParameter.ParameterName).Append($":{{Type: {dbCommandParameter.Value?.GetType().FullName} Value: \"{dbCommandParameter.Value}\"}} ");
                 }
                 // Trace level only. The text holds the raw parameter values, so trace output can
                 // contain submission data.
