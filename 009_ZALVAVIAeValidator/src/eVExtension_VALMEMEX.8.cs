@@ -76,14 +76,19 @@ namespace ZALVAVIA.eValidator
                 
                 // check builtin code systems (may refers to other cvs)
                 CvFile cvByOID = _cvMappingManager.CvLookup.GetByOid(codeSystemName);
-                // The code system is a built-in CV OID. The type comes from the CV entry
-                // description, and the display name always stays empty on this branch.
+                // The code system is a built-in CV OID. The code goes to the code type and the CV
+                // entry description to the display name.
                 if (cvByOID != null)
                 {
                     codeSystemShortName = cvByOID.ShortName;
                     if (!string.IsNullOrEmpty(codeValue))
                     {
-                        CodeType = _cvMappingManager.CvLookup.GetByOidAndCode(codeSystemName, codeValue)?.Description ?? "";
+                        var cvEntry = _cvMappingManager.CvLookup.GetByOidAndCode(codeSystemName, codeValue);
+                        if (cvEntry != null)
+                        {
+                            CodeType = codeValue;
+                            CodeTypeDisplayName = cvEntry.Description ?? "";
+                        }
                     }
                 }
                 // check keyword (submission unit)
@@ -225,7 +230,7 @@ namespace ZALVAVIA.eValidator
                 foreach (Contact nContact in distinctSubmUnitContacts)
                 {
                     XmlDocument xXml = new XmlDocument();
-                    xXml.LoadXml(nContact.ContactPersonXml);
+                    xXml.LoadXml(nContact.ContactPersonXml ?? "<nothing />");
                     var xXmlNSMgr = new XmlNamespaceManager(xXml.NameTable);
                     XmlHelper.SetNamespaces(xXmlNSMgr, xXml);
 
