@@ -234,7 +234,7 @@ namespace ZALVAVIA.eValidator
                                     // the enclosing foreach still walks the sequence it captured
                                     // at its start, so reassigning on here does not change which
                                     // keywords this loop visits.
-                                    on = on.Where(k => k.CodeSystem != newKeyword.CodeSystem && k.Code != newKeyword.Code).ToList();
+                                    on = on.Where(k => k.CodeSystem != newKeyword.CodeSystem || k.Code != newKeyword.Code).ToList();
                                 }
                             }
                             if (missingKeywordValue.HasElements)
