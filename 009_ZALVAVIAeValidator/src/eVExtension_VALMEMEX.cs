@@ -530,8 +530,8 @@ namespace ZALVAVIA.eValidator
             }
 
             // Clears the previous unit before anything can fail, so an error below leaves no stale
-            // submission unit in the cache. This throws if Initialize could not create a cache.
-            _submissionCache.ResetCurrentSubmissionUnit();
+            // submission unit in the cache. It is skipped if Initialize could not create a cache.
+            _submissionCache?.ResetCurrentSubmissionUnit();
 
             var applicationPath = Extension.GetVariable("r_app_path", string.Empty);
             var alternativeRootApplicationPath = Extension.GetVariable("r_alternative_root_paths", string.Empty);
