@@ -79,7 +79,7 @@ namespace ZALVAVIA.Automator {
             var hAdd = Extension.GetParamResolved("add_hours", actionParams, modParams, false, "0");
             var minAdd = Extension.GetParamResolved("add_minutes", actionParams, modParams, false, "0");
             var secAdd = Extension.GetParamResolved("add_seconds", actionParams, modParams, false, "0");
-            var format = Extension.GetParamResolved("format", actionParams, modParams, false, "YYYY-MM-DD");
+            var format = Extension.GetParamResolved("format", actionParams, modParams, false, "yyyy-MM-dd");
             var zone = Extension.GetParamResolved("time_zone", actionParams, modParams, false, "");
 
             var varSuccess = Extension.GetParamResolved(P_SAVE_SUCCESS_TO, actionParams, modParams, true, "");
@@ -146,7 +146,7 @@ namespace ZALVAVIA.Automator {
             var date1Raw = Extension.GetParamResolved("date1", actionParams, modParams, false).Trim();
             var date2Raw = Extension.GetParamResolved("date2", actionParams, modParams, false).Trim();
             var variable = Extension.GetParamResolved(P_SAVE_RESULT_TO, actionParams, modParams, false, "");
-            var format = Extension.GetParamResolved("format", actionParams, modParams, false, "YYYY-MM-DD");
+            var format = Extension.GetParamResolved("format", actionParams, modParams, false, "yyyy-MM-dd");
             var result_time_unit = Extension.GetParamResolved("result_time_unit", actionParams, modParams, false, "");
 
             var varSuccess = Extension.GetParamResolved(P_SAVE_SUCCESS_TO, actionParams, modParams, true, "");
@@ -673,7 +673,7 @@ namespace ZALVAVIA.Automator {
                 return;
             }
 
-            var repstrList = @"\/|+*^$()[]{}?";
+            var repstrList = @"\/|+*^$()[]{}?.";
             // A non-empty replace parameter replaces the default list entirely; it does not extend
             // it. The same ordering rule applies to a custom list.
             if (!string.IsNullOrEmpty(repstr))
