@@ -171,7 +171,7 @@ namespace ZALVAVIA.Automator
                         {
                             if (attributeName.StartsWith("!"))
                             {
-                                if (currentAttributes.HasFlag(FileAttributes.Normal)) File.SetAttributes(path, ~newAttributes);
+                                if (currentAttributes.HasFlag(FileAttributes.Normal)) File.SetAttributes(path, currentAttributes);
                                 else File.SetAttributes(path, currentAttributes & ~newAttributes);
                             }
                             else
@@ -228,7 +228,7 @@ namespace ZALVAVIA.Automator
                             {
                                 if (attributeName.StartsWith("!"))
                                 {
-                                    if (currentAttributes.HasFlag(FileAttributes.Normal)) File.SetAttributes(currentFilePath, ~newAttributes);
+                                    if (currentAttributes.HasFlag(FileAttributes.Normal)) File.SetAttributes(currentFilePath, currentAttributes);
                                     else File.SetAttributes(currentFilePath, currentAttributes & ~newAttributes);
                                 }
                                 else
@@ -541,7 +541,7 @@ namespace ZALVAVIA.Automator
                 var response = request.GetResponse();
                 using (var stream = response.GetResponseStream())
                 {
-                    using (var FS = System.IO.File.OpenWrite(path))
+                    using (var FS = System.IO.File.Create(path))
                     {
                         byte[] buffer = new byte[4096];
                         int read = stream.Read(buffer, 0, 4096);
