@@ -562,11 +562,11 @@ namespace ZALVAVIA.Automator
                     try
                     {
                         var fileObject = this.LoadPDFDocument(tocFile, modParams, ref isMaybePDFiumNeeded, true);
-                        // A load failure also ends the loop, so later matches are left unchecked.
-                        if (fileObject == null) { break; }
+                        // A load failure skips this match and moves on to the next one.
+                        if (fileObject == null) { continue; }
                         if (fileObject is string && (fileObject as string).Equals("file not found"))
                         {
-                            break;
+                            continue;
                         }
 
                         if (fileObject is PDFEx)
@@ -623,10 +623,10 @@ namespace ZALVAVIA.Automator
                     try
                     {
                         var fileObject = this.LoadPDFDocument(tocFile, modParams, ref isMaybePDFiumNeeded, true);
-                        if (fileObject == null) { break; }
+                        if (fileObject == null) { continue; }
                         if (fileObject is string && (fileObject as string).Equals("file not found"))
                         {
-                            break;
+                            continue;
                         }
 
                         if (fileObject is PDFEx)
