@@ -124,6 +124,8 @@ namespace ZALVAVIA.Automator
             // exists and cannot be opened.
             if ((openDocResult is string resultString) && resultString.Equals("file not found"))
             {
+                if (!string.IsNullOrEmpty(param_saveSuccessTo))
+                    Extension.SetVariable(param_saveSuccessTo, "false");
                 if (!string.IsNullOrEmpty(param_saveErrorTo))
                     Extension.SetVariable(param_saveErrorTo, "Could not open document");
 
@@ -933,7 +935,7 @@ namespace ZALVAVIA.Automator
             Boolean Error = false;
             #region List Fonts in document (Need to be in this method, because of the possibility of reoccuring calls)
             // Fonts are cached per file path, so repeated calls for the same PDF reuse the first
-            // scan; the document is closed here only when this call did the scan.
+            // scan; the document is closed here whether or not this call did the scan.
             if (!_listFonts.ContainsKey(param_pdf))
             {
                 try
@@ -953,6 +955,10 @@ namespace ZALVAVIA.Automator
                 // Closing ---------------------
                 try { if (hasToBeClosed) document.Close(); } catch { };
 
+            }
+            else
+            {
+                try { if (hasToBeClosed) document.Close(); } catch { };
             }
             #endregion
 
