@@ -111,6 +111,8 @@ namespace ZALVAVIA.Automator
                     List<PdfSignature> pdfsignatures = new List<PdfSignature>();
 
                     int signatureCount = fpdf_signature.FPDF_GetSignatureCount(pdfiumDoc);
+                    if (signatureCount < 0)
+                        throw new InvalidDataException("Could not open document");
 
                     // One read stream is shared by all signatures, because signer certificates are
                     // read from the file bytes rather than from the pdfium handle.
