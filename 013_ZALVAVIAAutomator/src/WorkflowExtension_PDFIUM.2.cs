@@ -479,8 +479,8 @@ namespace ZALVAVIA.Automator
         if (!string.IsNullOrEmpty(tocsies)) tocsies += '|';
         tocsies += tocFile;
         _runtimeData.Set("r_m2_m3_tocsies", tocsies);
-        // break rather than continue: one missing folder or unreadable toc stops the checks for
-        // every remaining toc.
+        // break rather than continue: one missing folder stops the checks for every remaining toc.
+        // An unreadable toc only skips that toc.
         if (!Directory.Exists(m2_m3_dir))
           break;
         //Searching links references 
@@ -506,7 +506,7 @@ namespace ZALVAVIA.Automator
           if (p.PdfiumDoc == null)
           {
             Extension.HandleError(activity, actionParamsIndex, saveSuccessTo, saveErrorTo, !hideFindings, "Document could not be opened: " + p.File);
-            break;
+            continue;
 
           }
           try
@@ -552,7 +552,7 @@ namespace ZALVAVIA.Automator
           if (pbkm.PdfiumDoc == null)
           {
             Extension.HandleError(activity, actionParamsIndex, saveSuccessTo, saveErrorTo, !hideFindings, "Document could not be opened: " + pbkm.File);
-            break;
+            continue;
           }
 
           try
