@@ -142,12 +142,15 @@ namespace ZALVAVIA.Automator
 
             try
             {
-                // Errors while closing or saving are swallowed, so a failed save does not show up
-                // in the success variable.
+                // Errors while closing or saving are passed to HandleError, which is expected to
+                // reset the success variable.
                 if (pdfCreated)
                     pdf.Close(modParams);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Extension.HandleError(activity, modIndex, saveSuccessTo, saveErrorTo, reportError, ex.Message, pdfFile);
+            }
         }
 
 
@@ -235,7 +238,10 @@ namespace ZALVAVIA.Automator
                 if (pdfCreated)
                     pdf.Close(modParams);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Extension.HandleError(activity, modIndex, saveSuccessTo, saveErrorTo, reportError, ex.Message, pdfFile);
+            }
         }
 
 
