@@ -45,6 +45,7 @@ namespace ZALVAVIA.Automator
                     if (!processMultiActions)
                         return;
                 }
+                return;
             }
             else if ((action == null || !action.Is<PdfTypeDictionary>()) && link.Destination == null)
             {
@@ -817,10 +818,12 @@ namespace ZALVAVIA.Automator
                             // Not a built-in so the user must know the key name.
                             if (pex.PdfiumDoc.Info.TryGetValue(sItemName, out PdfTypeBase c))
                             {
-                                // Only string values are supported; any other value type makes the
-                                // cast return null and this line throws, and nothing here catches
-                                // that.
-                                b = (c as PdfTypeString).UnicodeString;
+                                // Only string values are supported; any other value type is
+                                // reported as an error.
+                                if (c as PdfTypeString != null)
+                                    b = (c as PdfTypeString).UnicodeString;
+                                else
+                                    Extension.HandleError(activity, implIndex, sSaveSuccessTo, sSaveErrorTo, bReportError, "Unsupported metadata item type", null);
                             }
                             else
                             {
