@@ -412,6 +412,10 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
                         _engine.LoadProfile(nonExtendedProfilePath, _culture);
                         _profile = nonExtendedProfilePath;
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
                 else
                 {
@@ -580,7 +584,7 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
 
         try
         {
-            _engine.SetupApplication(effectiveLoadPath, applicationFolderName, effectiveReportFolder);
+            _engine.SetupApplication(effectiveLoadPath, applicationFolderName, _reportFolder);
         }
         catch (Exception exception)
         {
@@ -1253,10 +1257,10 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
         Console.WriteLine("Results:" + resultInformation);
 
         var resultWithLocalizedInformation = string.Join(';', severityCount.Select(
-            severity => severities[severity.Key].Name + ":" + severity.Value));
+            severity => (severities.TryGetValue(severity.Key, out var level) ? (object)level.Name : severity.Key) + ":" + severity.Value));
         resultWithLocalizedInformation += "|";
         resultWithLocalizedInformation += string.Join(';', 
-            severityCount.Select(severity => severities[severity.Key].Color));
+            severityCount.Select(severity => severities.TryGetValue(severity.Key, out var level) ? (object)level.Color : string.Empty));
         resultWithLocalizedInformation += "|" + (string.IsNullOrEmpty(_engine.Configuration.OverrideSuccessColor) ? _engine.LoadedProfile.Severities.DefaultColor : _engine.Configuration.OverrideSuccessColor );
         Console.WriteLine("L10NResults:" + resultWithLocalizedInformation);
         
