@@ -30,12 +30,23 @@ namespace Zalvavia.docuBridge.ExplorerService.API
         }
 
         /// <summary>
-        /// Undoes the stripping on read by appending "Dto" in exactly that case before lookup, so
-        /// both methods must change together.
+        /// Undoes the stripping on read by trying the "Dto" and "DTO" suffixes, then the bare value,
+        /// before lookup, so both methods must change together.
         /// </summary>
         protected override Type GetDiscriminatorType(JObject jObject, Type objectType, string discriminatorValue)
         {
-            return base.GetDiscriminatorType(jObject, objectType, discriminatorValue + "Dto");
+            foreach (var suffix in new[] { "Dto", "DTO", "" })
+            {
+                try
+                {
+                    return base.GetDiscriminatorType(jObject, objectType, discriminatorValue + suffix);
+                }
+                catch (InvalidOperationException) when (suffix.Length > 0)
+                {
+                }
+            }
+
+            return null;
         }
     }
 }
