@@ -926,11 +926,11 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
         }
 
         /// <summary>
-        /// This stores NotEqual, not NotIn, with the whole array as its values.
+        /// This stores NotIn, with the whole array as its values.
         /// </summary>
         public SearchBuilderGroup NotIn(params object[] values)
         {
-            return SetValue(values, SearchAttributeConditionOperator.NotEqual);
+            return SetValue(values, SearchAttributeConditionOperator.NotIn);
         }
 
         private SearchBuilderGroup SetValue(object value, SearchAttributeConditionOperator op)
@@ -979,7 +979,9 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
                     return SearchValueType.Number;
                 if (firstValue is bool)
                     return SearchValueType.Boolean;
-                // Any other value, including a DateTime or null, is typed as String. A value that
+                if (firstValue is DateTime)
+                    return SearchValueType.Date;
+                // Any other value, including null, is typed as String. A value that
                 // is not a string then fails the type check in SetValues.
                 return SearchValueType.String;
             }
