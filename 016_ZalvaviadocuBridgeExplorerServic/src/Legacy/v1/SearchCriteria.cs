@@ -442,10 +442,10 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
 		/// </summary>
 		public void Reset()
 		{
-            // Clears FirstVersion and LastVersion only indirectly; setting false here leaves them
-            // unchanged. ObjectVisibility, ResultGrouping and the counting properties are also not
-            // reset.
+            // Each version flag is set to false explicitly. ObjectVisibility is not reset.
             CurrentVersion = false;
+            FirstVersion = false;
+            LastVersion = false;
             CurrentObject = false;
 			PermissionType = SearchPermissionType.Default;
 			ObjectTypes = SearchObjectType.Default;
@@ -458,6 +458,9 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
 			FullTextPattern = null;
 			DelimitToIds = null;
 			ColumnLayoutId = null;
+			ResultGrouping = null;
+			IsCountingEnabled = false;
+			CountingCondition = null;
 		}
 
 		/// <summary>
