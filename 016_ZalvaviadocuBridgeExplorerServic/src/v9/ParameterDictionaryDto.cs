@@ -25,12 +25,17 @@ namespace Zalvavia.docuBridge.ExplorerService.API.v9
                 // this fix is needed because the NJsonSchema code generation doesn't keep the type of the dictionary's value type,
                 // but substitutes them by Newtonsoft.Json.Linq.JToken
                 if (this[key] is JArray arr)
-                    this[key] = arr.Select(t => t.Type == JTokenType.Integer ? (object) t.ToObject<int>() : t.ToObject<object>()).ToArray();
-                // the cast is unchecked by default, so 3000000000 wraps to -1294967296.
+                    this[key] = arr.Select(t => t.Type == JTokenType.Integer ? ToIntIfFits(t.ToObject<long>()) : t.ToObject<object>()).ToArray();
+                // values outside the int range stay long instead of wrapping.
                 if (this[key] is long l) // same as above - can only receive integer of type "long"
-                    this[key] = (int) l;
+                    this[key] = ToIntIfFits(l);
             }
 
+        }
+
+        private static object ToIntIfFits(long value)
+        {
+            return value >= int.MinValue && value <= int.MaxValue ? (object) (int) value : value;
         }
     }
 }
