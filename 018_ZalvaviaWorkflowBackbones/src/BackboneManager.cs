@@ -275,6 +275,7 @@ namespace Zalvavia.Workflow.Backbones
                 {
                     foreach (var alternativeSourcePath in rAlternativeRootPaths.Split('|'))
                     {
+                        if (!string.IsNullOrEmpty(alternativeSourcePath))
                         file = file.Replace(alternativeSourcePath, appPath,
                             StringComparison.InvariantCultureIgnoreCase);
                     }
@@ -673,13 +674,14 @@ namespace Zalvavia.Workflow.Backbones
             }
 
             var strHrefConv = BuildFullPath(fi.DirectoryName, strHref, false);
-            // The whole '|'-separated root string is put in place of the app path. This only gives
-            // a real path when exactly one alternative root is set.
+            // The whole '|'-separated root string is put in place of the app path; with several
+            // roots each one is tried on its own below.
             var strHrefConvRW = !string.IsNullOrEmpty(myRAlternativeRootPaths) ? strHrefConv.Replace(strMyAppPath, myRAlternativeRootPaths, StringComparison.InvariantCultureIgnoreCase) : strHrefConv;
 
             if (!strHrefConv.StartsWith(folders[iSequence.ToString(format)], StringComparison.InvariantCultureIgnoreCase))
             {
-                return strHrefConvRW.StartsWith(folders[iSequence.ToString(format)], StringComparison.InvariantCultureIgnoreCase);
+                return strHrefConvRW.StartsWith(folders[iSequence.ToString(format)], StringComparison.InvariantCultureIgnoreCase)
+                    || myRAlternativeRootPaths.Split('|').Any(root => !string.IsNullOrEmpty(root) && strHrefConv.Replace(strMyAppPath, root, StringComparison.InvariantCultureIgnoreCase).StartsWith(folders[iSequence.ToString(format)], StringComparison.InvariantCultureIgnoreCase));
             }
 
             return true;
@@ -1207,9 +1209,9 @@ namespace Zalvavia.Workflow.Backbones
 
             foreach (var externalValue in _externalEnums[fileName])
             {
-                // Unlike the XML branch, the file line is the input here and the value is the
+                // Like the XML branch, the value is the input here and the file line is the
                 // pattern.
-                if (Regex.IsMatch(externalValue, value))
+                if (Regex.IsMatch(value, externalValue))
                 {
                     return true;
                 }
