@@ -153,7 +153,7 @@ namespace Zalvavia.Workflow.Common
       string subjectForReport = subjectLoc;
       // For i18n keys, the log and the saved variable get the translated text, while the report
       // gets the wrapped key.
-      if (subject.StartsWith("i18n"))
+      if (subject != null && subject.StartsWith("i18n"))
       {
         subjectLoc = engine.Localization.Get(subject);
         subjectForReport = engine.Localization.AddWrapper(subject);
