@@ -906,7 +906,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
         // "auto" asks the backend for the next version number, but only when a document ID is
         // given. Without one, the literal text "auto" becomes the version number.
-        if (version.Equals("auto", StringComparison.CurrentCultureIgnoreCase) && !string.IsNullOrEmpty(documentId))
+        if (string.Equals(version, "auto", StringComparison.CurrentCultureIgnoreCase) && !string.IsNullOrEmpty(documentId))
         {
             version2.VersionNo = Get<IExplore>().SuggestVersion(new[] { documentId }).VersionNo;
         }
@@ -1063,8 +1063,11 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
             // The plan flag is set through a second update after the copy. It applies only when
             // the new ID resolves to a folder.
             docuBridge.ExplorerService.API.Legacy.v1.FolderDTO folderDTO = Get<IExplore>().Get(id).FirstOrDefault() as docuBridge.ExplorerService.API.Legacy.v1.FolderDTO;
-            folderDTO.IsPlan = true;
-            Get<IExplore>().Update(new docuBridge.ExplorerService.API.Legacy.v1.DVOBaseDTO[] { folderDTO });
+            if (folderDTO != null)
+            {
+                folderDTO.IsPlan = true;
+                Get<IExplore>().Update(new docuBridge.ExplorerService.API.Legacy.v1.DVOBaseDTO[] { folderDTO });
+            }
         }
 
         return id;
