@@ -272,6 +272,19 @@ namespace Zalvavia.Workflow.Connector
                 // ended.
                 _logger.LogDebug(exception, "Unable to logout session.");
             }
+
+            _lock.EnterWriteLock();
+            try
+            {
+                if (userToken != null && _suiteExternalClients.Remove(userToken, out var httpClient))
+                {
+                    httpClient.Dispose();
+                }
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
     }
 }
