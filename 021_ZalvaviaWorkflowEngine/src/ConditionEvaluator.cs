@@ -218,6 +218,7 @@ namespace Zalvavia.Workflow.Engine
                             // exists takes a single argument that ends at the first ']', so its
                             // argument is the name between the brackets.
                             splitPos1 = expression.IndexOf("]", idx, StringComparison.Ordinal);
+                            splitPos2 = splitPos1;
                         }
 
                         string value1 = string.Empty;
