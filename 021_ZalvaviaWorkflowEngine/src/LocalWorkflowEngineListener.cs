@@ -173,16 +173,15 @@ public class LocalWorkflowEngineListener : IWorkflowEngineListener
             throw new ArgumentException($"Could not find '{itemGuid}'.", nameof(itemGuid));
         }
 
-        // Marks the run as executing before the item runs.
-        _engine.SetVariable("r_execution_mode", "running");
-
-        item.Execute(new ModParams(_engine));
-        // The disabled check comes after Execute, so a disabled item is still executed before the
-        // exception.
         if (!item.IsEnabled)
         {
             throw new Exception($"Destination item is disabled.");
         }
+
+        // Marks the run as executing before the item runs.
+        _engine.SetVariable("r_execution_mode", "running");
+
+        item.Execute(new ModParams(_engine));
 
         if (_engine.IsSuspended)
         {
