@@ -466,8 +466,11 @@ public class Profile : IProfile
             rule.Add(new XElement("shorttext", shorttext));
             // Help equal to the short text is left empty so the same text is not shown twice.
             rule.Add(new XElement("help", help.Equals(shorttext) ? string.Empty : help));
-            rule.Add(new XAttribute("reportcolor", severity.Color));
-            rule.Add(new XAttribute("levelname", severity.Name));
+            if (severity != null)
+            {
+                rule.Add(new XAttribute("reportcolor", severity.Color));
+                rule.Add(new XAttribute("levelname", severity.Name));
+            }
         }
 
         foreach (var implementation in reportXmlDocument.XPathSelectElements("//implementation"))
