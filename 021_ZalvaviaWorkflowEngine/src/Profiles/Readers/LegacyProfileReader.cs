@@ -477,6 +477,10 @@ public class LegacyProfileReader : IProfileReader
       // Loop attributes come from the linked element when there is one, so a linked loop keeps the
       // source's init rule and expression.
       newLoop.InitActivity = (linkedElement ?? loopElement).GetAttributeValueOrDefault("initrule");
+      if (!string.IsNullOrEmpty(newLoop.InitActivity) && guidReplacements.TryGetValue(newLoop.InitActivity, out var newInitGuid))
+      {
+         newLoop.InitActivity = newInitGuid;
+      }
       newLoop.LoopExpression = (linkedElement ?? loopElement).GetAttributeValueOrDefault("foreach");
 
       var item = ReadWorkflowCompositeItem(engine, loopElement, newLoop);
