@@ -134,6 +134,6 @@ public class WorkflowAction : WorkflowItem, IWorkflowAction
 
     public override string ToString()
     {
-        return $"{nameof(WorkflowAction)} '{Title}' (GUID: '{Guid}') ({Implementation.ToHumanReadableString()})";
+        return $"{nameof(WorkflowAction)} '{Title}' (GUID: '{Guid}') ({Implementation?.ToHumanReadableString() ?? ImplementationId})";
     }
 }
