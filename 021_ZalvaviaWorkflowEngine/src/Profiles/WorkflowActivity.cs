@@ -101,6 +101,7 @@ public class WorkflowActivity(ILogger<WorkflowActivity> logger, IEngineContainer
                 loop.IncrementCompletions();
                 loop.NotifyAboutLoopInitIterationCompleted();
             }
+            _debugStopAfterAction = false;
         }
 
         if (IsLoopContext)
@@ -266,13 +267,17 @@ public class WorkflowActivity(ILogger<WorkflowActivity> logger, IEngineContainer
             try
             {
                 InvokeRuleImplementations(modParams);
+                _debugStopAfterAction = false;
 
-                // Unlike the inline path, an exit request from the loop body does not set
-                // IsLoopExit here.
+                // As on the inline path, an exit request from the loop body sets IsLoopExit.
                 if (loop != null && IsLoopInit)
                 {
                     var exitLoop = false;
                     loop.ExecuteLoopBody(modParams, ref exitLoop);
+                    if (exitLoop)
+                    {
+                        IsLoopExit = true;
+                    }
                     loop.IncrementCompletions();
                     if (!modParams.ContainsKey("INIT_ABORT"))
                     {
@@ -286,11 +291,10 @@ public class WorkflowActivity(ILogger<WorkflowActivity> logger, IEngineContainer
                 // When the error happens in a loop-init activity, the loop is still notified so
                 // code waiting for the iteration does not wait forever.
                 IsAborted = true;
+                Logger.LogError(exception, "Exception while executing '{activity}' multithreaded.", this);
                 if (loop != null && IsLoopInit)
                 {
-                    Logger.LogError(exception, "Exception while executing '{activity}' multithreaded.", this);
-                    // Errors from activities that are not loop init only set IsAborted and are not
-                    // logged.
+                    // Errors from any activity are logged and set IsAborted.
                     loop.NotifyAboutLoopInitIterationCompleted();
                 }
             }
