@@ -57,7 +57,8 @@ public class WorkflowGroup(ILogger<WorkflowGroup> logger, IEngineContainer engin
         {
             if (Engine.IsAborted)
             {
-                break;
+                child.IsAborted = true;
+                continue;
             }
 
             child.IsCompleted = false;
