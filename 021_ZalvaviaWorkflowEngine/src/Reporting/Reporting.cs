@@ -1005,9 +1005,9 @@ public class Reporting : ReportingBase
         {
             return;
         }
-        // Appending assumes the attribute already exists. If it does not, previousValues is null.
+        // Appends to the existing attribute values, or starts a new attribute if none exists yet.
         _context.TryGetAttribute(_tempLastAttributeKey!, out string[]? previousValues);
-        _context.SetAttribute(_tempLastAttributeKey!, previousValues!.Append(value).ToArray());
+        _context.SetAttribute(_tempLastAttributeKey!, (previousValues ?? Array.Empty<string>()).Append(value).ToArray());
     }
 
     /// <inheritdoc/>
@@ -1225,8 +1225,13 @@ public class Reporting : ReportingBase
         {
             case StructureType.Check:
                 // Only checks add counts, under their own severity. A severity missing from the
-                // profile levels throws KeyNotFoundException.
-                results[reportStructure.Severity].Counter += reportStructure.FindingCount;
+                // profile levels is counted under a level of its own, named by its number.
+                if (!results.TryGetValue(reportStructure.Severity, out var severity))
+                {
+                    results[reportStructure.Severity] = severity = new Severity(reportStructure.Severity, string.Empty, reportStructure.Severity.ToString(), string.Empty);
+                }
+
+                severity.Counter += reportStructure.FindingCount;
                 break;
             case StructureType.Group:
                 var childGroups = _context!.ReportStructures.Where(structure => structure.ParentId == reportStructure.ItemId);
@@ -1349,7 +1354,7 @@ public class Reporting : ReportingBase
             // Create a directory structure for the path if it does not already exist
             try
             {
-                Directory.CreateDirectory(reportDirectoryPath);
+                Directory.CreateDirectory(Path.Combine(reportDirectoryPath, FilesDirectory));
             }
             catch (Exception ex)
             {
@@ -2104,9 +2109,10 @@ public class Reporting : ReportingBase
         {
             if (!string.IsNullOrEmpty(Engine.GetVariable("r_alternative_root_paths", string.Empty)))
             {
-                // Alternative root paths are separated by '|'. If any root throws, the rest of the
-                // roots are skipped and only the sequences found so far are kept.
-                foreach (var rootPath in Engine.GetVariable("r_alternative_root_paths", string.Empty).Split('|'))
+                // Alternative root paths are separated by '|'; empty segments are skipped. If any
+                // root throws, the rest of the roots are skipped and only the sequences found so
+                // far are kept.
+                foreach (var rootPath in Engine.GetVariable("r_alternative_root_paths", string.Empty).Split('|', StringSplitOptions.RemoveEmptyEntries))
                 {
                     foreach (var directory in Directory.GetDirectories(rootPath))
                     {
