@@ -298,9 +298,14 @@ namespace Zalvavia.Workflow.Engine {
 
                 XmlSerializer ser;
 
+                // An element with no child was written for a null value or a value that could not
+                // be serialized; it is skipped, and the following variables are still restored.
+                if (!rootElement.HasElements) {
+                    continue;
+                }
+
                 // The type is chosen from the first child element's name, which is the root name
-                // XmlSerializer writes in PersistVariables. An element with no child makes First()
-                // throw, outside the try, and aborts the whole restore. Unknown names fall back to
+                // XmlSerializer writes in PersistVariables. Unknown names fall back to
                 // string.
                 switch (rootElement.Elements().First().Name.LocalName) {
                     case "int":
@@ -378,7 +383,7 @@ namespace Zalvavia.Workflow.Engine {
 
                     try {
                         // Null values are written as an empty variable element. On restore that
-                        // element has no child, and First() throws.
+                        // element has no child and is skipped.
                         if (kvp.Value != null) {
                             XmlSerializer ser = new XmlSerializer(kvp.Value.GetType());
 
