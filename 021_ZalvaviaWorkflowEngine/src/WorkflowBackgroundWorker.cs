@@ -19,6 +19,7 @@ namespace Zalvavia.Workflow.Engine {
         public WorkflowBackgroundWorker(IEngineContainer engine, ILogger<WorkflowBackgroundWorker> logger) {
             _engine = engine;
             _logger = logger;
+            WorkerReportsProgress = true;
             ProgressChanged += OnProgressChanged;
         }
 
