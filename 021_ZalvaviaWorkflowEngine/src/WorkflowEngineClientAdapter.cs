@@ -51,14 +51,13 @@ public class WorkflowEngineClientAdapter : IWorkflowEngineListener
     public void RunItem(string itemGuid) => _baseClient.WorkflowEngine_RunItemAsync(itemGuid).GetAwaiter().GetResult();
 
     /// <summary>
-    /// The returned task is neither awaited nor blocked on, so this returns before the module run
-    /// finishes and any failure of the call is not observed here.
+    /// Blocks until the module run finishes; any failure of the call is rethrown to the caller.
     /// </summary>
     public void RunModule(string moduleFile, bool isLoopContext) => _baseClient.WorkflowEngine_RunModuleAsync(new RunModuleRequest
     {
         ModuleFile = moduleFile,
         IsLoopContext = isLoopContext,
-    });
+    }).GetAwaiter().GetResult();
 
     public void RunFromItem(string itemGuid) => _baseClient.WorkflowEngine_RunFromItemAsync(itemGuid).GetAwaiter().GetResult();
 
