@@ -268,9 +268,11 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
                 return null;
             }
 
-            // The prefix argument is only checked for null; all entries of the language are
-            // returned as a mutable copy.
-            return localizations.ToDictionary();
+            // Entries of the language whose key starts with the prefix are returned as a mutable
+            // copy.
+            return localizations
+                .Where(localization => localization.Key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                .ToDictionary();
         }
         finally
         {
