@@ -65,8 +65,9 @@ public class TokenProbabilityProfile : IProfile
 }
 
 /// <summary>
-/// Unlike TokenCount, this class has no Serializable attribute.
+/// Like TokenCount, this class has the Serializable attribute.
 /// </summary>
+[Serializable]
 public class TokenProbability
 {
 	/// <summary>
