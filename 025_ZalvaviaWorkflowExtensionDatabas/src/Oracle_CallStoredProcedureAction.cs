@@ -131,9 +131,8 @@ namespace Zalvavia.Workflow.Extension.Database
                                 return;
                             }
 
-                            // The parameter is added with its type given as text, while the parsed
-                            // inputParamType serves only to reject unknown type names.
-                            cmd.Parameters.Add(nameAndValue.Name, typeText).Value = nameAndValue.Value;
+                            // The parameter is added with the parsed inputParamType as its type.
+                            cmd.Parameters.Add(nameAndValue.Name, (OracleDbType)inputParamType!).Value = nameAndValue.Value;
 
                         }
                     }
