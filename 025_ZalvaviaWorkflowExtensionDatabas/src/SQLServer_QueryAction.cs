@@ -99,8 +99,8 @@ public class SQLServer_QueryAction : IWorkflowExtensionAction
             {
                 using var command = new SqlCommand(sqlQueryStr);
                 command.Connection = connectionSqlServer;
-                // The timeout is only applied on the scalar path; the adapter path below always
-                // uses the provider default.
+                // The timeout is only applied when one was given; otherwise the provider default
+                // is used.
                 if (commandTimeout != -1)
                 {
                     command.CommandTimeout = commandTimeout;
@@ -130,6 +130,10 @@ public class SQLServer_QueryAction : IWorkflowExtensionAction
             else
             {
                 using var dataAdapter = new SqlDataAdapter(sqlQueryStr, connectionSqlServer);
+                if (commandTimeout != -1)
+                {
+                    dataAdapter.SelectCommand.CommandTimeout = commandTimeout;
+                }
                 var dataSet = new DataSet();
                 dataAdapter.Fill(dataSet);
                 // GetXml serialises all filled tables into one XML string.
