@@ -90,8 +90,7 @@ public class Sqlite_SelectAction : IWorkflowExtensionAction
             if (useScalar)
             {
                 using var command = new SQLiteCommand(sqlQuery);
-                // Bound parameters apply only to the scalar path; the adapter path below runs the
-                // query text without them.
+                // Bound parameters apply to both the scalar path and the adapter path below.
                 WorkflowExtensionDatabase.InsertSqliteQueryParameters(parameters, command);
                 command.Connection = connectionSqLite;
                 var resultQuery = command.ExecuteScalar();
@@ -119,6 +118,7 @@ public class Sqlite_SelectAction : IWorkflowExtensionAction
             else
             {
                 using var dataAdapter = new SQLiteDataAdapter(sqlQuery, connectionSqLite);
+                WorkflowExtensionDatabase.InsertSqliteQueryParameters(parameters, dataAdapter.SelectCommand);
                 var dataSet = new DataSet();
                 dataAdapter.Fill(dataSet);
                 var result = dataSet.GetXml();
