@@ -177,11 +177,25 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
     }
 
     /// <summary>
+    /// Closes the shared connection that is about to be replaced or cleared, unless it is the one
+    /// being kept or released.
+    /// </summary>
+    private static void ReleaseSharedConnection(IDisposable shared, IDisposable connection)
+    {
+        if (shared != null && !ReferenceEquals(shared, connection))
+        {
+            shared.Dispose();
+        }
+    }
+
+    /// <summary>
     /// Keeping stores the connection as the shared one; otherwise it is disposed and the shared
-    /// slot cleared. The same rule applies to every database kind below.
+    /// slot cleared. Either way an older shared connection is closed. The same rule applies to
+    /// every database kind below.
     /// </summary>
     internal static void TryKeepConnection(bool keepConnection, DbConnector connection)
     {
+        ReleaseSharedConnection(GetZalvaviaDataConnector(), connection);
         if (keepConnection)
         {
             SetZalvaviaDataConnector(connection);
@@ -260,6 +274,7 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
 
     internal static void TryKeepConnection(bool keepConnection, OracleConnection connection)
     {
+        ReleaseSharedConnection(GetOracleConnection(), connection);
         if (keepConnection)
         {
             SetOracleConnection(connection);
@@ -325,6 +340,7 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
 
     internal static void TryKeepConnection(bool keepConnection, NpgsqlConnection connection)
     {
+        ReleaseSharedConnection(GetPostgreSqlConnection(), connection);
         if (keepConnection)
         {
             SetPostgreSqlConnection(connection);
@@ -427,6 +443,7 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
 
     internal static void TryKeepConnection(bool keepConnection, SQLiteConnection connection)
     {
+        ReleaseSharedConnection(GetSqliteConnection(), connection);
         if (keepConnection)
         {
             SetSqliteConnection(connection);
@@ -491,6 +508,7 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
 
     internal static void TryKeepConnection(bool keepConnection, SqlConnection connection)
     {
+        ReleaseSharedConnection(GetSqlServerConnection(), connection);
         if (keepConnection)
         {
             SetSqlServerConnection(connection);
@@ -553,6 +571,7 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
 
     internal static void TryKeepConnection(bool keepConnection, SqlCeConnection connection)
     {
+        ReleaseSharedConnection(GetSqlCeConnection(), connection);
         if (keepConnection)
         {
             SetSqlCeConnection(connection);
