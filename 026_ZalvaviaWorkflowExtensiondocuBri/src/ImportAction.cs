@@ -331,7 +331,8 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
         string RelativeAppPathToPool(string applicationPath, string poolPath)
         {
             applicationPath = applicationPath.NormalizePath();
-            var result = applicationPath.Replace(poolPath, string.Empty, StringComparison.OrdinalIgnoreCase);
+            var index = applicationPath.IndexOf(poolPath, StringComparison.OrdinalIgnoreCase);
+            var result = index < 0 ? applicationPath : applicationPath.Remove(index, poolPath.Length);
             if (result.StartsWith('/'))
             {
                 result = result[1..];
