@@ -158,7 +158,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
                             
                             if (valuesEqual)
                             {
-                                if (!string.IsNullOrEmpty(saveSuccessTo))
+                                if (!string.IsNullOrEmpty(saveSuccessTo) && errors.DocumentElement.ChildNodes.Count == 0)
                                     _engine.SetVariable(saveSuccessTo, bool.TrueString);
                             }
                             else
