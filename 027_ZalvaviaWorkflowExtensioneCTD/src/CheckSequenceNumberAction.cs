@@ -224,7 +224,7 @@ public class CheckSequenceNumberAction(
                         if (!string.IsNullOrEmpty(temp))
                         {
                             _ = doc.DocumentElement.AppendChild(doc.Child("sequence",
-                                temp, doc.Attr("number", temp[^4..])));
+                                temp, doc.Attr("number", temp.Length > 4 ? temp[^4..] : temp)));
                         }
                     }
                     catch (Exception ex)
@@ -242,7 +242,7 @@ public class CheckSequenceNumberAction(
                         if (!string.IsNullOrEmpty(temp))
                         {
                             _ = doc.DocumentElement.AppendChild(doc.Child("sequence",
-                                temp, doc.Attr("number", temp[^4..])));
+                                temp, doc.Attr("number", temp.Length > 4 ? temp[^4..] : temp)));
                         }
                     }
                     catch (Exception ex)
