@@ -127,8 +127,9 @@ public class CheckWithdrawalConstraintsAction : IWorkflowExtensionAction
                             }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _logger.LogError(ex, "(CheckWithdrawalConstraints) Error evaluating xpath {0} on file {1}", xpath, specIndexFile);
                 }
             }
             catch (Exception ex)
