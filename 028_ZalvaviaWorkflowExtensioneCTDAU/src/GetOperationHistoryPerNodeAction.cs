@@ -125,8 +125,9 @@ public class GetOperationHistoryPerNodeAction : IWorkflowExtensionAction
                             }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _logger.LogError(ex, "(GetOperationHistoryPerNode) Error selecting nodes in file {0}", specIndexFile);
                 }
             }
             catch (Exception ex)
