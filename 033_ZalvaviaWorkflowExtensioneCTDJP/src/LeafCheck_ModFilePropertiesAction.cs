@@ -40,7 +40,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
         /// <summary>
         /// The leaves are chosen by the "xpath" parameter, not by the backbone leaf XPath.
         /// </summary>
-        public IEnumerable<string> Parameters { get; } = new HashSet<string> { "xml_file", "backbone_key", "operations", "check_mode", "parse_dtd" };
+        public IEnumerable<string> Parameters { get; } = new HashSet<string> { "xml_file", "xpath", "backbone_key", "operations", "check_mode", "parse_dtd" };
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
