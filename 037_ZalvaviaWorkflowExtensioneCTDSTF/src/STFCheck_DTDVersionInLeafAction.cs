@@ -76,9 +76,11 @@ public partial class STFCheck_DTDVersionInLeafAction : IWorkflowExtensionAction
             if (leafNode.SelectSingleNode("@version") != null) v_version = leafNode.SelectSingleNode("@version", nsmgr)!.InnerText;
             // Leaf hrefs are resolved against the sequence folder, not the folder of the index
             // file.
+            var hrefNode = leafNode.SelectSingleNode("@xlink:href", nsmgr);
+            if (hrefNode == null) continue;
             var stfInHrefFull = _backboneManager.BuildFullPath(
                 _engine.GetVariable<string>("r_sequence_path")!, 
-                leafNode.SelectSingleNode("@xlink:href", nsmgr)!.InnerText);
+                hrefNode.InnerText);
             if (string.IsNullOrEmpty(stfInHrefFull)) continue;
 
             var stfNdXmlDoc = _engine.GetXmlDocument(stfInHrefFull, parse_dtd);
