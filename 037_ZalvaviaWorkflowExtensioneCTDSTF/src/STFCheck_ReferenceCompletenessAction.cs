@@ -106,11 +106,11 @@ public class STFCheck_ReferenceCompletenessAction : IWorkflowExtensionAction
         progCount = 0;
         while (nodeIt!.MoveNext())
         {
+            var x = nodeIt.Current;
             if (stfSpecificXPath != 0)
             {
-                var x = nodeIt.Current;
                 // When the XPath lands on an attribute or child of a leaf, its parent leaf
-                // supplies the ID used for filtering.
+                // supplies the ID used for filtering and for the reference check below.
                 if (!nodeIt.Current!.Name.Equals("leaf"))
                 {
                     x = nodeIt.Current.SelectSingleNode("..");
@@ -122,10 +122,10 @@ public class STFCheck_ReferenceCompletenessAction : IWorkflowExtensionAction
             }
             // Total is the unfiltered node count, so progress may not reach the total when leaves
             // are skipped.
-            _engine.SetProgressText(action, new Progress { Message = nodeIt.Current!.GetAttribute("ID", ""), Current = progCount++, Total = nodeIt.Count });
-            if (!leafIds.Contains(nodeIt.Current!.GetAttribute("ID", "")))
+            _engine.SetProgressText(action, new Progress { Message = x!.GetAttribute("ID", ""), Current = progCount++, Total = nodeIt.Count });
+            if (!leafIds.Contains(x!.GetAttribute("ID", "")))
             {
-                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), false, false, false, nodeIt.Current!.GetAttribute("href", "http://www.w3c.org/1999/xlink") + " [" + nodeIt.Current!.GetAttribute("ID", "") + "]");
+                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), false, false, false, x!.GetAttribute("href", "http://www.w3c.org/1999/xlink") + " [" + x!.GetAttribute("ID", "") + "]");
             }
         }
     }
