@@ -37,8 +37,8 @@ public sealed class WorkflowExtensionEctdStf : IWorkflowExtension
         ServiceCollection serviceCollection = [];
         serviceCollection.AddSingleton(engine);
         serviceCollection.AddSingleton(lockProvider);
-        // The null-forgiving operator lets a null factory be registered as is.
-        serviceCollection.AddSingleton(loggerFactory!);
+        // A null factory is not registered; AddLogging then supplies a default one.
+        if (loggerFactory != null) serviceCollection.AddSingleton(loggerFactory);
         serviceCollection.AddSingleton<IBackboneManager, BackboneManager>();
         serviceCollection.AddLogging();
         serviceCollection.AddWorkflowActions(GetType().Assembly);
