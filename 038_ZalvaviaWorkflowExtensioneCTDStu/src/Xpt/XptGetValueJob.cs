@@ -91,8 +91,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
                         _engine.HandleError(_action, _saveSuccessTo, _saveErrorTo, _reportError, string.Empty,
                             _engine.Localization.AddWrapper(
                                 "i18n_txt_rpt_ectd_xpt_search_column_value_no_double", _searchColumnName, _searchColumnValue), e);
-                        // ErrorOccured is not set on this path, unlike the two unknown-column
+                        // ErrorOccured is set on this path, like the two unknown-column
                         // paths.
+                        ErrorOccured = true;
                         return false;
                     }
                 }
