@@ -121,11 +121,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
                 switch (nameStr.Type)
                 {
                     case XptNameStrType.Numeric:
-                        // Numeric values are always written as 8 bytes, whatever nameStr.Length
-                        // says, so the reader's row layout matches only when numeric lengths are
-                        // 8.
+                        // Numeric values are written as the leading nameStr.Length bytes of the
+                        // 8-byte value, so the row layout matches the namestr lengths and positions.
                         _targetStream.Write(XptDataConverter.ConvertFromDouble((double) observation.Values[nameStr]), 0,
-                            8);
+                            nameStr.Length);
                         break;
                     case XptNameStrType.Char:
                         WriteString(observation.Values[nameStr].ToString(), nameStr.Length,
