@@ -19,6 +19,7 @@ internal class XptXmlReader
     private readonly Func<XptMember, XptObservation, bool>? _observationHandler;
     private readonly Func<XptDocument, XptMember, bool>? _endOfMemberHandler;
     private readonly IWorkflowEngine _engine;
+    private bool _stopRequested;
 
     internal XptXmlReader(
         IWorkflowEngine engine,
@@ -47,6 +48,7 @@ internal class XptXmlReader
     internal XptDocument Read(Stream inputStream)
     {
         XptDocument document = new();
+        _stopRequested = false;
         Stream reader = inputStream;
         // IgnoreWhitespace makes Name checks such as the Member loop land on elements instead of
         // whitespace nodes between them.
@@ -67,6 +69,8 @@ internal class XptXmlReader
         while (member != null)
         {
             document.Members.Add(member);
+            if (_stopRequested)
+                return document;
             // A member is added before the end handler runs, so a handler that stops reading still
             // sees it in document.Members.
             if (_endOfMemberHandler != null && !_endOfMemberHandler(document, member))
@@ -110,13 +114,21 @@ internal class XptXmlReader
         reader.ReadStartElement(XptConstants.XmlTagMember);
         ReadMemberMetadata(reader, member);
         if (_memberMetaDataReadHandler != null && !_memberMetaDataReadHandler(member))
+        {
+            _stopRequested = true;
             return member;
+        }
 
         ReadNameStrs(reader, member);
         if (_nameStrReadHandler != null && !_nameStrReadHandler(member))
+        {
+            _stopRequested = true;
             return member;
+        }
 
         ReadObservations(reader, member);
+        if (_stopRequested)
+            return member;
 
         reader.ReadEndElement();
         return member;
@@ -214,7 +226,10 @@ internal class XptXmlReader
             }
 
             if (_observationHandler != null && !_observationHandler.Invoke(member, observation))
+            {
+                _stopRequested = true;
                 return;
+            }
             reader.ReadEndElement();
         }
 
