@@ -90,7 +90,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
                                 // ConvertToXml returning true is taken to mean at least one value
                                 // was altered on the way out, for example by the invalid-character
                                 // replacement.
-                                if (writer.ConvertToXml(inputStream, _engine))
+                                if (writer.ConvertToXml(inputStream, _engine) && !string.IsNullOrEmpty(savAnythingChangedTo))
                                     _engine.SetVariable(savAnythingChangedTo, true);
                             }
                         }
