@@ -75,6 +75,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
 
             var xptGetValueJob = new XptGetValueJob(searchMemberName, searchCol, searchVal, valueColumn, action,
                 successVarName, errorVarName, reportError, _engine);
+            var readFailed = false;
             try
             {
                 using (var inputStream = File.OpenRead(xptFile))
@@ -97,6 +98,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
                     _engine.Localization.AddWrapper("i18n_txt_rpt_ectd_xpt_file_not_readable", xptFile), e);
                 // A read error after some matches were found is still reported, but the values
                 // collected so far are returned instead of being discarded.
+                readFailed = true;
                 if (xptGetValueJob.FoundValues.Count == 0)
                 {
                     return;
@@ -128,7 +130,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
                 _engine.SetVariable(savAnythingChangedTo, changed);
             }
 
-            if (!string.IsNullOrWhiteSpace(successVarName))
+            if (!readFailed && !string.IsNullOrWhiteSpace(successVarName))
             {
                 _engine.SetVariable(successVarName, true);
             }
