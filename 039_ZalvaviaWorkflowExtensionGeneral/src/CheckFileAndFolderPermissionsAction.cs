@@ -64,10 +64,16 @@ namespace Zalvavia.Workflow.Extension.General
         {
             try
             {
-                // In single_file mode, the whole parent directory of the file is scanned, not just
-                // the named file.
-                var path = checkMode == FileCheckMode.single_file ? Path.GetDirectoryName(folder) : folder;
-                var di = new DirectoryInfo(path);
+                // In single_file mode, only the named file is opened, if it matches the filter.
+                if (checkMode == FileCheckMode.single_file)
+                {
+                    var file = new FileInfo(folder);
+                    if (rexFilter.IsMatch(file.FullName))
+                        file.OpenRead().Close();
+                    return;
+                }
+
+                var di = new DirectoryInfo(folder);
 
                 CheckFiles(action, modParams, di, checkMode, rexFilter);
 
