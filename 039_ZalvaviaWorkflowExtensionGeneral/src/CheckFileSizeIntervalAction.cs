@@ -113,7 +113,7 @@ namespace Zalvavia.Workflow.Extension.General
 			var dictFrom = new Dictionary< string, long >();
 			// Each comma-separated entry is either "ext=size" or a bare size; a bare size becomes
 			// the "*.*" default. For example "2048,.log=10" gives {"*.*":2048, ".log":10}.
-			foreach ( string valuePair in parValueFrom.Split( ',' ) )
+			foreach ( string valuePair in parValueFrom.Split( new[] { ',' }, StringSplitOptions.RemoveEmptyEntries ) )
 			{
 				string[] pair;
 				if ( valuePair.Contains( "=" ) )
@@ -129,6 +129,8 @@ namespace Zalvavia.Workflow.Extension.General
 				// throw; both happen outside any catch here.
 				dictFrom.Add( pair[ 0 ].ToLower(), Convert.ToInt64( pair[ 1 ] ) );
 			}
+			// An empty lower bound gives no lower limit, as an empty upper bound gives no upper limit.
+			if ( dictFrom.Count == 0 ) dictFrom.Add( "*.*", 0 );
 
 			var dictTo = new Dictionary< string, long >();
 			// An empty upper bound leaves dictTo empty, so valueTo stays long.MaxValue and the
@@ -177,11 +179,10 @@ namespace Zalvavia.Workflow.Extension.General
 					if ( dictFrom.ContainsKey( ext ) ) valueFrom = dictFrom[ ext ];
 					else if ( ext.StartsWith( "." ) )
 					{
-						ext = ext.Substring( 1 );
-						if ( dictFrom.ContainsKey( ext ) ) valueFrom = dictFrom[ ext ];
+						string extNoDot = ext.Substring( 1 );
+						if ( dictFrom.ContainsKey( extNoDot ) ) valueFrom = dictFrom[ extNoDot ];
 					}
-					// ext may already have lost its dot in the lower-bound lookup, so the
-					// upper-bound lookup then tries the undotted form first.
+					// The upper-bound lookup tries the same two spellings in the same order.
 					if ( dictTo.ContainsKey( ext ) ) valueTo = dictTo[ ext ];
 					else if ( ext.StartsWith( "." ) )
 					{
