@@ -129,6 +129,7 @@ namespace Zalvavia.Workflow.Extension.General
 				checkFoldersOrFiles = "files";
 
 			int foundFilesCounter = 0;
+			var matchedPatterns = new HashSet< string >();
 			string
 				foundFiles = string.Empty,
 				out_val = string.Empty;
@@ -158,6 +159,7 @@ namespace Zalvavia.Workflow.Extension.General
 					// The counter goes up once per pattern that matches, so one entry matching two
 					// patterns counts twice.
 					++foundFilesCounter;
+					matchedPatterns.Add( t );
 					updatedFile = true; //match found
 					foundFiles = foundFiles + "|" + finfo.Name;
 
@@ -244,9 +246,8 @@ namespace Zalvavia.Workflow.Extension.General
 			if ( !checkType.Equals( "1" ) && ( !checkType.Equals( "0" ) || fileList.Equals( "^$" ) ) )
 				return;
 
-			// If the counter equals the number of patterns, the per-pattern check is skipped.
-			// Because of double counting, this can happen while a pattern still has no hit.
-			if ( foundFilesCounter == fileNames.Length )
+			// If every distinct pattern has matched at least one entry, the per-pattern check is skipped.
+			if ( matchedPatterns.Count == fileNames.Length )
 				return;
 
 			foreach ( string f in fileNames )
