@@ -46,7 +46,7 @@ public class ConvertStringToRegexAction(IWorkflowEngine engine, ILogger<ConvertS
 
         // Default set of characters to escape; a non-empty "replace" parameter replaces this set
         // entirely rather than adding to it.
-        var sReplacements = @"\/|+*^$()[]{}?";
+        var sReplacements = @"\/|+*^$()[]{}?.";
         if (!string.IsNullOrEmpty(sToReplace))
         {
             sReplacements = sToReplace;
