@@ -139,7 +139,7 @@ public class CopyFileOrFolderAction(IWorkflowEngine engine, ILogger<CopyFileOrFo
                     if (!string.IsNullOrEmpty(sPatternFiles))
                     {
                         // expect only files that match the regex
-                        bDoCopy = Regex.IsMatch(sPathFrom, sPatternFiles);
+                        bDoCopy = Regex.IsMatch(Path.GetFileName(sPathFrom), sPatternFiles);
                     }
 
                     if (bDoCopy)
