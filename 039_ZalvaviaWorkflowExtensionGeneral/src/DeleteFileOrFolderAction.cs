@@ -87,10 +87,10 @@ namespace Zalvavia.Workflow.Extension.General
 						catch (Exception ex)
 						{
 							_logger.LogError(ex, "Error deleting file {0}", path);
-							// Because the counter was already decremented, the last retry is
-							// skipped. Example: retries_max 1 gives two attempts, yet the first
-							// failure already sees 0 here and reports the error without waiting.
-							if (maxRetries <= 0)
+							// The counter was already decremented, so it is below zero only after
+							// the last attempt. Example: retries_max 1 gives two attempts, and the
+							// first failure sees 0 here, waits and tries again.
+							if (maxRetries < 0)
 							{
 								_engine.HandleError(action, saveSuccessTo, saveErrorTo, reportFindings, string.Empty, path, ex);
 							}
@@ -120,7 +120,7 @@ namespace Zalvavia.Workflow.Extension.General
 						{
 							_logger.LogError(ex, "Error deleting folder {0}", path);
 
-							if (maxRetries <= 0)
+							if (maxRetries < 0)
 							{
 								_engine.HandleError(action, saveSuccessTo, saveErrorTo, reportFindings, string.Empty, path, ex);
 							}
@@ -169,7 +169,7 @@ namespace Zalvavia.Workflow.Extension.General
 							catch (Exception ex)
 							{
 								_logger.LogError(ex, "Cannot delete file {0}", file);
-								if (retries <= 0)
+								if (retries < 0)
 								{
 									_engine.HandleError(action, saveSuccessTo, saveErrorTo, reportFindings, string.Empty, path, ex);
 								}
