@@ -58,7 +58,7 @@ namespace Zalvavia.Workflow.Extension.General
             string addHours = parameters.GetParameterResolved("add_hours", false, "0");
             string addMinutes = parameters.GetParameterResolved("add_minutes", false, "0");
             string addSeconds = parameters.GetParameterResolved("add_seconds", false, "0");
-            string format = parameters.GetParameterResolved("format", false, "YYYY-MM-DD");
+            string format = parameters.GetParameterResolved("format", false, "yyyy-MM-dd");
             string timeZone = parameters.GetParameterResolved("time_zone", false, string.Empty);
 
             string savedVariable = parameters.GetParameterResolved("save_success_to", true, string.Empty);
