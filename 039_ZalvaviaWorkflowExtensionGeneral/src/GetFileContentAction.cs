@@ -109,6 +109,10 @@ namespace Zalvavia.Workflow.Extension.General
                                 {
                                     sr.BaseStream.Seek(readOffset, SeekOrigin.Begin);
                                 }
+                                else
+                                {
+                                    sr.BaseStream.Seek(0, SeekOrigin.End);
+                                }
                             }
                             else
                             if (readOffset < 0)
