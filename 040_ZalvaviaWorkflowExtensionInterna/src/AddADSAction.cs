@@ -141,7 +141,7 @@ namespace Zalvavia.Workflow.Extension.Internal
                     {
                         // FileMode.Open throws when the source file is missing; the catch turns
                         // that into the reported error.
-                        using (FileStream fs = new(stream_file, FileMode.Open))
+                        using (FileStream fs = new(stream_file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             fs.Seek(0, SeekOrigin.Begin);
                             fs.CopyTo(stream);
