@@ -132,9 +132,9 @@ public class AddReportSectionItemsAction : IWorkflowExtensionAction
             }
         }
 
-        // Short-circuit: when a source failed to resolve, AddSectionItems is never called, so none
-        // of the items are added.
-        success = success && _engine.Reporting.AddSectionItems(sectionId, borderTop, [.. items]);
+        // AddSectionItems is always called, so the resolved items are added even when a source
+        // failed to resolve.
+        success = _engine.Reporting.AddSectionItems(sectionId, borderTop, [.. items]) && success;
 
         if (!String.IsNullOrEmpty(saveSuccessTo))
         {
