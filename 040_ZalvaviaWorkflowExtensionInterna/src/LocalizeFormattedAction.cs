@@ -146,7 +146,16 @@ namespace Zalvavia.Workflow.Extension.Internal
             }
             // Each {n} in the format needs a matching argument; with "k|x" only {0} can be filled,
             // and all arguments are strings.
-            var formattedString = string.Format(localizedFormatString, parameterArray.Skip(1).ToArray());
+            string formattedString;
+            try
+            {
+                formattedString = string.Format(localizedFormatString, parameterArray.Skip(1).ToArray());
+            }
+            catch (FormatException ex)
+            {
+                formattedString = localizedFormatString;
+                _engine.HandleError(action, successVarRaw, errorVarRaw, shouldReportError, string.Empty, ex.Message);
+            }
             _engine.SetVariable(resultsVarRaw, formattedString);
         }
 
