@@ -67,5 +67,7 @@ public class MakeUrlAction : IWorkflowExtensionAction
         // The result goes into the variable named by save_result_to, which was already trimmed and
         // checked non-empty above.
         _engine.SetVariable(resultVarName, IO.MakeUrl(file, localPath, url, true));
+        if (!string.IsNullOrEmpty(successVarName))
+            _engine.SetVariable(successVarName, "true");
     }
 }
