@@ -349,7 +349,7 @@ namespace Zalvavia.Workflow.Extension.Mail
 			                }
 			            }
 
-			            if (!omitBody)
+			            if (!omitBody && summary.TextBody != null)
 			            {
 			                // A second fetch for the text body. Setting omit_body avoids this
 			                // round trip per message.
