@@ -143,7 +143,9 @@ namespace Zalvavia.Workflow.Extension.Mail
                 // always belong to user_email.
                 var mbox = new Mailbox(sharedUser());
 
-                var folderid = new FolderId(WellKnownFolderName.Calendar, mbox);
+                var folderid = string.IsNullOrEmpty(sharedUser())
+                    ? new FolderId(WellKnownFolderName.Calendar)
+                    : new FolderId(WellKnownFolderName.Calendar, mbox);
 
                 // Binding with an empty PropertySet only resolves the folder, without loading its
                 // properties.
@@ -169,7 +171,7 @@ namespace Zalvavia.Workflow.Extension.Mail
                 {
                     // Loads the full properties (body, organizer, duration), since the view only
                     // fetched the subject, start, end and id. This is one request per appointment.
-                    appointment.Load();
+                    appointment.Load(new PropertySet(BasePropertySet.FirstClassProperties, ItemSchema.TextBody)).GetAwaiter().GetResult();
 
                     var el = xmlDoc.DocumentElement?.AppendChild(xmlDoc.Child("appointment", ""));
 

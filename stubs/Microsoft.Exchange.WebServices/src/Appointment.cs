@@ -27,8 +27,8 @@ public class Appointment
 
     public TextBody TextBody { get; private set; }
 
-    public void Load()
+    public Task Load(PropertySet propertySet)
     {
-        _service.Request<Appointment>("GetItem").GetAwaiter().GetResult();
+        return _service.Request<Appointment>("GetItem");
     }
 }

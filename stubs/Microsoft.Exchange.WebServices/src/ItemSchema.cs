@@ -6,4 +6,5 @@ public class ItemSchema
 {
     public static readonly PropertyDefinitionBase Id = new("item:ItemId");
     public static readonly PropertyDefinitionBase Subject = new("item:Subject");
+    public static readonly PropertyDefinitionBase TextBody = new("item:TextBody");
 }

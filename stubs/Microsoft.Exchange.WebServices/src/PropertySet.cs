@@ -7,4 +7,8 @@ public class PropertySet : List<PropertyDefinitionBase>
     public PropertySet(params PropertyDefinitionBase[] additionalProperties) : base(additionalProperties)
     {
     }
+
+    public PropertySet(BasePropertySet basePropertySet, params PropertyDefinitionBase[] additionalProperties) : base(additionalProperties)
+    {
+    }
 }
