@@ -109,7 +109,7 @@ public class CreateICalAction : IWorkflowExtensionAction
             AppendNewLine(iCal, "UID:" + Guid.NewGuid().ToString());
             AppendNewLine(iCal, "DTSTART:" + string.Format("{0:" + allowedDateFormat + "}", start) + "Z"); // this string MUST be a text, or it will get misrecognized as a number!
             AppendNewLine(iCal, "DTEND:" + endDateText + "Z");
-            // RRULE, CATEGORY and CLASS lines are written only when a value is given. SUMMARY,
+            // RRULE, CATEGORIES and CLASS lines are written only when a value is given. SUMMARY,
             // LOCATION and DESCRIPTION are always written, even when empty.
             if (!string.IsNullOrEmpty(eventRRule))
             {
@@ -122,7 +122,7 @@ public class CreateICalAction : IWorkflowExtensionAction
             AppendNewLine(iCal, "PRIORITY:" + (string.IsNullOrEmpty(eventPriority) ? "3" : eventPriority));
             if (!string.IsNullOrEmpty(eventCategories))
             {
-                AppendNewLine(iCal, "CATEGORY:" + eventCategories);
+                AppendNewLine(iCal, "CATEGORIES:" + eventCategories);
             }
             if (!string.IsNullOrEmpty(eventClass))
             {
@@ -161,10 +161,10 @@ public class CreateICalAction : IWorkflowExtensionAction
             }
             if (!string.IsNullOrEmpty(saveVariable))
             {
-                // The text is encoded as ASCII before Base64. Any non-ASCII character in the
-                // summary, description or other fields becomes '?' in the variable. The file
-                // written above uses File.WriteAllText's UTF-8 default instead.
-                _engine.SetVariable(saveVariable, Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(vcalText)));
+                // The text is encoded as UTF-8 before Base64, so non-ASCII characters in the
+                // summary, description or other fields are kept in the variable. The file
+                // written above also uses File.WriteAllText's UTF-8 default.
+                _engine.SetVariable(saveVariable, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(vcalText)));
             }
 
             if (!string.IsNullOrEmpty(flagVariable))
@@ -404,7 +404,7 @@ public class GetMessage_MailKitAction : IWorkflowExtensionAction
                             else
                             {
                                 var mimepart = (MimeKit.MimePart)part;
-                                string filename = mimepart.FileName;
+                                string filename = string.IsNullOrEmpty(mimepart.FileName) ? "attachment" : mimepart.FileName;
                                 using (var stream = System.IO.File.Create(GetAttachmentPath(attachmentsOutputFolder, filename)))
                                 {
                                     // DecodeTo undoes the transfer encoding (for example Base64),
