@@ -172,6 +172,11 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 
         public void Clear()
         {
+            foreach (var package in _openDocuments.Values)
+            {
+                package.Dispose();
+            }
+
             _openDocuments.Clear();
         }
     }
