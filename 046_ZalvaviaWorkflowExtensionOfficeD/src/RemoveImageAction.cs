@@ -59,9 +59,16 @@ public class RemoveImageAction : IWorkflowExtensionAction
 			return;
 		}
 
-		// The image_id string goes directly to Drawings.Remove, outside the try, so a failed
-		// removal is not reported through HandleError.
-		worksheet.Drawings.Remove( imageId );
+		// The image_id string goes directly to Drawings.Remove, and a failed removal is
+		// reported through HandleError.
+		try
+		{
+			worksheet.Drawings.Remove( imageId );
+		}
+		catch ( Exception ex )
+		{
+			_engine.HandleError( action, saveSuccess, saveError, reportError, "", ex.Message, ex );
+		}
 	}
 
 
