@@ -152,11 +152,14 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                         break;
                     }
 
-                // Any element type not listed, such as a structured document tag, writes a marker
-                // line into the result instead of throwing, so its text is not extracted.
+                // Any element type not listed, such as a structured document tag, is descended
+                // into so that paragraphs nested inside it are still extracted.
                 default:
                     {
-                        resultBuilder.Append("DEBUG: Unknown Element type: ").AppendLine(element.GetType().ToString());
+                        foreach (var subElement in element.ChildElements)
+                        {
+                            SerializeToText(subElement, outputPredicate, output, resultBuilder);
+                        }
                         break;
                     }
             }
