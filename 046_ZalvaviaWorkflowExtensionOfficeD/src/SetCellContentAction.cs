@@ -97,15 +97,23 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                 var document = _engine.GetXmlDocument(richText);
                 List<RichTextSegment> textSegments;
 
-                if (document?.DocumentElement != null)
+                try
                 {
-                    using XmlNodeReader reader = new XmlNodeReader(document.DocumentElement);
-                    textSegments = (List<RichTextSegment>)xmlSerializer.Deserialize(reader);
+                    if (document?.DocumentElement != null)
+                    {
+                        using XmlNodeReader reader = new XmlNodeReader(document.DocumentElement);
+                        textSegments = (List<RichTextSegment>)xmlSerializer.Deserialize(reader);
+                    }
+                    else
+                    {
+                        using StringReader reader = new StringReader(richText);
+                        textSegments = (List<RichTextSegment>)xmlSerializer.Deserialize(reader);
+                    }
                 }
-                else
+                catch (Exception exception)
                 {
-                    using StringReader reader = new StringReader(richText);
-                    textSegments = (List<RichTextSegment>)xmlSerializer.Deserialize(reader);
+                    _engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, string.Empty, exception.Message, exception);
+                    return;
                 }
 
                 // Existing rich text is cleared first so the segments replace rather than append
