@@ -155,13 +155,11 @@ namespace Zalvavia.Workflow.Extension.Pdf
                         foreach (var targetFile in Workflow.Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger, false)
                                 .Where(f => !f.Equals(Path.Combine(folder, "gtoc.pdf"), StringComparison.InvariantCultureIgnoreCase)))
                         {
-                            // Without an ignore list, everything under an "add-info" folder is
-                            // skipped; once a list is given, only the list decides and add-info
-                            // files are checked like the rest.
-                            if (string.IsNullOrEmpty(ignoreFileList)
-                                ? Path.GetRelativePath(folder, targetFile).Split(Path.DirectorySeparatorChar)
+                            // Everything under an "add-info" folder is skipped; when an ignore
+                            // list is given, the files it names are skipped as well.
+                            if (Path.GetRelativePath(folder, targetFile).Split(Path.DirectorySeparatorChar)
                                     .Contains("add-info", StringComparer.InvariantCultureIgnoreCase)
-                                : _engine.IgnoreFile(targetFile, ignoreFileList))
+                                || (!string.IsNullOrEmpty(ignoreFileList) && _engine.IgnoreFile(targetFile, ignoreFileList)))
                                 continue;
                             if (!allLinkDict.ContainsKey(targetFile) && !allBookmarkDict.ContainsKey(targetFile))
                                 _engine.Reporting.AddFindingPdf(action, tocFile!, tocFile!, false, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + targetFile);
