@@ -264,10 +264,10 @@ public partial class CheckProtectionAction : PdfiumAction, IWorkflowExtensionAct
                 _engine.Reporting.AddFindingPdf(action, file, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_protection_found"), false, file, violations);
             }
 
-            // Unlike the branch above, this fires even with no violations, unless the only result
-            // was the password marker. Note that reportResult stays empty when no result variable
+            // Like the branch above, this fires only when there are violations, and not when the
+            // only result was the password marker. Note that reportResult stays empty when no result variable
             // is set, so the marker check then never matches.
-            if (!reportResult.Equals("[Open Password]") && !hideFindings && !string.IsNullOrEmpty(reportText))
+            if (!string.IsNullOrEmpty(violations) && !reportResult.Equals("[Open Password]") && !hideFindings && !string.IsNullOrEmpty(reportText))
             {
                 _engine.Reporting.AddFindingPdf(action, file, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_protection_found"), false, reportText);
             }
