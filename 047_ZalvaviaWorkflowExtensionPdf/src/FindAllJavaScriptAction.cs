@@ -116,6 +116,10 @@ public class FindAllJavaScriptAction : PdfiumAction, IWorkflowExtensionAction
                     string.Empty,
                     $"Document could not be opened: {file}");
             }
+            else if (!string.IsNullOrEmpty(successVar))
+            {
+                _engine.SetVariable(successVar, "false");
+            }
             return;
         }
 
