@@ -68,11 +68,15 @@ public class FindDocumentLevelJavaScriptAction : PdfiumAction, IWorkflowExtensio
         catch (Exception ex)
         {
             _logger.LogError(ex, ex.Message);
-            // A missing file is only logged. Other load failures go through HandleError, which can
-            // add a finding and set the success and error variables.
+            // A missing file is not reported; it only sets success to false. Other load failures go
+            // through HandleError, which can add a finding and set the success and error variables.
             if (!Common.PdfFileNotFound(ex, file))
             {
                 _engine.HandleError(action: action, saveSuccessTo: saveSuccessTo, saveErrorTo: saveErrorTo, reportError: !hideFindings, subject: _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), wrappedErrorText: file);
+            }
+            else if (!string.IsNullOrEmpty(saveSuccessTo))
+            {
+                _engine.SetVariable(saveSuccessTo, "false");
             }
             return;
         }
@@ -110,11 +114,11 @@ public class FindDocumentLevelJavaScriptAction : PdfiumAction, IWorkflowExtensio
                     var docAListJs = doc_aa?.GetJavaScript();
                     if (!string.IsNullOrEmpty(docAListJs))
                     {
-                        // Trigger details are collected only when save_result_to is set, so
-                        // save_details_to alone receives just the catalog entry. An example result
+                        // Trigger details are collected when save_result_to or save_details_to is
+                        // set. An example result
                         // is "Document Level JavaScript found.|Document Action JavaScript found
                         // for X."
-                        if (!string.IsNullOrEmpty(saveResultTo))
+                        if (!string.IsNullOrEmpty(saveResultTo) || !string.IsNullOrEmpty(saveDetailsTo))
                         {
                             foundText = "JavaScript";
                             foundDetails += (foundDetails.Length == 0 ? string.Empty : "|") + $"Document Action JavaScript found for {trigger.GetName()}.";
