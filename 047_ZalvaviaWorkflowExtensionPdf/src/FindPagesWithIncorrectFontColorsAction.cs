@@ -220,9 +220,10 @@ public class FindPagesWithIncorrectFontColorsAction(IWorkflowEngine engine, IBac
                         using var page = sourceDoc.LoadPage(p);
                         if (page is null) continue;
 
-                        // An empty color_tolerance string makes this throw a FormatException,
-                        // which ends page processing through the catch below.
-                        var tolerance = Convert.ToDouble(colorTolerance);
+                        // An empty color_tolerance string is treated like a missing one (exact match);
+                        // a non-numeric value throws a FormatException, which ends page processing
+                        // through the catch below.
+                        var tolerance = string.IsNullOrEmpty(colorTolerance) ? Convert.ToDouble(null as string) : Convert.ToDouble(colorTolerance);
                         XmlNode? xPage = null;
 
                         bool CheckDetails = !string.IsNullOrEmpty(sSaveResultToFile) || !string.IsNullOrEmpty(sSaveResultToVariable);
@@ -304,8 +305,19 @@ public class FindPagesWithIncorrectFontColorsAction(IWorkflowEngine engine, IBac
                     _engine.SetVariableWithIndirection(sSaveResultToVariable, doc.OuterXml);
                 }
 
+                // Corrections reach disk whenever a mismatch of a corrected kind was found.
+                if ((makeCorrectionText && pageListError.Any()) || (makeCorrectionHyperlink && pageListHyperlinkError.Any()))
+                {
+                    // Saving non-incrementally to a sibling ".~pdf" path gives a complete
+                    // rewritten file; for "a.pdf" the copy is "a.~pdf". The swap onto the
+                    // original name happens in the finally block below.
+                    CopyDone = sourceDoc.Save(Path.ChangeExtension(sFileName, ".~pdf"), PdfSaveFlags.NoIncremental);
+                    if (!CopyDone)
+                        _engine.HandleError(action, sSaveSuccessTo, sSaveErrorTo, bReportError, string.Empty, "Could not save document");
+                }
+
                 // With details enabled, findings are reported one per text object and the method
-                // returns early, skipping the page summary and the corrected save.
+                // returns early, skipping the page summary.
                 if (bIncludeDetails)
                 {
                     foreach (XmlNode page in doc.SelectNodes("//page"))
@@ -370,16 +382,6 @@ public class FindPagesWithIncorrectFontColorsAction(IWorkflowEngine engine, IBac
                         _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapperWithDefault("i18n_txt_font_color_hyperlink_error", "Pages with incorrect hyperlink font colors"), false, false, false,
                         sFileName,
                         sPages);
-                    }
-                    // Corrections reach disk only when show_in_report is set and a mismatch of a
-                    // corrected kind was found. With include_details the method returns earlier,
-                    // so no corrected copy is written even when corrections were made in memory.
-                    if ((makeCorrectionText && pageListError.Any()) || (makeCorrectionHyperlink && pageListHyperlinkError.Any()))
-                    {
-                        // Saving non-incrementally to a sibling ".~pdf" path gives a complete
-                        // rewritten file; for "a.pdf" the copy is "a.~pdf". The swap onto the
-                        // original name happens in the finally block below.
-                        CopyDone = sourceDoc.Save(Path.ChangeExtension(sFileName, ".~pdf"), PdfSaveFlags.NoIncremental);
                     }
                 }
             }
