@@ -158,8 +158,9 @@ public class FindPortfolioPDFAction(
 
         if (!findingOnly && !string.IsNullOrEmpty(report))
         {
-            // This branch uses the portfolio message key, not the invalid attachments one.
-            _engine.Reporting.AddFindingPdf(action, file, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_portfolio_found"), false, report);
+            // This branch uses the invalid attachments message key; the report text stands in
+            // for the finding columns.
+            _engine.Reporting.AddFindingPdf(action, file, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_invalid_attachments_found"), true, report);
         }
     }
 }
