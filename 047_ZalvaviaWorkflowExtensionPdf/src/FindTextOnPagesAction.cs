@@ -164,11 +164,16 @@ public class FindTextOnPagesAction : PdfiumAction, IWorkflowExtensionAction
                                     XmlHelper.Child(results, "page", string.Empty,
                                         XmlHelper.Attr(results, "number", (pageIndex + 1).ToString())));
                                 }
-                                // Each further hit appends another attribute with the same name to
-                                // the one page node.
+                                // The page node's own attributes hold the latest hit; every hit is
+                                // also kept as its own child element of the page node.
+                                var foundPos = foundRect.left + "," + foundRect.top + "," + foundRect.width + "," + foundRect.height;
                                 pageNode.Attributes.Append(XmlHelper.Attr(results, "text_found", foundText));
                                 pageNode.Attributes.Append(XmlHelper.Attr(results, "text_pos", 
-                                    foundRect.left + "," + foundRect.top + "," + foundRect.width + "," + foundRect.height));
+                                    foundPos));
+                                var hitNode = results.CreateElement("hit");
+                                hitNode.SetAttribute("text_found", foundText);
+                                hitNode.SetAttribute("text_pos", foundPos);
+                                pageNode.AppendChild(hitNode);
 
                             }                            
                         }
