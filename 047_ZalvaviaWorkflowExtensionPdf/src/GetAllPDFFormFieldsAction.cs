@@ -180,14 +180,15 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     xDoc.LoadXml(pdfDoc.GetXfaDataSet());
                 }
 
+                var fileSaved = true;
+
                 if (!string.IsNullOrEmpty(saveToFileParam))
                 {
                     try
                     {
                         xDoc.Save(saveToFileParam);
 
-                        // A file-save failure is only logged; success is still set to True further
-                        // down once the variable step runs.
+                        // A file-save failure is logged and leaves success False.
                         if (!string.IsNullOrEmpty(saveSuccessParam))
                         {
                             _engine.SetVariable(saveSuccessParam, bool.TrueString);
@@ -195,6 +196,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     }
                     catch (Exception ex)
                     {
+                        fileSaved = false;
                         _logger.LogError(ex, "Error saving form fields");
                     }
                 }
@@ -204,7 +206,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     _engine.SetVariableWithIndirection(saveToVarParam, xDoc.OuterXml);
                 }
 
-                if (!string.IsNullOrEmpty(saveSuccessParam))
+                if (fileSaved && !string.IsNullOrEmpty(saveSuccessParam))
                 {
                     _engine.SetVariable(saveSuccessParam, bool.TrueString);
                 }
