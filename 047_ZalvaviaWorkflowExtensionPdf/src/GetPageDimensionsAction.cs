@@ -176,8 +176,9 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     {
                         try
                         {
-                            // In this branch the number is passed to LoadPage as given, and the
-                            // same number is written to the "number" attribute below.
+                            // In this branch the number is the zero-based page index, as in
+                            // CheckPageDimensions; the "number" attribute below is one-based, as in
+                            // the all-pages output.
                             using var page = document.LoadPage(pageNo);
                             // Unlike the all-pages branch, width and height are read here with no
                             // rounding arguments.
@@ -186,7 +187,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                             var mmWidth = (254 * width) / 720;
                             var mmHeight = (254 * height) / 720;
 
-                            var pageNode = result.DocumentElement.AppendChild(XmlHelper.Child(result, "page", "", XmlHelper.Attr(result, "number", pageNo.ToString())));
+                            var pageNode = result.DocumentElement.AppendChild(XmlHelper.Child(result, "page", "", XmlHelper.Attr(result, "number", (pageNo + 1).ToString())));
                             pageNode.Attributes.Append(XmlHelper.Attr(result, "width", page.GetWidth().ToString()));
                             pageNode.Attributes.Append(XmlHelper.Attr(result, "width_inches", (width / 72).ToString()));
                             pageNode.Attributes.Append(XmlHelper.Attr(result, "width_mm", mmWidth.ToString()));
