@@ -479,7 +479,7 @@ internal static class PdfSignatureExtensions
                 if (cert == null)
                 {
                     // Document timestamps may leave out the TSA certificate. The ID's certificate
-                    // is then reported, and verification goes on without a certificate.
+                    // is then reported, and verification fails without a certificate.
                     cert = signer.SignerID.Certificate;
                     if (!signature.IsTimestampSignature())
                         throw new SignatureException("Signer certificate not found");
@@ -537,9 +537,8 @@ internal static class PdfSignatureExtensions
         // cannot map. The catch below checks those signatures manually.
         try
         {
-            if (cert != null)
-                if (!signer.Verify(cert))
-                    return false;
+            if (cert == null || !signer.Verify(cert))
+                return false;
 
             if (signature.IsTimestampSignature())
             {
