@@ -170,18 +170,20 @@ public class PdfiumPool
     }
 
     /// <summary>
-    /// Returns the path to the pool before the native library is torn down, so another thread may
-    /// load the same file while destruction is still running. Unknown instances are still
+    /// Returns the path to the pool after the native library is torn down, so no other thread
+    /// loads the same file while destruction is still running. Unknown instances are still
     /// destroyed, but no path is added back.
     /// </summary>
     public void Release(PdfiumLib lib)
     {
         if (lib is null) return;
 
-        if (_activeInstances.TryRemove(lib, out var path))
-            _availableInstances.Add(path);
+        var known = _activeInstances.TryRemove(lib, out var path);
 
         lib.FPDF_DestroyLibrary();
         lib.Free();
+
+        if (known)
+            _availableInstances.Add(path);
     }
 }
