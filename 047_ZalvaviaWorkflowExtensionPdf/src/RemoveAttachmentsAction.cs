@@ -89,12 +89,22 @@ public class RemoveAttachmentsAction : PdfiumAction, IWorkflowExtensionAction
                     removedSomething = true;
             }
 
-            // Saves to a sibling ".~pdf" file; a failed save clears removedSomething so the
-            // original is kept.
+            // Saves to a sibling ".~pdf" file; a failed or throwing save clears removedSomething so
+            // the original is kept, and a failed one is reported as an error.
             if (removedSomething)
+            {
+                removedSomething = false;
                 removedSomething =
                     doc.Save(Path.ChangeExtension(pdfFilePath, ".~pdf"), PdfSaveFlags.FPDF_SAVE_FLAG_REMOVE_UNREFERENCED);
+                if (!removedSomething)
+                {
+                    _engine.HandleError(action, successVarName, errorVarName, reportError, "Could not save document", pdfFilePath, null);
+                    return;
+                }
+            }
 
+            if (!string.IsNullOrEmpty(successVarName))
+                _engine.SetVariable(successVarName, "true");
             return;
         }
         finally
