@@ -90,9 +90,13 @@ public class RemoveInfoItemAction : PdfiumAction, IWorkflowExtensionAction
         {
             // A document without an information dictionary counts the same as the item not being
             // found.
-            dataUpdated = doc.GetInfo()?.DeleteValue(metadataItemName) ?? false;
-            if (dataUpdated)
+            var itemDeleted = doc.GetInfo()?.DeleteValue(metadataItemName) ?? false;
+            if (itemDeleted)
+            {
                 dataUpdated = doc.Save(Path.ChangeExtension(pdfFilePath, ".~pdf"), PdfSaveFlags.FPDF_SAVE_FLAG_REMOVE_UNREFERENCED);
+                if (!dataUpdated)
+                    _engine.HandleError(action, successVarName, errorVarName, reportError, "Could not save document", pdfFilePath, null);
+            }
             else
                 _engine.HandleError(action, successVarName, errorVarName, reportError, "Item not found: " + metadataItemName, pdfFilePath, null);
 
