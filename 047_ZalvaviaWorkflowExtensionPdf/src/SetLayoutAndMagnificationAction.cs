@@ -129,12 +129,21 @@ public class SetLayoutAndMagnificationAction : PdfiumAction, IWorkflowExtensionA
                         // The document is written to a sibling ".~pdf" file, because the open
                         // document still reads from the original path; changed now means the save
                         // worked.
+                        changed = false;
                         changed = outputDocument.Save(Path.ChangeExtension(pdfPath, ".~pdf"), PdfSaveFlags.NoIncremental);
                         if (changed)
                         {
                             _engine.Reporting.AddFinding(action, null, null, "Opening settings", false, false, false, pdfPath, "Opening settings have been updated.");
                         }
+                        else
+                        {
+                            _engine.HandleError(action, successParameterName, errorParameterName, reportError, string.Empty, "Could not save document");
+                        }
                     }
+                }
+                else if (!string.IsNullOrEmpty(successParameterName))
+                {
+                    _engine.SetVariable(successParameterName, BoolStr.True);
                 }
             }
             finally
