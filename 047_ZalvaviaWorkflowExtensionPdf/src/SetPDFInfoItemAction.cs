@@ -108,6 +108,15 @@ public class SetPDFInfoItemAction : PdfiumAction, IWorkflowExtensionAction
                 // changed is still false here, so it takes the result of Save; a failed save
                 // leaves the original file untouched.
                 changed = changed || outputDocument.Save(Path.ChangeExtension(pdfPath, ".~pdf"), PdfSaveFlags.NoIncremental);
+                if (!changed)
+                {
+                    if (!string.IsNullOrEmpty(successParameterName))
+                    {
+                        _engine.SetVariable(successParameterName, BoolStr.False);
+                    }
+
+                    _engine.HandleError(action, successParameterName, errorParameterName, reportError, string.Empty, "Could not save document");
+                }
             }
             finally
             {
