@@ -1928,6 +1928,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
         bookmarkLevel += 1;
 
         var child = objFirstChild;
+        var visited = new HashSet<long>();
         while (child.IsReference())
         {
             var objChild = child.Resolve()?.AsDictionary();
@@ -1935,6 +1936,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                 break;
             var childNum = pdfDicChild.GetObjNum();
             var childGenNum = pdfDicChild.GetGenNum();
+            visited.Add(childNum);
             totalTitles += YappGetBookmarks2(strFile, pdfDicChild, strFullTitle, ref listBookmarks, bookmarkLevel,
                 multiActions, ref id, caseSensitive, logger, totalCountOnly);
             if (listBookmarks.Count > 0)
@@ -1950,10 +1952,11 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
             if (child.IsReference())
             {
                 var nextObjNum = child.Resolve()?.GetObjNum();
-                // Stops when the next sibling's object number is already in the list, so a /Next
-                // chain that loops back ends instead of running on. Entries get their object
-                // numbers through the assignment above.
-                if (listBookmarks.Any(i => i.ObjectNumber.Equals(nextObjNum)))
+                // Stops when the next sibling's object number is already in the list or was
+                // already visited in this walk, so a /Next chain that loops back ends instead of
+                // running on. Entries get their object numbers through the assignment above.
+                if (listBookmarks.Any(i => i.ObjectNumber.Equals(nextObjNum))
+                    || (nextObjNum is { } nextNum && visited.Contains(nextNum)))
                 {
                     break;
                 }
