@@ -44,9 +44,9 @@ public class Check_VNeeS_011Action : Extension.Pdf.Check_VNeeS_011Action
             var allFiles = Zalvavia.Workflow.Common.IO.EnumerateFiles(sequencePath.FullName, "*.*", SearchOption.AllDirectories, null, _logger, false)
                 .Where(file => !file.Equals(gtoc, StringComparison.InvariantCultureIgnoreCase)).ToHashSet(StringComparer.InvariantCultureIgnoreCase);
 
-            // TOC candidates are relative names joined to the sequence root, and the top-level
-            // directories other than add-info are added as their full paths (Path.Combine keeps a
-            // rooted second part). Entries from r_m2_m3_tocsies are added after the join, so they
+            // TOC candidates are relative names joined to the sequence root, and m2-toc.pdf and
+            // m3-toc.pdf in the top-level directories other than add-info are added as their full
+            // paths (Path.Combine keeps a rooted second part). Entries from r_m2_m3_tocsies are added after the join, so they
             // must already be full paths, and File.Exists drops every candidate that is not an
             // existing file.
             var tocs = (new string[] { "gtoc.pdf", Path.Combine("p3", "3e-gmo", "p3e-toc.pdf") })
@@ -54,7 +54,7 @@ public class Check_VNeeS_011Action : Extension.Pdf.Check_VNeeS_011Action
                 .Concat(new DirectoryInfo(sequencePath.FullName)
                     .EnumerateDirectories()
                     .Where(subDir => !subDir.Name.EndsWith("add-info", StringComparison.InvariantCultureIgnoreCase))
-                    .Select(subDir => subDir.FullName))
+                    .SelectMany(subDir => new[] { Path.Combine(subDir.FullName, "m2-toc.pdf"), Path.Combine(subDir.FullName, "m3-toc.pdf") }))
                 .Select(f => Path.Combine(sequencePath.FullName, f))
                 .Concat(_engine.GetVariable<string>("r_m2_m3_tocsies", string.Empty).Split('|', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
                 .Where(File.Exists);
@@ -143,10 +143,10 @@ PdfLoadError pdfError;
                     // this path, so the finding carries the file list rather than a TOC name.
                     _engine.Reporting.AddFindingPdf(action, Path.GetFileName(tocFile), $"gtoc.pdf should not have a link or bookmark to files in add-info", true, new []{file});
                 }
-            // Without an ignore list, files under any add-info folder are exempt; with a list,
-            // only the listed files are exempt, and add-info files must then be linked too.
+            // Files under any add-info folder are exempt; with an ignore list, the listed files
+            // are exempt as well.
             foreach (var file in allFiles.Where(file => 
-                         (string.IsNullOrEmpty(ignoreList) ? !file.Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Contains("add-info", StringComparer.InvariantCultureIgnoreCase) : !_engine.IgnoreFile(file, ignoreList)) &&
+                         !file.Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Contains("add-info", StringComparer.InvariantCultureIgnoreCase) && (string.IsNullOrEmpty(ignoreList) || !_engine.IgnoreFile(file, ignoreList)) &&
                          !linkDictionary.Any(kvp => kvp.Value.ContainsKey(file)) &&
                          !bookmarkDictionary.Any(kvp => kvp.Value.ContainsKey(file))))
             {
