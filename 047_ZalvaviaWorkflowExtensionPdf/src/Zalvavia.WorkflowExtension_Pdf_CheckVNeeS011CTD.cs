@@ -71,9 +71,8 @@ public class Check_VNeeS_011_CTDAction(IWorkflowEngine engine, IBackboneManager 
             {
                 _logger.LogError(ex, ex.Message);
                 _engine.HandleError(action, saveResultTo, saveErrorTo, !hideFindings, string.Empty, "Document could not be opened: " + file, null);
-                // A TOC that cannot be opened also ends the action instead of moving on to the
-                // next TOC.
-                return;
+                // A TOC that cannot be opened is skipped and the next TOC is checked.
+                continue;
             }
             using (doc)
             {
