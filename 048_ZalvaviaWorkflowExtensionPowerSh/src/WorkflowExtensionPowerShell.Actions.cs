@@ -108,7 +108,7 @@ public class PowerShellSimplifiedAction : IWorkflowExtensionAction
         // Inline script text follows -Command as PowerShell code. A file path is quoted and
         // follows -File.
         if (isInline)
-            p.StartInfo.Arguments += " -Command " + script + " " + commandLineParamString;
+            p.StartInfo.Arguments += " -Command " + QuoteArgument(script, false) + " " + commandLineParamString;
         else
             p.StartInfo.Arguments += " -File \"" + script + "\" " + commandLineParamString;
         p.StartInfo.FileName = OperatingSystem.IsWindows() ? "powershell.exe" : "pwsh";
