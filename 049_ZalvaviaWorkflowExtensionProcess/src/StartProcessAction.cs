@@ -240,6 +240,16 @@ public class StartProcessAction : IWorkflowExtensionAction
 						{
 							_engine.SetVariable(saveErrorTo, error);
 						}
+
+						// Keep draining stdout so the child never blocks on a full pipe.
+						try
+						{
+							process.StandardOutput.ReadToEnd();
+						}
+						catch (Exception drainEx)
+						{
+							_logger.LogError(drainEx, "Error draining process output.");
+						}
 					}
 				});
 			}
