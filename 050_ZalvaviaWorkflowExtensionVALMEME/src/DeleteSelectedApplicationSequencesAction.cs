@@ -73,8 +73,8 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
             submissionRootId = string.IsNullOrEmpty(submissionRootId) ? null : submissionRootId;
 
             // Empty items are dropped, so "1,,2" yields two sequences, and an empty "sequences"
-            // value deletes nothing. Items are not trimmed, so "1, 2" yields "1" and " 2".
-            string[] sequenceParts = sequences.Split(',', StringSplitOptions.RemoveEmptyEntries);
+            // value deletes nothing. Items are trimmed, so "1, 2" yields "1" and "2".
+            string[] sequenceParts = sequences.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             foreach (string sequenceNumber in sequenceParts)
             {
                 try
