@@ -120,8 +120,8 @@ public class GetDocumentDetailsAction : IWorkflowExtensionAction
                 results.Add((doc, su));
             }
 
-            // This ordering would retrieve the oldest sequence first which would make the Add at the end show the oldest at the end
-            foreach (var (doc, su) in results.OrderBy(kvp => kvp.submissionUnit.SequenceNumberInt))
+            // This ordering retrieves the newest sequence first so the Add at the end shows the oldest at the end
+            foreach (var (doc, su) in results.OrderByDescending(kvp => kvp.submissionUnit.SequenceNumberInt))
             {
                 history.Add(doc.GenerateHistoryEntry(su));
             }
