@@ -110,7 +110,12 @@ public class GetKeywordTypeAndDisplayTextAction : IWorkflowExtensionAction
                 {
                     // An unknown code in a known vocabulary still succeeds, returning the type
                     // with an empty codeType.
-                    cvCode = _cvMappingManager.CvLookup.GetByOidAndCode(codeSystem, code)?.Description ?? string.Empty;
+                    var cvEntry = _cvMappingManager.CvLookup.GetByOidAndCode(codeSystem, code);
+                    if (cvEntry != null)
+                    {
+                        cvCode = code;
+                        displayName = cvEntry.Description ?? string.Empty;
+                    }
                 }
             }
             else
