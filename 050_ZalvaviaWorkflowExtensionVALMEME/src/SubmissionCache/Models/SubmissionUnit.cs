@@ -161,9 +161,8 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models
 
             foreach (var newContextOfUse in newSubmissionUnit.ContextOfUses)
             {
-                // Contexts of use match on both IdRoot and IdExtension.
-                // DocumentReferenceIdExtension is not carried into the rebuilt entry, so a merged
-                // context always loses it.
+                // Contexts of use match on both IdRoot and IdExtension. The rebuilt entry takes the
+                // new IdExtension and DocumentReferenceIdExtension, with a fallback to the old ones.
                 var oldContextOfUse = ContextOfUses.FirstOrDefault(context =>
                     context.IdRoot == newContextOfUse.IdRoot && context.IdExtension == newContextOfUse.IdExtension);
                 if (oldContextOfUse == null)
@@ -178,9 +177,11 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models
                 {
                     SubmissionUnitIdFk = newContextOfUse.SubmissionUnitIdFk,
                     IdRoot = newContextOfUse.IdRoot ?? oldContextOfUse.IdRoot,
+                    IdExtension = newContextOfUse.IdExtension ?? oldContextOfUse.IdExtension,
                     Code = newContextOfUse.Code ?? oldContextOfUse.Code,
                     StatusCode = oldContextOfUse.IsSuspended ? oldContextOfUse.StatusCode : newContextOfUse.StatusCode ?? oldContextOfUse.StatusCode,
                     DocumentReferenceIdRoot = newContextOfUse.DocumentReferenceIdRoot ?? oldContextOfUse.DocumentReferenceIdRoot,
+                    DocumentReferenceIdExtension = newContextOfUse.DocumentReferenceIdExtension ?? oldContextOfUse.DocumentReferenceIdExtension,
                     PriorityNumber = newContextOfUse.PriorityNumber ?? oldContextOfUse.PriorityNumber,
                     IsUpdate = false,
                     Keywords = new List<ContextOfUseKeyword>(oldContextOfUse.Keywords),
