@@ -165,7 +165,7 @@ public class CompressFolderToZipAction : IWorkflowExtensionAction
     }
     catch { }
 
-    if (!Directory.Exists(Path.GetDirectoryName(zipName)))
+    if (!string.IsNullOrEmpty(Path.GetDirectoryName(zipName)) && !Directory.Exists(Path.GetDirectoryName(zipName)))
     {
       try
       {
