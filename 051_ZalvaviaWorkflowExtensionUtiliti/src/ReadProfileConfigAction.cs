@@ -74,12 +74,11 @@ namespace Zalvavia.Workflow.Extension.Utilities
                 configFileObj.XmlResolver = null;
                 configFileObj.Load(configFile);
                 List<string> configIgnoredVars = [];
-                // Entries are split on commas but not trimmed, so "a, b" yields " b" which matches
-                // no setting name.
-                configIgnoredVars.AddRange(ignoredVars.Split(',', StringSplitOptions.RemoveEmptyEntries));
+                // Entries are split on commas and trimmed, so "a, b" yields "a" and "b".
+                configIgnoredVars.AddRange(ignoredVars.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
                 List<string> configRequiredVars = [];
-                configRequiredVars.AddRange(requiredVars.Split(',', StringSplitOptions.RemoveEmptyEntries));
+                configRequiredVars.AddRange(requiredVars.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
                 List<string> configEmptyVars = [];
 
