@@ -191,7 +191,16 @@ namespace Zalvavia.Workflow.Extension.WebServices
             if (!string.IsNullOrEmpty(saveResponseTo)) _engine.SetVariable(saveResponseTo, string.Empty);
             if (!string.IsNullOrEmpty(saveErrorTo)) _engine.SetVariable(saveErrorTo, string.Empty);
 
-            var req = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest req;
+            try
+            {
+                req = (HttpWebRequest)WebRequest.Create(url);
+            }
+            catch (Exception ex)
+            {
+                _engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, string.Empty, "", ex);
+                return;
+            }
 
             // Register the ServerCertificateValidationCallback
             // It only accepts certificates without validation errors
@@ -347,7 +356,15 @@ namespace Zalvavia.Workflow.Extension.WebServices
 
             // Method is set after the header loop but before the body stage, because
             // RequestCanContainBody reads req.Method.
-            req.Method = method;
+            try
+            {
+                req.Method = method;
+            }
+            catch (Exception ex)
+            {
+                _engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, string.Empty, "", ex);
+                return;
+            }
 
             // The password is stored encrypted and is decrypted only when a user name is given.
             if (!string.IsNullOrEmpty(user))
@@ -541,9 +558,9 @@ namespace Zalvavia.Workflow.Extension.WebServices
                     _engine.SetVariable(varName, responseHeaders.ToString());
                 }
 
-                // A body is read only when a positive length or chunked transfer is reported.
+                // A body is read unless a length of zero is reported.
                 // Otherwise the response variable keeps the empty string set earlier.
-                if (resp.ContentLength > 0
+                if (resp.ContentLength != 0
                     || (resp.Headers["Transfer-Encoding"] != null && resp.Headers["Transfer-Encoding"].Contains("chunked")))
                 {
                     using var responseDataStream = resp.GetResponseStream();
@@ -559,16 +576,19 @@ namespace Zalvavia.Workflow.Extension.WebServices
                     }
                     else if (!string.IsNullOrEmpty(saveResponseTo))
                     {
-                        // Each 8192-byte block is decoded to UTF-8 on its own. A multi-byte
-                        // character split across two blocks is decoded as two separate fragments.
+                        // The body is read in 8192-byte blocks and decoded as UTF-8 by one
+                        // decoder, which keeps a multi-byte character split across two blocks whole.
                         var result = new StringBuilder();
                         var buffer = new byte[8192];
+                        var decoder = Encoding.UTF8.GetDecoder();
+                        var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
                         int readBytes;
                         do
                         {
                             readBytes = responseDataStream.Read(buffer, 0, buffer.Length);
-                            result.Append(Encoding.UTF8.GetString(buffer, 0, readBytes));
+                            var charCount = decoder.GetChars(buffer, 0, readBytes, chars, 0, readBytes == 0);
+                            result.Append(chars, 0, charCount);
                         } while (readBytes > 0);
 
                         _engine.SetVariable(saveResponseTo, result.ToString());
