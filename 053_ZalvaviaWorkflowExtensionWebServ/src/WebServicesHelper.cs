@@ -63,10 +63,10 @@ namespace Zalvavia.Workflow.Extension.WebServices
                 case "mixed":
                 {
                     var mixedContent = new MultipartContent("mixed");
-                    // Children are the entries whose names begin with "<parameterName>_", for
+                    // Children are the entries named "<parameterName>_" plus a suffix without '_', for
                     // example form_data_1_1 and form_data_1_2 under form_data_1. They are visited
                     // in dictionary order, and each child may itself be "mixed".
-                    foreach (var (paramName, childParameterValue) in formDataParams.Where(param => param.Key.StartsWith($"{parameterName}_")))
+                    foreach (var (paramName, childParameterValue) in formDataParams.Where(param => param.Key.StartsWith($"{parameterName}_") && !param.Key.Substring(parameterName.Length + 1).Contains('_')))
                     {
                         var parsedParameter = ParseMultipartFormDataParameter(formDataParams, paramName, childParameterValue, logger);
 
@@ -109,11 +109,11 @@ namespace Zalvavia.Workflow.Extension.WebServices
             // ContentLength must be fixed before GetRequestStream, and it is given in bytes, not
             // characters: "é" is 1 character but 2 bytes.
             req.ContentLength = Encoding.UTF8.GetByteCount(data);
+            // The XML default is applied only if no content type was set by then.
+            if (String.IsNullOrEmpty(req.ContentType)) req.ContentType = "application/xml; charset=utf-8";
 
             using Stream s = req.GetRequestStream();
             s.Write(Encoding.UTF8.GetBytes(data), 0, Encoding.UTF8.GetByteCount(data));
-            // The XML default is applied only if no content type was set by then.
-            if (String.IsNullOrEmpty(req.ContentType)) req.ContentType = "application/xml; charset=utf-8";
         }
 
         /*******************************************************
