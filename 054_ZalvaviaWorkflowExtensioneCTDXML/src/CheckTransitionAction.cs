@@ -74,9 +74,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                                         }
 
                                         // The sequence part (before '#') is named in the message.
-                                        // An entry without '#' would make this slice throw,
+                                        // An entry without '#' names an empty sequence part,
                                         // because IndexOf returns -1.
-                                        _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_identified_xml_files_with_transition_error_subject"), true, false, false, [_engine.Localization.AddWrapper("i18n_txt_rpt_identified_xml_files_with_transition_error", [sBbDesc, backboneNameAndPrev[..backboneNameAndPrev.IndexOf('#')]])]);
+                                        _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_identified_xml_files_with_transition_error_subject"), true, false, false, [_engine.Localization.AddWrapper("i18n_txt_rpt_identified_xml_files_with_transition_error", [sBbDesc, backboneNameAndPrev[..Math.Max(0, backboneNameAndPrev.IndexOf('#'))]])]);
                                     }
                                 }
                             }
