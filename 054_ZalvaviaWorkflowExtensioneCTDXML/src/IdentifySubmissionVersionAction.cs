@@ -431,9 +431,9 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
                         XmlDocument doc = XmlHelper.LoadXmlFile(file, DtdProcessing.Ignore, _engine.GetVariable("r_offline_validation", false),
                             Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
 
-                        // A missing dtd-version attribute throws here. The empty catch swallows
-                        // that, and the file is still reported.
-                        if (doc.DocumentElement!.Attributes["dtd-version"].Value.StartsWith("3.") && doc.DocumentElement.LocalName.Contains("fda-regional"))
+                        // A missing dtd-version attribute is treated as not matching, so the
+                        // ignore list below is still checked.
+                        if (doc.DocumentElement!.Attributes["dtd-version"]?.Value.StartsWith("3.") == true && doc.DocumentElement.LocalName.Contains("fda-regional"))
                         {
                             _engine.Reporting.AddInfo(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file") + " " + file, false, false, false,
                                 [_engine.Localization.AddWrapper("i18n_txt_rpt_please_check_internet")]);
