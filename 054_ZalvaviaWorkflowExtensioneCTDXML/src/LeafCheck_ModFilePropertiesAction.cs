@@ -338,7 +338,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                     var differsAt = "";
 
                     // determine if dtd/schema version has changed
-                    var hasDtdSchemaVersionChanged = !currentVersion.Equals(indexFileVersion) && exceptionalOperations.Contains(leafNode.SelectSingleNode("@operation").Value) && currentDoctype.Equals(indexFileDoctype);
+                    var hasDtdSchemaVersionChanged = !currentVersion.Equals(indexFileVersion) && leafNode.SelectSingleNode("@operation")?.Value is { } leafOperation && exceptionalOperations.Contains(leafOperation) && currentDoctype.Equals(indexFileDoctype);
                     if (!IsValidCrossNodeOperation(leafNode, referencedLeaf, checkMode, hasDtdSchemaVersionChanged, backboneKey, ref differsAt))
                     {
                         _engine.Reporting.AddFinding(action, null, null,
