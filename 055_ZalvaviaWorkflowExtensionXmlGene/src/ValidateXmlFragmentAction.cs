@@ -86,7 +86,25 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
 
             var urlTableFilePath = Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml");
 
-            var xmlDoc = XmlHelper.LoadXmlFile(xmlFilePath, DtdProcessing.Ignore, isOfflineValidation, urlTableFilePath);
+            XmlDocument xmlDoc;
+
+            try
+            {
+                xmlDoc = XmlHelper.LoadXmlFile(xmlFilePath, DtdProcessing.Ignore, isOfflineValidation, urlTableFilePath);
+            }
+            catch (Exception _e)
+            {
+                if (reportErrors)
+                {
+                    _engine.Reporting.AddFinding(action, null, null, xmlFilePath, true, false, false, _e.Message);
+                }
+                if (!string.IsNullOrEmpty(errorsSaveTo))
+                {
+                    _engine.SetVariable(errorsSaveTo, _e.Message);
+                }
+
+                return;
+            }
 
             var docWithDtd = new XmlDocument();
 
@@ -146,7 +164,22 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
                         else if (!string.IsNullOrEmpty(schemaOrDtd))
                         {
                             // Construct from DTD URL
-                            dtdToUse = $"<!DOCTYPE {node.Name} SYSTEM \"{new Uri(schemaOrDtd).AbsoluteUri}\">";
+                            try
+                            {
+                                dtdToUse = $"<!DOCTYPE {node.Name} SYSTEM \"{new Uri(schemaOrDtd).AbsoluteUri}\">";
+                            }
+                            catch (UriFormatException _e)
+                            {
+                                // add unhandled exception to error message
+                                validationErrorsAsString += (string.IsNullOrEmpty(validationErrorsAsString) ? "" : "|") + _e.Message;
+
+                                if (reportErrors)
+                                {
+                                    _engine.Reporting.AddFinding(action, null, null, xmlFilePath, true, false, false, _e.Message);
+                                }
+
+                                continue;
+                            }
                         }
 
                         try
