@@ -171,7 +171,7 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
                 case XPathResultType.Boolean:
                     {
                         // A false result reports the file as a finding and appends it to
-                        // saveErrorTo; saveResultTo still receives true whatever the result.
+                        // saveErrorTo; saveResultTo receives the evaluated result.
                         var xPathValue = (bool)navigator.Evaluate(xPathCompiledExpression.Expression, namespaceManager);
                         if (!xPathValue)
                         {
@@ -184,7 +184,7 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
                         }
                         if (!string.IsNullOrEmpty(saveResultTo))
                         {
-                            engine.SetVariable(saveResultTo, true);
+                            engine.SetVariable(saveResultTo, xPathValue);
                         }
                         break;
                     }
