@@ -33,9 +33,12 @@ namespace Zalvavia.CoreServices
     {
         public static UserInformationCacheOptions Parse(System.Xml.Linq.XElement xml)
         {
+            var expiration = xml.Element("Expiration");
+            if (expiration == null)
+                return new UserInformationCacheOptions();
             return new UserInformationCacheOptions
             {
-                Expiration = TimeSpan.Parse(xml.Element("Expiration")!.Value)
+                Expiration = TimeSpan.Parse(expiration.Value)
             };
         }
 
