@@ -54,6 +54,7 @@ namespace Zalvavia.Data
                 if (_Transaction != null && _Transaction.Connection == null)
                 {
                     _Transaction = null;
+                    ExternalTransaction = false;
                 }
 
                 return _Transaction;
@@ -86,7 +87,7 @@ namespace Zalvavia.Data
             }
             catch (Exception ex)
             {
-                throw new ArgumentException(string.Format("Invalid connection string '{0}'!", connectionSettings.ConnectionString), ex);
+                throw new ArgumentException("Invalid connection string!", ex);
             }
 
             CommandTimeout = DEFAULT_COMMAND_TIMEOUT;
