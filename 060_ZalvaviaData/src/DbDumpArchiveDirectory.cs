@@ -191,7 +191,13 @@ namespace Zalvavia.Data
                 var directoryStream = new BinaryReader(new MemoryStream(buffer));
 
                 // Read data-version
-                DataVersion = new Version(directoryStream.ReadInt32(), directoryStream.ReadInt32(), directoryStream.ReadInt32(), directoryStream.ReadInt32());
+                var major = directoryStream.ReadInt32();
+                var minor = directoryStream.ReadInt32();
+                var build = directoryStream.ReadInt32();
+                var revision = directoryStream.ReadInt32();
+                DataVersion = build < 0 ? new Version(major, minor)
+                    : revision < 0 ? new Version(major, minor, build)
+                    : new Version(major, minor, build, revision);
 
                 // Read number of entries
                 int numberOfEntries = directoryStream.ReadInt32();
