@@ -59,7 +59,7 @@ namespace Zalvavia.Data
                 {
                     DataSet outputDataset = new DataSet();
                     outputDataset.Tables.Add(this.SchemaTable);
-                    outputDataset.WriteXml(xmlWriterData);
+                    outputDataset.WriteXml(xmlWriterData, XmlWriteMode.WriteSchema);
                     writer.Write(xmlWriterData.ToString());
                 }
             }
