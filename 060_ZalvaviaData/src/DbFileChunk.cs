@@ -183,9 +183,20 @@ namespace Zalvavia.Data
             {
                 byte[] rawData = new byte[dataLength];
 
-                // The return value is not checked, so a truncated file gives zero-filled data that
-                // only the checksum, when enabled, would catch.
-                baseStream.Read(rawData, 0, (int)dataLength);
+                // Reads until the whole chunk is in; a truncated file is rejected.
+                int read = 0;
+
+                while (read < dataLength)
+                {
+                    int got = baseStream.Read(rawData, read, (int)dataLength - read);
+
+                    if (got == 0)
+                    {
+                        throw new Exception("Unable to read chunk data: Unexpected end of file.");
+                    }
+
+                    read += got;
+                }
 
                 if (compressed)
                 {
