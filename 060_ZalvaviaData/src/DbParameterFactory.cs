@@ -39,6 +39,7 @@ namespace Zalvavia.Data
             var providerTableName = GetQuotedName(tableName);
             // Lookup and first-time schema load happen under one lock, so concurrent callers for
             // the same table trigger only one schema query.
+            DbParameter template;
             lock (_TableParameters)
             {
                 if (!_TableParameters.ContainsKey(providerTableName))
@@ -53,10 +54,11 @@ namespace Zalvavia.Data
                 {
                     throw new Exception("Unknown column " + providerTableName + "." + columnName);
                 }
+                template = _TableParameters[providerTableName][columnName];
             }
-            // The template is read outside the lock; entries are only ever added, never removed,
+            // The template is read inside the lock; entries are only ever added, never removed,
             // so the reference stays valid.
-            return CreateParameterFromTemplate(_TableParameters[providerTableName][columnName], GetParameterKey(parameterName), value);
+            return CreateParameterFromTemplate(template, GetParameterKey(parameterName), value);
         }
 
         /// <summary>
@@ -72,6 +74,7 @@ namespace Zalvavia.Data
             // Stripping the provider prefix lets callers pass either "@id" or "id" and hit the
             // same cached key.
             var providerParameterName = GetParameterKey(parameterName);
+            DbParameter template;
             lock (_ProcedureParameters)
             {
                 if (!_ProcedureParameters.ContainsKey(providerProcedureName))
@@ -84,10 +87,11 @@ namespace Zalvavia.Data
                 {
                     throw new Exception("Unknown parameter " + providerProcedureName + "." + providerParameterName);
                 }
+                template = _ProcedureParameters[providerProcedureName][providerParameterName];
             }
             // The new parameter is named without the provider prefix, unlike the table case which
             // also strips it via GetParameterKey.
-            return CreateParameterFromTemplate(_ProcedureParameters[providerProcedureName][providerParameterName], providerParameterName, value);
+            return CreateParameterFromTemplate(template, providerParameterName, value);
 
         }
 
