@@ -126,12 +126,18 @@ namespace Zalvavia.Data.Entity
 
 		public virtual void Clear()
 		{
-			_EntityMap.Clear();
+			lock (_EntityMap)
+			{
+				_EntityMap.Clear();
+			}
 		}
 
 		public bool TryGet(K key, out T item)
 		{
-			return _EntityMap.TryGetValue(key, out item);
+			lock (_EntityMap)
+			{
+				return _EntityMap.TryGetValue(key, out item);
+			}
 		}
 	}
 }
