@@ -21,7 +21,7 @@ namespace Zalvavia.Data.Logging
 
         public LogMessage(Guid id)
         {
-            _TimeStamp = DateTime.Now;
+            _TimeStamp = DateTime.UtcNow;
             _Id = id;
             _Entries = new List<LogEntry>();
         }
