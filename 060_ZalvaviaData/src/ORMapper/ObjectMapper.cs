@@ -56,7 +56,7 @@ public class ObjectMapper
             {
                 dataValue = data[fieldName];
             }
-            catch (ArgumentOutOfRangeException)
+            catch (Exception e) when (e is ArgumentOutOfRangeException or IndexOutOfRangeException)
             {
                 dataValue = nullValue;
             }
