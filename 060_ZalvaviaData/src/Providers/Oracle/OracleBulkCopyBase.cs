@@ -400,7 +400,21 @@ namespace Zalvavia.Data.Providers.Oracle
                             cmd.CommandText = "SELECT COALESCE(MAX(" + this.ToQE(this.DestinationIdentityColumn) + "), 0) FROM " + this.ToSPQE(this.DestinationTableName);
                             // MAX over an empty table gives 0 through COALESCE, so no sequence
                             // change is made.
-                            long last = long.Parse(cmd.ExecuteScalar().ToString());
+                            long last;
+                            if (this.ExternalTransaction == null)
+                            {
+                                last = long.Parse(cmd.ExecuteScalar().ToString());
+                            }
+                            else
+                            {
+                                using (IDbCommand txCmd = this.ExternalTransaction.Connection.CreateCommand())
+                                {
+                                    txCmd.Transaction = this.ExternalTransaction;
+                                    txCmd.CommandText = cmd.CommandText;
+                                    txCmd.CommandTimeout = this.BulkCopyTimeout;
+                                    last = long.Parse(txCmd.ExecuteScalar().ToString());
+                                }
+                            }
 
                             if (last > 0)
                             {
