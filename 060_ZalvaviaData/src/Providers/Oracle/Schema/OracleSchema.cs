@@ -36,7 +36,7 @@ namespace Zalvavia.Data.Providers.Oracle.Schema
 				sb.AppendLine(@"BEGIN");
 				// Quotes inside the name are doubled because it sits inside a string literal run
 				// by EXECUTE IMMEDIATE.
-				sb.AppendLine($"  EXECUTE IMMEDIATE 'CREATE USER {this.ToQE(this.Name).Replace("'", "''")} IDENTIFIED BY PASSWORD';");
+				sb.AppendLine($"  EXECUTE IMMEDIATE 'CREATE USER {this.ToQE(this.Name).Replace("'", "''")} IDENTIFIED BY \"{Guid.NewGuid().ToString("N").Substring(0, 30)}\"';");
 				sb.AppendLine($"  EXECUTE IMMEDIATE 'GRANT UNLIMITED TABLESPACE TO {this.ToQE(this.Name).Replace("'", "''")}';");
 				sb.AppendLine(@"EXCEPTION");
 				sb.AppendLine(@"  WHEN OTHERS THEN");
