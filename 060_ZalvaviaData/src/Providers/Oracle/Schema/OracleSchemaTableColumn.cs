@@ -58,7 +58,10 @@ namespace Zalvavia.Data.Providers.Oracle.Schema
 						return string.Format("{0}({1} {2})", DataType.ToUpper(), Length, Semantics.ToString().ToUpper());
 					case "NUMBER":
 						// An unset precision is written as "*" and an unset scale as 0, e.g.
-						// "NUMBER(*,0)"; the setter parses "*" back to null.
+						// "NUMBER(*,0)"; the setter parses "*" back to null. With neither set,
+						// the bare "NUMBER" is written.
+						if (!Precision.HasValue && !Scale.HasValue)
+							return DataType.ToUpper();
 						return string.Format("{0}({1},{2})", DataType.ToUpper(), Precision.HasValue ? Precision.ToString() : "*", Scale.HasValue ? Scale.ToString() : "0");
 					case "FLOAT":
 						return string.Format("{0}({1})", DataType.ToUpper(), Precision);
