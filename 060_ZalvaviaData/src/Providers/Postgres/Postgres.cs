@@ -184,8 +184,8 @@ namespace Zalvavia.Data.Providers.Postgres
             switch (dbType)
             {
                 // DateTime values get their Kind set to match the column. Npgsql checks the Kind:
-                // Timestamp takes Unspecified and TimestampTz takes Utc. SpecifyKind only relabels
-                // the value and never converts the time.
+                // Timestamp takes Unspecified and TimestampTz takes Utc. A local value is converted
+                // to UTC for TimestampTz; any other value is only relabelled.
                 case NpgsqlTypes.NpgsqlDbType.Timestamp:
                     return AdaptDateTime(value, DateTimeKind.Unspecified);
                 case NpgsqlTypes.NpgsqlDbType.TimestampTz:
@@ -199,7 +199,7 @@ namespace Zalvavia.Data.Providers.Postgres
         {
             if (value is DateTime dt)
             {
-                return DateTime.SpecifyKind(dt, kind);
+                return DateTime.SpecifyKind(kind == DateTimeKind.Utc && dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt, kind);
             }
 
             return value;
