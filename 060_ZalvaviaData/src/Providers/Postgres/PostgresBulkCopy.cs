@@ -47,7 +47,8 @@ namespace Zalvavia.Data.Providers.Postgres
         /// <summary>
         /// Uses its own connection unless ExternalTransaction is set. With its own connection it
         /// uses one transaction for the whole load, or one per batch when TransactionPerBatch is
-        /// set. The identity column is realigned afterwards whether the load succeeds or fails.
+        /// set. The identity column is realigned afterwards whether the load succeeds or fails,
+        /// except after a database error inside an external transaction.
         /// </summary>
         public override void WriteToServer(IDataReader reader)
         {
@@ -55,6 +56,7 @@ namespace Zalvavia.Data.Providers.Postgres
 
             NpgsqlTransaction? transaction = null;
             NpgsqlConnection? connection = null;
+            var realign = true;
 
             try
             {
@@ -114,15 +116,18 @@ namespace Zalvavia.Data.Providers.Postgres
                 transaction?.Commit();
                 transaction = null;
             }
-            catch
+            catch (Exception e)
             {
                 transaction?.Rollback();
+                // An external transaction that a database error aborted is rolled back by its
+                // owner, so nothing is realigned in it and the load's own error is thrown.
+                realign = ExternalTransaction is null || e is OperationCanceledException;
                 throw;
             }
             finally
             {
                 connection?.Dispose();
-                RealignIdentityColumn();
+                if (realign) RealignIdentityColumn();
             }
         }
 
@@ -283,6 +288,8 @@ namespace Zalvavia.Data.Providers.Postgres
                     throw new Exception("Invalid column mapping! Unknown destination column " + columnMapping.DestinationColumn + ".");
                 }
 
+                columnMapping.DestinationColumn = col.ColumnName;
+
                 // Columns with no known Npgsql type are written as varchar.
                 columnMapping.DbType = col.NpgsqlDbType ?? NpgsqlDbType.Varchar;
             }
@@ -303,13 +310,15 @@ namespace Zalvavia.Data.Providers.Postgres
             try
             {
                 // get index from actual table
-                using var connection = new NpgsqlConnection(ConnectionString);
-                connection.Open();
+                using var ownConnection = ExternalTransaction is null ? new NpgsqlConnection(ConnectionString) : null;
+                var connection = ownConnection ?? (NpgsqlConnection)ExternalTransaction!.Connection!;
+                ownConnection?.Open();
 
                 int index;
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandTimeout = BulkCopyTimeout;
+                    command.Transaction = (NpgsqlTransaction?)ExternalTransaction;
 
                     // With an empty table, COALESCE gives 0, so the identity restarts at 1.
                     // int.Parse fails when the maximum is larger than an int.
@@ -321,6 +330,7 @@ namespace Zalvavia.Data.Providers.Postgres
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandTimeout = BulkCopyTimeout;
+                    command.Transaction = (NpgsqlTransaction?)ExternalTransaction;
 
                     // RESTART WITH moves the sequence past the largest value, so later inserts do
                     // not collide with ids written explicitly by COPY.
