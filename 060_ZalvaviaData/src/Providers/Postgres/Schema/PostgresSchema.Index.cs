@@ -53,15 +53,16 @@ namespace Zalvavia.Data.Providers.Postgres.Schema
                                              orderby col.Ordinal
                                              select col.Name.IndexOf('(') >= 0 ? col.Name : col.QuotedName).ToArray()));
                 sb.Append(")");
+
+                // Storage is emitted as " TABLESPACE <name>" after the column list, before the predicate.
+                if (!String.IsNullOrEmpty(Storage))
+                {
+                    sb.AppendFormat(" TABLESPACE {0}", ToQE(Storage));
+                }
+
                 if (!String.IsNullOrEmpty(Predicate))
                 {
                     sb.AppendFormat(" WHERE {0}", Predicate);
-                }
-
-                // Storage is emitted as " ON <name>" after the column list and predicate.
-                if (!String.IsNullOrEmpty(Storage))
-                {
-                    sb.AppendFormat(" ON {0}", ToQE(Storage));
                 }
             }
 
