@@ -26,8 +26,8 @@ namespace Zalvavia.Data.Providers.Postgres.Schema
             if (ObjectType == DbSchemaObjectType.View)
             {
                 // Only the first non-empty line is checked: if the body already starts with AS, no
-                // extra AS is added. Lines are split on CRLF only.
-                foreach (string line in CodeBody.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+                // extra AS is added. Lines are split on CRLF, LF or CR.
+                foreach (string line in CodeBody.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     string lineTrimmed = line.Trim();
                     if (!String.IsNullOrEmpty(lineTrimmed))
