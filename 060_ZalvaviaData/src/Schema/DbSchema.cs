@@ -526,7 +526,7 @@ namespace Zalvavia.Data.Schema
 
                     tags.Add(insertionTag);
 
-                    foreach (var beforeSnippet in scriptSnippets.Where(s => s.InsertionTag.Equals(insertionTag, StringComparison.OrdinalIgnoreCase) &&
+                    foreach (var beforeSnippet in scriptSnippets.Where(s => string.Equals(s.InsertionTag, insertionTag, StringComparison.OrdinalIgnoreCase) &&
                                                                             s.InsertionMode == DbSnippetInsertionMode.Before))
                     {
                         beforeSnippet.Lines.ForEach(statement => script.AppendLine(statement));
@@ -534,10 +534,10 @@ namespace Zalvavia.Data.Schema
 
                     // Any Replace snippet for a tag suppresses the generated statements and their
                     // revision flag. All matching Replace snippets are written, in list order.
-                    if (scriptSnippets.Any(s => s.InsertionTag.Equals(insertionTag, StringComparison.OrdinalIgnoreCase) &&
+                    if (scriptSnippets.Any(s => string.Equals(s.InsertionTag, insertionTag, StringComparison.OrdinalIgnoreCase) &&
                                                 s.InsertionMode == DbSnippetInsertionMode.Replace))
                     {
-                        foreach (var replaceSnippet in scriptSnippets.Where(s => s.InsertionTag.Equals(insertionTag, StringComparison.OrdinalIgnoreCase) &&
+                        foreach (var replaceSnippet in scriptSnippets.Where(s => string.Equals(s.InsertionTag, insertionTag, StringComparison.OrdinalIgnoreCase) &&
                                                 s.InsertionMode == DbSnippetInsertionMode.Replace))
                         {
                             replaceSnippet.Lines.ForEach(statement => script.AppendLine(statement));
@@ -559,7 +559,7 @@ namespace Zalvavia.Data.Schema
                             needsRevision = true;
                     }
 
-                    foreach (var afterSnippet in scriptSnippets.Where(s => s.InsertionTag.Equals(insertionTag, StringComparison.OrdinalIgnoreCase) &&
+                    foreach (var afterSnippet in scriptSnippets.Where(s => string.Equals(s.InsertionTag, insertionTag, StringComparison.OrdinalIgnoreCase) &&
                                                                             s.InsertionMode == DbSnippetInsertionMode.After))
                     {
                         afterSnippet.Lines.ForEach(statement => script.AppendLine(statement));
@@ -756,7 +756,8 @@ namespace Zalvavia.Data.Schema
             yield return new StatementBlock(DbOperation.Create, DbSchemaObjectType.Trigger,
                 Triggers.Values.Select(n => new StatementSet(n.Name, n.GetDdlCreate())));
 
-            // Only tables with more than one default record get a default-record block.
+            // DefaultRecords[0] holds the column names, so only tables with at least one value
+            // row after it get a default-record block.
             yield return new StatementBlock(DbOperation.Create, DbSchemaObjectType.DefaultRecord,
                 Tables.Values.Where(n => n.DefaultRecords.Count > 1).Select(n => new StatementSet(n.Name, n.GetDmlDefaultRecords())));
 
