@@ -141,7 +141,7 @@ namespace Zalvavia.Data.Schema
 
       public Type GetPropertyType(string name)
       {
-        return PropertyInfos[name].ReflectedType;
+        return PropertyInfos[name].PropertyType;
       }
 
       public void Initialize(Dictionary<string, object> props)
