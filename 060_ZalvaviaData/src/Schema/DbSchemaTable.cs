@@ -46,6 +46,9 @@ namespace Zalvavia.Data.Schema
         /// </summary>
         public virtual IEnumerable<string> GetDmlDefaultRecords()
         {
+            if (DefaultRecords.Count == 0)
+                return Enumerable.Empty<string>();
+
             StringBuilder statement = new StringBuilder();
 
             statement = new StringBuilder();
