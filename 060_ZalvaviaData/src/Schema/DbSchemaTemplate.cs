@@ -201,6 +201,8 @@ namespace Zalvavia.Data.Schema
 
             foreach(string key in this.Code.Keys)
             {
+                if (this.Code[key] == null)
+                    continue;
                 writer.Write(key);
                 writer.Write(this.Code[key]);
                 chunk.ItemCount++;
@@ -242,7 +244,7 @@ namespace Zalvavia.Data.Schema
                     string key = DbSchemaTemplate.GetResKey(source.Provider, codeObjectType, obj.Attribute("name").Value);
 
                     // An object with no Code property is stored with a null value, and Save then
-                    // writes that null through BinaryWriter.
+                    // leaves that entry out of the file.
                     code[key] = obj.Elements("property").FirstOrDefault(e => e.Attribute("name")?.Value == "Code")?.Value;
                 }
             }
@@ -294,15 +296,16 @@ namespace Zalvavia.Data.Schema
                 foreach (DbSchemaObjectType codeObjectType in CodeObjectTypes)
                 {
                     foreach (string name in Schema.Descendants(codeObjectType.ToString().ToLower()).
-                        Where(e => (((string)e.Attribute("provider")) ?? provider.ToString()) == provider.ToString()).
+                        Where(e => (((string)e.Attribute("provider")) ?? provider.ToString()).IndexOf(provider.ToString(), StringComparison.OrdinalIgnoreCase) >= 0).
                         Select(e => (string)e.Attribute("name")))
                     {
-                        string key = DbSchemaTemplate.GetResKey(provider, codeObjectType, name);
-                        string resfile = DbSchemaTemplate.GetResFilename(Path.GetDirectoryName(filename), provider, codeObjectType, name);
+                        DbSchemaObjectType type = provider == DbProvider.Postgres && codeObjectType == DbSchemaObjectType.Procedure ? DbSchemaObjectType.Function : codeObjectType;
+
+                        string key = DbSchemaTemplate.GetResKey(provider, type, name);
+                        string resfile = DbSchemaTemplate.GetResFilename(Path.GetDirectoryName(filename), provider, type, name);
 
                         CreateDirectory(resfile);
-                        // Throws if the key is missing from Code, for example for a Postgres
-                        // procedure, which LoadSrc keyed as a function.
+                        // Throws if the key is missing from Code.
                         File.WriteAllText(resfile, this.Code[key]);
                     }
                 }
