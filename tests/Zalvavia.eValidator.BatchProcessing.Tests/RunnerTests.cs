@@ -1,10 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
+using System.Xml.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Zalvavia.eValidator.BatchProcessing.Model;
 using Zalvavia.eValidator.SharedLib.Utilities;
 using Zalvavia.Workflow.Common.Configuration;
+using Zalvavia.Workflow.Common.Extensions;
 using Zalvavia.Workflow.Engine;
 using Zalvavia.Workflow.Engine.Configuration;
 using Zalvavia.Workflow.Engine.Testing;
@@ -120,6 +122,32 @@ public sealed class RunnerTests : IDisposable
         Assert.Contains("/r_grouped_child_application_number:123456", arguments);
         Assert.Contains("/r_grouped_child_sequence_number:0002", arguments);
         Assert.DoesNotContain(arguments, a => a.StartsWith("/report") || a.StartsWith("/_") || a.StartsWith("/r_grouped_child_submission_id"));
+    }
+
+    [Fact]
+    public void Configured_console_params_reach_the_worker_as_separate_options()
+    {
+        var systemConfig = Path.Combine(EngineHarness.ConfigRoot, "Automator", "system.config");
+        var original = File.ReadAllText(systemConfig);
+        var document = XDocument.Parse(original);
+        document.Root!.Element("appSettings")!.Add(new XElement("add", new XAttribute("key", "jobhandler_svc_console_params"),
+            new XAttribute("value", "/p_copy_profile_to_report /alt_root_folder:\"/data/Old Sequences\"")));
+        document.Save(systemConfig);
+        try
+        {
+            using var harness = new EngineHarness(_ => { });
+            var arguments = new Collection<string>();
+            new Runner(CreateController(""), harness.CreateEngine(), NullLogger.Instance, "worker").AddArguments(arguments, "job5", new());
+
+            // As JobWorkerConsole reads its command line.
+            var parameters = arguments.ToArray().ParseCommandLineArgs();
+            Assert.Equal("", parameters["p_copy_profile_to_report"]);
+            Assert.Equal("/data/Old Sequences", parameters["alt_root_folder"]);
+        }
+        finally
+        {
+            File.WriteAllText(systemConfig, original);
+        }
     }
 
     private JobController CreateController(string workerPath)
