@@ -46,6 +46,15 @@ public sealed class PowerShellTests
     }
 
     [Fact]
+    public void Inline_script_in_pwsh_keeps_its_double_quoted_strings()
+    {
+        var (_, variables) = RunJob(_harness, ["p_inline"],
+            [Rule("inline", External, ("script", "\"Hello  big   world\""), ("save_result_to", "p_inline"))]);
+
+        Assert.Equal("Hello  big   world\n", variables["p_inline"]);
+    }
+
+    [Fact]
     public void Script_over_its_timeout_and_a_throwing_script_are_errors()
     {
         var (run, variables) = RunJob(_harness, ["p_slow_ok", "p_slow_error", "p_throw_ok", "p_throw_error"],
