@@ -32,6 +32,20 @@ public sealed class ProcessesTests : IDisposable
     }
 
     [Fact]
+    public void Output_for_a_variable_and_a_file_in_a_missing_folder_does_not_stall_a_chatty_program()
+    {
+        var (_, variables) = RunJob(_harness, ["p_error"],
+        [
+            Rule("chatty", StartProcess, ("file_path", "seq"), ("arguments", "200000"), ("wait_for_completion", "true"), ("wait_for_completion_timeout", "10000"),
+                ("kill_process_after_timeout", "true"), ("save_output_to_var", "p_out"), ("redirect_output_to_file", Path.Combine(_harness.WorkFolder, "missing", "out.txt")),
+                ("save_error_to", "p_error")),
+        ]);
+
+        Assert.StartsWith("Error starting process (or reading its output)!", variables["p_error"]);
+        Assert.DoesNotContain("did not exit in time", variables["p_error"]);
+    }
+
+    [Fact]
     public void Missing_program_and_timeout_are_errors_and_a_started_process_is_found_and_killed()
     {
         var (_, variables) = RunJob(_harness, ["p_missing_error", "p_slow_error", "p_pid", "p_status"],
