@@ -95,5 +95,6 @@ public class ApiTests : IDisposable
         var badParameter = Assert.Throws<HttpRequestException>(() => remote.SetActionParam("r1", 0, "no_such_param", "x", true));
         Assert.Equal(System.Net.HttpStatusCode.BadRequest, badParameter.StatusCode);
         Assert.Throws<HttpRequestException>(() => second.GetEngineListener("no-such-engine").GetEngineStatus());
+        Assert.Throws<HttpRequestException>(() => remote.RunModule(_harness.WriteFile("modules/broken.xml", "no module"), false));
     }
 }

@@ -98,6 +98,53 @@ public class RuleTests : IDisposable
     }
 
     [Fact]
+    public void Loop_runs_its_body_after_a_debug_step_of_its_init_rule()
+    {
+        var jobProfile = JobTests.JobProfile();
+        using var engine = _harness.CreateEngine();
+        engine.LoadProfile(_harness.WriteFile("profiles/loop.xml", jobProfile[..jobProfile.IndexOf("  <group")] + """
+              <group guid="g1" id="G1" name="Checks" enabled="true" visible="true" progress_anchor="0" show_in_summary="true">
+                <loop guid="l1" id="L1" name="Each file" enabled="true" visible="true" progress_anchor="0" foreach="file=[enum]data.json,missing.json">
+                  <rule guid="l1init" id="L1I" name="Loop init" enabled="true" visible="false" progress_anchor="0" loopinit="true">
+                    <implementation internal_id="a1">
+                      <meta name="id">{24FDF41-FB2B-46E9-B4F5-0CF62C93B1A5}</meta>
+                      <param name="json_string">[mod_param:file]</param>
+                      <param name="save_value_to_variable">p_current_file</param>
+                    </implementation>
+                  </rule>
+                  <rule guid="r2" id="R2" name="Body" enabled="true" visible="true" progress_anchor="0" severity="1">
+                    <implementation internal_id="a2">
+                      <meta name="id">{24FDF41-FB2B-46E9-B4F5-0CF62C93B1A5}</meta>
+                      <param name="json_string">{{p_current_file}}</param>
+                      <param name="save_value_to_variable">p_body_file</param>
+                    </implementation>
+                  </rule>
+                </loop>
+              </group>
+            </profile>
+            """), "en-US");
+
+        engine.RunSubset(true, "l1init", null, "a1");
+        Assert.True(Task.Run(() => engine.RunSubset(true, "l1")).Wait(TimeSpan.FromMinutes(1)), "The loop waits for its init rule.");
+
+        Assert.Equal("missing.json", engine.GetVariable<string>("p_body_file"));
+    }
+
+    [Fact]
+    public void Variables_persisted_with_a_null_value_do_not_stop_the_restore_of_the_others()
+    {
+        var variables = new VariableStore(NullLogger<VariableStore>.Instance, [], value => value);
+        variables.Set<string?>("r_cleared", null);
+        variables.Set("r_sequence", "0003");
+        variables.PersistVariables(_harness.WorkFolder);
+
+        var restored = new VariableStore(NullLogger<VariableStore>.Instance, [], value => value);
+        restored.RestoreVariables(_harness.WorkFolder, false);
+
+        Assert.Equal("0003", restored.Get<string>("r_sequence"));
+    }
+
+    [Fact]
     public void Console_takes_variables_parameters_and_batch_mode_from_its_command_line()
     {
         using var console = new global::JobWorkerConsole.JobWorkerConsole(NullLogger<global::JobWorkerConsole.JobWorkerConsole>.Instance, _harness.CreateEngine(), NullLoggerFactory.Instance);
