@@ -60,6 +60,22 @@ public class ConnectorTests
         Directory.Delete(pool, true);
     }
 
+    [Fact]
+    public void New_versions_of_a_document_without_a_number_or_copied_as_plan_are_made()
+    {
+        var connection = Connect("version-user");
+        var file = Path.Combine(Directory.CreateTempSubdirectory("zalvavia-version-test-").FullName, "letter.txt");
+        File.WriteAllText(file, "hello");
+        var ids = connection.ImportSingleDocument(file, true, "", "1", "Letter");
+
+        var added = connection.AddSingleDocumentAsNewVersion(file, ids[0], ids[1], false, null);
+        var copied = connection.Copy(ids[2], "3", "", "", false, true, true);
+
+        Assert.Equal(ids[0], added[0]);
+        Assert.NotEqual(ids[2], copied);
+        Directory.Delete(Path.GetDirectoryName(file)!, true);
+    }
+
     private static DocuBridgeConnection Connect(string user)
     {
         StandIn.Server.Core.AddUser(user, "pw");
