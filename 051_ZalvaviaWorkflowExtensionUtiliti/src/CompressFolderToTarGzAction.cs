@@ -157,7 +157,7 @@ public class CompressFolderToTarGZAction : IWorkflowExtensionAction
     }
     catch { }
 
-    if (!Directory.Exists(Path.GetDirectoryName(archiveName)))
+    if (!string.IsNullOrEmpty(Path.GetDirectoryName(archiveName)) && !Directory.Exists(Path.GetDirectoryName(archiveName)))
     {
       try
       {
