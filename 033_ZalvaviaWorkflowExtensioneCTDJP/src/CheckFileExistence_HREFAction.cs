@@ -51,7 +51,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             XmlDocument xmldocIndex = _engine.GetXmlDocument(strIndexFile, parseDtd: blnParseDTD);
             XmlNamespaceManager nsmgr = _engine.GetXmlNameSpaceManager(strIndexFile, blnParseDTD);
 
-            if (nsmgr == null)
+            if (xmldocIndex == null || nsmgr == null)
             {
                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, false, false, strIndexFile);
                 return;
