@@ -63,7 +63,7 @@ public class LeafCheck_ChecksumValue_SingleFileAction : IWorkflowExtensionAction
         XmlDocument xmlDocument = _engine.GetXmlDocument(xmlFile, parseDTD);
         XmlNamespaceManager nameSpaceManager = _engine.GetXmlNameSpaceManager(xmlFile, parseDTD);
 
-        if (nameSpaceManager == null)
+        if (xmlDocument == null || nameSpaceManager == null)
         {
             _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true,
                 findingItems: xmlFile);
