@@ -100,7 +100,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
 
                 xmldocIndex = _engine.GetXmlDocument(strIndexFile);
                 nsmgr = _engine.GetXmlNameSpaceManager(strIndexFile);
-                if (nsmgr == null)
+                if (xmldocIndex == null || nsmgr == null)
                 {
                     _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_index_file"), true, false, false, strIndexFile);
                     continue;
@@ -329,7 +329,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             XmlDocument xmldocIndex = _engine.GetXmlDocument(strIndexFile);
             XmlNamespaceManager nsmgr = _engine.GetXmlNameSpaceManager(strIndexFile);
 
-            if (nsmgr == null)
+            if (xmldocIndex == null || nsmgr == null)
             {
                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_index_file"), true, false, false, strIndexFile);
                 return null;
