@@ -46,6 +46,18 @@ public class DatabaseTests : IDisposable, IClassFixture<PostgresServer>
     }
 
     [Fact]
+    public void Sqlite_select_binds_its_parameters_when_it_returns_rows()
+    {
+        var connection = ("connection_string", $"Data Source={Path.Combine(_harness.WorkFolder, "data.sqlite")}");
+        var xml = Path.Combine(_harness.WorkFolder, "rows.xml");
+        Run(_harness,
+            Rule("table", SqliteQuery, connection, ("sql_query", "CREATE TABLE items (id INTEGER, name TEXT); INSERT INTO items VALUES (1, 'one'), (2, 'two'), (3, 'three')")),
+            Rule("select", SqliteSelect, connection, ("sql_query", "SELECT id, name FROM items WHERE id >= $min ORDER BY id"), ("$min", "Int32|2"), ("save_result_to_file", xml)));
+
+        Assert.Equal(new[] { "2,two", "3,three" }, Rows(File.ReadAllText(xml)));
+    }
+
+    [Fact]
     public void Job_runs_queries_selects_and_a_stored_procedure_on_postgresql_and_through_zalvavia_data()
     {
         var connection = ("connection_string", _postgres);

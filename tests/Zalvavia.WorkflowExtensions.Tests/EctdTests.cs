@@ -49,6 +49,21 @@ public class EctdTests : IDisposable
         Assert.Equal([$"File does not exist | {app.Folder}/0000/m2/b.pdf"], Findings(report, "missing"));
     }
 
+    [Fact]
+    public void Ectd4_sequence_check_saves_short_sequence_folders_to_its_result_file()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        foreach (var sequence in new[] { "1", "2", "3" })
+            app.WriteSequence(sequence, [new Leaf("a" + sequence, "m2/a.pdf")]);
+        var sequences = Path.Combine(_harness.WorkFolder, "sequences.xml");
+        var profile = _harness.WriteFile("profiles/ectd.xml", Profile(Rule("sequence", CheckSequenceNumber, ("is_ectd4", "true"), ("save_previous_sequences", ""), ("save_next_sequences", ""), ("save_result_to_file", sequences))));
+
+        var run = _harness.RunJob(profile, app.SequenceFolder("2"));
+
+        Assert.True(run.Completed, run.Output);
+        Assert.Equal(["1", "3"], XDocument.Load(sequences).Root!.Elements("sequence").Select(sequence => (string?)sequence.Attribute("number")));
+    }
+
     /// <summary>A sequence folder that is not a number, or a later sequence without earlier ones.</summary>
     [Theory]
     [InlineData("draft", "The sequence folder name is not numeric")]

@@ -25,6 +25,7 @@ public sealed class UtilitiesTests : IDisposable
     private const string RequestLock = "13d7d8c0-2049-4c22-aa45-80ed4e71633e";
     private const string ReleaseLock = "50d8cdba-52ad-4d2c-8ce6-b34f156d8cab";
     private const string WriteValueToFile = "31ed659c-293f-4a4b-9a26-2cd54804cdc3";
+    private const string ReadProfileConfig = "65c76fa3-ddd4-42b8-b064-24f73d103a39";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 
@@ -78,6 +79,29 @@ public sealed class UtilitiesTests : IDisposable
         // "data.tar.gz" unpacks below "data.tar"; the archive kept the folder's own name.
         Assert.Equal(Path.Combine(output, "data.tar"), variables["r_extraction_folder"]);
         Assert.Equal(Contents(source), Contents(Path.Combine(output, "data.tar", "source")));
+    }
+
+    [Fact]
+    public void Archives_named_without_a_folder_are_written_to_the_current_folder()
+    {
+        var source = MakeFolder("bare");
+        string zip = $"bare-{Guid.NewGuid():N}.zip", tar = $"bare-{Guid.NewGuid():N}.tar.gz";
+        try
+        {
+            var (_, variables) = RunJob(_harness, ["p_zipped", "p_tarred"],
+            [
+                Rule("zip", CompressToZip, ("path", source), ("zip_name", zip), ("save_success_to", "p_zipped")),
+                Rule("tar", CompressToTarGz, ("path", source), ("archive_name", tar), ("save_success_to", "p_tarred")),
+            ]);
+
+            Assert.Equal(("true", "true"), (variables["p_zipped"], variables["p_tarred"]));
+            Assert.True(File.Exists(zip) && File.Exists(tar));
+        }
+        finally
+        {
+            File.Delete(zip);
+            File.Delete(tar);
+        }
     }
 
     [Fact]
@@ -139,6 +163,17 @@ public sealed class UtilitiesTests : IDisposable
         Assert.Equal("format_nees|EU", variables["p_legacy"]);
         Assert.Equal("format_nees", variables["p_new"]);
         Assert.Equal("?", variables["p_unknown"]);
+    }
+
+    [Fact]
+    public void Profile_config_reads_variable_lists_written_with_a_space_after_each_comma()
+    {
+        var config = _harness.WriteFile("job.config", "<settings><setting name=\"p_a\">1</setting><setting name=\"p_b\">2</setting><setting name=\"p_c\">3</setting></settings>");
+        var (_, variables) = RunJob(_harness, ["p_ok", "p_error", "p_b", "p_c"],
+            [Rule("config", ReadProfileConfig, ("config_file", config), ("variables_required", "p_a, p_b"), ("variables_ignored", "md5, p_c"), ("save_success_to", "p_ok"), ("save_error_to", "p_error"))]);
+
+        Assert.Equal(("true", "", "2"), (variables["p_ok"], variables["p_error"], variables["p_b"]));
+        Assert.NotEqual("3", variables["p_c"]);
     }
 
     [Fact]
