@@ -46,7 +46,7 @@ namespace Zalvavia.Workflow.Extension.General
 			string date1 = parameters.GetParameterResolved("date1")?.Trim() ?? string.Empty;
 			string date2 = parameters.GetParameterResolved("date2")?.Trim() ?? string.Empty;
 			var saveResultTo = parameters.GetParameterResolved("save_result_to");
-			string format = parameters.GetParameterResolved("format", false, "YYYY-MM-DD");
+			string format = parameters.GetParameterResolved("format", false, "yyyy-MM-dd");
 			string resultTimeUnit = parameters.GetParameterResolved("result_time_unit");
 
 			var saveSuccessTo = parameters.GetParameterResolved("save_success_to", true);
@@ -68,9 +68,7 @@ namespace Zalvavia.Workflow.Extension.General
 			try
 			{
 
-				// An empty format falls back to the engine default. The default parameter
-				// "YYYY-MM-DD" is passed to ParseExact unchanged, where upper-case Y and D are not
-				// year or day specifiers.
+				// An empty format falls back to the engine default.
 				if (string.IsNullOrEmpty(format))
 				{
 					format = _engine.GetDefaultDateTimeFormat();
