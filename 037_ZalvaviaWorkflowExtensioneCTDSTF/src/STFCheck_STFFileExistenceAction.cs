@@ -66,7 +66,8 @@ public class STFCheck_STFFileExistenceAction : IWorkflowExtensionAction
                 }
                 // Switches to the leaf's href, so the path check below uses the referenced file
                 // name rather than the leaf text.
-                stfNode = stfNode.SelectSingleNode("@xlink:href", nm)!;
+                stfNode = stfNode.SelectSingleNode("@xlink:href", nm);
+                if (stfNode == null) continue;
             }
             // Without STF-specific mode the XPath itself must select the href text to test.
             if (!_backboneManager.FileExists(_backboneManager.BuildFullPath(new FileInfo(xmlFile).DirectoryName, stfNode.InnerText)))
