@@ -80,6 +80,7 @@ public class STFCheck_STFReferenceCountAction : IWorkflowExtensionAction
                     continue;
 
                 n = n.SelectSingleNode("@xlink:href", nsMan);
+                if (n == null) continue;
             }
                 
             // alreadyRead records first occurrences and finding records reported duplicates, so a
