@@ -81,7 +81,8 @@ public class STFCheck_MetaDataExistenceAction : IWorkflowExtensionAction
             if (stftagbyID)
             {
                 if (!stfattrRIds.Contains(element.SelectSingleNode("@ID")!.Value)) continue;
-                elFile = element.SelectSingleNode("@xlink:href", nsmgr)!;
+                elFile = element.SelectSingleNode("@xlink:href", nsmgr);
+                if (elFile == null) continue;
             }
 
             // Hrefs are resolved against the index file's folder; in plain mode the element's own
