@@ -87,4 +87,32 @@ public class StfTests : IDisposable
         Assert.Equal([$"/0001/{Folder}/stf-s1.xml | Version in STF leaf in index.xml: / Version in STF:2.2"], Findings(report, "version"));
         Assert.Equal([$"/0001/{Folder}/STF_S2.xml | Invalid value: <category name=\"species\" info-type=\"ich\">martian</category>"], Findings(report, "values"));
     }
+
+    /// <summary>The caller lists the STF leaves by ID (r_stf_leaf_ids), among them a delete leaf, which has no href.
+    /// The href-reading checks skip it and check the other leaves; the completeness check may select the leaves' hrefs.</summary>
+    [Fact]
+    public void Stf_leaf_id_checks_skip_a_delete_leaf_and_read_ids_from_the_leaf()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("stf0", $"{Folder}/stf-s1.xml", Section: Studies, Content: Stf("S1", "Study 1", "human"))]);
+        app.WriteSequence("0001", [new Leaf("del", "", "delete", Studies, "../0000/index.xml#stf0"),
+            new Leaf("stf1", $"{Folder}/stf-s2.xml", Section: Studies, Content: Stf("S2", "", "human")), new Leaf("dup", $"{Folder}/stf-s2.xml", Section: Studies, WriteFile: false),
+            new Leaf("stf3", $"{Folder}/stf-s3.xml", Section: Studies, WriteFile: false), new Leaf("rep", $"{Folder}/s1-report.pdf", Section: Studies), new Leaf("orphan", $"{Folder}/orphan.pdf", Section: Studies)]);
+        var index = "{{r_sequence_path}}/index.xml";
+        var profile = _harness.WriteFile("profiles/stf-ids.xml", Profile(string.Concat(
+            Rule("identify", IdentifySubmissionVersion, ("backbones", IchStf), ("check_transition_for", ""), ("parse_dtd", "false")),
+            Rule("exists", FileExistence, ("xml_file", index), ("xpath", "r_stf_leaf_ids:"), ("parse_dtd", "false")),
+            Rule("meta", MetaDataExistence, ("xml_file", index), ("xpath", "r_stf_leaf_ids://leaf"), ("xpath_metadata", "//study-identifier/title"), ("parse_dtd", "false")),
+            Rule("count", ReferenceCount, ("xml_file", index), ("xpath", "r_stf_leaf_ids:"), ("parse_dtd", "false")),
+            Rule("version", DtdVersionInLeaf, ("xml_file", index), ("xpath", "r_stf_leaf_ids:[not(contains(@xlink:href,'.pdf'))]"), ("parse_dtd", "false")),
+            Rule("complete", ReferenceCompleteness, ("index_file", index), ("backbones", IchStf), ("xpath_stf_leaf", "r_stf_leaf_ids:[contains(@xlink:href,'.pdf')]/@xlink:href"), ("parse_dtd", "false"))), IchStf));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/r_stf_leaf_ids:del:stf1:dup:stf3:rep:orphan").XmlReport;
+
+        Assert.Equal([$"Cannot find the file | {Folder}/stf-s3.xml"], Findings(report, "exists"));
+        Assert.Equal([$"Missing STF metadata | /0001/{Folder}/stf-s2.xml"], Findings(report, "meta"));
+        Assert.Equal([$"Issues found | {Folder}/stf-s2.xml"], Findings(report, "count"));
+        Assert.Equal([$"/0001/{Folder}/stf-s2.xml | Version in STF leaf in index.xml: / Version in STF:2.2"], Findings(report, "version"));
+        Assert.Equal([$"Issues found | {Folder}/orphan.pdf [orphan]"], Findings(report, "complete"));
+    }
 }
