@@ -66,4 +66,31 @@ public class StudyDataTests : IDisposable
         Assert.Contains("was not found in column", Assert.Single(Findings(report, "missing")));
         Assert.Contains("Invalid output format: ", Assert.Single(Findings(report, "format")));
     }
+
+    /// <summary>AGE is stored in 4 bytes, as SAS allows for numerics (3-8): the rows follow the namestr positions and read back.
+    /// The file then loses its whole-record length: a search finds rows before the damage, yet fails.</summary>
+    [Fact]
+    public void Short_numerics_read_back_and_a_damaged_file_fails_the_search()
+    {
+        var data = Directory.CreateDirectory(Path.Combine(_harness.WorkFolder, "app", "0000")).FullName;
+        File.WriteAllText(Path.Combine(data, "dm.xml"), Dataset.Replace(NameStr("Numeric", 8, 2, "AGE", 8), NameStr("Numeric", 4, 2, "AGE", 8) + NameStr("Char", 1, 3, "SEX", 12))
+            .Replace("</AGE>", "</AGE><SEX>F</SEX>"));
+        var values = Path.Combine(_harness.WorkFolder, "values.txt");
+        var convert = _harness.WriteFile("profiles/convert.xml", Profile(string.Concat(
+            Rule("create", CreateXpt, ("xml_file", $"{data}/dm.xml"), ("output_file", $"{data}/dm.xpt"), ("report_error", "true")),
+            Rule("csv", XptConvert, ("xpt_file", $"{data}/dm.xpt"), ("output_format", "csv"), ("output_file", $"{data}/dm.csv"), ("csv_separator", ";"), ("report_error", "true")))));
+        var search = _harness.WriteFile("profiles/search.xml", Profile(string.Concat(
+            Rule("subjects", XptGetValue, ("xpt_file", $"{data}/dm.xpt"), ("search_member_name", "DM"), ("search_column_name", "AGE"), ("search_column_value", "42"),
+                ("value_column", "USUBJID"), ("report_error", "true"), ("save_success_to", "p_found"), ("save_value_to", "p_subjects")),
+            Rule("probe", WriteValueToFile, ("value", "{{p_found}}|{{p_subjects}}"), ("save_to_file", values)))));
+
+        var converted = _harness.RunJob(convert, data);
+        File.AppendAllText(Path.Combine(data, "dm.xpt"), "   ");
+        var searched = _harness.RunJob(search, data);
+
+        Assert.True(converted.Completed && searched.Completed, converted.Output + searched.Output);
+        Assert.Equal(["USUBJID;AGE;SEX", "S1;34;F", "S2;42;F", "S3;42;F"], File.ReadAllLines(Path.Combine(data, "dm.csv")));
+        Assert.Equal("False|S2|S3", File.ReadAllText(values));
+        Assert.Contains("dm.xpt is not readable", Assert.Single(Findings(searched.XmlReport, "subjects")));
+    }
 }
