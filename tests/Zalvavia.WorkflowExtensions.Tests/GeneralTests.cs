@@ -18,7 +18,9 @@ public class GeneralTests : IDisposable
         FileExistence = "196cfc86-d816-4b0e-8d72-a143cf753423", Copy = "a1a0395c-2e59-4030-a336-dee0470ee73a", CreateFolder = "ac9698d1-12e0-4c6d-9e29-320df26bde67",
         Delete = "15be0da3-91fa-4021-809b-299a873f4dc9", SetVariable = "f17195ad-44f0-4b71-b1f9-4ed579c79877", WriteValueToFile = "31ed659c-293f-4a4b-9a26-2cd54804cdc3",
         Encode = "2d6f2866-7d1f-42e2-a7d3-d37ef7d17184", Decode = "77c82fdb-ad53-4611-af45-19ce408c7e0c", SetInteger = "c7364e2e-0b84-4c2d-a303-fdd135a9ca17",
-        CreateGuid = "006ab8d9-97d5-441a-871a-f088cd78b332";
+        CreateGuid = "006ab8d9-97d5-441a-871a-f088cd78b332", GetDate = "9751df14-96d8-4fd6-8b45-ccaa442d0867", DateDiff = "87612d83-b255-4d32-b39e-f910ef1e1d30",
+        FileSizeInterval = "f2421d09-cb90-4908-96fe-4e0abfa44b60", FolderContent = "009beae8-2a7d-4dca-9153-22b6490fbf10", StringToRegex = "82318fdb-0f10-4511-8539-7ffd1dbc0655",
+        FileContent = "18cc8178-4579-43b5-bd3b-a0fc1d12a017";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 
@@ -143,6 +145,34 @@ public class GeneralTests : IDisposable
         Assert.Equal(new[] { "R3LDvMOfZQ==", "Grüße", "true", "36", "False" }, values[..5]);
         Assert.True(Guid.TryParse(values[5], out _), values[5]);
         Assert.Equal(new[] { "Missing a file or a variable to save the result to." }, Findings(report, "no_target"));
+    }
+
+    [Fact]
+    public void Rules_with_default_formats_lone_bounds_and_name_patterns_act_on_plain_files()
+    {
+        var data = _harness.WriteFile("app/data/data.txt", "abc");
+        _harness.WriteFile("app/data/a.log", new string('x', 100));
+        _harness.WriteFile("app/data/big.txt", new string('x', 2000));
+        var folder = Path.GetDirectoryName(data)!;
+        var copy = Path.Combine(_harness.WorkFolder, "app", "copy.txt");
+
+        var (_, report) = Run(_harness,
+            Rule("today", GetDate, ("variable", "p_today")),
+            Rule("diff", DateDiff, ("date1", "2026-12-13"), ("date2", "2026-12-15"), ("save_result_to", "p_days"), ("result_time_unit", "d"), ("report_error", "true")),
+            Rule("sizes", FileSizeInterval, ("path", folder), ("file_sizes_to", "1000,.log=10"), ("check_mode", "files_in_folder")),
+            Rule("content", FolderContent, ("path", folder), ("file_list", @"\.txt$,^c"), ("check_type", "1"), ("save_success_to", "p_content")),
+            Rule("copy", Copy, ("path_from", data), ("path_to", copy), ("pattern_files_regex", @"^data\.txt$")),
+            Rule("regex", StringToRegex, ("variable", "p_regex"), ("value", "a.log")),
+            Rule("tail", FileContent, ("file", data), ("save_to", "p_tail"), ("offset", "3"), ("save_success_to", "p_tail_read")),
+            WriteOut(_harness, "{{p_today}}|{{p_days}}|{{p_content}}|{{p_regex}}|{{p_tail}}|{{p_tail_read}}"));
+
+        var values = ReadOut(_harness).Split('|');
+        Assert.Matches(@"^\d{4}-\d{2}-\d{2}$", values[0]);
+        Assert.Equal(new[] { "2", "false", @"a\.log", "", "true" }, values[1..]);
+        Assert.Empty(Findings(report, "diff"));
+        Assert.Contains("/data/data.txt: ", Assert.Single(Findings(report, "sizes")));
+        Assert.Single(Findings(report, "content"));
+        Assert.Equal("abc", File.ReadAllText(copy));
     }
 
     private static int FreePort()
