@@ -10,7 +10,8 @@ public class InternalTests : IDisposable
     // The Internal extension's action ids (its ActionIds), and General's file existence check.
     private const string AddPanel = "b74abd44-69b3-411f-b602-163aa2756bb5", AddSection = "b4461562-7609-41b9-a400-1272893ab82b",
         AddSectionItems = "7ac12821-8bca-4c06-8b21-f630dbc1bbdb", ChangeSeverity = "19c62709-25bd-4b8c-83f2-31f87a7f4356",
-        AddAds = "00c62851-8870-4c0f-afcd-defe7c88d2b2", FileExistence = "196cfc86-d816-4b0e-8d72-a143cf753423";
+        AddAds = "00c62851-8870-4c0f-afcd-defe7c88d2b2", FileExistence = "196cfc86-d816-4b0e-8d72-a143cf753423",
+        LocalizeFormatted = "6e107324-7403-441b-9197-bde59fb5c6dc", MakeUrl = "d59c8e0d-7547-4206-9a7c-c5e5923d4662";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 
@@ -59,5 +60,22 @@ public class InternalTests : IDisposable
         Assert.Single(Findings(report, "empty"));
         Assert.Empty(Findings(report, "unknown"));
         Assert.Equal("1:0;3:2;", run.Line("Results"));
+    }
+
+    [Fact]
+    public void A_text_short_of_arguments_an_unresolved_lookup_and_a_url_leave_their_results()
+    {
+        var (_, report) = Run(_harness,
+            Rule("panel", AddPanel, ("panel_id", "p1"), ("title", "Summary")),
+            Rule("section", AddSection, ("panel_id", "p1"), ("section_id", "s1"), ("title", "Counts"), ("h1", "Name"), ("h2", "Value")),
+            Rule("items", AddSectionItems, ("section_id", "s1"), ("i1", "files"), ("i2", "[xpath]//title[file]nokey"), ("save_success_to", "p_items")),
+            Rule("text", LocalizeFormatted, ("i18n", "i18n_txt_rpt_ectd_xpt_unknown_column_name"), ("save_result_to", "p_text"), ("save_success_to", "p_text_ok"), ("report_errors", "true")),
+            Rule("url", MakeUrl, ("file", "a.pdf"), ("save_result_to", "p_url"), ("save_success_to", "p_url_ok")),
+            WriteOut(_harness, "{{p_items}}|{{p_text}}|{{p_text_ok}}|{{p_url_ok}}"));
+
+        Assert.Equal("False|Unknown column name: {0}|False|true", ReadOut(_harness));
+        Assert.Single(Findings(report, "text"));
+        var section = report.Descendants("section").Single(section => (string?)section.Attribute("id") == "s1");
+        Assert.Equal(new[] { "files" }, section.Elements("item").Single().Elements("value").Select(value => value.Value));
     }
 }
