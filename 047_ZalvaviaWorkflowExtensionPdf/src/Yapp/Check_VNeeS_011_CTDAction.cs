@@ -63,8 +63,8 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                 {
                     _logger.LogError(ex, ex.Message);
                     _engine.HandleError(action, save_successTo, save_errorTo, !hideFinding, string.Empty, "Document could not be opened: " + file);
-                    // An unopenable TOC ends the whole action, not just this file.
-                    return;
+                    // An unopenable TOC is skipped and the next TOC is checked.
+                    continue;
                 }
 
                 using (pdfDoc)
