@@ -200,13 +200,10 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                     {
                         // Ignore the gtoc.pdf file
                         if (file.Equals(Path.Combine(folder, "gtoc.pdf"), StringComparison.InvariantCultureIgnoreCase)) continue;
-                        // Decide whether to exclude some files/folders
-                        if (string.IsNullOrEmpty(ignoreFileList))
-                        {
-                            // Without an ignore list, all files in add-info folders are filtered out.
-                            if (Path.GetRelativePath(folder, file).Split(Path.DirectorySeparatorChar).Contains("add-info", StringComparer.InvariantCultureIgnoreCase)) continue;
-                        }
-                        else if (_engine.IgnoreFile(file, ignoreFileList)) continue;
+                        // Decide whether to exclude some files/folders: all files in add-info
+                        // folders are filtered out, and with an ignore list the files it names too.
+                        if (Path.GetRelativePath(folder, file).Split(Path.DirectorySeparatorChar).Contains("add-info", StringComparer.InvariantCultureIgnoreCase)) continue;
+                        if (!string.IsNullOrEmpty(ignoreFileList) && _engine.IgnoreFile(file, ignoreFileList)) continue;
 
                         // A file reached only by a link or only by a bookmark is enough; keys must
                         // match the enumerated path form exactly, including case, for this test to
