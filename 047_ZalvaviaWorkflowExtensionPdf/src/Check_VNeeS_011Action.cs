@@ -82,7 +82,7 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
 
 
       // VNeeS_011 and VNeeS_012 are executed with and without workflow option hideFindings. Therefore extra loops are implemented, to report findings ...
-      foreach (var subject in relativePaths.Where(file => (string.IsNullOrEmpty(ignoreList) ? !file.Split(Path.DirectorySeparatorChar, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).Contains("add-info", StringComparer.InvariantCultureIgnoreCase) : !_engine.IgnoreFile(file, ignoreList) ) &&
+      foreach (var subject in relativePaths.Where(file => !file.Split(Path.DirectorySeparatorChar, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).Contains("add-info", StringComparer.InvariantCultureIgnoreCase) && (string.IsNullOrEmpty(ignoreList) || !_engine.IgnoreFile(file, ignoreList)) &&
                                                               linkDictionary.All(kvp => !kvp.Value.ContainsKey(file)) && bookmarkDictionary.All(kvp => !kvp.Value.ContainsKey(file)))) {
         _engine.Reporting.AddFindingPdf(action, tocFile, tocFile, false, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + subject);
       }
