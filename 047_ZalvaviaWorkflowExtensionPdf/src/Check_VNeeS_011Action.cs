@@ -46,8 +46,8 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
       // Typical to be found within: gtoc.pdf, p3e-toc.pdf, p1-toc.pdf, p2-toc.pdf, ...
       var sourcesOfLinks = new[] { "gtoc.pdf", Path.Combine("p3", "3e-gmo", "p3e-toc.pdf") }
         .Concat(Enumerable.Range(1, 6).Select(i => Path.Combine($"p{i}", $"p{i}-toc.pdf")))
-        .Concat(new DirectoryInfo(sequencePath.FullName).EnumerateDirectories().Where(subDir => !subDir.Name.EndsWith("add-info", StringComparison.InvariantCultureIgnoreCase)).Select(subDir => subDir.FullName)) // root of add-info (e.g. supplementquelle.pdf, anlagen-tablet.pdf) may contain links, but this should not be evaluated
-        .Select(f => Path.Combine(sequencePath.FullName, f)) // should have a full path name, but is ok, if it is not correct, as m2 / m3 are the important ones ...
+        .Concat(new DirectoryInfo(sequencePath.FullName).EnumerateDirectories().Where(subDir => !subDir.Name.EndsWith("add-info", StringComparison.InvariantCultureIgnoreCase)).SelectMany(subDir => new[] { Path.Combine(subDir.FullName, "m2-toc.pdf"), Path.Combine(subDir.FullName, "m3-toc.pdf") })) // root of add-info (e.g. supplementquelle.pdf, anlagen-tablet.pdf) may contain links, but this should not be evaluated
+        .Select(f => Path.Combine(sequencePath.FullName, f)) // relative names are joined to the sequence root; the m2 / m3 TOCs above are full paths already
         .Concat(_engine.GetVariable<string>("r_m2_m3_tocsies", string.Empty).Split('|', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
         .Where(File.Exists);
 
