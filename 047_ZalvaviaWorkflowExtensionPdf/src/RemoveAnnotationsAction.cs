@@ -135,10 +135,16 @@ public class RemoveAnnotationsAction : PdfiumAction, IWorkflowExtensionAction
                 _engine.SetVariable(saveSuccessTo, "true");
 
             // The document is saved to a sibling ".~pdf" file first; removedSomething turns false
-            // if saving fails, so the original is left untouched.
+            // if saving fails or throws, so the original is left untouched, and a failed save is
+            // reported as an error.
             if (removedSomething)
+            {
+                removedSomething = false;
                 removedSomething =
                     doc.Save(Path.ChangeExtension(pdfFilePath, ".~pdf"), PdfSaveFlags.FPDF_SAVE_FLAG_REMOVE_UNREFERENCED);
+                if (!removedSomething)
+                    _engine.HandleError(action, saveSuccessTo, errorVarName, reportError, "Could not save document", pdfFilePath, null);
+            }
 
             return;
         }
