@@ -141,6 +141,10 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
                     _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"),
                     file);
             }
+            else if (!string.IsNullOrEmpty(successVar))
+            {
+                _engine.SetVariable(successVar, "false");
+            }
 
             if (!string.IsNullOrEmpty(errorVar))
             {
