@@ -82,6 +82,10 @@ namespace Zalvavia.Workflow.Extension.Pdf
 				{
 					_engine.HandleError(action, foundAnnotationsSuccess, foundAnnotationsError, reportError, _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), pdfFile);
 				}
+				else if (!String.IsNullOrEmpty(foundAnnotationsSuccess))
+				{
+					_engine.SetVariable(foundAnnotationsSuccess, "false");
+				}
 				return;
 			}
 
