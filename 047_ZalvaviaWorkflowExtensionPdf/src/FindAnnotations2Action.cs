@@ -89,6 +89,10 @@ namespace Zalvavia.Workflow.Extension.Pdf
 				{
 					_engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), pdfFile);
 				}
+				else if (!String.IsNullOrEmpty(saveSuccessTo))
+				{
+					_engine.SetVariable(saveSuccessTo, "false");
+				}
 				return;
 			}
 
