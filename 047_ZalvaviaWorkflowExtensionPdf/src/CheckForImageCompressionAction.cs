@@ -103,6 +103,8 @@ public class CheckForImageCompressionAction :
                         "Document(s) could not be opened"),
                     pdfpath);
             }
+            else if (!string.IsNullOrEmpty(saveSuccessTo))
+                _engine.SetVariable(saveSuccessTo, "false");
 
             return;
         }
