@@ -86,8 +86,8 @@ public class CheckForReferenceXObjectsAction :
         catch (Exception e)
         {
             _logger.LogError(e, e.Message);
-            // A missing file is only logged; other load failures are reported as corrupted or
-            // invalid.
+            // A missing file is not reported, only success is set to false; other load failures are
+            // reported as corrupted or invalid.
             if (!Common.PdfFileNotFound(e, pdfpath))
             {
                 _engine.HandleError(action, saveSuccessTo, saveErrorTo,
@@ -97,6 +97,8 @@ public class CheckForReferenceXObjectsAction :
                         "Document(s) could not be opened"),
                     pdfpath);
             }
+            else if (!string.IsNullOrEmpty(saveSuccessTo))
+                _engine.SetVariable(saveSuccessTo, "false");
 
             return;
         }
