@@ -167,13 +167,15 @@ namespace Zalvavia.Workflow.Extension.Pdf
 				{
 					try
 					{
-						// A failed save is only logged; the variable below is still set, and the
-						// action does not fail.
+						// A failed save is logged and leaves success false; the variable below is
+						// still set.
 						annotationsXml.Save(saveResultToFile);
 					}
 					catch (Exception ex)
 					{
 						_logger.LogError(ex, "Error saving annotation info");
+						if (!String.IsNullOrEmpty(saveSuccessTo))
+							_engine.SetVariable(saveSuccessTo, "false");
 					}
 				}
 
