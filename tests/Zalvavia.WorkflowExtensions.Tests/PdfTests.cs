@@ -35,6 +35,10 @@ public class PdfTests : IDisposable
     private const string FindTextOnPages = "5921B789-BA36-432D-9A78-EC071143F5A0";
     private const string FindSignatures = "B878C146-AC74-4D7F-812F-1057F8556753";
     private const string FindCorrupted = "81234F63-9368-4A4D-A7D9-F964C46D33B1";
+    private const string FindAllJavaScript = "1E6B7499-5DF8-4E30-BA32-EDDC336A5729";
+    private const string FindPortfolio = "1370768F-95B0-4834-84C8-774B1578B78B";
+    private const string GetAllFormFields = "2D420EB4-7BB1-46AD-A571-275955BCEE53";
+    private const string CheckVNeeS010 = "F75A6FB2-BAAE-4F88-87E8-E06CE35E825A";
 
     private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
 
@@ -210,6 +214,7 @@ public class PdfTests : IDisposable
         var pdf = WriteSample();
         var run = Run(
             Rule("get", GetPageDimensions, ("pdf", pdf), ("page_number", "*"), ("save_result_to_file", Output("dims.xml"))),
+            Rule("get1", GetPageDimensions, ("pdf", pdf), ("page_number", "1"), ("save_result_to_file", Output("dims1.xml"))),
             Rule("check", CheckPageDimensions, ("pdf", pdf), ("page_number", "*"), ("allow_mix", "true")),
             Rule("mixed", CheckPageDimensions, ("pdf", pdf), ("page_number", "*")),
             Rule("page2", CheckPageDimensions, ("pdf", pdf), ("page_number", "1"), ("save_result_to", "p_page2")),
@@ -218,6 +223,9 @@ public class PdfTests : IDisposable
 
         var pages = XDocument.Load(Output("dims.xml")).Root!.Elements("page").Select(page => $"{page.Attribute("width")?.Value}x{page.Attribute("height")?.Value}");
         Assert.Equal(new[] { "612x792", "595x842", "300x300" }, pages);
+        // One page is named by the same zero-based number as in CheckPageDimensions, and numbered as in the all-pages output.
+        var page1 = XDocument.Load(Output("dims1.xml")).Root!.Elements("page").Select(page => $"{page.Attribute("number")?.Value}:{page.Attribute("width")?.Value}x{page.Attribute("height")?.Value}");
+        Assert.Equal(new[] { "2:595x842" }, page1);
         Assert.Equal(new[] { pdf, "3" }, Findings(run, "check"));
         Assert.Equal(new[] { pdf, "2, 3" }, Findings(run, "mixed"));
         Assert.Equal("A4", Variable("p_page2"));
@@ -311,12 +319,13 @@ public class PdfTests : IDisposable
     {
         var pdf = WriteSample();
         var run = Run(
-            Rule("remove", RemoveAttachments, ("pdf", pdf), ("show_in_report", "true")),
+            Rule("remove", RemoveAttachments, ("pdf", pdf), ("show_in_report", "true"), ("save_success_to", "p_removed")),
             Rule("again", RemoveAttachments, ("pdf", pdf), ("show_in_report", "true")),
             Rule("title", GetPDFInfoItem, ("pdf", pdf), ("item_name", "Title"), ("save_value_to", "p_title")),
-            Dump("p_title"));
+            Dump("p_title"), Dump("p_removed"));
 
         Assert.Equal(new[] { pdf, "notes.txt" }, Findings(run, "remove"));
+        Assert.Equal("true", Variable("p_removed"));
         Assert.Empty(Findings(run, "again"));
         Assert.Equal("Sample dossier", Variable("p_title"));
         Assert.DoesNotContain("notes.txt", File.ReadAllText(pdf, Encoding.Latin1));
@@ -329,6 +338,7 @@ public class PdfTests : IDisposable
         var bad = WriteSample("bad.pdf", "/PageMode /UseNone /PageLayout /TwoColumnLeft /OpenAction [3 0 R /XYZ 0 792 2]");
         var run = Run(
             Rule("good", CheckInitialView, ("pdf", good), ("options", "layout,bookmarks_pane")),
+            Rule("set_good", SetLayoutAndMagnification, ("pdf", good), ("save_success_to", "p_good")),
             Rule("bad", CheckInitialView, ("pdf", bad), ("options", "layout,bookmarks_pane"), ("save_result_to", "p_bad")),
             Rule("get", GetLayoutAndMagnification, ("pdf", bad), ("save_layout_to", "p_layout"), ("save_magnification_to", "p_zoom"), ("save_navigationmode_to", "p_mode")),
             Rule("dump", WriteValueToFile, ("value", "{{p_layout}} {{p_zoom}} {{p_mode}}"), ("save_to_file", Output("before.txt"))),
@@ -336,9 +346,10 @@ public class PdfTests : IDisposable
             Rule("again", CheckInitialView, ("pdf", bad), ("options", "layout,bookmarks_pane")),
             Rule("get2", GetLayoutAndMagnification, ("pdf", bad), ("save_layout_to", "p_layout"), ("save_magnification_to", "p_zoom"), ("save_navigationmode_to", "p_mode")),
             Rule("dump2", WriteValueToFile, ("value", "{{p_layout}} {{p_zoom}} {{p_mode}}"), ("save_to_file", Output("after.txt"))),
-            Dump("p_bad"));
+            Dump("p_bad"), Dump("p_good"));
 
         Assert.Empty(Findings(run, "good"));
+        Assert.Equal("True", Variable("p_good"));
         Assert.Equal("[layout][bookmarks_but_pane_not_visible]", Variable("p_bad"));
         Assert.Equal(2, Findings(run, "bad").Count(text => text == bad));
         Assert.Equal("TwoColumnLeft Page:1/Zoom:2 UseNone", File.ReadAllText(Output("before.txt")));
@@ -356,11 +367,16 @@ public class PdfTests : IDisposable
         var closed = WriteEncrypted("closed.pdf", permissions: -4, userPassword: "secret");
         var run = Run(
             Rule("plain", CheckProtection, ("pdf", plain), ("check_mode", "encrypted, no_print, owner_password")),
+            Rule("plain_text", CheckProtection, ("pdf", plain), ("check_mode", "encrypted, no_print, owner_password"), ("report_text", "Protected")),
+            Rule("listed", CheckProtection, ("pdf", locked), ("check_mode", "encrypted"), ("ignore_file_list", "other.pdf,")),
             Rule("locked", CheckProtection, ("pdf", locked), ("check_mode", "encrypted, no_print, no_copy_content, no_modify_content, owner_password"), ("save_result_to", "p_locked")),
             Rule("closed", CheckProtection, ("pdf", closed), ("check_mode", "cannot_open, encrypted, owner_password"), ("save_result_to", "p_closed")),
             Dump("p_locked"), Dump("p_closed"));
 
         Assert.Empty(Findings(run, "plain"));
+        Assert.Empty(Findings(run, "plain_text"));
+        // An empty entry of the ignore list (trailing comma) ignores nothing.
+        Assert.Equal(new[] { locked, "The document is encrypted. " }, Findings(run, "listed"));
         var expected = "Printing is denied. " + "Copying content is denied. " + "The document is encrypted. " + "The document has an owner password. ";
         Assert.Equal(new[] { locked, expected }, Findings(run, "locked"));
         Assert.Equal(expected, Variable("p_locked"));
@@ -416,10 +432,70 @@ public class PdfTests : IDisposable
     public void Text_is_found_on_the_pages_it_stands_on()
     {
         var pdf = WriteSample();
-        var run = Run(Rule("find", FindTextOnPages, ("pdf", pdf), ("text", "Zalvavia;Appendix;absent"), ("separator", ";"), ("save_result_to_file", Output("text.xml"))));
+        var run = Run(Rule("find", FindTextOnPages, ("pdf", pdf), ("text", "Zalvavia;Appendix;absent"), ("separator", ";"), ("save_result_to_file", Output("text.xml"))),
+            Rule("both", FindTextOnPages, ("pdf", pdf), ("text", "Hello;Zalvavia"), ("separator", ";"), ("save_result_to_file", Output("both.xml"))));
 
         var pages = XDocument.Load(Output("text.xml")).Root!.Elements("page").Select(page => $"{page.Attribute("number")!.Value}:{page.Attribute("text_found")!.Value}");
         Assert.Equal(new[] { "1:Zalvavia", "3:Appendix" }, pages);
+        // Every hit on a page is kept, not only the last one.
+        var hits = XDocument.Load(Output("both.xml")).Root!.Elements("page").Single().Elements("hit").Select(hit => hit.Attribute("text_found")!.Value);
+        Assert.Equal(new[] { "Hello", "Zalvavia" }, hits);
+    }
+
+    [Fact]
+    public void A_document_stays_whole_when_its_temporary_copy_cannot_be_written()
+    {
+        // A folder stands where each job writes its temporary copy (<name>.~pdf), so saving the copy fails.
+        var files = new[] { WriteSample("info.pdf"), WriteSample("view.pdf", "/PageMode /UseNone"), WriteSample("attached.pdf"), WriteSample("noted.pdf") };
+        var contents = files.Select(File.ReadAllBytes).ToArray();
+        foreach (var file in files)
+            Directory.CreateDirectory(Path.ChangeExtension(file, ".~pdf"));
+        Run(
+            Rule("info", RemoveInfoItem, ("pdf", files[0]), ("item_name", "Author")),
+            Rule("view", SetLayoutAndMagnification, ("pdf", files[1])),
+            Rule("attached", RemoveAttachments, ("pdf", files[2])),
+            Rule("noted", RemoveAnnotations, ("pdf", files[3]), ("annotation_types", "Text")));
+
+        Assert.Equal(contents, files.Select(file => File.Exists(file) ? File.ReadAllBytes(file) : []));
+    }
+
+    [Fact]
+    public void Success_is_not_reported_for_a_file_that_was_not_read_or_not_written()
+    {
+        var pdf = WriteSample();
+        Run(
+            Rule("js", FindAllJavaScript, ("pdf", Output("app/missing.pdf")), ("save_success_to", "p_js")),
+            Rule("fields", GetAllFormFields, ("pdf", pdf), ("save_to_file", Output("no/such/folder/fields.xml")), ("save_success_to", "p_fields")),
+            Dump("p_js"), Dump("p_fields"));
+
+        Assert.Equal(("false", "False"), (Variable("p_js"), Variable("p_fields")));
+    }
+
+    [Fact]
+    public void Attachments_of_a_document_that_is_no_portfolio_are_reported_as_invalid_with_the_report_text()
+    {
+        var pdf = WriteSample();
+        var run = Run(Rule("attached", FindPortfolio, ("pdf", pdf), ("report_text", "Attachments to remove")));
+
+        var subject = run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "attached").Descendants("subject").Single();
+        Assert.Equal(("Invalid attachments found", "Attachments to remove"), ((string?)subject.Element("details"), (string?)subject.Element("finding")));
+    }
+
+    [Fact]
+    public void Files_in_add_info_need_no_link_from_the_main_toc_also_with_an_ignore_list()
+    {
+        var gtoc = WritePdf("vnees/gtoc.pdf", "",
+            "<< /Type /Catalog /Pages 2 0 R >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            "<< /Type /Annot /Subtype /Link /Rect [72 600 200 620] /Border [0 0 0] /A << /S /GoToR /F (linked.pdf) /D [0 /Fit] >> >>");
+        WritePdf("vnees/linked.pdf", "", OnePage);
+        var lonely = WritePdf("vnees/lonely.pdf", "", OnePage);
+        WritePdf("vnees/add-info/extra.pdf", "", OnePage);
+        _harness.WriteFile("app/vnees/unused.txt", "not linked, ignored");
+        var run = Run(Rule("toc", CheckVNeeS010, ("toc_file", gtoc), ("ignore_file_list", "unused.txt")));
+
+        Assert.Equal(new[] { "Missing link to " + lonely }, Findings(run, "toc").Where(text => text != gtoc));
     }
 
     /// <summary>A one-page PDF encrypted with the standard security handler (<see cref="StandardSecurity"/>).</summary>
