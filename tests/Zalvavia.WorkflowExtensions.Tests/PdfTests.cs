@@ -39,6 +39,7 @@ public class PdfTests : IDisposable
     private const string FindPortfolio = "1370768F-95B0-4834-84C8-774B1578B78B";
     private const string GetAllFormFields = "2D420EB4-7BB1-46AD-A571-275955BCEE53";
     private const string CheckVNeeS010 = "F75A6FB2-BAAE-4F88-87E8-E06CE35E825A";
+    private const string FindIncorrectFontColors = "695E6A90-DFC7-4D9D-9B93-FAF7046EFBE1";
 
     private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
 
@@ -245,6 +246,20 @@ public class PdfTests : IDisposable
         Assert.Equal(new[] { pdf, "[ComicNeue,1] [Helvetica,1]" }, Findings(run, "all"));
         Assert.Equal("[ComicNeue]", Variable("p_fonts"));
         Assert.Empty(Findings(run, "valid"));
+    }
+
+    [Fact]
+    public void Text_in_other_colors_is_found_without_a_tolerance_and_rectified_without_a_report()
+    {
+        var pdf = WritePdf("colors.pdf", "", [.. OnePage[..2], "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
+            Stream("BT /F1 24 Tf 1 0 0 rg 72 700 Td (Red words here) Tj ET"), "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"]);
+        var run = Run(
+            Rule("find", FindIncorrectFontColors, ("pdf", pdf), ("color_for_text", "Black"), ("show_in_report", "true")),
+            Rule("rectify", FindIncorrectFontColors, ("pdf", pdf), ("color_for_text", "Black"), ("rectify_text_color", "true")),
+            Rule("again", FindIncorrectFontColors, ("pdf", pdf), ("color_for_text", "Black"), ("show_in_report", "true")));
+
+        Assert.Equal(new[] { pdf, "1" }, Findings(run, "find"));
+        Assert.Empty(Findings(run, "again"));
     }
 
     [Fact]
