@@ -40,6 +40,7 @@ public class PdfTests : IDisposable
     private const string GetAllFormFields = "2D420EB4-7BB1-46AD-A571-275955BCEE53";
     private const string CheckVNeeS010 = "F75A6FB2-BAAE-4F88-87E8-E06CE35E825A";
     private const string FindIncorrectFontColors = "695E6A90-DFC7-4D9D-9B93-FAF7046EFBE1";
+    private const string FindDocumentLevelJavaScript = "56B03C18-7CFF-4274-98B7-36B34D591F94";
 
     private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
 
@@ -484,6 +485,15 @@ public class PdfTests : IDisposable
             Dump("p_js"), Dump("p_fields"));
 
         Assert.Equal(("false", "False"), (Variable("p_js"), Variable("p_fields")));
+    }
+
+    [Fact]
+    public void Document_action_scripts_are_listed_in_the_details_also_without_a_result_variable()
+    {
+        var pdf = WritePdf("scripted.pdf", "", ["<< /Type /Catalog /Pages 2 0 R /AA << /WC << /S /JavaScript /JS (this.dirty = false;) >> >> >>", .. OnePage[1..]]);
+        Run(Rule("js", FindDocumentLevelJavaScript, ("pdf", pdf), ("save_details_to", "p_details")), Dump("p_details"));
+
+        Assert.Equal("Document Action JavaScript found for WC.", Variable("p_details"));
     }
 
     [Fact]
