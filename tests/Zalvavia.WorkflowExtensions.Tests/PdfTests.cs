@@ -39,6 +39,7 @@ public class PdfTests : IDisposable
     private const string FindPortfolio = "1370768F-95B0-4834-84C8-774B1578B78B";
     private const string GetAllFormFields = "2D420EB4-7BB1-46AD-A571-275955BCEE53";
     private const string CheckVNeeS010 = "F75A6FB2-BAAE-4F88-87E8-E06CE35E825A";
+    private const string CheckVNeeS011 = "81CFF407-799C-4842-8134-39BD5D92BC76";
     private const string FindIncorrectFontColors = "695E6A90-DFC7-4D9D-9B93-FAF7046EFBE1";
     private const string FindDocumentLevelJavaScript = "56B03C18-7CFF-4274-98B7-36B34D591F94";
 
@@ -521,6 +522,22 @@ public class PdfTests : IDisposable
         var run = Run(Rule("toc", CheckVNeeS010, ("toc_file", gtoc), ("ignore_file_list", "unused.txt")));
 
         Assert.Equal(new[] { "Missing link to " + lonely }, Findings(run, "toc").Where(text => text != gtoc));
+    }
+
+    [Fact]
+    public void Files_linked_from_a_module_toc_in_a_top_level_folder_are_found_and_add_info_stays_exempt()
+    {
+        string Toc(string name, string target) => WritePdf(name, "", [.. OnePage[..2], "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            $"<< /Type /Annot /Subtype /Link /Rect [72 600 200 620] /Border [0 0 0] /A << /S /GoToR /F ({target}) /D [0 /Fit] >> >>"]);
+        Toc("gtoc.pdf", "m/m2-toc.pdf");
+        Toc("m/m2-toc.pdf", "doc.pdf");
+        WritePdf("m/doc.pdf", "", OnePage);
+        var lonely = WritePdf("m/lonely.pdf", "", OnePage);
+        WritePdf("add-info/extra.pdf", "", OnePage);
+        _harness.WriteFile("app/unused.txt", "not linked, ignored");
+        var run = Run(Rule("toc", CheckVNeeS011, ("ignore_file_list", "unused.txt")));
+
+        Assert.Equal(new[] { "Missing link to " + lonely }, Findings(run, "toc"));
     }
 
     /// <summary>A one-page PDF encrypted with the standard security handler (<see cref="StandardSecurity"/>).</summary>
