@@ -311,7 +311,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
                                     relatedCouHasMissingKeywordsError.Add(new XElement("keyword", new XAttribute("code", newKeyword.Code)));
 
                                     // remove the keyword so that we don't have too many error messages
-                                    newCoUKeywords = newCoUKeywords.Where(k => k.CodeSystem != newKeyword.CodeSystem && k.Code != newKeyword.Code).ToList();
+                                    newCoUKeywords = newCoUKeywords.Where(k => k.CodeSystem != newKeyword.CodeSystem || k.Code != newKeyword.Code).ToList();
                                 }
 
                                 if (relatedCouHasMissingKeywordsError.HasElements)
