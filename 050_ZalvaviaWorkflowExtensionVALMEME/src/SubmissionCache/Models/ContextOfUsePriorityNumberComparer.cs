@@ -19,11 +19,11 @@ internal class ContextOfUsePriorityNumberComparer : IEqualityComparer<ContextOfU
         }
         else if (cou1.Keywords.Count >= cou2.Keywords.Count)
         {
-            return !cou1.Keywords.Except(cou2.Keywords).Any();
+            return !cou1.Keywords.Except(cou2.Keywords).Any() && !cou2.Keywords.Except(cou1.Keywords).Any();
         }
         else
         {
-            return !cou2.Keywords.Except(cou1.Keywords).Any();
+            return !cou2.Keywords.Except(cou1.Keywords).Any() && !cou1.Keywords.Except(cou2.Keywords).Any();
         }
     }
 
