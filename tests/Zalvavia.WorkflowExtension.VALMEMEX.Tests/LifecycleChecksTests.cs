@@ -81,6 +81,18 @@ public sealed class LifecycleChecksTests : IDisposable
         Assert.Empty(second["persist"]);
     }
 
+    [Fact]
+    public void PriorityNumberIsSharedOnlyByContextsOfUseWithTheSameKeywords()
+    {
+        // cou-x names a1 twice and cou-y a1 and b1: as many keywords, but not the same ones.
+        WriteSubmissionUnit(_application, 2, "su-2", Document("doc-3", "Three"),
+            ContextOfUse("cou-x", "sample_cou_a", 9, "doc-3", Keyword("a1", A) + Keyword("a1", A)) +
+            ContextOfUse("cou-y", "sample_cou_a", 9, "doc-3", Keyword("a1", A) + Keyword("b1", B)) +
+            ContextOfUse("cou-z", "sample_cou_a", 9, "doc-3", Keyword("b1", B) + Keyword("a1", A)));
+
+        Assert.Equal(new[] { "The priority number 9 of context of use cou-z (code sample_cou_a) is also used by context of use cou-y." }, Run(2)["priority"]);
+    }
+
     public void Dispose() => Directory.Delete(Path.GetDirectoryName(_application)!, true);
 
     /// <summary>Sets the scope on sequence N, runs every check and persists the sequence; the findings by check.</summary>
