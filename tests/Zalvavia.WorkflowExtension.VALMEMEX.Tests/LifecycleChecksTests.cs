@@ -93,6 +93,26 @@ public sealed class LifecycleChecksTests : IDisposable
         Assert.Equal(new[] { "The priority number 9 of context of use cou-z (code sample_cou_a) is also used by context of use cou-y." }, Run(2)["priority"]);
     }
 
+    [Fact]
+    public void ReplacementKeepsTheKeywordsBesideAnUnknownSenderDefinedOne()
+    {
+        // cou-3 replaces cou-1 and keeps its sender-defined keyword k1, beside k2 of the same code
+        // system, which nobody defines. The General extension's WriteValueToFile saves the result.
+        WriteSubmissionUnit(_application, 1, "su-1", """<referencedBy><keywordDefinition><code code="kt" codeSystem="kts" /><statusCode code="active" /><value><item code="k1" codeSystem="ks"><displayName value="kv" /></item></value></keywordDefinition></referencedBy>""" +
+            Document("doc-1", "One"), ContextOfUse("cou-1", "sample_cou_a", 1, "doc-1", Keyword("k1", "ks")));
+        WriteSubmissionUnit(_application, 2, "su-2", Document("doc-3", "Three"),
+            ContextOfUse("cou-3", "sample_cou_a", 1, "doc-3", Keyword("k1", "ks") + Keyword("k2", "ks"), replaces: "cou-1"));
+
+        using var harness = TestConfiguration.CreateHarness();
+        var result = Path.Combine(harness.WorkFolder, "replacements.xml");
+        var rules = Rule("replacements", ActionIds.CheckValidityOfContextOfUseReplacements, """<param name="save_result_to">p_replacements</param>""") +
+            Rule("probe", new Guid("31ED659C-293F-4A4B-9A26-2CD54804CDC3"), $$$"""<param name="value">{{p_replacements_}}</param><param name="save_to_file">{{{result}}}</param>""");
+        Findings(harness.RunJob(harness.WriteFile("profiles/replacements.xml", Profile("local", 2, "{{r_config_path}}/DTD/ectd-4.0/cv", rules)), _application));
+
+        Assert.Equal("""<items><cou id="cou-3" section="sample_cou_a"><error code="related_cou_missing_unknown_code_system" old="cou-1"><keyword code="k2" /></error></cou></items>""",
+            File.ReadAllText(result));
+    }
+
     public void Dispose() => Directory.Delete(Path.GetDirectoryName(_application)!, true);
 
     /// <summary>Sets the scope on sequence N, runs every check and persists the sequence; the findings by check.</summary>
