@@ -46,9 +46,8 @@ namespace Zalvavia.Data.Providers.Oracle.Schema
 			sb.AppendFormat("CREATE OR REPLACE {0} {1}.{2}", this.DdlTypeName, this.Schema.QuotedName, this.QuotedName);
 			if (this.ObjectType == DbSchemaObjectType.View)
 			{
-				// Only CRLF is split on, so a body with bare LF line endings is read as one line
-				// and its first word alone decides.
-				string[] lines = CodeBody.Split(new string[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+				// Lines are split on CRLF, LF or CR; the first non-empty line decides.
+				string[] lines = CodeBody.Split(new string[] {"\r\n", "\n", "\r"}, StringSplitOptions.RemoveEmptyEntries);
 				foreach (string line in lines)
 				{
 					string trimmedLine = line.Trim();
