@@ -37,9 +37,11 @@ public class ObjectSpaceTests : IClassFixture<PostgresServer>
         """;
 
     private readonly ObjectSpace _space;
+    private readonly PostgresServer _server;
 
     public ObjectSpaceTests(PostgresServer server)
     {
+        _server = server;
         var connector = new DbConnector(server.ConnectionString);
         connector.ExecuteCommand("DROP SCHEMA IF EXISTS lib CASCADE");
         connector.ExecuteCommand("CREATE SCHEMA lib");
@@ -115,6 +117,16 @@ public class ObjectSpaceTests : IClassFixture<PostgresServer>
             Persist(space => space.StartTracking(shelf), shelf);
         var page = _space.GetCollection(new ObjectQuery<Shelf>(string.Empty, _space.QueryHelper.GetFieldName("Shelf.Name"), 2, 2));
         Assert.Equal(new[] { "C", "D" }, page.Select(s => s.Name));
+    }
+
+    [Fact]
+    public void MapsARecordThatLacksMappedColumnsToTheNullValues()
+    {
+        var mapper = new ObjectMappings(new MemoryStream(Encoding.UTF8.GetBytes(MappingsXml))).GetMapper<Book>();
+        using var reader = new DbConnector(_server.ConnectionString).GetDataReader("SELECT 7::bigint AS nid, 'Emma' AS stitle");
+        reader.Read();
+        var book = mapper.Map(reader);
+        Assert.Equal((7L, "Emma", 0L, 0), (book.Id, book.Title, book.ShelfId, book.Pages));
     }
 
     [Fact]
