@@ -73,16 +73,16 @@ public sealed class MailTests : IClassFixture<MailTests.MailServer>, IDisposable
     {
         var file = Path.Combine(_harness.WorkFolder, "meeting.ics");
         var (_, v) = RunJob(_harness, ["p_ok", "p_ics"], [Rule("ical", CreateICal, ("event_start_date", "20261214T093000"), ("event_duration", "90"),
-            ("event_summary", "Review"), ("event_location", "Room 1"), ("event_attendees", "a@example.org,,b@example.org"), ("event_class", "PUBLIC"),
+            ("event_summary", "Revue café"), ("event_location", "Room 1"), ("event_categories", "Review"), ("event_attendees", "a@example.org,,b@example.org"), ("event_class", "PUBLIC"),
             ("vcalendar_prodid", "-//Test//EN"), ("save_to_file", file), ("save_to_var", "p_ics"), ("save_success_to", "p_ok"))]);
 
         var start = new DateTime(2026, 12, 14, 9, 30, 0, DateTimeKind.Local).ToUniversalTime();
         var lines = File.ReadAllText(file).Split("\r\n");
         Assert.Equal("true", v["p_ok"]);
-        Assert.Equal(File.ReadAllText(file), Encoding.ASCII.GetString(Convert.FromBase64String(v["p_ics"]!)));
+        Assert.Equal(File.ReadAllText(file), Encoding.UTF8.GetString(Convert.FromBase64String(v["p_ics"]!)));
         Assert.Equal(["BEGIN:VCALENDAR", "VERSION:2.0", "PRODID:-//Test//EN", "CALSCALE:GREGORIAN", "METHOD:PUBLISH", "BEGIN:VEVENT"], lines[..6]);
-        Assert.Equal([$"DTSTART:{start:yyyyMMddTHHmmss}Z", $"DTEND:{start.AddMinutes(90):yyyyMMddTHHmmss}Z", "SUMMARY:Review", "LOCATION:Room 1",
-            "DESCRIPTION:", "TRANSP:TRANSPARENT", "PRIORITY:3", "CLASS:PUBLIC"], lines[7..15]);
+        Assert.Equal([$"DTSTART:{start:yyyyMMddTHHmmss}Z", $"DTEND:{start.AddMinutes(90):yyyyMMddTHHmmss}Z", "SUMMARY:Revue café", "LOCATION:Room 1",
+            "DESCRIPTION:", "TRANSP:TRANSPARENT", "PRIORITY:3", "CATEGORIES:Review", "CLASS:PUBLIC"], lines[7..16]);
         Assert.Equal(["ATTENDEE:a@example.org", "ATTENDEE:b@example.org"], lines.Where(line => line.StartsWith("ATTENDEE:")));
         Assert.Equal(["END:VEVENT", "END:VCALENDAR", ""], lines[^3..]);
     }
