@@ -87,7 +87,7 @@ public sealed class OfficeDocumentsTests : IDisposable
     {
         var doc = WriteDocx("report.docx", "http://example.org/spec");
 
-        var (_, v) = RunJob(_harness, ["p_refs", "p_1_", "p_2_", "p_4_", "p_5_", "p_more", "p_heading", "p_closed", "p_closed_again"], [
+        var (_, v) = RunJob(_harness, ["p_refs", "p_1_", "p_2_", "p_4_", "p_5_", "p_more", "p_heading", "p_text", "p_closed", "p_closed_again"], [
             Rule("open", OpenWord, ("file_path", doc), ("save_external_references_to", "p_refs")),
             Rule("p1", NextParagraph, ("file_path", doc), ("save_result_to", "p_1")),
             Rule("p2", NextParagraph, ("file_path", doc), ("save_result_to", "p_2"), ("include_spl_text", "true")),
@@ -96,6 +96,7 @@ public sealed class OfficeDocumentsTests : IDisposable
             Rule("p5", NextParagraph, ("file_path", doc), ("save_result_to", "p_5")),
             Rule("p6", NextParagraph, ("file_path", doc), ("save_result_to", "p_6"), ("save_success_to", "p_more"), ("report_error", "true")),
             Rule("text", SerializeToText, ("file_path", doc), ("limit_to_style", "Heading1"), ("save_result_to", "p_heading")),
+            Rule("all", SerializeToText, ("file_path", doc), ("save_result_to", "p_text")),
             Rule("close", CloseWord, ("file_path", doc), ("save_success_to", "p_closed")),
             Rule("again", CloseWord, ("file_path", doc), ("save_success_to", "p_closed_again"))]);
 
@@ -108,6 +109,7 @@ public sealed class OfficeDocumentsTests : IDisposable
         Assert.Equal(("B1", "1", "0"), ((string)cell.Element("text")!, (string)cell.Element("table")!.Element("column")!, (string)cell.Element("table")!.Element("row")!));
         // Runs inside a hyperlink are not paragraph text.
         Assert.Equal("End ", (string)XElement.Parse(v["p_5_"]!).Element("text")!);
+        Assert.Equal("First paragraphResultsA1B1End ", v["p_text"]);
         Assert.Equal(("false", "Results", "true", "false"), (v["p_more"]!.ToLowerInvariant(), v["p_heading"], v["p_closed"]!.ToLowerInvariant(), v["p_closed_again"]!.ToLowerInvariant()));
     }
 
@@ -140,7 +142,7 @@ public sealed class OfficeDocumentsTests : IDisposable
         Assert.Equal(("true", "http://[broken"), (v["p_broken_ok"]!.ToLowerInvariant(), v["p_refs"]));
     }
 
-    /// <summary>A .docx (plain OOXML parts) with a paragraph, a bold Heading1, a 1x2 table and a paragraph with a hyperlink to <paramref name="link"/>; the same target as an external image (an external reference).</summary>
+    /// <summary>A .docx (plain OOXML parts) with a paragraph, a bold Heading1, a 1x2 table (its row with row properties) and a paragraph with a hyperlink to <paramref name="link"/>; the same target as an external image (an external reference).</summary>
     private string WriteDocx(string name, string link)
     {
         var path = Path.Combine(_harness.WorkFolder, name);
@@ -174,7 +176,7 @@ public sealed class OfficeDocumentsTests : IDisposable
             new XElement(w + "body",
                 Paragraph(Run("First paragraph")),
                 Paragraph(new XElement(w + "pPr", new XElement(w + "pStyle", new XAttribute(w + "val", "Heading1"))), Run("Results", new XElement(w + "rPr", new XElement(w + "b")))),
-                new XElement(w + "tbl", new XElement(w + "tr", new XElement(w + "tc", Paragraph(Run("A1"))), new XElement(w + "tc", Paragraph(Run("B1"))))),
+                new XElement(w + "tbl", new XElement(w + "tr", new XElement(w + "trPr", new XElement(w + "cantSplit")), new XElement(w + "tc", Paragraph(Run("A1"))), new XElement(w + "tc", Paragraph(Run("B1"))))),
                 Paragraph(new XElement(w + "hyperlink", new XAttribute(r + "id", "rId5"), Run("link")), Run("End ")))));
         return path;
     }
