@@ -82,17 +82,19 @@ public sealed class WebServicesTests : IDisposable
     [Fact]
     public void Failing_status_keeps_its_answer_and_an_unreachable_server_is_an_error()
     {
-        var (run, variables) = RunJob(_harness, ["p_code", "p_answer", "p_ok", "p_talked", "p_down_ok", "p_down_talked", "p_down_error"],
+        var (run, variables) = RunJob(_harness, ["p_code", "p_answer", "p_ok", "p_talked", "p_down_ok", "p_down_talked", "p_down_error", "p_bad_error"],
         [
             Rule("missing", Rest, ("url", _url + "nothing"), ("method", "GET"), ("save_response_to", "p_answer"), ("save_response_code_to", "p_code"),
                 ("save_success_to", "p_ok"), ("save_communication_success_to", "p_talked")),
             Rule("down", Rest, ("url", "http://127.0.0.1:1/items"), ("method", "GET"), ("save_success_to", "p_down_ok"),
                 ("save_communication_success_to", "p_down_talked"), ("save_error_to", "p_down_error"), ("report_error", "true")),
+            Rule("bad", Rest, ("url", "no url"), ("method", "GET"), ("save_error_to", "p_bad_error")),
         ]);
 
         Assert.Equal(("404", "no such item", "false", "true"), (variables["p_code"], variables["p_answer"], variables["p_ok"], variables["p_talked"]));
         Assert.Equal(("False", "false"), (variables["p_down_ok"], variables["p_down_talked"]));
         Assert.Contains("refused", variables["p_down_error"]);
         Assert.Single(Findings(run, "down"));
+        Assert.Contains("URI", variables["p_bad_error"]);
     }
 }
