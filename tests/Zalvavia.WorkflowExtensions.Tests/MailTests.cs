@@ -39,7 +39,7 @@ public sealed class MailTests : IClassFixture<MailTests.MailServer>, IDisposable
         var attachment = _harness.WriteFile("app/report.txt", "attached text");
         var saved = Directory.CreateDirectory(Path.Combine(_harness.WorkFolder, "saved")).FullName;
 
-        var (_, v) = RunJob(_harness, ["p_sent", "p_list_", "p_got", "p_one_", "p_deleted", "p_kept_", "p_after_"], [
+        var (_, v) = RunJob(_harness, ["p_sent", "p_list_", "p_got", "p_one_", "p_deleted", "p_kept_", "p_after_", "p_html_ok", "p_html_"], [
             Rule("send", SendMail, ("from_address", "robot@example.org"), ("from_name", "Robot"), ("recipients", MailServer.User),
                 ("mail_subject_text", "Weekly report"), ("mail_body_text", "All checks passed."), ("mail_attachments", attachment),
                 ("smtp_server", "127.0.0.1"), ("smtp_port", _server.SmtpPort.ToString()), ("smtp_user", "sender"), ("smtp_password", "smtp-secret"),
@@ -49,7 +49,11 @@ public sealed class MailTests : IClassFixture<MailTests.MailServer>, IDisposable
             Rule("delete", DeleteMessages, [.. Imap(), ("message_ids", "1"), ("save_success_to", "p_deleted")]),
             Rule("kept", GetMessages, [.. Imap(), ("omit_body", "true"), ("save_result_to", "p_kept")]),
             Rule("purge", ImapXDeleteMessages, [.. Imap(), ("message_ids", "1")]),
-            Rule("after", ImapXGetMessages, [.. Imap(), ("save_result_to", "p_after")])]);
+            Rule("after", ImapXGetMessages, [.. Imap(), ("save_result_to", "p_after")]),
+            // A message with an HTML body only has no text body to fetch.
+            Rule("html", SendMail, ("from_address", "robot@example.org"), ("recipients", MailServer.User), ("mail_subject_text", "Html note"),
+                ("mail_body_text", "<p>Done</p>"), ("mail_as_html", "true"), ("smtp_server", "127.0.0.1"), ("smtp_port", _server.SmtpPort.ToString())),
+            Rule("htmlget", GetMessages, [.. Imap(), ("msg_query", "SUBJECT \"Html note\""), ("save_result_to", "p_html"), ("save_success_to", "p_html_ok")])]);
 
         Assert.Equal("true", v["p_sent"]);
         Assert.Equal("sender:smtp-secret", Assert.Single(_server.Logins));
@@ -66,6 +70,8 @@ public sealed class MailTests : IClassFixture<MailTests.MailServer>, IDisposable
         // Without purge_deleted the MailKit delete only flags the message; the ImapX delete expunges it.
         Assert.Single(XElement.Parse(v["p_kept_"]!).Elements("message"));
         Assert.Empty(XElement.Parse(v["p_after_"]!).Elements());
+        Assert.Equal("True", v["p_html_ok"]);
+        Assert.Null(Assert.Single(XElement.Parse(v["p_html_"]!).Elements("message")).Element("bodyText"));
     }
 
     [Fact]
