@@ -133,6 +133,18 @@ public class JobTests : IDisposable
     }
 
     [Fact]
+    public void A_check_at_a_severity_the_profile_does_not_declare_is_counted_under_its_level()
+    {
+        var profile = _harness.WriteFile("profiles/job.xml", JobProfile().Replace("severity=\"3\">", "severity=\"2\">"));
+        var application = Path.GetDirectoryName(_harness.WriteFile("app/data.json", "{}"))!;
+        var run = _harness.RunJob(profile, application, "/p_expected:say \\\"hi\\\"\\/bye");
+
+        Assert.True(run.Completed, run.Output);
+        Assert.Equal("1:1;3:0;2:1;", run.Line("Results"));
+        Assert.StartsWith("Info:1;Error:0;2:1|", run.Line("L10NResults"));
+    }
+
+    [Fact]
     public void Rule_under_a_false_condition_does_not_run()
     {
         var run = Run("/p_expected:something else");
