@@ -46,8 +46,8 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
       // Typical to be found within: gtoc.pdf, p3e-toc.pdf, p1-toc.pdf, p2-toc.pdf, ...
       var sourcesOfLinks = new[] { "gtoc.pdf", Path.Combine("p3", "3e-gmo", "p3e-toc.pdf") }
         .Concat(Enumerable.Range(1, 6).Select(i => Path.Combine($"p{i}", $"p{i}-toc.pdf")))
-        .Concat(new DirectoryInfo(sequencePath.FullName).EnumerateDirectories().Where(subDir => !subDir.Name.EndsWith("add-info", StringComparison.InvariantCultureIgnoreCase)).Select(subDir => subDir.FullName)) // root of add-info (e.g. supplementquelle.pdf, anlagen-tablet.pdf) may contain links, but this should not be evaluated
-        .Select(f => Path.Combine(sequencePath.FullName, f)) // should have a full path name, but is ok, if it is not correct, as m2 / m3 are the important ones ...
+        .Concat(new DirectoryInfo(sequencePath.FullName).EnumerateDirectories().Where(subDir => !subDir.Name.EndsWith("add-info", StringComparison.InvariantCultureIgnoreCase)).SelectMany(subDir => new[] { Path.Combine(subDir.FullName, "m2-toc.pdf"), Path.Combine(subDir.FullName, "m3-toc.pdf") })) // root of add-info (e.g. supplementquelle.pdf, anlagen-tablet.pdf) may contain links, but this should not be evaluated
+        .Select(f => Path.Combine(sequencePath.FullName, f)) // relative names are joined to the sequence root; the m2 / m3 TOCs above are full paths already
         .Concat(_engine.GetVariable<string>("r_m2_m3_tocsies", string.Empty).Split('|', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
         .Where(File.Exists);
 
@@ -82,7 +82,7 @@ public class Check_VNeeS_011Action : PdfiumAction, IWorkflowExtensionAction {
 
 
       // VNeeS_011 and VNeeS_012 are executed with and without workflow option hideFindings. Therefore extra loops are implemented, to report findings ...
-      foreach (var subject in relativePaths.Where(file => (string.IsNullOrEmpty(ignoreList) ? !file.Split(Path.DirectorySeparatorChar, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).Contains("add-info", StringComparer.InvariantCultureIgnoreCase) : !_engine.IgnoreFile(file, ignoreList) ) &&
+      foreach (var subject in relativePaths.Where(file => !file.Split(Path.DirectorySeparatorChar, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).Contains("add-info", StringComparer.InvariantCultureIgnoreCase) && (string.IsNullOrEmpty(ignoreList) || !_engine.IgnoreFile(file, ignoreList)) &&
                                                               linkDictionary.All(kvp => !kvp.Value.ContainsKey(file)) && bookmarkDictionary.All(kvp => !kvp.Value.ContainsKey(file)))) {
         _engine.Reporting.AddFindingPdf(action, tocFile, tocFile, false, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + subject);
       }

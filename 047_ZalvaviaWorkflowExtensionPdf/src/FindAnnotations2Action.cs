@@ -89,6 +89,10 @@ namespace Zalvavia.Workflow.Extension.Pdf
 				{
 					_engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), pdfFile);
 				}
+				else if (!String.IsNullOrEmpty(saveSuccessTo))
+				{
+					_engine.SetVariable(saveSuccessTo, "false");
+				}
 				return;
 			}
 
@@ -163,13 +167,15 @@ namespace Zalvavia.Workflow.Extension.Pdf
 				{
 					try
 					{
-						// A failed save is only logged; the variable below is still set, and the
-						// action does not fail.
+						// A failed save is logged and leaves success false; the variable below is
+						// still set.
 						annotationsXml.Save(saveResultToFile);
 					}
 					catch (Exception ex)
 					{
 						_logger.LogError(ex, "Error saving annotation info");
+						if (!String.IsNullOrEmpty(saveSuccessTo))
+							_engine.SetVariable(saveSuccessTo, "false");
 					}
 				}
 
