@@ -223,7 +223,7 @@ public class FindPagesWithIncorrectFontColorsAction(IWorkflowEngine engine, IBac
                         // An empty color_tolerance string is treated like a missing one (exact match);
                         // a non-numeric value throws a FormatException, which ends page processing
                         // through the catch below.
-                        var tolerance = string.IsNullOrEmpty(colorTolerance) ? Convert.ToDouble(null as string) : Convert.ToDouble(colorTolerance);
+                        var tolerance = string.IsNullOrEmpty(colorTolerance) ? 0 : Convert.ToDouble(colorTolerance);
                         XmlNode? xPage = null;
 
                         bool CheckDetails = !string.IsNullOrEmpty(sSaveResultToFile) || !string.IsNullOrEmpty(sSaveResultToVariable);

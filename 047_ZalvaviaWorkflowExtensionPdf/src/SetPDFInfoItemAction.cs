@@ -110,11 +110,6 @@ public class SetPDFInfoItemAction : PdfiumAction, IWorkflowExtensionAction
                 changed = changed || outputDocument.Save(Path.ChangeExtension(pdfPath, ".~pdf"), PdfSaveFlags.NoIncremental);
                 if (!changed)
                 {
-                    if (!string.IsNullOrEmpty(successParameterName))
-                    {
-                        _engine.SetVariable(successParameterName, BoolStr.False);
-                    }
-
                     _engine.HandleError(action, successParameterName, errorParameterName, reportError, string.Empty, "Could not save document");
                 }
             }
