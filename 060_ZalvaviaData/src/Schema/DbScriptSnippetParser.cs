@@ -29,7 +29,7 @@ namespace Zalvavia.Data.Schema
                     // lines are kept as body text of the current snippet.
                     if (line.Trim().StartsWith(tagString, StringComparison.OrdinalIgnoreCase))
                     {
-                        string tag = line.Substring(tagString.Length).Trim();
+                        string tag = line.Trim().Substring(tagString.Length).Trim();
 
                         if (tag.StartsWith(snippetString, StringComparison.OrdinalIgnoreCase))
                         {
