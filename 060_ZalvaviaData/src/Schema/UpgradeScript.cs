@@ -17,14 +17,14 @@ namespace Zalvavia.Data.Schema
         }
 
         /// <summary>
-        /// Expects names like "Provider_Schema_From_x_To" with at least six parts. For example,
-        /// "Postgres_app_1.0_to_1.1_x" gives provider Postgres, schema "app", from 1.0 and to...
-        /// no: the last part is To and the third from last is From.
+        /// Expects names like "Provider_Schema_From_x_To" with at least five parts: the last part is
+        /// To and the third from last is From. For example, "Postgres_app_1.0_to_1.1" gives provider
+        /// Postgres, schema "app", from 1.0 and to 1.1.
         /// </summary>
         public static UpgradeScript? TryCreate(string fileName)
         {
             var nameParts = Path.GetFileNameWithoutExtension(fileName)?.Split('_');
-            if (nameParts is { Length: >= 6 }
+            if (nameParts is { Length: >= 5 }
                 && Enum.TryParse<DbProvider>(nameParts[0], true, out var provider)
                 && Version.TryParse(nameParts[^3], out var versionFrom)
                 && Version.TryParse(nameParts[^1], out var versionTo))
@@ -33,7 +33,7 @@ namespace Zalvavia.Data.Schema
                 {
                     FileName = fileName,
                     Provider = provider,
-                    SchemaName = string.Join("_", nameParts.Skip(1).Take(nameParts.Length - 5)),
+                    SchemaName = string.Join("_", nameParts.Skip(1).Take(nameParts.Length - 4)),
                     VersionFrom = versionFrom,
                     VersionTo = versionTo
                 };
