@@ -74,8 +74,8 @@ namespace Zalvavia.Data.Schema
         {
             DbConnector conn = new DbConnector(css);
 
-            // Version.Build and Revision are -1 when not set, and that value is written as is.
-            int[] values = new int[] { version.Major, version.Minor, version.Build, version.Revision };
+            // Version.Build and Revision are -1 when not set, and are then written as 0.
+            int[] values = new int[] { version.Major, version.Minor, Math.Max(0, version.Build), Math.Max(0, version.Revision) };
 
             try
             {
@@ -91,7 +91,9 @@ namespace Zalvavia.Data.Schema
                 }
             }
             catch
-            { }
+            {
+                throw;
+            }
         }
 
         public string GetScriptHeadline()
@@ -227,7 +229,7 @@ namespace Zalvavia.Data.Schema
             script.AppendLine("-- " + new string('=', 80));
             script.AppendLine();
 
-            int[] values = new int[] { targetVersion.Major, targetVersion.Minor, targetVersion.Build, targetVersion.Revision };
+            int[] values = new int[] { targetVersion.Major, targetVersion.Minor, Math.Max(0, targetVersion.Build), Math.Max(0, targetVersion.Revision) };
 
             for (int i = 0; i < values.Length; i++)
             {
