@@ -55,7 +55,7 @@ namespace Zalvavia.Caching
                     {
                         _provisions.Remove(key);
                     }
-                    return ant.Result;
+                    return ant.GetAwaiter().GetResult();
                 });
 
                 // The task is registered while the lock is still held, so no second load can start
