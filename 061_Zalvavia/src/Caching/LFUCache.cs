@@ -103,17 +103,20 @@ namespace Zalvavia.Caching
         }
 
         /// <summary>
-        /// This method does not take the lock itself; Put calls it while already holding the lock.
+        /// This method takes the lock itself; Put calls it while already holding the lock, which is re-entrant.
         /// </summary>
         public override void Remove(TKey key)
         {
-            Entry entry;
-            if (!Index.TryGetValue(key, out entry))
-                return;
+            lock (SyncRoot)
+            {
+                Entry entry;
+                if (!Index.TryGetValue(key, out entry))
+                    return;
 
-            Index.Remove(key);
+                Index.Remove(key);
 
-            RemoveFromBucket(entry);
+                RemoveFromBucket(entry);
+            }
         }
 
         public override void Clear()
