@@ -86,9 +86,12 @@ namespace Zalvavia.Caching
 
         public override void Remove(TKey key)
         {
-            Entry entry;
-            if (Index.TryGetValue(key, out entry))
-                Remove(entry);
+            lock (SyncRoot)
+            {
+                Entry entry;
+                if (Index.TryGetValue(key, out entry))
+                    Remove(entry);
+            }
         }
 
         protected virtual void Remove(Entry entry)
