@@ -47,7 +47,11 @@ namespace Zalvavia.Caching
                 // One holder per key: wait while this key is out, or while the hot count is at
                 // _maxHot. Release wakes the waiters.
                 while(_hotItems.ContainsKey(key) || _hotItems.Count >= _maxHot)
+                {
                     Monitor.Wait(_sync);
+                    if(_disposed)
+                        throw new ObjectDisposedException("Pool");
+                }
 
                 var item = PopColdItem(key);
 
@@ -100,7 +104,11 @@ namespace Zalvavia.Caching
                 // Waits until a holder releases the key, so an object in use is never disposed
                 // here.
                 while(_hotItems.ContainsKey(key))
+                {
                     Monitor.Wait(_sync);
+                    if(_disposed)
+                        throw new ObjectDisposedException("Pool");
+                }
 
                 TryDispose(PopColdItem(key) as IDisposable);
             }
@@ -202,6 +210,7 @@ namespace Zalvavia.Caching
                 catch { }
 
                 _disposed = true;
+                Monitor.PulseAll(_sync);
             }
         }
 
