@@ -96,9 +96,21 @@ namespace Zalvavia.Caching
             SessionTimeout = timeout;
             CleanupInterval = cleanupInterval;
 
-            // Every instance starts its own endless background thread. The thread holds a
-            // reference to the cache, so the cache is never collected while it runs.
-            new Thread(CollectGarbage) { IsBackground = true }.Start();
+            // Every instance starts its own background thread. The thread holds only a weak
+            // reference to the cache and ends once the cache has been collected.
+            var weak = new WeakReference<SessionCache>(this);
+            new Thread(() => RunCollector(weak, cleanupInterval)) { IsBackground = true }.Start();
+        }
+
+        private static void RunCollector(WeakReference<SessionCache> weak, TimeSpan interval)
+        {
+            SessionCache cache;
+            while (weak.TryGetTarget(out cache))
+            {
+                cache.CollectGarbage();
+                cache = null;
+                Thread.Sleep(interval);
+            }
         }
 
         /// <summary>
@@ -175,21 +187,16 @@ namespace Zalvavia.Caching
         /// </summary>
         private void CollectGarbage()
         {
-            while (true)
+            lock (_Items)
             {
-                lock (_Items)
+                try
                 {
-                    try
-                    {
-                        // Find items to dispose of...
-                        _Items.Keys.Where(key => _Items[key].TryDispose(false)).ToList()
-                        // ... and remove them from the collection.
-                        .ForEach(key => _Items.Remove(key));
-                    }
-                    catch { }
+                    // Find items to dispose of...
+                    _Items.Keys.Where(key => _Items[key].TryDispose(false)).ToList()
+                    // ... and remove them from the collection.
+                    .ForEach(key => _Items.Remove(key));
                 }
-
-                Thread.Sleep(CleanupInterval);
+                catch { }
             }
         }
     }
