@@ -201,7 +201,7 @@ public class ArchivedConfigFileSystem : ConfigFileSystemBase, IDisposable
         }
         // Drops the base folder and its separator, e.g. base "cfg" and path "cfg/app.json" give
         // "app.json".
-        return path.Substring(_baseFolder.Length + 1);
+        return path.Length > _baseFolder.Length ? path.Substring(_baseFolder.Length + 1) : string.Empty;
     }
 
     private bool IsArchivePath(string? path)
