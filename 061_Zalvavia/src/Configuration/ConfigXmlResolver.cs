@@ -101,7 +101,7 @@ namespace Zalvavia.Configuration
             // We need to trim off any slashes, normally only a single leading slash because a URL has to start with '/'
             // to avoid it being considered a relative url. ALl other slashes are considered folder separators and are
             // replaced with back slashes instead.
-            return _streamDecorator(_fileSystem.OpenStream(absoluteUri.AbsolutePath.Replace('/', '\\').TrimStart('\\')));
+            return _streamDecorator(_fileSystem.OpenStream(Uri.UnescapeDataString(absoluteUri.AbsolutePath).Replace('/', '\\').TrimStart('\\')));
         }
     }
 }
