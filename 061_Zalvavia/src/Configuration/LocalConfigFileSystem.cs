@@ -80,7 +80,10 @@ namespace Zalvavia.Configuration
                     // Turns absolute watcher paths into normalized relative paths, removing the
                     // root and its separator, e.g. "C:\cfg\a\b.xml" under "C:\cfg" becomes
                     // "a/b.xml".
-                    changedFiles = filenames.Select(f => NormalizePath(f.Substring(_rootPath.Length + 1))).Where(_requestedFiles.Contains).ToArray();
+                    // Requested paths are compared after mapping, since the watcher reports
+                    // mapped locations.
+                    var reported = new HashSet<string>(filenames.Select(f => NormalizePath(f.Substring(_rootPath.Length + 1))), StringComparer.OrdinalIgnoreCase);
+                    changedFiles = _requestedFiles.Where(r => reported.Contains(MapPath(r))).ToArray();
                 }
 
                 if (changedFiles.Length == 0)
