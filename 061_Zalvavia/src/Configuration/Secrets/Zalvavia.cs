@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Xml.Serialization;
 
 namespace Zalvavia.Configuration.Secrets;
@@ -42,7 +43,7 @@ class ZalvaviaSecretsProvider : ISecretsProvider, IDisposable
 
         if (useCache)
         {
-            _parametersLazy = new Lazy<Dictionary<string, string>>(GetParameters);
+            _parametersLazy = new Lazy<Dictionary<string, string>>(GetParameters, LazyThreadSafetyMode.PublicationOnly);
         }
     }
 
@@ -59,26 +60,34 @@ class ZalvaviaSecretsProvider : ISecretsProvider, IDisposable
             parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         // Keys are parameter names with the "/name/" prefix removed, and they are
-        // case-insensitive. Only a single response page is read.
+        // case-insensitive. All response pages are read.
         var path = "/" + name + "/";
         try
         {
-            var result = _client.GetParametersByPathAsync(new GetParametersByPathRequest
+            string nextToken = null;
+            do
             {
-                Path = path,
-                WithDecryption = true
-            }).ConfigureAwait(false).GetAwaiter().GetResult();
+                var result = _client.GetParametersByPathAsync(new GetParametersByPathRequest
+                {
+                    Path = path,
+                    WithDecryption = true,
+                    NextToken = nextToken
+                }).ConfigureAwait(false).GetAwaiter().GetResult();
 
-            _logger.LogDebug("Retrieved parameters by path '" + path+"': "+string.Join(",", result.Parameters.Select(p => p.Name.Substring(path.Length))));
+                _logger.LogDebug("Retrieved parameters by path '" + path+"': "+string.Join(",", result.Parameters.Select(p => p.Name.Substring(path.Length))));
 
-            foreach (var param in result.Parameters)
-            {
-                parameters[param.Name.Substring(path.Length)] = param.Value;
-            }
+                foreach (var param in result.Parameters)
+                {
+                    parameters[param.Name.Substring(path.Length)] = param.Value;
+                }
+
+                nextToken = result.NextToken;
+            } while (!string.IsNullOrEmpty(nextToken));
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "Failed to retrieve parameters by path '" + path + "'");
+            throw;
         }
 
         return parameters;
@@ -87,7 +96,15 @@ class ZalvaviaSecretsProvider : ISecretsProvider, IDisposable
     public bool TryGetValue(string key, out string value)
     {
         // Without caching, both paths are fetched again on every lookup.
-        return (_parametersLazy?.Value ?? GetParameters()).TryGetValue(key, out value);
+        try
+        {
+            return (_parametersLazy?.Value ?? GetParameters()).TryGetValue(key, out value);
+        }
+        catch (Exception)
+        {
+            value = null;
+            return false;
+        }
     }
 
     public void Dispose()
