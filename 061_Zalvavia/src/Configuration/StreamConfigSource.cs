@@ -516,10 +516,6 @@ public class StreamConfigSource : IConfigSource
         {
             return SourceFileName.Replace("*", name ?? string.Empty);
         }
-        if (!string.IsNullOrEmpty(name))
-        {
-            return name;
-        }
         return SourceFileName;
     }
 }
