@@ -30,7 +30,7 @@ public class ValidateChildAttribute : ValidationAttribute
         {
             // Each element is validated through this same method under an indexed name, such as
             // "Items[2]". Only failures are kept.
-            validationResults.AddRange(collection.Cast<object>().Select((element, i) => IsValid(element,
+            validationResults.AddRange(collection.Cast<object>().Select((element, i) => element == null ? ValidationResult.Success : IsValid(element,
                     new ValidationContext(element)
                     {
                         DisplayName = $"{validationContext.DisplayName}[{i}]",
