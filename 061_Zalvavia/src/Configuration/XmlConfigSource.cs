@@ -204,7 +204,7 @@ public class XmlConfigSource : StreamConfigSource
         XDocument LoadDocument()
         {
             XDocument doc;
-            using (var reader = Container.FileSystem.OpenXml(GetFileName(name), SchemaFileName, null, CheckInputStream))
+            using (var reader = Container.FileSystem.OpenXml(GetFileName(name), SchemaFileName, null, s => CheckInputStream(s, false)))
             {
                 doc = XDocument.Load(reader);
             }
@@ -233,9 +233,11 @@ public class XmlConfigSource : StreamConfigSource
         return document.OuterXml;
     }
 
-    private Stream CheckInputStream(Stream input)
+    private Stream CheckInputStream(Stream input) => CheckInputStream(input, ResolveSecrets);
+
+    private Stream CheckInputStream(Stream input, bool resolveSecrets)
     {
-        if (!IsEncrypted && !IsSigned)
+        if (!IsEncrypted && !IsSigned && !resolveSecrets)
             return input;
 
         var document = new XmlDocument();
@@ -244,15 +246,14 @@ public class XmlConfigSource : StreamConfigSource
             document.Load(input);
         }
 
-        // The order matters: decrypting first lets secrets resolve in plain text, and the
-        // signature check runs last. It passes only if Check matches the document in that resolved
-        // state.
-        if (IsEncrypted)
-            document.Decrypt();
-        if (ResolveSecrets && Container.VariableResolver != null)
-            Container.VariableResolver.Resolve(document);
+        // The order matters: the signature check runs first on the content as stored, then
+        // decrypting lets secrets resolve in plain text.
         if (IsSigned && !SignatureService.Check(document))
             throw new SecurityException($@"Xml signature validation failed for '{SourceFileName}'.");
+        if (IsEncrypted)
+            document.Decrypt();
+        if (resolveSecrets && Container.VariableResolver != null)
+            Container.VariableResolver.Resolve(document);
 
         // The input stream was disposed above, so the checked document is handed back in a new
         // stream rewound to the start.
