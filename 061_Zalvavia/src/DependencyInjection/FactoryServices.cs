@@ -121,6 +121,7 @@ namespace Zalvavia.DependencyInjection
 
         void IInstanceProvider.ReleaseInstance(InstanceContext instanceContext, object instance)
         {
+            TheFactory.Release(instance);
         }
 
         #endregion
@@ -191,6 +192,13 @@ namespace Zalvavia.DependencyInjection
                 throw new InvalidOperationException("The factory is not initialized.");
 
             return _container.ResolveAll<TObject>();
+        }
+
+        public static void Release(object instance)
+        {
+            // After DisposeContainer the container has already released what it tracked.
+            if (_container != null)
+                _container.Release(instance);
         }
 
         public static void DisposeContainer()
