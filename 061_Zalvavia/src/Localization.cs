@@ -186,7 +186,7 @@ public class Localization : ILocalization, IDisposable
         try
         {
             // Only load what is need already
-            foreach (var language in _source.GetLanguages(name).Where(l => _loadedLanguages.ContainsKey(l))) LoadResourceLanguage(name, language);
+            foreach (var language in _source.GetLanguages(name).Where(l => _loadedLanguages.ContainsKey(l) || _loadedLanguages.Values.Contains(l, StringComparer.OrdinalIgnoreCase))) LoadResourceLanguage(name, language);
         }
         catch { }
     }
