@@ -34,14 +34,15 @@ namespace Zalvavia.Web
 
             if (cachedObj == null)
             {
-                // An absent key goes through Get so the expiry policy is applied; the expiry
-                // arguments are used only in this case.
+                // An absent key goes through Get so the expiry policy is applied.
                 Get(key, expirationMinutes, isAbsoluteExpiration, () => value);
                 return;
             }
 
-            // The indexer stores the replacement without the expiry given to this call.
-            cache[fullKey] = (object)value ?? nullValue;
+            // Insert stores the replacement with the expiry given to this call.
+            cache.Insert(fullKey, (object)value ?? nullValue, null,
+                isAbsoluteExpiration ? DateTime.Now.AddMinutes(expirationMinutes) : Cache.NoAbsoluteExpiration,
+                isAbsoluteExpiration ? Cache.NoSlidingExpiration : TimeSpan.FromMinutes(expirationMinutes));
         }
 
         /// <summary>
