@@ -366,12 +366,11 @@ public class PdfArray : PdfObject
     }
 
     /// <summary>
-    /// The integer is written with the float setter, so it is stored as a real number; large ints
-    /// such as 16777217 lose precision.
+    /// The integer is written with the integer setter, so it is stored as an integer.
     /// </summary>
     public bool SetNumber(int index, int value)
     {
-        return Library.FPDFArray_SetFloatAt(Handle, (uint)index, value);
+        return Library.FPDFArray_SetIntegerAt(Handle, (uint)index, value);
     }
 
     public bool SetNull(int index)
