@@ -76,6 +76,7 @@ public class PdfDictionary : PdfObject
         // is walked only once across the whole search.
         seenContainers ??= new List<IntPtr>();
         seenContainers.Add(Handle);
+        seenResources ??= new List<IntPtr>();
 
         PdfDictionary? resourcesDictionary = GetDictionaryValue("Resources");
 
