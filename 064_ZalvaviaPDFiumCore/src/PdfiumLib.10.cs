@@ -753,7 +753,7 @@ namespace Zalvavia.PDFiumCore
                     var num = _FPDFText_GetText(text_page, start_index, count, (IntPtr)bufferPtr);
                     // The returned count includes the terminator, so one is dropped. For count 5
                     // the engine returns 6 and the string keeps the first 5 chars.
-                    return new string(buffer, 0, num - 1);
+                    return new string(buffer, 0, Math.Max(num - 1, 0));
                 }
             }
             finally
