@@ -1227,15 +1227,15 @@ public unsafe partial class PdfiumLib
 
         try
             {
-            // The terminator is part of bytes, so the length passed below counts it; for "ab" the
-            // call gets 3 bytes.
+            // The terminator is part of bytes, but the length passed below leaves it out; for "ab"
+            // the call gets 2 bytes.
             byte[] bytes = Encoding.UTF8.GetBytes(value + '\0');
             fixed (byte* bytesPtr = bytes)
                 {
                 IntPtr strPtr = new(bytesPtr);
                 // bstr is passed by ref only to a local copy of the handle, so any change the
                 // native call makes to the handle itself is not returned to the caller.
-                return this._FPDF_BStr_Set(ref bstr, strPtr, bytes.Length);
+                return this._FPDF_BStr_Set(ref bstr, strPtr, bytes.Length - 1);
                 }
             }
         finally
