@@ -69,19 +69,39 @@ namespace Zalvavia.Workflow.Engine.ExtensionContracts.v1.Models
         /// the list below.
         /// </summary>
         [XmlIgnore]
-        public Dictionary<string, string[]> Attributes { get; set; }
+        public Dictionary<string, string[]> Attributes
+        {
+            get
+            {
+                if (_pendingAttributes != null)
+                {
+                    // Duplicate keys in the input make ToDictionary throw.
+                    _attributes = _pendingAttributes.ToDictionary(x => x.Key, x => x.Values);
+                    _pendingAttributes = null;
+                }
+                return _attributes;
+            }
+            set
+            {
+                _attributes = value;
+                _pendingAttributes = null;
+            }
+        }
+
+        private Dictionary<string, string[]> _attributes;
+        private List<AttributeElement> _pendingAttributes;
 
         [XmlArray(ElementName = "attributes")]
         [XmlArrayItem(ElementName = "attribute")]
         public List<AttributeElement> SerializableAttributes
         {
-            // Builds a new list on every get; an item added to the returned list is not seen by
-            // Attributes, and a null Attributes throws.
+            // Returns the list last set, so items added to it reach Attributes on its next read;
+            // otherwise builds a new list from Attributes, or null when there are none.
             get =>
-                Attributes.Select(x => new AttributeElement { Key = x.Key, Values = x.Value }).ToList();
-            // Duplicate keys in the input make ToDictionary throw.
+                _pendingAttributes ?? Attributes?.Select(x => new AttributeElement { Key = x.Key, Values = x.Value }).ToList();
+            // The list is kept as given and turned into Attributes when that is next read.
             set =>
-                Attributes = value.ToDictionary(x => x.Key, x => x.Values);
+                _pendingAttributes = value;
         }
     }
 }
