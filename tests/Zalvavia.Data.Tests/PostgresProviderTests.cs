@@ -83,6 +83,14 @@ public class PostgresProviderTests : IClassFixture<PostgresServer>
         Assert.Contains("CREATE OR REPLACE VIEW \"shop\".\"item_names\"", script);
     }
 
+    [Fact]
+    public void SnippetTagIndentedWithSpacesStartsASnippet()
+    {
+        var snippet = Assert.Single(DbScriptSnippetParser.Parse("  ---> SNIPPET: Replace MyTag\nSELECT 1;"));
+        Assert.Equal((DbSnippetInsertionMode.Replace, "MyTag"), (snippet.InsertionMode, snippet.InsertionTag));
+        Assert.Equal(["SELECT 1;"], snippet.Lines);
+    }
+
     /// <summary>
     /// A table with one default record and a partial index in a tablespace, and a view whose first line is AS.
     /// </summary>
