@@ -91,6 +91,15 @@ public class PostgresProviderTests : IClassFixture<PostgresServer>
         Assert.Equal(["SELECT 1;"], snippet.Lines);
     }
 
+    [Theory]
+    [InlineData("app")]
+    [InlineData("my_app")]
+    public void UpgradeScriptsAreFoundByTheirSchemaName(string schemaName)
+    {
+        var repository = new UpgradeScriptRepository([$"Postgres_{schemaName}_1.0_to_1.1.sql"]);
+        var script = Assert.Single(repository.GetScripts(DbProvider.Postgres, schemaName, new Version(1, 0)));
+        Assert.Equal(new Version(1, 1), script.VersionTo);
+    }
     /// <summary>
     /// A table with one default record and a partial index in a tablespace, and a view whose first line is AS.
     /// </summary>
