@@ -100,6 +100,26 @@ public class PostgresProviderTests : IClassFixture<PostgresServer>
         var script = Assert.Single(repository.GetScripts(DbProvider.Postgres, schemaName, new Version(1, 0)));
         Assert.Equal(new Version(1, 1), script.VersionTo);
     }
+
+    [Fact]
+    public void AMajorMinorSchemaVersionWrittenToTheDatabaseReadsBack()
+    {
+        _connector.ExecuteCommand("CREATE TABLE shop.db_settings (skey varchar(50) PRIMARY KEY, nvalue int)");
+
+        ZalvaviaSchema.Specifics.WriteVersionToDb(_server.ConnectionString, "shop", new Version(24, 1));
+        Assert.Equal(new Version(24, 1, 0, 0), ZalvaviaSchema.Specifics.ReadVersionFromDb(_server.ConnectionString, "shop"));
+
+        foreach (var sql in ZalvaviaSchema.Specifics.GetMigrationScriptVersionUpdate(DbProvider.Postgres, "shop", new Version(24, 2)).Split("\n").Where(l => l.StartsWith("UPDATE")))
+            _connector.ExecuteCommand(sql);
+        Assert.Equal(new Version(24, 2, 0, 0), ZalvaviaSchema.Specifics.ReadVersionFromDb(_server.ConnectionString, "shop"));
+    }
+
+    [Fact]
+    public void WritingTheSchemaVersionWithoutASettingsTableFails()
+    {
+        Assert.ThrowsAny<Exception>(() => ZalvaviaSchema.Specifics.WriteVersionToDb(_server.ConnectionString, "shop", new Version(24, 1)));
+    }
+
     /// <summary>
     /// A table with one default record and a partial index in a tablespace, and a view whose first line is AS.
     /// </summary>
