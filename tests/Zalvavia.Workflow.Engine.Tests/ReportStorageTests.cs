@@ -1,7 +1,9 @@
 using System.Xml.Linq;
+using System.Xml.Serialization;
 using Zalvavia.Data;
 using Zalvavia.Data.Tests;
 using Zalvavia.Testing;
+using Zalvavia.Workflow.Engine.ExtensionContracts.v1.Models;
 using Zalvavia.Workflow.Engine.Reporting.ReportStorage;
 using Zalvavia.Workflow.Engine.Testing;
 using Xunit;
@@ -89,6 +91,16 @@ public sealed class ReportStorageTests : IClassFixture<PostgresServer>, IDisposa
         Assert.NotEmpty(ReadBack(jobId, application).XmlReport.Descendants("check").Single(c => (string?)c.Element("id") == "report").Descendants("finding"));
         Assert.Empty(XDocument.Load(Path.Combine(_harness.WorkFolder, "results.xml")).Root!.Elements());
         Assert.Empty(XDocument.Load(Path.Combine(_harness.WorkFolder, "contexts.xml")).Root!.Elements());
+    }
+
+    [Fact]
+    public void Report_contexts_as_the_contexts_action_writes_them_read_back_with_their_attributes()
+    {
+        const string xml = """<root><reportContext><jobId>j1</jobId><attributes><attribute key="a"><value>1</value><value>2</value></attribute></attributes></reportContext></root>""";
+
+        var read = (ReportContextWrapper)new XmlSerializer(typeof(ReportContextWrapper)).Deserialize(new StringReader(xml))!;
+
+        Assert.Equal(["1", "2"], read.ReportContexts.Single().Attributes["a"]);
     }
 
     [Fact]
