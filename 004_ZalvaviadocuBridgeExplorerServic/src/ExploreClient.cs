@@ -246,26 +246,25 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Client.Legacy.v1
         }
 
         /// <summary>
-        /// ContinueWith runs even when the base task faults or is cancelled, and reading t.Result
-        /// then throws an AggregateException, so callers see the wrapped error rather than the
-        /// original one.
+        /// ContinueWith runs even when the base task faults or is cancelled; GetAwaiter().GetResult()
+        /// then rethrows the original error, so callers see it unwrapped.
         /// </summary>
         public Task<FunctionResultDTO[]> DeleteAsync(string[] ids, bool blind)
         {
             // Unlike the synchronous Delete, a null result here throws inside the continuation
             // instead of yielding null.
             return _client.DeleteAsync(blind, ids?.AsEnumerable())
-                .ContinueWith(t => t.Result.ToArray());
+                .ContinueWith(t => t.GetAwaiter().GetResult().ToArray());
         }
 
         /// <summary>
-        /// Same continuation behaviour as DeleteAsync: faults surface wrapped in AggregateException
-        /// and a null result throws.
+        /// Same continuation behaviour as DeleteAsync: faults surface unwrapped and a null result
+        /// throws.
         /// </summary>
         public Task<FunctionResultDTO[]> LockAsync(string[] ids, bool @lock, bool blind)
         {
             return _client.LockAsync(@lock, blind, ids?.AsEnumerable())
-                .ContinueWith(t => t.Result.ToArray());
+                .ContinueWith(t => t.GetAwaiter().GetResult().ToArray());
         }
 
         public Task UpdateAsync(DVOBaseDTO[] dtos)
