@@ -50,6 +50,17 @@ public class DocuBridgeClientTests
     }
 
     [Fact]
+    public async Task ExploreDeleteAsync_AnErrorStatusFaultsWithTheApiException()
+    {
+        using var server = new OneRequestServer(500, "text/plain", "store down");
+        var client = new ExploreClient(server.CreateClient());
+
+        var ex = await Assert.ThrowsAsync<Zalvavia.docuBridge.ApiException>(() => client.DeleteAsync(new[] { "D1" }, false));
+
+        Assert.Equal(500, ex.StatusCode);
+    }
+
+    [Fact]
     public void SubmissionGetItem_NoContentMeansNoItem()
     {
         using var server = new OneRequestServer(204, "application/json", "");
