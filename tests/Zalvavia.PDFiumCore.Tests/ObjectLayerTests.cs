@@ -24,15 +24,16 @@ public class ObjectLayerTests : IDisposable
 
     // One page with a link to a URI, content that draws an XObject its resources lack, one bookmark
     // to a named destination, an attached file and an Info dictionary; with a user password, encrypted
-    // (its dictionary only: strings and streams stay plain).
-    string MakePdf(string? userPassword = null)
+    // (its dictionary only: strings and streams stay plain). The page's resources and objects from 11 on
+    // may be given.
+    string MakePdf(string? userPassword = null, string resources = "<< >>", params string[] more)
     {
         var (encrypt, dictionary) = userPassword != null ? StandardSecurity.Encrypt(11, -4, userPassword) : ("", "");
         string[] objects =
         [
             "<< /Type /Catalog /Pages 2 0 R /Outlines 5 0 R /Names << /Dests << /Names [(chap1) [3 0 R /XYZ 0 792 0]] >> /EmbeddedFiles << /Names [(a.txt) 9 0 R] >> >> >>",
             "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Resources << >> /Contents 4 0 R /Annots [7 0 R] >>",
+            $"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Resources {resources} /Contents 4 0 R /Annots [7 0 R] >>",
             "<< /Length 13 >>\nstream\nq /Im9 Do Q\n\nendstream",
             "<< /Type /Outlines /First 6 0 R /Last 6 0 R /Count 1 >>",
             "<< /Title (Chapter 1) /Parent 5 0 R /Dest (chap1) >>",
@@ -41,6 +42,7 @@ public class ObjectLayerTests : IDisposable
             "<< /Type /Filespec /F (a.txt) /UF (a.txt) /EF << /F 10 0 R >> >>",
             "<< /Type /EmbeddedFile /Length 5 >>\nstream\nhello\nendstream",
         ];
+        objects = [.. objects, .. more];
         if (userPassword != null)
             objects = [.. objects, dictionary];
         var pdf = new StringBuilder("%PDF-1.7\n");
@@ -96,6 +98,37 @@ public class ObjectLayerTests : IDisposable
         var attachment = Assert.Single(doc.EnumerateAttachments());
         Assert.Equal("a.txt", attachment.GetStringValue("UF"));
         Assert.Equal(10, attachment.GetDictionaryValue("EF")!.GetValue("F")!.GetObjNum());
+    }
+
+    [Fact]
+    public void SetNumber_StoresAnIntegerExactly()
+    {
+        using var doc = PdfDocument.Load(Lib, MakePdf());
+        var mediaBox = Assert.Single(doc.EnumeratePageDictionaries()).GetArrayValue("MediaBox")!;
+
+        Assert.True(mediaBox.SetNumber(2, 16777217));
+        Assert.Equal(16777217, mediaBox.GetIntegerAt(2));
+    }
+
+    [Fact]
+    public void EnumerateResources_GivesAFontSharedByTwoFormsOnce()
+    {
+        const string form = "<< /Type /XObject /Subtype /Form /BBox [0 0 10 10] /Resources << /Font << /F1 13 0 R >> >> /Length 0 >>\nstream\n\nendstream";
+        using var doc = PdfDocument.Load(Lib, MakePdf(null, "<< /XObject << /Fm1 11 0 R /Fm2 12 0 R >> >>",
+            form, form, "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"));
+
+        var font = Assert.Single(Assert.Single(doc.EnumeratePageDictionaries()).EnumerateResources(PdfResourceType.Font));
+        Assert.Equal(("F1", 13), (font.key, font.resource.GetObjNum()));
+    }
+
+    [Fact]
+    public void GetText_OfAPageWithoutTextIsEmpty()
+    {
+        using var doc = PdfDocument.Load(Lib, MakePdf());
+        using var page = doc.LoadPage(0)!;
+        using var text = page.LoadTextPage()!;
+
+        Assert.Equal(string.Empty, text.GetText(0, 5));
     }
 
     [Fact]
