@@ -107,7 +107,6 @@ public class PdfDictionary : PdfObject
                 {
                     // The resource list is shared with nested calls, so a font or image used by
                     // several forms or pages is returned once, at its first place found.
-                    seenResources ??= new List<IntPtr>();
                     if (seenResources.Contains(resource.Handle))
                     {
                         continue;

@@ -77,22 +77,15 @@ namespace Zalvavia.Data.Schema
             // Version.Build and Revision are -1 when not set, and are then written as 0.
             int[] values = new int[] { version.Major, version.Minor, Math.Max(0, version.Build), Math.Max(0, version.Revision) };
 
-            try
+            for (int i = 0; i < values.Length; i++)
             {
-                for (int i = 0; i < values.Length; i++)
-                {
-                    // An existing row is updated, otherwise inserted, so the four keys stay one
-                    // row each.
-                    string sql = "1".Equals(conn.GetScalarValue(string.Format("SELECT COUNT(0) FROM [{0}].[DB_SETTINGS] WHERE [sKey] = 'VERSION_{1}'", schemaName, i)).ToString()) ?
-                                 string.Format("UPDATE [{0}].[DB_SETTINGS] SET [nValue] = {2} WHERE [sKey] = 'VERSION_{1}'", schemaName, i, values[i]) :
-                                 string.Format("INSERT INTO [{0}].[DB_SETTINGS] ([sKey], [nValue]) VALUES ('VERSION_{1}', {2})", schemaName, i, values[i]);
+                // An existing row is updated, otherwise inserted, so the four keys stay one
+                // row each.
+                string sql = "1".Equals(conn.GetScalarValue(string.Format("SELECT COUNT(0) FROM [{0}].[DB_SETTINGS] WHERE [sKey] = 'VERSION_{1}'", schemaName, i)).ToString()) ?
+                             string.Format("UPDATE [{0}].[DB_SETTINGS] SET [nValue] = {2} WHERE [sKey] = 'VERSION_{1}'", schemaName, i, values[i]) :
+                             string.Format("INSERT INTO [{0}].[DB_SETTINGS] ([sKey], [nValue]) VALUES ('VERSION_{1}', {2})", schemaName, i, values[i]);
 
-                    conn.ExecuteCommand(sql);
-                }
-            }
-            catch
-            {
-                throw;
+                conn.ExecuteCommand(sql);
             }
         }
 
