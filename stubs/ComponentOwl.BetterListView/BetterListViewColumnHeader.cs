@@ -1,5 +1,5 @@
 // Stands in for ComponentOwl.BetterListView's column header (not served): a WinForms ColumnHeader with
-// the minimum width, auto-resize and sorting options that 001 sets.
+// the minimum width, auto-resize and sorting options that Batch Processing sets.
 namespace ComponentOwl.BetterListView;
 
 public class BetterListViewColumnHeader : ColumnHeader

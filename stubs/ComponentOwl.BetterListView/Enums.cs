@@ -1,5 +1,5 @@
 // Stands in for the option enums of ComponentOwl.BetterListView (not served); only the values that
-// 001's batch list uses.
+// Batch Processing's batch list uses.
 namespace ComponentOwl.BetterListView;
 
 public enum BetterListViewCheckBoxAppearance { Hide, CheckBox, Modern }

@@ -1,5 +1,5 @@
 // Stands in for RibbonLib.Interop (the Windows Ribbon COM types; not served): the property keys,
-// values, property sets, collections and images that 001's main form passes around.
+// values, property sets, collections and images that Batch Processing's main form passes around.
 namespace RibbonLib.Interop;
 
 public readonly record struct PropertyKey(int Id);

@@ -14,7 +14,7 @@ namespace Zalvavia.Workflow.Engine.Testing;
 /// AddWorkflowEngine with the console's appsettings.json, then the test registers its own licence
 /// (and configuration) doubles through <c>register</c>. The configuration root (ZALVAVIA_CONFIG) is
 /// a temporary copy of the repository's config/ folder, made once per process. The engine finds the
-/// extension DLLs built beside the test (Extensions/, see 014's CopyExtensions.targets) as it finds
+/// extension DLLs built beside the test (Extensions/, see JobWorkerConsole's CopyExtensions.targets) as it finds
 /// them beside the console.
 /// </summary>
 public sealed class EngineHarness : IDisposable

@@ -5,7 +5,7 @@ using static Zalvavia.WorkflowExtensions.Tests.GeneralTests;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>024 CVM against the category profiles that ship in config/Automator/Repositories/CVM/Profiles (en, de, fr).</summary>
+/// <summary>CVM against the category profiles that ship in config/Automator/Repositories/CVM/Profiles (en, de, fr).</summary>
 public class CvmTests : IDisposable
 {
     private const string ValidateCategory = "9e0bcebf-2c34-49d2-a0b0-420b537e2a75";

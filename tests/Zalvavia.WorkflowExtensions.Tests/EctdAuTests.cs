@@ -6,14 +6,14 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>028 eCTD AU: envelope codes, withdrawal constraints and regulatory activity operations.</summary>
+/// <summary>eCTD AU: envelope codes, withdrawal constraints and regulatory activity operations.</summary>
 public class EctdAuTests : IDisposable
 {
-    // ActionIds of 028
+    // ActionIds of eCTD AU
     private const string CheckEnvelopeCodes = "4d47fb9a-849e-4d4d-970f-82380c8b6fb7";
     private const string CheckWithdrawalConstraints = "6c7d01ac-edd4-48ab-b659-58c0aedd82c8";
     private const string GetRegulatoryActivityOperations = "072bb7fe-2181-45f2-bf47-b37d06637ab7";
-    private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
+    private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of General
 
     /// <summary>Code list: submission type st-1 needs an "arn" and an "esub" value of format "arn".</summary>
     private const string Codes = """<codes><formats><format name="arn">^\d{6}$</format></formats><version number="1" /><item code="st-1">{arn:arn} {esub:arn}</item></codes>""";

@@ -6,10 +6,10 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>029 eCTD CA: history of node extensions and study tagging files in study sections.</summary>
+/// <summary>eCTD CA: history of node extensions and study tagging files in study sections.</summary>
 public class EctdCaTests : IDisposable
 {
-    // ActionIds of 029
+    // ActionIds of eCTD CA
     private const string CheckHistoryOfNodeExtensionAndSTF = "a055e318-97cd-4218-b02d-a3ca08437cd1";
     private const string Ba = "m5-clinical-study-reports/m5-3-clinical-study-reports/m5-3-1-reports-of-biopharmaceutic-studies/m5-3-1-1-bioavailability-study-reports";
 

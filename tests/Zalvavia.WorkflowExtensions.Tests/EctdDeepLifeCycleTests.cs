@@ -5,10 +5,10 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>030 eCTD DeepLifeCycle: leaf life cycles across sequences.</summary>
+/// <summary>eCTD DeepLifeCycle: leaf life cycles across sequences.</summary>
 public class EctdDeepLifeCycleTests : IDisposable
 {
-    // ActionIds of 030
+    // ActionIds of eCTD DeepLifeCycle
     private const string CheckLifeCycle = "cdfd4701-32d6-423a-ba5c-64492de17907";
     private static readonly string[] Patterns = ["MultipleDelete", "OperationOnDeleted", "AppendOnAppend", "BranchingAppend", "BranchingReplace", "BranchingDelete"];
 

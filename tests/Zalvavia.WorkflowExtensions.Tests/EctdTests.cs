@@ -6,10 +6,10 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>027 eCTD: application folder and sequence numbers, leaf ids by href, file references.</summary>
+/// <summary>eCTD: application folder and sequence numbers, leaf ids by href, file references.</summary>
 public class EctdTests : IDisposable
 {
-    // ActionIds of 027
+    // ActionIds of eCTD
     private const string CheckAppFolder = "55dfcefd-8584-43cf-87f5-498aa969a3a9";
     private const string CheckSequenceNumber = "5aa429e2-9ac2-4a6f-adb8-6d7415f94763";
     private const string GetLeafIDByHREF = "277c1337-fcd1-4031-9b4c-c5b114b0a280";

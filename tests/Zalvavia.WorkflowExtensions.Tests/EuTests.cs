@@ -5,7 +5,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>031 eCTD EU: the files of m2/23-qos beside the QOS summary PDF.</summary>
+/// <summary>eCTD EU: the files of m2/23-qos beside the QOS summary PDF.</summary>
 public class EuTests : IDisposable
 {
     private const string CheckM223Qos = "68DA3C26-9C33-4A54-89BC-24D7B98BAA9F";

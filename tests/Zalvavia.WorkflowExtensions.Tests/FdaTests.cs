@@ -6,7 +6,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>032 eCTD FDA: current view of the study datasets, application form location, parent sequence.</summary>
+/// <summary>eCTD FDA: current view of the study datasets, application form location, parent sequence.</summary>
 public class FdaTests : IDisposable
 {
     private const string BuildCurrentView = "643A2A98-7E36-4EED-9FDB-0B392F1E7840", CheckApplicationFormLocation = "7C7F2B01-3697-424F-9658-CA6C2BCCA3FB",

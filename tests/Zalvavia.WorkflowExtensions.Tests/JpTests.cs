@@ -6,7 +6,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>033 eCTD JP: leaf checks on a JP regional file (doc-content elements with jp:property values).</summary>
+/// <summary>eCTD JP: leaf checks on a JP regional file (doc-content elements with jp:property values).</summary>
 public class JpTests : IDisposable
 {
     private const string HrefExistence = "2A8DB0BB-BA31-4366-9357-41D86A4A5F25", Checksum = "A7FEB4DC-534A-4E4F-AFEF-E76F49B03027",

@@ -12,7 +12,7 @@ using static Zalvavia.WorkflowExtensions.Tests.UtilitiesTests;
 namespace Zalvavia.WorkflowExtensions.Tests;
 
 /// <summary>
-/// The Mail extension (043) through the engine: SMTP into a maildir that Debian's dovecot serves over
+/// The Mail extension through the engine: SMTP into a maildir that Debian's dovecot serves over
 /// IMAP on 127.0.0.1 (package dovecot-imapd; started as root, the mail user is nobody), iCal files,
 /// and the Exchange calendar's error path.
 /// </summary>

@@ -5,7 +5,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>034 eCTD Naming: folder and file names, extensions and reuse against the naming rules that
+/// <summary>eCTD Naming: folder and file names, extensions and reuse against the naming rules that
 /// ship in config/Automator/Naming, named by the profile's backbone reference.</summary>
 public class NamingTests : IDisposable
 {

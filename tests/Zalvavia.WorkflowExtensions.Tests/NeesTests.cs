@@ -5,7 +5,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>045 NeeS: module TOC existence (criterion 1.4) and TOC locations (VNeeS 008/009) in a NeeS sequence.</summary>
+/// <summary>NeeS: module TOC existence (criterion 1.4) and TOC locations (VNeeS 008/009) in a NeeS sequence.</summary>
 public class NeesTests : IDisposable
 {
     private const string CheckNeeSCriterion14 = "5B4E9859-7220-483B-A2F5-D849E7C4EF01", CheckVNeeS008009 = "199F0B24-407C-4B77-BE93-98BCE54707AB";

@@ -9,7 +9,7 @@ using static Zalvavia.WorkflowExtensions.Tests.UtilitiesTests;
 namespace Zalvavia.WorkflowExtensions.Tests;
 
 /// <summary>
-/// The OfficeDocuments extension (046) through the engine: Excel workbooks with EPPlus (images need
+/// The OfficeDocuments extension through the engine: Excel workbooks with EPPlus (images need
 /// Debian's libgdiplus) and Word documents with DocumentFormat.OpenXml.
 /// </summary>
 public sealed class OfficeDocumentsTests : IDisposable

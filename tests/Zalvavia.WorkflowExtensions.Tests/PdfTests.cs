@@ -10,10 +10,10 @@ using Xunit;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>047 PDF: its jobs through the engine over the pdfiumex stand-in, on PDFs written here.</summary>
+/// <summary>PDF: its jobs through the engine over the pdfiumex stand-in, on PDFs written here.</summary>
 public class PdfTests : IDisposable
 {
-    // ActionIds of 047
+    // ActionIds of PDF
     private const string FindBookmarks = "D0614068-DF20-48C8-9AC4-3C4B4C91F053";
     private const string CheckBookmarkExistence = "4A6A7E4E-9F98-4AA0-BF34-F8DC3090B248";
     private const string FindHyperlinks = "5329383A-C78F-4F70-9B64-CB52733F40E5";
@@ -44,7 +44,7 @@ public class PdfTests : IDisposable
     private const string FindIncorrectFontColors = "695E6A90-DFC7-4D9D-9B93-FAF7046EFBE1";
     private const string FindDocumentLevelJavaScript = "56B03C18-7CFF-4274-98B7-36B34D591F94";
 
-    private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of 039 General
+    private const string WriteValueToFile = "31ED659C-293F-4A4B-9A26-2CD54804CDC3"; // of General
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
 

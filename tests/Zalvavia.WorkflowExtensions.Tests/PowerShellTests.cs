@@ -7,7 +7,7 @@ using static Zalvavia.WorkflowExtensions.Tests.UtilitiesTests;
 namespace Zalvavia.WorkflowExtensions.Tests;
 
 /// <summary>
-/// The PowerShell extension (048) through the engine: a script run by the pwsh command (the
+/// The PowerShell extension through the engine: a script run by the pwsh command (the
 /// PowerShell dotnet tool, on PATH) and one run in process (Microsoft.PowerShell.SDK). The
 /// action's other parameters reach the script as its named parameters.
 /// </summary>

@@ -6,7 +6,7 @@ using static Zalvavia.WorkflowExtensions.Tests.UtilitiesTests;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>The Processes extension (049) through the engine: start a program, check on it.</summary>
+/// <summary>The Processes extension through the engine: start a program, check on it.</summary>
 public sealed class ProcessesTests : IDisposable
 {
     private const string StartProcess = "61e097bc-68d7-4a1b-af8d-9fb355d38db6";

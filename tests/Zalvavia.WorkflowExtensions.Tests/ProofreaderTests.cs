@@ -5,7 +5,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>035 eCTD Proofreader: FixMD5 rewrites the checksums that a previous report (054's
+/// <summary>eCTD Proofreader: FixMD5 rewrites the checksums that a previous report (XMLAnalysis's
 /// checksum check) found wrong.</summary>
 public class ProofreaderTests : IDisposable
 {

@@ -5,8 +5,8 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>036 eCTD ReferencedFiles: where the index's references point, and the files nothing references,
-/// over the backbones 054 identified (r_backbones_found) with config's ICH definition (its content XPath).</summary>
+/// <summary>eCTD ReferencedFiles: where the index's references point, and the files nothing references,
+/// over the backbones XMLAnalysis identified (r_backbones_found) with config's ICH definition (its content XPath).</summary>
 public class ReferencedFilesTests : IDisposable
 {
     private const string CheckReferencedFile = "B55C4D69-98E2-4B36-96FE-756998613C3D", FindUnreferencedFiles = "FE8B38BC-927A-46A9-AE99-FCFDB008D546",

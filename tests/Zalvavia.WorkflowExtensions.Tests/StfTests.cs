@@ -5,7 +5,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>037 eCTD STF: study tagging files of a two-sequence application, over the backbones 054 identified.</summary>
+/// <summary>eCTD STF: study tagging files of a two-sequence application, over the backbones XMLAnalysis identified.</summary>
 public class StfTests : IDisposable
 {
     private const string StudyIdsMustNotChange = "54660E00-FFE2-4527-8780-477747E50D3E", FileName = "349020AA-2164-4B6E-B22C-5C71EBE34BE3",

@@ -5,7 +5,7 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>038 eCTD StudyData: a SAS XPT v5 dataset created from XML, validated, searched and converted.</summary>
+/// <summary>eCTD StudyData: a SAS XPT v5 dataset created from XML, validated, searched and converted.</summary>
 public class StudyDataTests : IDisposable
 {
     private const string CreateXpt = "A9394B76-E933-4F82-A662-81003A94380C", XptConvert = "5D62F405-5011-4C85-A522-9FE15BCBC82E",

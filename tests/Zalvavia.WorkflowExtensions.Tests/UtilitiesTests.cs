@@ -11,7 +11,7 @@ using static Zalvavia.WorkflowExtensions.Tests.GeneralTests;
 namespace Zalvavia.WorkflowExtensions.Tests;
 
 /// <summary>
-/// The Utilities extension (051) through the engine: archives, checksums, format detection and
+/// The Utilities extension through the engine: archives, checksums, format detection and
 /// locks. Its RunJob reads back the variables a job set; the other extensions' tests here use it.
 /// </summary>
 public sealed class UtilitiesTests : IDisposable

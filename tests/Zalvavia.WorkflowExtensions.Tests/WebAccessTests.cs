@@ -8,7 +8,7 @@ using static Zalvavia.WorkflowExtensions.Tests.UtilitiesTests;
 namespace Zalvavia.WorkflowExtensions.Tests;
 
 /// <summary>
-/// The WebAccess extension (052) through the engine in a solution context: a custom form's values
+/// The WebAccess extension through the engine in a solution context: a custom form's values
 /// come from SubmissionValidationServices (the services stand-in) for the job's session.
 /// </summary>
 public sealed class WebAccessTests : IDisposable

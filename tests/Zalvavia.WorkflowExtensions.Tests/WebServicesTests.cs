@@ -10,7 +10,7 @@ using static Zalvavia.WorkflowExtensions.Tests.UtilitiesTests;
 namespace Zalvavia.WorkflowExtensions.Tests;
 
 /// <summary>
-/// The WebServices extension (053) through the engine: REST calls to a listener of the test on
+/// The WebServices extension through the engine: REST calls to a listener of the test on
 /// 127.0.0.1 that answers "/items" with what it received and every other path with 404.
 /// </summary>
 public sealed class WebServicesTests : IDisposable

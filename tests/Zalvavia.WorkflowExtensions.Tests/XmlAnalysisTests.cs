@@ -6,10 +6,10 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>054 eCTD XMLAnalysis: backbone checks over a two-sequence application.</summary>
+/// <summary>eCTD XMLAnalysis: backbone checks over a two-sequence application.</summary>
 public class XmlAnalysisTests : IDisposable
 {
-    // ActionIds of 054
+    // ActionIds of eCTD XMLAnalysis
     private const string IdentifySubmissionVersion = "69663057-8894-4c77-b419-81f7f14d7dbe";
     private const string CheckDTDProperties = "861fd449-b6ec-4886-9f48-4257289f51ef";
     private const string CheckStylesheetProperties = "46565062-15ba-4024-a8fc-788a1b34345a";

@@ -8,10 +8,10 @@ using static Zalvavia.WorkflowExtensions.Tests.EctdApplication;
 
 namespace Zalvavia.WorkflowExtensions.Tests;
 
-/// <summary>055 XmlGeneric: XPath checks, data retrieval (XML, JSON), XSD/DTD validation and signatures.</summary>
+/// <summary>XmlGeneric: XPath checks, data retrieval (XML, JSON), XSD/DTD validation and signatures.</summary>
 public class XmlGenericTests : IDisposable
 {
-    // ActionIds of 055 and 054's IdentifySubmissionVersion
+    // ActionIds of XmlGeneric and XMLAnalysis's IdentifySubmissionVersion
     private const string CheckXPathValueSingleFile = "b878a0ee-b877-43c1-8236-55761fd2556a";
     private const string CheckValueUniqueness = "4c1e5998-bb97-42e0-865d-d043b5965223";
     private const string CheckValueUniquenessBackbones = "3b5c00e9-70ed-464e-b5ee-c07132c4b0bd";

@@ -1,7 +1,7 @@
 namespace Zalvavia.eValidator.BatchProcessing;
 
 /// <summary>
-/// The test's stand-in for 001's presenter (MainForm.Model.cs needs a window): records what the job
+/// The test's stand-in for Batch Processing's presenter (MainForm.Model.cs needs a window): records what the job
 /// controller hands to it.
 /// </summary>
 public sealed class PMainForm

@@ -10,7 +10,7 @@ using static ZalvaviaServices.Tests.StandInEnvironment;
 namespace ZalvaviaServices.Tests;
 
 /// <summary>
-/// The connector (020) as the docuBridge extension uses it in user mode: password login against the
+/// The connector as the docuBridge extension uses it in user mode: password login against the
 /// Foundation URL, then the connection's own calls on the clients that login made.
 /// </summary>
 public class ConnectorTests
