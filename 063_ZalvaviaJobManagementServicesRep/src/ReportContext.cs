@@ -143,25 +143,25 @@ namespace Zalvavia.JobManagementServices.Report.Contracts
             string profileStatus = string.Empty;
             // For multi-valued attributes only the first value is used. The version is appended
             // even when there is no status, which gives something like " - v3".
-            if (Attributes.TryGetValue("profile_status", out string[] values1))
+            if (Attributes.TryGetValue("profile_status", out string[] profileStatusValues))
             {
-                profileStatus = values1.First();
+                profileStatus = profileStatusValues.First();
             }
-            if (Attributes.TryGetValue("profile_version", out string[] values2))
+            if (Attributes.TryGetValue("profile_version", out string[] profileVersionValues))
             {
-                profileStatus += " - v" + values2.First();
+                profileStatus += " - v" + profileVersionValues.First();
             }
 
             string configPackageVersion = string.Empty;
-            if (Attributes.TryGetValue("config_package_version", out string[] values3))
+            if (Attributes.TryGetValue("config_package_version", out string[] configPackageVersionValues))
             {
-                configPackageVersion = values3.First();
+                configPackageVersion = configPackageVersionValues.First();
             }
 
             string systemVersion = string.Empty;
-            if (Attributes.TryGetValue("system_version", out string[] values4))
+            if (Attributes.TryGetValue("system_version", out string[] systemVersionValues))
             {
-                systemVersion = values4.First();
+                systemVersion = systemVersionValues.First();
             }
 
             ReportContextItem[] context = new[]

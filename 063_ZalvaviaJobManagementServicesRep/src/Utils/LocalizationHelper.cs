@@ -46,15 +46,15 @@ namespace Zalvavia.JobManagementServices.Report.Contracts.Utils
                     // Balanced {{...}} blocks and [mod_param:...] markers are turned into numbered
                     // placeholders. Numbers already used in the text are skipped.
                     var regex = new Regex(@"\{\{(?>\{\{(?<c>)|[^{}]+|\}\}(?<-c>))*(?(c)(?!))\}\}|\[mod_param(_lc)?:.*?\]");
-                    int num = 0;
+                    int placeholderIndex = 0;
                     foreach (Match m in regex.Matches(superString))
                     {
-                        while (superString.Contains($"{{{num}}}"))
+                        while (superString.Contains($"{{{placeholderIndex}}}"))
                         {
-                            num++;
+                            placeholderIndex++;
                         }
 
-                        superString = superString.Replace(m.Value, $"{{{num++}}}");
+                        superString = superString.Replace(m.Value, $"{{{placeholderIndex++}}}");
                     }
                     // Any placeholder index beyond the supplied arguments throws, so the original
                     // text is returned.
