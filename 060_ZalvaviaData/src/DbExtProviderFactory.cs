@@ -148,11 +148,11 @@ namespace Zalvavia.Data
         /// <returns><see cref="DbConnection"/> instance.</returns>
         public DbConnection CreateConnection(string connectionString)
         {
-            DbConnection ret = CreateConnection();
+            DbConnection connection = CreateConnection();
             
-            ret.ConnectionString = connectionString;
+            connection.ConnectionString = connectionString;
 
-            return ret;
+            return connection;
         }
 
         /// <summary>

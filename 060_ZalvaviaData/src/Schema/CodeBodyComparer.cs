@@ -34,22 +34,22 @@ namespace Zalvavia.Data.Schema
       {
         while (true)
         {
-          string r = sr.ReadLine();
-          if (r == null)
+          string line = sr.ReadLine();
+          if (line == null)
           {
             break;
           }
-          string t = r.Trim();
-          if (t == string.Empty)
+          string trimmed = line.Trim();
+          if (trimmed == string.Empty)
           {
             continue;
           }
-          if (t.StartsWith("--"))
+          if (trimmed.StartsWith("--"))
           {
             continue;
           }
           // The untrimmed line is kept, so a change in indentation still counts as a difference.
-          sb.Append(r);
+          sb.Append(line);
         }
       }
       return sb.ToString();

@@ -175,8 +175,8 @@ namespace Zalvavia.Data.Schema
       public static Dictionary<string, object> Deserialize(BinaryReader reader)
       {
         var props = new Dictionary<string, object>();
-        int c = reader.ReadInt32();
-        for (int i = 0; i < c; i++)
+        int count = reader.ReadInt32();
+        for (int i = 0; i < count; i++)
         {
           var key = reader.ReadString();
           var val = reader.ReadString();

@@ -158,22 +158,22 @@ namespace Zalvavia.Data.Schema
       // Translate datatype references
       // {%table.column%}
       int i = code.IndexOf("{%");
-      int f = -1;
+      int end = -1;
       // For {%orders.id%}, the column id of table orders is looked up case-insensitively and its
       // DataTypeDdl is put in. Any reference without a closing %} is left as it is.
       while (i >= 0 && i < (code.Length - 2))
       {
-        f = code.IndexOf("%}", i + 2);
-        if (f < 0)
+        end = code.IndexOf("%}", i + 2);
+        if (end < 0)
         {
           break;
         }
 
-        string[] items = code.Substring(i + 2, f - i - 2).Split('.');
+        string[] items = code.Substring(i + 2, end - i - 2).Split('.');
         // The reference must be exactly table.column; "a.b.c" or "a" throws.
         if (items.Length != 2)
         {
-          throw new Exception($"Invalid datatype reference {code.Substring(i + 2, f - i - 2)}.");
+          throw new Exception($"Invalid datatype reference {code.Substring(i + 2, end - i - 2)}.");
         }
         string replacement;
         try
@@ -189,7 +189,7 @@ namespace Zalvavia.Data.Schema
           throw new Exception($"Unable to resolve datatype reference {items[0]}.{items[1]}");
         }
         replacements["{%" + items[0] + "." + items[1] + "%}"] = replacement;
-        i = code.IndexOf("{%", f + 2);
+        i = code.IndexOf("{%", end + 2);
       }
 
       // PERFORM ACTUAL REPLACEMENTS

@@ -276,13 +276,13 @@ namespace Zalvavia.Data.Providers.Oracle.Schema
 			// With no difference, nothing is emitted at all.
 			if (sb.Length > 0)
 			{
-				StringBuilder sb2 = new StringBuilder();
+				StringBuilder alterStatement = new StringBuilder();
 				if (!IsNullable && oldColumn.IsNullable)
 				{
-					sb2.AppendLine("-- !!! REVISION NECESSARY: Column becomes mandatory; additional update operation may be necessary!");
+					alterStatement.AppendLine("-- !!! REVISION NECESSARY: Column becomes mandatory; additional update operation may be necessary!");
 				}
-				sb2.AppendFormat("ALTER TABLE {0}.{1} MODIFY {2}{3}", Schema.QuotedName, Parent.QuotedName, QuotedName, sb);
-				yield return sb2.ToString();
+				alterStatement.AppendFormat("ALTER TABLE {0}.{1} MODIFY {2}{3}", Schema.QuotedName, Parent.QuotedName, QuotedName, sb);
+				yield return alterStatement.ToString();
 			}
 		}
 
