@@ -57,7 +57,7 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
                 // objects, so nested values are not left as JToken.
                 if (base[key] is JArray array)
                     this[key] = array.Select(t => t.Type == JTokenType.Integer ?
-                                    (object)t.ToObject<int>() : (object)t.ToObject<object>()).ToArray();
+                                    (object)t.ToObject<int>() : t.ToObject<object>()).ToArray();
                 // This check also sees the value just written above, but an array is never a long,
                 // so the checks are independent of each other.
                 if (this[key] is long l)
