@@ -560,7 +560,7 @@ namespace Zalvavia.JobManagementServices.Report.Contracts
         {
             if (maxColumns == -1)
             {
-                Dictionary<string, string> tempMap = new Dictionary<string, string>();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
                 int column = 1;
                 string columnI18N = CreateReportColumn(ruleGuid, column);
                 string localizedColumn;
@@ -568,11 +568,11 @@ namespace Zalvavia.JobManagementServices.Report.Contracts
                 // The first gap ends the search, so a missing column 2 also hides column 3.
                 while (LocalizeColumn(columnI18N, out localizedColumn))
                 {
-                    tempMap.Add(columnI18N, localizedColumn);
+                    headers.Add(columnI18N, localizedColumn);
                     column++;
                     columnI18N = CreateReportColumn(ruleGuid, column);
                 }
-                return tempMap;
+                return headers;
             }
             else
             {
