@@ -17,10 +17,10 @@ namespace Zalvavia.Data.Schema
         /// Statements are kept in insertion order, which is the script order.
         /// </summary>
         private readonly List<DbMigrationStatement> _statements = new List<DbMigrationStatement>();
-        public DbMigrationStatementSet(bool asTranasction = false)
+        public DbMigrationStatementSet(bool asTransaction = false)
         {
             // Fixed at construction; a set cannot switch between transactional and plain later.
-            AsTransaction = asTranasction;     
+            AsTransaction = asTransaction;     
         }
         public void Add(DbMigrationStatement statement)
         {
