@@ -81,11 +81,11 @@ namespace Zalvavia.Data
         /// <returns>New <see cref="DbFileChunk"/> instance.</returns>
         public static DbFileChunk Read(Stream baseStream, bool headerOnly)
         {
-            DbFileChunk dbfc = new DbFileChunk();
+            DbFileChunk chunk = new DbFileChunk();
 
-            dbfc.ReadChunk(baseStream, headerOnly);
+            chunk.ReadChunk(baseStream, headerOnly);
 
-            return dbfc;
+            return chunk;
         }
 
         /// <summary>

@@ -90,16 +90,16 @@ namespace Zalvavia.Data.Schema
             argList.AddParam("provider", string.Empty, provider.ToString());
             argList.AddParam("schemaname", string.Empty, this.GetAlias(provider));
 
-            XDocument res;
+            XDocument source;
             using (StringWriter writer = new StringWriter())
             {
                 toXml.Transform(Schema.CreateNavigator(), argList, writer);
-                res = XDocument.Parse(writer.ToString());
+                source = XDocument.Parse(writer.ToString());
             }
 
             foreach (DbSchemaObjectType codeObjectType in CodeObjectTypes)
             {
-                foreach (XElement obj in res.XPathSelectElements($"//object[@type='{codeObjectType}']"))
+                foreach (XElement obj in source.XPathSelectElements($"//object[@type='{codeObjectType}']"))
                 {
                     // Keys are "Provider.Type.Name"; code is attached only when such a key exists,
                     // so objects with no stored code get no Code property.
@@ -114,7 +114,7 @@ namespace Zalvavia.Data.Schema
                 }
             }
 
-            return new XmlSchemaSource(provider, res);
+            return new XmlSchemaSource(provider, source);
         }
 
         public static DbSchemaTemplate Load(string repositoryPath, string schemaName, Version schemaVersion)
@@ -125,13 +125,13 @@ namespace Zalvavia.Data.Schema
 
         public static DbSchemaTemplate Load(string filename)
         {
-            DbSchemaTemplate res = null;
+            DbSchemaTemplate template = null;
             using (Stream stream = File.OpenRead(filename))
             {
-                res = DbSchemaTemplate.Load(stream);
+                template = DbSchemaTemplate.Load(stream);
             }
 
-            return res;
+            return template;
         }
 
         public static DbSchemaTemplate Load(Stream stream)
@@ -336,27 +336,27 @@ namespace Zalvavia.Data.Schema
 
         private static XslCompiledTransform LoadXslTransformation(string name)
         {
-            XslCompiledTransform trans = new XslCompiledTransform();
+            XslCompiledTransform transform = new XslCompiledTransform();
             // Resources are looked up in DbSchemaTemplate's namespace, for example
             // "Zalvavia.Data.Schema.DbSchemaTemplateToXmlSource.xslt".
             using (Stream stream = typeof(DbSchemaTemplate).Assembly.GetManifestResourceStream(typeof(DbSchemaTemplate), name + ".xslt"))
             using (XmlReader reader = XmlReader.Create(stream))
             {
-                trans.Load(reader);
+                transform.Load(reader);
             }
 
-            return trans;
+            return transform;
         }
 
         #endregion
 
         public static DbSchemaTemplate Compile(string srcFile, string dstPath)
         {
-            DbSchemaTemplate srctpl = LoadSrc(srcFile);
+            DbSchemaTemplate sourceTemplate = LoadSrc(srcFile);
 
-            srctpl.Save(dstPath);
+            sourceTemplate.Save(dstPath);
 
-            return srctpl;
+            return sourceTemplate;
         }
 
         #region Xsl extension objects

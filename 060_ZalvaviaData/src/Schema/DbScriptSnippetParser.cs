@@ -14,7 +14,7 @@ namespace Zalvavia.Data.Schema
         public static List<DbScriptSnippet> Parse(string snippet)
         {
             List<DbScriptSnippet> snippets = new List<DbScriptSnippet>();
-            DbScriptSnippet readsnippet = null;
+            DbScriptSnippet currentSnippet = null;
 
             using (StringReader reader = new StringReader(snippet))
             {
@@ -35,8 +35,8 @@ namespace Zalvavia.Data.Schema
                         {
                             // A new SNIPPET tag closes the previous snippet; the last one is added
                             // after the loop.
-                            if (readsnippet != null)
-                                snippets.Add(readsnippet);
+                            if (currentSnippet != null)
+                                snippets.Add(currentSnippet);
 
                             string mode = tag.Substring(snippetString.Length).Trim().Split(' ').First();
                             DbSnippetInsertionMode parsedMode;
@@ -56,23 +56,23 @@ namespace Zalvavia.Data.Schema
                                 throw new NotSupportedException($"The tag {line} is invalid. Line:{lineNumber}");
                             }
 
-                            readsnippet = new DbScriptSnippet(insertionTag, parsedMode);
+                            currentSnippet = new DbScriptSnippet(insertionTag, parsedMode);
                         }
                         else
                         {
-                            readsnippet?.Lines.Add(line);
+                            currentSnippet?.Lines.Add(line);
                         }
                     }
                     else
                     {
                         // Lines before the first SNIPPET tag belong to no snippet and are dropped.
-                        readsnippet?.Lines.Add(line);
+                        currentSnippet?.Lines.Add(line);
                     }
                 }
             }
 
-            if (readsnippet != null)
-                snippets.Add(readsnippet);
+            if (currentSnippet != null)
+                snippets.Add(currentSnippet);
 
             return snippets;
         }
