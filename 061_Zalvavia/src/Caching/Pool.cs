@@ -9,7 +9,7 @@ namespace Zalvavia.Caching
         private readonly int _maxSize;
         private readonly int _maxHot;
         private readonly TimeSpan _lifeTime;
-        private readonly TimeSpan _cleanupIntervall;
+        private readonly TimeSpan _cleanupInterval;
         private readonly Func<TKey, TValue> _valueFactory;
         private bool _disposed;
 
@@ -19,7 +19,7 @@ namespace Zalvavia.Caching
         private readonly object _sync = new object();
 
 
-        public Pool(int maxSize, int maxHot, TimeSpan lifeTime, TimeSpan cleanupIntervall, Func<TKey, TValue> valueFactory)
+        public Pool(int maxSize, int maxHot, TimeSpan lifeTime, TimeSpan cleanupInterval, Func<TKey, TValue> valueFactory)
         {
             if(maxSize < 1)
                 throw new ArgumentOutOfRangeException("maxSize");
@@ -31,7 +31,7 @@ namespace Zalvavia.Caching
             _maxSize = maxSize;
             _maxHot = maxHot;
             _lifeTime = lifeTime;
-            _cleanupIntervall = cleanupIntervall;
+            _cleanupInterval = cleanupInterval;
             _valueFactory = valueFactory;
 
             StartCleanupTimer();
@@ -118,12 +118,12 @@ namespace Zalvavia.Caching
         {
             // A zero or negative interval turns off age-based cleanup. Idle items then leave only
             // through eviction, Remove or Dispose.
-            if(_cleanupIntervall <= TimeSpan.Zero)
+            if(_cleanupInterval <= TimeSpan.Zero)
                 return;
 
             var timer = new Timer(CleanupTimerProc);
             // This is a one-shot timer, re-armed after each pass, so cleanup passes never overlap.
-            timer.Change(_cleanupIntervall, TimeSpan.FromMilliseconds(-1));
+            timer.Change(_cleanupInterval, TimeSpan.FromMilliseconds(-1));
         }
 
         void CleanupTimerProc(object state)
