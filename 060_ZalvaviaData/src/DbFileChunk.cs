@@ -206,14 +206,14 @@ namespace Zalvavia.Data
 
                     while (offset < dataSize)
                     {
-                        int ret = gzip.Read(buffer, offset, buffer.Length - offset);
+                        int bytesRead = gzip.Read(buffer, offset, buffer.Length - offset);
 
-                        if (ret == 0)
+                        if (bytesRead == 0)
                         {
                             break;
                         }
 
-                        offset += ret;
+                        offset += bytesRead;
                     }
 
                     // The decompressed size must match the header exactly, or the chunk is

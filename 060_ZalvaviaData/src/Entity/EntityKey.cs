@@ -116,7 +116,7 @@ namespace Zalvavia.Data.Entity
         public override int GetHashCode()
         {
             // A fixed seed stands in for the type hash when the type is null.
-            int retVal = type == null ? 0x61e04917 : type.GetHashCode();
+            int hash = type == null ? 0x61e04917 : type.GetHashCode();
 
             if (value is object[] values)
             {
@@ -124,15 +124,15 @@ namespace Zalvavia.Data.Entity
                 {
                     // Shift and xor make the hash depend on element order, matching the ordered
                     // comparison in Equals.
-                    retVal = (retVal << 5) ^ values[i].GetHashCode();
+                    hash = (hash << 5) ^ values[i].GetHashCode();
                 }
             }
             else if (value != null)
             {
-                retVal = (retVal << 5) ^ value.GetHashCode();
+                hash = (hash << 5) ^ value.GetHashCode();
             }
 
-            return retVal;
+            return hash;
         }
 
         private static bool EqualOneValue(object left, object right)
