@@ -54,7 +54,7 @@ public static class ServiceCollectionExtensions
 
         // TryAdd keeps the first registration, so a later call with another hostName has no
         // effect.
-        services.TryAddSingleton<IOptions<ServiceUrls>>(_ => new OptionsWrapper<ServiceUrls>(_.GetRequiredService<IOptions<ApiServiceHostingOptions>>().Value.GetServiceUrls(hostName)));
+        services.TryAddSingleton<IOptions<ServiceUrls>>(provider => new OptionsWrapper<ServiceUrls>(provider.GetRequiredService<IOptions<ApiServiceHostingOptions>>().Value.GetServiceUrls(hostName)));
 
         services.TryAddSingleton<IInternalAccessTokenProvider, InternalAccessTokenProvider>();
         services.AddTransient<InternalAccessTokenHandler>();
