@@ -36,7 +36,7 @@ public class ConfigSourceChangeTokenSource<TOptions> : IOptionsChangeTokenSource
     {
         // The token is swapped before it fires, so listeners that re-register on reload attach to
         // the new token and not to the spent one.
-        var cts = Interlocked.Exchange(ref _reloadToken, new ConfigurationReloadToken());
-        cts.OnReload();
+        var previousToken = Interlocked.Exchange(ref _reloadToken, new ConfigurationReloadToken());
+        previousToken.OnReload();
     }
 }

@@ -48,13 +48,13 @@ namespace Zalvavia.Api.Configuration
                 throw new ArgumentException($"Invalid format for '{EnvironmentVariableName}'.");
 
             var ssl = split[0].Equals(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase);
-            var port = split[1].Split('/').First().Split(':');
-            if (port.Length > 2)
+            var hostAndPort = split[1].Split('/').First().Split(':');
+            if (hostAndPort.Length > 2)
                 throw new ArgumentException($"Invalid format for '{EnvironmentVariableName}'.");
-            else if (port.Length == 2)
+            else if (hostAndPort.Length == 2)
             {
                 int portNo;
-                if (!int.TryParse(port[1], out portNo))
+                if (!int.TryParse(hostAndPort[1], out portNo))
                     throw new ArgumentException($"Invalid format for '{EnvironmentVariableName}'.");
                 else
                     return new ContainerServiceUrl(ssl: ssl, port: portNo);
