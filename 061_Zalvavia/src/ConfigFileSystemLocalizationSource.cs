@@ -49,10 +49,10 @@ public class ConfigFileSystemLocalizationSource : ILocalizationSource
         {
             using (var stream = _cfs.OpenStream(path))
             {
-                foreach (var d in XDocument.Load(stream).Root.Elements("data"))
+                foreach (var data in XDocument.Load(stream).Root.Elements("data"))
                 {
-                    var key = d.Attribute("name")?.Value;
-                    var value = d.Element("value").Value;
+                    var key = data.Attribute("name")?.Value;
+                    var value = data.Element("value").Value;
                     if (!string.IsNullOrEmpty(key)) result[key] = value;
                 }
             }

@@ -236,12 +236,12 @@ public class Localization : ILocalization, IDisposable
     /// </summary>
     private void LoadResourceLanguage(string name, string language)
     {
-        var dic = _source.LoadDictionary(name, language);
-        if (dic.Count == 0) return;
+        var dictionary = _source.LoadDictionary(name, language);
+        if (dictionary.Count == 0) return;
 
         if (!_resources.ContainsKey(language)) _resources[language] = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        foreach (var kv in dic) _resources[language][kv.Key] = kv.Value;
+        foreach (var kv in dictionary) _resources[language][kv.Key] = kv.Value;
     }
 
     public void Dispose()

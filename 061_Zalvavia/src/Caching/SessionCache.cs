@@ -142,11 +142,11 @@ namespace Zalvavia.Caching
             {
                 if (_Items.ContainsKey(id))
                 {
-                    var iw = _Items[id];
+                    var wrapper = _Items[id];
                     // Acquire does not count callers; a single Release marks the item idle even if
                     // several callers acquired it.
-                    iw.Lock();
-                    item = iw.Item;
+                    wrapper.Lock();
+                    item = wrapper.Item;
                 }
             }
             return item;
@@ -175,9 +175,9 @@ namespace Zalvavia.Caching
             {
                 if (_Items.ContainsKey(id))
                 {
-                    var iw = _Items[id];
+                    var wrapper = _Items[id];
                     _Items.Remove(id);
-                    iw.TryDispose(true);
+                    wrapper.TryDispose(true);
                 }
             }
         }

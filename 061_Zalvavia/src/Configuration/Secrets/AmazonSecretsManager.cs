@@ -35,9 +35,9 @@ public class AmazonSecretsManagerOptions : SecretsProviderFactory
         // fails at once rather than being passed on.
         if (!string.IsNullOrEmpty(Region))
         {
-            var regionEpt = RegionEndpoint.EnumerableAllRegions.FirstOrDefault(ep => ep.SystemName.Equals(Region, StringComparison.OrdinalIgnoreCase));
-            if (regionEpt != null)
-                config.RegionEndpoint = regionEpt;
+            var regionEndpoint = RegionEndpoint.EnumerableAllRegions.FirstOrDefault(ep => ep.SystemName.Equals(Region, StringComparison.OrdinalIgnoreCase));
+            if (regionEndpoint != null)
+                config.RegionEndpoint = regionEndpoint;
             else
                 throw new Exception($"Unknown region '{Region}'");
         }
