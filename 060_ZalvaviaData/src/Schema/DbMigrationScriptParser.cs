@@ -45,26 +45,26 @@ namespace Zalvavia.Data.Schema
             var ignoreStatement = false;
             using (StringReader reader = new StringReader(script))
             {
-                var line = 0;
-                for (var lin = reader.ReadLine(); lin != null; lin = reader.ReadLine())
+                var lineNumber = 0;
+                for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
                 {
-                    line++;
-                    var tLine = lin.Trim();
+                    lineNumber++;
+                    var trimmedLine = line.Trim();
                     // Blank lines, batch separators and, for Oracle, bare COMMIT lines are dropped
                     // so they never enter a statement.
-                    if (string.IsNullOrEmpty(tLine)
-                        || tLine.Equals(dialect.BatchSeparator, StringComparison.OrdinalIgnoreCase)
-                        || (provider == DbProvider.Oracle && tLine.Equals("COMMIT", StringComparison.OrdinalIgnoreCase)))
+                    if (string.IsNullOrEmpty(trimmedLine)
+                        || trimmedLine.Equals(dialect.BatchSeparator, StringComparison.OrdinalIgnoreCase)
+                        || (provider == DbProvider.Oracle && trimmedLine.Equals("COMMIT", StringComparison.OrdinalIgnoreCase)))
                     {
                         continue;
                     }
-                    if (tLine.StartsWith(tagString, StringComparison.OrdinalIgnoreCase))
+                    if (trimmedLine.StartsWith(tagString, StringComparison.OrdinalIgnoreCase))
                     {
                         // Any tag ends an IGNORE section; lines before the first tag are never
                         // collected.
                         collectingStatement = true;
                         ignoreStatement = false;
-                        string tagContent = tLine.Substring(tagString.Length).Trim();
+                        string tagContent = trimmedLine.Substring(tagString.Length).Trim();
                         if (tagContent.StartsWith(statementString, StringComparison.OrdinalIgnoreCase))
                         {
                             if (currentStatementSet == null)
@@ -77,7 +77,7 @@ namespace Zalvavia.Data.Schema
                                 // command is never executed.
                                 if (string.IsNullOrEmpty(currentStatement.ToString()))
                                 {
-                                    throw new NotSupportedException($"The statement before {tagContent.Substring(statementString.Length).Trim()} was empty. Please remove or fill the statement. Line: {line}");
+                                    throw new NotSupportedException($"The statement before {tagContent.Substring(statementString.Length).Trim()} was empty. Please remove or fill the statement. Line: {lineNumber}");
                                 }
                                 currentStatementSet.Add(currentStatement);
                             }
@@ -103,7 +103,7 @@ namespace Zalvavia.Data.Schema
                                 // Transactions cannot nest; a BEGIN while one is open is an error.
                                 if (currentStatementSet.AsTransaction)
                                 {
-                                    throw new NotSupportedException($"You tried to begin a transaction without commiting the previous one first. Line:{line}");
+                                    throw new NotSupportedException($"You tried to begin a transaction without commiting the previous one first. Line:{lineNumber}");
                                 }
                                 if (currentStatement != null)
                                 {
@@ -132,12 +132,12 @@ namespace Zalvavia.Data.Schema
                             }
                             else
                             {
-                                throw new NotSupportedException($"You tried to commit a transaction without beginning one first. Line:{line}");
+                                throw new NotSupportedException($"You tried to commit a transaction without beginning one first. Line:{lineNumber}");
                             }
                         }
                         else
                         {
-                            throw new NotSupportedException($"The tag {tLine} is invalid. Line:{line}");
+                            throw new NotSupportedException($"The tag {trimmedLine} is invalid. Line:{lineNumber}");
                         }
                         continue;
                     }
@@ -157,7 +157,7 @@ namespace Zalvavia.Data.Schema
                     if (currentStatementSet != null && currentStatement != null)
                     {
                         // The untrimmed line is kept so indentation in the SQL is preserved.
-                        currentStatement.AppendLine(lin);
+                        currentStatement.AppendLine(line);
                     }
 
                 }
