@@ -86,13 +86,13 @@ namespace Zalvavia.Data.Schema
         int noTypes = reader.ReadInt32();
         for (int i = 0; i < noTypes; i++)
         {
-          var t = (DbSchemaObjectType)reader.ReadInt32();
+          var objectType = (DbSchemaObjectType)reader.ReadInt32();
           int noObjects = reader.ReadInt32();
           for (int j = 0; j < noObjects; j++)
           {
             // The children are read straight after their parent's properties, matching the nesting
             // in Serialize.
-            Add(t, ObjectProperties.Deserialize(reader)).Children.Deserialize(reader);
+            Add(objectType, ObjectProperties.Deserialize(reader)).Children.Deserialize(reader);
           }
         }
       }

@@ -63,15 +63,15 @@ namespace Zalvavia.Data.Schema
       // A type in a namespace containing ".<provider>." wins over the generic one in this
       // namespace.
       var types = ProviderObjectTypes.Where(kv => kv.Value.Contains(objectType)).Select(kv => kv.Key).ToArray();
-      var t = types.Where(t => t.Namespace.Contains("." + provider.ToString() + ".")).FirstOrDefault();
+      var type = types.Where(t => t.Namespace.Contains("." + provider.ToString() + ".")).FirstOrDefault();
       // Choose current DbSchema object implementation if none matching the provider was found
-      if (t == null)
+      if (type == null)
       {
-        t = types.Where(t => t.Namespace == typeof(DbSchemaBase).Namespace).FirstOrDefault();
+        type = types.Where(t => t.Namespace == typeof(DbSchemaBase).Namespace).FirstOrDefault();
       }
       // NonPublic binding lets protected constructors such as the one in DbSchemaCodeObject be
       // used.
-      var obj = (DbSchemaBase)Activator.CreateInstance(t, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null);
+      var obj = (DbSchemaBase)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null);
 
       obj.ObjectType = objectType;
       obj.Provider = provider;

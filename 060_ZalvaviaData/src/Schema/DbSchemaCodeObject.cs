@@ -90,8 +90,8 @@ namespace Zalvavia.Data.Schema
     {
       using (var sr = new StringReader(code))
       {
-        var hsb = new StringBuilder();
-        var bsb = new StringBuilder();
+        var headerBuilder = new StringBuilder();
+        var bodyBuilder = new StringBuilder();
         bool ddlHeader = true;
         var line = sr.ReadLine();
         while (line != null)
@@ -102,17 +102,17 @@ namespace Zalvavia.Data.Schema
             {
               while (line != null && !line.Trim().EndsWith("*/"))
               {
-                hsb.AppendLine(line);
+                headerBuilder.AppendLine(line);
                 line = sr.ReadLine();
               }
               if (line != null)
               {
-                hsb.AppendLine(line);
+                headerBuilder.AppendLine(line);
               }
             }
             else if (line.Trim().StartsWith("--") || line.Trim() == string.Empty)
             {
-              hsb.AppendLine(line);
+              headerBuilder.AppendLine(line);
             }
             else
             {
@@ -126,22 +126,22 @@ namespace Zalvavia.Data.Schema
               }
               if (i > -1)
               {
-                bsb.AppendLine(line.Substring(i + objectFragment.Length).Trim());
+                bodyBuilder.AppendLine(line.Substring(i + objectFragment.Length).Trim());
               }
               else
               {
-                bsb.AppendLine(line.TrimEnd());
+                bodyBuilder.AppendLine(line.TrimEnd());
               }
             }
           }
           else
           {
-            bsb.AppendLine(line.TrimEnd());
+            bodyBuilder.AppendLine(line.TrimEnd());
           }
           line = sr.ReadLine();
         }
-        CodeHeader = hsb.ToString().Trim(' ', '\r', '\n');
-        CodeBody = bsb.ToString().Trim(' ', '\r', '\n');
+        CodeHeader = headerBuilder.ToString().Trim(' ', '\r', '\n');
+        CodeBody = bodyBuilder.ToString().Trim(' ', '\r', '\n');
       }
     }
 
