@@ -111,10 +111,10 @@ public class DbDumpFileReader : IDataReader
 
         // The copy is clipped to what remains past the offset. A 10-byte value read at offset 8
         // with length 4 copies 2 bytes.
-        long l = (fieldOffset + length > len) ? len - fieldOffset : length;
-        Array.Copy(value, fieldOffset, buffer, bufferoffset, l);
+        long copyLength = (fieldOffset + length > len) ? len - fieldOffset : length;
+        Array.Copy(value, fieldOffset, buffer, bufferoffset, copyLength);
 
-        return l;
+        return copyLength;
     }
 
     public char GetChar(int i)
@@ -130,10 +130,10 @@ public class DbDumpFileReader : IDataReader
         if (buffer == null) return len;
 
         // Clipped the same way as GetBytes.
-        long l = (fieldoffset + length > len) ? len - fieldoffset : length;
-        Array.Copy(value, fieldoffset, buffer, bufferoffset, l);
+        long copyLength = (fieldoffset + length > len) ? len - fieldoffset : length;
+        Array.Copy(value, fieldoffset, buffer, bufferoffset, copyLength);
 
-        return l;
+        return copyLength;
     }
 
     public DateTime GetDateTime(int i)

@@ -86,11 +86,11 @@ namespace Zalvavia.Data.Logging
                     }
                     var fields = line.Split('=');
                     if (fields.Length == 2) {
-                        bool b;
+                        bool parsed;
                         switch (fields[0].ToLower()) {
                             case TAG_ENABLED:
-                                if (bool.TryParse(fields[1], out b)) {
-                                    result.LogEnabled = b;
+                                if (bool.TryParse(fields[1], out parsed)) {
+                                    result.LogEnabled = parsed;
                                 }
                                 break;
                             case TAG_FILENAME:
@@ -100,8 +100,8 @@ namespace Zalvavia.Data.Logging
                                 result.Modules.AddRange(fields[1].Split(',').Select(p => p.Trim()));
                                 break;
                             case TAG_EXCLUDE:
-                                if(bool.TryParse(fields[1], out b)) {
-                                    result.ExcludeModules = b;
+                                if(bool.TryParse(fields[1], out parsed)) {
+                                    result.ExcludeModules = parsed;
                                 }
                                 break;
                         }

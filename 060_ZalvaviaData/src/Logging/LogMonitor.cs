@@ -54,18 +54,18 @@ namespace Zalvavia.Data.Logging
         public long Get(Guid id, bool remove)
         {
             // Returned when the id was never added, was already removed or was pruned.
-            long ts = -1;
+            long elapsedMicroseconds = -1;
             lock (_Items)
             {
                 if (_Items.ContainsKey(id))
                 {
                     // convert to microseconds
-                    ts = (_Watch.ElapsedTicks - _Items[id]) * 1000000 / Stopwatch.Frequency;
+                    elapsedMicroseconds = (_Watch.ElapsedTicks - _Items[id]) * 1000000 / Stopwatch.Frequency;
                     // Leaving the id in place lets later calls measure again from the same start.
                     if (remove) _Items.Remove(id);
                 }
             }
-            return ts;
+            return elapsedMicroseconds;
         }
     }
 }
