@@ -34,10 +34,10 @@ namespace Zalvavia.JobManagementServices.Report.Contracts.XmlReport
             set
             {
                 SerializableFindings.Clear();
-                foreach (var string_rep in value)
+                foreach (var rawFinding in value)
                 {
                     var findingElement = new XElement("finding");
-                    var finding = string_rep;
+                    var finding = rawFinding;
                     // A leading self-closing link element becomes the finding element; the rest of
                     // the text is handled below. A link without "/>" gives an index of 1 and a
                     // wrong cut.
@@ -50,13 +50,13 @@ namespace Zalvavia.JobManagementServices.Report.Contracts.XmlReport
 
                     // Raw findings keep everything after the fx block as parsed XML; if parsing
                     // fails the text is used as plain text instead.
-                    var raw = string_rep.StartsWith("<fx>raw=true");
+                    var raw = rawFinding.StartsWith("<fx>raw=true");
                     if (raw)
                     {
-                        var endOffset = string_rep.IndexOf("</fx>", System.StringComparison.Ordinal);
+                        var endOffset = rawFinding.IndexOf("</fx>", System.StringComparison.Ordinal);
                         try
                         {
-                            findingElement = XElement.Parse($"<finding>{string_rep.Substring(endOffset + 5)}</finding>");
+                            findingElement = XElement.Parse($"<finding>{rawFinding.Substring(endOffset + 5)}</finding>");
                         }
                         catch
                         {
@@ -88,9 +88,9 @@ namespace Zalvavia.JobManagementServices.Report.Contracts.XmlReport
                             findingElement.Value = finding.Substring(infoEnd + 5);
                         }
                     }
-                    else if (string_rep.StartsWith("<column>"))
+                    else if (rawFinding.StartsWith("<column>"))
                     {
-                        findingElement = XElement.Parse($"<finding>{string_rep}</finding>");
+                        findingElement = XElement.Parse($"<finding>{rawFinding}</finding>");
                     }
                     else
                     {
