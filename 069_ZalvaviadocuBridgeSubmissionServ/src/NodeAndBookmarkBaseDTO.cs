@@ -87,8 +87,8 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
                 return false;
             }
 
-            var o = (NodeAndBookmarkBaseDTO)obj;
-            return Id == o.Id && Generation == o.Generation;
+            var other = (NodeAndBookmarkBaseDTO)obj;
+            return Id == other.Id && Generation == other.Generation;
         }
 
         /// <summary>

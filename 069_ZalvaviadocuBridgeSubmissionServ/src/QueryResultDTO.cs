@@ -22,11 +22,11 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
         /// </summary>
         public int GetInt(int index)
         {
-            var o = this[index];
+            var value = this[index];
 
-            return o is int i
+            return value is int i
                 ? i
-                : o is long l
+                : value is long l
                     ? (int)l
                     : throw new InvalidCastException();
         }
@@ -37,11 +37,11 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
         /// </summary>
         public object[] GetArray(int index)
         {
-            var o = this[index];
+            var value = this[index];
 
-            return o is JArray a
+            return value is JArray a
                 ? a.ToObject<object[]>()
-                : o as object[];
+                : value as object[];
         }
     }
 
