@@ -32,15 +32,15 @@ namespace Zalvavia.JobManagementServices.Report.Contracts.XmlSubReport
                 SerializableFindings.Clear();
                 // ColumnHeaders must be filled before Findings is assigned, because the setter
                 // reads them.
-                foreach (var string_rep in value)
+                foreach (var rawFinding in value)
                 {
                     var findingElement = new XElement("finding");
 
                     // Column-marked findings are parsed as XML, so the text must be well-formed
                     // markup or Parse throws.
-                    if (string_rep.StartsWith("<column>"))
+                    if (rawFinding.StartsWith("<column>"))
                     {
-                        findingElement = XElement.Parse($"<finding>{string_rep}</finding>");
+                        findingElement = XElement.Parse($"<finding>{rawFinding}</finding>");
 
                         int columnIndex = 0;
                         foreach (var (column, index) in findingElement.XPathSelectElements("column").Select((column, index) => (column, index)))
@@ -63,7 +63,7 @@ namespace Zalvavia.JobManagementServices.Report.Contracts.XmlSubReport
                     }
                     else
                     {
-                        findingElement.Value = string_rep;
+                        findingElement.Value = rawFinding;
                     }
                     SerializableFindings.Add(findingElement);
                 }
