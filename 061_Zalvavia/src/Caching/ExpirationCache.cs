@@ -138,12 +138,12 @@ namespace Zalvavia.Caching
                 {
                     // The keys are copied to an array first, because removing from a Dictionary
                     // while enumerating it throws.
-                    foreach (var i in _items
+                    foreach (var expiredKey in _items
                         .Where(kv => kv.Value.ExpirationTime < Now)
                         .Select(kv => kv.Key)
                         .ToArray())
                     {
-                        _items.Remove(i);
+                        _items.Remove(expiredKey);
                     }
                     _lastCleanup = Now;
                 }
@@ -202,8 +202,8 @@ namespace Zalvavia.Caching
 
             lock (_sync)
             {
-                foreach (var i in _items.Keys.Where(matching).ToList())
-                    _items.Remove(i);
+                foreach (var key in _items.Keys.Where(matching).ToList())
+                    _items.Remove(key);
             }
         }
     }

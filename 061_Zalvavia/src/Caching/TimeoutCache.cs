@@ -81,9 +81,9 @@ public class TimeoutCache<TKey, TValue> : Cache<TKey, TValue>
       if ((DateTime.UtcNow - _lastCleanup) > _cleanupDelay)
       {
         var removeKeys = _items.Where(kv => IsExpired(kv.Value)).Select(kv => kv.Key).ToArray();
-        foreach (TKey i in removeKeys)
+        foreach (TKey expiredKey in removeKeys)
         {
-          _items.Remove(i);
+          _items.Remove(expiredKey);
         }
 
         _lastCleanup = DateTime.UtcNow;
@@ -129,9 +129,9 @@ public class TimeoutCache<TKey, TValue> : Cache<TKey, TValue>
     {
       var keys = _items.Keys.Where(matching).ToList();
 
-      foreach (var k in keys)
+      foreach (var key in keys)
       {
-        _items.Remove(k);
+        _items.Remove(key);
       }
     }
   }
