@@ -140,11 +140,11 @@ namespace Zalvavia.Data
                 directoryStream.Write(_Entries.Count);
 
                 // Write entries
-                foreach (var de in _Entries)
+                foreach (var entry in _Entries)
                 {
-                    directoryStream.Write(de.Name);
-                    directoryStream.Write(de.Position);
-                    directoryStream.Write(de.RecordCount);
+                    directoryStream.Write(entry.Name);
+                    directoryStream.Write(entry.Position);
+                    directoryStream.Write(entry.RecordCount);
                 }
 
                 baseStream.Write(bytes, 0, bytes.Length);

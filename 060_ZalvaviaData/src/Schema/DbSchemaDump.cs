@@ -250,8 +250,8 @@ namespace Zalvavia.Data.Schema
             using(var cnnHelper = new DbConnector(css) { TranslatesSql = false}) {
                 foreach(var block in blocks) {
                     foreach(var set in block.StatementSets)
-                        foreach(var s in set.Statements) {
-                            cnnHelper.ExecuteCommand(s);
+                        foreach(var statement in set.Statements) {
+                            cnnHelper.ExecuteCommand(statement);
                             SetDumpProgress(action, String.Format("{0} {1}: {2}", block.Operation, block.ObjectType, set.ObjectName), i++, cnt);
                     }
                 }
