@@ -18,9 +18,9 @@ namespace Zalvavia.docuBridge.ExplorerService.API.v9
         {
             // copy the keys first; reassigning values while enumerating Keys can throw on some
             // runtimes.
-            var jsonArrays = Keys.ToArray();
+            var keys = Keys.ToArray();
             // e.g. the array [1, "a"] becomes object[] { 1, "a" } with 1 as int.
-            foreach(var key in jsonArrays)
+            foreach(var key in keys)
             {
                 // this fix is needed because the NJsonSchema code generation doesn't keep the type of the dictionary's value type,
                 // but substitutes them by Newtonsoft.Json.Linq.JToken
