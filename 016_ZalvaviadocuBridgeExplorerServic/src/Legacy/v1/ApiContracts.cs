@@ -944,16 +944,16 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
         {
             // ValueType is set in the initializer before Value or Values are assigned below, so
             // its setter does not clear them.
-            var sc = new SearchAttributeCondition {Key = _key, ValueType = ValueType, Operator = _operator};
+            var condition = new SearchAttributeCondition {Key = _key, ValueType = ValueType, Operator = _operator};
             // For a UserInput condition no values are copied, so the marker value passed to the
             // builder is not kept.
             if (ValueType == SearchValueType.UserInput)
-                return sc;
+                return condition;
             if (IsEnumerable(_value))
-                sc.Values = ((System.Collections.IEnumerable)_value).OfType<object>();
+                condition.Values = ((System.Collections.IEnumerable)_value).OfType<object>();
             else
-                sc.Value = _value;
-            return sc;
+                condition.Value = _value;
+            return condition;
         }
 
         private static bool IsEnumerable(object value)
