@@ -39,7 +39,7 @@ namespace Zalvavia.Data.Logging
                 {
                     // Keeps the 1000 highest start ticks, the most recent, and removes the rest,
                     // so 2000 entries shrink to 1000.
-                    _Items.OrderByDescending(kv => kv.Value).Skip(MAX_ITEM_COUNT).Select(kv => kv.Key).ToList().ForEach((i) => _Items.Remove(i));
+                    _Items.OrderByDescending(kv => kv.Value).Skip(MAX_ITEM_COUNT).Select(kv => kv.Key).ToList().ForEach((staleId) => _Items.Remove(staleId));
                 }
 
                 // A repeated Add for the same id keeps the first start time.
