@@ -123,8 +123,8 @@ namespace Zalvavia.Data.Providers.Oracle
                     this.PrepareColumnMapping(command);
                 }
 
-                long source_pos = 0;
-                long notify_pos = 0;
+                long rowsCopied = 0;
+                long rowsNotified = 0;
 
                 source.BeginFillBuffer();
 
@@ -145,14 +145,14 @@ namespace Zalvavia.Data.Providers.Oracle
 
                     // NotifyAfter is checked per batch, so notifications happen at batch
                     // boundaries: batch 500 and NotifyAfter 1200 fires at 1500 and again at 3000.
-                    source_pos += size;
+                    rowsCopied += size;
 
                     // notify rows copied
-                    if (source_pos - notify_pos >= this.NotifyAfter)
+                    if (rowsCopied - rowsNotified >= this.NotifyAfter)
                     {
-                        DbRowCopyEventArgs args = new DbRowCopyEventArgs(false, source_pos);
+                        DbRowCopyEventArgs args = new DbRowCopyEventArgs(false, rowsCopied);
                         this.OnRowsCopied(args);
-                        notify_pos = source_pos;
+                        rowsNotified = rowsCopied;
                         // check for abort
                         if (args.Abort) throw new OperationCanceledException();
                     }
