@@ -15,12 +15,12 @@ public static class ConfigFileSystemHelper
     {
         var baseCfs = CreateBase(path);
 
-        var archive = new List<IConfigFileSystem>();
+        var layers = new List<IConfigFileSystem>();
 
         if (baseCfs.FolderExists("_overlay"))
         {
             var overlayCfs = new NestedConfigFileSystem(baseCfs, "_overlay");
-            archive.Add(overlayCfs);
+            layers.Add(overlayCfs);
         }
 
         var updateArchivesFiles = updateArchives?.ToList() ?? [];
@@ -46,7 +46,7 @@ public static class ConfigFileSystemHelper
                 // disposes the stream it opened.
                 var fileSystem = new LazyConfigFileSystem(toc, () => new ArchivedConfigFileSystem(baseCfs.OpenStream(archiveFile), decrypt: decrypt, leaveOpen: false));
 
-                archive.Add(fileSystem);
+                layers.Add(fileSystem);
             }
         }
         // The default folder is added only when the configured folder differs from it and it
@@ -54,16 +54,16 @@ public static class ConfigFileSystemHelper
         if (!ZalvaviaConfigFolder.Path.Equals(ZalvaviaConfigFolder.DefaultPath) &&
             Directory.Exists(ZalvaviaConfigFolder.DefaultPath))
         {
-            archive.Add(new LocalConfigFileSystem(ZalvaviaConfigFolder.DefaultPath));
+            layers.Add(new LocalConfigFileSystem(ZalvaviaConfigFolder.DefaultPath));
         }
 
-        archive.Add(baseCfs);
+        layers.Add(baseCfs);
 
         // When there is no overlay, archive or default folder, the base file system is returned
         // without a composite wrapper.
-        IConfigFileSystem cfs = archive.Count == 1
+        IConfigFileSystem cfs = layers.Count == 1
             ? baseCfs
-            : new CompositeConfigFileSystem(archive);
+            : new CompositeConfigFileSystem(layers);
 
         return cfs;
     }
