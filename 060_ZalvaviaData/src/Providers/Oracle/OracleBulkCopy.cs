@@ -44,11 +44,11 @@ namespace Zalvavia.Data.Providers.Oracle
                 {
                     // Parameters were added in mapping order, so Parameters[i] is the returned
                     // locator array for mapping i.
-                    this.WriteClobData(columnBuffer[i], (object[])((DbParameter)command.Parameters[i]).Value, numRows);
+                    this.WriteClobData(columnBuffer[i], (object[])command.Parameters[i].Value, numRows);
                 }
                 else if (this.IsBlob(this.ColumnMappings[i]))
                 {
-                    this.WriteBlobData(columnBuffer[i], (object[])((DbParameter)command.Parameters[i]).Value, numRows);
+                    this.WriteBlobData(columnBuffer[i], (object[])command.Parameters[i].Value, numRows);
                 }
             }
         }
@@ -65,9 +65,9 @@ namespace Zalvavia.Data.Providers.Oracle
                 };
             // LOB parameters receive the RETURNING locators, so they are output-only and never
             // carry the source value.
-            if (this.IsLob(columnMapping)) ((DbParameter)parameter).Direction = ParameterDirection.Output;
+            if (this.IsLob(columnMapping)) parameter.Direction = ParameterDirection.Output;
             // A null buffer leaves Value unset; non-LOB columns bind the whole per-column array.
-            if (value != null && !this.IsLob(columnMapping)) ((DbParameter)parameter).Value = value;
+            if (value != null && !this.IsLob(columnMapping)) parameter.Value = value;
             return parameter;
         }
 
