@@ -81,11 +81,11 @@ namespace Zalvavia.Data
         /// <returns>New <see cref="DbFileChunk"/> instance.</returns>
         public static DbFileChunk Read(Stream baseStream, bool headerOnly)
         {
-            DbFileChunk dbfc = new DbFileChunk();
+            DbFileChunk chunk = new DbFileChunk();
 
-            dbfc.ReadChunk(baseStream, headerOnly);
+            chunk.ReadChunk(baseStream, headerOnly);
 
-            return dbfc;
+            return chunk;
         }
 
         /// <summary>
@@ -206,14 +206,14 @@ namespace Zalvavia.Data
 
                     while (offset < dataSize)
                     {
-                        int ret = gzip.Read(buffer, offset, buffer.Length - offset);
+                        int bytesRead = gzip.Read(buffer, offset, buffer.Length - offset);
 
-                        if (ret == 0)
+                        if (bytesRead == 0)
                         {
                             break;
                         }
 
-                        offset += ret;
+                        offset += bytesRead;
                     }
 
                     // The decompressed size must match the header exactly, or the chunk is

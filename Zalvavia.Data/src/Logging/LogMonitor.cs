@@ -39,7 +39,7 @@ namespace Zalvavia.Data.Logging
                 {
                     // Keeps the 1000 highest start ticks, the most recent, and removes the rest,
                     // so 2000 entries shrink to 1000.
-                    _Items.OrderByDescending(kv => kv.Value).Skip(MAX_ITEM_COUNT).Select(kv => kv.Key).ToList().ForEach((i) => _Items.Remove(i));
+                    _Items.OrderByDescending(kv => kv.Value).Skip(MAX_ITEM_COUNT).Select(kv => kv.Key).ToList().ForEach((staleId) => _Items.Remove(staleId));
                 }
 
                 // A repeated Add for the same id keeps the first start time.
@@ -54,18 +54,18 @@ namespace Zalvavia.Data.Logging
         public long Get(Guid id, bool remove)
         {
             // Returned when the id was never added, was already removed or was pruned.
-            long ts = -1;
+            long elapsedMicroseconds = -1;
             lock (_Items)
             {
                 if (_Items.ContainsKey(id))
                 {
                     // convert to microseconds
-                    ts = (_Watch.ElapsedTicks - _Items[id]) * 1000000 / Stopwatch.Frequency;
+                    elapsedMicroseconds = (_Watch.ElapsedTicks - _Items[id]) * 1000000 / Stopwatch.Frequency;
                     // Leaving the id in place lets later calls measure again from the same start.
                     if (remove) _Items.Remove(id);
                 }
             }
-            return ts;
+            return elapsedMicroseconds;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
                 // objects, so nested values are not left as JToken.
                 if (base[key] is JArray array)
                     this[key] = array.Select(t => t.Type == JTokenType.Integer ?
-                                    (object)t.ToObject<int>() : (object)t.ToObject<object>()).ToArray();
+                                    (object)t.ToObject<int>() : t.ToObject<object>()).ToArray();
                 // This check also sees the value just written above, but an array is never a long,
                 // so the checks are independent of each other.
                 if (this[key] is long l)
@@ -944,16 +944,16 @@ namespace Zalvavia.docuBridge.ExplorerService.API.Legacy.v1
         {
             // ValueType is set in the initializer before Value or Values are assigned below, so
             // its setter does not clear them.
-            var sc = new SearchAttributeCondition {Key = _key, ValueType = ValueType, Operator = _operator};
+            var condition = new SearchAttributeCondition {Key = _key, ValueType = ValueType, Operator = _operator};
             // For a UserInput condition no values are copied, so the marker value passed to the
             // builder is not kept.
             if (ValueType == SearchValueType.UserInput)
-                return sc;
+                return condition;
             if (IsEnumerable(_value))
-                sc.Values = ((System.Collections.IEnumerable)_value).OfType<object>();
+                condition.Values = ((System.Collections.IEnumerable)_value).OfType<object>();
             else
-                sc.Value = _value;
-            return sc;
+                condition.Value = _value;
+            return condition;
         }
 
         private static bool IsEnumerable(object value)
