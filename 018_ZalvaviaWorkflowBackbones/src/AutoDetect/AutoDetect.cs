@@ -109,7 +109,7 @@ namespace Zalvavia.Workflow.Backbones.AutoDetect
                         {
                             using (FileStream fileStream =
                                 new FileStream(regional, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                            using (StreamReader streamReader = new StreamReader((Stream)fileStream))
+                            using (StreamReader streamReader = new StreamReader(fileStream))
                             {
                                 // Only the first 200 characters are searched, so "center:cber"
                                 // must appear near the top of the file. A read failure keeps the
