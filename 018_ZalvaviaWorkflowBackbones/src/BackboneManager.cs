@@ -1301,12 +1301,12 @@ namespace Zalvavia.Workflow.Backbones
                 try
                 {
                     bool found = false;
-                    var nl = xmlDoc.SelectNodes(xPathExtEnum, namespaceManager!);
-                    if (nl == null)
+                    var nodes = xmlDoc.SelectNodes(xPathExtEnum, namespaceManager!);
+                    if (nodes == null)
                     {
                         return false;
                     }
-                    foreach (XmlNode node in nl)
+                    foreach (XmlNode node in nodes)
                     {
                         // In regex mode the node text is the pattern and the value is the input.
                         if (useRegex && Regex.IsMatch(value, node.InnerText))

@@ -114,9 +114,9 @@ namespace Zalvavia.Workflow.Backbones.AutoDetect
                                 // Only the first 200 characters are searched, so "center:cber"
                                 // must appear near the top of the file. A read failure keeps the
                                 // format without "|cber".
-                                char[] c = new char[200];
-                                string s = new string(c, 0, streamReader.Read(c, 0, 200));
-                                if (s.Contains("center:cber"))
+                                char[] buffer = new char[200];
+                                string start = new string(buffer, 0, streamReader.Read(buffer, 0, 200));
+                                if (start.Contains("center:cber"))
                                 {
                                     formatDetected += "|cber";
                                 }
@@ -267,11 +267,11 @@ namespace Zalvavia.Workflow.Backbones.AutoDetect
                 {
                     // The manager is shared across definitions. A prefix already bound, whether
                     // from the document or an earlier definition, keeps its first URI.
-                    foreach (var (x, y) in backboneDefined.NameSpaces)
+                    foreach (var (prefix, uri) in backboneDefined.NameSpaces)
                     {
-                        if (!nsm.HasNamespace(x))
+                        if (!nsm.HasNamespace(prefix))
                         {
-                            nsm.AddNamespace(x, y);
+                            nsm.AddNamespace(prefix, uri);
                         }
                     }
 
