@@ -915,12 +915,12 @@ namespace Zalvavia.Workflow.Backbones
                 }
                 try
                 {
-                    var xmlX = _engine.GetXmlDocument(xPathFile);
-                    var mgrX = _engine.GetXmlNameSpaceManager(xPathFile);
+                    var xPathDocument = _engine.GetXmlDocument(xPathFile);
+                    var xPathNamespaceManager = _engine.GetXmlNameSpaceManager(xPathFile);
 
                     try
                     {
-                        xPath = xmlX!.SelectSingleNode(xPathHelper, mgrX!)!.InnerText;
+                        xPath = xPathDocument!.SelectSingleNode(xPathHelper, xPathNamespaceManager!)!.InnerText;
 
                     }
                     catch (Exception ex)
@@ -1013,9 +1013,9 @@ namespace Zalvavia.Workflow.Backbones
                 if (FileExists(path))
                 {
                     var xml = _engine.GetXmlDocument(path, parseDtd);
-                    var nSpace = _engine.GetXmlNameSpaceManager(path, parseDtd);
+                    var namespaceManager = _engine.GetXmlNameSpaceManager(path, parseDtd);
 
-                    if(nSpace == null || xml == null)
+                    if(namespaceManager == null || xml == null)
                     {
                         _logger.LogError("Could not load xml file {0}", path);
                         return null;
@@ -1024,10 +1024,10 @@ namespace Zalvavia.Workflow.Backbones
                     // The ID is placed in the XPath as is, so an ID containing a single quote
                     // breaks the expression. The "xxx" prefix must be bound in the namespace
                     // manager of the loaded document.
-                    var node = xml.SelectSingleNode($"//xxx:leaf[@ID='{id}']", nSpace);
+                    var node = xml.SelectSingleNode($"//xxx:leaf[@ID='{id}']", namespaceManager);
                     if (node != null)
                     {
-                        var newHref = Common.XmlHelper.GetXmlValue(node, "@xlink:href", nSpace);
+                        var newHref = Common.XmlHelper.GetXmlValue(node, "@xlink:href", namespaceManager);
                         if (!string.IsNullOrEmpty(newHref))
                         {
                             return Path.Combine(new FileInfo(path).DirectoryName, newHref.Replace('/',System.IO.Path.DirectorySeparatorChar));
