@@ -529,7 +529,7 @@ namespace Zalvavia.Workflow.Common
 
             var pairs = (document?.DocumentElement?.GetAttribute("schemaLocation", XmlSchema.InstanceNamespace) ?? string.Empty)
                 .Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            return Enumerable.Range(0, pairs.Length / 2).Select(i => ((string)pairs[2 * i], Locate(pairs[2 * i + 1])));
+            return Enumerable.Range(0, pairs.Length / 2).Select(i => (pairs[2 * i], Locate(pairs[2 * i + 1])));
         }
 
         private static int GetPosition(XmlElement element)
