@@ -242,16 +242,16 @@ public static class AssemblerCore
     /// </summary>
     private static Permissions FromDto(this Zalvavia.docuBridge.Permissions permissions)
     {
-        var v = Permissions.None;
+        var result = Permissions.None;
         foreach (var legacyPermission in Enum.GetValues(typeof(Zalvavia.docuBridge.Permissions)).Cast<Zalvavia.docuBridge.Permissions>())
         {
             if (permissions.HasFlag(legacyPermission) && Enum.TryParse<Permissions>(legacyPermission.ToString(), true, out var newPermission))
             {
-                v |= newPermission;
+                result |= newPermission;
             }
         }
 
-        return v;
+        return result;
     }
 
     private static Attribute FromDto(this Zalvavia.docuBridge.ExplorerService.API.Legacy.v1.AttributeDTO dto) => new() { Key = dto.Key, Value = dto.Value };

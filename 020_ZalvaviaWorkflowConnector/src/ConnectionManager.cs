@@ -168,9 +168,9 @@ namespace Zalvavia.Workflow.Connector
                 }
 
                 ConnectionsAsService[key] = Connect(settings);
-                var connection2 = ConnectionsAsService[key];
-                connection2.CheckConnection();
-                return connection2;
+                var newConnection = ConnectionsAsService[key];
+                newConnection.CheckConnection();
+                return newConnection;
             }
         }
 

@@ -298,16 +298,16 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
     {
         var client = this.Get<IExploreAdmin>();
 
-        var dic = new List<docuBridge.ExplorerService.API.Legacy.v1.DictionaryItemDTO>();
+        var items = new List<docuBridge.ExplorerService.API.Legacy.v1.DictionaryItemDTO>();
 
         // issue first search, return items
-        var res = client.GetDictionary(key, false, true);
+        var response = client.GetDictionary(key, false, true);
 
-        dic.AddRange(res.Items);
+        items.AddRange(response.Items);
 
         // Select is deferred, so each item is converted only when the caller enumerates the
         // result.
-        return dic.Select(item => AssemblerCore.FromDto(item));
+        return items.Select(item => AssemblerCore.FromDto(item));
     }
 
     public string ExchangeImport(string poolName, string packageName)
@@ -816,7 +816,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
             IsLocked = false,
         };
 
-        docuBridge.ExplorerService.API.Legacy.v1.VersionDTO version2 = new docuBridge.ExplorerService.API.Legacy.v1.VersionDTO
+        docuBridge.ExplorerService.API.Legacy.v1.VersionDTO versionDto = new docuBridge.ExplorerService.API.Legacy.v1.VersionDTO
         {
             Attributes = new List<docuBridge.ExplorerService.API.Legacy.v1.AttributeDTO>(),
             IsVisible = true,
@@ -831,7 +831,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         }
         if (!string.IsNullOrEmpty(version))
         {
-            version2.VersionNo = version;
+            versionDto.VersionNo = version;
         }
 
         // SetCurrentVersion also marks the new version as current; None adds it without changing the current
@@ -839,7 +839,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         Dictionary<docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum, string> result = Get<IExplore>().Create(
             setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.SetCurrentVersion
                 : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.None,
-            document, version2, infoObject);
+            document, versionDto, infoObject);
 
         // The object is read back to get the RefFile path assigned by the backend. The upload then
         // goes to that path, and content properties are refreshed only after the bytes are there.
@@ -878,7 +878,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
     public List<string> AddSingleDocumentAsNewVersion(string path, string documentId, string versionId, bool setCurrentVersion, string version)
     {
-        docuBridge.ExplorerService.API.Legacy.v1.VersionDTO version2 = new docuBridge.ExplorerService.API.Legacy.v1.VersionDTO
+        docuBridge.ExplorerService.API.Legacy.v1.VersionDTO versionDto = new docuBridge.ExplorerService.API.Legacy.v1.VersionDTO
         {
             Attributes = new List<docuBridge.ExplorerService.API.Legacy.v1.AttributeDTO>(),
             IsVisible = true,
@@ -897,8 +897,8 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         {
             // With a version ID, the existing version DTO replaces the new one, so the create call
             // is based on that version's data.
-            version2 = Get<IExplore>().GetVersion(versionId, false);
-            if (version2 == null)
+            versionDto = Get<IExplore>().GetVersion(versionId, false);
+            if (versionDto == null)
             {
                 throw new Exception("Could not get VersionDTO for version '" + versionId + "'");
             }
@@ -908,17 +908,17 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
         // given. Without one, the literal text "auto" becomes the version number.
         if (string.Equals(version, "auto", StringComparison.CurrentCultureIgnoreCase) && !string.IsNullOrEmpty(documentId))
         {
-            version2.VersionNo = Get<IExplore>().SuggestVersion(new[] { documentId }).VersionNo;
+            versionDto.VersionNo = Get<IExplore>().SuggestVersion(new[] { documentId }).VersionNo;
         }
         else if (!string.IsNullOrEmpty(version))
         {
-            version2.VersionNo = version;
+            versionDto.VersionNo = version;
         }
 
         Dictionary<docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum, string> result = Get<IExplore>().Create(
             setCurrentVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.SetCurrentVersion
                 : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.None,
-            null, version2, infoObject);
+            null, versionDto, infoObject);
 
         docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO obj = (docuBridge.ExplorerService.API.Legacy.v1.SimpleObjectDTO)Get<IExplore>().Get(result[docuBridge.ExplorerService.API.Legacy.v1.CreateResultEnum.Object]).First();
 
@@ -1034,7 +1034,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
     public string Copy(string sourceObjectId, string version, string description, string documentTypeKey, bool createAsTemplate, bool createAsPlan, bool createAsNewVersion)
     {
-        docuBridge.ExplorerService.API.Legacy.v1.VersionDTO version2 = new docuBridge.ExplorerService.API.Legacy.v1.VersionDTO
+        docuBridge.ExplorerService.API.Legacy.v1.VersionDTO versionDto = new docuBridge.ExplorerService.API.Legacy.v1.VersionDTO
         {
             Attributes = new List<docuBridge.ExplorerService.API.Legacy.v1.AttributeDTO>(),
             VersionNo = version,
@@ -1054,7 +1054,7 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
             createAsNewVersion ? docuBridge.ExplorerService.API.Legacy.v1.CreateMethod.AsNewVersion : docuBridge.ExplorerService.API.Legacy.v1.CreateMethod.AsNewDocument,
             createAsTemplate ? docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.Template : docuBridge.ExplorerService.API.Legacy.v1.CreateOptions.None,
             createAsNewVersion ? null : document,
-            version2,
+            versionDto,
             null
         );
 
