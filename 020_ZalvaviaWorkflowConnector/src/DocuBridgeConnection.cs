@@ -312,15 +312,13 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
 
     public string ExchangeImport(string poolName, string packageName)
     {
-        var importOperationId = Get<ISubmissionIOService>().ExchangeImport(poolName, packageName);
-        return importOperationId;
+        return Get<ISubmissionIOService>().ExchangeImport(poolName, packageName);
     }
 
 
     public string ExchangeExport(string poolName, string packageName, IEnumerable<string> folderIds, bool recursive)
     {
-        var exportOperationId = this.Get<ISubmissionIOService>().ExchangeExport(poolName, packageName, folderIds, recursive, false);
-        return exportOperationId;
+        return this.Get<ISubmissionIOService>().ExchangeExport(poolName, packageName, folderIds, recursive, false);
     }
 
     public IEnumerable<SubmissionImportPreview> GetSubmissionImportPreview(string poolName, IEnumerable<string> indexFiles)

@@ -34,8 +34,7 @@ namespace Zalvavia.Workflow.Connector
                         var version = explore.GetVersion(dvoId);
                         if (version == null)
                             return null;
-                        var document = explore.GetDocument(version.DocumentId, includeChildren);
-                        return document;
+                        return explore.GetDocument(version.DocumentId, includeChildren);
                     }
             }
         }
