@@ -45,7 +45,7 @@ namespace Zalvavia.Workflow.ServiceAbstractions
                        Link = dto.Link,
                        Message = dto.Message
                    };
-            ((JobMessage)entry).TimeStamp = dto.TimeStamp;
+            entry.TimeStamp = dto.TimeStamp;
             return entry;
         }
     }
