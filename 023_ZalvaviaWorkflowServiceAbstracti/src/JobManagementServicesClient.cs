@@ -151,11 +151,11 @@ namespace Zalvavia.Workflow.ServiceAbstractions
                         assignedToIds = new();
                         foreach (var user in searchedUsers)
                         {
-                            foreach (var u in _userInformation.Users)
+                            foreach (var knownUser in _userInformation.Users)
                             {
-                                if (u.Name.IndexOf(user, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                                if (knownUser.Name.IndexOf(user, StringComparison.InvariantCultureIgnoreCase) >= 0)
                                 {
-                                    assignedToIds.Add(u.Id.ToString(CultureInfo.InvariantCulture));
+                                    assignedToIds.Add(knownUser.Id.ToString(CultureInfo.InvariantCulture));
                                 }
                             }
                         }
@@ -187,14 +187,14 @@ namespace Zalvavia.Workflow.ServiceAbstractions
 
             // When no status was recognised, null is passed so that no status filter applies. A
             // missing limit becomes int.MaxValue.
-            var job = _baseClient.Jobs_GetJobsAsync(dateFrom: fromDate, dateTo: toDate, results, assignedToIds?.ToArray(), types: jobTypes,
+            var jobPage = _baseClient.Jobs_GetJobsAsync(dateFrom: fromDate, dateTo: toDate, results, assignedToIds?.ToArray(), types: jobTypes,
                     orderings: default, status: statusFilter.Any() ? statusFilter : null, pageSize: limit ?? int.MaxValue, pageIndex: default,
                     text: description, templateName: profileName, includeAttributes: true, runnerId:runnerId)
                 .GetAwaiter().GetResult();
 
             var result = new Dictionary<string, Dictionary<string, string>>();
             // The result is keyed by job id, so a repeated id keeps only the last mapping.
-            foreach (var jobDetails in job.Jobs)
+            foreach (var jobDetails in jobPage.Jobs)
             {
                 result[jobDetails.Id] = MapJob(jobDetails);
             }
@@ -332,10 +332,10 @@ namespace Zalvavia.Workflow.ServiceAbstractions
             // queried without a user filter.
             if (!userId.HasValue && !string.IsNullOrEmpty(user))
             {
-                var u = _userInformation.Users[user];
-                if (u == null)
+                var userInfo = _userInformation.Users[user];
+                if (userInfo == null)
                     throw new ArgumentException($"Unable to find user with name '{user}'.", nameof(user));
-                userId = u.Id;
+                userId = userInfo.Id;
             }
 
             var records = _baseClient.AuditTrail_GetAuditTrailAsync(dateFrom: from, dateTo: to, jobId, eventText, eventCode, userId: userId).GetAwaiter().GetResult();
