@@ -345,17 +345,17 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
                     parameters = parameters.Skip(1).ToArray();
                 }
                 
-                string translization = GetWithDefault(parts[0], defaultText, language);
+                string translation = GetWithDefault(parts[0], defaultText, language);
                 Regex regex = RegularExpressions.OuterVariableModParamsReferences();
                 int pIndex = 0;
                 // Each variable reference in the translation is turned into the next free "{n}"
                 // placeholder, skipping indexes already used in the text, so they can be filled
                 // positionally.
-                foreach (Match m in regex.Matches(translization))
+                foreach (Match m in regex.Matches(translation))
                 {
                     while (true)
                     {
-                        string trans = translization;
+                        string trans = translation;
                         if (trans.Contains($"{{{pIndex}}}"))
                         {
                             pIndex++;
@@ -366,12 +366,12 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
                         }
                     }
 
-                    string trans2 = translization;
+                    string trans2 = translation;
                     string outer = m.Value;
-                    translization = trans2.Replace(outer, $"{{{pIndex++}}}");
+                    translation = trans2.Replace(outer, $"{{{pIndex++}}}");
                 }
 
-                localized = string.Format(translization, parameters);
+                localized = string.Format(translation, parameters);
                 // The removed length is the inner text plus 8, covering the six characters of
                 // "L10N[[" and the two of "]]".
                 localizedText = localizedText.Remove(i, localizedFirst.Length + 8).Insert(i, localized);
@@ -554,13 +554,13 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
 
             culture = this.MapLanguageToDefaultCulture(culture);
             ResourceIdentifier resource = new ResourceIdentifier(scope, resName, culture);
-            bool res = this._customResources.Remove(resource);
-            if (res)
+            bool removed = this._customResources.Remove(resource);
+            if (removed)
             {
                 ResetLocalizationConsolidation();
             }
 
-            return res;
+            return removed;
         }
         finally
         { _lock.ExitWriteLock(); }
