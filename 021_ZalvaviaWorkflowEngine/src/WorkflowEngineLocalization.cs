@@ -355,8 +355,7 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
                 {
                     while (true)
                     {
-                        string trans = translation;
-                        if (trans.Contains($"{{{pIndex}}}"))
+                        if (translation.Contains($"{{{pIndex}}}"))
                         {
                             pIndex++;
                         }
@@ -366,9 +365,8 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
                         }
                     }
 
-                    string trans2 = translation;
                     string outer = m.Value;
-                    translation = trans2.Replace(outer, $"{{{pIndex++}}}");
+                    translation = translation.Replace(outer, $"{{{pIndex++}}}");
                 }
 
                 localized = string.Format(translation, parameters);
