@@ -621,7 +621,7 @@ public class Reporting : ReportingBase
                     continue;
                 }
 
-                var r = new ReportStructure
+                var structure = new ReportStructure
                 {
                     Type = StructureType.Check,
                     OriginalItemId = check.OriginalGuid != check.Guid ? check.OriginalGuid : string.Empty,
@@ -632,8 +632,8 @@ public class Reporting : ReportingBase
                     Completed = false,
                     Severity = check.Severity
                 };
-                reportStructures.Add(r);
-                checks[check.Guid] = r;
+                reportStructures.Add(structure);
+                checks[check.Guid] = structure;
             }
             else if (item is IWorkflowCompositeItem childGroup)
             {
@@ -1435,11 +1435,11 @@ public class Reporting : ReportingBase
         {
             Credentials = System.Net.CredentialCache.DefaultCredentials
         };
-        var xu = new XslCompiledTransform();
-        xu.Load(xslStyleSheet, null, xmlResolver);
+        var transform = new XslCompiledTransform();
+        transform.Load(xslStyleSheet, null, xmlResolver);
 
-        using XmlWriter? xtw = XmlWriter.Create(htmlReportFilePath, xu.OutputSettings);
-        xu.Transform(reportXml.CreateNavigator(), null, xtw);
+        using XmlWriter? htmlWriter = XmlWriter.Create(htmlReportFilePath, transform.OutputSettings);
+        transform.Transform(reportXml.CreateNavigator(), null, htmlWriter);
     }
 
     /// <inheritdoc/>
