@@ -39,23 +39,23 @@ namespace Zalvavia.Workflow.Engine
 				// directory.
 				var factory = FopFactory.newInstance(new java.io.File(AppDomain.CurrentDomain.BaseDirectory).toURI(), javaConfigStream);
 
-				using (JavaOutputStream out1 = new JavaOutputStream())
+				using (JavaOutputStream pdfOutput = new JavaOutputStream())
 				{
-					var fop = factory.newFop("application/pdf", out1);
+					var fop = factory.newFop("application/pdf", pdfOutput);
 					// An identity transformer sends the finished FO file into FOP's SAX handler,
 					// so no stylesheet is applied here.
 					var transformer = javax.xml.transform.TransformerFactory.newInstance().newTransformer();
 
-					var sourceXSLT = new javax.xml.transform.stream.StreamSource(new java.io.File(xslfo));
-					var target2 = new javax.xml.transform.sax.SAXResult(fop.getDefaultHandler());
-					transformer.transform(sourceXSLT, target2);
+					var foSource = new javax.xml.transform.stream.StreamSource(new java.io.File(xslfo));
+					var saxResult = new javax.xml.transform.sax.SAXResult(fop.getDefaultHandler());
+					transformer.transform(foSource, saxResult);
 
 					using (FileStream fileStream = File.Create(target))
 					{
 						// The PDF is held in memory and only written to the target after rendering
 						// succeeds, so the buffer is rewound first.
-						out1.Stream.Position = 0;
-						out1.Stream.CopyTo(fileStream);
+						pdfOutput.Stream.Position = 0;
+						pdfOutput.Stream.CopyTo(fileStream);
 					}
 				}
 			}

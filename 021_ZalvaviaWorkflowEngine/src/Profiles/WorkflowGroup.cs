@@ -51,7 +51,7 @@ public class WorkflowGroup(ILogger<WorkflowGroup> logger, IEngineContainer engin
         Engine.ReportProgressMain(this, string.Empty);
         
         Engine.SetVariable("r_progress_current_group_guid", Guid);
-        var well = 0;
+        var childrenExecuted = 0;
         var exitLoop = false;
         foreach (var child in Children)
         {
@@ -76,7 +76,7 @@ public class WorkflowGroup(ILogger<WorkflowGroup> logger, IEngineContainer engin
             // iterations.
             if (ParentExcludingConditions is not WorkflowLoop)
             {
-                Engine.ReportProgressStep(child, well, _children.Count, " >>");
+                Engine.ReportProgressStep(child, childrenExecuted, _children.Count, " >>");
             }
             else
             {
@@ -84,17 +84,17 @@ public class WorkflowGroup(ILogger<WorkflowGroup> logger, IEngineContainer engin
             }
             child.Execute(modParams);
             
-            well++;
+            childrenExecuted++;
 
             if ((ParentExcludingConditions?.ExecuteInParallel).GetValueOrDefault())
             {
                 if (ParentExcludingConditions is not WorkflowLoop)
                 {
-                    Engine.ReportProgressStep(child, well, _children.Count, "");
+                    Engine.ReportProgressStep(child, childrenExecuted, _children.Count, "");
 
                     if (Engine.GetVariable<bool>("r_editor_debug", false))
                     {
-                        Engine.ReportProgressStep(child, well, _children.Count, $"#DEBUG#{Guid}");
+                        Engine.ReportProgressStep(child, childrenExecuted, _children.Count, $"#DEBUG#{Guid}");
                     }
                 }
                 else

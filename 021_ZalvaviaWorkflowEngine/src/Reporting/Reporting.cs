@@ -1953,8 +1953,8 @@ public class Reporting : ReportingBase
             context.BasePath = strBasePath;
             context.Application = AppName;
 
-            string cutOffposterior = string.Empty;
-            string cutOfffindings = Engine.GetVariable("r_cut_off_text_from_findings", string.Empty);
+            string cutOffText = string.Empty;
+            string cutOffFindings = Engine.GetVariable("r_cut_off_text_from_findings", string.Empty);
 
             var cutOffPool = Engine.GetVariable("r_cut_off_pool_url_from_links", true);
             if (cutOffPool)
@@ -1963,25 +1963,25 @@ public class Reporting : ReportingBase
                 // the findings cut-off text is used.
                 if (cutOffPool && !string.IsNullOrEmpty(_poolUrl))
                 {
-                    cutOffposterior = _poolUrl;
+                    cutOffText = _poolUrl;
                     if (!_poolUrl.EndsWith("/"))
                     {
-                        cutOffposterior += "/";
+                        cutOffText += "/";
                     }
                 }
                 else
                 {
-                    cutOffposterior = cutOfffindings;
+                    cutOffText = cutOffFindings;
                 }
             }
 
             // Values shorter than two characters are shown as "---NOT CONFIGURED---".
-            if (string.IsNullOrEmpty(cutOffposterior.Trim()) || cutOffposterior.Length < 2)
+            if (string.IsNullOrEmpty(cutOffText.Trim()) || cutOffText.Length < 2)
             {
-                cutOffposterior = "---NOT CONFIGURED---";
+                cutOffText = "---NOT CONFIGURED---";
             }
 
-            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", new[] { cutOffposterior });
+            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", new[] { cutOffText });
         }
 
         if (Engine.LoadedProfile!.Format.Equals("eCTD", StringComparison.InvariantCultureIgnoreCase) ||
