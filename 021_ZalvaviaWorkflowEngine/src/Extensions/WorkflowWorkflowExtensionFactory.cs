@@ -78,8 +78,7 @@ namespace Zalvavia.Workflow.Engine.Extensions
                 // The assembly is requested by simple name taken from the file name, e.g.
                 // "Zalvavia.WorkflowExtension.Foo.dll" gives "Zalvavia.WorkflowExtension.Foo"; the
                 // context is expected to resolve that name to this file.
-                var assembly = loadContext.LoadFromAssemblyName(new AssemblyName(Path.GetFileNameWithoutExtension(fileName)));
-                return assembly;
+                return loadContext.LoadFromAssemblyName(new AssemblyName(Path.GetFileNameWithoutExtension(fileName)));
             }
             catch (Exception exception)
             {

@@ -153,8 +153,7 @@ public class Profile : IProfile
             return false;
 
         // On a miss TryGetValue sets values to null, overwriting the empty list assigned above.
-        var exists = CustomEnums.TryGetValue(key, out values!);
-        return exists;
+        return CustomEnums.TryGetValue(key, out values!);
     }
 
     /// <summary>
