@@ -89,8 +89,8 @@ namespace Zalvavia.Workflow.Connector
             {
                 // Built from two other clients obtained for the same caller, so both must be
                 // resolvable.
-                var jobManagementSericesClient = new JobManagementServicesClient(GetInternal<IJobManagementServicesApiClient>(userToken, userId), _userInformation, GetInternal<IStorageServices>(userToken, userId));
-                client = jobManagementSericesClient;
+                var jobManagementServicesClient = new JobManagementServicesClient(GetInternal<IJobManagementServicesApiClient>(userToken, userId), _userInformation, GetInternal<IStorageServices>(userToken, userId));
+                client = jobManagementServicesClient;
             }
             else if (requestedType == typeof(IStorageServices))
             {
