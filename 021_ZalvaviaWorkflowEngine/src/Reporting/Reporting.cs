@@ -1259,14 +1259,14 @@ public class Reporting : ReportingBase
             return;
         }
 
-        ReportStructure? chSttr = GetReportStructureItem(itemId);
-        if (chSttr is null)
+        ReportStructure? reportStructure = GetReportStructureItem(itemId);
+        if (reportStructure is null)
         {
             Logger.LogWarning("Unable to find GUID '{itemId}' to update 'completed' status.", itemId);
             return;
         }
 
-        chSttr.Completed = true;
+        reportStructure.Completed = true;
     }
 
     private ReportStructure? GetReportStructureItem(string reportStructureItemId)

@@ -248,14 +248,14 @@ namespace Zalvavia.Workflow.Engine.Reporting.ReportStorage
             var escapedContext = (translationContext ?? string.Empty).Replace("'", "''");
             using (var dr = connector.GetDataReader("SELECT DISTINCT [nRevision] FROM [FOUNDATION].[JM_REPORT_TRANSLATION] WHERE [sContext] = '" + escapedContext + "'"))
             {
-                var listcol = new List<int>();
+                var revisions = new List<int>();
                 while (dr.Read())
                 {
-                    listcol.Add(dr.GetInt32(0));
+                    revisions.Add(dr.GetInt32(0));
                 }
 
                 // DefaultIfEmpty makes a context with no rows return 0 instead of Max throwing.
-                return listcol.DefaultIfEmpty().Max();
+                return revisions.DefaultIfEmpty().Max();
             }
         }
 
