@@ -1014,16 +1014,16 @@ public class DocuBridgeConnection : IDocuBridge, IFoundationConnector, IDisposab
     {
         // get parameters of view - main storage into memory stream
         IAccess infoBroker = Get<IAccess>();
-        IFileTransfer bFT = Get<IFileTransfer>();
+        IFileTransfer fileTransfer = Get<IFileTransfer>();
         // The extension comes from the referenced file path, and it includes the leading dot.
         string refFile = infoBroker.GetDocumentContent(objectId, true, false, false);
         fileExtension = Path.GetExtension(refFile);
         // return file
         MemoryStream viewStream = new MemoryStream();
 
-        Stream docfile = bFT.DownloadFile(refFile);
-        docfile.CopyTo(viewStream);
-        docfile.Close();
+        Stream documentStream = fileTransfer.DownloadFile(refFile);
+        documentStream.CopyTo(viewStream);
+        documentStream.Close();
 
         viewStream.Seek(0, SeekOrigin.Begin);
 
