@@ -1856,14 +1856,14 @@ public class Reporting : ReportingBase
         return text;
     }
 
-    internal string MakeUrl(string s)
+    internal string MakeUrl(string path)
     {
         if (!_useAppPoolUrl)
         {
-            return s;
+            return path;
         }
 
-        return IO.MakeUrl(s, _poolPath, _poolUrl);
+        return IO.MakeUrl(path, _poolPath, _poolUrl);
     }
 
     private string ResolveSubjectText(string? reportSubjectWrapped, IParameters? modParams, string? subjectDetailsText, bool overrideActivitySubject)

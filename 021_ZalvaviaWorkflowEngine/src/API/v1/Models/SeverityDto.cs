@@ -12,13 +12,13 @@ namespace Zalvavia.Workflow.Engine.API.v1.Models
 
         public SeverityDto() {}
 
-        public SeverityDto( Severity s )
+        public SeverityDto( Severity severity )
         {
-            Level = s.Level;
-            I18N = s.I18N;
-            Name = s.Name;
-            Color = s.Color;
-            Counter = s.Counter;
+            Level = severity.Level;
+            I18N = severity.I18N;
+            Name = severity.Name;
+            Color = severity.Color;
+            Counter = severity.Counter;
         }
     }
 }
