@@ -330,8 +330,7 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
             int i = localizedText.LastIndexOf("L10N[[", StringComparison.OrdinalIgnoreCase);
             while (i >= 0)
             {
-                string localized = localizedText;
-                localized = localized.Substring(i + 6);
+                string localized = localizedText.Substring(i + 6);
                 // Throws if no closing "]]" follows; the catch below then returns the text as far
                 // as it was localized.
                 localized = localized.Substring(0, localized.IndexOf("]]", StringComparison.Ordinal));
