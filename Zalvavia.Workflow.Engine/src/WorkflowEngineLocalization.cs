@@ -330,8 +330,7 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
             int i = localizedText.LastIndexOf("L10N[[", StringComparison.OrdinalIgnoreCase);
             while (i >= 0)
             {
-                string localized = localizedText;
-                localized = localized.Substring(i + 6);
+                string localized = localizedText.Substring(i + 6);
                 // Throws if no closing "]]" follows; the catch below then returns the text as far
                 // as it was localized.
                 localized = localized.Substring(0, localized.IndexOf("]]", StringComparison.Ordinal));
@@ -345,18 +344,17 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
                     parameters = parameters.Skip(1).ToArray();
                 }
                 
-                string translization = GetWithDefault(parts[0], defaultText, language);
+                string translation = GetWithDefault(parts[0], defaultText, language);
                 Regex regex = RegularExpressions.OuterVariableModParamsReferences();
                 int pIndex = 0;
                 // Each variable reference in the translation is turned into the next free "{n}"
                 // placeholder, skipping indexes already used in the text, so they can be filled
                 // positionally.
-                foreach (Match m in regex.Matches(translization))
+                foreach (Match m in regex.Matches(translation))
                 {
                     while (true)
                     {
-                        string trans = translization;
-                        if (trans.Contains($"{{{pIndex}}}"))
+                        if (translation.Contains($"{{{pIndex}}}"))
                         {
                             pIndex++;
                         }
@@ -366,12 +364,11 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
                         }
                     }
 
-                    string trans2 = translization;
                     string outer = m.Value;
-                    translization = trans2.Replace(outer, $"{{{pIndex++}}}");
+                    translation = translation.Replace(outer, $"{{{pIndex++}}}");
                 }
 
-                localized = string.Format(translization, parameters);
+                localized = string.Format(translation, parameters);
                 // The removed length is the inner text plus 8, covering the six characters of
                 // "L10N[[" and the two of "]]".
                 localizedText = localizedText.Remove(i, localizedFirst.Length + 8).Insert(i, localized);
@@ -554,13 +551,13 @@ public class WorkflowEngineLocalization : IWorkflowEngineLocalization
 
             culture = this.MapLanguageToDefaultCulture(culture);
             ResourceIdentifier resource = new ResourceIdentifier(scope, resName, culture);
-            bool res = this._customResources.Remove(resource);
-            if (res)
+            bool removed = this._customResources.Remove(resource);
+            if (removed)
             {
                 ResetLocalizationConsolidation();
             }
 
-            return res;
+            return removed;
         }
         finally
         { _lock.ExitWriteLock(); }

@@ -621,7 +621,7 @@ public class Reporting : ReportingBase
                     continue;
                 }
 
-                var r = new ReportStructure
+                var structure = new ReportStructure
                 {
                     Type = StructureType.Check,
                     OriginalItemId = check.OriginalGuid != check.Guid ? check.OriginalGuid : string.Empty,
@@ -632,8 +632,8 @@ public class Reporting : ReportingBase
                     Completed = false,
                     Severity = check.Severity
                 };
-                reportStructures.Add(r);
-                checks[check.Guid] = r;
+                reportStructures.Add(structure);
+                checks[check.Guid] = structure;
             }
             else if (item is IWorkflowCompositeItem childGroup)
             {
@@ -1259,14 +1259,14 @@ public class Reporting : ReportingBase
             return;
         }
 
-        ReportStructure? chSttr = GetReportStructureItem(itemId);
-        if (chSttr is null)
+        ReportStructure? reportStructure = GetReportStructureItem(itemId);
+        if (reportStructure is null)
         {
             Logger.LogWarning("Unable to find GUID '{itemId}' to update 'completed' status.", itemId);
             return;
         }
 
-        chSttr.Completed = true;
+        reportStructure.Completed = true;
     }
 
     private ReportStructure? GetReportStructureItem(string reportStructureItemId)
@@ -1435,11 +1435,11 @@ public class Reporting : ReportingBase
         {
             Credentials = System.Net.CredentialCache.DefaultCredentials
         };
-        var xu = new XslCompiledTransform();
-        xu.Load(xslStyleSheet, null, xmlResolver);
+        var transform = new XslCompiledTransform();
+        transform.Load(xslStyleSheet, null, xmlResolver);
 
-        using XmlWriter? xtw = XmlWriter.Create(htmlReportFilePath, xu.OutputSettings);
-        xu.Transform(reportXml.CreateNavigator(), null, xtw);
+        using XmlWriter? htmlWriter = XmlWriter.Create(htmlReportFilePath, transform.OutputSettings);
+        transform.Transform(reportXml.CreateNavigator(), null, htmlWriter);
     }
 
     /// <inheritdoc/>
@@ -1856,14 +1856,14 @@ public class Reporting : ReportingBase
         return text;
     }
 
-    internal string MakeUrl(string s)
+    internal string MakeUrl(string path)
     {
         if (!_useAppPoolUrl)
         {
-            return s;
+            return path;
         }
 
-        return IO.MakeUrl(s, _poolPath, _poolUrl);
+        return IO.MakeUrl(path, _poolPath, _poolUrl);
     }
 
     private string ResolveSubjectText(string? reportSubjectWrapped, IParameters? modParams, string? subjectDetailsText, bool overrideActivitySubject)
@@ -1953,8 +1953,8 @@ public class Reporting : ReportingBase
             context.BasePath = strBasePath;
             context.Application = AppName;
 
-            string cutOffposterior = string.Empty;
-            string cutOfffindings = Engine.GetVariable("r_cut_off_text_from_findings", string.Empty);
+            string cutOffText = string.Empty;
+            string cutOffFindings = Engine.GetVariable("r_cut_off_text_from_findings", string.Empty);
 
             var cutOffPool = Engine.GetVariable("r_cut_off_pool_url_from_links", true);
             if (cutOffPool)
@@ -1963,25 +1963,25 @@ public class Reporting : ReportingBase
                 // the findings cut-off text is used.
                 if (cutOffPool && !string.IsNullOrEmpty(_poolUrl))
                 {
-                    cutOffposterior = _poolUrl;
+                    cutOffText = _poolUrl;
                     if (!_poolUrl.EndsWith("/"))
                     {
-                        cutOffposterior += "/";
+                        cutOffText += "/";
                     }
                 }
                 else
                 {
-                    cutOffposterior = cutOfffindings;
+                    cutOffText = cutOffFindings;
                 }
             }
 
             // Values shorter than two characters are shown as "---NOT CONFIGURED---".
-            if (string.IsNullOrEmpty(cutOffposterior.Trim()) || cutOffposterior.Length < 2)
+            if (string.IsNullOrEmpty(cutOffText.Trim()) || cutOffText.Length < 2)
             {
-                cutOffposterior = "---NOT CONFIGURED---";
+                cutOffText = "---NOT CONFIGURED---";
             }
 
-            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", new[] { cutOffposterior });
+            context.SetAttribute("__I18N_RPT_LINK_URL_CUT_OFF", new[] { cutOffText });
         }
 
         if (Engine.LoadedProfile!.Format.Equals("eCTD", StringComparison.InvariantCultureIgnoreCase) ||
