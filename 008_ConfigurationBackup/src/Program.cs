@@ -12,7 +12,7 @@ namespace ConfigurationBackup
                 Console.WriteLine(Path.GetTempPath());
                 string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZALVAVIA Life Sciences", "eValidator", "eValidator.exe.config");
                 string systemFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZALVAVIA Life Sciences", "eValidator", "system.config");
-                string filepathToUS = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZALVAVIA Life Sciences", "eValidator", "Profiles", "AutoDetectMappings.xml");
+                string filePathToMappings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZALVAVIA Life Sciences", "eValidator", "Profiles", "AutoDetectMappings.xml");
                 string filePathToSettings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZALVAVIA Life Sciences", "eValidator", "Repositories", "ProfileParameters", "Profile_US_eCTD.settings");
 
                 // The arguments are rejoined with spaces, which rebuilds a folder path that was
@@ -41,9 +41,9 @@ namespace ConfigurationBackup
                 {
                     File.Delete(Path.Combine(Path.GetTempPath(), "temp_before_update.config"));
                 }
-                if (File.Exists(filepathToUS))
+                if (File.Exists(filePathToMappings))
                 {
-                    File.Copy(filepathToUS, Path.Combine(Path.GetTempPath(), "temp_mappings_before_update.config"), true);
+                    File.Copy(filePathToMappings, Path.Combine(Path.GetTempPath(), "temp_mappings_before_update.config"), true);
                 }
                 else if (File.Exists(Path.Combine(Path.GetTempPath(), "temp_mappings_before_update.config")) == true)
                 {
@@ -60,7 +60,7 @@ namespace ConfigurationBackup
             {
                 try
                 {
-                    Logg("Error in ConfigurationBackup: " + ex.Message);
+                    Log("Error in ConfigurationBackup: " + ex.Message);
                 }
                 catch
                 {
@@ -68,7 +68,7 @@ namespace ConfigurationBackup
             }
             return 0;
         }
-        public static void Logg(string msg)
+        public static void Log(string msg)
         {
             // AppendText creates the file if it is missing, but it throws if c:\temp does not
             // exist.
