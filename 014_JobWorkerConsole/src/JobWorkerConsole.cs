@@ -1376,14 +1376,14 @@ public class JobWorkerConsole : IJobWorkerConsole, IDisposable
                 if (result.FindingsCounter <= 0)
                     return;
 
-                if (!details.TryGetValue(activity.Name, out var descr))
+                if (!details.TryGetValue(activity.Name, out var findingsAndSeverity))
                 {
-                    descr = new int[2];
-                    details[activity.Name] = descr;
+                    findingsAndSeverity = new int[2];
+                    details[activity.Name] = findingsAndSeverity;
                 }
 
-                descr[0] += result.FindingsCounter;
-                descr[1] = activity.Severity;
+                findingsAndSeverity[0] += result.FindingsCounter;
+                findingsAndSeverity[1] = activity.Severity;
             }
             catch(Exception exception)
             {
