@@ -784,14 +784,14 @@ namespace Zalvavia.eValidator.BatchProcessing
         /// </summary>
         public void AddToRecentItems(string file, string label)
         {
-            RecentItemsPropertySet item0 = null;
-            foreach (RecentItemsPropertySet _item0 in _recentItems)
+            RecentItemsPropertySet existingItem = null;
+            foreach (RecentItemsPropertySet recentItem in _recentItems)
             {
-                if (_item0.LabelDescription.Equals(file))
-                    item0 = _item0;
+                if (recentItem.LabelDescription.Equals(file))
+                    existingItem = recentItem;
             }
-            if (item0 != null)
-                _recentItems.Remove(item0);
+            if (existingItem != null)
+                _recentItems.Remove(existingItem);
 
             _recentItems.Insert(0, new RecentItemsPropertySet() { Label = label, LabelDescription = file});
             _ribbonRecentItems.RecentItems = _recentItems;
@@ -874,11 +874,11 @@ namespace Zalvavia.eValidator.BatchProcessing
                                 // Invariant culture makes "42.5" parse the same under every
                                 // interface language. Text without a leading number counts as 0,
                                 // so it only replaces an old value that is also 0 or unparseable.
-                                float prog_new = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out prog_new) ? prog_new : 0;
+                                float newProgress = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out newProgress) ? newProgress : 0;
                                 txt = item.SubItems["Progress/Result"].Text.Split('%');
                                 if (txt.Any() && !string.IsNullOrEmpty(txt[0])) txt[0] = txt[0].Trim();
-                                float prog_old = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out prog_old) ? prog_old : 0;
-                                if (prog_old <= prog_new && prog_new >= 0)
+                                float oldProgress = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out oldProgress) ? oldProgress : 0;
+                                if (oldProgress <= newProgress && newProgress >= 0)
                                     item.SubItems["Progress/Result"].Text = progress.Split(';')[0];
                     
                             }
@@ -1337,17 +1337,17 @@ namespace Zalvavia.eValidator.BatchProcessing
         {
             if (item == null)
             {
-                foreach (BetterListViewItem _item in this.betterListView1.Items)
+                foreach (BetterListViewItem rowItem in this.betterListView1.Items)
                 {
-                    _item.SubItems["Progress/Result"].Text = "";
-                    ((LinkSubItem)_item.SubItems["Progress/Result"]).Tag = "";
-                    ((LinkSubItem)_item.SubItems["Progress/Result"]).Image = null;
+                    rowItem.SubItems["Progress/Result"].Text = "";
+                    ((LinkSubItem)rowItem.SubItems["Progress/Result"]).Tag = "";
+                    ((LinkSubItem)rowItem.SubItems["Progress/Result"]).Image = null;
 
-                    _item.SubItems[6].Text = "";
-                    _item.SubItems[7].Text = "";
-                    _item.SubItems[8].Text = "";
-                    _item.SubItems[9].Text = "";
-                    _item.SubItems[10].Text = "";
+                    rowItem.SubItems[6].Text = "";
+                    rowItem.SubItems[7].Text = "";
+                    rowItem.SubItems[8].Text = "";
+                    rowItem.SubItems[9].Text = "";
+                    rowItem.SubItems[10].Text = "";
                 }
 
             }
@@ -1808,8 +1808,8 @@ namespace Zalvavia.eValidator.BatchProcessing
                 uint index = (uint)e.CurrentValue.PropVariant.Value;
                 e.CommandExecutionProperties.GetValue(ref RibbonProperties.Label, out RibbonLib.Interop.PropVariant value);
                 string label = (string)value.Value;
-                e.CommandExecutionProperties.GetValue(ref RibbonProperties.LabelDescription, out RibbonLib.Interop.PropVariant value1);
-                string file = (string)value1.Value;
+                e.CommandExecutionProperties.GetValue(ref RibbonProperties.LabelDescription, out RibbonLib.Interop.PropVariant labelDescriptionValue);
+                string file = (string)labelDescriptionValue.Value;
                 AddToRecentItems(file, label);
                 
                 toolStripStatusLabel1.Text = label;
@@ -1972,8 +1972,8 @@ namespace Zalvavia.eValidator.BatchProcessing
 
         void _buttonMoreOptions_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var Options = new Options(_engine, _logger, _utility) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
-            Options.ShowDialog();
+            var optionsForm = new Options(_engine, _logger, _utility) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+            optionsForm.ShowDialog();
         }
 
         /// <summary>
@@ -2047,9 +2047,9 @@ namespace Zalvavia.eValidator.BatchProcessing
                 path = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "Documentation", "ZALVAVIA eValidator User Guide.pdf");
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
-            catch (Exception agg_exc)
+            catch (Exception ex)
             {
-                _logger.LogError(agg_exc, "Error opening user guide: {0}", path);
+                _logger.LogError(ex, "Error opening user guide: {0}", path);
             }
             
         }
