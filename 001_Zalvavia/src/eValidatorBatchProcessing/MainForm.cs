@@ -497,7 +497,7 @@ namespace Zalvavia.eValidator.BatchProcessing
 
             BetterListViewItem item = new BetterListViewItem()
             {
-                Key = (IComparable)id,
+                Key = id,
                 Text = "",
                 CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                 CheckEnabled = true,
@@ -525,12 +525,12 @@ namespace Zalvavia.eValidator.BatchProcessing
             }
 
             item.SubItems.Add(GetProfileItem(format, isGrouped));
-            item.SubItems.Add(new LinkSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Progress/Result" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result1" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result2" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result3" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result4" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result5" });
+            item.SubItems.Add(new LinkSubItem() { Key = "", Tag = "", Text = "", Name = "Progress/Result" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result1" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result2" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result3" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result4" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result5" });
 
             this.betterListView1.HotTracking = BetterListViewHotTracking.Underlined | BetterListViewHotTracking.DuringMouseHover | BetterListViewHotTracking.DuringSelection;
             this.betterListView1.Items.Add(item);
@@ -613,7 +613,7 @@ namespace Zalvavia.eValidator.BatchProcessing
 
             return new LinkSubItem()
             {
-                Key = (IComparable)"Profile",
+                Key = "Profile",
                 Tag = profile,
                 Text = ProfileHandler.GetProfileName(profile),
                 Name = "profile",
@@ -1121,7 +1121,7 @@ namespace Zalvavia.eValidator.BatchProcessing
         {
             BetterListViewItem item = new BetterListViewItem() 
             { 
-                Key = (IComparable)nRow.Attributes["key"].Value, 
+                Key = nRow.Attributes["key"].Value, 
                 Text = "", 
                 CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                 CheckEnabled = true,
@@ -1149,7 +1149,7 @@ namespace Zalvavia.eValidator.BatchProcessing
             {
                 BetterListViewItem item = new BetterListViewItem()
                 {
-                    Key = (IComparable)nRow.Attributes["key"].Value,
+                    Key = nRow.Attributes["key"].Value,
                     Text = "",
                     CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                     CheckEnabled = true,
@@ -1168,7 +1168,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                             profileName = _engine.Localization.GetWithDefault("i18n_batch_please_select", profileName);
 
                         item.SubItems.Add(new LinkSubItem() { 
-                            Key = (IComparable)"Profile", 
+                            Key = "Profile", 
                             Tag = profileTag, 
                             Text = profileName,
                             Name = "Profile",
@@ -1202,7 +1202,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                         if (!string.IsNullOrEmpty(subItemNode.InnerText))
                             progressText = _engine.Localization.GetWithDefault("i18n_batch_" + progressText.ToLower(), progressText);
 
-                        item.SubItems.Add(new LinkSubItem() { Tag = "", Key = (IComparable)report, Name = "Progress/Result", Text = progressText, Image = img });
+                        item.SubItems.Add(new LinkSubItem() { Tag = "", Key = report, Name = "Progress/Result", Text = progressText, Image = img });
                     }
                     else if (subItemNode.Attributes["name"].Value.Equals("report"))
                     {
@@ -1226,7 +1226,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                         item.SubItems.Add(new BetterListViewSubItem()
                         {
                             Tag =  formatNode != null ? formatNode.InnerXml : "",
-                            Key = (IComparable)"",
+                            Key = "",
                             Name = subItemNode.Attributes["name"].Value,
                             Text = subItemNode.InnerText
                         });
@@ -1235,7 +1235,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                         item.SubItems.Add(new BetterListViewSubItem()
                         {
                             Tag = "",
-                            Key = (IComparable)"",
+                            Key = "",
                             Name = subItemNode.Attributes["name"].Value,
                             Text = subItemNode.InnerText
                         });
