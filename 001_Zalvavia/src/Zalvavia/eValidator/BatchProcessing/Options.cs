@@ -142,12 +142,12 @@ namespace Zalvavia.eValidator.BatchProcessing
 
         private void btnWebProxy_Click(object sender, EventArgs e)
         {
-            var w = new ProxyCredentials(_engine, _logger, _utility, View)
+            var proxyDialog = new ProxyCredentials(_engine, _logger, _utility, View)
             {
                 StartPosition = FormStartPosition.CenterParent
             };
 
-            w.ShowDialog();
+            proxyDialog.ShowDialog();
         }
 
         private void L10N()

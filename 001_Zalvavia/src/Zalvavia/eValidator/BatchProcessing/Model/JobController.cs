@@ -187,13 +187,13 @@ public class JobController
 
 				try
 				{
-					var t = new Runner(this, _engine, _logger, RunnerExecutablePath);
+					var runner = new Runner(this, _engine, _logger, RunnerExecutablePath);
 
 					// A job id already running is not started twice, yet the call still returns
 					// true, so the drain loop drops that queued entry.
-					if (_threads.TryAdd(jobId, t))
+					if (_threads.TryAdd(jobId, runner))
 					{
-						t.RunJob(jobId, jobSettings);
+						runner.RunJob(jobId, jobSettings);
 						_runningJobs++;
 					}
 				}
@@ -253,11 +253,11 @@ public class JobController
 	{
 		lock (_jobLock)
 		{
-			if (_threads.TryGetValue(jobId, out Runner value))
+			if (_threads.TryGetValue(jobId, out Runner runner))
 			{
 				try
 				{
-					value.AbortJob(null, Environment.UserName);
+					runner.AbortJob(null, Environment.UserName);
 				}
 				catch (Exception ex)
 				{
@@ -300,13 +300,13 @@ public class JobController
 			var results = parts[0].Split(';').Reverse().ToArray();
 			var colors = parts[1].Split(';').Reverse().ToArray();
 			// Default result color when no count is non-zero and no third part is given.
-			var fontColorend = "#00AA00";
+			var resultColor = "#00AA00";
 			if (parts.Length > 2)
 			{
-				fontColorend = parts[2];
+				resultColor = parts[2];
 			}
 
-			var localFontColor = fontColorend;
+			var defaultColor = resultColor;
 			var dict = new Dictionary<string, Tuple<string, string>>();
 			var i = 0;
 			foreach (var result in results)
@@ -315,18 +315,18 @@ public class JobController
 				i++;
 			}
 
-			foreach (var (key, value1) in dict)
+			foreach (var (key, countAndColor) in dict)
 			{
-				_presenter?.UpdateJobRow(jobId, key, $"{key}:{value1.Item1}", false);
+				_presenter?.UpdateJobRow(jobId, key, $"{key}:{countAndColor.Item1}", false);
 				// The comparison with the starting color keeps only the first non-zero count's
 				// color; later non-zero counts do not replace it.
-				if (!value1.Item1.Equals("0") && fontColorend.Equals(localFontColor))
+				if (!countAndColor.Item1.Equals("0") && resultColor.Equals(defaultColor))
 				{
-					fontColorend = value1.Item2;
+					resultColor = countAndColor.Item2;
 				}
 			}
 
-			_presenter?.SetResultColor(jobId, fontColorend);
+			_presenter?.SetResultColor(jobId, resultColor);
 		}
 	}
 

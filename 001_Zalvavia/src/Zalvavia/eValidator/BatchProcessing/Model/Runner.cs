@@ -367,10 +367,10 @@ public class Runner
 			arguments.Add("/log_enabled: " + _engine.Configuration.LogFilePath);
 		}
 
-		var descConsoleParams = _engine.Configuration.Get("jobhandler_svc_console_params", string.Empty);
+		var extraConsoleParams = _engine.Configuration.Get("jobhandler_svc_console_params", string.Empty);
 		// The configured extra console parameters are split at spaces outside double quotes, as a
 		// command line is, and added as separate arguments without the quotes, none when not set.
-		foreach (Match consoleParam in Regex.Matches(descConsoleParams, "(?:\"[^\"]*\"|[^\\s\"])+"))
+		foreach (Match consoleParam in Regex.Matches(extraConsoleParams, "(?:\"[^\"]*\"|[^\\s\"])+"))
 		{
 			arguments.Add(consoleParam.Value.Replace("\"", string.Empty));
 		}
