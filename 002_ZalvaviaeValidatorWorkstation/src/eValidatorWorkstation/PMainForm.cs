@@ -136,11 +136,11 @@ namespace Zalvavia.eValidator.Workstation
 				_utility.Configuration.ProfileBinder = path;
 
 				foreach (XmlNode node in doc.SelectNodes("//Profile")) {
-					string path2 = Path.Combine(Path.GetDirectoryName(path), Path.Combine(node.Attributes["file"].Value));
+					string profilePath = Path.Combine(Path.GetDirectoryName(path), Path.Combine(node.Attributes["file"].Value));
                     if (node.Attributes["default"] != null) {
-						AddProfile(path2, node.Attributes["default"].Value.ToBool());
+						AddProfile(profilePath, node.Attributes["default"].Value.ToBool());
 					} else {
-						AddProfile(path2, false);
+						AddProfile(profilePath, false);
 					}
 					_view.SetWaitProgress(upper, pos++, null);
 				}
@@ -152,30 +152,30 @@ namespace Zalvavia.eValidator.Workstation
 				PurgeProfiles();
                 // A single profile shows four fixed progress steps. The Sleep and DoEvents pairs
                 // let the wait dialog repaint between steps, because this runs on the UI thread.
-                int profilesCount = 4, pos = 1;
+                int stepCount = 4, pos = 1;
 
-                _view.SetWaitProgress(profilesCount, pos++, null);
+                _view.SetWaitProgress(stepCount, pos++, null);
                 System.Threading.Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(100);
 				PurgeProfiles();
-                _view.SetWaitProgress(profilesCount, pos++, null);
+                _view.SetWaitProgress(stepCount, pos++, null);
                 System.Threading.Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(100);
-				var profilesAdd = AddProfile (path);
-                _view.SetWaitProgress(profilesCount, pos++, null);
+				var isProfileAdded = AddProfile (path);
+                _view.SetWaitProgress(stepCount, pos++, null);
                 System.Threading.Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(100);
 				_utility.Configuration.Profile = path;
-                _view.SetWaitProgress(profilesCount, profilesCount, null);
+                _view.SetWaitProgress(stepCount, stepCount, null);
                 System.Threading.Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(100);
 				// Binder is cleared only when the profile was added, so a failed single load
 				// leaves the previous binder value in place.
-				if (profilesAdd)
+				if (isProfileAdded)
 				    _utility.Configuration.ProfileBinder = "";
 			}
 			
@@ -596,11 +596,11 @@ namespace Zalvavia.eValidator.Workstation
 			}
 			// Keys -1 and -2 share one grey bitmap; they are the "not run" and "pending" values
 			// used by the result logic.
-			var img0 = new Bitmap(16, 16);
-			var g0 = Graphics.FromImage(img0);
-			g0.FillEllipse(Brushes.LightGray, 0, 0, 16, 16);
-			_images.Add(-1, img0);
-			_images.Add(-2, img0);
+			var greyImage = new Bitmap(16, 16);
+			var greyGraphics = Graphics.FromImage(greyImage);
+			greyGraphics.FillEllipse(Brushes.LightGray, 0, 0, 16, 16);
+			_images.Add(-1, greyImage);
+			_images.Add(-2, greyImage);
 		}
 
 		internal Image GetImage(int severity)
@@ -1002,11 +1002,11 @@ namespace Zalvavia.eValidator.Workstation
                     return false;
                 }
 
-                var dzpzp = new DirectoryInfo(appPathWithoutSequence).Name;
+                var applicationFolderName = new DirectoryInfo(appPathWithoutSequence).Name;
 				if (!string.IsNullOrEmpty(_utility.Configuration.AltRootFolder)) {
 					AltRootPath = _utility.Configuration.AltRootFolder;
-					if (!AltRootPath.EndsWith("\\" + dzpzp) && Directory.Exists(Path.Combine(_utility.Configuration.AltRootFolder, dzpzp))) {
-						AltRootPath = Path.Combine(_utility.Configuration.AltRootFolder, dzpzp);
+					if (!AltRootPath.EndsWith("\\" + applicationFolderName) && Directory.Exists(Path.Combine(_utility.Configuration.AltRootFolder, applicationFolderName))) {
+						AltRootPath = Path.Combine(_utility.Configuration.AltRootFolder, applicationFolderName);
 					}
 				}
 				// The alternative root is only checked for follow-up sequences, that is, anything
@@ -1017,9 +1017,9 @@ namespace Zalvavia.eValidator.Workstation
 						return false;
 					}
 
-					string checker = new DirectoryInfo(AltRootPath).Name;
+					string altRootFolderName = new DirectoryInfo(AltRootPath).Name;
 
-					if (!dzpzp.Equals(checker)) {
+					if (!applicationFolderName.Equals(altRootFolderName)) {
 						if (!_view.ShowMessagePrompt(_engine.Localization.Get("i18n_altroot_folder_mismatch") + Environment.NewLine + AltRootPath, false, MessageBoxIcon.Question).Equals(DialogResult.Yes))
 							return false;
 					}
@@ -1058,14 +1058,14 @@ namespace Zalvavia.eValidator.Workstation
 					return false;
 				}
 				bool ok = false;
-				foreach (string f in IO.EnumerateFiles(Path.Combine(_utility.Configuration.ApplicationPath, "m1"), "*-regional*.xml", SearchOption.AllDirectories)) {
-					foreach (var bb in _profiles[SelectedProfile].GetDefinedBackbones()) {
+				foreach (string regionalFile in IO.EnumerateFiles(Path.Combine(_utility.Configuration.ApplicationPath, "m1"), "*-regional*.xml", SearchOption.AllDirectories)) {
+					foreach (var backbone in _profiles[SelectedProfile].GetDefinedBackbones()) {
 						// A regional file matches a backbone when its name starts with the
 						// backbone key up to its first underscore, followed by "-". For example,
 						// the key "eu_x" matches "eu-regional.xml". A key without an underscore
 						// makes Substring throw.
-						if (new FileInfo(f).Name.ToLower().StartsWith(bb.Key.ToLower().Substring(0, bb.Key.IndexOf("_")) + "-")) {
-							if (bb.Value.IsAllowed) {
+						if (new FileInfo(regionalFile).Name.ToLower().StartsWith(backbone.Key.ToLower().Substring(0, backbone.Key.IndexOf("_")) + "-")) {
+							if (backbone.Value.IsAllowed) {
 								ok = true;
 							}
 						}
@@ -1096,26 +1096,26 @@ namespace Zalvavia.eValidator.Workstation
 					// A parameter key is read as "guid[!index]_param". For example, "abc!2_level"
 					// sets parameter "level" on implementation 2 of abc; without "!", the index is
 					// -1.
-					var s = kvp.Key.Substring(0, kvp.Key.IndexOf("_"));
-					var p = kvp.Key.Substring(kvp.Key.IndexOf("_") + 1);
-					var i = -1;
+					var itemGuid = kvp.Key.Substring(0, kvp.Key.IndexOf("_"));
+					var paramName = kvp.Key.Substring(kvp.Key.IndexOf("_") + 1);
+					var implIndex = -1;
 
-					if (s.Contains("!")) {
-						i = Convert.ToInt32(s.Substring(s.IndexOf("!") + 1));
-						s = s.Substring(0, s.IndexOf("!"));
+					if (itemGuid.Contains("!")) {
+						implIndex = Convert.ToInt32(itemGuid.Substring(itemGuid.IndexOf("!") + 1));
+						itemGuid = itemGuid.Substring(0, itemGuid.IndexOf("!"));
 					}
-					profileHandler.SetActionParameter(s, i, p, kvp.Value);
+					profileHandler.SetActionParameter(itemGuid, implIndex, paramName, kvp.Value);
 				} catch (Exception ex) {
 					_logger.LogError(ex, "Error in set_param {0}", kvp.Key);
 				}
 			}
 
-			foreach (string g in _utility.CustomEnable) {
-				profileHandler.DisableEnableItem(g, true, false);
+			foreach (string itemGuid in _utility.CustomEnable) {
+				profileHandler.DisableEnableItem(itemGuid, true, false);
 			}
 
-			foreach (string g in _utility.CustomDisable) {
-				profileHandler.DisableEnableItem(g, false, false);
+			foreach (string itemGuid in _utility.CustomDisable) {
+				profileHandler.DisableEnableItem(itemGuid, false, false);
 			}
 
 			foreach (var kvp in _utility.CustomSeverity) {
@@ -1187,10 +1187,10 @@ namespace Zalvavia.eValidator.Workstation
 			try {
 				var activityguid = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_progress_current_activity_guid", "");
 				var groupguid = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_progress_current_group_guid", "");
-				var pm = _profiles[SelectedProfile].GetRuntimeVariable<double>( "r_progress_info_percent", 0);
+				var progressPercent = _profiles[SelectedProfile].GetRuntimeVariable<double>( "r_progress_info_percent", 0);
 				// Main progress only moves forward; a lower reported percentage is ignored.
-				if (ProgressMain < pm)
-					ProgressMain = pm;
+				if (ProgressMain < progressPercent)
+					ProgressMain = progressPercent;
 				ProgressTextMain = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_progress_info_text", "");
 
 				// When the group changes to another progress anchor, the previous group's results
@@ -1316,23 +1316,23 @@ namespace Zalvavia.eValidator.Workstation
 				}
 				if (!_isFOPInitialized) total += _engine.Configuration.Get("r_fop_engine_init_lag", 5200);
 
-				var thr = new System.Threading.Thread(FinalizeReport);
-				thr.Start(finalizationOptions);
-				var t = 0;
+				var finalizeThread = new System.Threading.Thread(FinalizeReport);
+				finalizeThread.Start(finalizationOptions);
+				var simulatedProgress = 0;
 				if (_utility.Configuration.GeneratePdfReport) {
 					// The loop waits for the finalize thread to finish, for cancellation, or for
 					// the PDF file to appear, advancing a simulated counter each 100 ms that is
 					// capped at the total.
 					while (!_finalizationCompleted && !Wait.IsCancel && !File.Exists(Path.Combine(_profiles[SelectedProfile].GetReportPath(), _profiles[SelectedProfile].GetMainXmlReportFileName().Replace(".xml", ".pdf")))) {
 						System.Threading.Thread.Sleep(100);
-						t += _engine.Configuration.Get("r_fop_rendering_progress", 50);
-						_view.SetWaitProgress(total, t < total ? t : total, null);
+						simulatedProgress += _engine.Configuration.Get("r_fop_rendering_progress", 50);
+						_view.SetWaitProgress(total, simulatedProgress < total ? simulatedProgress : total, null);
 						System.Windows.Forms.Application.DoEvents();
 					}
 				}
 				if (Wait.IsCancel) {
 					try {
-						thr.Abort();
+						finalizeThread.Abort();
 					} catch {
 					}
 				}
@@ -1350,8 +1350,8 @@ namespace Zalvavia.eValidator.Workstation
 					_view.CloseProgram();
 				}
 			} else {
-				var gg = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_triggered_profile", "");
-				if (!string.IsNullOrEmpty(gg)) {
+				var triggeredProfile = _profiles[SelectedProfile].GetRuntimeVariable<string>("r_triggered_profile", "");
+				if (!string.IsNullOrEmpty(triggeredProfile)) {
 				}
 			}
 		}
