@@ -621,7 +621,7 @@ namespace Zalvavia.eValidator.Workstation
 
         public void Dispose()
         {
-            ((IDisposable)_profileEngine).Dispose();
+            _profileEngine.Dispose();
         }
 
         internal void Reset()

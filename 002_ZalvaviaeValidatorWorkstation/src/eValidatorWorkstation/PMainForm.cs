@@ -1703,7 +1703,7 @@ namespace Zalvavia.eValidator.Workstation
 		private string GetFormat(string path)
 		{
 			var attr = File.GetAttributes(path);
-			if (((FileAttributes)attr).HasFlag(FileAttributes.Directory)) {
+			if (attr.HasFlag(FileAttributes.Directory)) {
 				return _autoDetect.GetSubmissionFormat(path, _engine.Configuration.Get("auto_detection_mode", ""), _utility.Configuration.OfflineValidation, _engine.Configuration.ConfigPath);
 			} else {
 				// Files map to "format_" plus their extension, for example "format_pdf". A file
