@@ -193,14 +193,14 @@ namespace Zalvavia.eValidator.Workstation
             args.AddParam("previous_params_file", "", prevFileName);
             var mSettings = transformer.OutputSettings.Clone();
             mSettings.Encoding = System.Text.Encoding.UTF8;
-            MemoryStream stream1 = new MemoryStream();
-            var streamWriter = XmlWriter.Create(stream1, mSettings);
+            MemoryStream outputStream = new MemoryStream();
+            var streamWriter = XmlWriter.Create(outputStream, mSettings);
             // The transform output replaces the current file, and the result is written as UTF-8
             // regardless of the stylesheet's declared encoding.
             transformer.Transform(xCurrent, args, streamWriter);
-            stream1.Seek(0, SeekOrigin.Begin);
-            File.WriteAllText(currentFileName, new StreamReader(stream1).ReadToEnd(), mSettings.Encoding);
-            stream1.Close();
+            outputStream.Seek(0, SeekOrigin.Begin);
+            File.WriteAllText(currentFileName, new StreamReader(outputStream).ReadToEnd(), mSettings.Encoding);
+            outputStream.Close();
         }
 
         public IEnumerable<LE.Profiles.IWorkflowCompositeItem> GetRootGroups()
@@ -386,13 +386,13 @@ namespace Zalvavia.eValidator.Workstation
                 _settingsOrg?.TryAdd(key, _profileEngine.GetVariable<string>(key));
             }
 
-            if (_settingsOrg != null && trackChanges && value is string value1)
+            if (_settingsOrg != null && trackChanges && value is string stringValue)
             {
                 // This lookup relies on the entry added just above. It returns the original value,
                 // so restoring it clears the change.
-                var orienv = _settingsOrg[key];
+                var originalValue = _settingsOrg[key];
 
-                if (value1.Equals(orienv))
+                if (stringValue.Equals(originalValue))
                     _settingsOrg.Remove(key);
             }
 
