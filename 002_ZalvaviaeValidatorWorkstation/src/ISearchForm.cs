@@ -11,6 +11,6 @@ namespace Zalvavia.eValidator.Workstation
         /// <summary>
         /// Appends a single match to the list without clearing earlier matches.
         /// </summary>
-        void AddItem(SearchMatch m);
+        void AddItem(SearchMatch match);
     }
 }

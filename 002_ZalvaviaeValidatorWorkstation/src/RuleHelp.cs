@@ -30,7 +30,7 @@ namespace Zalvavia.eValidator.Workstation
 
         private void RuleHelp_Load(object sender, EventArgs e)
         {
-            MouseWheel += RuleSettings_MouseWheel;
+            MouseWheel += RuleHelp_MouseWheel;
 
             // A comment equal to the rule text is blanked so the text is not shown twice.
             if (RuleText.Equals(RuleComment))
@@ -43,7 +43,7 @@ namespace Zalvavia.eValidator.Workstation
             L10N();
         }
 
-        private void RuleSettings_MouseWheel(object sender, MouseEventArgs e)
+        private void RuleHelp_MouseWheel(object sender, MouseEventArgs e)
         {
             if (ModifierKeys != Keys.Control) return;
 

@@ -72,10 +72,10 @@ namespace Zalvavia.eValidator.Workstation
             // the list.
             try
             {
-                var root = View.GetPresenter().GetRootGroups(null);
-                foreach (var g in root)
+                var rootGroups = View.GetPresenter().GetRootGroups(null);
+                foreach (var rootGroup in rootGroups)
                 {
-                    _presenter.SearchComposite(g, txtSearch.Text);
+                    _presenter.SearchComposite(rootGroup, txtSearch.Text);
                 }
             }
             catch (Exception exception)
@@ -98,9 +98,9 @@ namespace Zalvavia.eValidator.Workstation
         /// <summary>
         /// The list has no DisplayMember, so each match is shown by its ToString.
         /// </summary>
-        public void AddItem(SearchMatch m)
+        public void AddItem(SearchMatch match)
         {
-            listBoxSearchResults.Items.Add(m);
+            listBoxSearchResults.Items.Add(match);
         }
 
         private void listBoxSearchResults_SelectedIndexChanged(object sender, EventArgs e)
@@ -111,8 +111,8 @@ namespace Zalvavia.eValidator.Workstation
                 return;
             }
             // The cast holds because AddItem is the only place that adds items.
-            var x=(SearchMatch) listBoxSearchResults.SelectedItems[0];
-            View.SelectItem(x.Item.Guid,_searchText);
+            var match=(SearchMatch) listBoxSearchResults.SelectedItems[0];
+            View.SelectItem(match.Item.Guid,_searchText);
         }
 
         /// <summary>
