@@ -303,11 +303,11 @@ namespace Zalvavia.eValidator.SharedLib
                 // The text box is moved 50 px left and is the form width minus 120 wide, at one
                 // item height. For a 560 px form with ItemHeight 40, that gives a 440 × 40 area in
                 // which the description wraps.
-                var children = new Rectangle(e.Node.Bounds.X-50, e.Node.Bounds.Y, Width-120, treeViewProfileBrowser.ItemHeight);
+                var textBounds = new Rectangle(e.Node.Bounds.X-50, e.Node.Bounds.Y, Width-120, treeViewProfileBrowser.ItemHeight);
                 var flags = TextFormatFlags.WordBreak | TextFormatFlags.VerticalCenter | TextFormatFlags.GlyphOverhangPadding;
 
-                TextRenderer.DrawText(e.Graphics, e.Node.Text, Font, children, ForeColor, flags);
-                e.Graphics.DrawRectangle(Pens.White, children);
+                TextRenderer.DrawText(e.Graphics, e.Node.Text, Font, textBounds, ForeColor, flags);
+                e.Graphics.DrawRectangle(Pens.White, textBounds);
             } else
             {
                 e.DrawDefault = true;

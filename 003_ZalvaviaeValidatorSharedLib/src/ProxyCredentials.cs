@@ -310,13 +310,13 @@ public partial class ProxyCredentials : Form
 
         // This uses the text box content as it stands after the steps above, which is the
         // encrypted form when encryption ran.
-        var ss = new SecureString();
+        var securePassword = new SecureString();
         for (var i = 0; i < txtProxyPassword.Text.Length; i++)
         {
-            ss.AppendChar(txtProxyPassword.Text[i]);
+            securePassword.AppendChar(txtProxyPassword.Text[i]);
         }
 
-        ProxyAssembly.MyProxy.PW        = ss;
+        ProxyAssembly.MyProxy.PW        = securePassword;
         ProxyAssembly.MyProxy.UseConfig = false;
     }
 

@@ -43,9 +43,9 @@ namespace Zalvavia.eValidator.SharedLib
 
         }
 
-        public void SetText(string t)
+        public void SetText(string text)
         {
-            lblText.Text=t;
+            lblText.Text=text;
         }
 
         /// <summary>

@@ -55,9 +55,9 @@ namespace Zalvavia.eValidator.SharedLib.CustomControls
 
                         if (String.IsNullOrEmpty(status) || !status.Contains("%")) return;
 
-                        var seperator = new[] { '%' };
+                        var separator = new[] { '%' };
                         // Tag looks like "42.5%..."; the number is the part before the first '%'.
-                        var vars = status.Split(seperator);
+                        var vars = status.Split(separator);
 
                         if (vars.Any() && !String.IsNullOrEmpty(vars[0]))
                             vars[0] = vars[0].Trim();

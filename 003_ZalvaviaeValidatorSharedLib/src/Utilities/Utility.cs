@@ -747,15 +747,15 @@ namespace Zalvavia.eValidator.SharedLib.Utilities
 
             // The plain password is copied into a SecureString one character at a time. An empty
             // or null password leaves it empty.
-            var sec = new SecureString();
+            var securePassword = new SecureString();
             if (!string.IsNullOrEmpty(MyProxy.ProxyPassword) )
             {
                 foreach (var c in MyProxy.ProxyPassword)
                 {
-                    sec.AppendChar(c);
+                    securePassword.AppendChar(c);
                 }
             }
-            MyProxy.PW = sec;
+            MyProxy.PW = securePassword;
 
             // The proxy values assigned above are used in place of any proxy settings from
             // configuration.
