@@ -890,14 +890,14 @@ namespace Zalvavia.eValidator.BatchProcessing
                 }
                 else
                 {
-                    Dictionary<string, string> rowdt = _presenter.GetJobRow(key);
+                    Dictionary<string, string> jobRow = _presenter.GetJobRow(key);
                     this.betterListView1.BeginUpdate();
                     foreach (BetterListViewSubItem subItem in item.SubItems)
                     {
                         if (subItem.Name.Equals(setting, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            if (rowdt.ContainsKey(subItem.Name))
-                                subItem.Text = rowdt[subItem.Name];
+                            if (jobRow.ContainsKey(subItem.Name))
+                                subItem.Text = jobRow[subItem.Name];
                             break;
                         }
                     }
@@ -921,33 +921,33 @@ namespace Zalvavia.eValidator.BatchProcessing
         public Dictionary<string, object> GetRowDataTags(string key)
         {
             BetterListViewItem item = GetItemByKey(key);
-            var dt = new Dictionary<string, object>();
-            dt.Add("Checked", item.Checked.ToString());
+            var rowData = new Dictionary<string, object>();
+            rowData.Add("Checked", item.Checked.ToString());
             foreach (BetterListViewSubItem subItem in item.SubItems)
             {
                 if (string.IsNullOrEmpty(subItem.Name))
                     continue;
                 if (subItem.Name.Equals("profile", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add("profile", subItem.Tag);
-                    dt.Add("profile_name", subItem.Tag);
+                    rowData.Add("profile", subItem.Tag);
+                    rowData.Add("profile_name", subItem.Tag);
                 }
                 else if (subItem.Name.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add(subItem.Name, subItem.Tag);
+                    rowData.Add(subItem.Name, subItem.Tag);
                     if (subItem.Key != null)
                     {
-                        dt.Add("report", subItem.Tag);
+                        rowData.Add("report", subItem.Tag);
                         if (_presenter.GetJobRow(key) != null && _presenter.GetJobRow(key).ContainsKey("color"))
                         {
-                            dt.Add("color", _presenter.GetJobRow(key)["color"]);
+                            rowData.Add("color", _presenter.GetJobRow(key)["color"]);
                         }
                     }
                 }
                 else
-                    dt.Add(subItem.Name, subItem.Tag);
+                    rowData.Add(subItem.Name, subItem.Tag);
             }
-            return dt;
+            return rowData;
         }
 
         /// <summary>
@@ -975,39 +975,39 @@ namespace Zalvavia.eValidator.BatchProcessing
         public Dictionary<string, string> GetRowData(string key)
         {
             BetterListViewItem item = GetItemByKey(key);
-            var dt = new Dictionary<string, string>();
-            dt.Add("Checked", item.Checked.ToString());
+            var rowData = new Dictionary<string, string>();
+            rowData.Add("Checked", item.Checked.ToString());
             foreach (BetterListViewSubItem subItem in item.SubItems)
             {
                 if (string.IsNullOrEmpty(subItem.Name))
                     continue;
                 if (subItem.Name.Equals("profile", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add("profile", (string)subItem.Tag);
-                    dt.Add("profile_name", subItem.Text);
+                    rowData.Add("profile", (string)subItem.Tag);
+                    rowData.Add("profile_name", subItem.Text);
                 }
                 else if (subItem.Name.Equals("format", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add("format", subItem.Text);
+                    rowData.Add("format", subItem.Text);
                     if (subItem.Tag != null)
-                        dt.Add("format_tag", (string)subItem.Tag);
+                        rowData.Add("format_tag", (string)subItem.Tag);
                 }
                 else if (subItem.Name.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add(subItem.Name, subItem.Text);
+                    rowData.Add(subItem.Name, subItem.Text);
                     if (subItem.Key != null)
                     {
-                        dt.Add("report", (string)subItem.Key);
+                        rowData.Add("report", (string)subItem.Key);
                         if (_presenter.GetJobRow(key) != null && _presenter.GetJobRow(key).ContainsKey("color"))
                         {
-                            dt.Add("color", _presenter.GetJobRow(key)["color"]);
+                            rowData.Add("color", _presenter.GetJobRow(key)["color"]);
                         }
                     }
                 }
                 else
-                    dt.Add(subItem.Name, subItem.Text);
+                    rowData.Add(subItem.Name, subItem.Text);
             }
-            return dt;
+            return rowData;
         }
 
         /// <summary>
