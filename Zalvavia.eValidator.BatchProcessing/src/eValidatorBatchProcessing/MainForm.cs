@@ -497,7 +497,7 @@ namespace Zalvavia.eValidator.BatchProcessing
 
             BetterListViewItem item = new BetterListViewItem()
             {
-                Key = (IComparable)id,
+                Key = id,
                 Text = "",
                 CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                 CheckEnabled = true,
@@ -525,12 +525,12 @@ namespace Zalvavia.eValidator.BatchProcessing
             }
 
             item.SubItems.Add(GetProfileItem(format, isGrouped));
-            item.SubItems.Add(new LinkSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Progress/Result" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result1" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result2" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result3" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result4" });
-            item.SubItems.Add(new BetterListViewSubItem() { Key = (IComparable)"", Tag = "", Text = "", Name = "Result5" });
+            item.SubItems.Add(new LinkSubItem() { Key = "", Tag = "", Text = "", Name = "Progress/Result" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result1" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result2" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result3" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result4" });
+            item.SubItems.Add(new BetterListViewSubItem() { Key = "", Tag = "", Text = "", Name = "Result5" });
 
             this.betterListView1.HotTracking = BetterListViewHotTracking.Underlined | BetterListViewHotTracking.DuringMouseHover | BetterListViewHotTracking.DuringSelection;
             this.betterListView1.Items.Add(item);
@@ -613,7 +613,7 @@ namespace Zalvavia.eValidator.BatchProcessing
 
             return new LinkSubItem()
             {
-                Key = (IComparable)"Profile",
+                Key = "Profile",
                 Tag = profile,
                 Text = ProfileHandler.GetProfileName(profile),
                 Name = "profile",
@@ -784,14 +784,14 @@ namespace Zalvavia.eValidator.BatchProcessing
         /// </summary>
         public void AddToRecentItems(string file, string label)
         {
-            RecentItemsPropertySet item0 = null;
-            foreach (RecentItemsPropertySet _item0 in _recentItems)
+            RecentItemsPropertySet existingItem = null;
+            foreach (RecentItemsPropertySet recentItem in _recentItems)
             {
-                if (_item0.LabelDescription.Equals(file))
-                    item0 = _item0;
+                if (recentItem.LabelDescription.Equals(file))
+                    existingItem = recentItem;
             }
-            if (item0 != null)
-                _recentItems.Remove(item0);
+            if (existingItem != null)
+                _recentItems.Remove(existingItem);
 
             _recentItems.Insert(0, new RecentItemsPropertySet() { Label = label, LabelDescription = file});
             _ribbonRecentItems.RecentItems = _recentItems;
@@ -874,11 +874,11 @@ namespace Zalvavia.eValidator.BatchProcessing
                                 // Invariant culture makes "42.5" parse the same under every
                                 // interface language. Text without a leading number counts as 0,
                                 // so it only replaces an old value that is also 0 or unparseable.
-                                float prog_new = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out prog_new) ? prog_new : 0;
+                                float newProgress = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out newProgress) ? newProgress : 0;
                                 txt = item.SubItems["Progress/Result"].Text.Split('%');
                                 if (txt.Any() && !string.IsNullOrEmpty(txt[0])) txt[0] = txt[0].Trim();
-                                float prog_old = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out prog_old) ? prog_old : 0;
-                                if (prog_old <= prog_new && prog_new >= 0)
+                                float oldProgress = float.TryParse(txt[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out oldProgress) ? oldProgress : 0;
+                                if (oldProgress <= newProgress && newProgress >= 0)
                                     item.SubItems["Progress/Result"].Text = progress.Split(';')[0];
                     
                             }
@@ -890,14 +890,14 @@ namespace Zalvavia.eValidator.BatchProcessing
                 }
                 else
                 {
-                    Dictionary<string, string> rowdt = _presenter.GetJobRow(key);
+                    Dictionary<string, string> jobRow = _presenter.GetJobRow(key);
                     this.betterListView1.BeginUpdate();
                     foreach (BetterListViewSubItem subItem in item.SubItems)
                     {
                         if (subItem.Name.Equals(setting, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            if (rowdt.ContainsKey(subItem.Name))
-                                subItem.Text = rowdt[subItem.Name];
+                            if (jobRow.ContainsKey(subItem.Name))
+                                subItem.Text = jobRow[subItem.Name];
                             break;
                         }
                     }
@@ -921,33 +921,33 @@ namespace Zalvavia.eValidator.BatchProcessing
         public Dictionary<string, object> GetRowDataTags(string key)
         {
             BetterListViewItem item = GetItemByKey(key);
-            var dt = new Dictionary<string, object>();
-            dt.Add("Checked", item.Checked.ToString());
+            var rowData = new Dictionary<string, object>();
+            rowData.Add("Checked", item.Checked.ToString());
             foreach (BetterListViewSubItem subItem in item.SubItems)
             {
                 if (string.IsNullOrEmpty(subItem.Name))
                     continue;
                 if (subItem.Name.Equals("profile", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add("profile", subItem.Tag);
-                    dt.Add("profile_name", subItem.Tag);
+                    rowData.Add("profile", subItem.Tag);
+                    rowData.Add("profile_name", subItem.Tag);
                 }
                 else if (subItem.Name.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add(subItem.Name, subItem.Tag);
+                    rowData.Add(subItem.Name, subItem.Tag);
                     if (subItem.Key != null)
                     {
-                        dt.Add("report", subItem.Tag);
+                        rowData.Add("report", subItem.Tag);
                         if (_presenter.GetJobRow(key) != null && _presenter.GetJobRow(key).ContainsKey("color"))
                         {
-                            dt.Add("color", _presenter.GetJobRow(key)["color"]);
+                            rowData.Add("color", _presenter.GetJobRow(key)["color"]);
                         }
                     }
                 }
                 else
-                    dt.Add(subItem.Name, subItem.Tag);
+                    rowData.Add(subItem.Name, subItem.Tag);
             }
-            return dt;
+            return rowData;
         }
 
         /// <summary>
@@ -975,39 +975,39 @@ namespace Zalvavia.eValidator.BatchProcessing
         public Dictionary<string, string> GetRowData(string key)
         {
             BetterListViewItem item = GetItemByKey(key);
-            var dt = new Dictionary<string, string>();
-            dt.Add("Checked", item.Checked.ToString());
+            var rowData = new Dictionary<string, string>();
+            rowData.Add("Checked", item.Checked.ToString());
             foreach (BetterListViewSubItem subItem in item.SubItems)
             {
                 if (string.IsNullOrEmpty(subItem.Name))
                     continue;
                 if (subItem.Name.Equals("profile", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add("profile", (string)subItem.Tag);
-                    dt.Add("profile_name", subItem.Text);
+                    rowData.Add("profile", (string)subItem.Tag);
+                    rowData.Add("profile_name", subItem.Text);
                 }
                 else if (subItem.Name.Equals("format", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add("format", subItem.Text);
+                    rowData.Add("format", subItem.Text);
                     if (subItem.Tag != null)
-                        dt.Add("format_tag", (string)subItem.Tag);
+                        rowData.Add("format_tag", (string)subItem.Tag);
                 }
                 else if (subItem.Name.Equals("Progress/Result", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    dt.Add(subItem.Name, subItem.Text);
+                    rowData.Add(subItem.Name, subItem.Text);
                     if (subItem.Key != null)
                     {
-                        dt.Add("report", (string)subItem.Key);
+                        rowData.Add("report", (string)subItem.Key);
                         if (_presenter.GetJobRow(key) != null && _presenter.GetJobRow(key).ContainsKey("color"))
                         {
-                            dt.Add("color", _presenter.GetJobRow(key)["color"]);
+                            rowData.Add("color", _presenter.GetJobRow(key)["color"]);
                         }
                     }
                 }
                 else
-                    dt.Add(subItem.Name, subItem.Text);
+                    rowData.Add(subItem.Name, subItem.Text);
             }
-            return dt;
+            return rowData;
         }
 
         /// <summary>
@@ -1121,7 +1121,7 @@ namespace Zalvavia.eValidator.BatchProcessing
         {
             BetterListViewItem item = new BetterListViewItem() 
             { 
-                Key = (IComparable)nRow.Attributes["key"].Value, 
+                Key = nRow.Attributes["key"].Value, 
                 Text = "", 
                 CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                 CheckEnabled = true,
@@ -1149,7 +1149,7 @@ namespace Zalvavia.eValidator.BatchProcessing
             {
                 BetterListViewItem item = new BetterListViewItem()
                 {
-                    Key = (IComparable)nRow.Attributes["key"].Value,
+                    Key = nRow.Attributes["key"].Value,
                     Text = "",
                     CheckBoxAppearance = BetterListViewCheckBoxAppearance.Modern,
                     CheckEnabled = true,
@@ -1168,7 +1168,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                             profileName = _engine.Localization.GetWithDefault("i18n_batch_please_select", profileName);
 
                         item.SubItems.Add(new LinkSubItem() { 
-                            Key = (IComparable)"Profile", 
+                            Key = "Profile", 
                             Tag = profileTag, 
                             Text = profileName,
                             Name = "Profile",
@@ -1202,7 +1202,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                         if (!string.IsNullOrEmpty(subItemNode.InnerText))
                             progressText = _engine.Localization.GetWithDefault("i18n_batch_" + progressText.ToLower(), progressText);
 
-                        item.SubItems.Add(new LinkSubItem() { Tag = "", Key = (IComparable)report, Name = "Progress/Result", Text = progressText, Image = img });
+                        item.SubItems.Add(new LinkSubItem() { Tag = "", Key = report, Name = "Progress/Result", Text = progressText, Image = img });
                     }
                     else if (subItemNode.Attributes["name"].Value.Equals("report"))
                     {
@@ -1226,7 +1226,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                         item.SubItems.Add(new BetterListViewSubItem()
                         {
                             Tag =  formatNode != null ? formatNode.InnerXml : "",
-                            Key = (IComparable)"",
+                            Key = "",
                             Name = subItemNode.Attributes["name"].Value,
                             Text = subItemNode.InnerText
                         });
@@ -1235,7 +1235,7 @@ namespace Zalvavia.eValidator.BatchProcessing
                         item.SubItems.Add(new BetterListViewSubItem()
                         {
                             Tag = "",
-                            Key = (IComparable)"",
+                            Key = "",
                             Name = subItemNode.Attributes["name"].Value,
                             Text = subItemNode.InnerText
                         });
@@ -1337,17 +1337,17 @@ namespace Zalvavia.eValidator.BatchProcessing
         {
             if (item == null)
             {
-                foreach (BetterListViewItem _item in this.betterListView1.Items)
+                foreach (BetterListViewItem rowItem in this.betterListView1.Items)
                 {
-                    _item.SubItems["Progress/Result"].Text = "";
-                    ((LinkSubItem)_item.SubItems["Progress/Result"]).Tag = "";
-                    ((LinkSubItem)_item.SubItems["Progress/Result"]).Image = null;
+                    rowItem.SubItems["Progress/Result"].Text = "";
+                    ((LinkSubItem)rowItem.SubItems["Progress/Result"]).Tag = "";
+                    ((LinkSubItem)rowItem.SubItems["Progress/Result"]).Image = null;
 
-                    _item.SubItems[6].Text = "";
-                    _item.SubItems[7].Text = "";
-                    _item.SubItems[8].Text = "";
-                    _item.SubItems[9].Text = "";
-                    _item.SubItems[10].Text = "";
+                    rowItem.SubItems[6].Text = "";
+                    rowItem.SubItems[7].Text = "";
+                    rowItem.SubItems[8].Text = "";
+                    rowItem.SubItems[9].Text = "";
+                    rowItem.SubItems[10].Text = "";
                 }
 
             }
@@ -1808,8 +1808,8 @@ namespace Zalvavia.eValidator.BatchProcessing
                 uint index = (uint)e.CurrentValue.PropVariant.Value;
                 e.CommandExecutionProperties.GetValue(ref RibbonProperties.Label, out RibbonLib.Interop.PropVariant value);
                 string label = (string)value.Value;
-                e.CommandExecutionProperties.GetValue(ref RibbonProperties.LabelDescription, out RibbonLib.Interop.PropVariant value1);
-                string file = (string)value1.Value;
+                e.CommandExecutionProperties.GetValue(ref RibbonProperties.LabelDescription, out RibbonLib.Interop.PropVariant labelDescriptionValue);
+                string file = (string)labelDescriptionValue.Value;
                 AddToRecentItems(file, label);
                 
                 toolStripStatusLabel1.Text = label;
@@ -1972,8 +1972,8 @@ namespace Zalvavia.eValidator.BatchProcessing
 
         void _buttonMoreOptions_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var Options = new Options(_engine, _logger, _utility) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
-            Options.ShowDialog();
+            var optionsForm = new Options(_engine, _logger, _utility) { Owner = this, View = this, StartPosition = FormStartPosition.CenterParent };
+            optionsForm.ShowDialog();
         }
 
         /// <summary>
@@ -2047,9 +2047,9 @@ namespace Zalvavia.eValidator.BatchProcessing
                 path = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "Documentation", "ZALVAVIA eValidator User Guide.pdf");
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
-            catch (Exception agg_exc)
+            catch (Exception ex)
             {
-                _logger.LogError(agg_exc, "Error opening user guide: {0}", path);
+                _logger.LogError(ex, "Error opening user guide: {0}", path);
             }
             
         }
