@@ -24,31 +24,31 @@ namespace Zalvavia.PDFiumCore
         // Methods
         public PdfAction GetAction()
         {
-            IntPtr a = Library.FPDFLink_GetAction(Handle);
-            if (a != IntPtr.Zero)
+            IntPtr action = Library.FPDFLink_GetAction(Handle);
+            if (action != IntPtr.Zero)
             {
-                return new PdfAction(Document, a);
+                return new PdfAction(Document, action);
             }
             return null;
         }
         public PdfiumLib.Native.FS_RECTF? GetAnnotRect()
         {
-            PdfiumLib.Native.FS_RECTF a;
-            if (!Library.FPDFLink_GetAnnotRect(Handle, out a))
+            PdfiumLib.Native.FS_RECTF rect;
+            if (!Library.FPDFLink_GetAnnotRect(Handle, out rect))
             {
                 // Returns null rather than a zero rectangle, so a failed lookup stays distinct
                 // from a real rectangle at the origin.
                 return default(PdfiumLib.Native.FS_RECTF?);
             }
-            return a;
+            return rect;
         }
         public PdfDest GetDest()
         {
             // Both the document handle and the link handle are passed.
-            IntPtr a = Library.FPDFLink_GetDest(Document.Handle, Handle);
-            if (a != IntPtr.Zero)
+            IntPtr dest = Library.FPDFLink_GetDest(Document.Handle, Handle);
+            if (dest != IntPtr.Zero)
             {
-                return new PdfDest(Document, a, null);
+                return new PdfDest(Document, dest, null);
             }
             return null;
         }
@@ -63,13 +63,13 @@ namespace Zalvavia.PDFiumCore
         }
         public PdfiumLib.Native.FS_QUADPOINTSF? GetQuadPoints(int index)
         {
-            PdfiumLib.Native.FS_QUADPOINTSF a;
+            PdfiumLib.Native.FS_QUADPOINTSF quadPoints;
             // index is expected in 0..GetQuadPointsCount()-1. A failed read yields null.
-            if (!Library.FPDFLink_GetQuadPoints(Handle, index, out a))
+            if (!Library.FPDFLink_GetQuadPoints(Handle, index, out quadPoints))
             {
                 return default(PdfiumLib.Native.FS_QUADPOINTSF?);
             }
-            return a;
+            return quadPoints;
         }
     }
 }

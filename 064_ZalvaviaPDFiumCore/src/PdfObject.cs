@@ -32,8 +32,8 @@ namespace Zalvavia.PDFiumCore
         {
             // Returns this when it is already typed. Otherwise it returns a new wrapper over the
             // same handle, so two wrappers can refer to one native object.
-            PdfArray a = this as PdfArray;
-            if (a == null)
+            PdfArray array = this as PdfArray;
+            if (array == null)
             {
                 if (!IsArray())
                 {
@@ -41,12 +41,12 @@ namespace Zalvavia.PDFiumCore
                 }
                 return new PdfArray(Document, Handle);
             }
-            return a;
+            return array;
         }
         public PdfDictionary AsDictionary()
         {
-            PdfDictionary a = this as PdfDictionary;
-            if (a == null)
+            PdfDictionary dictionary = this as PdfDictionary;
+            if (dictionary == null)
             {
                 if (!IsDictionary())
                 {
@@ -54,12 +54,12 @@ namespace Zalvavia.PDFiumCore
                 }
                 return new PdfDictionary(Document, Handle);
             }
-            return a;
+            return dictionary;
         }
         public PdfStream AsStream()
         {
-            PdfStream a = this as PdfStream;
-            if (a == null)
+            PdfStream stream = this as PdfStream;
+            if (stream == null)
             {
                 if (!IsStream())
                 {
@@ -67,23 +67,23 @@ namespace Zalvavia.PDFiumCore
                 }
                 return new PdfStream(Document, Handle);
             }
-            return a;
+            return stream;
         }
         public PdfObject Resolve()
         {
             // When the handle is already direct, the engine returns it unchanged and this instance
             // is reused.
-            IntPtr a = Library.FPDF_GetDirect(Handle);
-            if (a != Handle)
+            IntPtr direct = Library.FPDF_GetDirect(Handle);
+            if (direct != Handle)
             {
-                if (!(a != IntPtr.Zero))
+                if (!(direct != IntPtr.Zero))
                 {
                     // A zero result means the reference did not resolve, and null is returned.
                     return null;
                 }
                 // The resolved object comes back untyped. Callers use AsArray, AsDictionary or
                 // AsStream to get a typed view.
-                return new PdfObject(Document, a);
+                return new PdfObject(Document, direct);
             }
             return this;
         }
@@ -138,9 +138,9 @@ namespace Zalvavia.PDFiumCore
         }
         public bool IsNullOrUnknown()
         {
-            PdfObjectType a = GetObjectType();
+            PdfObjectType type = GetObjectType();
             // Both the zero type value and PdfObjectType.Null count as empty.
-            return a == 0 || a == PdfObjectType.Null;
+            return type == 0 || type == PdfObjectType.Null;
         }
         public bool IsNumber()
         {
