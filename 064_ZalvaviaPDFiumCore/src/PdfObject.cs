@@ -140,7 +140,7 @@ namespace Zalvavia.PDFiumCore
         {
             PdfObjectType type = GetObjectType();
             // Both the zero type value and PdfObjectType.Null count as empty.
-            return type == 0 || type == PdfObjectType.Null;
+            return type == PdfObjectType.Unknown || type == PdfObjectType.Null;
         }
         public bool IsNumber()
         {
