@@ -41,9 +41,9 @@ public class PdfBookmark : PdfDictionary
 
 	public PdfAction GetAction()
 	{
-		var x = Library.FPDFBookmark_GetAction(Handle);
-		if (x != nint.Zero)
-			return new PdfAction(Document, x);
+		var handle = Library.FPDFBookmark_GetAction(Handle);
+		if (handle != nint.Zero)
+			return new PdfAction(Document, handle);
 		return null;
 	}
 
@@ -54,9 +54,9 @@ public class PdfBookmark : PdfDictionary
 
 	public PdfDest GetDest()
 	{
-		var x = Library.FPDFBookmark_GetDest(Document.Handle, Handle);
-		if (x != nint.Zero)
-			return new PdfDest(Document, x, null);
+		var handle = Library.FPDFBookmark_GetDest(Document.Handle, Handle);
+		if (handle != nint.Zero)
+			return new PdfDest(Document, handle, null);
 		return null;
 	}
 
@@ -67,19 +67,19 @@ public class PdfBookmark : PdfDictionary
 
 	public PdfBookmark GetFirstChild()
 	{
-		var x = Library.FPDFBookmark_GetFirstChild(Document.Handle, Handle);
-		if (x != nint.Zero)
-			return new PdfBookmark(Document, x, this);
+		var handle = Library.FPDFBookmark_GetFirstChild(Document.Handle, Handle);
+		if (handle != nint.Zero)
+			return new PdfBookmark(Document, handle, this);
 		return null;
 	}
 
 	public PdfBookmark GetNextSibling()
 	{
-		var x = Library.FPDFBookmark_GetNextSibling(Document.Handle, Handle);
+		var handle = Library.FPDFBookmark_GetNextSibling(Document.Handle, Handle);
 		// A sibling gets this entry's Parent, not this entry, so every entry at one level shares
 		// the same parent.
-		if (x != nint.Zero)
-			return new PdfBookmark(Document, x, Parent);
+		if (handle != nint.Zero)
+			return new PdfBookmark(Document, handle, Parent);
 		return null;
 	}
 

@@ -64,14 +64,14 @@ public class PdfStructElement(PdfStructTree tree, nint handle,
     public IEnumerable<PdfStructElement> EnumerateElements()
     {
         // The index advances even when a child is skipped, so a null slot never stalls the loop.
-        int x = 0;
+        int index = 0;
         // The child count is queried again on each pass rather than cached, costing one native
         // call per step.
-        while (x < GetChildCount())
+        while (index < GetChildCount())
         {
             // A zero child handle, which can be marked content rather than an element, is dropped
             // together with its whole subtree.
-            if (GetChildElement(x) is { } child)
+            if (GetChildElement(index) is { } child)
             {
                 // Depth-first pre-order: each child is yielded before its descendants. For a child
                 // A holding A1 and A2, followed by B, the order is A, A1, A2, B.
@@ -83,7 +83,7 @@ public class PdfStructElement(PdfStructTree tree, nint handle,
             }
             // Recursion depth follows tree depth through nested iterators, so a very deep tree
             // nests one enumerator per level.
-            x++;
+            index++;
         }
     }
 
