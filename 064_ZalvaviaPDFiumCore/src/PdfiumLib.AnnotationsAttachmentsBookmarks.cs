@@ -31,8 +31,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetLine(annot, ref start, ref end);
-                return result;
+                return _FPDFAnnot_GetLine(annot, ref start, ref end);
             }
             finally
             {
@@ -57,8 +56,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_SetBorder(annot, horizontal_radius, vertical_radius, border_width);
-                return result;
+                return _FPDFAnnot_SetBorder(annot, horizontal_radius, vertical_radius, border_width);
             }
             finally
             {
@@ -90,8 +88,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetBorder(annot, ref horizontal_radius, ref vertical_radius, ref border_width);
-                return result;
+                return _FPDFAnnot_GetBorder(annot, ref horizontal_radius, ref vertical_radius, ref border_width);
             }
             finally
             {
@@ -143,8 +140,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* keyPtr = utf8Bytes)
                 {
-                    var result = _FPDFAnnot_HasKey(annot, (IntPtr)keyPtr);
-                    return result;
+                    return _FPDFAnnot_HasKey(annot, (IntPtr)keyPtr);
                 }
             }
             finally
@@ -169,8 +165,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* keyPtr = utf8Bytes)
                 {
-                    var result = _FPDFAnnot_GetValueType(annot, (IntPtr)keyPtr);
-                    return result;
+                    return _FPDFAnnot_GetValueType(annot, (IntPtr)keyPtr);
                 }
             }
             finally
@@ -195,8 +190,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* keyPtr = utf8Bytes)
                 {
-                    var result = _FPDFAnnot_SetStringValue(annot, (IntPtr)keyPtr, value);
-                    return result;
+                    return _FPDFAnnot_SetStringValue(annot, (IntPtr)keyPtr, value);
                 }
             }
             finally
@@ -246,8 +240,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* keyPtr = utf8Bytes)
                 {
-                    var result = _FPDFAnnot_GetNumberValue(annot, (IntPtr)keyPtr, ref value);
-                    return result;
+                    return _FPDFAnnot_GetNumberValue(annot, (IntPtr)keyPtr, ref value);
                 }
             }
             finally
@@ -276,8 +269,7 @@ namespace Zalvavia.PDFiumCore
                 // Null and empty strings take different paths here: only null passes IntPtr.Zero.
                 if (value == null)
                 {
-                    var resultNull = _FPDFAnnot_SetAP(annot, appearanceMode, IntPtr.Zero);
-                    return resultNull;
+                    return _FPDFAnnot_SetAP(annot, appearanceMode, IntPtr.Zero);
                 }
                 else
                 {
@@ -286,8 +278,7 @@ namespace Zalvavia.PDFiumCore
                     IntPtr valuePtr = Marshal.StringToHGlobalUni(value);
                     try
                     {
-                        var result = _FPDFAnnot_SetAP(annot, appearanceMode, valuePtr);
-                        return result;
+                        return _FPDFAnnot_SetAP(annot, appearanceMode, valuePtr);
                     }
                     finally
                     {
@@ -342,8 +333,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* linkPtr = utf8Bytes)
                 {
-                    var result = _FPDFAnnot_GetLinkedAnnot(annot, (IntPtr)linkPtr);
-                    return result;
+                    return _FPDFAnnot_GetLinkedAnnot(annot, (IntPtr)linkPtr);
                 }
             }
             finally
@@ -365,8 +355,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFlags(annot);
-                return result;
+                return _FPDFAnnot_GetFlags(annot);
             }
             finally
             {
@@ -387,8 +376,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_SetFlags(annot, flags);
-                return result;
+                return _FPDFAnnot_SetFlags(annot, flags);
             }
             finally
             {
@@ -409,8 +397,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFormFieldFlags(handle, annot);
-                return result;
+                return _FPDFAnnot_GetFormFieldFlags(handle, annot);
             }
             finally
             {
@@ -431,8 +418,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_SetFormFieldFlags(handle, annot, flags);
-                return result;
+                return _FPDFAnnot_SetFormFieldFlags(handle, annot, flags);
             }
             finally
             {
@@ -457,8 +443,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFormFieldAtPoint(hHandle, page, ref point);
-                return result;
+                return _FPDFAnnot_GetFormFieldAtPoint(hHandle, page, ref point);
             }
             finally
             {
@@ -521,8 +506,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFormFieldType(hHandle, annot);
-                return result;
+                return _FPDFAnnot_GetFormFieldType(hHandle, annot);
             }
             finally
             {
@@ -564,8 +548,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetOptionCount(hHandle, annot);
-                return result;
+                return _FPDFAnnot_GetOptionCount(hHandle, annot);
             }
             finally
             {
@@ -607,8 +590,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_IsOptionSelected(handle, annot, index);
-                return result;
+                return _FPDFAnnot_IsOptionSelected(handle, annot, index);
             }
             finally
             {
@@ -633,8 +615,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFontSize(hHandle, annot, ref value);
-                return result;
+                return _FPDFAnnot_GetFontSize(hHandle, annot, ref value);
             }
             finally
             {
@@ -655,8 +636,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_SetFontColor(handle, annot, R, G, B);
-                return result;
+                return _FPDFAnnot_SetFontColor(handle, annot, R, G, B);
             }
             finally
             {
@@ -681,8 +661,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFontColor(hHandle, annot, ref R, ref G, ref B);
-                return result;
+                return _FPDFAnnot_GetFontColor(hHandle, annot, ref R, ref G, ref B);
             }
             finally
             {
@@ -703,8 +682,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_IsChecked(hHandle, annot);
-                return result;
+                return _FPDFAnnot_IsChecked(hHandle, annot);
             }
             finally
             {
@@ -732,8 +710,7 @@ namespace Zalvavia.PDFiumCore
             {
                 fixed (int* ptr = subtypes)
                 {
-                    var result = _FPDFAnnot_SetFocusableSubtypes(hHandle, (IntPtr)ptr, subtypes.Length);
-                    return result;
+                    return _FPDFAnnot_SetFocusableSubtypes(hHandle, (IntPtr)ptr, subtypes.Length);
                 }
             }
             finally
@@ -755,8 +732,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFocusableSubtypesCount(hHandle);
-                return result;
+                return _FPDFAnnot_GetFocusableSubtypesCount(hHandle);
             }
             finally
             {
@@ -828,8 +804,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetLink(annot);
-                return result;
+                return _FPDFAnnot_GetLink(annot);
             }
             finally
             {
@@ -850,8 +825,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFormControlCount(hHandle, annot);
-                return result;
+                return _FPDFAnnot_GetFormControlCount(hHandle, annot);
             }
             finally
             {
@@ -872,8 +846,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFormControlIndex(hHandle, annot);
-                return result;
+                return _FPDFAnnot_GetFormControlIndex(hHandle, annot);
             }
             finally
             {
@@ -921,8 +894,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = System.Text.Encoding.ASCII.GetBytes(uri + "\x00");
                 fixed (byte* uriPtr = utf8Bytes)
                 {
-                    var result = _FPDFAnnot_SetURI(annot, (IntPtr)uriPtr);
-                    return result;
+                    return _FPDFAnnot_SetURI(annot, (IntPtr)uriPtr);
                 }
             }
             finally
@@ -945,8 +917,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_GetFileAttachment(annot);
-                return result;
+                return _FPDFAnnot_GetFileAttachment(annot);
             }
             finally
             {
@@ -967,8 +938,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAnnot_AddFileAttachment(annot, name);
-                return result;
+                return _FPDFAnnot_AddFileAttachment(annot, name);
             }
             finally
             {
@@ -990,8 +960,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFDoc_GetAttachmentCount(document);
-                return result;
+                return _FPDFDoc_GetAttachmentCount(document);
             }
             finally
             {
@@ -1012,8 +981,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFDoc_AddAttachment(document, name);
-                return result;
+                return _FPDFDoc_AddAttachment(document, name);
             }
             finally
             {
@@ -1034,8 +1002,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFDoc_GetAttachment(document, index);
-                return result;
+                return _FPDFDoc_GetAttachment(document, index);
             }
             finally
             {
@@ -1056,8 +1023,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFDoc_DeleteAttachment(document, index);
-                return result;
+                return _FPDFDoc_DeleteAttachment(document, index);
             }
             finally
             {
@@ -1102,8 +1068,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* keyPtr = utf8Bytes)
                 {
-                    var result = _FPDFAttachment_HasKey(attachment, (IntPtr)keyPtr);
-                    return result;
+                    return _FPDFAttachment_HasKey(attachment, (IntPtr)keyPtr);
                 }
             }
             finally
@@ -1128,8 +1093,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* keyPtr = utf8Bytes)
                 {
-                    var result = _FPDFAttachment_GetValueType(attachment, (IntPtr)keyPtr);
-                    return result;
+                    return _FPDFAttachment_GetValueType(attachment, (IntPtr)keyPtr);
                 }
             }
             finally
@@ -1154,8 +1118,7 @@ namespace Zalvavia.PDFiumCore
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(key + "\x00");
                 fixed (byte* keyPtr = utf8Bytes)
                 {
-                    var result = _FPDFAttachment_SetStringValue(attachment, (IntPtr)keyPtr, value);
-                    return result;
+                    return _FPDFAttachment_SetStringValue(attachment, (IntPtr)keyPtr, value);
                 }
             }
             finally
@@ -1218,8 +1181,7 @@ namespace Zalvavia.PDFiumCore
             {
                 fixed (byte* contentsPtr = contents)
                 {
-                    var result = _FPDFAttachment_SetFile(attachment, document, (IntPtr)contentsPtr, contents.Length);
-                    return result;
+                    return _FPDFAttachment_SetFile(attachment, document, (IntPtr)contentsPtr, contents.Length);
                 }
             }
             finally
@@ -1324,8 +1286,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFCatalog_IsTagged(document);
-                return result;
+                return _FPDFCatalog_IsTagged(document);
             }
             finally
             {
@@ -1346,8 +1307,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFCatalog_SetLanguage(document, language);
-                return result;
+                return _FPDFCatalog_SetLanguage(document, language);
             }
             finally
             {
@@ -1370,8 +1330,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAvail_Create(file_avail, file);
-                return result;
+                return _FPDFAvail_Create(file_avail, file);
             }
             finally
             {
@@ -1420,8 +1379,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAvail_IsDocAvail(avail, hints);
-                return result;
+                return _FPDFAvail_IsDocAvail(avail, hints);
             }
             finally
             {
@@ -1477,8 +1435,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAvail_GetFirstPageNum(doc);
-                return result;
+                return _FPDFAvail_GetFirstPageNum(doc);
             }
             finally
             {
@@ -1499,8 +1456,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAvail_IsPageAvail(avail, page_index, hints);
-                return result;
+                return _FPDFAvail_IsPageAvail(avail, page_index, hints);
             }
             finally
             {
@@ -1521,8 +1477,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAvail_IsFormAvail(avail, hints);
-                return result;
+                return _FPDFAvail_IsFormAvail(avail, hints);
             }
             finally
             {
@@ -1543,8 +1498,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFAvail_IsLinearized(avail);
-                return result;
+                return _FPDFAvail_IsLinearized(avail);
             }
             finally
             {
@@ -1571,8 +1525,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFBookmark_GetFirstChild(document, bookmark);
-                return result;
+                return _FPDFBookmark_GetFirstChild(document, bookmark);
             }
             finally
             {
@@ -1599,8 +1552,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFBookmark_GetNextSibling(document, bookmark);
-                return result;
+                return _FPDFBookmark_GetNextSibling(document, bookmark);
             }
             finally
             {
@@ -1661,8 +1613,7 @@ namespace Zalvavia.PDFiumCore
             {
                 // The sign of the result carries the open or closed state, so callers wanting the
                 // child count alone take the absolute value, for example -3 means 3 children.
-                var result = _FPDFBookmark_GetCount(bookmark);
-                return result;
+                return _FPDFBookmark_GetCount(bookmark);
             }
             finally
             {
@@ -1688,8 +1639,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFBookmark_Find(document, title);
-                return result;
+                return _FPDFBookmark_Find(document, title);
             }
             finally
             {
@@ -1718,8 +1668,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFBookmark_GetDest(document, bookmark);
-                return result;
+                return _FPDFBookmark_GetDest(document, bookmark);
             }
             finally
             {
@@ -1776,8 +1725,7 @@ namespace Zalvavia.PDFiumCore
 
             try
             {
-                var result = _FPDFBookmark_GetAction(bookmark);
-                return result;
+                return _FPDFBookmark_GetAction(bookmark);
             }
             finally
             {
@@ -1806,8 +1754,7 @@ namespace Zalvavia.PDFiumCore
             {
                 // The native result is cast to uint; a negative native value wraps, for example -1
                 // becomes 4294967295.
-                var result = (uint)_FPDFAction_GetType(action);
-                return result;
+                return (uint)_FPDFAction_GetType(action);
             }
             finally
             {
