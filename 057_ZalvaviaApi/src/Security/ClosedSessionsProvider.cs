@@ -18,7 +18,6 @@ public class ClosedSessionsProvider: IClosedSessionsProvider {
     }
 
     public async System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<string>> GetClosedSessionIdsAsync() {
-        IEnumerable<string> ids = await _client.Session_GetClosedSessionIdsAsync().ConfigureAwait(false);
-        return ids;
+        return await _client.Session_GetClosedSessionIdsAsync().ConfigureAwait(false);
     }
 }
