@@ -29,10 +29,10 @@ namespace ZALVAVIA.Automator
 
         protected override byte[] HashFinal()
         {
-            byte[] m = new byte[_digest.GetDigestSize()];
-            // DoFinal writes the digest into m and resets the digest state.
-            _digest.DoFinal(m, 0);
-            return m;
+            byte[] hash = new byte[_digest.GetDigestSize()];
+            // DoFinal writes the digest into hash and resets the digest state.
+            _digest.DoFinal(hash, 0);
+            return hash;
         }
 
         /// <summary>
