@@ -19,7 +19,7 @@ namespace ZALVAVIA.eValidator
     public partial class eVExtension_VALMEMEX
     {
         /// <summary>
-        /// Check wether a referenced application exists.
+        /// Check whether a referenced application exists.
         /// </summary>
         /// <param name="rule">The Automator workflow activity to be processed.</param>
         /// <param name="modParams">Module params</param>

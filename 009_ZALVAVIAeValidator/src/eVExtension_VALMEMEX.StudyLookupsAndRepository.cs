@@ -491,7 +491,7 @@ namespace ZALVAVIA.eValidator
         }
 
         /// <summary>
-        /// Determines whether a executed leaf operation matches the problem reported.
+        /// Determines whether an executed leaf operation matches the problem reported.
         /// Characteristics of the problem report:
         ///   - there is another leaf in the same sequence with the same hash value
         /// Before calling this function a list of legacy cous and legacy leaves is generated once in order to improve performance.
