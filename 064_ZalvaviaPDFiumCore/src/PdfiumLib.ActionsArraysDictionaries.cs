@@ -1188,7 +1188,7 @@ namespace Zalvavia.PDFiumCore
                         // The copy length comes from the native count, which is assumed to be no
                         // more than the four slots of the buffer; a larger count would make
                         // Array.Copy throw.
-                        Array.Copy(p, pParams, (long)outlen);
+                        Array.Copy(p, pParams, outlen);
                     }
                     // The native return value is narrowed to an unsigned 32-bit view type,
                     // whatever the pointer width of the platform.

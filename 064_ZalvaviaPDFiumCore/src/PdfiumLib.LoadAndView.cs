@@ -188,7 +188,7 @@ public partial class PdfiumLib
 
         // Every block request seeks to an absolute position, because the engine may request blocks
         // in any order.
-        if (stream.Seek((long)position, SeekOrigin.Begin) != (long)position)
+        if (stream.Seek(position, SeekOrigin.Begin) != position)
         {
             return false;
         }
