@@ -197,7 +197,7 @@ public class PdfDataAvail<T> : IDisposable where T : class
 
     public bool IsLinearized()
     {
-        return Library.FPDFAvail_IsLinearized(Handle) == 1;
+        return Library.FPDFAvail_IsLinearized(Handle) == PDF_LINEARIZED;
     }
 
     public bool IsDocumentAvailable()
@@ -209,9 +209,9 @@ public class PdfDataAvail<T> : IDisposable where T : class
         {
             switch (Library.FPDFAvail_IsDocAvail(Handle, _downloadHintsNative))
             {
-                case -1:
+                case PDF_DATA_ERROR:
                     return false;
-                case 1:
+                case PDF_DATA_AVAIL:
                     return true;
             }
         }
@@ -237,9 +237,9 @@ public class PdfDataAvail<T> : IDisposable where T : class
         {
             switch (Library.FPDFAvail_IsPageAvail(Handle, index, _downloadHintsNative))
             {
-                case -1:
+                case PDF_DATA_ERROR:
                     return false;
-                case 1:
+                case PDF_DATA_AVAIL:
                     return true;
             }
         }
@@ -251,9 +251,9 @@ public class PdfDataAvail<T> : IDisposable where T : class
         {
             switch (Library.FPDFAvail_IsFormAvail(Handle, _downloadHintsNative))
             {
-                case -1:
+                case PDF_FORM_ERROR:
                     return false;
-                case 1:
+                case PDF_FORM_AVAIL:
                     return true;
             }
         }
