@@ -376,16 +376,16 @@ public partial class PdfiumLib
     /// <remarks>This method expects the input array to contain exactly four elements, which are interpreted
     /// as the left, bottom, right, and top coordinates, respectively. If the array does not contain exactly four
     /// elements, the method returns false and the rect parameter is set to an empty rectangle.</remarks>
-    /// <param name="a">The array containing the four rectangle coordinates in the order: left, bottom, right, and top.</param>
+    /// <param name="array">The array containing the four rectangle coordinates in the order: left, bottom, right, and top.</param>
     /// <param name="rect">When this method returns, contains the rectangle constructed from the array if successful; otherwise, an empty
     /// rectangle. This parameter is passed uninitialized.</param>
     /// <returns>true if the rectangle was successfully retrieved from the array; otherwise, false.</returns>
-    public bool GetRect(PdfArray a, out FS_RECTF rect)
+    public bool GetRect(PdfArray array, out FS_RECTF rect)
     {
         rect = FS_RECTF.Empty;
         // A box array must have exactly four numbers. Arrays that are shorter or longer are
         // rejected rather than read in part.
-        if (a.GetLength() != 4)
+        if (array.GetLength() != 4)
         {
             return false;
         }
@@ -393,10 +393,10 @@ public partial class PdfiumLib
         // Elements are passed in array order, which is left, bottom, right, top. No normalising is
         // done here, so reversed corners reach FS_RECTF as they are.
         rect = new FS_RECTF(
-            a.GetFloatAt(0),
-            a.GetFloatAt(1),
-            a.GetFloatAt(2),
-            a.GetFloatAt(3));
+            array.GetFloatAt(0),
+            array.GetFloatAt(1),
+            array.GetFloatAt(2),
+            array.GetFloatAt(3));
         return true;
     }
 
