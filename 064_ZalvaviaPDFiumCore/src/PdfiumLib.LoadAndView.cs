@@ -500,7 +500,7 @@ public partial class PdfiumLib
     {
         // Error starts as non-zero so that, if anything before the native call throws, the finally
         // block still frees the handle.
-        error = 1;
+        error = FPDF_ERR_UNKNOWN;
         // The GCHandle keeps the stream reachable while native code holds m_Param. On success it
         // has to outlive the document, so freeing it is left to the caller.
         hStream = GCHandle.Alloc(stream);
@@ -521,7 +521,7 @@ public partial class PdfiumLib
         {
             // The handle is freed only on failure. On success the caller still owns it through
             // hStream.
-            if (error != 0 && hStream != null)
+            if (error != FPDF_ERR_SUCCESS && hStream != null)
             {
                 hStream.Value.Free();
             }
