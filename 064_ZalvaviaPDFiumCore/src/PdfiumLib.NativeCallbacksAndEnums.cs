@@ -431,18 +431,18 @@ namespace Zalvavia.PDFiumCore
             }
 
             /// <summary>
-            /// a starts at the buffer length and is passed by ref so the engine can write back the
-            /// length it produced. On failure the result is 0, never the partial value in a.
+            /// outLength starts at the buffer length and is passed by ref so the engine can write back
+            /// the length it produced. On failure the result is 0, never the partial value in outLength.
             /// </summary>
             internal IntPtr ReadParamKey(IntPtr data, IntPtr len)
             {
-                IntPtr a = len;
+                IntPtr outLength = len;
                 // The uint index is widened to IntPtr to fill a pointer-sized parameter.
-                if (!owner._FPDFPageObjMark_GetParamKey.Invoke(mark, (IntPtr)index, data, len, ref a))
+                if (!owner._FPDFPageObjMark_GetParamKey.Invoke(mark, (IntPtr)index, data, len, ref outLength))
                 {
                     return 0;
                 }
-                return a;
+                return outLength;
             }
 
         }
