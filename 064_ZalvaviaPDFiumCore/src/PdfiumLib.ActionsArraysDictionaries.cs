@@ -1171,15 +1171,15 @@ namespace Zalvavia.PDFiumCore
                 // buffer is pinned for it; the result is then trimmed to the count the native side
                 // reports. For example, an outlen of 2 yields a two-element array copied from the
                 // front of the buffer.
-                var p = new float[4];
+                var buffer = new float[4];
                 // The buffer stays pinned only inside this block, so the native side must not keep
                 // the pointer after the call returns.
-                fixed (void* pp = p)
+                fixed (void* bufferPtr = buffer)
                 {
                     nint outlen = 0;
                     // outlen starts at zero and is set by the native call to the number of
                     // parameters it wrote.
-                    nint ret = _FPDFDest_GetView(dest, ref outlen, (IntPtr)pp);
+                    nint ret = _FPDFDest_GetView(dest, ref outlen, (IntPtr)bufferPtr);
                     // A zero or negative count leaves pParams as the empty array set on entry, and
                     // no copy is made.
                     if (outlen > 0)
@@ -1188,7 +1188,7 @@ namespace Zalvavia.PDFiumCore
                         // The copy length comes from the native count, which is assumed to be no
                         // more than the four slots of the buffer; a larger count would make
                         // Array.Copy throw.
-                        Array.Copy(p, pParams, outlen);
+                        Array.Copy(buffer, pParams, outlen);
                     }
                     // The native return value is narrowed to an unsigned 32-bit view type,
                     // whatever the pointer width of the platform.
