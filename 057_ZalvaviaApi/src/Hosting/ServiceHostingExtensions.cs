@@ -83,10 +83,10 @@ public static class ServiceHostingExtensions
         // through their public endpoint.
         if (!preferLocal || service.LocalEndpoint == null)
         {
-            var e = service.PublicEndpoint;
-            if (e == null)
+            var endpoint = service.PublicEndpoint;
+            if (endpoint == null)
                 return null;
-            return e.ToUri(hostName);
+            return endpoint.ToUri(hostName);
         }
 
         // Local endpoints always resolve to localhost, not to the host name.
