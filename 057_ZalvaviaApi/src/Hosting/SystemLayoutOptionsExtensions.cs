@@ -79,7 +79,7 @@ public static class SystemLayoutOptionsExtensions
         hosts.AddRange(sysLayoutOptions.ExtensionServers.Servers
             .Select(server =>
             {
-                var host = new ApiServiceHostOptions {
+                return new ApiServiceHostOptions {
                     Name = server.HostName,
                     MachineName = server.MachineName,
                     Services = new[] {
@@ -93,7 +93,6 @@ public static class SystemLayoutOptionsExtensions
                             }
                         }
                     } };
-                return host;
             }));
 
         if (!string.IsNullOrEmpty(sysLayoutOptions.ExternalGatewayReceiver.HostName))
