@@ -97,8 +97,7 @@ public class PdfArray : PdfObject
     {
         for (var i = 0; i < GetLength(); i++)
         {
-            var val = GetBooleanAt(i);
-            yield return val;
+            yield return GetBooleanAt(i);
         }
     }
 
@@ -111,8 +110,7 @@ public class PdfArray : PdfObject
     {
         for (var i = 0; i < GetLength(); i++)
         {
-            var val = GetIntegerAt(i);
-            yield return val;
+            yield return GetIntegerAt(i);
         }
     }
 
@@ -125,8 +123,7 @@ public class PdfArray : PdfObject
     {
         for (var i = 0; i < GetLength(); i++)
         {
-            var val = GetFloatAt(i);
-            yield return val;
+            yield return GetFloatAt(i);
         }
     }
 
