@@ -80,7 +80,7 @@ public class PdfDictionary : PdfObject
 
         PdfDictionary? resourcesDictionary = GetDictionaryValue("Resources");
 
-        IEnumerable<(PdfResourceType type, PdfObject? resourceObject)> iterator = resourcesDictionary?.EnumerateValues()
+        IEnumerable<(PdfResourceType type, PdfObject? resourceObject)> resourceCategories = resourcesDictionary?.EnumerateValues()
             .Select(t =>
             {
                 // A key that does not name a PdfResourceType gets a null value here, and the Where
@@ -93,17 +93,17 @@ public class PdfDictionary : PdfObject
             })
             .Where(t => t.value != null).Cast<(PdfResourceType type, PdfObject? resourceObject)>() ?? Array.Empty<(PdfResourceType type, PdfObject? resourceObject)>();
 
-        foreach ((PdfResourceType type, PdfObject? resourceObject) in iterator)
+        foreach ((PdfResourceType type, PdfObject? resourceObject) in resourceCategories)
         {
             // A category may hold a dictionary of named resources or an array; array elements get
             // an empty key. Any other value yields nothing to walk.
-            IEnumerable<(string key, PdfObject? resource)> iterator2 = resourceObject!.IsDictionary() ? resourceObject.AsDictionary().EnumerateValues() : resourceObject.IsArray() ? resourceObject.AsArray().EnumerateElements().Select(element => (key: string.Empty, value: element)) : Array.Empty<(string key, PdfObject resource)>();
+            IEnumerable<(string key, PdfObject? resource)> categoryEntries = resourceObject!.IsDictionary() ? resourceObject.AsDictionary().EnumerateValues() : resourceObject.IsArray() ? resourceObject.AsArray().EnumerateElements().Select(element => (key: string.Empty, value: element)) : Array.Empty<(string key, PdfObject resource)>();
 
             // A category outside the requested flags is still searched for nested resources below;
             // only its own entries are not returned.
             if (resourceTypes.HasFlag(type))
             {
-                foreach ((string key, PdfObject resource) in iterator2.Select(t => (key: t.key, resource: t.resource!.Resolve()!)).Where(t => t.resource != null))
+                foreach ((string key, PdfObject resource) in categoryEntries.Select(t => (key: t.key, resource: t.resource!.Resolve()!)).Where(t => t.resource != null))
                 {
                     // The resource list is shared with nested calls, so a font or image used by
                     // several forms or pages is returned once, at its first place found.
@@ -119,7 +119,7 @@ public class PdfDictionary : PdfObject
             // Each resource that resolves to a dictionary, or a stream with a dictionary, is
             // searched for its own Resources, which reaches resources nested inside form XObjects
             // and similar objects.
-            IEnumerable<PdfDictionary?> subDictionaries = iterator2.Select(t => PdfDictionary.ResolveDictionary(t.resource!)).Where(d => d != null).Cast<PdfDictionary>();
+            IEnumerable<PdfDictionary?> subDictionaries = categoryEntries.Select(t => PdfDictionary.ResolveDictionary(t.resource!)).Where(d => d != null).Cast<PdfDictionary>();
 
             foreach (PdfDictionary? subDictionary in subDictionaries)
             {
