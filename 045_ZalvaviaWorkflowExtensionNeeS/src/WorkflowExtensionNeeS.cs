@@ -29,8 +29,7 @@ public sealed class WorkflowExtensionNeeS : IWorkflowExtension
         // releases it and anything it created.
         _serviceProvider = services.BuildServiceProvider();
 
-        var actions = _serviceProvider.GetServices<IWorkflowExtensionAction>();
-        return actions;
+        return _serviceProvider.GetServices<IWorkflowExtensionAction>();
     }
 
     /// <inheritdoc/>
