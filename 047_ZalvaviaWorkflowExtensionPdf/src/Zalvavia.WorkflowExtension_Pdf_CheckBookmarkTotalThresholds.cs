@@ -38,10 +38,10 @@ public class CheckBookmarkTotalThresholdsAction(IWorkflowEngine engine, IBackbon
             _engine.SetVariable(saveResultTo, "0");
         }
 
-        if (!long.TryParse(threshold, out long num1))
+        if (!long.TryParse(threshold, out long maxThreshold))
         {
             // A missing threshold becomes -1, so any total of 0 or more, including 0, is reported.
-            num1 = -1;
+            maxThreshold = -1;
         }
 
         if (!Enum.TryParse(linkType, out LinkType type))
@@ -50,28 +50,28 @@ public class CheckBookmarkTotalThresholdsAction(IWorkflowEngine engine, IBackbon
             type = LinkType.notset;
         }
 
-        long num2;
+        long totalBookmarkCount;
         if (type.Equals(LinkType.notset))
         {
             // all types
-            num2 = _context.GetTotalBookmarksCount(type, false);
+            totalBookmarkCount = _context.GetTotalBookmarksCount(type, false);
         }
         else
         {
             // not the set type
-            num2 = _context.GetTotalBookmarksCount(type, true);
+            totalBookmarkCount = _context.GetTotalBookmarksCount(type, true);
         }
 
         // The comparison is strictly greater, e.g. threshold 5 with total 5 gives no finding.
-        if (num2 > num1)
+        if (totalBookmarkCount > maxThreshold)
         {
             if (!hideFindings)
             {
-                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_total"), false, false, false, num2.ToString());
+                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_total"), false, false, false, totalBookmarkCount.ToString());
             }
             if (!string.IsNullOrEmpty(saveResultTo))
             {
-                _engine.SetVariable(saveResultTo, num2.ToString());
+                _engine.SetVariable(saveResultTo, totalBookmarkCount.ToString());
             }
         }
     }
