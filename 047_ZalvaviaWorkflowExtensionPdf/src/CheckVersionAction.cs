@@ -158,7 +158,7 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
 
         using (doc)
         {
-            string foundVersionString3;
+            string foundVersionString;
 
             // read the version from the file header; if that fails, take the version the document reports
             string fileVersionString = null;
@@ -183,10 +183,10 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
             // "1.4,1.7", or just the header when no catalog version exists.
             if (useHeaderAndCatalog)
             {
-                foundVersionString3 = fileVersionString;
+                foundVersionString = fileVersionString;
                 if (!string.IsNullOrEmpty(catalogVersionString))
                 {
-                    foundVersionString3 += "," + catalogVersionString;
+                    foundVersionString += "," + catalogVersionString;
                 }
             }
             else
@@ -197,20 +197,20 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
                 {
                     if (!string.IsNullOrEmpty(fallbackVersion))
                     {
-                        foundVersionString3 = fallbackVersion;
+                        foundVersionString = fallbackVersion;
                     }
                     else
                     {
-                        foundVersionString3 = fileVersionString;
+                        foundVersionString = fileVersionString;
                     }
                 }
                 else if (!Regex.IsMatch(fileVersionString, specVers) && Regex.IsMatch(catalogVersionString, specVers))
                 {
-                    foundVersionString3 = catalogVersionString;
+                    foundVersionString = catalogVersionString;
                 }
                 else if (Regex.IsMatch(fileVersionString, specVers) && !Regex.IsMatch(catalogVersionString, specVers))
                 {
-                    foundVersionString3 = fileVersionString;
+                    foundVersionString = fileVersionString;
                 }
                 else
                 {
@@ -221,18 +221,18 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
                     // header "1.4", catalog "1.7" gives "1.7".
                     if (version1.CompareTo(version2) == 1)
                     {
-                        foundVersionString3 = fileVersionString;
+                        foundVersionString = fileVersionString;
                     }
                     else
                     {
-                        foundVersionString3 = catalogVersionString;
+                        foundVersionString = catalogVersionString;
                     }
                 }
             }
 
             if (!string.IsNullOrEmpty(resultVar))
             {
-                _engine.SetVariable(resultVar, foundVersionString3);
+                _engine.SetVariable(resultVar, foundVersionString);
             }
 
             if (useHeaderAndCatalog)
@@ -243,7 +243,7 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
                 {
                     if (!hideFindings && string.IsNullOrEmpty(reportText))
                     {
-                        _engine.Reporting.AddFindingPdf(action, file, string.Empty, false, file, foundVersionString3);
+                        _engine.Reporting.AddFindingPdf(action, file, string.Empty, false, file, foundVersionString);
                     }
 
                     if (!hideFindings && !string.IsNullOrEmpty(reportText))
@@ -264,11 +264,11 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
             {
                 // Exact, case-sensitive match against comma-separated entries; spaces are not
                 // trimmed, so "1.4, 1.7" does not accept "1.7".
-                if (!versionListResolved.Split(',').Contains(foundVersionString3))
+                if (!versionListResolved.Split(',').Contains(foundVersionString))
                 {
                     if (!hideFindings && string.IsNullOrEmpty(reportText))
                     {
-                        _engine.Reporting.AddFindingPdf(action, file, string.Empty, false, file, foundVersionString3);
+                        _engine.Reporting.AddFindingPdf(action, file, string.Empty, false, file, foundVersionString);
                     }
 
                     if (!hideFindings && !string.IsNullOrEmpty(reportText))

@@ -127,7 +127,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
 
                 // Only links to files in the sequence count here; links within the same document
                 // and rooted links are left out.
-                IDictionary<string, IEnumerable<LinkInfo>> links2 = Common.GetLinkDictionary(_backboneManager, links, folder, null, info => (!string.IsNullOrEmpty(info.TargetFile)
+                IDictionary<string, IEnumerable<LinkInfo>> linksByTargetFile = Common.GetLinkDictionary(_backboneManager, links, folder, null, info => (!string.IsNullOrEmpty(info.TargetFile)
                                 && info.LinkType.HasFlag(LinkType.iseq)
                                 && !info.LinkType.HasFlag(LinkType.idoc)
                                 && !info.LinkType.HasFlag(LinkType.rooted)));
@@ -136,7 +136,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                 // ctd-toc.pdf at the top, matched ignoring case.
                 foreach (string module_file in Zalvavia.Workflow.Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger, false).Where(f => !f.Equals(mainToc, StringComparison.InvariantCultureIgnoreCase)))
                 {
-                    if (links2.TryGetValue(module_file, out var linksToFile))
+                    if (linksByTargetFile.TryGetValue(module_file, out var linksToFile))
                     {
                         foreach (var brokenLink in linksToFile.Where(info => info.LinkType.HasFlag(LinkType.broken) || info.LinkType.HasFlag(LinkType.corrupt)))
                             _engine.ReportBrokenLink(action, brokenLink, tocFile);

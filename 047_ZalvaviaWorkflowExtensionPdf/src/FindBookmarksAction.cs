@@ -91,10 +91,10 @@ namespace Zalvavia.Workflow.Extension.Pdf
 				// Entries look like "A,+B,-C": a bare type is accepted, '+' is accepted and also
 				// required, and '-' is excluded. Enum.Parse throws on an unknown name, and an
 				// entry with spaces around it does not match.
-				foreach (var largetSnip in typeList.Split(','))
+				foreach (var entry in typeList.Split(','))
 				{
-					var operationType = largetSnip.StartsWith('-') ? -1 : (largetSnip.StartsWith('+') ? 1 : 0);
-					var snippet = operationType == 0 ? largetSnip : largetSnip.Substring(1);
+					var operationType = entry.StartsWith('-') ? -1 : (entry.StartsWith('+') ? 1 : 0);
+					var snippet = operationType == 0 ? entry : entry.Substring(1);
 					var type = Enum.Parse<LinkType>(snippet);
 					switch (operationType)
 					{

@@ -110,8 +110,8 @@ public class FindDocumentLevelJavaScriptAction : PdfiumAction, IWorkflowExtensio
                 // script is skipped.
                 foreach (var trigger in Enum.GetValues<PdfDocAActionType>())
                 {
-                    var doc_aa = doc.GetAAction(trigger);
-                    var docAListJs = doc_aa?.GetJavaScript();
+                    var additionalAction = doc.GetAAction(trigger);
+                    var docAListJs = additionalAction?.GetJavaScript();
                     if (!string.IsNullOrEmpty(docAListJs))
                     {
                         // Trigger details are collected when save_result_to or save_details_to is

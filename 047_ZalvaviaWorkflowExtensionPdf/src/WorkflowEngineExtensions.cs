@@ -60,8 +60,8 @@ internal static class WorkflowEngineExtensions
 		// Entries are split on every comma, so a regex pattern that itself contains a comma is cut
 		// into pieces; entries are not trimmed, so a space after a comma becomes part of the next
 		// entry.
-		var ignoreList2 = ignoreList.Split(',', StringSplitOptions.RemoveEmptyEntries);
-		foreach (var text in ignoreList2)
+		var ignoreEntries = ignoreList.Split(',', StringSplitOptions.RemoveEmptyEntries);
+		foreach (var text in ignoreEntries)
 		{
 			if (text.StartsWith("RegEx:"))
 			{

@@ -906,10 +906,10 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                 // leaves the name empty, and GetFonts then drops the font.
                 if (string.IsNullOrEmpty(fontInfo.Name))
                 {
-                    var fontName2 = fontFile.GetNameValue("FontName");
-                    if (fontName2.Length > 7 && fontName2[6] == '+')
+                    var descriptorFontName = fontFile.GetNameValue("FontName");
+                    if (descriptorFontName.Length > 7 && descriptorFontName[6] == '+')
                     {
-                        fontInfo.Name = fontName2[7..];
+                        fontInfo.Name = descriptorFontName[7..];
                         fontInfo.IsSubset = true;
                     }
                 }
@@ -1211,8 +1211,8 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                 case PdfObjectType.Number:
                 case PdfObjectType.Reference:
                 {
-                    var type2 = destArray.GetElementType(1);
-                    switch(type2)
+                    var viewElementType = destArray.GetElementType(1);
+                    switch(viewElementType)
                     {
                         case PdfObjectType.Name:
                         case PdfObjectType.Reference:
@@ -1228,7 +1228,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                                 }
                             }
 
-                            string text = type2 == PdfObjectType.Reference ? destArray.GetElement(1)?.Resolve()?.GetText() ?? string.Empty : destArray.GetStringAt(1);
+                            string text = viewElementType == PdfObjectType.Reference ? destArray.GetElement(1)?.Resolve()?.GetText() ?? string.Empty : destArray.GetStringAt(1);
                             switch (text)
                             {
                                 case "XYZ":

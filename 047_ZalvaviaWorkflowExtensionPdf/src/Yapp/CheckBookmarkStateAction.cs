@@ -179,9 +179,9 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                     {
                         bookmarkStates.Save(attributeReportingFile);
                     }
-                    catch (Exception ex3)
+                    catch (Exception ex)
                     {
-                        _engine.HandleError(action, strSave_successTo, strSave_errorTo, !hideFindings, string.Empty, "Could not save file "+ attributeReportingFile, ex3);
+                        _engine.HandleError(action, strSave_successTo, strSave_errorTo, !hideFindings, string.Empty, "Could not save file "+ attributeReportingFile, ex);
                         return;
                     }
                 }
