@@ -36,7 +36,7 @@ namespace Zalvavia.Workflow.Extension.JobHandling
             }
             // A non-numeric or empty user id becomes null rather than failing. For example "42"
             // gives 42, while "" or "abc" give null.
-            int? userIdNumeric = int.TryParse(userId, out int foo) ? foo : null;
+            int? userIdNumeric = int.TryParse(userId, out int parsedUserId) ? parsedUserId : null;
 
             try
             {

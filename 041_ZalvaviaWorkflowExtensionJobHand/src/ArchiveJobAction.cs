@@ -42,7 +42,7 @@ namespace Zalvavia.Workflow.Extension.JobHandling
             string rJobId = _engine.GetVariable<string>("r_job_id", "");
             // A non-numeric r_user_id becomes null and is passed on to the client as a user id
             // with no value.
-            int? userId = int.TryParse(_engine.GetVariable<string>("r_user_id", ""), out int bar) ? bar : null;
+            int? userId = int.TryParse(_engine.GetVariable<string>("r_user_id", ""), out int parsedUserId) ? parsedUserId : null;
 
             try
             {

@@ -56,7 +56,7 @@ namespace Zalvavia.Workflow.Extension.JobHandling
             }
             // Only ids that parse as int reach the client. For example, "007" gives 7, and " 7"
             // also gives 7 because TryParse allows surrounding whitespace by default.
-            int? userIdNumeric = int.TryParse(userId, out int foo) ? foo : null;
+            int? userIdNumeric = int.TryParse(userId, out int parsedUserId) ? parsedUserId : null;
 
             try
             {

@@ -66,7 +66,7 @@ namespace Zalvavia.Workflow.Extension.JobHandling
 
             // When user_id is not numeric, null is passed, and the client call depends only on
             // userName.
-            int? userIdNumeric = int.TryParse(userId, out int foo) ? foo : null;
+            int? userIdNumeric = int.TryParse(userId, out int parsedUserId) ? parsedUserId : null;
             try
             {
                 var jobTemplateList = new JobTemplateList(

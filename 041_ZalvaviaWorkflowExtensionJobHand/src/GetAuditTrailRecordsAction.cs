@@ -58,7 +58,7 @@ namespace Zalvavia.Workflow.Extension.JobHandling
             var jobId = parameters.GetParameterResolved("job_id", false, "").Trim();
             var userId = parameters.GetParameterResolved("user_id", false, "").Trim();
             // An empty or non-numeric user_id gives null, which means no filter by numeric user.
-            int? userIdNumeric = (int.TryParse(userId, out int foo)) ? foo : null;
+            int? userIdNumeric = (int.TryParse(userId, out int parsedUserId)) ? parsedUserId : null;
             var userName = parameters.GetParameterResolved("user", false, "").Trim();
             var dateFrom = parameters.GetParameterResolved("date_from", false, "").Trim();
             var dateTo = parameters.GetParameterResolved("date_to", false, "").Trim();
