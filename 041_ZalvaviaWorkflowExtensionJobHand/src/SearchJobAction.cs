@@ -74,7 +74,7 @@ public class SearchJobAction : IWorkflowExtensionAction
 		bool reportError = _engine.BoolFromString(parameters.GetParameterResolved("report_error", escape: false, "false"));
 		string? useMaxJobsLimit = parameters.GetParameterResolved("use_max_jobs_limit");
 		string? strSaveToErrorVar = parameters.GetParameterResolved("save_error_to").Trim();
-		string strSaveSucessTo = parameters.GetParameterResolved("save_success_to").Trim();
+		string strSaveSuccessTo = parameters.GetParameterResolved("save_success_to").Trim();
 		string strSaveToVar = parameters.GetParameterResolved("save_jobids_to_var").Trim();
 		string strSaveJobCountTo = parameters.GetParameterResolved("save_job_count_to_var").Trim();
 		string strSaveDetailsToVar = parameters.GetParameterResolved("save_details_to_var").Trim();
@@ -114,9 +114,9 @@ public class SearchJobAction : IWorkflowExtensionAction
 
 		// Job types are separated by "|"; empty segments are dropped, so "a||b" gives two types.
 		string[] strJobType = jobType.Split(new char[1] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-		if (!string.IsNullOrEmpty(strSaveSucessTo))
+		if (!string.IsNullOrEmpty(strSaveSuccessTo))
 		{
-			_engine.SetVariable(strSaveSucessTo, "false");
+			_engine.SetVariable(strSaveSuccessTo, "false");
 		}
 
 		try
@@ -164,7 +164,7 @@ public class SearchJobAction : IWorkflowExtensionAction
 							statuses.Add(strTemp);
 							break;
 						default:
-							_engine.HandleError(action, strSaveSucessTo, strSaveToErrorVar, reportError, string.Empty, _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_job_management_error_invalid_job_status", "Filter uses unknown status '{0}'.", new string[1] { strTemp }));
+							_engine.HandleError(action, strSaveSuccessTo, strSaveToErrorVar, reportError, string.Empty, _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_job_management_error_invalid_job_status", "Filter uses unknown status '{0}'.", new string[1] { strTemp }));
 							// HandleError has already reported the unknown status, so execution
 							// stops before any search runs.
 							return;
@@ -183,13 +183,13 @@ public class SearchJobAction : IWorkflowExtensionAction
 			}
 
 			// A date left blank leaves that side of the range open.
-			DateTimeOffset dateFrommin = DateTimeOffset.MinValue;
+			DateTimeOffset dateFrom = DateTimeOffset.MinValue;
 			DateTimeOffset dateTo = DateTimeOffset.MaxValue;
 			if (!string.IsNullOrEmpty(strDateFrom))
 			{
 				// A date that does not match the format throws, and the outer handler turns that
 				// into an error.
-				dateFrommin = DateTimeOffset.ParseExact(strDateFrom, strDateFrmt, new CultureInfo(strCulture));
+				dateFrom = DateTimeOffset.ParseExact(strDateFrom, strDateFrmt, new CultureInfo(strCulture));
 			}
 
 			if (!string.IsNullOrEmpty(strDateTo))
@@ -215,7 +215,7 @@ public class SearchJobAction : IWorkflowExtensionAction
 
 			// Sorting compares the chosen field as text, so "10" comes before "9"; a field missing
 			// from a job throws KeyNotFoundException.
-			Dictionary<string, Dictionary<string, string>> matchJobs = ((!string.IsNullOrEmpty(strSortBy)) ? ((!(strSortMode.ToLower() == "desc")) ? client.GetJobs(dateFrommin, dateTo, values, statuses, maxJobsReturned, strJobType, serviceInstance).OrderBy(key => key.Value[strSortBy]).ToDictionary(x => x.Key, x => x.Value) : client.GetJobs(dateFrommin, dateTo, values, statuses, maxJobsReturned, strJobType, serviceInstance).OrderByDescending(key => key.Value[strSortBy]).ToDictionary(x => x.Key, x => x.Value)) : client.GetJobs(dateFrommin, dateTo, values, statuses, maxJobsReturned, strJobType, serviceInstance));
+			Dictionary<string, Dictionary<string, string>> matchJobs = ((!string.IsNullOrEmpty(strSortBy)) ? ((!(strSortMode.ToLower() == "desc")) ? client.GetJobs(dateFrom, dateTo, values, statuses, maxJobsReturned, strJobType, serviceInstance).OrderBy(key => key.Value[strSortBy]).ToDictionary(x => x.Key, x => x.Value) : client.GetJobs(dateFrom, dateTo, values, statuses, maxJobsReturned, strJobType, serviceInstance).OrderByDescending(key => key.Value[strSortBy]).ToDictionary(x => x.Key, x => x.Value)) : client.GetJobs(dateFrom, dateTo, values, statuses, maxJobsReturned, strJobType, serviceInstance));
 			string jobIdRangeStr = "";
 			XmlDocument xmlDoc = new XmlDocument();
 			xmlDoc.AppendChild(xmlDoc.Child("jobs", ""));
@@ -296,9 +296,9 @@ public class SearchJobAction : IWorkflowExtensionAction
 				_engine.SetVariable(strSaveJobCountTo, jobCount);
 			}
 
-			if (!string.IsNullOrEmpty(strSaveSucessTo))
+			if (!string.IsNullOrEmpty(strSaveSuccessTo))
 			{
-				_engine.SetVariable(strSaveSucessTo, "true");
+				_engine.SetVariable(strSaveSuccessTo, "true");
 			}
 		}
 		catch (Exception ex)
