@@ -103,12 +103,12 @@ public class SetProgressAction : IWorkflowExtensionAction
                     if (progressPercent.Equals("auto", StringComparison.InvariantCultureIgnoreCase))
                     {
                         int anchorCount = _engine.GetVariable<int>("p_progress_anchor_count", 0);
-                        int completedAncors = _engine.GetVariable<int>("p_progress_anchors_completed", 0);
+                        int completedAnchors = _engine.GetVariable<int>("p_progress_anchors_completed", 0);
 
                         // Integer division before the double conversion: 1 of 3 anchors done gives
                         // 33, not 33.3. An anchor count of 0 throws and is caught below.
-                        double lowerAnchorValue = completedAncors * 100 / anchorCount;
-                        double upperAnchorValue = (completedAncors + 1) * 100 / anchorCount;
+                        double lowerAnchorValue = completedAnchors * 100 / anchorCount;
+                        double upperAnchorValue = (completedAnchors + 1) * 100 / anchorCount;
                         // Example: anchors 33 and 66 at step 50 give 33 + 33 * 50 / 100 = 49.5.
                         double estimatedProgress = lowerAnchorValue + (upperAnchorValue - lowerAnchorValue) * progressStepPercentage / 100;
                         _engine.SetVariable("r_progress_info_percent", estimatedProgress);
@@ -125,10 +125,10 @@ public class SetProgressAction : IWorkflowExtensionAction
                             // anchors.
                             _engine.HandleError(action, successVarName, errorVarName, reportError, string.Empty, "Missing lower or upper anchor for main progress 'custom'. Defaulting to 'auto'.");
                             int anchorCount = _engine.GetVariable<int>("p_progress_anchor_count", 0);
-                            int completedAncors = _engine.GetVariable<int>("p_progress_anchors_completed", 0);
+                            int completedAnchors = _engine.GetVariable<int>("p_progress_anchors_completed", 0);
 
-                            lowerAnchorValue = completedAncors * 100 / anchorCount;
-                            upperAnchorValue = (completedAncors + 1) * 100 / anchorCount;
+                            lowerAnchorValue = completedAnchors * 100 / anchorCount;
+                            upperAnchorValue = (completedAnchors + 1) * 100 / anchorCount;
                         }
                         else
                         {
