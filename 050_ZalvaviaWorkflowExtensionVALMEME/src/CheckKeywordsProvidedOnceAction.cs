@@ -63,12 +63,12 @@ public class CheckKeywordsProvidedOnceAction : IWorkflowExtensionAction
                 var coucvwsDuplicates =
                     coucvws.GroupBy(kw => kw.CodeSystemWithoutVersion()).Where(kw => kw.Count() > 1).Select(kw => kw.First());
 
-                foreach (var coukwDublicate in coukwDuplicates)
+                foreach (var coukwDuplicate in coukwDuplicates)
                 {
                     // A readable description is used when the OID/code pair is known, and the raw
                     // code otherwise. The target id becomes description|idRoot|code.
-                    var codeChain = _cvMappingManager.CvLookup.GetByOidAndCode(coukwDublicate.CodeSystem,
-                        coukwDublicate.Code)?.Description ?? coukwDublicate.Code;
+                    var codeChain = _cvMappingManager.CvLookup.GetByOidAndCode(coukwDuplicate.CodeSystem,
+                        coukwDuplicate.Code)?.Description ?? coukwDuplicate.Code;
                     resultItems.Add(
                         new XElement("item",
                             new XAttribute("target_id",
@@ -82,12 +82,12 @@ public class CheckKeywordsProvidedOnceAction : IWorkflowExtensionAction
                         _engine.Localization.AddWrapper("i18n_txt_rpt_keyword_context_of_use_provided_once_duplicate"),
                         false, error);
                 }
-                foreach (var coucvwDublicate in coucvwsDuplicates)
+                foreach (var coucvwDuplicate in coucvwsDuplicates)
                 {
                     // The code system's short name is used when known, and the raw OID otherwise.
                     var csShortName =
-                        _cvMappingManager.CvLookup.GetByOid(coucvwDublicate.CodeSystem)?.ShortName ??
-                        coucvwDublicate.CodeSystem;
+                        _cvMappingManager.CvLookup.GetByOid(coucvwDuplicate.CodeSystem)?.ShortName ??
+                        coucvwDuplicate.CodeSystem;
                     resultItems.Add(
                         new XElement("item",
                             new XAttribute("target_id",

@@ -68,8 +68,8 @@ public class CheckUniquenessOfKeywordIdentifiersAction : IWorkflowExtensionActio
             var result = new XElement("items");
 
             // Check duplicates within submission unit
-            var groupsizeGreatherThanOne = _submissionCache.CurrentSubmissionUnit.Keywords.GroupBy(k => k.Identifier).Where(g => g.Count() > 1);
-            foreach (var group in groupsizeGreatherThanOne)
+            var groupsLargerThanOne = _submissionCache.CurrentSubmissionUnit.Keywords.GroupBy(k => k.Identifier).Where(g => g.Count() > 1);
+            foreach (var group in groupsLargerThanOne)
             {
                 // This is true when at least two keywords in the group share a display name, not
                 // when the names differ.

@@ -80,19 +80,19 @@ public class CheckUniquenessOfPriorityNumberAction : IWorkflowExtensionAction
                         // For an update, the earlier context of use supplies the root, code and
                         // keywords, and only the new priority number is taken from the update.
                         // When no earlier one is found, the entry is skipped.
-                        var ouc = _submissionCache.GetContextOfUse(contextOfUse.IdRoot, false);
+                        var earlierCou = _submissionCache.GetContextOfUse(contextOfUse.IdRoot, false);
 
-                        if (ouc == null)
+                        if (earlierCou == null)
                         {
                             continue;
                         }
 
                         cou = new ContextOfUse
                         {
-                            IdRoot = ouc.IdRoot,
-                            Code = ouc.Code,
+                            IdRoot = earlierCou.IdRoot,
+                            Code = earlierCou.Code,
                             PriorityNumber = contextOfUse.PriorityNumber,
-                            Keywords = new List<ContextOfUseKeyword>(ouc.Keywords),
+                            Keywords = new List<ContextOfUseKeyword>(earlierCou.Keywords),
                         };
                     }
 

@@ -223,13 +223,13 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX
                     // untyped parts each concatenate in document order.
                     string titles = string.Join(' ', document.SelectNodes("any:contactPerson/any:name/any:part[@type='TITLE']/@value", manager)?.Cast<XmlNode>().Select(nTitle => nTitle.InnerText) ?? new[] { string.Empty });
                     string givennames = string.Join(' ', document.SelectNodes("any:contactPerson/any:name/any:part[@type='GIV']/@value", manager)?.Cast<XmlNode>().Select(nFirstName => nFirstName.InnerText) ?? new[] { string.Empty });
-                    string surenames = string.Join(' ', document.SelectNodes("any:contactPerson/any:name/any:part[@type='FAM']/@value", manager)?.Cast<XmlNode>().Select(lastNames => lastNames.InnerText) ?? new[] { string.Empty });
+                    string surnames = string.Join(' ', document.SelectNodes("any:contactPerson/any:name/any:part[@type='FAM']/@value", manager)?.Cast<XmlNode>().Select(lastNames => lastNames.InnerText) ?? new[] { string.Empty });
                     string names = string.Join(' ', document.SelectNodes("any:contactPerson/any:name/any:part[not(@type)]/@value", manager)?.Cast<XmlNode>().Select(value => value.InnerText) ?? new[] { string.Empty });
 
 
                     // Empty parts leave inner double spaces; Trim only removes leading and
                     // trailing ones.
-                    string contactName = string.Join(' ', titles, givennames, surenames, names).Trim();
+                    string contactName = string.Join(' ', titles, givennames, surnames, names).Trim();
 
                     XElement parentRfe = new XElement("contact_party",
                         new XAttribute("id", contact.IdRoot ?? string.Empty),

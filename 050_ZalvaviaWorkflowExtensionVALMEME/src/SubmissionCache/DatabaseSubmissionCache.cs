@@ -161,10 +161,10 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 // Second pass with the wider set of units, run after the database was refilled.
                 CheckStillMissingSequences(allRelatedSubmissionUnitsWithHighestPriority);
 
-                HashSet<int> sequencesToLoad2 = GetSequencesToLoad();
+                HashSet<int> sequencesStillWanted = GetSequencesToLoad();
                 // Only sequences still wanted after loading are kept, ordered by their numeric
                 // value so "0010" sorts after "0009".
-                SubmissionUnits = allRelatedSubmissionUnitsWithHighestPriority.Where(s => sequencesToLoad2.Contains(int.Parse(s.SequenceNumber))).OrderBy(s => int.Parse(s.SequenceNumber)).ToArray();
+                SubmissionUnits = allRelatedSubmissionUnitsWithHighestPriority.Where(s => sequencesStillWanted.Contains(int.Parse(s.SequenceNumber))).OrderBy(s => int.Parse(s.SequenceNumber)).ToArray();
             }
 
             // Each sequence is layered onto the previous view in ascending order, so later

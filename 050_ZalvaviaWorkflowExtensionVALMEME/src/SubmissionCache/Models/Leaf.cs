@@ -31,10 +31,10 @@ public class Leaf
 
 			// When several groups exist, group 0 holds shared keywords: it is removed and its
 			// members are appended to every other group.
-			var SenderDefined = groups.Remove(0, out var senderDefinded) ? senderDefinded : [];
+			var senderDefined = groups.Remove(0, out var removedGroup) ? removedGroup : [];
 			foreach (var group in groups.Values)
 			{
-				group.AddRange(SenderDefined);
+				group.AddRange(senderDefined);
 			}
 			return groups;
 		}

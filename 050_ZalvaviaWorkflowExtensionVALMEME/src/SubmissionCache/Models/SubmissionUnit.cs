@@ -499,7 +499,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models
             var controlCvDictionary = GetOldToNewValueMappingDictionary(cvTempFolder, "M8 CL10 ich-type-of-control.gc_v*.xml");
             var docTagCvDictionary = GetOldToNewValueMappingDictionary(cvTempFolder, "M8 CL3 ich-document.gc_v*.xml");
             // Counter for the keyword group of each study report.
-            var grouptId = 1;
+            var groupId = 1;
 
             // Reads the STF files in order to get the title and keywords for the leaf in question.
             foreach (var stfFile in Directory.GetFiles(ectdFolder, "stf-*.xml", SearchOption.AllDirectories))
@@ -543,31 +543,31 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models
                 {
                     new()
                     {
-                        GroupId = grouptId,
+                        GroupId = groupId,
                         KeywordType = "ich_keyword_type_8", // 'Study Report Identifier'
                         Value = documentReferenceId + "_$" + title,
                     },
                     new()
                     {
-                        GroupId = grouptId,
+                        GroupId = groupId,
                         KeywordType = "ich-species-for-non-clinical-study",
                         Type = species
                     },
                     new()
                     {
-                        GroupId = grouptId,
+                        GroupId = groupId,
                         KeywordType = "ich-route-of-administration-for-non-clinical-study",
                         Type = route
                     },
                     new()
                     {
-                        GroupId = grouptId,
+                        GroupId = groupId,
                         KeywordType = "ich-duration",
                         Type = duration
                     },
                     new()
                     {
-                        GroupId = grouptId,
+                        GroupId = groupId,
                         KeywordType = "ich-type-of-control",
                         Type = control
                     }
@@ -608,13 +608,13 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models
                                 {
                                     new()
                                     {
-                                        GroupId = grouptId,
+                                        GroupId = groupId,
                                         KeywordType = "ich-document", // 'Document Type'
                                         Type = docTagCode,
                                     },
                                     new()
                                     {
-                                        GroupId = grouptId,
+                                        GroupId = groupId,
                                         KeywordType = "ich_keyword_type_10", // 'Sender-defined'
                                         Value = docContentNode.SelectSingleNode("property[@name='site-identifier']")?.InnerText
                                     }
@@ -629,7 +629,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache.Models
 
                     // The group id advances only for STF files that contain at least one
                     // doc-content node list. Every leaf matched from one STF file shares a group.
-                    grouptId++;
+                    groupId++;
                 }
             }
 
