@@ -98,11 +98,11 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
             if (string.IsNullOrEmpty(xmlfile))
                 return;
 
-            var nmso = XmlHelper.ExtractNamespacesFromString(namespaces);
+            var extractedNamespaces = XmlHelper.ExtractNamespacesFromString(namespaces);
             // The document and the namespace manager are fetched separately with the same file,
             // DTD setting and namespaces, so the prefixes match that document.
-            var xmlDoc = _engine.GetXmlDocument(xmlfile, parseDTD, nmso);
-            var xmlNameSpaceManager = _engine.GetXmlNameSpaceManager(xmlfile, parseDTD, nmso);
+            var xmlDoc = _engine.GetXmlDocument(xmlfile, parseDTD, extractedNamespaces);
+            var xmlNameSpaceManager = _engine.GetXmlNameSpaceManager(xmlfile, parseDTD, extractedNamespaces);
 
 
             // Either one being null means the file could not be used; the error text is always
