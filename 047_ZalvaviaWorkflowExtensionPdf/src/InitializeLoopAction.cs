@@ -98,13 +98,13 @@ public class InitializeLoopAction : PdfiumAction, IWorkflowExtensionAction
 		{
 			_context.SetIgnoreList(ignoreFilesFile);
 			if (showIgnored){
-			_engine.Reporting.UpdateInfo(action.Activity.Guid, _engine.Localization.Get("i18n_txt_rpt_pdf_ignore_list_applies_to_all"), [string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files_filter"), (object)ignoreFilesFile)]);
+			_engine.Reporting.UpdateInfo(action.Activity.Guid, _engine.Localization.Get("i18n_txt_rpt_pdf_ignore_list_applies_to_all"), [string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files_filter"), ignoreFilesFile)]);
 			}
 			if (showIgnored)
 			{
 				_engine.Reporting.UpdateInfo(action.Activity.Guid, _engine.Localization.Get("i18n_txt_rpt_pdf_ignore_list_applies_to_all"), [
-					string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files_filter"), (object)ignoreFilesFile),
-						string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files"), (object)_context.GetIgnoredFileCount("INIT").ToString()),
+					string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files_filter"), ignoreFilesFile),
+						string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files"), _context.GetIgnoredFileCount("INIT").ToString()),
 					]);
 			}
 		}
@@ -135,8 +135,8 @@ public class InitializeLoopAction : PdfiumAction, IWorkflowExtensionAction
 			_context.IncrementIgnoredFileCount("INIT");
 			if (showIgnored){
 				_engine.Reporting.UpdateInfo(action.Activity.Guid, _engine.Localization.Get("i18n_txt_rpt_pdf_ignore_list_applies_to_all"), [
-					string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files_filter"), (object)ignoreFilesFile),
-						string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files"), (object)_context.GetIgnoredFileCount("INIT").ToString()),
+					string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files_filter"), ignoreFilesFile),
+						string.Format(_engine.Localization.Get("i18n_txt_rpt_pdf_ignored_files"), _context.GetIgnoredFileCount("INIT").ToString()),
 					]);
 			}
 			_logger.LogInformation("Rule {0} - Ignored file: {1}", action.Activity.Name, pdfFile);

@@ -2860,7 +2860,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                 _totalFileHyperLinkTypes[filename]=hyperlinks
                     .SelectMany(linkInfo => Enum.GetValues(typeof(LinkType)).OfType<LinkType>().Where(flag => flag != LinkType.notset && linkInfo.LinkType.HasFlag(flag)))
                     .GroupBy(linkType => linkType)
-                    .ToDictionary(group => group.Key, group => (long)group.LongCount());
+                    .ToDictionary(group => group.Key, group => group.LongCount());
                 // The notset slot holds the annotation total, not a flag count.
                 _totalFileHyperLinkTypes[filename][LinkType.notset] = totalHyperlinkCount;
             }
@@ -2874,7 +2874,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
             _totalFileBookmarkLinkTypes[filename] = bookmarks
                 .SelectMany(linkInfo => Enum.GetValues(typeof(LinkType)).OfType<LinkType>().Where(flag => flag != LinkType.notset && linkInfo.LinkType.HasFlag(flag)))
                 .GroupBy(linkType => linkType)
-                .ToDictionary(group => group.Key, group => (long)group.LongCount());
+                .ToDictionary(group => group.Key, group => group.LongCount());
             _totalFileBookmarkLinkTypes[filename][LinkType.notset] = totalBookmarkLinkCount;
         }
     }
