@@ -105,8 +105,8 @@ public class FindPagesWithIncorrectMarginsAction(
                     ? selectedPagesSelection
                     : new PageSelection(true, pageCount);
 
-                var w1 = new XmlDocument();
-                w1.AppendChild(w1.CreateElement("root"));
+                var resultXml = new XmlDocument();
+                resultXml.AppendChild(resultXml.CreateElement("root"));
                 for (var pageIndex = 0; pageIndex < pageCount; pageIndex++)
                 {
                     if (selectedPages.IsPageSelected(pageIndex))
@@ -179,10 +179,10 @@ public class FindPagesWithIncorrectMarginsAction(
                                 // The page element is created only on the first offending side, so
                                 // clean pages leave no node. Each offending side adds an attribute
                                 // with the value "false".
-                                pageNode ??= w1.DocumentElement.AppendChild(
-                                        XmlHelper.Child(w1, "page", string.Empty, 
-                                            XmlHelper.Attr(w1, "number", $"{pageIndex + 1}")));
-                                pageNode.Attributes.Append(XmlHelper.Attr(w1, sideName, "false"));
+                                pageNode ??= resultXml.DocumentElement.AppendChild(
+                                        XmlHelper.Child(resultXml, "page", string.Empty, 
+                                            XmlHelper.Attr(resultXml, "number", $"{pageIndex + 1}")));
+                                pageNode.Attributes.Append(XmlHelper.Attr(resultXml, sideName, "false"));
                             }
                         }
                     }
@@ -192,7 +192,7 @@ public class FindPagesWithIncorrectMarginsAction(
                 {
                     try
                     {
-                        w1.Save(outputFile);
+                        resultXml.Save(outputFile);
                     }
                     catch (Exception exception)
                     {
@@ -203,7 +203,7 @@ public class FindPagesWithIncorrectMarginsAction(
                 }
                 if (!string.IsNullOrEmpty(outputVar))
                 {
-                    _engine.SetVariableWithIndirection(outputVar, w1.OuterXml);
+                    _engine.SetVariableWithIndirection(outputVar, resultXml.OuterXml);
                 }
                 if (bReportResults)
                 {
@@ -213,7 +213,7 @@ public class FindPagesWithIncorrectMarginsAction(
                     List<string> lastSides = null;
                     var lastPages = new List<string>();
                     var summary = string.Empty;
-                    foreach (XmlNode pageNode in w1.SelectNodes("//page[@margin_top or @margin_left or @margin_right or @margin_bottom]"))
+                    foreach (XmlNode pageNode in resultXml.SelectNodes("//page[@margin_top or @margin_left or @margin_right or @margin_bottom]"))
                     {
                         var currSides = new List<string>();
                         if (pageNode.Attributes["margin_left"] != null)

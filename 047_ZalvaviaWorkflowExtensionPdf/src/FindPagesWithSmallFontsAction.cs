@@ -158,8 +158,8 @@ public class FindPagesWithSmallFontsAction(
                 {
                     _engine.SetVariable(successVar, "true");
                 }
-                var w1 = new XmlDocument();
-                w1.AppendChild(w1.CreateElement("root"));
+                var resultXml = new XmlDocument();
+                resultXml.AppendChild(resultXml.CreateElement("root"));
                 var lPages = new List<string>();
                 // A failure partway through the pages is reported, but the XML collected so far is
                 // still saved and reported below.
@@ -198,12 +198,12 @@ public class FindPagesWithSmallFontsAction(
                                                 !string.IsNullOrEmpty(outputVar)) ||
                                             bReportFindings)
                                         {
-                                            pageNode ??= w1.DocumentElement.AppendChild(
-                                                XmlHelper.Child(w1, "page", string.Empty, 
-                                                    XmlHelper.Attr(w1, "number", $"{iPage + 1}")));
-                                            pageNode.AppendChild(XmlHelper.Child(w1, "text",
+                                            pageNode ??= resultXml.DocumentElement.AppendChild(
+                                                XmlHelper.Child(resultXml, "page", string.Empty, 
+                                                    XmlHelper.Attr(resultXml, "number", $"{iPage + 1}")));
+                                            pageNode.AppendChild(XmlHelper.Child(resultXml, "text",
                                                 XmlHelper.MakeStringXmlCompliant(text, " "),
-                                                XmlHelper.Attr(w1, "font_size", $"{currentFontSize}")));
+                                                XmlHelper.Attr(resultXml, "font_size", $"{currentFontSize}")));
                                         }
                                     }
                             
@@ -221,7 +221,7 @@ public class FindPagesWithSmallFontsAction(
                 {
                     try
                     {
-                        w1.Save(outputFile);
+                        resultXml.Save(outputFile);
                     }
                     catch (Exception exception)
                     {
@@ -230,13 +230,13 @@ public class FindPagesWithSmallFontsAction(
                 }
                 if (!string.IsNullOrEmpty(outputVar))
                 {
-                    _engine.SetVariableWithIndirection(outputVar, w1.OuterXml);
+                    _engine.SetVariableWithIndirection(outputVar, resultXml.OuterXml);
                 }
                 // The detailed report adds one finding per text element and takes precedence over
                 // the page summary. With include_details on, show_in_report has no effect.
                 if (bReportFindings)
                 {
-                    foreach (XmlNode pageNode in w1.SelectNodes("//page"))
+                    foreach (XmlNode pageNode in resultXml.SelectNodes("//page"))
                     {
                         foreach (XmlNode textNode in pageNode.SelectNodes("text"))
                         {
