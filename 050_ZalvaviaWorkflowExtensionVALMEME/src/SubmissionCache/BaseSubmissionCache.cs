@@ -274,9 +274,7 @@ public abstract class BaseSubmissionCache : ISubmissionCache, IDisposable
             return null;
         }
 
-        var leaf = submissionUnit.Leafs.FirstOrDefault(leaf => leaf.LeafId == leafId && leaf.CheckSectionGroup(shouldBeInIchSection));
-
-        return leaf;
+        return submissionUnit.Leafs.FirstOrDefault(leaf => leaf.LeafId == leafId && leaf.CheckSectionGroup(shouldBeInIchSection));
     }
 
     public virtual Leaf? GetLeafByApplicationIdRoot(string applicationIdRoot, string? sequenceNumber, string leafId, bool shouldBeInIchSection)
@@ -289,9 +287,7 @@ public abstract class BaseSubmissionCache : ISubmissionCache, IDisposable
         }
 
         // CheckSectionGroup keeps an ICH leaf and a regional leaf with the same id apart.
-        var leaf = submissionUnit.Leafs.FirstOrDefault(leaf => leaf.LeafId == leafId && leaf.CheckSectionGroup(shouldBeInIchSection));
-
-        return leaf;
+        return submissionUnit.Leafs.FirstOrDefault(leaf => leaf.LeafId == leafId && leaf.CheckSectionGroup(shouldBeInIchSection));
     }
 
     public Leaf[] GetLeafs()

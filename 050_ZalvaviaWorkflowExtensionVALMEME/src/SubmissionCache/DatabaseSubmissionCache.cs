@@ -781,9 +781,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 ObjectQuery<SubmissionUnit> query = builder.CreateQuery();
                 // The first row sharing the id root that passes the relevance check for another
                 // location on disk is returned.
-                SubmissionUnit existingSubmissionUnit = _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => IsSubmissionUnitRelevantForCurrentValidation(s.Id, null, CurrentSubmissionUnit));
-
-                return existingSubmissionUnit;
+                return _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => IsSubmissionUnitRelevantForCurrentValidation(s.Id, null, CurrentSubmissionUnit));
             }
         }
 
@@ -797,9 +795,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
                 ObjectQuery<SubmissionUnit> query = builder.CreateQuery();
                 // Looks for a unit in the same region with the same submission id root but a
                 // different extension.
-                SubmissionUnit existingSubmissionUnit = _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => s.Region.Equals(CurrentSubmissionUnit.Region, StringComparison.InvariantCultureIgnoreCase) && s.SubmissionIdExtension != CurrentSubmissionUnit.SubmissionIdExtension);
-
-                return existingSubmissionUnit;
+                return _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => s.Region.Equals(CurrentSubmissionUnit.Region, StringComparison.InvariantCultureIgnoreCase) && s.SubmissionIdExtension != CurrentSubmissionUnit.SubmissionIdExtension);
             }
         }
 
@@ -811,9 +807,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
                 builder.AddCondition("ApplicationIdRoot", CurrentSubmissionUnit.ApplicationIdRoot, "=");
                 ObjectQuery<SubmissionUnit> query = builder.CreateQuery();
-                SubmissionUnit existingSubmissionUnit = _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => s.Region.Equals(CurrentSubmissionUnit.Region, StringComparison.InvariantCultureIgnoreCase) && s.SubmissionIdExtension != CurrentSubmissionUnit.SubmissionIdExtension);
-
-                return existingSubmissionUnit;
+                return _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => s.Region.Equals(CurrentSubmissionUnit.Region, StringComparison.InvariantCultureIgnoreCase) && s.SubmissionIdExtension != CurrentSubmissionUnit.SubmissionIdExtension);
             }
         }
 
@@ -825,9 +819,7 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
                 builder.AddCondition("SubmissionIdExtension", submissionIdExtension, "=");
                 ObjectQuery<SubmissionUnit> query = builder.CreateQuery();
-                SubmissionUnit existingSubmissionUnit = _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => s.Region.Equals(CurrentSubmissionUnit.Region, StringComparison.InvariantCultureIgnoreCase));
-
-                return existingSubmissionUnit;
+                return _objectSpace.GetCollection<SubmissionUnit>(query).FirstOrDefault(s => s.Region.Equals(CurrentSubmissionUnit.Region, StringComparison.InvariantCultureIgnoreCase));
             }
         }
 
