@@ -90,7 +90,7 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
             string mode = parameters.GetParameterResolved("mode", defaultValue: "append");
             // With preserve_spaces on, leading and trailing whitespace of the segment text is kept
             // as written.
-            bool reserveWhitespaces = _engine.BoolFromString(parameters.GetParameterResolved("preserve_spaces", defaultValue: "true"));
+            bool preserveWhitespaces = _engine.BoolFromString(parameters.GetParameterResolved("preserve_spaces", defaultValue: "true"));
             string index = parameters.GetParameterResolved("index");
             string fontName = parameters.GetParameterResolved("font_name");
             // This default string is passed to BoolFromString for is_bold, unlike the "false"
@@ -143,7 +143,7 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                 }
 
                 RichTextSegment richSegment = new RichTextSegment {
-                    PreserveSpaces = reserveWhitespaces ? "preserve" : "default",
+                    PreserveSpaces = preserveWhitespaces ? "preserve" : "default",
                     FontName = fontName,
                     IsBold = isBold,
                     FontColor = fontColor,
