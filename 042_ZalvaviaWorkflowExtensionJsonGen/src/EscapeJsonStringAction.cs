@@ -31,11 +31,11 @@ namespace Zalvavia.Workflow.Extension.JsonGeneric
             string json_string = parameters.GetParameterResolved(ParameterNames.JsonString, false, "");
             // The escaped text is stored in the variable named by this parameter.
             string save_value_to_variable = parameters.GetParameterResolved(ParameterNames.SaveValueToVariable, false, "");
-            string escapedValue = ParseJson(json_string);
+            string escapedValue = EscapeJson(json_string);
             _engine.SetVariable<string>(save_value_to_variable, escapedValue);
         }
 
-        private string ParseJson(string jsonString)
+        private string EscapeJson(string jsonString)
         {
             // Backslashes must be doubled before anything else, or the backslashes added below
             // would be doubled too. For example, a\b becomes a\\b.
