@@ -128,8 +128,8 @@ namespace Zalvavia.Workflow.Extension.Modules
                     // output variable is copied into the named variable.
                     if (string.IsNullOrEmpty(value))
                         continue;
-                    var x = _engine.GetVariable<object>(key);
-                    _engine.SetVariable<object>(value, x);
+                    var moduleOutput = _engine.GetVariable<object>(key);
+                    _engine.SetVariable<object>(value, moduleOutput);
                 }
 
                 if (!string.IsNullOrWhiteSpace(saveTo))
