@@ -58,21 +58,21 @@ public class CalculateChecksumAction : IWorkflowExtensionAction
       algorithm = "md5";
     }
 
-    IHashAlgorithm ia;
+    IHashAlgorithm hashAlgorithm;
 
     // Both "sha-256" and "sha256" select SHA-256, compared case-insensitively.
     if ( algorithm.Equals("sha-256", StringComparison.InvariantCultureIgnoreCase) ||
          algorithm.Equals("sha256", StringComparison.InvariantCultureIgnoreCase) )
     {
-      ia = HashAlgorithms.SHA256;
+      hashAlgorithm = HashAlgorithms.SHA256;
     }
     else if (algorithm.Equals("sm3", StringComparison.CurrentCultureIgnoreCase))
     {
-      ia = HashAlgorithms.SM3;
+      hashAlgorithm = HashAlgorithms.SM3;
     }
     else
     {
-      ia = HashAlgorithms.MD5;
+      hashAlgorithm = HashAlgorithms.MD5;
     }
 
     // A named file that is missing is reported and the action stops. An empty source_file skips
@@ -103,13 +103,13 @@ public class CalculateChecksumAction : IWorkflowExtensionAction
         checksumItem = sourceString;
         // The text is hashed as UTF-8, and ToHexString output is lowercased. For example, MD5 of
         // "abc" gives 32 lowercase hex characters.
-        hash = Convert.ToHexString(ia.ComputeHash(Encoding.UTF8.GetBytes(checksumItem))).ToLower();
+        hash = Convert.ToHexString(hashAlgorithm.ComputeHash(Encoding.UTF8.GetBytes(checksumItem))).ToLower();
       }
       else if (File.Exists(sourceFile))
       {
         checksumItem = sourceFile;
         using FileStream stream = File.OpenRead(sourceFile);
-        hash = Convert.ToHexString(ia.ComputeHash(stream)).ToLower();
+        hash = Convert.ToHexString(hashAlgorithm.ComputeHash(stream)).ToLower();
       }
 
       if (!string.IsNullOrEmpty(saveChecksumTo))
