@@ -134,18 +134,18 @@ namespace Zalvavia.Workflow.Extension.General
             var folder = Path.Combine(di.Parent?.ToString() ?? string.Empty, di.Name);
             // This holds the last index, not the count, so the loop bound is inclusive and an
             // empty folder gives -1 with no iterations.
-            var fileCount = files.GetUpperBound(0);
+            var lastFileIndex = files.GetUpperBound(0);
 
             _engine.SetProgressText(action, new Progress { Message = folder, Current = 0, Total = 1 }, null);
-            for (int i = 0; i <= fileCount; i++)
+            for (int i = 0; i <= lastFileIndex; i++)
             {
                 try
                 {
                     // Per-file progress is only shown for folders with more than 21 files, which
                     // limits progress updates for small folders.
-                    if (fileCount > 20)
+                    if (lastFileIndex > 20)
                     {
-                        _engine.SetProgressText(action, new Progress { Message = files[i].Name, Current = i, Total = fileCount }, null);
+                        _engine.SetProgressText(action, new Progress { Message = files[i].Name, Current = i, Total = lastFileIndex }, null);
                     }
 
                     if (!rexFilter.IsMatch(files[i].FullName))

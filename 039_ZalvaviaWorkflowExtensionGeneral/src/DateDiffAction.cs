@@ -81,7 +81,7 @@ namespace Zalvavia.Workflow.Extension.General
 
 				// The culture only shapes how the number is printed, for example the decimal
 				// separator. Parsing always uses the invariant culture.
-				CultureInfo us = new(culture);
+				CultureInfo outputCulture = new(culture);
 				DateTime dateOne = DateTime.ParseExact(date1, format, CultureInfo.InvariantCulture);
 				DateTime dateTwo = DateTime.ParseExact(date2, format, CultureInfo.InvariantCulture);
 				// The result is negative when date2 is earlier than date1.
@@ -98,14 +98,14 @@ namespace Zalvavia.Workflow.Extension.General
 					// An unknown unit throws and is reported as an error.
 					_engine.SetVariable(saveResultTo, resultTimeUnit switch
 					{
-						"s" => diff.TotalSeconds.ToString(us),
-						"m" => diff.TotalMinutes.ToString(us),
-						"h" => diff.TotalHours.ToString(us),
-						"d" => diff.TotalDays.ToString(us),
-						"sp" => diff.Seconds.ToString(us),
-						"mp" => diff.Minutes.ToString(us),
-						"hp" => diff.Hours.ToString(us),
-						"dp" => diff.Days.ToString(us),
+						"s" => diff.TotalSeconds.ToString(outputCulture),
+						"m" => diff.TotalMinutes.ToString(outputCulture),
+						"h" => diff.TotalHours.ToString(outputCulture),
+						"d" => diff.TotalDays.ToString(outputCulture),
+						"sp" => diff.Seconds.ToString(outputCulture),
+						"mp" => diff.Minutes.ToString(outputCulture),
+						"hp" => diff.Hours.ToString(outputCulture),
+						"dp" => diff.Days.ToString(outputCulture),
 						_ => throw new ArgumentException("Invalid result time unit \"" + resultTimeUnit + "\" specified"),
 					});
 				}

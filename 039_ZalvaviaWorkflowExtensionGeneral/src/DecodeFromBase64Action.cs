@@ -79,16 +79,16 @@ namespace Zalvavia.Workflow.Extension.General
 				_engine.SetVariable(saveErrorTo, string.Empty);
 			}
 
-			var text2encode = string.Empty;
+			var base64Text = string.Empty;
 			if (!string.IsNullOrEmpty(text))
 			{
-				text2encode = text;
+				base64Text = text;
 			}
 			else
 			{
 				try
 				{
-					text2encode = File.ReadAllText(path);
+					base64Text = File.ReadAllText(path);
 				}
 				catch (Exception ex)
 				{
@@ -119,7 +119,7 @@ namespace Zalvavia.Workflow.Extension.General
 				byte[] fromBase64String;
 				try
 				{
-					fromBase64String = Convert.FromBase64String(text2encode);
+					fromBase64String = Convert.FromBase64String(base64Text);
 				}
 				catch (Exception ex)
 				{
@@ -149,7 +149,7 @@ namespace Zalvavia.Workflow.Extension.General
 				string decoded;
 				try
 				{
-					decoded = Encoding.GetEncoding(encoding).GetString(Convert.FromBase64String(text2encode));
+					decoded = Encoding.GetEncoding(encoding).GetString(Convert.FromBase64String(base64Text));
 				}
 				catch (Exception ex)
 				{
