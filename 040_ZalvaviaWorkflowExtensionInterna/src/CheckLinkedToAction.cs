@@ -143,11 +143,11 @@ public class CheckLinkedToAction : IWorkflowExtensionAction
 					}
 					else
 					{
-						var doc2 = new XmlDocument();
+						var externalProfileDoc = new XmlDocument();
 						try
 						{
-							doc2.Load(externalProfile);
-							var targetNode = doc2.SelectSingleNode("//*[@guid='" + targetIdentity + "']");
+							externalProfileDoc.Load(externalProfile);
+							var targetNode = externalProfileDoc.SelectSingleNode("//*[@guid='" + targetIdentity + "']");
 							if (targetNode == null)
 							{
 								_engine.Reporting.AddFinding(action, null, null, "Invalid LinkedTo reference: Referenced item not found in external profile", false, false, false, new[] { node.ParentNode?.Attributes?["guid"]?.Value });

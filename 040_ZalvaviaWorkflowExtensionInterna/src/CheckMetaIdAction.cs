@@ -94,13 +94,13 @@ public class CheckMetaIdAction : IWorkflowExtensionAction
 			{
 				// Every meta element under a rule's implementation is checked, and each unknown id
 				// gives its own finding for that rule.
-				var nodes2 = node.SelectNodes("implementation/meta");
-				if (nodes2 != null)
-					foreach (XmlNode node2 in nodes2)
+				var metaNodes = node.SelectNodes("implementation/meta");
+				if (metaNodes != null)
+					foreach (XmlNode metaNode in metaNodes)
 					{
-						if (!_engine.CheckIfActionImplementationExists(node2.InnerText))
+						if (!_engine.CheckIfActionImplementationExists(metaNode.InnerText))
 						{
-							_engine.Reporting.AddFinding(action, null, null, "Unknown Extension Id: " + node2.InnerText, false, false, false, new[] { node.Attributes?["guid"]?.Value });
+							_engine.Reporting.AddFinding(action, null, null, "Unknown Extension Id: " + metaNode.InnerText, false, false, false, new[] { node.Attributes?["guid"]?.Value });
 						}
 					}
 			}
