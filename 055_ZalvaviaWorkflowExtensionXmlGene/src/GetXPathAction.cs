@@ -80,9 +80,9 @@ namespace Zalvavia.Workflow.Extension.XmlGeneric
                 {
                     // The XPath is evaluated against a navigator created on the loop node, so
                     // relative paths start at that node.
-                    var obj = ((XmlNode?)parameters.ModParams.GetParameterRaw(loopVarName))?.CreateNavigator();
-                    var nav = obj?.SelectSingleNode(xpath)?.UnderlyingObject;
-                    var res = XmlHelper.GetXPathFromNavCursor(nav, "");
+                    var loopNodeNavigator = ((XmlNode?)parameters.ModParams.GetParameterRaw(loopVarName))?.CreateNavigator();
+                    var selectedObject = loopNodeNavigator?.SelectSingleNode(xpath)?.UnderlyingObject;
+                    var res = XmlHelper.GetXPathFromNavCursor(selectedObject, "");
                     try
                     {
                         if (ignoreRoot)
