@@ -312,20 +312,20 @@ namespace Zalvavia.Workflow.Extension.Pdf
                         {
                             // FirstOrDefault yields null when pageno is past the last page. The
                             // size lookup then fails inside this try and is reported.
-                            PdfDictionary pp = document.EnumeratePageDictionaries().Skip(pageno).FirstOrDefault();
+                            PdfDictionary pageDict = document.EnumeratePageDictionaries().Skip(pageno).FirstOrDefault();
 
-                            float pageWidth = _pdfium.GetPageWidth(pp);
+                            float pageWidth = _pdfium.GetPageWidth(pageDict);
                             decimal actualPageWidth = Math.Abs(Convert.ToDecimal(pageWidth.ToString("F")));
-                            float pageHeight = _pdfium.GetPageHeight(pp);
+                            float pageHeight = _pdfium.GetPageHeight(pageDict);
                             decimal actualPageHeight = Math.Abs(Convert.ToDecimal(pageHeight.ToString("F")));
                             decimal actualPageWidthPts = 25.4m * actualPageWidth / 72;
                             decimal actualPageHeightPts = 25.4m * actualPageHeight / 72;
 
                             if (useScaledSize)
                             {
-                                pageWidth = _pdfium.GetPageScaledWidth(pp);
+                                pageWidth = _pdfium.GetPageScaledWidth(pageDict);
                                 actualPageWidth = Math.Abs(Convert.ToDecimal(pageWidth.ToString("F")));
-                                pageHeight = _pdfium.GetPageScaledHeight(pp);
+                                pageHeight = _pdfium.GetPageScaledHeight(pageDict);
                                 actualPageHeight = Math.Abs(Convert.ToDecimal(pageHeight.ToString("F")));
                                 actualPageWidthPts = 25.4m * actualPageWidth / 72;
                                 actualPageHeightPts = 25.4m * actualPageHeight / 72;

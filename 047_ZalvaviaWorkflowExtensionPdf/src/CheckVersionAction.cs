@@ -214,12 +214,12 @@ public class CheckVersionAction : PdfiumAction, IWorkflowExtensionAction
                 }
                 else
                 {
-                    var version1 = new Version(fileVersionString);
-                    var version2 = new Version(catalogVersionString);
+                    var fileVersion = new Version(fileVersionString);
+                    var catalogVersion = new Version(catalogVersionString);
 
                     // The higher version wins; on equality the catalog value is taken. Example:
                     // header "1.4", catalog "1.7" gives "1.7".
-                    if (version1.CompareTo(version2) == 1)
+                    if (fileVersion.CompareTo(catalogVersion) == 1)
                     {
                         foundVersionString = fileVersionString;
                     }
