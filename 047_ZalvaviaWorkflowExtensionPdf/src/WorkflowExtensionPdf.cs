@@ -1886,7 +1886,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
     /// <summary>
     /// Returns the number of titled bookmarks below item, counted even in count-only mode.
     /// </summary>
-    private long YappGetBookmarks2(string strFile, PdfDictionary item, string strFullTitle, ref List<LinkInfo> listBookmarks,
+    private long YappGetBookmarksRecursive(string strFile, PdfDictionary item, string strFullTitle, ref List<LinkInfo> listBookmarks,
         int bookmarkLevel, bool multiActions, ref int id, string? caseSensitive, ILogger? logger = null,
         bool totalCountOnly = false)
     {
@@ -1937,7 +1937,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
             var childNum = pdfDicChild.GetObjNum();
             var childGenNum = pdfDicChild.GetGenNum();
             visited.Add(childNum);
-            totalTitles += YappGetBookmarks2(strFile, pdfDicChild, strFullTitle, ref listBookmarks, bookmarkLevel,
+            totalTitles += YappGetBookmarksRecursive(strFile, pdfDicChild, strFullTitle, ref listBookmarks, bookmarkLevel,
                 multiActions, ref id, caseSensitive, logger, totalCountOnly);
             if (listBookmarks.Count > 0)
                 listBookmarks.Last().ObjectNumber = childNum;
@@ -2016,7 +2016,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
         var oldValue = (multiActions, caseSensitive);
         multiActions = true;
         caseSensitive = null;
-        var totalBookmarkCount = YappGetBookmarks2(strFile, root, strTitle, ref list, 0, multiActions, ref id, caseSensitive, logger, totalCountOnly);
+        var totalBookmarkCount = YappGetBookmarksRecursive(strFile, root, strTitle, ref list, 0, multiActions, ref id, caseSensitive, logger, totalCountOnly);
 
         if (checkDestinations)
         {
