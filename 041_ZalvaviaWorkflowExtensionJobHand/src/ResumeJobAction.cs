@@ -143,7 +143,7 @@ public class ResumeJobAction : IWorkflowExtensionAction
 			_logger.LogError(ex, "Could not resume job {0}. ", new object[1] { jobId });
 			if (reportFinding)
 			{
-				_engine.Reporting.AddFinding(action, (FindingDto?)null, (IParameters?)null, "Could not resume job " + jobId + ".", overrideActivitySubject: false, useRawText: false, allowDuplicates: false, ex.Message);
+				_engine.Reporting.AddFinding(action, null, null, "Could not resume job " + jobId + ".", overrideActivitySubject: false, useRawText: false, allowDuplicates: false, ex.Message);
 			}
 
 			if (!string.IsNullOrEmpty(saveSuccessTo))

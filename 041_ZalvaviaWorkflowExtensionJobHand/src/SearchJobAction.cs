@@ -306,7 +306,7 @@ public class SearchJobAction : IWorkflowExtensionAction
 			_logger.LogError(ex, ex.Message);
 			if (reportError)
 			{
-				_engine.Reporting.AddFinding(action, (FindingDto?)null, (IParameters?)null, "Could not search for jobs", overrideActivitySubject: false, useRawText: false, allowDuplicates: false, ex.Message);
+				_engine.Reporting.AddFinding(action, null, null, "Could not search for jobs", overrideActivitySubject: false, useRawText: false, allowDuplicates: false, ex.Message);
 			}
 
 			if (!string.IsNullOrEmpty(strSaveToErrorVar))

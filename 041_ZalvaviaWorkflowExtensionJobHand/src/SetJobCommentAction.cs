@@ -55,7 +55,7 @@ public class SetJobCommentAction : IWorkflowExtensionAction
 			_logger.LogError("Job Id not available.");
 			if (reportFinding)
 			{
-				_engine.Reporting.AddFinding(action, (FindingDto?)null, (IParameters?)null, "Could not set comment!", overrideActivitySubject: false, useRawText: false, allowDuplicates: false, "Job Id not available.");
+				_engine.Reporting.AddFinding(action, null, null, "Could not set comment!", overrideActivitySubject: false, useRawText: false, allowDuplicates: false, "Job Id not available.");
 			}
 
 			if (!string.IsNullOrEmpty(saveSuccessTo))
@@ -92,7 +92,7 @@ public class SetJobCommentAction : IWorkflowExtensionAction
 		{
 			if (reportFinding)
 			{
-				_engine.Reporting.AddFinding(action, (FindingDto?)null, (IParameters?)null, "Could not set comment for job " + jobId, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, ex.Message);
+				_engine.Reporting.AddFinding(action, null, null, "Could not set comment for job " + jobId, overrideActivitySubject: false, useRawText: false, allowDuplicates: false, ex.Message);
 			}
 
 			_logger.LogError(ex, "Could not set comment for job {0}", new object[1] { jobId });
