@@ -93,13 +93,13 @@ public class CheckUniquenessOfDocumentIdentifiersAction(IWorkflowEngine engine, 
 
                 if (documentRes is not null)
                 {
-                    var doc_s = _submissionCache.GetSubmissionUnit(documentRes.SubmissionUnitIdFk);
+                    var documentSubmissionUnit = _submissionCache.GetSubmissionUnit(documentRes.SubmissionUnitIdFk);
 
                     doc.Add(new XElement("item",
-                                         new XAttribute("target_id", $"{documentId}|{submissionCacheConfiguration.GetApplicationIdentifier(doc_s)}|{doc_s.SequenceNumber}"),
+                                         new XAttribute("target_id", $"{documentId}|{submissionCacheConfiguration.GetApplicationIdentifier(documentSubmissionUnit)}|{documentSubmissionUnit.SequenceNumber}"),
                                          new XAttribute("error_code", "duplicated_document_global")));
 
-                    string innerMessage = engine.Localization.AddWrapper("i18n_txt_rpt_uniqueness_of_document_id_duplicate_global_finding", [documentId, submissionCacheConfiguration.GetApplicationIdentifier(doc_s), doc_s.SequenceNumber]);
+                    string innerMessage = engine.Localization.AddWrapper("i18n_txt_rpt_uniqueness_of_document_id_duplicate_global_finding", [documentId, submissionCacheConfiguration.GetApplicationIdentifier(documentSubmissionUnit), documentSubmissionUnit.SequenceNumber]);
 
                     WorkflowEngineExtension.AddFinding(engine,
                                                        action,
