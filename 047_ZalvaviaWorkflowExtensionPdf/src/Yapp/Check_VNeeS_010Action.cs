@@ -36,7 +36,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
             var tocFile = parameters.GetParameterResolved("toc_file", false);
             var strict_nees_mode = _engine.BoolFromString(parameters.GetParameterResolved("strict_nees_mode", false, "false"));
             var ignoreFileList = parameters.GetParameter("ignore_file_list", string.Empty);
-            var forbidLinksToAdd_Info = _engine.BoolFromString(parameters.GetParameterResolved("forbid_links_to_add_info", false, "false"));
+            var forbidLinksToAddInfo = _engine.BoolFromString(parameters.GetParameterResolved("forbid_links_to_add_info", false, "false"));
             var processMultiAction = _engine.BoolFromString(parameters.GetParameterResolved("process_multi_actions", false, "false"));
             var caseSensitive = parameters.GetParameterResolved("case_sensitive", false, string.Empty);
             var hideFindings = _engine.BoolFromString(parameters.GetParameterResolved("hide_findings", false, "false"));
@@ -128,7 +128,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                     }
                     #endregion
                     #region entries in add-info
-                    if (forbidLinksToAdd_Info)
+                    if (forbidLinksToAddInfo)
                     {
                         // The key is split into path segments, so only a folder named exactly
                         // "add-info" (any case) matches; a folder like "x-add-info" does not.
@@ -177,7 +177,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                 var bookmarks_dict = Common.GetLinkDictionary(_backboneManager, bookmarks, folder, null, info => !string.IsNullOrEmpty(info.TargetFile) && info.LinkType.HasFlag(LinkType.iseq) && !info.LinkType.HasFlag(LinkType.idoc) && !info.LinkType.HasFlag(LinkType.rooted));
                 if (!hideFindings)
                 {
-                    if (forbidLinksToAdd_Info)
+                    if (forbidLinksToAddInfo)
                     {
                         #region entries in add-info
                         // The segment test uses the path relative to the folder, so an "add-info"
