@@ -84,35 +84,35 @@ public sealed class WorkflowExtensionPowerShell : IWorkflowExtension, IDisposabl
             // as informational.
             bool isInformational = xn.SelectSingleNode("infoonly") != null;
 
-            XmlNodeList? xn1 = xn.SelectNodes("finding");
-            if (xn1 != null)
+            XmlNodeList? findingNodes = xn.SelectNodes("finding");
+            if (findingNodes != null)
             {
                 // Each finding element becomes its own entry, all sharing the subject's details
                 // text.
-                foreach (XmlNode xn2 in xn1)
+                foreach (XmlNode findingNode in findingNodes)
                 {
                     if (isInformational)
-                        engine.Reporting.AddInfo(action, null, null, xn.SelectSingleNode("details")?.InnerText ?? String.Empty, true, false, false, new[] { xn2.InnerText });
+                        engine.Reporting.AddInfo(action, null, null, xn.SelectSingleNode("details")?.InnerText ?? String.Empty, true, false, false, new[] { findingNode.InnerText });
                     else
-                        engine.Reporting.AddFinding(action, null, null, xn.SelectSingleNode("details")?.InnerText ?? String.Empty, true, false, false, new[] { xn2.InnerText });
+                        engine.Reporting.AddFinding(action, null, null, xn.SelectSingleNode("details")?.InnerText ?? String.Empty, true, false, false, new[] { findingNode.InnerText });
                 }
             }
             
-            XmlNodeList? xn4 = xn.SelectNodes("link");
-            if (xn4 != null)
+            XmlNodeList? linkNodes = xn.SelectNodes("link");
+            if (linkNodes != null)
             {
-                foreach (XmlNode xn3 in xn4)
+                foreach (XmlNode linkNode in linkNodes)
                 {
                     string details = xn.SelectSingleNode("details")?.InnerText ?? String.Empty;
                     // Both url and text children are needed for a labeled link; otherwise the link
                     // element's whole text serves as both URL and label.
-                    if (xn3.SelectSingleNode("url") != null && xn3.SelectSingleNode("text") != null)
+                    if (linkNode.SelectSingleNode("url") != null && linkNode.SelectSingleNode("text") != null)
                     {
-                        engine.Reporting.AddHyperLink(action, details, xn3.SelectSingleNode("url")?.InnerText??String.Empty, xn3.SelectSingleNode("text")?.InnerText??String.Empty, String.Empty, isInformational);
+                        engine.Reporting.AddHyperLink(action, details, linkNode.SelectSingleNode("url")?.InnerText??String.Empty, linkNode.SelectSingleNode("text")?.InnerText??String.Empty, String.Empty, isInformational);
                     }
                     else
                     {
-                        engine.Reporting.AddHyperLink(action, details, xn3.InnerText, xn3.InnerText, String.Empty, isInformational);
+                        engine.Reporting.AddHyperLink(action, details, linkNode.InnerText, linkNode.InnerText, String.Empty, isInformational);
                     }
                 }
             }
