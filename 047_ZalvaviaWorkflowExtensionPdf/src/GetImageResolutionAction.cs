@@ -101,7 +101,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                 XmlDocument xDoc = new XmlDocument();
                 xDoc.AppendChild(xDoc.CreateElement("root"));
 
-                int i = 0;  //page number
+                int pageIndex = 0;  //page number
                 foreach (PdfDictionary page in pdfDoc.EnumeratePageDictionaries())
                 {
                     //We do page by page check in case a large file contains 
@@ -146,7 +146,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                         float ppiY = MathF.Round(height / (pageHeight / 72f), 0);
 
                         XmlElement pageElement = XmlHelper.Child(xDoc, "page", string.Empty);
-                        pageElement.Attributes.Append(XmlHelper.Attr(xDoc, "pageno", (i + 1).ToString()));
+                        pageElement.Attributes.Append(XmlHelper.Attr(xDoc, "pageno", (pageIndex + 1).ToString()));
                         pageElement.Attributes.Append(XmlHelper.Attr(xDoc, "is_mask", isMask.ToString()));
                         pageElement.Attributes.Append(XmlHelper.Attr(xDoc, "width", width.ToString(Common.UsEnglishCulture)));
                         pageElement.Attributes.Append(XmlHelper.Attr(xDoc, "height", height.ToString(Common.UsEnglishCulture)));
@@ -159,7 +159,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
                         xDoc.DocumentElement.AppendChild(pageElement);
                     });
 
-                    ++i;
+                    ++pageIndex;
                 }
 
                 if (!string.IsNullOrEmpty(saveResultToVar))
