@@ -906,10 +906,10 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                 // leaves the name empty, and GetFonts then drops the font.
                 if (string.IsNullOrEmpty(fontInfo.Name))
                 {
-                    var fontName2 = fontFile.GetNameValue("FontName");
-                    if (fontName2.Length > 7 && fontName2[6] == '+')
+                    var descriptorFontName = fontFile.GetNameValue("FontName");
+                    if (descriptorFontName.Length > 7 && descriptorFontName[6] == '+')
                     {
-                        fontInfo.Name = fontName2[7..];
+                        fontInfo.Name = descriptorFontName[7..];
                         fontInfo.IsSubset = true;
                     }
                 }
@@ -1211,8 +1211,8 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                 case PdfObjectType.Number:
                 case PdfObjectType.Reference:
                 {
-                    var type2 = destArray.GetElementType(1);
-                    switch(type2)
+                    var viewElementType = destArray.GetElementType(1);
+                    switch(viewElementType)
                     {
                         case PdfObjectType.Name:
                         case PdfObjectType.Reference:
@@ -1228,7 +1228,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                                 }
                             }
 
-                            string text = type2 == PdfObjectType.Reference ? destArray.GetElement(1)?.Resolve()?.GetText() ?? string.Empty : destArray.GetStringAt(1);
+                            string text = viewElementType == PdfObjectType.Reference ? destArray.GetElement(1)?.Resolve()?.GetText() ?? string.Empty : destArray.GetStringAt(1);
                             switch (text)
                             {
                                 case "XYZ":
@@ -1886,7 +1886,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
     /// <summary>
     /// Returns the number of titled bookmarks below item, counted even in count-only mode.
     /// </summary>
-    private long YappGetBookmarks2(string strFile, PdfDictionary item, string strFullTitle, ref List<LinkInfo> listBookmarks,
+    private long YappGetBookmarksRecursive(string strFile, PdfDictionary item, string strFullTitle, ref List<LinkInfo> listBookmarks,
         int bookmarkLevel, bool multiActions, ref int id, string? caseSensitive, ILogger? logger = null,
         bool totalCountOnly = false)
     {
@@ -1937,7 +1937,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
             var childNum = pdfDicChild.GetObjNum();
             var childGenNum = pdfDicChild.GetGenNum();
             visited.Add(childNum);
-            totalTitles += YappGetBookmarks2(strFile, pdfDicChild, strFullTitle, ref listBookmarks, bookmarkLevel,
+            totalTitles += YappGetBookmarksRecursive(strFile, pdfDicChild, strFullTitle, ref listBookmarks, bookmarkLevel,
                 multiActions, ref id, caseSensitive, logger, totalCountOnly);
             if (listBookmarks.Count > 0)
                 listBookmarks.Last().ObjectNumber = childNum;
@@ -2016,7 +2016,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
         var oldValue = (multiActions, caseSensitive);
         multiActions = true;
         caseSensitive = null;
-        var totalBookmarkCount = YappGetBookmarks2(strFile, root, strTitle, ref list, 0, multiActions, ref id, caseSensitive, logger, totalCountOnly);
+        var totalBookmarkCount = YappGetBookmarksRecursive(strFile, root, strTitle, ref list, 0, multiActions, ref id, caseSensitive, logger, totalCountOnly);
 
         if (checkDestinations)
         {
@@ -2860,7 +2860,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
                 _totalFileHyperLinkTypes[filename]=hyperlinks
                     .SelectMany(linkInfo => Enum.GetValues(typeof(LinkType)).OfType<LinkType>().Where(flag => flag != LinkType.notset && linkInfo.LinkType.HasFlag(flag)))
                     .GroupBy(linkType => linkType)
-                    .ToDictionary(group => group.Key, group => (long)group.LongCount());
+                    .ToDictionary(group => group.Key, group => group.LongCount());
                 // The notset slot holds the annotation total, not a flag count.
                 _totalFileHyperLinkTypes[filename][LinkType.notset] = totalHyperlinkCount;
             }
@@ -2874,7 +2874,7 @@ public sealed class WorkflowExtensionPdf : IPdfWorkflowContext, IWorkflowExtensi
             _totalFileBookmarkLinkTypes[filename] = bookmarks
                 .SelectMany(linkInfo => Enum.GetValues(typeof(LinkType)).OfType<LinkType>().Where(flag => flag != LinkType.notset && linkInfo.LinkType.HasFlag(flag)))
                 .GroupBy(linkType => linkType)
-                .ToDictionary(group => group.Key, group => (long)group.LongCount());
+                .ToDictionary(group => group.Key, group => group.LongCount());
             _totalFileBookmarkLinkTypes[filename][LinkType.notset] = totalBookmarkLinkCount;
         }
     }
