@@ -56,7 +56,7 @@ public class Sqlite_QueryAction : IWorkflowExtensionAction
 
         // A null connection means none could be reused or opened; the action reports the failure
         // and stops.
-        var connectionSqLite = WorkflowExtensionDatabase.tryUseExistingSqLiteConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, _logger);
+        var connectionSqLite = WorkflowExtensionDatabase.TryUseExistingSqliteConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, _logger);
         if (connectionSqLite == null)
         {
             if (reportFindings)

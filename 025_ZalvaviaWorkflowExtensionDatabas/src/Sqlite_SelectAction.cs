@@ -61,7 +61,7 @@ public class Sqlite_SelectAction : IWorkflowExtensionAction
 
         // A null connection means none could be reused or opened; every later step needs one, so
         // the action reports and returns early.
-        var connectionSqLite = WorkflowExtensionDatabase.tryUseExistingSqLiteConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, _logger);
+        var connectionSqLite = WorkflowExtensionDatabase.TryUseExistingSqliteConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, _logger);
         if (connectionSqLite == null)
         {
             if (reportFindings)

@@ -456,7 +456,7 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
         }
     }
 
-    internal static SQLiteConnection tryUseExistingSqLiteConnection(bool useExistingConnection, bool useNewConnectionWhenNecessary, string connectionString, ILogger logger)
+    internal static SQLiteConnection TryUseExistingSqliteConnection(bool useExistingConnection, bool useNewConnectionWhenNecessary, string connectionString, ILogger logger)
     {
         SQLiteConnection conn = null;
 
