@@ -63,7 +63,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            var connection = parameters.GetParameterResolved("connection_string", false);
+            var connection_string = parameters.GetParameterResolved("connection_string", false);
             var password = parameters.GetParameterResolved("password", false);
             var procedure_name = parameters.GetParameterResolved("procedure_name", false);
             var xml_file = parameters.GetParameterResolved("save_result_to_file", false);
@@ -84,7 +84,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
             // Uses the Oracle-specific lookup, so this action needs an OracleConnection rather
             // than the generic provider connection.
-            var db = WorkflowExtensionDatabase.TryUseExistingOracleConnection(try_use_existing_connection, try_use_new_connection, connection, password, _engine, _logger);
+            var db = WorkflowExtensionDatabase.TryUseExistingOracleConnection(try_use_existing_connection, try_use_new_connection, connection_string, password, _engine, _logger);
 
             if (db == null)
             {

@@ -48,7 +48,7 @@ namespace Zalvavia.Workflow.Extension.Database
         {
             // Each "save_..._to" value below is a variable name; an empty name means that output
             // is skipped.
-            string conectionString = parameters.GetParameterResolved("connection_string", false);
+            string connectionString = parameters.GetParameterResolved("connection_string", false);
             string password = parameters.GetParameterResolved("password", false);
             string sqlQuery = parameters.GetParameterResolved("sql_query", false);
             string varToSave = parameters.GetParameterResolved("save_result_to_variable", false).Trim();
@@ -67,12 +67,12 @@ namespace Zalvavia.Workflow.Extension.Database
 
             // Returns null when no usable connection can be had; the null branch below reports
             // that instead of throwing.
-            var sqlConnection = WorkflowExtensionDatabase.TryUseExistingSqlServerConnection(useExistingConnection, useNewConnectionIfNecessary, conectionString, password, _engine, _logger);
+            var sqlConnection = WorkflowExtensionDatabase.TryUseExistingSqlServerConnection(useExistingConnection, useNewConnectionIfNecessary, connectionString, password, _engine, _logger);
 
             if (sqlConnection == null)
             {
                 if (reportFindings)
-                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, conectionString);
+                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, connectionString);
                 if (!string.IsNullOrEmpty(varTo_success))
                     _engine.SetVariable(varTo_success, "false");
 
@@ -105,18 +105,18 @@ namespace Zalvavia.Workflow.Extension.Database
                             _engine.SetVariable(varTo_success, "true");
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    _logger.LogError(ex1, "Error executing SQL command: {0}", sqlQuery);
+                    _logger.LogError(ex, "Error executing SQL command: {0}", sqlQuery);
                     if (reportFindings)
-                        _engine.Reporting.AddFinding(action, null, null, "Error executing command: ", false, false, false, sqlQuery + " " + ex1.Message);
+                        _engine.Reporting.AddFinding(action, null, null, "Error executing command: ", false, false, false, sqlQuery + " " + ex.Message);
 
                     if (!string.IsNullOrEmpty(varTo_success))
                         _engine.SetVariable(varTo_success, "false");
 
                     if (!string.IsNullOrEmpty(varTo_errorMessage))
                     {
-                        _engine.SetVariable(varTo_errorMessage, ex1.Message);
+                        _engine.SetVariable(varTo_errorMessage, ex.Message);
                     }
                 }
 

@@ -40,7 +40,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            string conectionString = parameters.GetParameterResolved("connection_string", false);
+            string connectionString = parameters.GetParameterResolved("connection_string", false);
             string password = parameters.GetParameterResolved("password", false);
             bool reportFindings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
             string varTo_errorMessage = parameters.GetParameterResolved("save_error_to", false).Trim();
@@ -55,7 +55,7 @@ namespace Zalvavia.Workflow.Extension.Database
                 _engine.SetVariable(varTo_errorMessage, "");
 
             // The emptiness check runs on the raw value, before decryption.
-            if (string.IsNullOrEmpty(conectionString))
+            if (string.IsNullOrEmpty(connectionString))
             {
                 _engine.HandleError(action, varTo_success, varTo_errorMessage, reportFindings, string.Empty, _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_database_connection_string_empty", "Connection string is empty."));
                 return;
@@ -63,11 +63,11 @@ namespace Zalvavia.Workflow.Extension.Database
 
             // The connection string may arrive encrypted; it is decrypted with the password before
             // SqlCeEngine parses it.
-            conectionString = WorkflowExtensionDatabase.GetDecryptedConnectionString(_engine, conectionString, password);
+            connectionString = WorkflowExtensionDatabase.GetDecryptedConnectionString(_engine, connectionString, password);
 
             try
             {
-                using (var engine = new System.Data.SqlServerCe.SqlCeEngine(conectionString))
+                using (var engine = new System.Data.SqlServerCe.SqlCeEngine(connectionString))
                 {
                     engine.CreateDatabase();
                 }

@@ -49,7 +49,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            string conectionString = parameters.GetParameterResolved("connection_string", false);
+            string connectionString = parameters.GetParameterResolved("connection_string", false);
             string password = parameters.GetParameterResolved("password", false);
             string sqlQuery = parameters.GetParameterResolved("sql_query", false);
             string saveResultToFile = parameters.GetParameterResolved("save_result_to_file", false);
@@ -64,11 +64,11 @@ namespace Zalvavia.Workflow.Extension.Database
 
             // Returns null when no usable connection can be had; only then is "Error connecting to
             // database" stored.
-            var sqlConnection = WorkflowExtensionDatabase.TryUseExistingSSCEConnection(useExistingConnection, useNewConnectionIfNecessary, conectionString, password, _engine, _logger);
+            var sqlConnection = WorkflowExtensionDatabase.TryUseExistingSSCEConnection(useExistingConnection, useNewConnectionIfNecessary, connectionString, password, _engine, _logger);
             if (sqlConnection == null)
             {
                 if (reportFindings)
-                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, conectionString);
+                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, connectionString);
                 if (!string.IsNullOrEmpty(varTo_success))
                     _engine.SetVariable(varTo_success, "false");
 
@@ -143,17 +143,17 @@ namespace Zalvavia.Workflow.Extension.Database
                         }
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     // This catch covers query, XML and file errors alike, so a file write failure
                     // also turns success to "false" after the variables have been written.
-                    _logger.LogError(ex1, "Error retrieving or saving XML result from SQL query: {0}", sqlQuery);
+                    _logger.LogError(ex, "Error retrieving or saving XML result from SQL query: {0}", sqlQuery);
                     if (reportFindings)
-                        _engine.Reporting.AddFinding(action, null, null, "Error executing command: ", false, false, false, sqlQuery + " " + ex1.Message);
+                        _engine.Reporting.AddFinding(action, null, null, "Error executing command: ", false, false, false, sqlQuery + " " + ex.Message);
 
                     if (!string.IsNullOrEmpty(varTo_errorMessage))
                     {
-                        _engine.SetVariable(varTo_errorMessage, ex1.Message);
+                        _engine.SetVariable(varTo_errorMessage, ex.Message);
                     }
                     if (!string.IsNullOrEmpty(varTo_success))
                         _engine.SetVariable(varTo_success, "false");

@@ -45,7 +45,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            string conectionString = parameters.GetParameterResolved("connection_string", false);
+            string connectionString = parameters.GetParameterResolved("connection_string", false);
             string password = parameters.GetParameterResolved("password", false);
             string sqlQuery = parameters.GetParameterResolved("sql_query", false);
             string varToSave = parameters.GetParameterResolved("save_result_to_variable", false).Trim();
@@ -58,11 +58,11 @@ namespace Zalvavia.Workflow.Extension.Database
 
             // Returns null when no usable connection can be had; the null branch reports a fixed
             // message and never runs the statement.
-            var sqlConnection = WorkflowExtensionDatabase.TryUseExistingSSCEConnection(useExistingConnection, useNewConnectionIfNecessary, conectionString, password, _engine, _logger);
+            var sqlConnection = WorkflowExtensionDatabase.TryUseExistingSSCEConnection(useExistingConnection, useNewConnectionIfNecessary, connectionString, password, _engine, _logger);
             if (sqlConnection == null)
             {
                 if (reportFindings)
-                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, conectionString);
+                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, connectionString);
                 if (!string.IsNullOrEmpty(varTo_success))
                     _engine.SetVariable(varTo_success, "false");
 
@@ -90,11 +90,11 @@ namespace Zalvavia.Workflow.Extension.Database
                             _engine.SetVariable(varTo_success, "true");
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    _logger.LogError(ex1, "Error executing SQL command: {0}", sqlQuery);
+                    _logger.LogError(ex, "Error executing SQL command: {0}", sqlQuery);
                     if (reportFindings)
-                        _engine.Reporting.AddFinding(action, null, null, "Error executing command: ", false, false, false, sqlQuery + " " + ex1.Message);
+                        _engine.Reporting.AddFinding(action, null, null, "Error executing command: ", false, false, false, sqlQuery + " " + ex.Message);
 
                     // Success is only set inside the try, so on failure "false" is written here
                     // and nothing is written before the command runs.
@@ -103,7 +103,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
                     if (!string.IsNullOrEmpty(varTo_errorMessage))
                     {
-                        _engine.SetVariable(varTo_errorMessage, ex1.Message);
+                        _engine.SetVariable(varTo_errorMessage, ex.Message);
                     }
                 }
 

@@ -61,7 +61,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            var connection = parameters.GetParameterResolved("connection_string", false);
+            var connection_string = parameters.GetParameterResolved("connection_string", false);
             var password = parameters.GetParameterResolved("password", false);
             var sql = parameters.GetParameterResolved("sql_query", false);
             var result_variablename = parameters.GetParameterResolved("save_result_to_variable", false).Trim();
@@ -84,13 +84,13 @@ namespace Zalvavia.Workflow.Extension.Database
             // Returns null when no connection can be obtained; the branch below then reports the
             // failure and returns before TryKeepConnection, because there is nothing to keep or
             // close.
-            var db = WorkflowExtensionDatabase.TryUseExistingConnection(try_use_existing_connection, try_use_new_connection, connection, password, provider, _engine, _logger);
+            var db = WorkflowExtensionDatabase.TryUseExistingConnection(try_use_existing_connection, try_use_new_connection, connection_string, password, provider, _engine, _logger);
 
             if (db == null)
             {
                 if (report_findings)
                 {
-                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, connection);
+                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, connection_string);
                 }
 
                 if (!string.IsNullOrEmpty(save_success_to))

@@ -59,7 +59,7 @@ namespace Zalvavia.Workflow.Extension.Database
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            var connection = parameters.GetParameterResolved("connection_string", false);
+            var connection_string = parameters.GetParameterResolved("connection_string", false);
             var password = parameters.GetParameterResolved("password", false);
             var sql = parameters.GetParameterResolved("sql_query", false);
             var xml_file = parameters.GetParameterResolved("save_result_to_file", false);
@@ -78,13 +78,13 @@ namespace Zalvavia.Workflow.Extension.Database
             // spaces reach the provider lookup.
             var provider = parameters.GetParameterResolved("provider", false, string.Empty);
 
-            var db = WorkflowExtensionDatabase.TryUseExistingConnection(try_use_existing_connection, try_use_new_connection, connection, password, provider, _engine, _logger);
+            var db = WorkflowExtensionDatabase.TryUseExistingConnection(try_use_existing_connection, try_use_new_connection, connection_string, password, provider, _engine, _logger);
 
             if (db == null)
             {
                 if (report_findings)
                 {
-                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, connection);
+                    _engine.Reporting.AddFinding(action, null, null, "Error connecting database", false, false, false, connection_string);
                 }
 
                 if (!string.IsNullOrEmpty(save_success_to))
