@@ -149,7 +149,6 @@ namespace Zalvavia.Workflow.Extension.Database
 
                             var typeText = paramSplit[0];
                             var outputParamName = paramSplit[1];
-                            string resultType = paramSplit[0];
 
                             if (!Enum.TryParse(typeText, out OracleDbType outputParamType))
                             {
@@ -165,7 +164,7 @@ namespace Zalvavia.Workflow.Extension.Database
                             // but it is still added to the command a second time below.
                             if (!out_parameters.Exists(tuple => tuple.Item1 == outputParamName))
                             {
-                                out_parameters.Add(new Tuple<string, string>(outputParamName, resultType));
+                                out_parameters.Add(new Tuple<string, string>(outputParamName, typeText));
                             }
 
                             cmd.Parameters.Add(outputParamName, outputParamType).Direction = ParameterDirection.Output;

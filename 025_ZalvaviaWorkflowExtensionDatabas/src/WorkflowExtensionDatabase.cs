@@ -162,9 +162,7 @@ public sealed class WorkflowExtensionDatabase : IWorkflowExtension
 
             // The provider string serves both as the settings name and as the provider name.
             var zalvaviaDatabaseConnectionString = new ConnectionStringSettings(provider, connectionStringDecrypted, provider);
-            var connection = new Zalvavia.Data.DbConnector(zalvaviaDatabaseConnectionString, null);
-
-            return connection;
+            return new Zalvavia.Data.DbConnector(zalvaviaDatabaseConnectionString, null);
         }
         catch (Exception ex)
         {

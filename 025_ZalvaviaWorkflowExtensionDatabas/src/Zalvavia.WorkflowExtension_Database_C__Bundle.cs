@@ -431,16 +431,14 @@ public class PostgreSQL_CallStoredProcedureAction : IWorkflowExtensionAction
 
                         foreach ((string outputParamName, string outputParameterType) in outputParams)
                         {
-                            string paramName = outputParamName;
-                            string paramType = outputParameterType;
                             // RefCursor outputs are skipped because their rows already appear as
                             // tables in the XML; every other output value is appended as a child
                             // element of the document root.
-                            if (postgreCmd.Parameters.Contains(paramName) && paramType != "RefCursor")
+                            if (postgreCmd.Parameters.Contains(outputParamName) && outputParameterType != "RefCursor")
                             {
                                 // A null output value would throw here and is reported through the
                                 // catch as a failed call.
-                                XmlHelper.Append(document, document.DocumentElement, paramName, postgreCmd.Parameters[paramName].Value.ToString());
+                                XmlHelper.Append(document, document.DocumentElement, outputParamName, postgreCmd.Parameters[outputParamName].Value.ToString());
                             }
                         }
 
