@@ -164,12 +164,10 @@ public class ValidateCategoryAction:IWorkflowExtensionAction
 				var profiler = new TokenProbabilityProfiler(tokenCount);
 				var ranker = new TokenPercentageRanker();
 
-				var profiles = NgramProfiles;
-
 				// The parent category must be a key loaded from the profile tree ("" for the root,
 				// otherwise a relative path ending in the separator); an unknown key throws
 				// KeyNotFoundException.
-				ranks = Compare(profiles[parentCategory], documentText, ngramTokenizer, profiler, ranker);
+				ranks = Compare(NgramProfiles[parentCategory], documentText, ngramTokenizer, profiler, ranker);
 				break;
 
 			case "shortwords":
@@ -185,9 +183,7 @@ public class ValidateCategoryAction:IWorkflowExtensionAction
 				var shortWordsProfiler = new TokenCountProfiler(tokenCount);
 				var shortWordsRanker = new PercentageContainedRanker();
 
-				var shortWordProfiles = ShortWordsProfiles;
-
-				ranks = Compare(shortWordProfiles[parentCategory], documentText, shortWordsTokenizer,
+				ranks = Compare(ShortWordsProfiles[parentCategory], documentText, shortWordsTokenizer,
 					shortWordsProfiler, shortWordsRanker);
 				break;
 
@@ -255,8 +251,7 @@ public class ValidateCategoryAction:IWorkflowExtensionAction
 
 		if (!string.IsNullOrWhiteSpace(validTargetName))
 		{
-			var valid = !invalid;
-			_engine.SetVariable(validTargetName, valid);
+			_engine.SetVariable(validTargetName, !invalid);
 		}
 
 		// create finding
