@@ -38,7 +38,7 @@ public class OutOfPlaceRanker : IRanker<TokenCountProfile>
 	/// <returns>out of place distance between the two profiles (max. _notAvailablePenalty)</returns>
 	public double Similarity(TokenCountProfile profileA, TokenCountProfile profileB)
 	{
-		double notFound = 0;
+		double distance = 0;
 
 		var ngramsA = profileA.Tokens;
 		var ngramsB = profileB.Tokens;
@@ -52,13 +52,13 @@ public class OutOfPlaceRanker : IRanker<TokenCountProfile>
 				if (ngramsA[outer].Token.Equals(ngramsB[inner].Token))
 				{
 					innerFound = true;
-					notFound += Math.Abs(outer - inner);
+					distance += Math.Abs(outer - inner);
 					break;
 				}
 
-			if (!innerFound) notFound += _notAvailablePenalty;
+			if (!innerFound) distance += _notAvailablePenalty;
 		}
 
-		return notFound;
+		return distance;
 	}
 }

@@ -36,22 +36,22 @@ public class NGramUnderscoreFillTokenizer : ITokenizer
 		buffers.AddRange(_nGramLengths.Select(nGramLength => new CircularBuffer<char>(nGramLength) { '_' }));
 
 		// initial word start detection, helps to not create to many tokens containing _ at the beginning
-		var firstWhitespace = false;
+		var inWord = false;
 
 		foreach (var c in text)
 		{
 			// building words here
 			if (char.IsLetter(c))
 			{
-				firstWhitespace = true;
+				inWord = true;
 
 				foreach(var token in GetNewTokens(buffers, c))
 					yield return token;
 			}
 			// whitespace marks the end of a word
-			else if (firstWhitespace && char.IsWhiteSpace(c))
+			else if (inWord && char.IsWhiteSpace(c))
 			{
-				firstWhitespace = false;
+				inWord = false;
 
 				// One underscore per word gap; non-letter, non-space characters are dropped
 				// without breaking the word.

@@ -34,7 +34,7 @@ public class WordTokenizer : ITokenizer
 
 	public IEnumerable<string> Tokenize(string text)
 	{
-		var firstWhitespace = false;
+		var inWord = false;
 		var currentWord= new StringBuilder();
 
 		foreach (var chr in text)
@@ -43,14 +43,14 @@ public class WordTokenizer : ITokenizer
 			// splitting, so "ab1c" becomes "abc".
 			if (char.IsLetter(chr) || _bindingCharsToKeep.Contains(chr))
 			{
-				firstWhitespace = true; // used to not create token beginnings with binding chars
+				inWord = true; // used to not create token beginnings with binding chars
 				currentWord.Append(chr);
 			}
-			else if (firstWhitespace)
+			else if (inWord)
 			{
 				if (char.IsWhiteSpace(chr) || _additionalBreakingChars.Contains(chr))
 				{
-					firstWhitespace = false;
+					inWord = false;
 					// Over-long words are discarded, not truncated, e.g. with limit 4 "house" is
 					// dropped.
 					if (currentWord.Length <= _maxWordLength)
