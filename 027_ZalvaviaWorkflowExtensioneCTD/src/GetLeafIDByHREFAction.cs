@@ -81,9 +81,9 @@ public class GetLeafIDByHREFAction(
                 _engine.SetVariable(saveErrorTo, string.Empty);
             }
 
-            string indxFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(
+            string indexFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(
                 action, targetKey, reportError);
-            if (string.IsNullOrEmpty(indxFile))
+            if (string.IsNullOrEmpty(indexFile))
             {
                 // Passes false for reporting here, presumably because
                 // GetIndexFileFromBackboneKeyOrFile already received reportError.
@@ -93,14 +93,14 @@ public class GetLeafIDByHREFAction(
                 return;
             }
 
-            XmlDocument xmlDoc = _engine.GetXmlDocument(indxFile, !ignoreDtd);
-            XmlNamespaceManager nsm = _engine.GetXmlNameSpaceManager(indxFile,
+            XmlDocument xmlDoc = _engine.GetXmlDocument(indexFile, !ignoreDtd);
+            XmlNamespaceManager nsm = _engine.GetXmlNameSpaceManager(indexFile,
                 !ignoreDtd);
             if (nsm == null)
             {
                 _engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError,
                     string.Empty, _engine.Localization.AddWrapper(
-                    "i18n_rpt_cannot_load_file") + " " + indxFile, null);
+                    "i18n_rpt_cannot_load_file") + " " + indexFile, null);
                 return;
             }
 
@@ -117,10 +117,10 @@ public class GetLeafIDByHREFAction(
                 if (node.Attributes["xlink:href"] != null)
                 {
                     string href = node.Attributes["xlink:href"].Value;
-                    string filePath2 = _backboneManager.BuildFullPath(basePath,
+                    string leafPath = _backboneManager.BuildFullPath(basePath,
                         href, false);
-                    filePath2 = filePath2.ToLower();
-                    if (paths.Contains(filePath2))
+                    leafPath = leafPath.ToLower();
+                    if (paths.Contains(leafPath))
                     {
                         leafs.Add(node.Attributes["ID"].Value);
                     }
