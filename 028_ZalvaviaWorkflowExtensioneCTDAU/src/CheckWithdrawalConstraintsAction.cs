@@ -134,8 +134,7 @@ public class CheckWithdrawalConstraintsAction : IWorkflowExtensionAction
             }
             catch (Exception ex)
             {
-                var failedFile = specIndexFile;
-                _logger.LogError(ex, "(CheckWithdrawalConstraints) Error loading file {0}", failedFile);
+                _logger.LogError(ex, "(CheckWithdrawalConstraints) Error loading file {0}", specIndexFile);
             }
 
             i++;
