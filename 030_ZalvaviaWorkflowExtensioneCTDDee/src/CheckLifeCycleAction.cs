@@ -390,11 +390,11 @@ public class CheckLifeCycleAction : IWorkflowExtensionAction
     {
         // one leaf should be deleted only once
         // operations before DELETE and after are ignored (leaf may not exist in the past / is not deleted which may not be visible here)
-        foreach (var sequence in historyTables)
+        foreach (var historyTable in historyTables)
         {
             LifeCycleOperation? lastDelete = null;
             var deleteFindingAdded = false;
-            foreach (var sequenceLifeCycleOperation in sequence.Value.SequenceLifeCycleOperations)
+            foreach (var sequenceLifeCycleOperation in historyTable.Value.SequenceLifeCycleOperations)
             {
                 foreach (var lifeCycleOperation in sequenceLifeCycleOperation.Value)
                 {
@@ -405,10 +405,10 @@ public class CheckLifeCycleAction : IWorkflowExtensionAction
                         {
                             AddFindingDeepLc(action, suppressPastFindings,
                                 _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deepscan_multipledelete"),
-                                false, sequence.Key + _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deleted_at") + sequence.Value.ParticipatingLeafs[lastDelete.LeafId]);
+                                false, historyTable.Key + _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deleted_at") + historyTable.Value.ParticipatingLeafs[lastDelete.LeafId]);
                             deleteFindingAdded = true;
                         }
-                        AddFindingDeepLc(action, suppressPastFindings, _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deepscan_multipledelete"), false, sequence.Key + _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deleted_at") + sequence.Value.ParticipatingLeafs[lifeCycleOperation.LeafId]);
+                        AddFindingDeepLc(action, suppressPastFindings, _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deepscan_multipledelete"), false, historyTable.Key + _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deleted_at") + historyTable.Value.ParticipatingLeafs[lifeCycleOperation.LeafId]);
                         continue;
                     }
 
@@ -426,17 +426,17 @@ public class CheckLifeCycleAction : IWorkflowExtensionAction
     {
         // operation should not come after delete
         // however, we can not say the order of modification events has happened within one sequence (without analyzing the XML diff)
-        foreach (var sequence in historyTables)
+        foreach (var historyTable in historyTables)
         {
-            foreach (var sequenceLifeCycleOperation in sequence.Value.SequenceLifeCycleOperations)
+            foreach (var sequenceLifeCycleOperation in historyTable.Value.SequenceLifeCycleOperations)
             {
                 foreach (var lifeCycleOperation in sequenceLifeCycleOperation.Value)
                 {
                     if (!lifeCycleOperation.Operation.Equals(EnumLifeCycleOperation.Delete)) continue;
                     foreach (var consecutiveOperation in
-                        sequence.Value.FindOperationAfterThisOperation(sequenceLifeCycleOperation.Key, lifeCycleOperation.ModLeafId))
+                        historyTable.Value.FindOperationAfterThisOperation(sequenceLifeCycleOperation.Key, lifeCycleOperation.ModLeafId))
                     {
-                        AddFindingDeepLc(action, suppressPastFindings, _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deepscan_operationondeleted"), false,  sequence.Value.ParticipatingLeafs[consecutiveOperation.LeafId] + _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_target_already_deleted_at") + sequence.Value.ParticipatingLeafs[lifeCycleOperation.LeafId]);
+                        AddFindingDeepLc(action, suppressPastFindings, _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_deepscan_operationondeleted"), false,  historyTable.Value.ParticipatingLeafs[consecutiveOperation.LeafId] + _engine.Localization.AddWrapper("i18n_txt_rpt_lcm_target_already_deleted_at") + historyTable.Value.ParticipatingLeafs[lifeCycleOperation.LeafId]);
                     }
                 }
             }

@@ -32,7 +32,7 @@ public class HistoryTableLcm
     {
         // here we search over all sequences till the current one for further operations on this file
         // "deeper" appends are found here as these also are found by searching for the modified id in the global list
-        var foundlifeCycleOperations = new List<LifeCycleOperation>();
+        var foundLifeCycleOperations = new List<LifeCycleOperation>();
         foreach (var sequenceLifeCycleOperation in SequenceLifeCycleOperations)
         {
             // Sequence keys are four-digit padded, so ordinal string order equals numeric order;
@@ -44,10 +44,10 @@ public class HistoryTableLcm
                 // kind only.
                 if (lifeCycleOperation.ModLeafId != externalReferenceToLeaf) continue;
                 if (filteredLifeCycleOperation != null && filteredLifeCycleOperation != lifeCycleOperation.Operation) continue;
-                foundlifeCycleOperations.Add(lifeCycleOperation);
+                foundLifeCycleOperations.Add(lifeCycleOperation);
             }
         }
 
-        return foundlifeCycleOperations;
+        return foundLifeCycleOperations;
     }
 }
