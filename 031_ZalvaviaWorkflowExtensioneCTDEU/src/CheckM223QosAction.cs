@@ -40,16 +40,16 @@ public class CheckM223QosAction(IWorkflowEngine engine) : IWorkflowExtensionActi
                 if (Directory.GetFiles(Path.Combine(sequence_path_backslash, "m2", "23-qos")).Length > 1)
                 {
                     var directoryInfo = new DirectoryInfo(Path.Combine(sequence_path_backslash, "m2", "23-qos"));
-                    var fileinfo =
+                    var fileInfos =
                         directoryInfo.GetFiles();
                     var strfileDetails = "";
-                    foreach (var files in fileinfo)
-                        if (!files.Name.StartsWith("qos") || !files.Name.EndsWith(".pdf"))
+                    foreach (var file in fileInfos)
+                        if (!file.Name.StartsWith("qos") || !file.Name.EndsWith(".pdf"))
                         {
                             // Names are joined with "; " between them, e.g. "a.doc; b.txt".
                             if (!string.IsNullOrEmpty(strfileDetails))
                                 strfileDetails = strfileDetails + "; ";
-                            strfileDetails = strfileDetails + files.Name;
+                            strfileDetails = strfileDetails + file.Name;
                         }
 
                     // Only one finding is raised for the whole folder, and only when some file
