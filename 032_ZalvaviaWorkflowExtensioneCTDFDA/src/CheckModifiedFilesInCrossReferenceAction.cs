@@ -10,13 +10,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.FDA;
 /// Checks that a modified-file link into another application points to a grouped submission that
 /// also lists the current application number.
 /// </summary>
-public class CheckModifiedFilesReferencingGroupedSubmissions_eV5_487Action(
+public class CheckModifiedFilesInCrossReferenceAction(
     IWorkflowEngine engine,
     IBackboneManager backboneManager,
-    ILogger<CheckModifiedFilesReferencingGroupedSubmissions_eV5_487Action> logger)
+    ILogger<CheckModifiedFilesInCrossReferenceAction> logger)
     : IWorkflowExtensionAction
 {
-    public string Id => ActionIds.CheckModifiedFilesReferencingGroupedSubmissions_eV5_487.ToString();
+    public string Id => ActionIds.CheckModifiedFilesInCrossReference.ToString();
     public string Category => "eCTD";
     public string Subject => "FDA";
     public string Name => "Check modified files in cross-reference scenario (Rule 1154)";

@@ -10,13 +10,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.FDA;
 /// Checks that modified-file links into a grouped submission of another application name that
 /// application's folder as the type prefix plus its number.
 /// </summary>
-public class CheckModifiedFilesReferencingGroupedSubmissions_eV5_476Action(
+public class CheckModifiedFilesPrefixForGroupedSubmissionsAction(
     IWorkflowEngine engine,
     IBackboneManager backboneManager,
-    ILogger<CheckModifiedFilesReferencingGroupedSubmissions_eV5_476Action> logger)
+    ILogger<CheckModifiedFilesPrefixForGroupedSubmissionsAction> logger)
     : IWorkflowExtensionAction
 {
-    public string Id => ActionIds.CheckModifiedFilesReferencingGroupedSubmissions_eV5_476.ToString();
+    public string Id => ActionIds.CheckModifiedFilesPrefixForGroupedSubmissions.ToString();
     public string Category => "eCTD";
     public string Subject => "FDA";
     public string Name => "Check modified files prefix for grouped submissions (Addendum)";
