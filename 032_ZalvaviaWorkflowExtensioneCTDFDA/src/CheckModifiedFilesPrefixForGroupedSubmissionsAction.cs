@@ -123,11 +123,11 @@ public class CheckModifiedFilesPrefixForGroupedSubmissionsAction(
 
             try
             {
-                var n = xmlDocument.SelectSingleNode("//application-number[.='" + prevApp + "']");
-                if (n == null)
+                var applicationNumberNode = xmlDocument.SelectSingleNode("//application-number[.='" + prevApp + "']");
+                if (applicationNumberNode == null)
                     continue;
 
-                var prevAppType = n.Attributes["application-type"].Value;
+                var prevAppType = applicationNumberNode.Attributes["application-type"].Value;
                 // Maps the application-type codes to the lower-case prefixes used in folder names,
                 // so fdaat1 with 123456 expects "nda123456"; the case is ignored.
                 if (prevAppType.Equals("fdaat1")) prevAppType = "nda";
@@ -136,12 +136,12 @@ public class CheckModifiedFilesPrefixForGroupedSubmissionsAction(
                 if (prevAppType.Equals("fdaat4")) prevAppType = "ind";
                 if (prevAppType.Equals("fdaat5")) prevAppType = "mf";
 
-                if (!sPrevApp.Equals(prevAppType + n.InnerText, StringComparison.InvariantCultureIgnoreCase))
+                if (!sPrevApp.Equals(prevAppType + applicationNumberNode.InnerText, StringComparison.InvariantCultureIgnoreCase))
                 {
                     engine.Reporting.AddFinding(action, null, null,
                         engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_invalid_file_ref_syntax"),
                         false, false, false,
-                        "'" + prevAppType + n.InnerText + "' was expected in the link to the previous file at: " + descr);
+                        "'" + prevAppType + applicationNumberNode.InnerText + "' was expected in the link to the previous file at: " + descr);
                 }
             }
             catch (Exception e)
