@@ -33,10 +33,10 @@ public class BuildCurrentViewAction(
     {
         var appPath = parameters.GetParameterResolved("application_path", false, string.Empty);
         var headSeq = parameters.GetParameterResolved("sequence", false, string.Empty);
-        var errorVar = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
+        var saveSuccessTo = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
         var resetCurrentView = engine.BoolFromString(parameters.GetParameterResolved("reset_current_view", false, "false"));
         var p_current_view_folder = parameters.GetParameterResolved("save_currentview_to_folder", false, string.Empty).Trim();
-        var OutputVariableName = parameters.GetParameterResolved("save_currentview_to_var", false, string.Empty).Trim();
+        var outputVariableName = parameters.GetParameterResolved("save_currentview_to_var", false, string.Empty).Trim();
         var sXpath = parameters.GetParameterResolved("xpath", false, string.Empty).Trim();
         var groupingApp = parameters.GetParameterResolved("grouping_app", false, string.Empty).Trim();
         var groupingSeq = parameters.GetParameterResolved("grouping_seq", false, string.Empty).Trim();
@@ -130,18 +130,18 @@ public class BuildCurrentViewAction(
             }
         }
 
-        if (!string.IsNullOrEmpty(OutputVariableName))
+        if (!string.IsNullOrEmpty(outputVariableName))
         {
             // Clears the output first so a failure further on never leaves a view from an earlier
             // run in the variable.
-            engine.SetVariable(OutputVariableName, string.Empty);
+            engine.SetVariable(outputVariableName, string.Empty);
         }
 
-        if (!string.IsNullOrEmpty(errorVar))
+        if (!string.IsNullOrEmpty(saveSuccessTo))
         {
             // This is set to "true" before any work is done; nothing in this method sets it back
             // to another value.
-            engine.SetVariable(errorVar, "true");
+            engine.SetVariable(saveSuccessTo, "true");
         }
 
         SortedDictionary<string, string>? aListOfFolders;
@@ -214,9 +214,9 @@ public class BuildCurrentViewAction(
             xmlCurrentView.Save(filePath);
         }
 
-        if (!string.IsNullOrEmpty(OutputVariableName))
+        if (!string.IsNullOrEmpty(outputVariableName))
         {
-            engine.SetVariableWithIndirection(OutputVariableName, xmlCurrentView.OuterXml);
+            engine.SetVariableWithIndirection(outputVariableName, xmlCurrentView.OuterXml);
         }
     }
 }

@@ -75,7 +75,7 @@ public class ExamineRegulatoryActivityAction : IWorkflowExtensionAction
             sequenceListXmlDoc = null;
         }
 
-        var currentSeq = xmlFile;
+        var currentIndexFile = xmlFile;
 
         var resultXmlDoc = new XmlDocument();
         resultXmlDoc.AppendChild(resultXmlDoc.CreateElement("root"));
@@ -134,7 +134,7 @@ public class ExamineRegulatoryActivityAction : IWorkflowExtensionAction
                     newGroupedAppName, StringComparison.InvariantCultureIgnoreCase);
                 // Rewrites "<app>/<seq>" in the index path so both walks start inside the sibling
                 // application folder.
-                currentSeq = currentSeq.Replace(
+                currentIndexFile = currentIndexFile.Replace(
                     _engine.GetVariable<string>("r_app_name", "") + Path.DirectorySeparatorChar +
                     _engine.GetVariable<string>("r_app_sequence", ""),
                     newGroupedAppName + Path.DirectorySeparatorChar + regActSequence,
@@ -147,7 +147,7 @@ public class ExamineRegulatoryActivityAction : IWorkflowExtensionAction
             while (!finished && iterationCounter++ < 10000)
             {
                 var prevIndexFile = WorkflowExtensionEctdFda.GetPreviousIndexFile(_engine, _backboneManager, ref regActSequence,
-                    currentSeq, groupedPath, startingSequence, sequenceListXmlDoc);
+                    currentIndexFile, groupedPath, startingSequence, sequenceListXmlDoc);
                 if (prevIndexFile == "-1")
                 {
                     finished = true;
@@ -166,7 +166,7 @@ public class ExamineRegulatoryActivityAction : IWorkflowExtensionAction
             iterationCounter = 0;
             while (!finished && iterationCounter++ < 10000)
             {
-                var nextIndexFile = WorkflowExtensionEctdFda.GetNextIndexFile(_engine, _backboneManager, ref regActSequence, currentSeq,
+                var nextIndexFile = WorkflowExtensionEctdFda.GetNextIndexFile(_engine, _backboneManager, ref regActSequence, currentIndexFile,
                     groupedPath, startingSequence, sequenceListXmlDoc);
                 if (nextIndexFile == "-1")
                 {
