@@ -119,10 +119,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
                 }
                 if (nodes == null)
                     continue;
-                foreach (XmlNode n in nodes)
+                foreach (XmlNode node in nodes)
                 {
 
-                    PropertiesLCM proLCDocument = CreateLifeCycleProperties(n, nsmgr, strCurrentIndexFile, true);
+                    PropertiesLCM proLCDocument = CreateLifeCycleProperties(node, nsmgr, strCurrentIndexFile, true);
 
                     if (proLCDocument.Operation.Equals("new", StringComparison.OrdinalIgnoreCase))
                     {
@@ -348,30 +348,30 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             }
 
             XmlNode nodeFound = null;
-            foreach (XmlNode n in nodes)
+            foreach (XmlNode node in nodes)
             {
                 if (WorkflowExtensionEctdJp.DictLifeCycleDocumentList.ContainsKey(HREF))
                 {
-                    if (XmlHelper.GetXmlValue(n, "@xlink:href", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
-                        nodeFound = n;
+                    if (XmlHelper.GetXmlValue(node, "@xlink:href", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
+                        nodeFound = node;
                     if (WorkflowExtensionEctdJp.DictLifeCycleDocumentList[HREF].Operation.Equals("new", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (XmlHelper.GetXmlValue(n, "@xlink:href", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
+                        if (XmlHelper.GetXmlValue(node, "@xlink:href", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
                         {
-                            nodeFound = n;
+                            nodeFound = node;
                         }
                     }
                     else if (strIndexFile.Contains("jp-regional-index.xml"))
                     {
-                        if (XmlHelper.GetXmlValue(n, "jp:property[@name='modified' and @info-type='jp-regional-m1-toc']", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
+                        if (XmlHelper.GetXmlValue(node, "jp:property[@name='modified' and @info-type='jp-regional-m1-toc']", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
                         {
-                            nodeFound = n;
+                            nodeFound = node;
                         }
                     }
                     else
                     {
-                        if (XmlHelper.GetXmlValue(n, "@modified-file", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
-                            nodeFound = n;
+                        if (XmlHelper.GetXmlValue(node, "@modified-file", nsmgr, "").Equals(HREF.Substring(HREF.IndexOf(";;") + 2)))
+                            nodeFound = node;
                     }
                 }
             }
@@ -388,10 +388,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             var strID = "";
             var strXLINK = "";
 
-            foreach (string k1 in WorkflowExtensionEctdJp.DictLifeCycleDocumentList.Keys)
+            foreach (string key in WorkflowExtensionEctdJp.DictLifeCycleDocumentList.Keys)
             {
-                strID = k1.Substring(0, k1.IndexOf(";;"));
-                strXLINK = k1.Substring(k1.IndexOf(";;") + 2);
+                strID = key.Substring(0, key.IndexOf(";;"));
+                strXLINK = key.Substring(key.IndexOf(";;") + 2);
                 if (!strIdXlink.ContainsKey(strID))
                 {
                     strIdXlink.Add(strID, strXLINK);
@@ -400,14 +400,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
                 {
                     if (!strXLINK.Equals(strIdXlink[strID]))
                     {
-                        WorkflowExtensionEctdJp.AddFindingCumulativeJp(_engine, action, suppressPastFindings, strCurrentIndexFile, true, WorkflowExtensionEctdJp.DictLifeCycleDocumentList[k1].Title + " / " + strID + ":\n" + _engine.Localization.AddWrapper("i18n_txt_jp_rpt_lcm_leaf_id_not_unique") + WorkflowExtensionEctdJp.DictLifeCycleDocumentList[strID + ";;" + strIdXlink[strID]].Title + " ===> " + WorkflowExtensionEctdJp.DictLifeCycleDocumentList[strID + ";;" + strIdXlink[strID]].Href);
+                        WorkflowExtensionEctdJp.AddFindingCumulativeJp(_engine, action, suppressPastFindings, strCurrentIndexFile, true, WorkflowExtensionEctdJp.DictLifeCycleDocumentList[key].Title + " / " + strID + ":\n" + _engine.Localization.AddWrapper("i18n_txt_jp_rpt_lcm_leaf_id_not_unique") + WorkflowExtensionEctdJp.DictLifeCycleDocumentList[strID + ";;" + strIdXlink[strID]].Title + " ===> " + WorkflowExtensionEctdJp.DictLifeCycleDocumentList[strID + ";;" + strIdXlink[strID]].Href);
                     }
                 }
             }
         }
 
 
-        private PropertiesLCM CreateLifeCycleProperties(XmlNode n, XmlNamespaceManager nsmgr, string indexFile, bool useNamespaceTitle = false)
+        private PropertiesLCM CreateLifeCycleProperties(XmlNode node, XmlNamespaceManager nsmgr, string indexFile, bool useNamespaceTitle = false)
         {
             string title = "title";
             if (useNamespaceTitle)
@@ -416,32 +416,32 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             string strHREF;
             if (indexFile.Contains("jp-regional-index.xml"))
             {
-                string strID = XmlHelper.GetXmlValue(n, "@ID", nsmgr);
-                strHREF = XmlHelper.GetXmlValue(n, "@xlink:href", nsmgr);
+                string strID = XmlHelper.GetXmlValue(node, "@ID", nsmgr);
+                strHREF = XmlHelper.GetXmlValue(node, "@xlink:href", nsmgr);
                 lifecycleDoc = new PropertiesLCM(
                     id: strID,
-                    title: XmlHelper.GetXmlValue(n, "jp:title", nsmgr),
+                    title: XmlHelper.GetXmlValue(node, "jp:title", nsmgr),
                     href: strHREF,
-                    operation: XmlHelper.GetXmlValue(n, "jp:property[@name='operation' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    checksum: XmlHelper.GetXmlValue(n, "jp:property[@name='checksum' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    checksumType: XmlHelper.GetXmlValue(n, "jp:property[@name='checksum-type' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    modified: XmlHelper.GetXmlValue(n, "jp:property[@name='modified' and @info-type='jp-regional-m1-toc']", nsmgr),
-                    sequenceNumber: XmlHelper.GetXmlValue(n, "jp:property[@name='sequencenumber' and @info-type='jp-regional-m1-toc']", nsmgr)
+                    operation: XmlHelper.GetXmlValue(node, "jp:property[@name='operation' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    checksum: XmlHelper.GetXmlValue(node, "jp:property[@name='checksum' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    checksumType: XmlHelper.GetXmlValue(node, "jp:property[@name='checksum-type' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    modified: XmlHelper.GetXmlValue(node, "jp:property[@name='modified' and @info-type='jp-regional-m1-toc']", nsmgr),
+                    sequenceNumber: XmlHelper.GetXmlValue(node, "jp:property[@name='sequencenumber' and @info-type='jp-regional-m1-toc']", nsmgr)
                 );
             }
             else
             {
-                string strID = XmlHelper.GetXmlValue(n, "@ID", nsmgr);
-                strHREF = XmlHelper.GetXmlValue(n, "@xlink:href", nsmgr);
+                string strID = XmlHelper.GetXmlValue(node, "@ID", nsmgr);
+                strHREF = XmlHelper.GetXmlValue(node, "@xlink:href", nsmgr);
                 lifecycleDoc = new PropertiesLCM(
                     id: strID,
-                    title: XmlHelper.GetXmlValue(n, title, nsmgr),
+                    title: XmlHelper.GetXmlValue(node, title, nsmgr),
                     href: strHREF,
-                    operation: XmlHelper.GetXmlValue(n, "@operation", nsmgr),
-                    checksum: XmlHelper.GetXmlValue(n, "@checksum", nsmgr),
-                    checksumType: XmlHelper.GetXmlValue(n, "@checksum-type", nsmgr),
-                    modified: XmlHelper.GetXmlValue(n, "@modified-file", nsmgr),
-                    sequenceNumber: XmlHelper.GetXmlValue(n, "@sequencenumber", nsmgr)
+                    operation: XmlHelper.GetXmlValue(node, "@operation", nsmgr),
+                    checksum: XmlHelper.GetXmlValue(node, "@checksum", nsmgr),
+                    checksumType: XmlHelper.GetXmlValue(node, "@checksum-type", nsmgr),
+                    modified: XmlHelper.GetXmlValue(node, "@modified-file", nsmgr),
+                    sequenceNumber: XmlHelper.GetXmlValue(node, "@sequencenumber", nsmgr)
                 );
             }
 
