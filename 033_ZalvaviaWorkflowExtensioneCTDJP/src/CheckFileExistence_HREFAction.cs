@@ -67,13 +67,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
 
             XmlNodeList nodes = xmldocIndex?.SelectNodes(WorkflowExtensionEctdJp.XPathLeaf, nsmgr);
 
-            foreach (XmlNode n in nodes)
+            foreach (XmlNode node in nodes)
             {
-                string operation = XmlHelper.ValueFromNode(n.SelectSingleNode(WorkflowExtensionEctdJp.XPathOperation, nsmgr), "");
+                string operation = XmlHelper.ValueFromNode(node.SelectSingleNode(WorkflowExtensionEctdJp.XPathOperation, nsmgr), "");
                 if (!operation.Equals("delete"))
                 {
-                    string title = XmlHelper.GetLeafDescription(n, nsmgr);
-                    string href = XmlHelper.GetXmlValue(n, WorkflowExtensionEctdJp.XPathHref, nsmgr, "");
+                    string title = XmlHelper.GetLeafDescription(node, nsmgr);
+                    string href = XmlHelper.GetXmlValue(node, WorkflowExtensionEctdJp.XPathHref, nsmgr, "");
                     if (!string.IsNullOrEmpty(href))
                         href = _backboneManager.BuildFullPath(directory, href, true);
 
