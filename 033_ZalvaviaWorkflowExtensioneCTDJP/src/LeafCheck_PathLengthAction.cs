@@ -86,45 +86,44 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
                 }
 
                 // get full file name
-                string p = IO.BuildFullPath1(_engine.GetVariable<string>("r_sequence_path_backslash"), sRefFileName);
+                string path = IO.BuildFullPath1(_engine.GetVariable<string>("r_sequence_path_backslash"), sRefFileName);
                 if (!string.IsNullOrEmpty(startCountingAfter))
                 {
                     // Every occurrence of the prefix is removed, ignoring case, so lengths are
                     // counted only from what follows it. For example, removing "C:\sub\" from
                     // "C:\sub\0000\m1\a.pdf" leaves "0000\m1\a.pdf", 13 characters.
-                    p = p.Replace(startCountingAfter, "", StringComparison.InvariantCultureIgnoreCase);
+                    path = path.Replace(startCountingAfter, "", StringComparison.InvariantCultureIgnoreCase);
                 }
 
-                if (p.Length > maxPathLength && maxPathLength > -1)
+                if (path.Length > maxPathLength && maxPathLength > -1)
                 {
                     _engine.Reporting.AddFinding(action, null, null,
                         _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_ref_max_path_length"),
-                        false, false, false, p);
+                        false, false, false, path);
                 }
 
-                char dirSeperator = Path.DirectorySeparatorChar;
                 // Splitting uses the platform separator, so the href must already be converted to
                 // it by BuildFullPath1 for folders to be found.
-                string[] pathParts = p.Split(dirSeperator);
+                string[] pathParts = path.Split(Path.DirectorySeparatorChar);
                 foreach (string part in pathParts)
                 {
                     if (part.Length > maxFolderLength && maxFolderLength > -1)
                     {
                         // check, if it is not a file
-                        if (!Path.GetFileName(p).Equals(part))
+                        if (!Path.GetFileName(path).Equals(part))
                         {
                             _engine.Reporting.AddFinding(action, null, null,
                                 _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_ref_max_folder_length"),
-                                false, false, false, p + " [" + part + "]");
+                                false, false, false, path + " [" + part + "]");
                         }
                     }
                 }
 
-                if (Path.GetFileName(p).Length > maxFileLength && maxFileLength > -1)
+                if (Path.GetFileName(path).Length > maxFileLength && maxFileLength > -1)
                 {
                     _engine.Reporting.AddFinding(action, null, null,
                         _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_ref_max_filename_length"),
-                        false, false, false, p);
+                        false, false, false, path);
                 }
             }
         }
