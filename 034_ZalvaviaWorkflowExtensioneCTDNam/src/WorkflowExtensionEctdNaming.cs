@@ -131,28 +131,28 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
 
             var leafCnt = hLeaves.Count;
             var subLeafCnt = 0;
-            var h = 0;
-            foreach (XmlNode n in hLeaves)
+            var leafNumber = 0;
+            foreach (XmlNode leaf in hLeaves)
             {
                 // Progress is only sent for more than 100 leaves, once every 31 leaves, so small
                 // files do not flood the progress channel.
                 if (leafCnt > 100)
                 {
                     subLeafCnt++;
-                    h++;
+                    leafNumber++;
                     if (subLeafCnt > 30)
                     {
                         engine.SetProgressText(action, new Progress
                         {
-                            Message = h + "/" + leafCnt,
-                            Current = h,
+                            Message = leafNumber + "/" + leafCnt,
+                            Current = leafNumber,
                             Total = leafCnt
                         }, null);
                         subLeafCnt = 0;
                     }
                 }
 
-                var href = XmlHelper.GetXmlValue(n, "@xlink:href", nsmgr, "");
+                var href = XmlHelper.GetXmlValue(leaf, "@xlink:href", nsmgr, "");
                 if (string.IsNullOrEmpty(href))
                 {
                     continue;
@@ -208,13 +208,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
 
                 if (checkType.Equals(CheckType.extensions))
                 {
-                    ok = CheckSingleHrefExtension(href, n, xmlDocNaming);
+                    ok = CheckSingleHrefExtension(href, leaf, xmlDocNaming);
                 }
                 else
                 {
                     // Files outside this index file's scope always pass the naming rule; only
                     // reuse is reported for them.
-                    ok = CheckSingleHrefNaming(logger, href, n, nsmgr, xmlDocNaming,
+                    ok = CheckSingleHrefNaming(logger, href, leaf, nsmgr, xmlDocNaming,
                         engine.Profile.GetBackboneDefinitions()[backboneKey].IsStrictNaming,
                         checkType) || !isInSameApplication;
                 }
@@ -224,13 +224,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                 // structure, or when cross-application links are requested. Leaves directly under
                 // the m1 administrative element are excluded.
                 if (!isInSameApplication && (inOtherFolderStructure || includeCrossApplication) &&
-                    !n.ParentNode.Name.Equals("m1-administrative-information-and-prescribing-information"))
+                    !leaf.ParentNode.Name.Equals("m1-administrative-information-and-prescribing-information"))
                 {
                     try
                     {
                         // A missing ID gets a fresh GUID key so the entry cannot clash with
                         // another one.
-                        reportedReUsed.Add(XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref + " <=== [" + XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?") + "] " + GetReusedFileContext(n, nsmgr));
+                        reportedReUsed.Add(XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref + " <=== [" + XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?") + "] " + GetReusedFileContext(leaf, nsmgr));
                     }
                     catch
                     {
@@ -246,14 +246,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                     {
                         try
                         {
-                            reportedReUsed.Add(XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref + " <=== [" + XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?") + "] " + GetReusedFileContext(n, nsmgr));
+                            reportedReUsed.Add(XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref + " <=== [" + XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?") + "] " + GetReusedFileContext(leaf, nsmgr));
                         }
                         catch
                         {
                             // ignored
                         }
 
-                        var t = "";
+                        var reusedFileContext = "";
                         // Looks up the first leaf by the ID stored as the key of the earlier
                         // entry, so its context can be printed next to the reuse line.
                         var reUsedParentNode = xmlDocIndexFile.SelectSingleNode(string.Format("//xxx:leaf[@ID='{0}']", (string)reportedFilenameReUsed.GetKey(reportedFilenameReUsed.IndexOfValue(origHref))), nsmgr);
@@ -261,7 +261,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                         {
                             try
                             {
-                                t = GetReusedFileContext(reUsedParentNode, nsmgr);
+                                reusedFileContext = GetReusedFileContext(reUsedParentNode, nsmgr);
                             }
                             catch
                             {
@@ -270,7 +270,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
 
                             try
                             {
-                                reportedReUsed.Add(XmlHelper.GetXmlValue(reUsedParentNode, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref + " <=== [" + XmlHelper.GetXmlValue(reUsedParentNode, "@ID", nsmgr, Guid.NewGuid() + "?") + "] " + t);
+                                reportedReUsed.Add(XmlHelper.GetXmlValue(reUsedParentNode, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref + " <=== [" + XmlHelper.GetXmlValue(reUsedParentNode, "@ID", nsmgr, Guid.NewGuid() + "?") + "] " + reusedFileContext);
                             }
                             catch
                             {
@@ -279,7 +279,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                         }
                         else
                         {
-                            reportedReUsed.Add(Guid.NewGuid() + "?", origHref + " <=== [???]" + t);
+                            reportedReUsed.Add(Guid.NewGuid() + "?", origHref + " <=== [???]" + reusedFileContext);
                         }
                     }
 
@@ -287,7 +287,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                     {
                         // The href is recorded after the reuse check, so the first occurrence is
                         // never reported against itself.
-                        reportedFilenameReUsed.Add(XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref);
+                        reportedFilenameReUsed.Add(XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?"), origHref);
                     }
                     catch
                     {
@@ -299,7 +299,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                 {
                     try
                     {
-                        reportedNotMatched.Add(XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?"), href);
+                        reportedNotMatched.Add(XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?"), href);
                     }
                     catch
                     {
@@ -310,11 +310,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                     {
                         if (checkType.Equals(CheckType.extensions))
                         {
-                            reportedNotMatchedElem.Add(XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?"), GetReusedFileContext(n, nsmgr) + " " + engine.Localization.Get("i18n_txt_rpt_leaf_elem_error2") + href);
+                            reportedNotMatchedElem.Add(XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?"), GetReusedFileContext(leaf, nsmgr) + " " + engine.Localization.Get("i18n_txt_rpt_leaf_elem_error2") + href);
                         }
                         else
                         {
-                            reportedNotMatchedElem.Add(XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?"), GetReusedFileContext(n, nsmgr) + " " + engine.Localization.Get("i18n_txt_rpt_leaf_elem_error") + href);
+                            reportedNotMatchedElem.Add(XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?"), GetReusedFileContext(leaf, nsmgr) + " " + engine.Localization.Get("i18n_txt_rpt_leaf_elem_error") + href);
                         }
                     }
                     catch
@@ -328,7 +328,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                     {
                         // Hrefs that passed are kept so a failure is not reported when the same
                         // href passed for another leaf.
-                        reportedNotInSet.Add(XmlHelper.GetXmlValue(n, "@ID", nsmgr, Guid.NewGuid() + "?"), href);
+                        reportedNotInSet.Add(XmlHelper.GetXmlValue(leaf, "@ID", nsmgr, Guid.NewGuid() + "?"), href);
                     }
                     catch
                     {
@@ -469,15 +469,15 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
         /// Rules are picked by the parent element's path with node-extension and study segments
         /// removed.
         /// </summary>
-        private static bool CheckSingleHrefNaming(ILogger logger, string strHref, XmlNode n, XmlNamespaceManager nsmgr, XmlDocument xmlDocNaming, bool isStrictNamingMode, CheckType check)
+        private static bool CheckSingleHrefNaming(ILogger logger, string strHref, XmlNode leaf, XmlNamespaceManager nsmgr, XmlDocument xmlDocNaming, bool isStrictNamingMode, CheckType check)
         {
             Regex re;
-            var node = Zalvavia.Workflow.Common.XmlHelper.GetAbsoluteNodePath(n.ParentNode, false);
+            var elementPath = Zalvavia.Workflow.Common.XmlHelper.GetAbsoluteNodePath(leaf.ParentNode, false);
 
-            node = node.Replace("/node-extension", "");
-            node = node.Replace("/study", "");
+            elementPath = elementPath.Replace("/node-extension", "");
+            elementPath = elementPath.Replace("/study", "");
 
-            var m = false;
+            var matched = false;
 
             var homeDir = "";
 
@@ -495,7 +495,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
             string patternFolders;
             if (check.Equals(CheckType.folders) || check.Equals(CheckType.fullpath) || check.Equals(CheckType.foldersandfileswherenofilesareallowed))
             {
-                nl = xmlDocNaming.DocumentElement.SelectNodes("item[@element='" + node + "']/@path");
+                nl = xmlDocNaming.DocumentElement.SelectNodes("item[@element='" + elementPath + "']/@path");
 
                 foreach (XmlNode nPath in nl)
                 {
@@ -503,7 +503,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                     {
                         var s = nPath.InnerText;
 
-                        s = ResolveContainedXPath(logger, n, nsmgr, s);
+                        s = ResolveContainedXPath(logger, leaf, nsmgr, s);
 
                         s = s.Replace('\\', '/');
 
@@ -592,11 +592,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                             // a failure only in the foldersandfileswherenofilesareallowed mode.
                             if (!filename.Equals("-") || !check.Equals(CheckType.foldersandfileswherenofilesareallowed))
                             {
-                                m = true;
+                                matched = true;
                                 break;
                             }
 
-                            m = false;
+                            matched = false;
                             break;
                         }
 
@@ -604,7 +604,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                     }
                 }
 
-                if (!m)
+                if (!matched)
                 {
                     return false;
                 }
@@ -613,10 +613,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
             // The folder modes end here, while fullpath goes on to check the file name as well.
             if (!check.Equals(CheckType.files) && !check.Equals(CheckType.fullpath))
             {
-                return m;
+                return matched;
             }
 
-            nl = xmlDocNaming.DocumentElement.SelectNodes("item[@element='" + node + "']/@file");
+            nl = xmlDocNaming.DocumentElement.SelectNodes("item[@element='" + elementPath + "']/@file");
             foreach (XmlNode nPath in nl)
             {
                 if (nPath != null)
@@ -625,7 +625,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                     {
                         patternFolders = nPath.InnerText;
 
-                        patternFolders = ResolveContainedXPath(logger, n, nsmgr, patternFolders);
+                        patternFolders = ResolveContainedXPath(logger, leaf, nsmgr, patternFolders);
 
                         // "*" accepts any name without path or wildcard characters. "-" becomes
                         // "^$", which matches only an empty name.
@@ -715,14 +715,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
         /// Checks only the file name against the element's first file rule. No rule, an empty rule,
         /// "*" and "-" all pass.
         /// </summary>
-        private static bool CheckSingleHrefExtension(string strHref, XmlNode n, XmlDocument xmlDocNaming)
+        private static bool CheckSingleHrefExtension(string strHref, XmlNode leaf, XmlDocument xmlDocNaming)
         {
-            var node = XmlHelper.GetAbsoluteNodePath(n.ParentNode, false);
+            var elementPath = XmlHelper.GetAbsoluteNodePath(leaf.ParentNode, false);
 
-            node = node.Replace("/node-extension", "");
-            node = node.Replace("/study", "");
+            elementPath = elementPath.Replace("/node-extension", "");
+            elementPath = elementPath.Replace("/study", "");
 
-            var nodeAttributes = xmlDocNaming.DocumentElement.SelectSingleNode("item[@element='" + node + "']/@file");
+            var nodeAttributes = xmlDocNaming.DocumentElement.SelectSingleNode("item[@element='" + elementPath + "']/@file");
             if (nodeAttributes == null)
             {
                 return true;
@@ -757,11 +757,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
         /// For node-extension parents, adds the extension title and the leaf's absolute path so the
         /// report can tell extensions apart.
         /// </summary>
-        private static string GetReusedFileContext(XmlNode n, XmlNamespaceManager nsmgr)
+        private static string GetReusedFileContext(XmlNode leaf, XmlNamespaceManager nsmgr)
         {
-            return n.ParentNode.Name.Equals("node-extension")
-                ? $"{n.ParentNode.Name} ({XmlHelper.GetXmlValue(n.ParentNode, "any:title", nsmgr, "?")})  {XmlHelper.GetAbsoluteNodePath(n, false)}"
-                : n.ParentNode.Name;
+            return leaf.ParentNode.Name.Equals("node-extension")
+                ? $"{leaf.ParentNode.Name} ({XmlHelper.GetXmlValue(leaf.ParentNode, "any:title", nsmgr, "?")})  {XmlHelper.GetAbsoluteNodePath(leaf, false)}"
+                : leaf.ParentNode.Name;
         }
     }
 }
