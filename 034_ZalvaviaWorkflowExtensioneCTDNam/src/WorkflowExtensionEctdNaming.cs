@@ -42,9 +42,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
             _serviceProvider = services.BuildServiceProvider();
 
             // resolve actions
-            var actions = _serviceProvider.GetServices<IWorkflowExtensionAction>();
-
-            return actions;
+            return _serviceProvider.GetServices<IWorkflowExtensionAction>();
         }
 
         public void Cleanup()
