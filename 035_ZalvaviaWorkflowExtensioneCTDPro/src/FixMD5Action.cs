@@ -96,10 +96,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
                 return;
             }
 
-            var settings = SetXmlWriterSettings(file);
+            var settings = CreateXmlWriterSettings(file);
             // This is the separator of the other platform. The report's paths are rewritten to the
             // local separator before being echoed.
-            var ps = Path.DirectorySeparatorChar == '/' ? '\\' : '/';
+            var otherSeparator = Path.DirectorySeparatorChar == '/' ? '\\' : '/';
 
             // The application path is removed so that messages show a path relative to it.
             var relativePath = file.Replace(_engine.GetVariable("r_app_path", "?"), "");
@@ -133,7 +133,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
                             var messages = finding.InnerText.Split(':');
                             if (messages.Length > 0)
                             {
-                                messages[0] = messages[0].Replace(ps
+                                messages[0] = messages[0].Replace(otherSeparator
                                     , Path.DirectorySeparatorChar);
                                 _engine.Reporting.AddFinding(action, null, null, "Fixed Checksums", false, false, false
                                     , string.Join(":", messages));
@@ -395,7 +395,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
         /// </summary>
         /// <param name="file">Index file's path and name</param>
         /// <returns>XmlWriterSetting object</returns>
-        private static XmlWriterSettings SetXmlWriterSettings(string file)
+        private static XmlWriterSettings CreateXmlWriterSettings(string file)
         {
             // The writer keeps the file's original encoding and uses CRLF line endings with
             // two-space indentation.
