@@ -24,7 +24,7 @@ public class CheckReferencedFileAction(IWorkflowEngine engine, IBackboneManager 
     {
         // Several backbone id prefixes may be given, separated by commas; an id matches if it
         // starts with any of them, ignoring case.
-        var backboneId = parameters.GetParameterResolved("backbone_key", false).Split(',');
+        var backboneIds = parameters.GetParameterResolved("backbone_key", false).Split(',');
         var checkMode = parameters.GetParameterResolved("check_mode", false);
         var xpathLeaf = parameters.GetParameterResolved("xpath_leaf", false, "");
         // An empty parse_dtd value is treated like a missing one, so DTD parsing stays on unless
@@ -52,7 +52,7 @@ public class CheckReferencedFileAction(IWorkflowEngine engine, IBackboneManager 
             if (string.IsNullOrEmpty(backbone.Sequence))
             {
                 var validBackbone = false;
-                foreach (var b in backboneId)
+                foreach (var b in backboneIds)
                 {
                     if (backbone.Id.StartsWith(b, StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -136,7 +136,7 @@ public class CheckReferencedFileAction(IWorkflowEngine engine, IBackboneManager 
                                             // For example, "../0001/m1/cover.pdf" gives
                                             // "cover.pdf", which matches any recorded target
                                             // ending in that name.
-                                            var arrayModified = modifiedFile [(modifiedFile.LastIndexOf('/') + 1)..];
+                                            var modifiedFileName = modifiedFile [(modifiedFile.LastIndexOf('/') + 1)..];
                                             // check loadedFiles
                                             foreach (var fileMultipleOperations in loadedFiles)
                                             {
@@ -147,7 +147,7 @@ public class CheckReferencedFileAction(IWorkflowEngine engine, IBackboneManager 
                                                 {
                                                     foreach (var modifiedLeaf in fileMultipleOperations.Value)
                                                     {
-                                                        if (modifiedLeaf.Key.EndsWith(arrayModified, StringComparison.InvariantCultureIgnoreCase))
+                                                        if (modifiedLeaf.Key.EndsWith(modifiedFileName, StringComparison.InvariantCultureIgnoreCase))
                                                         {
                                                             _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_reffile_multiple_operations"), false, false, false, modifiedLeaf.Value);
                                                             foreach (XmlNode nodeMultipleOperations in nodesLeafLike)

@@ -34,15 +34,15 @@ public class FindUnreferencedFilesAction(IWorkflowEngine engine, IBackboneManage
 
         var isParseDtd = _engine.BoolFromString(parseDtd);
         var hideFindings = _engine.BoolFromString(parameters.GetParameterResolved("hide_findings", false, "false"));
-        var resultPath = parameters.GetParameterResolved("save_result_to", false, "");
-        var errorPath = parameters.GetParameterResolved("save_error_to", false, "");
+        var saveResultTo = parameters.GetParameterResolved("save_result_to", false, "");
+        var saveErrorTo = parameters.GetParameterResolved("save_error_to", false, "");
         var hidePathError = _engine.BoolFromString(parameters.GetParameterResolved("hide_path_error", false, "false"));
         Dictionary<string, List<string>> pathAndBackboneSet = [];
-        foreach (var set in parameters.Names)
+        foreach (var parameterName in parameters.Names)
         {
-            if (!set.Equals("...") && !Parameters.Contains(set))
+            if (!parameterName.Equals("...") && !Parameters.Contains(parameterName))
             {
-                var parameter = parameters.GetParameterResolved(set, false);
+                var parameter = parameters.GetParameterResolved(parameterName, false);
                 // A value without '|' makes IndexOf return -1, and the range then throws.
                 var backboneId = parameter[..parameter.IndexOf('|')];
                 if (!pathAndBackboneSet.ContainsKey(backboneId))
@@ -99,7 +99,7 @@ public class FindUnreferencedFilesAction(IWorkflowEngine engine, IBackboneManage
 
                 _logger.LogError(ex, _engine.Localization.Get("i18n_rpt_cannot_load_file"));
                 _logger.LogError(ex, "Cannot load file:{0}" , file);
-                if (!string.IsNullOrEmpty(errorPath))
+                if (!string.IsNullOrEmpty(saveErrorTo))
                 {
                     savedErrors += (!string.IsNullOrEmpty(savedErrors) ? "|" : "") + "Cannot load file:" + file;
                 }
@@ -108,13 +108,13 @@ public class FindUnreferencedFilesAction(IWorkflowEngine engine, IBackboneManage
 
         // Stops before the folder scan when the target path cannot be used; the error list
         // collected so far goes with it.
-        if (!WorkflowExtensionEctdReferencedFiles.TryFindPath(path, hidePathError, hideFindings, errorPath, savedErrors, _engine, action, _logger))
+        if (!WorkflowExtensionEctdReferencedFiles.TryFindPath(path, hidePathError, hideFindings, saveErrorTo, savedErrors, _engine, action, _logger))
         {
             return;
         }
 
         // The final argument is false here and true for the identified-backbones variant.
-        WorkflowExtensionEctdReferencedFiles.FindUnreferencedFiles(path, hideFindings, resultPath, errorPath, savedErrors, ignore, allReferencedFiles, _engine, action, _logger, false);
+        WorkflowExtensionEctdReferencedFiles.FindUnreferencedFiles(path, hideFindings, saveResultTo, saveErrorTo, savedErrors, ignore, allReferencedFiles, _engine, action, _logger, false);
     }
 }
 // ===========================================================================================================================

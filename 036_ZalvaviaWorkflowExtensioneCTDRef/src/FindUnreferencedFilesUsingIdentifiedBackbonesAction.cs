@@ -36,10 +36,10 @@ public class FindUnreferencedFilesUsingIdentifiedBackbonesAction(
 
         var isParseDtd = _engine.BoolFromString(parseDtd);
         var hideFindings = _engine.BoolFromString(parameters.GetParameterResolved("hide_findings", false, "false"));
-        var resultPath = parameters.GetParameterResolved("save_result_to", false, "");
+        var saveResultTo = parameters.GetParameterResolved("save_result_to", false, "");
         var hidePathError = _engine.BoolFromString(parameters.GetParameterResolved("hide_path_error", false, "false"));
         var ignore = parameters.GetParameterResolved("filter_ignore", true, "");
-        var errorPath = parameters.GetParameterResolved("save_error_to", false, "");
+        var saveErrorTo = parameters.GetParameterResolved("save_error_to", false, "");
         var allReferencedFiles = new List<string>();
         var backboneDefinitions = _engine.Profile.GetBackboneDefinitions();
         var backboneFound = _engine.GetVariable("r_backbones_found", (List<IdentifiedBackbone>?)null);
@@ -52,9 +52,9 @@ public class FindUnreferencedFilesUsingIdentifiedBackbonesAction(
             {
                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rule_error_processing"), true, false, false, _engine.Localization.AddWrapper("i18n_rpt_no_backbones_found"));
             }
-            if (!string.IsNullOrEmpty(errorPath))
+            if (!string.IsNullOrEmpty(saveErrorTo))
             {
-                _engine.SetVariable(errorPath, "No backbones found");
+                _engine.SetVariable(saveErrorTo, "No backbones found");
             }
             return;
         }
@@ -105,7 +105,7 @@ public class FindUnreferencedFilesUsingIdentifiedBackbonesAction(
                         }
 
                         _logger.LogError(err, "Cannot process index file:{0}" , backbone.FileName);
-                        if (!string.IsNullOrEmpty(errorPath))
+                        if (!string.IsNullOrEmpty(saveErrorTo))
                         {
                             savedErrors += (!string.IsNullOrEmpty(savedErrors) ? "|" : "") + "Cannot load file:" + backbone.FileName;
                         }
@@ -140,7 +140,7 @@ public class FindUnreferencedFilesUsingIdentifiedBackbonesAction(
                         catch (Exception err)
                         {
                             _logger.LogError(err, "Error when processing xml node.");
-                            if (!string.IsNullOrEmpty(errorPath))
+                            if (!string.IsNullOrEmpty(saveErrorTo))
                             {
                                 savedErrors += (!string.IsNullOrEmpty(savedErrors) ? "|" : "") + "Error when processing xml node: " + err.Message;
                             }
@@ -150,14 +150,14 @@ public class FindUnreferencedFilesUsingIdentifiedBackbonesAction(
             }
         }
 
-        if (!WorkflowExtensionEctdReferencedFiles.TryFindPath(path, hidePathError, hideFindings, errorPath, savedErrors, _engine, action, _logger))
+        if (!WorkflowExtensionEctdReferencedFiles.TryFindPath(path, hidePathError, hideFindings, saveErrorTo, savedErrors, _engine, action, _logger))
         {
             return;
         }
 
         // By this point every listed index has been read. References from failed files are
         // missing, so their targets may be listed as unreferenced.
-        WorkflowExtensionEctdReferencedFiles.FindUnreferencedFiles(path, hideFindings, resultPath, errorPath, savedErrors, ignore, allReferencedFiles, _engine, action, _logger, true);
+        WorkflowExtensionEctdReferencedFiles.FindUnreferencedFiles(path, hideFindings, saveResultTo, saveErrorTo, savedErrors, ignore, allReferencedFiles, _engine, action, _logger, true);
     }
 }
 // ===========================================================================================================================
