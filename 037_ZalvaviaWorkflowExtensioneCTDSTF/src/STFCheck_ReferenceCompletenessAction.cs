@@ -107,7 +107,7 @@ public class STFCheck_ReferenceCompletenessAction : IWorkflowExtensionAction
         while (nodeIt!.MoveNext())
         {
             var x = nodeIt.Current;
-            if (stfSpecificXPath != 0)
+            if (stfSpecificXPath != (int)WorkflowExtensionEctdStf.StfCheckFor.None)
             {
                 // When the XPath lands on an attribute or child of a leaf, its parent leaf
                 // supplies the ID used for filtering and for the reference check below.
@@ -115,7 +115,7 @@ public class STFCheck_ReferenceCompletenessAction : IWorkflowExtensionAction
                 {
                     x = nodeIt.Current.SelectSingleNode("..");
                 }
-                if ((stfSpecificXPath == 1 && !stfLeafIds.Contains(x!.SelectSingleNode("@ID")!.Value)) || (stfSpecificXPath == -1 && stfLeafIds.Contains(x!.SelectSingleNode("@ID")!.Value)))
+                if ((stfSpecificXPath == (int)WorkflowExtensionEctdStf.StfCheckFor.Process && !stfLeafIds.Contains(x!.SelectSingleNode("@ID")!.Value)) || (stfSpecificXPath == (int)WorkflowExtensionEctdStf.StfCheckFor.Skip && stfLeafIds.Contains(x!.SelectSingleNode("@ID")!.Value)))
                 {
                     continue;
                 }

@@ -56,7 +56,7 @@ public class STFCheck_STFFileExistenceAction : IWorkflowExtensionAction
         foreach (XmlNode mainNode in nodes!)
         {
             XmlNode stfNode = mainNode;
-            if (stfSpecificXPath != 0)
+            if (stfSpecificXPath != (int)WorkflowExtensionEctdStf.StfCheckFor.None)
             {
                 // In STF-specific mode the selected node is a leaf; skipped leaves are filtered by
                 // ID before their href is read.
