@@ -92,12 +92,12 @@ public class STFCheck_MetaDataExistenceAction : IWorkflowExtensionAction
             // Missing files are left to other checks and produce no finding here.
             if (!_backboneManager.FileExists(file)) continue;
 
-            var xmlDocument2 = _engine.GetXmlDocument(file, parse_dtd);
-            var nsmgr2 = _engine.GetXmlNameSpaceManager(file, parse_dtd);
-            if (nsmgr2 == null || xmlDocument2 == null) continue;
+            var referencedDocument = _engine.GetXmlDocument(file, parse_dtd);
+            var referencedNsmgr = _engine.GetXmlNameSpaceManager(file, parse_dtd);
+            if (referencedNsmgr == null || referencedDocument == null) continue;
 
             // No namespace manager is passed, so xpath_metadata cannot use namespace prefixes.
-            var node = xmlDocument2.SelectSingleNode(xpath_metadata);
+            var node = referencedDocument.SelectSingleNode(xpath_metadata);
             if (node == null || string.IsNullOrEmpty(node.InnerText))
                 _engine.Reporting.AddFinding(
                     action: action, 

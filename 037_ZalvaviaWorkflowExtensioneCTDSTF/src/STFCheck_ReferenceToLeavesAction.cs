@@ -100,18 +100,18 @@ public class STFCheck_ReferenceToLeavesAction : IWorkflowExtensionAction
                 // Progress is only reported for STFs with more than 100 references, and then every
                 // 31 nodes, to limit UI updates.
                 progCount = xmlNodes!.Count;
-                int progCount2 = 0;
-                int progCount3 = 0;
+                int stepsSinceProgress = 0;
+                int processedCount = 0;
                 foreach (XmlNode node in xmlNodes)
                 {
                     if (progCount > 100)
                     {
-                        progCount2++;
-                        progCount3++;
-                        if (progCount2 > 30)
+                        stepsSinceProgress++;
+                        processedCount++;
+                        if (stepsSinceProgress > 30)
                         {
-                            _engine.SetProgressText(action, new Progress { Message = Path.GetFileName(backbone.FileName) + " " + progCount3 + "/" + progCount, Current = progCount3, Total = progCount });
-                            progCount2 = 0;
+                            _engine.SetProgressText(action, new Progress { Message = Path.GetFileName(backbone.FileName) + " " + processedCount + "/" + progCount, Current = processedCount, Total = progCount });
+                            stepsSinceProgress = 0;
                         }
                     }
                     int pos = node.InnerText.IndexOf('#');
@@ -132,9 +132,9 @@ public class STFCheck_ReferenceToLeavesAction : IWorkflowExtensionAction
                             // target changes, so consecutive references to one file load it once.
                             if (!previousChecked.Equals(fn))
                             {
-                                var xmlDoc2 = _engine.GetXmlDocument(fn, parseDtd);
-                                var xmlNm2 = _engine.GetXmlNameSpaceManager(fn, parseDtd);
-                                if (xmlNm2 == null || xmlDoc2 == null)
+                                var targetDoc = _engine.GetXmlDocument(fn, parseDtd);
+                                var targetNm = _engine.GetXmlNameSpaceManager(fn, parseDtd);
+                                if (targetNm == null || targetDoc == null)
                                 {
                                     _logger.LogError("Could not load xml file {0}", fn);
                                     // A target that fails to load leaves the cache untouched, so
@@ -143,13 +143,13 @@ public class STFCheck_ReferenceToLeavesAction : IWorkflowExtensionAction
                                 }
                                 xmlLeavesInSTF!.Clear();
                                 xmlLeavesInSTF = new List<string>();
-                                foreach (XmlNode node2 in xmlDoc2.SelectNodes("//leaf")!)
+                                foreach (XmlNode targetLeaf in targetDoc.SelectNodes("//leaf")!)
                                 {
                                     try
                                     {
                                         // Leaves without an ID attribute throw and are skipped, so
                                         // they never count as valid targets.
-                                        xmlLeavesInSTF.Add(node2.Attributes!["ID"]!.Value!);
+                                        xmlLeavesInSTF.Add(targetLeaf.Attributes!["ID"]!.Value!);
                                     }
                                     catch { }
                                 }

@@ -53,8 +53,8 @@ public partial class STFCheck_ReferenceToOtherSTFAction : IWorkflowExtensionActi
 
         int backboneCount = 0;
         int progCount;
-        int progCount2;
-        int progCount3;
+        int stepsSinceProgress;
+        int processedCount;
 
         foreach (var backbone in backbonesFound)
         {
@@ -76,18 +76,18 @@ public partial class STFCheck_ReferenceToOtherSTFAction : IWorkflowExtensionActi
             var xmlNodes = xmlDoc!.SelectNodes("//doc-content/@xlink:href", xmlNm);
 
             progCount = xmlNodes!.Count;
-            progCount2 = 0;
-            progCount3 = 0;
+            stepsSinceProgress = 0;
+            processedCount = 0;
             foreach (XmlNode node in xmlNodes)
             {
                 if (progCount > 100)
                 {
-                    progCount2++;
-                    progCount3++;
-                    if (progCount2 > 30)
+                    stepsSinceProgress++;
+                    processedCount++;
+                    if (stepsSinceProgress > 30)
                     {
-                        _engine.SetProgressText(action, new Progress { Message = Path.GetFileName(backbone.FileName) + " " + progCount3 + "/" + progCount, Current = progCount3, Total = progCount });
-                        progCount2 = 0;
+                        _engine.SetProgressText(action, new Progress { Message = Path.GetFileName(backbone.FileName) + " " + processedCount + "/" + progCount, Current = processedCount, Total = progCount });
+                        stepsSinceProgress = 0;
                     }
                 }
                 int pos = node.InnerText.IndexOf('#');
@@ -104,18 +104,18 @@ public partial class STFCheck_ReferenceToOtherSTFAction : IWorkflowExtensionActi
                         if(!string.IsNullOrEmpty(fn))
                         {
                             var stfCitedDoc = _engine.GetXmlDocument(fn, parseDtd);
-                            var stfCitedNoMng = _engine.GetXmlNameSpaceManager(fn, parseDtd);
-                            if(stfCitedNoMng == null || stfCitedDoc == null)
+                            var stfCitedNsMgr = _engine.GetXmlNameSpaceManager(fn, parseDtd);
+                            if(stfCitedNsMgr == null || stfCitedDoc == null)
                             {
                                 _logger.LogError("Could not load xml file {0}", fn);
                                 continue;
                             }
                             // Uses the "xxx" prefix, which must be defined by the namespace
                             // manager the engine returns for this file.
-                            var leafNode = (stfCitedDoc.SelectSingleNode(string.Format("//xxx:leaf[@ID='{0}']", leafId), stfCitedNoMng));
+                            var leafNode = (stfCitedDoc.SelectSingleNode(string.Format("//xxx:leaf[@ID='{0}']", leafId), stfCitedNsMgr));
                             if (leafNode != null)
                             {
-                                string xlinkHref = leafNode.GetXmlValue("@xlink:href", stfCitedNoMng, "");
+                                string xlinkHref = leafNode.GetXmlValue("@xlink:href", stfCitedNsMgr, "");
                                 // An href ending in "/stf-<name>.xml" marks the cited leaf as
                                 // another STF; a bare "stf-a.xml" without a slash does not match.
                                 if(!string.IsNullOrEmpty(xlinkHref) && StfFileXmlRegex().IsMatch(xlinkHref))

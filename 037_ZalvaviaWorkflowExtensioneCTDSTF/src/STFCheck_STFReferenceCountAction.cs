@@ -61,41 +61,41 @@ public class STFCheck_STFReferenceCountAction : IWorkflowExtensionAction
         var alreadyRead = new List<string>();
         var finding = new List<string>();
 
-        var submissionTypeItems = new List<string>();
+        var stfLeafIds = new List<string>();
         // This may rewrite xpath in place and fill submissionTypeItems; both must be set before
         // SelectNodes runs.
-        var stfSpecificXPath = WorkflowExtensionEctdStf.GetStfSpecificXPath(_engine, ref xpath, ref submissionTypeItems);
+        var stfSpecificXPath = WorkflowExtensionEctdStf.GetStfSpecificXPath(_engine, ref xpath, ref stfLeafIds);
             
         var nodes = xmlDoc.SelectNodes(xpath, nsMan);
 
         foreach (var node in nodes!.Cast<XmlNode>())
         {
-            var n = node;
+            var referenceNode = node;
 
             // In the STF-specific mode the matched node is the parent element, so filtering
             // happens on it and the comparison then uses its xlink:href attribute.
             if (stfSpecificXPath != (int)WorkflowExtensionEctdStf.StfCheckFor.None)
             {
-                if (WorkflowExtensionEctdStf.ShouldSkipStf(stfSpecificXPath, submissionTypeItems, n))
+                if (WorkflowExtensionEctdStf.ShouldSkipStf(stfSpecificXPath, stfLeafIds, referenceNode))
                     continue;
 
-                n = n.SelectSingleNode("@xlink:href", nsMan);
-                if (n == null) continue;
+                referenceNode = referenceNode.SelectSingleNode("@xlink:href", nsMan);
+                if (referenceNode == null) continue;
             }
                 
             // alreadyRead records first occurrences and finding records reported duplicates, so a
             // value seen three times produces only one finding.
-            if (alreadyRead.Contains(n.InnerText)) 
+            if (alreadyRead.Contains(referenceNode.InnerText)) 
             {
-                if (!finding.Contains(n.InnerText))
+                if (!finding.Contains(referenceNode.InnerText))
                 {
-                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), false, false, false, n.InnerText);
-                    finding.Add(n.InnerText);
+                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), false, false, false, referenceNode.InnerText);
+                    finding.Add(referenceNode.InnerText);
                 }
             }
             else
             {
-                alreadyRead.Add(n.InnerText);
+                alreadyRead.Add(referenceNode.InnerText);
             }
         }
     }

@@ -62,8 +62,8 @@ public class STFCheck_TitleMatchAction : IWorkflowExtensionAction
             return;
         }
 
-        var submissionTypeItems = new List<string>();
-        var stfSpecificXPath = WorkflowExtensionEctdStf.GetStfSpecificXPath(_engine, ref xpath, ref submissionTypeItems);
+        var stfLeafIds = new List<string>();
+        var stfSpecificXPath = WorkflowExtensionEctdStf.GetStfSpecificXPath(_engine, ref xpath, ref stfLeafIds);
 
         var nodes = xmlDoc.SelectNodes(xpath, nsMan);
 
@@ -71,7 +71,7 @@ public class STFCheck_TitleMatchAction : IWorkflowExtensionAction
         {
             // Skipping comes before reading the href, so filtered leaves never cause the target
             // file to be loaded.
-            if (WorkflowExtensionEctdStf.ShouldSkipStf(stfSpecificXPath, submissionTypeItems, parentNode))
+            if (WorkflowExtensionEctdStf.ShouldSkipStf(stfSpecificXPath, stfLeafIds, parentNode))
                 continue;
 
             var leafHref = XmlHelper.ValueFromNode(parentNode.SelectSingleNode("@xlink:href", nsMan), "");

@@ -63,19 +63,19 @@ public class STFCheck_ValidValuesAction(
             return;
         }
 
-        foreach (var filePathRelative in backbonesFound)
+        foreach (var backbone in backbonesFound)
         {
             // Only backbones that match the selection and belong to the current sequence are
             // checked.
-            if (!filePathRelative.IsBackboneSelectedAndInCurrentSequence(backbones)) continue;
+            if (!backbone.IsBackboneSelectedAndInCurrentSequence(backbones)) continue;
 
-            var xPathNavigator = _engine.GetXPathNavigator(filePathRelative.FileName, parseDtd);
-            var xmlNamespaceManager = _engine.GetXmlNameSpaceManager(filePathRelative.FileName, parseDtd);
+            var xPathNavigator = _engine.GetXPathNavigator(backbone.FileName, parseDtd);
+            var xmlNamespaceManager = _engine.GetXmlNameSpaceManager(backbone.FileName, parseDtd);
             // A null namespace manager is taken as a file that failed to load; it is logged and
             // the loop moves to the next backbone.
             if (xmlNamespaceManager == null)
             {
-                _logger.LogError("Could not load xml file {0}", filePathRelative.FileName);
+                _logger.LogError("Could not load xml file {0}", backbone.FileName);
                 continue;
             }
 
@@ -85,7 +85,7 @@ public class STFCheck_ValidValuesAction(
                 // The path given to the report has the application path removed, so findings show
                 // relative file names.
                 WorkflowExtensionEctdStf.CheckValidValues(_engine, action,
-                    _engine.RemoveAppPathFromPath(filePathRelative.FileName),
+                    _engine.RemoveAppPathFromPath(backbone.FileName),
                     xpathResult.Current, validValuesFile, xpathValidValues);
             }
         }
