@@ -91,8 +91,7 @@ public sealed class WorkflowExtensionEctdStf : IWorkflowExtension
         // leaves are filtered out.
         int modeStf = GetStfSpecificXPath(engine, ref xPath, ref stfIds);
 
-        FileInfo f = new(file);
-        string fileDirectory = f.DirectoryName!;
+        string fileDirectory = new FileInfo(file).DirectoryName!;
         var leaves = xmlDoc.SelectNodes(xPath, xmlNsManager)!;
         foreach (XmlNode? xNLeaf in leaves)
         {
