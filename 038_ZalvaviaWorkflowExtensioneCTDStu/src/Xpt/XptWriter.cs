@@ -64,7 +64,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             WriteString("HEADER RECORD*******DSCRPTR HEADER RECORD!!!!!!!000000000000000000000000000000");
             PadTo80Bytes();
             WriteString("SAS", 8);
-            // Throws StringToLongException when the name does not fit 8 bytes rather than truncate
+            // Throws StringTooLongException when the name does not fit 8 bytes rather than truncate
             // it; the same applies to every sized field.
             WriteString(member.DataSetName, 8, nameof(XptMember.DataSetName));
             WriteString(member.IsDataSetCreated ? "SASDATA" : string.Empty, 8);
@@ -164,11 +164,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             {
                 if (fieldName != null)
                 {
-                    throw new StringToLongException(stringToWrite, byteCount, fieldName, _engine);
+                    throw new StringTooLongException(stringToWrite, byteCount, fieldName, _engine);
                 }
                 else
                 {
-                    throw new StringToLongException(stringToWrite, byteCount, _engine);
+                    throw new StringTooLongException(stringToWrite, byteCount, _engine);
                 }
             }
 

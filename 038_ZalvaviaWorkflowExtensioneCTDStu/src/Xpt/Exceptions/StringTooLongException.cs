@@ -7,7 +7,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt.Exceptions;
 /// Raised when a string exceeds the maximum length allowed for an XPT field. The message is
 /// localized through the engine.
 /// </summary>
-internal class StringToLongException : Exception
+internal class StringTooLongException : Exception
 {
     public string InputString { get; }
     public long MaxLength { get;  }
@@ -16,7 +16,7 @@ internal class StringToLongException : Exception
     /// <summary>
     /// This overload leaves Field null; use the other one when the offending field is known.
     /// </summary>
-    internal StringToLongException(
+    internal StringTooLongException(
         string inputString,
         long maxLength,
         IWorkflowEngine engine) :
@@ -26,7 +26,7 @@ internal class StringToLongException : Exception
         InputString = inputString;
         MaxLength = maxLength;
     }
-    public StringToLongException(
+    public StringTooLongException(
         string inputString,
         long maxLength,
         string field,
