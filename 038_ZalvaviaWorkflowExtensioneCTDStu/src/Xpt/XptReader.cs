@@ -344,7 +344,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
 
             // After the loop, a short final read that leaves the position off an 80-byte boundary
             // means the file does not end on a whole record.
-            if (bytesRead > 0 && stream.Position % 80 != 0
+            if (bytesRead > 0 && stream.Position % ChunkSize != 0
                               || bytesRead > ChunkSize)//Problem during read of the file. Most likely a problem in this application
             {
                 throw new Exception(string.Format(

@@ -205,13 +205,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
         {
             // Padding depends on the total stream length, so writing must start at offset 0 of an
             // empty stream for records to line up.
-            long distanceTo80Bytes = _targetStream.Length % 80;
+            long distanceTo80Bytes = _targetStream.Length % XptConstants.LineWidth;
             if (distanceTo80Bytes == 0)//No need to fill if data has already exactly ChunkSize number of bytes
             {
                 return;
             }
 
-            WriteString(string.Empty, 80 - distanceTo80Bytes);//Fill the rest of the chunk with space characters.
+            WriteString(string.Empty, XptConstants.LineWidth - distanceTo80Bytes);//Fill the rest of the chunk with space characters.
         }
 
         private void WriteShort(short value)
