@@ -136,7 +136,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             return true;
         }
 
-        private bool EndOfMemberHandler(XptDocument arg1, XptMember arg2)
+        private bool EndOfMemberHandler(XptDocument document, XptMember member)
         {
             // Rows are packed across records, so only the member end is padded. Blank padding is
             // what the reader drops as empty rows.
