@@ -178,8 +178,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
                 var headerRecord1Trimmed = headerRecord1.TrimEnd();
                 // Example: a record ending "...000000000000000001600000000140" plus trailing
                 // blanks gives 140. The value sizes every namestr record read later.
-                var nameStrLength = int.Parse(headerRecord1Trimmed.Substring(headerRecord1Trimmed.Length - 4, 4));//The namestring length is stored in the last four characters of the header
-                return nameStrLength;
+                return int.Parse(headerRecord1Trimmed.Substring(headerRecord1Trimmed.Length - 4, 4));//The namestring length is stored in the last four characters of the header
             }
             catch (Exception e)
             {
