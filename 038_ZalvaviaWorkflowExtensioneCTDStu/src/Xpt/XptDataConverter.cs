@@ -69,7 +69,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             doubleBytes[0] = 0;
             // Reversing the bytes turns the big-endian fraction into a little-endian Int64;
             // dividing by 2^56 scales it into [0, 1).
-            double m = (double)BitConverter.ToInt64(doubleBytes.Reverse().ToArray(), 0) / Math.Pow(2, 56);
+            double m = BitConverter.ToInt64(doubleBytes.Reverse().ToArray(), 0) / Math.Pow(2, 56);
             return s * m * Math.Pow(IbmBase, e);
         }
 
