@@ -106,7 +106,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             }
 
             // The job reports its own errors through HandleError, so nothing more is done here.
-            if (xptGetValueJob.ErrorOccured)
+            if (xptGetValueJob.ErrorOccurred)
             {
                 return;
             }

@@ -27,7 +27,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
         private double? _doubleSearchValue;
         private XptNameStr _valueColumnNameStr;
         public List<string> FoundValues { get; }
-        public bool ErrorOccured { get; private set; }
+        public bool ErrorOccurred { get; private set; }
 
         internal XptGetValueJob(string searchMemberName, string searchColumnName, string searchColumnValue,
             string valueColumn, IWorkflowAction action, string saveSuccessTo, string saveErrorTo, bool reportError,
@@ -43,7 +43,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             _reportError = reportError;
             _engine = engine;
             FoundValues = new List<string>();
-            ErrorOccured = false;
+            ErrorOccurred = false;
         }
 
         public bool NameStrRead(XptMember member)
@@ -66,7 +66,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             {
                 _engine.HandleError(_action, _saveSuccessTo, _saveErrorTo, _reportError, string.Empty,
                     _engine.Localization.AddWrapper("i18n_txt_rpt_ectd_xpt_unknown_column_name", _searchColumnName));
-                ErrorOccured = true;
+                ErrorOccurred = true;
                 return false;
             }
 
@@ -91,9 +91,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
                         _engine.HandleError(_action, _saveSuccessTo, _saveErrorTo, _reportError, string.Empty,
                             _engine.Localization.AddWrapper(
                                 "i18n_txt_rpt_ectd_xpt_search_column_value_no_double", _searchColumnName, _searchColumnValue), e);
-                        // ErrorOccured is set on this path, like the two unknown-column
+                        // ErrorOccurred is set on this path, like the two unknown-column
                         // paths.
-                        ErrorOccured = true;
+                        ErrorOccurred = true;
                         return false;
                     }
                 }
@@ -106,7 +106,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             {
                 _engine.HandleError(_action, _saveSuccessTo, _saveErrorTo, _reportError, string.Empty,
                     _engine.Localization.AddWrapper("i18n_txt_rpt_ectd_xpt_unknown_column_name", _valueColumn));
-                ErrorOccured = true;
+                ErrorOccurred = true;
                 return false;
             }
 
