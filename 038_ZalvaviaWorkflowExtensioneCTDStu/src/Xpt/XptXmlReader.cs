@@ -49,11 +49,10 @@ internal class XptXmlReader
     {
         XptDocument document = new();
         _stopRequested = false;
-        Stream reader = inputStream;
         // IgnoreWhitespace makes Name checks such as the Member loop land on elements instead of
         // whitespace nodes between them.
         XmlReaderSettings settings = new() { IgnoreWhitespace = true };
-        using var xmlReader = XmlReader.Create(reader, settings);
+        using var xmlReader = XmlReader.Create(inputStream, settings);
         xmlReader.MoveToContent();
 
         // Elements are read in the exact order the writer emits them. A reordered or missing child
@@ -240,10 +239,8 @@ internal class XptXmlReader
     {
         // Parses the two-digit-year format, for example "15-05-21 09:56:15". Any other text throws
         // a FormatException.
-        var date =
-            DateTime.ParseExact(reader.ReadElementContentAsString(elementName, string.Empty),
+        return DateTime.ParseExact(reader.ReadElementContentAsString(elementName, string.Empty),
                 XptConstants.XmlDateFormat, CultureInfo.InvariantCulture);
-        return date;
     }
 
     private static XptNameStrType ReadNameStrTypeFromElement(XmlReader reader, string elementName,
