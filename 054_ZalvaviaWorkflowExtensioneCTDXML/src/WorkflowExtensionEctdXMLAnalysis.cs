@@ -114,8 +114,8 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 				XmlNode cachedItem = previousCache.SelectSingleNode("//item[@key='" + xpath_file + "/MD5']");
 				if (cachedItem != null)
 				{
-					string md5 = cachedItem.InnerText;
-					if (md5.Equals(new FileInfo(file).LastWriteTime.ToString("s")))
+					string cachedLastWriteTime = cachedItem.InnerText;
+					if (cachedLastWriteTime.Equals(new FileInfo(file).LastWriteTime.ToString("s")))
 					{
 						skip = true;
 					}
