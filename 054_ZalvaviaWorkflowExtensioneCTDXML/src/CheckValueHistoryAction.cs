@@ -146,19 +146,19 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 // Current counts the sequences visited so far, out of the current sequence number.
                 _engine.SetProgressText(action, new Progress() { Message = $"{i:0000}", Current = seqNumAsNumeric - i, Total = seqNumAsNumeric });
 
-                var indexFileX = _backboneManager.GetSpecifiedIndexFile($"{i:0000}", indexFile);   // getting index file from previous sequence
+                var otherIndexFile = _backboneManager.GetSpecifiedIndexFile($"{i:0000}", indexFile);   // getting index file from previous sequence
 
                 // An empty result or a non-.xml path (a .lnk shared with other sequences) means
                 // the document did not change in that sequence, so it gets no history entry.
-                if (indexFileX.Length == 0 || !indexFileX.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)) // index file does not exist or is a .lnk file (file that can be shared by one or more sequence, meaning doucment was not updated in this sequence), try previous sequence
+                if (otherIndexFile.Length == 0 || !otherIndexFile.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)) // index file does not exist or is a .lnk file (file that can be shared by one or more sequence, meaning doucment was not updated in this sequence), try previous sequence
                 {
                     continue;
                 }
 
                 try
                 {
-                    var xDocIndex = _engine.GetXmlDocument(indexFileX, parseDtd);
-                    var nsmgrIndex = _engine.GetXmlNameSpaceManager(indexFileX, parseDtd);
+                    var xDocIndex = _engine.GetXmlDocument(otherIndexFile, parseDtd);
+                    var nsmgrIndex = _engine.GetXmlNameSpaceManager(otherIndexFile, parseDtd);
                     var elementValue = "";
 
                     try
@@ -192,14 +192,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                     }
                     else
                     {
-                        xpathValueHistory.Add(indexFileX, elementValue);
+                        xpathValueHistory.Add(otherIndexFile, elementValue);
                     }
                 }
                 catch (Exception e)
                 {
                     // A load failure is only logged. The sequence is left out of the history and
                     // no finding is raised.
-                    _logger.LogError(e, "(CheckPreviousValuesComplete) Error loading file {0}", indexFileX);
+                    _logger.LogError(e, "(CheckPreviousValuesComplete) Error loading file {0}", otherIndexFile);
                 }
                 
             }
@@ -430,12 +430,12 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
             var seqNum = initialSequence;
 
-            var indexFileX = "";
+            var otherIndexFile = "";
 
             if (checkAgainstInitialSequence)
             {
-                indexFileX = _backboneManager.GetSpecifiedIndexFile(initialSequence, indexFile);// getting index file from initial sequence
-                if (indexFileX.Length == 0)
+                otherIndexFile = _backboneManager.GetSpecifiedIndexFile(initialSequence, indexFile);// getting index file from initial sequence
+                if (otherIndexFile.Length == 0)
                 {
                     if (!hideLoadErrors)
                     {
@@ -449,8 +449,8 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             {
                 // The "previous" file is the closest earlier sequence's index file, not
                 // necessarily current minus one.
-                indexFileX = WorkflowExtensionEctdXMLAnalysis.GetPreviousIndexFile(_engine, _backboneManager, indexFile);  // getting index file from last sequence
-                if (indexFileX.Length == 0)
+                otherIndexFile = WorkflowExtensionEctdXMLAnalysis.GetPreviousIndexFile(_engine, _backboneManager, indexFile);  // getting index file from last sequence
+                if (otherIndexFile.Length == 0)
                 {
                     if (!hideLoadErrors)
                     {
@@ -461,13 +461,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 }
                 
                 // get the seqNum from the file being used
-                seqNum = IO.GetSequenceFromFilePath(_engine, indexFileX);
+                seqNum = IO.GetSequenceFromFilePath(_engine, otherIndexFile);
             }
             
             try
             {
-                xDocIndexOther = _engine.GetXmlDocument(indexFileX, parseDtd);
-                nsmgrOther = _engine.GetXmlNameSpaceManager(indexFileX, parseDtd);
+                xDocIndexOther = _engine.GetXmlDocument(otherIndexFile, parseDtd);
+                nsmgrOther = _engine.GetXmlNameSpaceManager(otherIndexFile, parseDtd);
 
                 // If the excluded-versions xpath matches anything in the earlier file, that file
                 // is skipped without a finding.
@@ -481,7 +481,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             {
                 if (!hideLoadErrors)
                 {
-                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), false, false, false, indexFileX);
+                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), false, false, false, otherIndexFile);
                 }
 
                 return;
@@ -558,9 +558,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
         private void CheckNextValues(IWorkflowAction action, string indexFile, string xPath, CustomRelation relation, bool checkAgainstAllNextSequences, bool parseDtd)
         {
             // define variables/objects
-            var currentKey = _engine.GetVariable<string>("r_app_path");
+            var appPath = _engine.GetVariable<string>("r_app_path");
             var currentSequence = _engine.GetVariable<string>("r_app_sequence");
-            var seqDict = _backboneManager.GetListOfAllSequenceFolders(currentKey);
+            var seqDict = _backboneManager.GetListOfAllSequenceFolders(appPath);
 
             var xDocIndex = _engine.GetXmlDocument(indexFile, parseDtd);
             var nsmgrIndex = _engine.GetXmlNameSpaceManager(indexFile, parseDtd);
@@ -570,10 +570,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             // Visiting order is whatever order seqDict enumerates in.
             foreach (var (key, _) in seqDict.Where(p => string.Compare(p.Key, currentSequence, StringComparison.Ordinal) > 0))
             {
-                var indexFileX = _backboneManager.GetSpecifiedIndexFile(key, indexFile);   // getting index file from previous/next sequence
+                var otherIndexFile = _backboneManager.GetSpecifiedIndexFile(key, indexFile);   // getting index file from previous/next sequence
                 // With a single next sequence, a missing file ends the check. With all next
                 // sequences, the missing one is skipped.
-                if (indexFileX.Length == 0)
+                if (otherIndexFile.Length == 0)
                 {
                     _logger.LogError("Error loading index file for next sequence in CheckNextValues, starting from {1} ", indexFile);
                     if (checkAgainstAllNextSequences)
@@ -588,12 +588,12 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 XmlNamespaceManager nsmgrOther;
                 try
                 {
-                    xDocIndexOther = _engine.GetXmlDocument(indexFileX, parseDtd);
-                    nsmgrOther = _engine.GetXmlNameSpaceManager(indexFileX, parseDtd);
+                    xDocIndexOther = _engine.GetXmlDocument(otherIndexFile, parseDtd);
+                    nsmgrOther = _engine.GetXmlNameSpaceManager(otherIndexFile, parseDtd);
                 }
                 catch
                 {
-                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), false, false, false, indexFileX);
+                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), false, false, false, otherIndexFile);
                     if (!checkAgainstAllNextSequences)
                     {
                         return;
