@@ -67,7 +67,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
             // Text that does not parse as a relation, ignoring case, becomes the enum's zero
             // value.
-            var relation = Enum.TryParse(customRelation, ignoreCase: true, out CustomRelation cr) ? cr : 0;
+            var relation = Enum.TryParse(customRelation, ignoreCase: true, out CustomRelation cr) ? cr : CustomRelation.NotSet;
 
             _engine.GetXmlDocument(indexFile, parseDtd);
             var nsmgrIndex = _engine.GetXmlNameSpaceManager(indexFile, parseDtd);
