@@ -97,7 +97,7 @@ public class CheckElementHistoryAction : IWorkflowExtensionAction
 
         // Defaults to the initial sequence number for report text; replaced below when comparing
         // against the previous sequence.
-        var checkAgainstIndexFile = applicationSequenceInitial;
+        var checkAgainstSequence = applicationSequenceInitial;
 
         string specifiedIndexFile;
         if (checkAgainstInitialSequence)
@@ -122,7 +122,7 @@ public class CheckElementHistoryAction : IWorkflowExtensionAction
 
             // The sequence label for findings is taken from the previous file's path rather than
             // from the variables.
-            checkAgainstIndexFile = IO.GetSequenceFromFilePath(_engine, specifiedIndexFile);
+            checkAgainstSequence = IO.GetSequenceFromFilePath(_engine, specifiedIndexFile);
         }
 
         XmlDocument xDocSpecified;
@@ -145,8 +145,8 @@ public class CheckElementHistoryAction : IWorkflowExtensionAction
 
         // The two calls in swapped order report nodes missing from the current file and nodes new
         // in the current file respectively.
-        CompareNavigatorNodes(action, xDocSpecified, nsmgrSpecified, xDocCurrent, nsmgrCurrent, xPath, checkAgainstIndexFile, applicationSequence, namespacePrefix);
-        CompareNavigatorNodes(action, xDocCurrent, nsmgrCurrent, xDocSpecified, nsmgrSpecified, xPath, applicationSequence, checkAgainstIndexFile, namespacePrefix);
+        CompareNavigatorNodes(action, xDocSpecified, nsmgrSpecified, xDocCurrent, nsmgrCurrent, xPath, checkAgainstSequence, applicationSequence, namespacePrefix);
+        CompareNavigatorNodes(action, xDocCurrent, nsmgrCurrent, xDocSpecified, nsmgrSpecified, xPath, applicationSequence, checkAgainstSequence, namespacePrefix);
     }
 
     /// <summary>
