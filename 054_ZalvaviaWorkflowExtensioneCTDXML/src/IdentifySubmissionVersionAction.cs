@@ -55,7 +55,7 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
         bool? parseDtdValue = _engine.BoolFromString(parseDtd);
         bool reParse = _engine.BoolFromString(parameters.GetParameterResolved("reparse_files", false, "false"));
         string? xmlNodeIgnoreList = parameters.GetParameterResolved("ignore_list_by_xml_element", false, "");
-        string? IgnoreList = parameters.GetParameterResolved("ignore_list_by_location", false, "");
+        string? locationIgnoreList = parameters.GetParameterResolved("ignore_list_by_location", false, "");
         string? fileExtensionsToCheck = parameters.GetParameterResolved("file_extensions_to_check_for", false, "");
         string? responseVariable = parameters.GetParameterResolved("save_results_to_var", false, "");
 
@@ -80,7 +80,7 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
                 // History folders are searched whenever a transition check is requested, because
                 // the check compares against earlier sequences.
                 FindBackbones(action, includeHistory || !string.IsNullOrEmpty(transitionCheck), includeFuture, backbonesDefined, parseDtdValue.Value,
-                    xmlNodeIgnoreList, IgnoreList, fileExtensionsToCheck, ref backbonesFound);
+                    xmlNodeIgnoreList, locationIgnoreList, fileExtensionsToCheck, ref backbonesFound);
             }
             catch (Exception ex)
             {
@@ -216,30 +216,30 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
                 string?[] currentSequenceComputed = backbonesFoundCurrentSequenceList!.Split(',');
                 string?[] previousSequenceComputed = backbonesFoundPreviousSequencesList!.Split(',');
 
-                foreach (string? t in saTransitionCheck)
+                foreach (string? transitionPrefix in saTransitionCheck)
                 {
-                    foreach (string? t1 in currentSequenceComputed)
+                    foreach (string? currentBackboneId in currentSequenceComputed)
                     {
                         // StartsWith here uses the current culture, unlike the ordinal comparisons
                         // used elsewhere.
-                        if (!t1!.StartsWith(t))
+                        if (!currentBackboneId!.StartsWith(transitionPrefix))
                         {
                             continue;
                         }
-                        foreach (string? sp in previousSequenceComputed)
+                        foreach (string? previousEntry in previousSequenceComputed)
                         {
                             //check the previous sequence item to be of the same type.
-                            var previousSequenceType = sp?[(sp.IndexOf('#') + 1)..];
-                            if (previousSequenceType != null && !previousSequenceType.StartsWith(t))
+                            var previousSequenceType = previousEntry?[(previousEntry.IndexOf('#') + 1)..];
+                            if (previousSequenceType != null && !previousSequenceType.StartsWith(transitionPrefix))
                                 continue;
                             // A finding is raised when the current backbone id sorts ordinally
                             // below a previous one of the same prefix, which means the version
                             // went backwards.
-                            if (previousSequenceType != null && string.CompareOrdinal(t1, previousSequenceType) < 0)
+                            if (previousSequenceType != null && string.CompareOrdinal(currentBackboneId, previousSequenceType) < 0)
                             {
                                 _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_identified_xml_files_with_transition_error_subject"),
                                     true, false, false, [_engine.Localization.AddWrapper("i18n_txt_rpt_identified_xml_files_with_transition_error",
-                                        backbonesDefined[previousSequenceType].Description, sp![..sp.IndexOf('#')])]);
+                                        backbonesDefined[previousSequenceType].Description, previousEntry![..previousEntry.IndexOf('#')])]);
                             }
                         }
                     }
@@ -273,12 +273,12 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
             };
 
         // Cycle through and get all sequence folders matching the settings
-        foreach ((string s, string folder) in sequences)
+        foreach ((string sequence, string folder) in sequences)
         {
             // When both history and future are included, every folder is kept.
-            if (includeHistory && string.CompareOrdinal(s, currentSequence) > 0 && !includeFuture)
+            if (includeHistory && string.CompareOrdinal(sequence, currentSequence) > 0 && !includeFuture)
                 continue;
-            if (includeFuture && string.CompareOrdinal(s, currentSequence) < 0 && !includeHistory)
+            if (includeFuture && string.CompareOrdinal(sequence, currentSequence) < 0 && !includeHistory)
                 continue;
 
             var specifiedFileExtensionToMatch = "*.xml";
