@@ -307,9 +307,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                             // The referenced file itself is loaded as XML; a root other than
                             // ectd:study, or any load failure via the catch, is reported as "not
                             // an STF leaf".
-                            var document1 = _engine.GetXmlDocument(href, parseDtd);
-                            var namespaceMgr1 = _engine.GetXmlNameSpaceManager(href, parseDtd);
-                            if (document1!.SelectSingleNode("ectd:study", namespaceMgr1) == null)
+                            var referencedDocument = _engine.GetXmlDocument(href, parseDtd);
+                            var referencedNamespaceMgr = _engine.GetXmlNameSpaceManager(href, parseDtd);
+                            if (referencedDocument!.SelectSingleNode("ectd:study", referencedNamespaceMgr) == null)
                             {
                                 _engine.Reporting.AddFinding(action, null, null,
                                     _engine.Localization.AddWrapper("i18n_txt_rpt_modified_leaf_is_not_an_stf_leaf"), false,
