@@ -55,7 +55,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
         {
             //get parameters
             string backboneId = parameters.GetParameterResolved("backbone_id", false, "");
-            string saveSucesss = parameters.GetParameterResolved("save_success_to").Trim();
+            string saveSuccess = parameters.GetParameterResolved("save_success_to").Trim();
             string saveError = parameters.GetParameterResolved("save_error_to").Trim();
             string saveToVersion = parameters.GetParameterResolved("save_version_to").Trim();
             string saveToSequenceNumber = parameters.GetParameterResolved("save_sequence_number_to").Trim();
@@ -64,8 +64,8 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
             // Success is first set to false so that every early return below leaves it false; it
             // is set to true only at the very end.
-            if (!string.IsNullOrEmpty(saveSucesss))
-                _engine.SetVariable(saveSucesss, false.ToString());
+            if (!string.IsNullOrEmpty(saveSuccess))
+                _engine.SetVariable(saveSuccess, false.ToString());
             //check if current sequence was supplied (or get the current backbone)
             string indexFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, backboneId);
             if (string.IsNullOrEmpty(indexFile))
@@ -104,8 +104,8 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 _logger.LogError(ex, "Could not retrieve version from initial backbone file.");
                 return;
             }
-            if (!string.IsNullOrEmpty(saveSucesss))
-                _engine.SetVariable(saveSucesss, true.ToString());
+            if (!string.IsNullOrEmpty(saveSuccess))
+                _engine.SetVariable(saveSuccess, true.ToString());
         }
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                                 // For a missing checksum the finding still shows the correct value
                                 // so it can be copied into the index; the placeholder text stays
                                 // in the report when the file cannot be located or hashed.
-                                string strCalculcatedChecksum = _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_xmlanalysis_md5_not_found", "File not found?");
+                                string strCalculatedChecksum = _engine.Localization.AddWrapperWithDefault("i18n_txt_rpt_xmlanalysis_md5_not_found", "File not found?");
                                 try
                                 {
                                     // Hrefs use forward slashes, so they are converted to the
@@ -108,7 +108,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                                     var strPhysicalContent = _backboneManager.LocateFile(Path.Combine(Path.GetDirectoryName(backbone.FileName), strHref.Replace('/', Path.DirectorySeparatorChar)));
                                     if (strPhysicalContent != null)
                                     {
-                                        strCalculcatedChecksum = MD5.ComputeHashString(strPhysicalContent);
+                                        strCalculatedChecksum = MD5.ComputeHashString(strPhysicalContent);
                                     }
                                 }
                                 catch (Exception ex)
@@ -118,7 +118,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                                     _logger.LogError(ex, "Error calculating checksum for {0}", strHref);
                                 }
                                 _engine.Reporting.AddFinding(action, null, null, _engine.RemoveAppPathFromPath(backbone.FileName) + ": " + XmlHelper.GetLeafDescription(xmlnLeaf, xmlnsManager), false, false, false,
-                                        _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + strCalculcatedChecksum + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_missing_checksum"));
+                                        _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + strCalculatedChecksum + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_missing_checksum"));
                             }
                         }
                         // This runs for every operation, not just the three above, so a leaf of
@@ -144,13 +144,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                                 if (WorkflowExtensionEctdXMLAnalysis.CheckPreviousMd5ValidationResults(_engine, _logger, strFilePhysical))
                                     continue;
 
-                                string strCalculcatedChecksum = MD5.ComputeHashString(strFilePhysical);
+                                string strCalculatedChecksum = MD5.ComputeHashString(strFilePhysical);
 
                                 // Hex case differs between tools, so the comparison ignores case.
-                                if (!strCalculcatedChecksum.Equals(strChecksum, StringComparison.OrdinalIgnoreCase))
+                                if (!strCalculatedChecksum.Equals(strChecksum, StringComparison.OrdinalIgnoreCase))
                                 {
                                     _engine.Reporting.AddFinding(action, null, null, _engine.RemoveAppPathFromPath(backbone.FileName) + ": " + XmlHelper.GetLeafDescription(xmlnLeaf, xmlnsManager), false, false, false,
-                                            _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + strCalculcatedChecksum + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + strChecksum);
+                                            _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + strCalculatedChecksum + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + strChecksum);
                                 }
                                 else
                                 {
