@@ -64,9 +64,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 				rgx = new Regex(pRegexSyntax, RegexOptions.Compiled);
 			}
 			string o_FileName=Path.GetFileName(pXmlFile);
-			foreach (XmlNode n in xdoc.SelectNodes("//xxx:leaf/@xlink:href", nsmgr))
+			foreach (XmlNode hrefAttribute in xdoc.SelectNodes("//xxx:leaf/@xlink:href", nsmgr))
 			{
-				string[] splitted = n.InnerText.Split('/');
+				string[] splitted = hrefAttribute.InnerText.Split('/');
 
 				// Without a regex, each '/'-separated segment is tested against three banned
 				// code-point ranges: 0-44, 58-96 and 123-255. So digits, '-', '.', lower-case
@@ -88,7 +88,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 							{
 								_engine.Reporting.AddFinding(action, null, null,$"{o_FileName} - "+ _engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 									false,
-									false, new[] { n.InnerText });
+									false, new[] { hrefAttribute.InnerText });
 
 								// Each break stops after the first hit in its range, so one
 								// segment can give up to three findings, one per range.
@@ -100,7 +100,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 							{
 								_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - " +_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 									false,
-									false, new[] { n.InnerText });
+									false, new[] { hrefAttribute.InnerText });
 
 								break;
 							}
@@ -110,7 +110,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 							{
 								_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - "+_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 									false,
-									false, new[] { n.InnerText});
+									false, new[] { hrefAttribute.InnerText});
 
 								break;
 							}
@@ -120,24 +120,24 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 				{
 					// The regex is tested against the whole href, not per segment, and CHECK_MODE
 					// is ignored here.
-					if (!rgx.IsMatch(n.InnerText))
+					if (!rgx.IsMatch(hrefAttribute.InnerText))
 					{
 						// An empty href that fails the regex is skipped rather than reported.
-						if (string.IsNullOrEmpty(n.InnerText)) continue;
+						if (string.IsNullOrEmpty(hrefAttribute.InnerText)) continue;
 
 						// If trimming changes the value, it is reported in brackets so leading or
 						// trailing whitespace is visible in the report.
-						if (n.InnerText.Equals(n.InnerText.Trim()))
+						if (hrefAttribute.InnerText.Equals(hrefAttribute.InnerText.Trim()))
 						{
 							_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - "+_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 								false,
-								false, new[] { n.InnerText });
+								false, new[] { hrefAttribute.InnerText });
 						}
 						else
 						{
 							_engine.Reporting.AddFinding(action, null, null, $"{o_FileName} - " +_engine.Localization.AddWrapper(LocalDef.I18N_TXT_RPT_XMLANALYSIS_REF_INVALID_CHARACTERS), false,
 								false,
-								false, new[] { "[" + n.InnerText + "]" });
+								false, new[] { "[" + hrefAttribute.InnerText + "]" });
 						}
 					}
 				}

@@ -65,14 +65,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 			}
 
 
-			foreach (XmlNode n in xdoc.SelectNodes("//xxx:leaf/@xlink:href", nsmgr))
+			foreach (XmlNode hrefAttribute in xdoc.SelectNodes("//xxx:leaf/@xlink:href", nsmgr))
 			{
 				try
 				{
 					// Blank or whitespace-only hrefs are skipped.
-					if (string.IsNullOrEmpty(n.InnerText.Trim())) continue;
+					if (string.IsNullOrEmpty(hrefAttribute.InnerText.Trim())) continue;
 
-					string checkPath = IO.BuildFullPath1(Path.GetDirectoryName(pXmlFile), n.InnerText);
+					string checkPath = IO.BuildFullPath1(Path.GetDirectoryName(pXmlFile), hrefAttribute.InnerText);
 					// This adjustment applies only when the raw parameter is exactly the
 					// r_app_path_parent placeholder followed by the separator, so the prefix
 					// length matches the part to be cut off.

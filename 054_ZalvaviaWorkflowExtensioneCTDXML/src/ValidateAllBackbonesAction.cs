@@ -159,13 +159,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 							}
 						}
 
-						foreach (string _error in validationErrors)
+						foreach (string error in validationErrors)
 						{
 							if (reportErrors)
 							{
-								_engine.Reporting.AddFinding(action, null, null, WorkflowEngineExtensions.RemoveAppPathFromPath(_engine, backboneFound.FileName, false), true, false, false, _error);
+								_engine.Reporting.AddFinding(action, null, null, WorkflowEngineExtensions.RemoveAppPathFromPath(_engine, backboneFound.FileName, false), true, false, false, error);
 							}
-							saveErrorsTo_result += (string.IsNullOrEmpty(saveErrorsTo_result) ? "" : "|") + WorkflowEngineExtensions.RemoveAppPathFromPath(_engine, backboneFound.FileName, false) + ":" + _error;
+							saveErrorsTo_result += (string.IsNullOrEmpty(saveErrorsTo_result) ? "" : "|") + WorkflowEngineExtensions.RemoveAppPathFromPath(_engine, backboneFound.FileName, false) + ":" + error;
 						}
 					}
 				}
