@@ -100,14 +100,14 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                         if (WorkflowExtensionEctdXMLAnalysis.CheckPreviousMd5ValidationResults(_engine, _logger, strFilePhysical))
                            continue;
 
-                        string strCalculcatedChecksum = MD5.ComputeHashString(strFilePhysical);
+                        string strCalculatedChecksum = MD5.ComputeHashString(strFilePhysical);
 
                         // The comparison ignores case so that upper- and lower-case hex digests
                         // are treated as equal.
-                        if (!strCalculcatedChecksum.Equals(strChecksum, StringComparison.OrdinalIgnoreCase))
+                        if (!strCalculatedChecksum.Equals(strChecksum, StringComparison.OrdinalIgnoreCase))
                         {
                             _engine.Reporting.AddFinding(action, null, null, _engine.RemoveAppPathFromPath(strXmlFile) + ": " + XmlHelper.GetLeafDescription(xmlnLeaf, xmlns), false, false, false,
-                                    _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + strCalculcatedChecksum + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + strChecksum);
+                                    _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + strCalculatedChecksum + " / " + _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + strChecksum);
                         }
                         else
                         {
