@@ -38,27 +38,27 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            string sProp = parameters.GetParameterResolved("xml_file");
+            string sXmlFile = parameters.GetParameterResolved("xml_file");
             bool bUseDtd = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd"));
             // The parameter defaults to "true", and an empty resolved value is also treated as
             // true, so the sequence check is on unless explicitly disabled.
-            string ffl = parameters.GetParameterResolved("force_lower_or_same_seq", false, "true");
-            if(string.IsNullOrEmpty(ffl)) ffl = "true";
-            bool bForceLowerOrSameSequence = _engine.BoolFromString(ffl);
+            string forceLowerOrSameSequenceParam = parameters.GetParameterResolved("force_lower_or_same_seq", false, "true");
+            if(string.IsNullOrEmpty(forceLowerOrSameSequenceParam)) forceLowerOrSameSequenceParam = "true";
+            bool bForceLowerOrSameSequence = _engine.BoolFromString(forceLowerOrSameSequenceParam);
 
-            sProp = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, sProp);
-            if (string.IsNullOrEmpty(sProp))
+            sXmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, sXmlFile);
+            if (string.IsNullOrEmpty(sXmlFile))
             {
                 return;
             }
 
             // A null namespace manager is the only load failure checked here; the document is
             // fetched first but not used until after that check.
-            XmlDocument xmlDoc = _engine.GetXmlDocument(sProp, bUseDtd);
-            XmlNamespaceManager namespaceManager = _engine.GetXmlNameSpaceManager(sProp, bUseDtd);
+            XmlDocument xmlDoc = _engine.GetXmlDocument(sXmlFile, bUseDtd);
+            XmlNamespaceManager namespaceManager = _engine.GetXmlNameSpaceManager(sXmlFile, bUseDtd);
             if (namespaceManager == null)
             {
-                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, findingItems: [sProp]);
+                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, findingItems: [sXmlFile]);
                 return;
             }
             List<string> appPaths = new();
@@ -80,7 +80,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             // Keeps the directory including its trailing separator, so relative hrefs resolve
             // against the index file's folder. If there is no separator, LastIndexOf gives -1 and
             // the result is empty.
-            string workdir = sProp[..(sProp.LastIndexOf(Path.DirectorySeparatorChar) + 1)];
+            string workdir = sXmlFile[..(sXmlFile.LastIndexOf(Path.DirectorySeparatorChar) + 1)];
 
             XmlNodeList leafNodes = xmlDoc.SelectNodes("//xxx:leaf", namespaceManager);
 
@@ -110,7 +110,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                         sRefFile = _backboneManager.BuildFullPath(workdir, sRefFile);
                         if (!_backboneManager.FileExists(sRefFile))
                         {
-                            _engine.Reporting.AddFinding(action, null, null, _engine.RemoveAppPathFromPath(sProp, false), false, false, false, [leafTitle]);
+                            _engine.Reporting.AddFinding(action, null, null, _engine.RemoveAppPathFromPath(sXmlFile, false), false, false, false, [leafTitle]);
                         }
                         else
                         {
@@ -123,7 +123,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                                 // "0011". The current sequence defaults to "0000".
                                 if (string.Compare(IO.GetSequenceFromFilePath(_engine, sRefFile), _engine.GetVariable<string>("r_app_sequence", "0000"), StringComparison.InvariantCulture) > 0)
                                 {
-                                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_href_file_in_future_seq"), true, findingItems: [_engine.RemoveAppPathFromPath(sProp, false) + " : " + leafTitle]);
+                                    _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_xmlanalysis_href_file_in_future_seq"), true, findingItems: [_engine.RemoveAppPathFromPath(sXmlFile, false) + " : " + leafTitle]);
                                 }
                             }
                         }

@@ -37,21 +37,21 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
         public void Execute(IWorkflowAction action, IActionParameters parameters)
         {
-            string sProp = parameters.GetParameterResolved("xml_file");
-            string sValue = parameters.GetParameterResolved("stylesheet_reference");
+            string sXmlFile = parameters.GetParameterResolved("xml_file");
+            string sStylesheetReference = parameters.GetParameterResolved("stylesheet_reference");
             bool bUseDtd = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd"));
 
-            sProp = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, sProp);
-            if (string.IsNullOrEmpty(sProp))
+            sXmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, sXmlFile);
+            if (string.IsNullOrEmpty(sXmlFile))
             {
                 return;
             }
 
-            XmlDocument xmlDoc = _engine.GetXmlDocument(sProp, bUseDtd);
-            XmlNamespaceManager namespaceManager = _engine.GetXmlNameSpaceManager(sProp, bUseDtd);
+            XmlDocument xmlDoc = _engine.GetXmlDocument(sXmlFile, bUseDtd);
+            XmlNamespaceManager namespaceManager = _engine.GetXmlNameSpaceManager(sXmlFile, bUseDtd);
             if (namespaceManager == null)
             {
-                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, findingItems: [sProp]);
+                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_rpt_cannot_load_file"), true, findingItems: [sXmlFile]);
                 return;
             }
 
@@ -81,7 +81,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             // The configured value is used as a raw regular expression, so any regex
             // metacharacters in it take effect. An invalid pattern throws here, before any finding
             // is written.
-            Regex rx = new(sValue);
+            Regex rx = new(sStylesheetReference);
 
             if (source != null && sValueInstruction != "")
             {
@@ -93,15 +93,15 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 {
                     // This is a second, case-insensitive try. Success here means only the casing
                     // differs, which is reported with its own message.
-                    rx = new Regex("(?i)" + sValue);
+                    rx = new Regex("(?i)" + sStylesheetReference);
 
                     if (rx.IsMatch(sValueInstruction.ToLower()))
                     {
-                        _engine.Reporting.AddFinding(action, null, null, "Stylesheet Reference", false, false, false, [sValueInstruction + " : " + _engine.Localization.AddWrapper("i18n_txt_rpt_style_path_invalid_casesensitive") + _engine.Reporting.GetReportStringFromRegex(sValue)]);
+                        _engine.Reporting.AddFinding(action, null, null, "Stylesheet Reference", false, false, false, [sValueInstruction + " : " + _engine.Localization.AddWrapper("i18n_txt_rpt_style_path_invalid_casesensitive") + _engine.Reporting.GetReportStringFromRegex(sStylesheetReference)]);
                     }
                     else
                     {
-                        _engine.Reporting.AddFinding(action, null, null, "Stylesheet Reference", false, false, false, [sValueInstruction + " : " + _engine.Localization.AddWrapper("i18n_txt_rpt_style_path_invalid") + _engine.Reporting.GetReportStringFromRegex(sValue)]);
+                        _engine.Reporting.AddFinding(action, null, null, "Stylesheet Reference", false, false, false, [sValueInstruction + " : " + _engine.Localization.AddWrapper("i18n_txt_rpt_style_path_invalid") + _engine.Reporting.GetReportStringFromRegex(sStylesheetReference)]);
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             {
                 // A missing instruction and an instruction without a quoted href are reported in
                 // the same way, as an invalid path.
-                _engine.Reporting.AddFinding(action, null, null, _engine.RemoveAppPathFromPath(sProp, false), false, false, false, [_engine.Localization.AddWrapper("i18n_txt_rpt_style_path_invalid") + _engine.Reporting.GetReportStringFromRegex(sValue)]);
+                _engine.Reporting.AddFinding(action, null, null, _engine.RemoveAppPathFromPath(sXmlFile, false), false, false, false, [_engine.Localization.AddWrapper("i18n_txt_rpt_style_path_invalid") + _engine.Reporting.GetReportStringFromRegex(sStylesheetReference)]);
             }
         }
 

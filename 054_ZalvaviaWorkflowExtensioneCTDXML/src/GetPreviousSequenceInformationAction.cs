@@ -35,7 +35,7 @@ public class GetPreviousSequenceInformationAction : IWorkflowExtensionAction
 
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        var constGetPreviousSequenceInformationBackboneId = parameters.GetParameterResolved("backbone_id");
+        var backboneId = parameters.GetParameterResolved("backbone_id");
         string responseVariableName = parameters.GetParameterResolved("save_success_to").Trim();
         string errorVariableName = parameters.GetParameterResolved("save_error_to").Trim();
         string responseVersionVar = parameters.GetParameterResolved("save_version_to").Trim();
@@ -48,7 +48,7 @@ public class GetPreviousSequenceInformationAction : IWorkflowExtensionAction
             _engine.SetVariable(responseVariableName, bool.FalseString);
 
         // Get current index file to know what the current sequence number is.
-        string currBackboneFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, constGetPreviousSequenceInformationBackboneId, true);
+        string currBackboneFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, backboneId, true);
 
         // Stop before looking up the previous sequence, because it is found relative to the
         // current index file. The success variable still holds False from the start of Execute.
@@ -57,7 +57,7 @@ public class GetPreviousSequenceInformationAction : IWorkflowExtensionAction
             if (!string.IsNullOrEmpty(errorVariableName))
                 _engine.SetVariable(errorVariableName, "Could not locate backbone file (current sequence).");
 
-            _logger.LogError("Could not locate backbone file (current sequence). Parameter was {0}", constGetPreviousSequenceInformationBackboneId);
+            _logger.LogError("Could not locate backbone file (current sequence). Parameter was {0}", backboneId);
             return;
         }
 
@@ -70,7 +70,7 @@ public class GetPreviousSequenceInformationAction : IWorkflowExtensionAction
             if (!string.IsNullOrEmpty(errorVariableName))
                 _engine.SetVariable(errorVariableName, "Could not locate previous backbone file.");
 
-            _logger.LogError("Could not locate backbone file (previous sequence). Backbone parameter was {0}", constGetPreviousSequenceInformationBackboneId);
+            _logger.LogError("Could not locate backbone file (previous sequence). Backbone parameter was {0}", backboneId);
             return;
         }
 

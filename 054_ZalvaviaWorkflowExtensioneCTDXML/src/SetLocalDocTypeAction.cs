@@ -98,7 +98,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 				}
 
 				//Reload XML and delete it
-				bool i_setting = _engine.GetVariable<bool>("p_disable_xml_cache", false);
+				bool disableXmlCacheBefore = _engine.GetVariable<bool>("p_disable_xml_cache", false);
 				// The cache is turned off during the reload, so the copy is parsed fresh instead
 				// of coming from an earlier cached result. The previous setting is restored
 				// afterwards, but not if an exception is thrown before then.
@@ -111,7 +111,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 				XmlHelper.SetNamespaces(nsmgr, xdoc);
 
 				File.Delete(Path.Combine(_engine.GetVariable<string>("r_report_path"), Path.GetFileName(pFile)));
-				_engine.SetVariable("p_disable_xml_cache", i_setting);
+				_engine.SetVariable("p_disable_xml_cache", disableXmlCacheBefore);
 
 				// The keys copy the engine's cache naming for ParseDTD=True, so later DTD-parsing
 				// loads of pFile get this rewritten document instead of the file on disk.
