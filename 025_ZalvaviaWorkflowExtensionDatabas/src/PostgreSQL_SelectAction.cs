@@ -49,9 +49,9 @@ public class PostgreSQL_SelectAction : IWorkflowExtensionAction
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
         string connectionStr = parameters.GetParameterResolved("connection_string");
-        string pw = parameters.GetParameterResolved("password");
+        string password = parameters.GetParameterResolved("password");
         string sqlQuery = parameters.GetParameterResolved("sql_query");
-        string saveResultTo = parameters.GetParameterResolved("save_result_to_file");
+        string saveResultToFile = parameters.GetParameterResolved("save_result_to_file");
         string saveResultToVariable = parameters.GetParameterResolved("save_result_to_variable").Trim();
         bool reportFindings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
         string saveErrorTo = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim();
@@ -63,7 +63,7 @@ public class PostgreSQL_SelectAction : IWorkflowExtensionAction
 
         // A null connection means none could be reused or opened; every later step needs one, so
         // the action reports and returns early.
-        var connectionPostgreSql = WorkflowExtensionDatabase.TryUseExistingPostgreSqlConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, pw, _engine, _logger);
+        var connectionPostgreSql = WorkflowExtensionDatabase.TryUseExistingPostgreSqlConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, password, _engine, _logger);
         if (connectionPostgreSql == null)
         {
             if (reportFindings)
@@ -135,14 +135,14 @@ public class PostgreSQL_SelectAction : IWorkflowExtensionAction
                     _engine.SetVariable(saveResultToVariable, saveResultToVariable + "_pointer");
                 }
 
-                if (!string.IsNullOrEmpty(saveResultTo))
+                if (!string.IsNullOrEmpty(saveResultToFile))
                 {
                     // The XML string is parsed again before saving, so a parse or file write
                     // failure is caught below and sets success back to "false" even after the
                     // variable was written.
                     var dataDoc = new XmlDocument();
                     dataDoc.LoadXml(result);
-                    dataDoc.Save(saveResultTo);
+                    dataDoc.Save(saveResultToFile);
                 }
             }
         }

@@ -49,9 +49,9 @@ public class SQLServer_QueryAction : IWorkflowExtensionAction
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
         string connectionStr = parameters.GetParameterResolved("connection_string");
-        string dbPw = parameters.GetParameterResolved("password");
+        string password = parameters.GetParameterResolved("password");
         string sqlQueryStr = parameters.GetParameterResolved("sql_query");
-        string saveResultTo = parameters.GetParameterResolved("save_result_to_file");
+        string saveResultToFile = parameters.GetParameterResolved("save_result_to_file");
         string saveResultToVariable = parameters.GetParameterResolved("save_result_to_variable").Trim();
         bool reportFindings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
         string saveSuccessTo = parameters.GetParameterResolved("save_success_to", false, string.Empty).Trim();
@@ -69,7 +69,7 @@ public class SQLServer_QueryAction : IWorkflowExtensionAction
 
         // A null connection means none could be reused or opened; the action reports the failure
         // and returns.
-        var connectionSqlServer = WorkflowExtensionDatabase.TryUseExistingSqlServerConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, dbPw, _engine, _logger);
+        var connectionSqlServer = WorkflowExtensionDatabase.TryUseExistingSqlServerConnection(useExistingConnection, useNewConnectionIfNecessary, connectionStr, password, _engine, _logger);
         if (connectionSqlServer == null)
         {
             if (reportFindings)
@@ -148,13 +148,13 @@ public class SQLServer_QueryAction : IWorkflowExtensionAction
                     _engine.SetVariable(saveResultToVariable, saveResultToVariable + "_pointer");
                 }
 
-                if (!string.IsNullOrEmpty(saveResultTo))
+                if (!string.IsNullOrEmpty(saveResultToFile))
                 {
                     // The XML is parsed again before saving, so a save failure resets success to
                     // "false" after the variable was already written.
                     var dataDoc = new XmlDocument();
                     dataDoc.LoadXml(result);
-                    dataDoc.Save(saveResultTo);
+                    dataDoc.Save(saveResultToFile);
                 }
             }
         }

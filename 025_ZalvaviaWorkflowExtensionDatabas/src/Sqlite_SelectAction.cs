@@ -49,7 +49,7 @@ public class Sqlite_SelectAction : IWorkflowExtensionAction
     {
         string connectionStr = parameters.GetParameterResolved("connection_string");
         string sqlQuery = parameters.GetParameterResolved("sql_query");
-        string saveResultTo = parameters.GetParameterResolved("save_result_to_file");
+        string saveResultToFile = parameters.GetParameterResolved("save_result_to_file");
         string saveResultToVariable = parameters.GetParameterResolved("save_result_to_variable").Trim();
         string saveErrorTo = parameters.GetParameterResolved("save_error_to", false, string.Empty).Trim();
         bool reportFindings = _engine.BoolFromString(parameters.GetParameterResolved("report_findings", false, "false"));
@@ -132,13 +132,13 @@ public class Sqlite_SelectAction : IWorkflowExtensionAction
                     _engine.SetVariable(saveResultToVariable, saveResultToVariable + "_pointer");
                 }
 
-                if (!string.IsNullOrEmpty(saveResultTo))
+                if (!string.IsNullOrEmpty(saveResultToFile))
                 {
                     // The XML is parsed again before saving, so a write failure resets success to
                     // "false" even after the variable was set.
                     var dataDoc = new XmlDocument();
                     dataDoc.LoadXml(result);
-                    dataDoc.Save(saveResultTo);
+                    dataDoc.Save(saveResultToFile);
                 }
             }
         }
