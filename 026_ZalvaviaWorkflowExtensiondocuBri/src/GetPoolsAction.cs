@@ -36,17 +36,17 @@ public class GetPoolsAction : IWorkflowExtensionAction
 	public string LicenseKey => "General";
 	public void Execute(IWorkflowAction action, IActionParameters parameters)
 	{
-		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool protectUsername, out bool protectPassword, out string saveErrorTo, out bool reportError, out string doErrorVariableName, out string doErrorCodeVariableName, out string setSuccessVariable, out string progressText);
+		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError, out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressText);
 
 		string saveVariableName = parameters.GetParameterResolved("save_pools_to_variable", false, string.Empty).Trim();
 		string saveFileName = parameters.GetParameterResolved("save_pools_to_file", false, string.Empty);
 
 		// Error variables are cleared and success set to false before any work, so a failure
 		// leaves no stale values from an earlier run.
-		_engine.SetVariablesToEmptyString(doErrorVariableName, doErrorCodeVariableName);
+		_engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
 
-		if (!string.IsNullOrEmpty(setSuccessVariable))
-			_engine.SetVariable(setSuccessVariable, bool.FalseString);
+		if (!string.IsNullOrEmpty(saveSuccessTo))
+			_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
 		XmlDocument doc = new XmlDocument();
 		// Every pool becomes a child of this single root, so when no pools are found the result is
@@ -56,7 +56,7 @@ public class GetPoolsAction : IWorkflowExtensionAction
 		{
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-			IDocuBridge Connection = _connectionManager.GetConnection(username, password, protectUsername, protectPassword, saveErrorTo, true);
+			IDocuBridge Connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
 
 			// Each value of PoolType is queried in turn; pools appear grouped by type in enum
 			// order.
@@ -77,13 +77,13 @@ public class GetPoolsAction : IWorkflowExtensionAction
 				doc.Save(saveFileName);
 			if (!string.IsNullOrEmpty(saveVariableName))
 				_engine.SetVariableWithIndirection(saveVariableName, doc.OuterXml);
-			if (!string.IsNullOrEmpty(setSuccessVariable))
-				_engine.SetVariable(setSuccessVariable, bool.TrueString);
+			if (!string.IsNullOrEmpty(saveSuccessTo))
+				_engine.SetVariable(saveSuccessTo, bool.TrueString);
 		}
 		catch (System.Exception ex)
 		{
 			// Any failure, including a connection failure, is reported under this one message key.
-			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_pools", reportError, doErrorVariableName, doErrorCodeVariableName);
+			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_pools", reportError, saveErrorTo, saveErrorCodeTo);
 		}
 	}
 }

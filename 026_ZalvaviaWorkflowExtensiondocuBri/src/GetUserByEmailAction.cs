@@ -32,17 +32,17 @@ public class GetUserByEmailAction : IWorkflowExtensionAction
 	public string LicenseKey => "General";
 	public void Execute(IWorkflowAction action, IActionParameters parameters)
 	{
-		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool protectUsername, out bool protectPassword, out string saveErrorTo, out bool reportError, out string doErrorVariableName, out string doErrorCodeVariableName, out string setSuccessVariable, out string progressText);
+		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError, out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressText);
 
 		string saveResult = parameters.GetParameterResolved("save_result_to", false, string.Empty).Trim();
 		string email = parameters.GetParameterResolved("email", false, string.Empty).Trim();
 
 		// Error variables are cleared and success set to false first, so the only way success
 		// becomes true is a lookup that completes.
-		_engine.SetVariablesToEmptyString(doErrorVariableName, doErrorCodeVariableName);
+		_engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
 
-		if (!string.IsNullOrEmpty(setSuccessVariable))
-			_engine.SetVariable(setSuccessVariable, bool.FalseString);
+		if (!string.IsNullOrEmpty(saveSuccessTo))
+			_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
 		try
 		{
@@ -53,19 +53,19 @@ public class GetUserByEmailAction : IWorkflowExtensionAction
 
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-			IDocuBridge connection = _connectionManager.GetConnection(username, password, protectUsername, protectPassword, saveErrorTo, true);
+			IDocuBridge connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
 			// The second argument selects the field to match on; the same call with "name" is used
 			// by the multiple user lookup.
 			string saveData = connection.GetUsers(email, "email");
 
 			if (!string.IsNullOrEmpty(saveResult))
 				_engine.SetVariableWithIndirection(saveResult, saveData);
-			if (!string.IsNullOrEmpty(setSuccessVariable))
-				_engine.SetVariable(setSuccessVariable, bool.TrueString);
+			if (!string.IsNullOrEmpty(saveSuccessTo))
+				_engine.SetVariable(saveSuccessTo, bool.TrueString);
 		}
 		catch (System.Exception ex)
 		{
-			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_info", reportError, doErrorVariableName, doErrorCodeVariableName);
+			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_info", reportError, saveErrorTo, saveErrorCodeTo);
 		}
 	}
 }

@@ -29,17 +29,17 @@ public class GetUserDescriptionAction : IWorkflowExtensionAction
 	public string LicenseKey => "General";
 	public void Execute(IWorkflowAction action, IActionParameters parameters)
 	{
-		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool protectUsername, out bool protectPassword, out string saveErrorTo, out bool reportError, out string doErrorVariableName, out string doErrorCodeVariableName, out string setSuccessVariable, out string progressText);
+		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError, out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressText);
 
 		string saveResult = parameters.GetParameterResolved("save_description_to", false, string.Empty).Trim();
 		// The user name is not trimmed, so surrounding spaces are passed on to the server as
 		// given.
 		string user = parameters.GetParameterResolved("user_name", false, string.Empty);
 
-		_engine.SetVariablesToEmptyString(doErrorVariableName, doErrorCodeVariableName);
+		_engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
 
-		if (!string.IsNullOrEmpty(setSuccessVariable))
-			_engine.SetVariable(setSuccessVariable, bool.FalseString);
+		if (!string.IsNullOrEmpty(saveSuccessTo))
+			_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
 		try
 		{
@@ -49,19 +49,19 @@ public class GetUserDescriptionAction : IWorkflowExtensionAction
 
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-			IDocuBridge connection = _connectionManager.GetConnection(username, password, protectUsername, protectPassword, saveErrorTo, true);
+			IDocuBridge connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
 			// A user that cannot be resolved surfaces as an exception from here or from the
 			// Description access and is reported as an error.
 			UserInfo userinfo = connection.GetUserInfo(user);
 
 			if (!string.IsNullOrEmpty(saveResult))
 				_engine.SetVariable(saveResult, userinfo.Description);
-			if (!string.IsNullOrEmpty(setSuccessVariable))
-				_engine.SetVariable(setSuccessVariable, bool.TrueString);
+			if (!string.IsNullOrEmpty(saveSuccessTo))
+				_engine.SetVariable(saveSuccessTo, bool.TrueString);
 		}
 		catch (System.Exception ex)
 		{
-			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_desc", reportError, doErrorVariableName, doErrorCodeVariableName);
+			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_desc", reportError, saveErrorTo, saveErrorCodeTo);
 		}
 	}
 }

@@ -30,17 +30,17 @@ public class GetUserEmailAction : IWorkflowExtensionAction
 	public string LicenseKey => "General";
 	public void Execute(IWorkflowAction action, IActionParameters parameters)
 	{
-		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool protectUsername, out bool protectPassword, out string saveErrorTo, out bool reportError, out string doErrorVariableName, out string doErrorCodeVariableName, out string setSuccessVariable, out string progressText);
+		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError, out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressText);
 
 		// The user name is not trimmed, unlike the target variable name, so spaces around it reach
 		// the server unchanged.
 		string user = parameters.GetParameterResolved("user_name", false, string.Empty);
 		string saveEmail = parameters.GetParameterResolved("save_email_to", false, string.Empty).Trim();
 
-		_engine.SetVariablesToEmptyString(doErrorVariableName, doErrorCodeVariableName);
+		_engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
 
-		if (!string.IsNullOrEmpty(setSuccessVariable))
-			_engine.SetVariable(setSuccessVariable, bool.FalseString);
+		if (!string.IsNullOrEmpty(saveSuccessTo))
+			_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
 		try
 		{
@@ -51,19 +51,19 @@ public class GetUserEmailAction : IWorkflowExtensionAction
 
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-			IDocuBridge connection = _connectionManager.GetConnection(username, password, protectUsername, protectPassword, saveErrorTo, true);
+			IDocuBridge connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
 			// Only EMail is taken from the returned UserInfo; the same lookup feeds the
 			// description step.
 			UserInfo userinfo = connection.GetUserInfo(user);
 
 			if (!string.IsNullOrEmpty(saveEmail))
 				_engine.SetVariable(saveEmail, userinfo.EMail);
-			if (!string.IsNullOrEmpty(setSuccessVariable))
-				_engine.SetVariable(setSuccessVariable, bool.TrueString);
+			if (!string.IsNullOrEmpty(saveSuccessTo))
+				_engine.SetVariable(saveSuccessTo, bool.TrueString);
 		}
 		catch (System.Exception ex)
 		{
-			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_email_address", reportError, doErrorVariableName, doErrorCodeVariableName);
+			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_email_address", reportError, saveErrorTo, saveErrorCodeTo);
 		}
 	}
 }

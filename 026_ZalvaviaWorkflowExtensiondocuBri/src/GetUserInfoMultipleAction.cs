@@ -30,7 +30,7 @@ public class GetUserInfoMultipleAction : IWorkflowExtensionAction
 	public string LicenseKey => "General";
 	public void Execute(IWorkflowAction action, IActionParameters parameters)
 	{
-		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool protectUsername, out bool protectPassword, out string saveErrorTo, out bool reportError, out string doErrorVariableName, out string doErrorCodeVariableName, out string setSuccessVariable, out string progressText);
+		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError, out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressText);
 
 		string saveResult = parameters.GetParameterResolved("save_result_to", false, string.Empty).Trim();
 
@@ -40,28 +40,28 @@ public class GetUserInfoMultipleAction : IWorkflowExtensionAction
 
 		// The error variables are cleared and success preset to false, so an exception leaves
 		// success false.
-		_engine.SetVariablesToEmptyString(doErrorVariableName, doErrorCodeVariableName);
+		_engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
 
-		if (!string.IsNullOrEmpty(setSuccessVariable))
-			_engine.SetVariable(setSuccessVariable, bool.FalseString);
+		if (!string.IsNullOrEmpty(saveSuccessTo))
+			_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
 		try
 		{
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-			IDocuBridge connection = _connectionManager.GetConnection(username, password, protectUsername, protectPassword, saveErrorTo, true);
+			IDocuBridge connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
 			// Passing "name" selects matching on user name; the email lookup uses the same call
 			// with "email".
 			string saveData = connection.GetUsers(user, "name");
 
 			if (!string.IsNullOrEmpty(saveResult))
 				_engine.SetVariableWithIndirection(saveResult, saveData);
-			if (!string.IsNullOrEmpty(setSuccessVariable))
-				_engine.SetVariable(setSuccessVariable, bool.TrueString);
+			if (!string.IsNullOrEmpty(saveSuccessTo))
+				_engine.SetVariable(saveSuccessTo, bool.TrueString);
 		}
 		catch (System.Exception ex)
 		{
-			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_info", reportError, doErrorVariableName, doErrorCodeVariableName);
+			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_info", reportError, saveErrorTo, saveErrorCodeTo);
 		}
 	}
 }

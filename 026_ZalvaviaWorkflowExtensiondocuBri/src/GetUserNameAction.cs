@@ -32,16 +32,16 @@ public class GetUserNameAction : IWorkflowExtensionAction
 	public string LicenseKey => "General";
 	public void Execute(IWorkflowAction action, IActionParameters parameters)
 	{
-		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool protectUsername, out bool protectPassword, out string saveErrorTo, out bool reportError, out string doErrorVariableName, out string doErrorCodeVariableName, out string setSuccessVariable, out string progressText);
+		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError, out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressText);
 
 		// The id is not trimmed, so a value with spaces around it fails the number check below.
 		string userID = parameters.GetParameterResolved("user_id", false, string.Empty);
 		string saveResult = parameters.GetParameterResolved("save_to_var", false, string.Empty).Trim();
 
-		_engine.SetVariablesToEmptyString(doErrorVariableName, doErrorCodeVariableName);
+		_engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
 
-		if (!string.IsNullOrEmpty(setSuccessVariable))
-			_engine.SetVariable(setSuccessVariable, bool.FalseString);
+		if (!string.IsNullOrEmpty(saveSuccessTo))
+			_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
 		try
 		{
@@ -52,7 +52,7 @@ public class GetUserNameAction : IWorkflowExtensionAction
 
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-			IDocuBridge connection = _connectionManager.GetConnection(username, password, protectUsername, protectPassword, saveErrorTo, true);
+			IDocuBridge connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
 			string name = connection.GetUserName(userID);
 
 			// A null name means the user was not found; this is reported as an error without
@@ -61,8 +61,8 @@ public class GetUserNameAction : IWorkflowExtensionAction
 			{
 				if (!string.IsNullOrEmpty(saveResult))
 					_engine.SetVariable(saveResult, name);
-				if (!string.IsNullOrEmpty(setSuccessVariable))
-					_engine.SetVariable(setSuccessVariable, bool.TrueString);
+				if (!string.IsNullOrEmpty(saveSuccessTo))
+					_engine.SetVariable(saveSuccessTo, bool.TrueString);
 			}
 			else
 			{
@@ -70,15 +70,15 @@ public class GetUserNameAction : IWorkflowExtensionAction
 				// earlier run does not remain.
 				if (!string.IsNullOrEmpty(saveResult))
 					_engine.SetVariable(saveResult, "");
-				if (!string.IsNullOrEmpty(setSuccessVariable))
-					_engine.SetVariable(setSuccessVariable, bool.FalseString);
+				if (!string.IsNullOrEmpty(saveSuccessTo))
+					_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
-				WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, new System.Exception("User not found"), "i18n_txt_rpt_docubridge_error_getting_user_name", reportError, doErrorVariableName, doErrorCodeVariableName);
+				WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, new System.Exception("User not found"), "i18n_txt_rpt_docubridge_error_getting_user_name", reportError, saveErrorTo, saveErrorCodeTo);
 			}
 		}
 		catch (System.Exception ex)
 		{
-			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_name", reportError, doErrorVariableName, doErrorCodeVariableName);
+			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_docubridge_error_getting_user_name", reportError, saveErrorTo, saveErrorCodeTo);
 		}
 	}
 }

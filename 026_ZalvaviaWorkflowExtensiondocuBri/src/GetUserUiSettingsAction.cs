@@ -31,35 +31,35 @@ public class GetUserUiSettingsAction : IWorkflowExtensionAction
 	public string LicenseKey => "General";
 	public void Execute(IWorkflowAction action, IActionParameters parameters)
 	{
-		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool protectUsername, out bool protectPassword, out string saveErrorTo, out bool reportError, out string doErrorVariableName, out string doErrorCodeVariableName, out string setSuccessVariable, out string progressText);
+		WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string username, out string password, out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError, out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressText);
 
 		// Neither id nor name is checked here; both go to the connector as given, possibly empty.
 		string userID = parameters.GetParameterResolved("user_id", false, string.Empty);
 		string userName = parameters.GetParameterResolved("user_name", false, string.Empty);
 		string saveResult = parameters.GetParameterResolved("save_result_to", false, string.Empty).Trim();
 
-		_engine.SetVariablesToEmptyString(doErrorVariableName, doErrorCodeVariableName);
+		_engine.SetVariablesToEmptyString(saveErrorTo, saveErrorCodeTo);
 
-		if (!string.IsNullOrEmpty(setSuccessVariable))
-			_engine.SetVariable(setSuccessVariable, bool.FalseString);
+		if (!string.IsNullOrEmpty(saveSuccessTo))
+			_engine.SetVariable(saveSuccessTo, bool.FalseString);
 
 		try
 		{
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
 			// The last argument is false here, while every other step passes true.
-			IDocuBridge connection = _connectionManager.GetConnection(username, password, protectUsername, protectPassword, saveErrorTo, false);
+			IDocuBridge connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, false);
 			// The server is queried only when a target variable is given; without one the step
 			// does nothing but report success.
 			if (!string.IsNullOrEmpty(saveResult))
 				_engine.SetVariableWithIndirection(saveResult, ((IFoundationConnector)connection).GetUserUiSettings(userID, userName));
 
-			if (!string.IsNullOrEmpty(setSuccessVariable))
-				_engine.SetVariable(setSuccessVariable, true);
+			if (!string.IsNullOrEmpty(saveSuccessTo))
+				_engine.SetVariable(saveSuccessTo, true);
 		}
 		catch (System.Exception ex)
 		{
-			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_foundation_error_getting_user_ui_settings", reportError, doErrorVariableName, doErrorCodeVariableName);
+			WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, ex, "i18n_txt_rpt_foundation_error_getting_user_ui_settings", reportError, saveErrorTo, saveErrorCodeTo);
 		}
 	}
 }
