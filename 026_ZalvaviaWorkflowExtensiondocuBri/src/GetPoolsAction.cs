@@ -56,13 +56,13 @@ public class GetPoolsAction : IWorkflowExtensionAction
 		{
 			WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-			IDocuBridge Connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
+			IDocuBridge connection = _connectionManager.GetConnection(username, password, userModeConnection, useNewConnection, foundationUrl, true);
 
 			// Each value of PoolType is queried in turn; pools appear grouped by type in enum
 			// order.
 			foreach (PoolType type in System.Enum.GetValues(typeof(PoolType)))
 			{
-				foreach (Pool pool in Connection.GetPools(type))
+				foreach (Pool pool in connection.GetPools(type))
 				{
 					XmlNode pnode = node.AppendChild(doc.Child("pool"));
 					pnode.Attributes.Append(doc.Attr("name", pool.Name));
