@@ -92,7 +92,7 @@ public class AssistedCompilationAction : IWorkflowExtensionAction
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
         WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string user, out string password,
-            out bool useNewConnection, out bool disableCaching, out string foundationUrl, out bool saveErrorAsBool,
+            out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError,
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
         string dvoFolderId = parameters.GetParameterResolved("dvo_folder_id", escape: false,
@@ -132,7 +132,7 @@ public class AssistedCompilationAction : IWorkflowExtensionAction
             // AutoAssign as it is.
             var origBridgeParams = _engine.GetXmlDocument(docuBridgeSpecificParamsXml);
 
-            var impRes = _connectionManager.GetConnection(user, password, useNewConnection, disableCaching, foundationUrl, true)
+            var impRes = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl, true)
                 .AutoAssign(dvoFolderId, cmsType, cmsOperation, cmsParams, origBridgeParams);
 
             // Success is written before the result. The result goes through
@@ -147,7 +147,7 @@ public class AssistedCompilationAction : IWorkflowExtensionAction
         {
             // The last text argument is the localisation key prefix for this action's error
             // report.
-            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_assistedcomp", saveErrorAsBool, saveErrorTo, saveErrorCodeTo);
+            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_assistedcomp", reportError, saveErrorTo, saveErrorCodeTo);
         }
     }
 }
@@ -182,7 +182,7 @@ public class CheckInFileAction : IWorkflowExtensionAction
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
         WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string user, out string password,
-            out bool useNewConnection, out bool disableCaching, out string foundationUrl, out bool saveErrorAsBool,
+            out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError,
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
         // The path is not trimmed, unlike the other text parameters. A value of only spaces passes
@@ -211,7 +211,7 @@ public class CheckInFileAction : IWorkflowExtensionAction
 
             // The returned array holds the document id at index 0, the version id at index 1 and
             // the object id at index 2. The reads below depend on that order.
-            var impDocs = _connectionManager.GetConnection(user, password, useNewConnection, disableCaching, foundationUrl, true).ImportSingleDocument(checkInAsPath, setCurVersion, documentType, version, description);
+            var impDocs = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl, true).ImportSingleDocument(checkInAsPath, setCurVersion, documentType, version, description);
 
             if (!string.IsNullOrEmpty(saveDocIdTo))
                 _engine.SetVariable(saveDocIdTo, impDocs[0]);
@@ -229,7 +229,7 @@ public class CheckInFileAction : IWorkflowExtensionAction
         }
         catch (Exception e)
         {
-            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_import", saveErrorAsBool, saveErrorTo, saveErrorCodeTo);
+            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_import", reportError, saveErrorTo, saveErrorCodeTo);
         }
     }
 }
@@ -265,7 +265,7 @@ public class CheckInFile2Action : IWorkflowExtensionAction
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
         WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string user, out string password,
-            out bool useNewConnection, out bool disableCaching, out string foundationUrl, out bool saveErrorAsBool,
+            out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError,
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
         // Not trimmed, so a whitespace-only path is not treated as missing.
@@ -291,7 +291,7 @@ public class CheckInFile2Action : IWorkflowExtensionAction
 
             // The result uses the same layout as ImportSingleDocument: index 0 is the document id,
             // 1 the version id and 2 the object id.
-            var impDocs = _connectionManager.GetConnection(user, password, useNewConnection, disableCaching, foundationUrl, true).AddSingleDocumentAsNewVersion(checkInAsPath, dvoDocumentId, dvoVersionId, setCurVersion, version);
+            var impDocs = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl, true).AddSingleDocumentAsNewVersion(checkInAsPath, dvoDocumentId, dvoVersionId, setCurVersion, version);
 
             if (!string.IsNullOrEmpty(saveDocIdTo))
                 _engine.SetVariable(saveDocIdTo, impDocs[0]);
@@ -307,7 +307,7 @@ public class CheckInFile2Action : IWorkflowExtensionAction
         }
         catch (Exception e)
         {
-            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_import", saveErrorAsBool, saveErrorTo, saveErrorCodeTo);
+            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_import", reportError, saveErrorTo, saveErrorCodeTo);
         }
     }
 }
@@ -344,7 +344,7 @@ public class CheckInFile3Action : IWorkflowExtensionAction
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
         WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string user, out string password,
-            out bool useNewConnection, out bool disableCaching, out string foundationUrl, out bool saveErrorAsBool,
+            out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError,
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
         // Not trimmed, so a whitespace-only path is not treated as missing.
@@ -367,7 +367,7 @@ public class CheckInFile3Action : IWorkflowExtensionAction
 
             // Only index 2, the object id, is read from the result. The array still has to contain
             // at least three entries.
-            var impDocs = _connectionManager.GetConnection(user, password, useNewConnection, disableCaching, foundationUrl, true).AddSingleDocumentAsNewObjectToExistingVersion(checkInAsPath, dvoDocumentId, dvoVersionId, setCurVersion);
+            var impDocs = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl, true).AddSingleDocumentAsNewObjectToExistingVersion(checkInAsPath, dvoDocumentId, dvoVersionId, setCurVersion);
             
             if (!string.IsNullOrEmpty(saveObjectIdTo))
                 _engine.SetVariable(saveObjectIdTo, impDocs[2]);
@@ -377,7 +377,7 @@ public class CheckInFile3Action : IWorkflowExtensionAction
         }
         catch (Exception e)
         {
-            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_import", saveErrorAsBool, saveErrorTo, saveErrorCodeTo);
+            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "i18n_txt_rpt_docubridge_error_in_import", reportError, saveErrorTo, saveErrorCodeTo);
         }
     }
 }
@@ -416,7 +416,7 @@ public class CloseConnectionsAction : IWorkflowExtensionAction
     /// </summary>
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        bool saveErrorAsBool = _engine.BoolFromString(parameters.GetParameterResolved("report_error", escape: false, defaultValue: "false"));
+        bool reportError = _engine.BoolFromString(parameters.GetParameterResolved("report_error", escape: false, defaultValue: "false"));
         string saveErrorTo = parameters.GetParameterResolved("save_error_to", escape: false, defaultValue: string.Empty).Trim();
         string saveSuccessTo = parameters.GetParameterResolved("save_success_to", escape: false, defaultValue: string.Empty).Trim();
 
@@ -429,7 +429,7 @@ public class CloseConnectionsAction : IWorkflowExtensionAction
             // the same error channel as an exception, but without an exception object.
             if (!_connectionManager.CloseConnections())
             {
-                _engine.HandleError(action, saveSuccessTo, saveErrorTo, saveErrorAsBool, "", "At least one open connection could not be closed. See log file.", null);
+                _engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, "", "At least one open connection could not be closed. See log file.", null);
             }
 
         }
@@ -437,7 +437,7 @@ public class CloseConnectionsAction : IWorkflowExtensionAction
         {
             // For unexpected exceptions the message text is "?", and the exception itself carries
             // the details.
-            _engine.HandleError(action, saveSuccessTo, saveErrorTo, saveErrorAsBool, "", "?", e);
+            _engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, "", "?", e);
         }        
     }
 }
@@ -473,7 +473,7 @@ public class CopyAction : IWorkflowExtensionAction
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
         WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out string user, out string password,
-            out bool useNewConnection, out bool disableCaching, out string foundationUrl, out bool saveErrorAsBool,
+            out bool userModeConnection, out bool useNewConnection, out string foundationUrl, out bool reportError,
             out string saveErrorTo, out string saveErrorCodeTo, out string saveSuccessTo, out string progressTextFromContext);
 
         // source_object_id is always required. description and document_type_key are required only
@@ -513,7 +513,7 @@ public class CopyAction : IWorkflowExtensionAction
 
             // Success is set before the copy result is stored. The result is written with plain
             // SetVariable and does not go through indirection.
-            var copyRes = _connectionManager.GetConnection(user, password, useNewConnection, disableCaching, foundationUrl, true).Copy(sourceObjectId, version, description, documentType, createAsTemplate, createAsPlan, createAsNewVersion);
+            var copyRes = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl, true).Copy(sourceObjectId, version, description, documentType, createAsTemplate, createAsPlan, createAsNewVersion);
             if (!string.IsNullOrEmpty(saveSuccessTo))
                 _engine.SetVariable(saveSuccessTo, bool.TrueString);
 
@@ -524,7 +524,7 @@ public class CopyAction : IWorkflowExtensionAction
         {
             // This action passes plain English text instead of a localisation key as the error
             // prefix.
-            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "Error copying object", saveErrorAsBool, saveErrorTo, saveErrorCodeTo);
+            WorkflowExtensionDocuBridge.SetError(_engine, _logger, action, e, "Error copying object", reportError, saveErrorTo, saveErrorCodeTo);
         }
     }
 }
