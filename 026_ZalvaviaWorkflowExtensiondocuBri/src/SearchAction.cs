@@ -55,7 +55,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
         {
             WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var docubridgeUser,
                 out var docubridgePassword, out var useDocubridgeUserOnExistingConnection, out var useNewConnection,
-                out var dvoUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
+                out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
                 out var progress_text);
 
             var saveResultToVariable = parameters.GetParameterResolved(ParameterNames.SaveResultToVariable).Trim();
@@ -86,7 +86,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
             {
                 WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progress_text);
                 var conn = _connectionManager.GetConnection(docubridgeUser, docubridgePassword,
-                    useDocubridgeUserOnExistingConnection, useNewConnection, dvoUrl, true);
+                    useDocubridgeUserOnExistingConnection, useNewConnection, foundationUrl, true);
 
                 var criteria = new XmlDocument();
                 // Inline criteria text wins over the file; the file is read only when the text is

@@ -65,7 +65,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
         {
             WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var docubridgeUser,
             out var docubridgePassword, out var useDocubridgeUserOnExistingConnection, out var useNewConnection,
-            out var dvoUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
+            out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
             out var progress_text);
 
             var attributeKey = parameters.GetParameterResolved(ParameterNames.AttributeKey);
@@ -104,7 +104,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
 
                 WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progress_text);
 
-                var conn = _connectionManager.GetConnection(docubridgeUser, docubridgePassword, useDocubridgeUserOnExistingConnection, useNewConnection, dvoUrl, true);
+                var conn = _connectionManager.GetConnection(docubridgeUser, docubridgePassword, useDocubridgeUserOnExistingConnection, useNewConnection, foundationUrl, true);
 
                 // Keyed by parameter name, so attribute_key sorts among its numbered siblings and
                 // a duplicate name would throw on Add.

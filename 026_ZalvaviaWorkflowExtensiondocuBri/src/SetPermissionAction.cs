@@ -54,7 +54,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
         {
             WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var docubridgeUser,
                 out var docubridgePassword, out var useDocubridgeUserOnExistingConnection, out var useNewConnection,
-                out var dvoUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
+                out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
                 out var progress_text);
 
             var dvoIds = parameters.GetParameterResolved(ParameterNames.DvoIds).Trim();
@@ -105,7 +105,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
                     throw new Exception("i18n_txt_rpt_docubridge_error_permission_not_numeric");
 
                 var conn = _connectionManager.GetConnection(docubridgeUser, docubridgePassword,
-                    useDocubridgeUserOnExistingConnection, useNewConnection, dvoUrl, true);
+                    useDocubridgeUserOnExistingConnection, useNewConnection, foundationUrl, true);
 
                 if (userIdType.Equals("public", StringComparison.InvariantCultureIgnoreCase) ||
                     userIdType.Equals("world", StringComparison.InvariantCultureIgnoreCase))

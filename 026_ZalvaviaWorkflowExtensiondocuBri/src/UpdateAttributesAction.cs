@@ -54,7 +54,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
         {
             WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var docubridgeUser,
                 out var docubridgePassword, out var useDocubridgeUserOnExistingConnection, out var useNewConnection,
-                out var dvoUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
+                out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo,
                 out var progress_text);
 
             var objectId = parameters.GetParameterResolved(ParameterNames.ObjectId).Trim();
@@ -74,7 +74,7 @@ namespace Zalvavia.Workflow.Extension.docuBridge
                 WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progress_text);
 
                 var conn = _connectionManager.GetConnection(docubridgeUser, docubridgePassword,
-                    useDocubridgeUserOnExistingConnection, useNewConnection, dvoUrl, true);
+                    useDocubridgeUserOnExistingConnection, useNewConnection, foundationUrl, true);
                 var src = conn.UpdateAttributes(objectId);
                 if (!string.IsNullOrEmpty(saveSuccessTo))
                     _engine.SetVariable(saveSuccessTo, src.ToString());
