@@ -52,7 +52,7 @@ public class GetVersionAction(IWorkflowEngine engine, IConnectionManager connect
 
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var authentication, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
+        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var user, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
 
         // The default only applies when the parameter is absent, so an empty value is replaced
         // again below.
@@ -76,7 +76,7 @@ public class GetVersionAction(IWorkflowEngine engine, IConnectionManager connect
         {
             WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-            var connection = _connectionManager.GetConnection(authentication, password, userModeConnection, useNewConnection, foundationUrl);
+            var connection = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl);
             var components = connection.GetVersionInformation();
 
             foreach (var componentInformation in components)

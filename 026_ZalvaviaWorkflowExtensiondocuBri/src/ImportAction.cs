@@ -69,7 +69,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
 
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var authentication, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
+        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var user, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
 
         var applicationPath = parameters.GetParameterResolved("application_path");
         var applicationSequences = parameters.GetParameterResolved("application_sequences");
@@ -115,7 +115,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
 
             WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-            var connection = _connectionManager.GetConnection(authentication, password, userModeConnection, useNewConnection, foundationUrl);
+            var connection = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl);
 
             var pools = connection.GetPools(PoolType.Import).ToArray();
             var appPathNormalized = applicationPath.NormalizePath();

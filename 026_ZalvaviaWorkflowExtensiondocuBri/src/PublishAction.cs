@@ -60,7 +60,7 @@ public class PublishAction(IWorkflowEngine engine, IConnectionManager connection
 
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var authentication, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
+        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var user, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
 
         var poolName = parameters.GetParameterResolved("pool_name");
         var applicationName = parameters.GetParameterResolved("application_name");
@@ -91,7 +91,7 @@ public class PublishAction(IWorkflowEngine engine, IConnectionManager connection
         {
             WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-            var connection = _connectionManager.GetConnection(authentication, password, userModeConnection, useNewConnection, foundationUrl);
+            var connection = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl);
 
             var formatObj = new PublishingFormat { FormatName = format };
             var namedParamObj = new Dictionary<string, string>();

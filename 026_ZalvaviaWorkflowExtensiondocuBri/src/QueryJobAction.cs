@@ -55,7 +55,7 @@ public class QueryJobAction(IWorkflowEngine engine, IConnectionManager connectio
 
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var authentication, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
+        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var user, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
 
         var jobId = parameters.GetParameterResolved("job_id");
         var saveResultTo = parameters.GetParameterResolved("save_result_to_variable").Trim();
@@ -74,7 +74,7 @@ public class QueryJobAction(IWorkflowEngine engine, IConnectionManager connectio
         {
             WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-            var connection = _connectionManager.GetConnection(authentication, password, userModeConnection, useNewConnection, foundationUrl);
+            var connection = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl);
 
             // Nothing is queried unless a variable or file target is given; in that case the step
             // does nothing and success stays "False".
