@@ -166,7 +166,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
                     path = path.ToLower();
 
                     // check if there is at least one index file with this search path
-                    var found = true;
+                    var noneFound = true;
                     foreach (var indexFile in indexFiles)
                     {
                         // Only index files that sit directly in the sequence folder count; the
@@ -178,12 +178,12 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
                         }
 
                         seqList.Add(indexFile.Path);
-                        found = false;
+                        noneFound = false;
                     }
 
-                    // "found" is true when no index file matched, so each listed sequence must
+                    // "noneFound" is true when no index file matched, so each listed sequence must
                     // have at least one index file or the whole import fails.
-                    if (found)
+                    if (noneFound)
                     {
                         throw new Exception("i18n_txt_rpt_docubridge_error_no_index_files_for_seqs");
                     }
