@@ -119,15 +119,15 @@ namespace Zalvavia.Workflow.Extension.docuBridge
                             }
                         }
                     }
-                var ret = docuBridge.GetPreviousSequenceAndFolderId(appName, seq, searchAppAttr);
+                var previousSequenceAndFolderId = docuBridge.GetPreviousSequenceAndFolderId(appName, seq, searchAppAttr);
                 // With no previous sequence in docuBridge, the action returns without writing a
                 // result or setting success to True. This is not reported as an error.
-                if (ret.Item1 == null)
+                if (previousSequenceAndFolderId.Item1 == null)
                 {
                     _logger.LogInformation("No previous sequence in docuBridge for {appName}/{sequenceToCheck}", appName, seq);
                     return;
                 }
-                var currentView = docuBridge.GetCurrentView(ret.Item1!, ret.Item2, hashList);
+                var currentView = docuBridge.GetCurrentView(previousSequenceAndFolderId.Item1!, previousSequenceAndFolderId.Item2, hashList);
                 var xmlDocEctd = new XmlDocument();
                 // Both lookup files are read from the engine config folder. Section codes are
                 // mapped through the eCTD file and file-tag codes through the study file.
@@ -140,16 +140,16 @@ namespace Zalvavia.Workflow.Extension.docuBridge
                     {
                         try
                         {
-                            var dirPath = document.SelectSingleNode("file_path");
-                            if (dirPath!=null)
+                            var filePathNode = document.SelectSingleNode("file_path");
+                            if (filePathNode!=null)
                             {
-                                var val = dirPath.InnerText;
+                                var val = filePathNode.InnerText;
                                 var path = _backboneManager.BuildFullPath(_engine.GetVariable<string>("r_app_path_parent",""), val.Substring(0, val.IndexOf("::", StringComparison.Ordinal)),false);
                                 // file_path is "dir::?rest". The part before "::" is resolved
                                 // under r_app_path_parent, and the rest is joined after skipping
                                 // three characters, i.e. "::" and one separator.
                                 path = Path.Combine(path,val.Substring(val.IndexOf("::", StringComparison.Ordinal)+3));
-                                dirPath.InnerText = path;
+                                filePathNode.InnerText = path;
                             }
                             var section = document.SelectSingleNode("study/section");
                             if (section==null)

@@ -119,9 +119,9 @@ namespace Zalvavia.Workflow.Extension.docuBridge
                             var valueKey = key.Replace("attribute_key", valKey);
                             if (parameters.Names.Contains(valueKey))
                             {
-                                var key2 = parameters.GetParameterResolved(key);
+                                var additionalAttributeKey = parameters.GetParameterResolved(key);
                                 var value = parameters.GetParameterResolved(valueKey);
-                                attributes.Add(key, new KeyValuePair<string, string>(key2, value));
+                                attributes.Add(key, new KeyValuePair<string, string>(additionalAttributeKey, value));
                                 // The plural value name is tried first; the singular one is used
                                 // only when the plural is absent.
                                 break;
