@@ -42,7 +42,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var outputFile = parameters.GetParameterResolved("output_file", false, string.Empty);
             var reportErrorRaw = parameters.GetParameter("report_error", "false");
             var reportError = _engine.BoolFromString(reportErrorRaw);
-            var sucessVarName = parameters.GetParameterResolved("save_success_to", false);
+            var successVarName = parameters.GetParameterResolved("save_success_to", false);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false);
 
             try
@@ -64,15 +64,15 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             }
             catch (Exception e)
             {
-                _engine.HandleError(action, sucessVarName, errorVarName, reportError, string.Empty,
+                _engine.HandleError(action, successVarName, errorVarName, reportError, string.Empty,
                     _engine.Localization.AddWrapper("i18n_txt_rpt_ectd_xpt_create_error", xmlFile), e);
                 return;
             }
 
             // The success variable is only set when the conversion finished without an exception.
-            if (!string.IsNullOrWhiteSpace(sucessVarName))
+            if (!string.IsNullOrWhiteSpace(successVarName))
             {
-                _engine.SetVariable(sucessVarName, true);
+                _engine.SetVariable(successVarName, true);
             }
         }
     }

@@ -57,7 +57,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var reportError = _engine.BoolFromString(reportErrorRaw);
             var successVarName = parameters.GetParameterResolved("save_success_to", false);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false);
-            var savAnythingChangedTo = parameters.GetParameterResolved("save_anything_changed_to", false, string.Empty);
+            var saveAnythingChangedTo = parameters.GetParameterResolved("save_anything_changed_to", false, string.Empty);
 
             // The format check is case-insensitive, so "XML" and "Csv" are accepted; the branches
             // below compare case-insensitively as well.
@@ -74,9 +74,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             {
                 // The changed flag is reset to false up front, so it is false after a failure or a
                 // CSV conversion rather than keeping an earlier run's value.
-                if (!string.IsNullOrEmpty(savAnythingChangedTo))
+                if (!string.IsNullOrEmpty(saveAnythingChangedTo))
                 {
-                    _engine.SetVariable(savAnythingChangedTo, false);
+                    _engine.SetVariable(saveAnythingChangedTo, false);
                 }
                 
                 using (var inputStream = File.OpenRead(xptFile))
@@ -90,8 +90,8 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
                                 // ConvertToXml returning true is taken to mean at least one value
                                 // was altered on the way out, for example by the invalid-character
                                 // replacement.
-                                if (writer.ConvertToXml(inputStream, _engine) && !string.IsNullOrEmpty(savAnythingChangedTo))
-                                    _engine.SetVariable(savAnythingChangedTo, true);
+                                if (writer.ConvertToXml(inputStream, _engine) && !string.IsNullOrEmpty(saveAnythingChangedTo))
+                                    _engine.SetVariable(saveAnythingChangedTo, true);
                             }
                         }
                         else if ("csv".Equals(outputFormat, StringComparison.InvariantCultureIgnoreCase))

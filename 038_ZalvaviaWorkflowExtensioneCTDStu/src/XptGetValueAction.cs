@@ -55,7 +55,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var successVarName = parameters.GetParameterResolved("save_success_to", false, string.Empty);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false, string.Empty);
             var valueVarName = parameters.GetParameterResolved("save_value_to", false, string.Empty);
-            var savAnythingChangedTo = parameters.GetParameterResolved("save_anything_changed_to", false, string.Empty);
+            var saveAnythingChangedTo = parameters.GetParameterResolved("save_anything_changed_to", false, string.Empty);
             var concatChar = parameters.GetParameterResolved("concat_char", false, "|");
             var replaceInvalidXmlChars = _engine.BoolFromString(parameters.GetParameterResolved("replace_invalid_xml_characters", false, "false"));
             var xmlInvalidCharacterReplacement = parameters.GetParameterResolved("xml_invalid_character_replacement", false, string.Empty);
@@ -68,9 +68,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
 
             // Reset first so the flag reads false whenever the action ends without reaching the
             // assignment below.
-            if (!string.IsNullOrEmpty(savAnythingChangedTo))
+            if (!string.IsNullOrEmpty(saveAnythingChangedTo))
             {
-                _engine.SetVariable(savAnythingChangedTo, false);
+                _engine.SetVariable(saveAnythingChangedTo, false);
             }
 
             var xptGetValueJob = new XptGetValueJob(searchMemberName, searchCol, searchVal, valueColumn, action,
@@ -125,9 +125,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var (resultValues, changed) = 
                 xptGetValueJob.GetFoundValuesString(concatChar, replaceInvalidXmlChars, xmlInvalidCharacterReplacement);
             
-            if (!string.IsNullOrWhiteSpace(savAnythingChangedTo))
+            if (!string.IsNullOrWhiteSpace(saveAnythingChangedTo))
             {
-                _engine.SetVariable(savAnythingChangedTo, changed);
+                _engine.SetVariable(saveAnythingChangedTo, changed);
             }
 
             if (!readFailed && !string.IsNullOrWhiteSpace(successVarName))

@@ -42,7 +42,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
                 _engine.BoolFromString(parameters.GetParameterResolved("only_meta_data", false, "false"));
             var reportErrorRaw = parameters.GetParameter("report_error", "false");
             var reportError = _engine.BoolFromString(reportErrorRaw);
-            var sucessVarName = parameters.GetParameterResolved("save_success_to", false);
+            var successVarName = parameters.GetParameterResolved("save_success_to", false);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false);
             try
             {
@@ -62,13 +62,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             }
             catch (Exception e)
             {
-                _engine.HandleError(action, sucessVarName, errorVarName, reportError, string.Empty,
+                _engine.HandleError(action, successVarName, errorVarName, reportError, string.Empty,
                     _engine.Localization.AddWrapper("i18n_txt_rpt_ectd_xpt_file_not_readable", xptFile), e);
                 return;
             }
-            if (!string.IsNullOrWhiteSpace(sucessVarName))
+            if (!string.IsNullOrWhiteSpace(successVarName))
             {
-                _engine.SetVariable(sucessVarName, true);
+                _engine.SetVariable(successVarName, true);
             }
         }
     }
