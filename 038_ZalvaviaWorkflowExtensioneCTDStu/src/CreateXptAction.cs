@@ -40,8 +40,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
         {
             var xmlFile = parameters.GetParameterResolved("xml_file", false);
             var outputFile = parameters.GetParameterResolved("output_file", false, string.Empty);
-            var reportErrorRaw = parameters.GetParameter("report_error", "false");
-            var reportError = _engine.BoolFromString(reportErrorRaw);
+            var reportError = _engine.BoolFromString(parameters.GetParameter("report_error", "false"));
             var successVarName = parameters.GetParameterResolved("save_success_to", false);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false);
 

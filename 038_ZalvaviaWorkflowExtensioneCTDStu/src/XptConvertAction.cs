@@ -53,8 +53,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var onlyMetaData =
                 _engine.BoolFromString(parameters.GetParameterResolved("only_meta_data", false, "false"));
             var xmlInvalidCharacterReplacement = parameters.GetParameterResolved("xml_invalid_character_replacement", false, string.Empty);
-            var reportErrorRaw = parameters.GetParameterResolved("report_error", false, "false");
-            var reportError = _engine.BoolFromString(reportErrorRaw);
+            var reportError = _engine.BoolFromString(parameters.GetParameterResolved("report_error", false, "false"));
             var successVarName = parameters.GetParameterResolved("save_success_to", false);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false);
             var saveAnythingChangedTo = parameters.GetParameterResolved("save_anything_changed_to", false, string.Empty);

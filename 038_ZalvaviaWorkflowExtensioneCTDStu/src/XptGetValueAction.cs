@@ -50,8 +50,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var searchCol = parameters.GetParameterResolved("search_column_name", false, string.Empty);
             var searchVal = parameters.GetParameterResolved("search_column_value", false, string.Empty);
             var valueColumn = parameters.GetParameterResolved("value_column", false, string.Empty);
-            var reportErrorRaw = parameters.GetParameter("report_error", "false");
-            var reportError = _engine.BoolFromString(reportErrorRaw);
+            var reportError = _engine.BoolFromString(parameters.GetParameter("report_error", "false"));
             var successVarName = parameters.GetParameterResolved("save_success_to", false, string.Empty);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false, string.Empty);
             var valueVarName = parameters.GetParameterResolved("save_value_to", false, string.Empty);

@@ -40,8 +40,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var xptFile = parameters.GetParameterResolved("xpt_file", false);
             var onlyMetaData =
                 _engine.BoolFromString(parameters.GetParameterResolved("only_meta_data", false, "false"));
-            var reportErrorRaw = parameters.GetParameter("report_error", "false");
-            var reportError = _engine.BoolFromString(reportErrorRaw);
+            var reportError = _engine.BoolFromString(parameters.GetParameter("report_error", "false"));
             var successVarName = parameters.GetParameterResolved("save_success_to", false);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false);
             try
