@@ -68,21 +68,21 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             // Long mode names are mapped to short codes; the code "4" prefix is what routes 4, 4a,
             // 4b and 4c into the cross-node branch, and 4b/4c change its behavior further.
             if (checkMode.Equals("identical_checksums"))
-                checkMode = "1";
+                checkMode = LocalDef.MODE_IDENTICAL_CHECKSUMS;
             if (checkMode.Equals("stf_leaf_modifying_non_stf_leaf"))
-                checkMode = "2";
+                checkMode = LocalDef.MODE_STF_LEAF_MODIFYING_NON_STF_LEAF;
             if (checkMode.Equals("initial_sequence_only_allows_new"))
-                checkMode = "3";
+                checkMode = LocalDef.MODE_INITIAL_SEQUENCE_ONLY_ALLOWS_NEW;
             if (checkMode.Equals("cross_node_reference"))
-                checkMode = "4";
+                checkMode = LocalDef.MODE_CROSS_NODE_REFERENCE;
             if (checkMode.Equals("cross_node_reference_eu_11_10"))
-                checkMode = "4a";
+                checkMode = LocalDef.MODE_CROSS_NODE_REFERENCE_EU_11_10;
             if (checkMode.Equals("cross_node_reference_ch_11_10"))
-                checkMode = "4c";
+                checkMode = LocalDef.MODE_CROSS_NODE_REFERENCE_CH_11_10;
             if (checkMode.Equals("cross_node_reference_eu_11_bp2"))
-                checkMode = "4b";
+                checkMode = LocalDef.MODE_CROSS_NODE_REFERENCE_EU_11_BP2;
             if (checkMode.Equals("metadata_change"))
-                checkMode = "5";
+                checkMode = LocalDef.MODE_META_DATA_CHANGE;
 
             // An empty result means nothing to check, so the action ends without a finding.
             xmlFileName = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, xmlFileName, true);
@@ -132,7 +132,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
                 // Mode 3 needs nothing from the referenced file, so it is decided before any path
                 // is parsed or file loaded; a missing @operation counts as "" and is reported.
-                if (checkMode.Equals("3"))
+                if (checkMode.Equals(LocalDef.MODE_INITIAL_SEQUENCE_ONLY_ALLOWS_NEW))
                 {
                     if (sequence.Equals(sequenceInitial) && !XmlHelper.ValueFromNode<string>(leafNode.SelectSingleNode("@operation"), "").Equals("new"))
                     {
@@ -263,7 +263,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 // Folder of the referenced index; the referenced href is relative to that earlier
                 // submission, not to the current one.
                 var currentSubmissionRootFolder = referencedIndexFilePath.Substring(0, referencedIndexFilePath.LastIndexOf(Path.DirectorySeparatorChar));
-                if (checkMode.Equals("1"))
+                if (checkMode.Equals(LocalDef.MODE_IDENTICAL_CHECKSUMS))
                 {
                     // Mode 1 builds the path with false for the last argument while the other
                     // modes use true.
@@ -298,7 +298,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 }
 
                 href = _backboneManager.BuildFullPath(currentSubmissionRootFolder, href, true);
-                if (checkMode.Equals("2"))
+                if (checkMode.Equals(LocalDef.MODE_STF_LEAF_MODIFYING_NON_STF_LEAF))
                 {
                     try
                     {
@@ -333,7 +333,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                     }
                 }
                 
-                if (checkMode.StartsWith("4"))
+                if (checkMode.StartsWith(LocalDef.MODE_CROSS_NODE_REFERENCE))
                 {
                     var differsAt = "";
 
@@ -349,7 +349,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                             leafNodeDescription);
                     }
                 }
-                else if (checkMode.Equals("5"))
+                else if (checkMode.Equals(LocalDef.MODE_META_DATA_CHANGE))
                 {
                     var differsAt = "";
                     // Mode 5 skips the location comparison and checks only the named metadata
@@ -387,7 +387,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
                 // 4a ignores everything from "/node-extension" on, so moving a leaf between node
                 // extensions under the same section is accepted.
-                if (checkMode.Equals("4a"))
+                if (checkMode.Equals(LocalDef.MODE_CROSS_NODE_REFERENCE_EU_11_10))
                 {
                     if (leafPathNew.IndexOf("/node-extension", StringComparison.Ordinal) > 0)
                         leafPathNew = leafPathNew.Substring(0, leafPathNew.IndexOf("/node-extension", StringComparison.Ordinal));
@@ -399,7 +399,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                 // 4b accepts the case where neither path has an extension, and where the sections
                 // before the extension differ. When the section is the same, only the parts from
                 // "/node-extension" on are compared.
-                if (checkMode.Equals("4b"))
+                if (checkMode.Equals(LocalDef.MODE_CROSS_NODE_REFERENCE_EU_11_BP2))
                 {
                     var backupLeafPathNew = leafPathNew;
                     var backupLeafPathOld = leafPathOld;
@@ -428,7 +428,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                     _logger.LogInformation(XmlHelper.GetLeafPath(nPrevious.ParentNode, false, true));
 
                     // user exceptions
-                    if (isException && !checkMode.Equals("4b") && !checkMode.Equals("4c"))
+                    if (isException && !checkMode.Equals(LocalDef.MODE_CROSS_NODE_REFERENCE_EU_11_BP2) && !checkMode.Equals(LocalDef.MODE_CROSS_NODE_REFERENCE_CH_11_10))
                     {
                         // check if cross-node-reference due to DTD/schema version change
 
@@ -453,7 +453,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                     // For 4c, old-to-new path mappings for this backbone are applied in file order
                     // by plain substring replacement, and the entry is accepted if the rewritten
                     // old path matches. A missing mapping file or region falls through to false.
-                    if (isException && checkMode.Equals("4c"))
+                    if (isException && checkMode.Equals(LocalDef.MODE_CROSS_NODE_REFERENCE_CH_11_10))
                     {
                         try
                         {
@@ -488,7 +488,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 
                 // For 4b and 4c an unchanged location is final, and metadata is never compared; 4
                 // and 4a go on to the attribute checks.
-                if (checkMode.Equals("4b") || checkMode.Equals("4c"))
+                if (checkMode.Equals(LocalDef.MODE_CROSS_NODE_REFERENCE_EU_11_BP2) || checkMode.Equals(LocalDef.MODE_CROSS_NODE_REFERENCE_CH_11_10))
                     return true;
             }
 
