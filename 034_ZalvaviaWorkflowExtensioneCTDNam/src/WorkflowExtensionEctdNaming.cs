@@ -391,16 +391,16 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
 
                 strHref = strHref.Replace('/', Path.DirectorySeparatorChar);
                 var strDirIndexFile = Path.GetDirectoryName(strIndexFile);
-                var s = strHref;
+                var fullHref = strHref;
 
-                // If path resolution throws, s stays the raw href and then fails the prefix tests
+                // If path resolution throws, fullHref stays the raw href and then fails the prefix tests
                 // below.
-                if (!PathsHelper.IsPathRooted(s))
+                if (!PathsHelper.IsPathRooted(fullHref))
                 {
                     try
                     {
-                        s = backboneManager.BuildFullPath(strDirIndexFile, strHref, false);
-                        s = Path.GetFullPath(s);
+                        fullHref = backboneManager.BuildFullPath(strDirIndexFile, strHref, false);
+                        fullHref = Path.GetFullPath(fullHref);
                     }
                     catch
                     {
@@ -409,12 +409,12 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                 }
 
 
-                if (!s.StartsWith(engine.GetVariable<string>("r_sequence_path_backslash"), StringComparison.InvariantCultureIgnoreCase))
+                if (!fullHref.StartsWith(engine.GetVariable<string>("r_sequence_path_backslash"), StringComparison.InvariantCultureIgnoreCase))
                 {
                     return false;
                 }
 
-                if (!s.StartsWith(engine.GetVariable<string>("r_app_path"), StringComparison.InvariantCultureIgnoreCase))
+                if (!fullHref.StartsWith(engine.GetVariable<string>("r_app_path"), StringComparison.InvariantCultureIgnoreCase))
                 {
                     return false;
                 }
@@ -424,10 +424,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
 
                 if (strIndexFile.Contains(mPart))
                 {
-                    return s.Contains(mPart);
+                    return fullHref.Contains(mPart);
                 }
 
-                return !s.Contains(mPart);
+                return !fullHref.Contains(mPart);
             }
             catch (Exception e)
             {
@@ -499,25 +499,25 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                 {
                     if (nPath != null)
                     {
-                        var s = nPath.InnerText;
+                        var pathRule = nPath.InnerText;
 
-                        s = ResolveContainedXPath(logger, leaf, nsmgr, s);
+                        pathRule = ResolveContainedXPath(logger, leaf, nsmgr, pathRule);
 
-                        s = s.Replace('\\', '/');
+                        pathRule = pathRule.Replace('\\', '/');
 
                         if (homeDir.Length > 0)
                         {
                             homeDir = homeDir.Replace('\\', '/');
 
-                            s = s.Replace(homeDir, "");
+                            pathRule = pathRule.Replace(homeDir, "");
                         }
 
 
-                        if (!s.EndsWith('/'))
+                        if (!pathRule.EndsWith('/'))
                         {
-                            if (s.Contains('/'))
+                            if (pathRule.Contains('/'))
                             {
-                                patternFolders = s;
+                                patternFolders = pathRule;
 
                                 if (isStrictNamingMode)
                                 {
@@ -557,13 +557,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.Naming
                             string pathsPatternReg;
                             if (isStrictNamingMode)
                             {
-                                pathsPatternReg = s.ReplaceOrphanedHyphensAndEmptyFolders();
+                                pathsPatternReg = pathRule.ReplaceOrphanedHyphensAndEmptyFolders();
 
                                 pathsPatternReg = pathsPatternReg.Replace("*", "[a-z0-9-]{0,}");
                             }
                             else
                             {
-                                pathsPatternReg = s.ReplaceOrphanedHyphensAndEmptyFolders();
+                                pathsPatternReg = pathRule.ReplaceOrphanedHyphensAndEmptyFolders();
 
                                 pathsPatternReg = pathsPatternReg.Replace("*", "[a-z0-9-/]{0,}");
                             }
