@@ -52,9 +52,9 @@ public class CheckReferencedFileAction(IWorkflowEngine engine, IBackboneManager 
             if (string.IsNullOrEmpty(backbone.Sequence))
             {
                 var validBackbone = false;
-                foreach (var b in backboneIds)
+                foreach (var backbonePrefix in backboneIds)
                 {
-                    if (backbone.Id.StartsWith(b, StringComparison.InvariantCultureIgnoreCase))
+                    if (backbone.Id.StartsWith(backbonePrefix, StringComparison.InvariantCultureIgnoreCase))
                     {
                         validBackbone = true;
                     }

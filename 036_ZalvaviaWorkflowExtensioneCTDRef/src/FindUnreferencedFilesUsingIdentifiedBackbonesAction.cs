@@ -66,9 +66,9 @@ public class FindUnreferencedFilesUsingIdentifiedBackbonesAction(
             if (string.IsNullOrEmpty(backbone.Sequence))
             {
                 var validBackbone = false;
-                foreach (var b in backbones)
+                foreach (var backbonePrefix in backbones)
                 {
-                    if (backbone.Id.StartsWith(b, StringComparison.InvariantCultureIgnoreCase))
+                    if (backbone.Id.StartsWith(backbonePrefix, StringComparison.InvariantCultureIgnoreCase))
                     {
                         validBackbone = true;
                     }
