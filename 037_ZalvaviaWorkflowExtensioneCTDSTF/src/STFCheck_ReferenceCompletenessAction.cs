@@ -106,26 +106,26 @@ public class STFCheck_ReferenceCompletenessAction : IWorkflowExtensionAction
         progCount = 0;
         while (nodeIt!.MoveNext())
         {
-            var x = nodeIt.Current;
+            var leaf = nodeIt.Current;
             if (stfSpecificXPath != (int)WorkflowExtensionEctdStf.StfCheckFor.None)
             {
                 // When the XPath lands on an attribute or child of a leaf, its parent leaf
                 // supplies the ID used for filtering and for the reference check below.
                 if (!nodeIt.Current!.Name.Equals("leaf"))
                 {
-                    x = nodeIt.Current.SelectSingleNode("..");
+                    leaf = nodeIt.Current.SelectSingleNode("..");
                 }
-                if ((stfSpecificXPath == (int)WorkflowExtensionEctdStf.StfCheckFor.Process && !stfLeafIds.Contains(x!.SelectSingleNode("@ID")!.Value)) || (stfSpecificXPath == (int)WorkflowExtensionEctdStf.StfCheckFor.Skip && stfLeafIds.Contains(x!.SelectSingleNode("@ID")!.Value)))
+                if ((stfSpecificXPath == (int)WorkflowExtensionEctdStf.StfCheckFor.Process && !stfLeafIds.Contains(leaf!.SelectSingleNode("@ID")!.Value)) || (stfSpecificXPath == (int)WorkflowExtensionEctdStf.StfCheckFor.Skip && stfLeafIds.Contains(leaf!.SelectSingleNode("@ID")!.Value)))
                 {
                     continue;
                 }
             }
             // Total is the unfiltered node count, so progress may not reach the total when leaves
             // are skipped.
-            _engine.SetProgressText(action, new Progress { Message = x!.GetAttribute("ID", ""), Current = progCount++, Total = nodeIt.Count });
-            if (!leafIds.Contains(x!.GetAttribute("ID", "")))
+            _engine.SetProgressText(action, new Progress { Message = leaf!.GetAttribute("ID", ""), Current = progCount++, Total = nodeIt.Count });
+            if (!leafIds.Contains(leaf!.GetAttribute("ID", "")))
             {
-                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), false, false, false, x!.GetAttribute("href", "http://www.w3c.org/1999/xlink") + " [" + x!.GetAttribute("ID", "") + "]");
+                _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_issues_found"), false, false, false, leaf!.GetAttribute("href", "http://www.w3c.org/1999/xlink") + " [" + leaf!.GetAttribute("ID", "") + "]");
             }
         }
     }

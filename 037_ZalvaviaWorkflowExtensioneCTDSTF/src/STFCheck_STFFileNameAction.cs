@@ -45,7 +45,7 @@ public class STFCheck_STFFileNameAction : IWorkflowExtensionAction
 
         // The pattern is unanchored, so IsMatch succeeds on any substring match; anchors must be
         // written into the parameter itself.
-        var r = new Regex(regex);
+        var fileNameRegex = new Regex(regex);
         var found_issues = new List<string>();
             
         // The backbone list comes from a variable that an earlier step has to set; without it
@@ -59,7 +59,7 @@ public class STFCheck_STFFileNameAction : IWorkflowExtensionAction
 
         foreach (var backbone in var_backbones_found)
         {
-            if (backbone.IsBackboneSelectedAndInCurrentSequence(backbones) && !r.IsMatch(backbone.FileName))
+            if (backbone.IsBackboneSelectedAndInCurrentSequence(backbones) && !fileNameRegex.IsMatch(backbone.FileName))
             {
                 if (!hideFindings)
                     _engine.Reporting.AddFinding(action, null, null, _engine.Localization.AddWrapper("i18n_txt_rpt_stf_file_name_incorrect"), false, false, false, _engine.RemoveAppPathFromPath(backbone.FileName));
