@@ -64,13 +64,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             {
                 doubleBytes[i] = bytes[startIndex + i];
             }
-            int s = doubleBytes[0] >> 7 == 1 ? -1 : 1;
-            int e = (doubleBytes[0] & 0x7F) - ExponentBias;
+            int sign = doubleBytes[0] >> 7 == 1 ? -1 : 1;
+            int exponent = (doubleBytes[0] & 0x7F) - ExponentBias;
             doubleBytes[0] = 0;
             // Reversing the bytes turns the big-endian fraction into a little-endian Int64;
             // dividing by 2^56 scales it into [0, 1).
-            double m = BitConverter.ToInt64(doubleBytes.Reverse().ToArray(), 0) / Math.Pow(2, 56);
-            return s * m * Math.Pow(IbmBase, e);
+            double fraction = BitConverter.ToInt64(doubleBytes.Reverse().ToArray(), 0) / Math.Pow(2, 56);
+            return sign * fraction * Math.Pow(IbmBase, exponent);
         }
 
         public static byte[] ConvertFromDouble(double value)
