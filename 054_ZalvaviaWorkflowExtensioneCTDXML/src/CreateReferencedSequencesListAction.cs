@@ -71,9 +71,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
             // Sequence folder names are compared ordinally, and the sorted keys are in ascending
             // order, so the last key below the current one is the closest previous sequence. It
             // stays empty for the first sequence.
-            foreach (string s in allSeqFolders.Keys.Where(s => string.Compare(s, currSeq, StringComparison.Ordinal) < 0))
+            foreach (string sequence in allSeqFolders.Keys.Where(s => string.Compare(s, currSeq, StringComparison.Ordinal) < 0))
             {
-                previousSeqNr = s;
+                previousSeqNr = sequence;
             }
 
             _engine.SetVariable<string>("r_previous_sequence", previousSeqNr);

@@ -442,11 +442,11 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
                         // Check the List of Element items to not report, if any.
                         if (!string.IsNullOrEmpty(ignoreListByXmlElement))
                         {
-                            foreach (string t in ignoreListByXmlElement.Split(','))
+                            foreach (string ignoredElement in ignoreListByXmlElement.Split(','))
                             {
                                 // The element ignore list is split on commas, while the location
                                 // list is split on '|'.
-                                if (!string.IsNullOrEmpty(t) && doc.DocumentElement.LocalName.Contains(t))
+                                if (!string.IsNullOrEmpty(ignoredElement) && doc.DocumentElement.LocalName.Contains(ignoredElement))
                                 {
                                     reportError = false;
                                 }
