@@ -69,7 +69,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
 
     public void Execute(IWorkflowAction action, IActionParameters parameters)
     {
-        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var authentication, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
+        WorkflowExtensionDocuBridge.GetDefaultParameters(_engine, parameters, out var user, out var password, out var userModeConnection, out var useNewConnection, out var foundationUrl, out var reportError, out var saveErrorTo, out var saveErrorCodeTo, out var saveSuccessTo, out var progressText);
 
         var applicationPath = parameters.GetParameterResolved("application_path");
         var applicationSequences = parameters.GetParameterResolved("application_sequences");
@@ -115,7 +115,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
 
             WorkflowExtensionDocuBridge.SetProgressText(_engine, action, progressText);
 
-            var connection = _connectionManager.GetConnection(authentication, password, userModeConnection, useNewConnection, foundationUrl);
+            var connection = _connectionManager.GetConnection(user, password, userModeConnection, useNewConnection, foundationUrl);
 
             var pools = connection.GetPools(PoolType.Import).ToArray();
             var appPathNormalized = applicationPath.NormalizePath();
@@ -166,7 +166,7 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
                     path = path.ToLower();
 
                     // check if there is at least one index file with this search path
-                    var found = true;
+                    var noneFound = true;
                     foreach (var indexFile in indexFiles)
                     {
                         // Only index files that sit directly in the sequence folder count; the
@@ -178,12 +178,12 @@ public class ImportAction(IWorkflowEngine engine, IConnectionManager connectionM
                         }
 
                         seqList.Add(indexFile.Path);
-                        found = false;
+                        noneFound = false;
                     }
 
-                    // "found" is true when no index file matched, so each listed sequence must
+                    // "noneFound" is true when no index file matched, so each listed sequence must
                     // have at least one index file or the whole import fails.
-                    if (found)
+                    if (noneFound)
                     {
                         throw new Exception("i18n_txt_rpt_docubridge_error_no_index_files_for_seqs");
                     }

@@ -50,12 +50,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var searchCol = parameters.GetParameterResolved("search_column_name", false, string.Empty);
             var searchVal = parameters.GetParameterResolved("search_column_value", false, string.Empty);
             var valueColumn = parameters.GetParameterResolved("value_column", false, string.Empty);
-            var reportErrorRaw = parameters.GetParameter("report_error", "false");
-            var reportError = _engine.BoolFromString(reportErrorRaw);
+            var reportError = _engine.BoolFromString(parameters.GetParameter("report_error", "false"));
             var successVarName = parameters.GetParameterResolved("save_success_to", false, string.Empty);
             var errorVarName = parameters.GetParameterResolved("save_error_to", false, string.Empty);
             var valueVarName = parameters.GetParameterResolved("save_value_to", false, string.Empty);
-            var savAnythingChangedTo = parameters.GetParameterResolved("save_anything_changed_to", false, string.Empty);
+            var saveAnythingChangedTo = parameters.GetParameterResolved("save_anything_changed_to", false, string.Empty);
             var concatChar = parameters.GetParameterResolved("concat_char", false, "|");
             var replaceInvalidXmlChars = _engine.BoolFromString(parameters.GetParameterResolved("replace_invalid_xml_characters", false, "false"));
             var xmlInvalidCharacterReplacement = parameters.GetParameterResolved("xml_invalid_character_replacement", false, string.Empty);
@@ -68,9 +67,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
 
             // Reset first so the flag reads false whenever the action ends without reaching the
             // assignment below.
-            if (!string.IsNullOrEmpty(savAnythingChangedTo))
+            if (!string.IsNullOrEmpty(saveAnythingChangedTo))
             {
-                _engine.SetVariable(savAnythingChangedTo, false);
+                _engine.SetVariable(saveAnythingChangedTo, false);
             }
 
             var xptGetValueJob = new XptGetValueJob(searchMemberName, searchCol, searchVal, valueColumn, action,
@@ -106,7 +105,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             }
 
             // The job reports its own errors through HandleError, so nothing more is done here.
-            if (xptGetValueJob.ErrorOccured)
+            if (xptGetValueJob.ErrorOccurred)
             {
                 return;
             }
@@ -125,9 +124,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData
             var (resultValues, changed) = 
                 xptGetValueJob.GetFoundValuesString(concatChar, replaceInvalidXmlChars, xmlInvalidCharacterReplacement);
             
-            if (!string.IsNullOrWhiteSpace(savAnythingChangedTo))
+            if (!string.IsNullOrWhiteSpace(saveAnythingChangedTo))
             {
-                _engine.SetVariable(savAnythingChangedTo, changed);
+                _engine.SetVariable(saveAnythingChangedTo, changed);
             }
 
             if (!readFailed && !string.IsNullOrWhiteSpace(successVarName))

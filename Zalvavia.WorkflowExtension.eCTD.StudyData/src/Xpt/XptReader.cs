@@ -178,8 +178,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
                 var headerRecord1Trimmed = headerRecord1.TrimEnd();
                 // Example: a record ending "...000000000000000001600000000140" plus trailing
                 // blanks gives 140. The value sizes every namestr record read later.
-                var nameStrLength = int.Parse(headerRecord1Trimmed.Substring(headerRecord1Trimmed.Length - 4, 4));//The namestring length is stored in the last four characters of the header
-                return nameStrLength;
+                return int.Parse(headerRecord1Trimmed.Substring(headerRecord1Trimmed.Length - 4, 4));//The namestring length is stored in the last four characters of the header
             }
             catch (Exception e)
             {
@@ -344,7 +343,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
 
             // After the loop, a short final read that leaves the position off an 80-byte boundary
             // means the file does not end on a whole record.
-            if (bytesRead > 0 && stream.Position % 80 != 0
+            if (bytesRead > 0 && stream.Position % ChunkSize != 0
                               || bytesRead > ChunkSize)//Problem during read of the file. Most likely a problem in this application
             {
                 throw new Exception(string.Format(

@@ -64,7 +64,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             WriteString("HEADER RECORD*******DSCRPTR HEADER RECORD!!!!!!!000000000000000000000000000000");
             PadTo80Bytes();
             WriteString("SAS", 8);
-            // Throws StringToLongException when the name does not fit 8 bytes rather than truncate
+            // Throws StringTooLongException when the name does not fit 8 bytes rather than truncate
             // it; the same applies to every sized field.
             WriteString(member.DataSetName, 8, nameof(XptMember.DataSetName));
             WriteString(member.IsDataSetCreated ? "SASDATA" : string.Empty, 8);
@@ -136,7 +136,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             return true;
         }
 
-        private bool EndOfMemberHandler(XptDocument arg1, XptMember arg2)
+        private bool EndOfMemberHandler(XptDocument document, XptMember member)
         {
             // Rows are packed across records, so only the member end is padded. Blank padding is
             // what the reader drops as empty rows.
@@ -164,11 +164,11 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
             {
                 if (fieldName != null)
                 {
-                    throw new StringToLongException(stringToWrite, byteCount, fieldName, _engine);
+                    throw new StringTooLongException(stringToWrite, byteCount, fieldName, _engine);
                 }
                 else
                 {
-                    throw new StringToLongException(stringToWrite, byteCount, _engine);
+                    throw new StringTooLongException(stringToWrite, byteCount, _engine);
                 }
             }
 
@@ -205,13 +205,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.StudyData.Xpt
         {
             // Padding depends on the total stream length, so writing must start at offset 0 of an
             // empty stream for records to line up.
-            long distanceTo80Bytes = _targetStream.Length % 80;
+            long distanceTo80Bytes = _targetStream.Length % XptConstants.LineWidth;
             if (distanceTo80Bytes == 0)//No need to fill if data has already exactly ChunkSize number of bytes
             {
                 return;
             }
 
-            WriteString(string.Empty, 80 - distanceTo80Bytes);//Fill the rest of the chunk with space characters.
+            WriteString(string.Empty, XptConstants.LineWidth - distanceTo80Bytes);//Fill the rest of the chunk with space characters.
         }
 
         private void WriteShort(short value)
