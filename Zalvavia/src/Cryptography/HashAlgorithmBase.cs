@@ -36,9 +36,7 @@ namespace Zalvavia.Cryptography
         private string ToString(byte[] value)
         {
             // Lower-case hex with two characters per byte, so a 16-byte hash gives 32 characters.
-            string retVal = string.Join("", value.Select(n => n.ToString("x2")).ToArray());
-
-            return retVal;
+            return string.Join("", value.Select(n => n.ToString("x2")).ToArray());
         }
     }
 }
