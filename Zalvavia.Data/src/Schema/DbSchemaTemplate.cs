@@ -278,9 +278,7 @@ namespace Zalvavia.Data.Schema
                 }
             }
 
-            DbSchemaTemplate tpl = new DbSchemaTemplate(src, code);
-
-            return tpl;
+            return new DbSchemaTemplate(src, code);
         }
 
         public void SaveSrc(string filename, bool exportCode = true)
