@@ -944,18 +944,18 @@ namespace Zalvavia.eValidator.Workstation
 					// application path "D:\app" and the sequence "0003".
 					if (appPath.EndsWith("\\")) appPath = appPath.Substring(0, appPath.LastIndexOf("\\"));
 					if (appPath.EndsWith(":")) appPath = appPath + "\\";
-					var d = new DirectoryInfo(appPath);
-					seq = d.Name;
-					if (d.Parent != null)
+					var sequenceFolder = new DirectoryInfo(appPath);
+					seq = sequenceFolder.Name;
+					if (sequenceFolder.Parent != null)
                     {
-                        appPath = d.Parent.FullName;
+                        appPath = sequenceFolder.Parent.FullName;
                     }
                     else
                     {
-                        appPath = d.FullName;
+                        appPath = sequenceFolder.FullName;
                     }
 					// A drive root has no sequence.
-					if (seq.Equals(appPath) || d.FullName.Equals(d.Root.FullName, StringComparison.InvariantCultureIgnoreCase)) {
+					if (seq.Equals(appPath) || sequenceFolder.FullName.Equals(sequenceFolder.Root.FullName, StringComparison.InvariantCultureIgnoreCase)) {
 						seq = "";
 					}
 					if (!CheckAppFolder(appPath, format, isAutoDetectMode, seq))
