@@ -915,10 +915,10 @@ public class WorkflowLoop : WorkflowCompositeItem
     /// </summary>
     private (string, string) ExtractFileAndXpathPath(string loopExpression, string startMarker)
     {
-        string tmp = loopExpression.Substring(startMarker.Length);
-        int xpathMarkerIndex = tmp.IndexOf(LoopExpressionXpathMarker, StringComparison.InvariantCulture);
-        string path = tmp.Substring(xpathMarkerIndex + LoopExpressionXpathMarker.Length);
-        string file = tmp.Substring(0, xpathMarkerIndex);
+        string fileAndXpath = loopExpression.Substring(startMarker.Length);
+        int xpathMarkerIndex = fileAndXpath.IndexOf(LoopExpressionXpathMarker, StringComparison.InvariantCulture);
+        string path = fileAndXpath.Substring(xpathMarkerIndex + LoopExpressionXpathMarker.Length);
+        string file = fileAndXpath.Substring(0, xpathMarkerIndex);
         return (file, path);
     }
 
