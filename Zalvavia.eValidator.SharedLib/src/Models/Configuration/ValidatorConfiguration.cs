@@ -31,8 +31,7 @@ namespace Zalvavia.eValidator.SharedLib.Models.Configuration
             }
 
             // Empty pieces are dropped, so "C:\A||" yields only "C:\A".
-            var setting = appSettings[settingName].Value.Split(separators, StringSplitOptions.RemoveEmptyEntries);
-            return setting;
+            return appSettings[settingName].Value.Split(separators, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public bool IsApplicationPathAllowed(string applicationPath)
