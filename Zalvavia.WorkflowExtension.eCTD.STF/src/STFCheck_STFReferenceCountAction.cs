@@ -62,7 +62,7 @@ public class STFCheck_STFReferenceCountAction : IWorkflowExtensionAction
         var finding = new List<string>();
 
         var stfLeafIds = new List<string>();
-        // This may rewrite xpath in place and fill submissionTypeItems; both must be set before
+        // This may rewrite xpath in place and fill stfLeafIds; both must be set before
         // SelectNodes runs.
         var stfSpecificXPath = WorkflowExtensionEctdStf.GetStfSpecificXPath(_engine, ref xpath, ref stfLeafIds);
             
