@@ -391,7 +391,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
         }
 
         /// <summary>
-        /// Set XmlWriter settings
+        /// Create XmlWriter settings
         /// </summary>
         /// <param name="file">Index file's path and name</param>
         /// <returns>XmlWriterSetting object</returns>
