@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Zalvavia.eValidator.SharedLib;
@@ -208,7 +209,10 @@ public class UpdatesForm : Form
         try
         {
             var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(path).Handle);
-            isSigned = cert.Verify();
+            // WinVerifyTrust checks the file's hash against its signature and the chain; the signer
+            // must be the publisher this program itself is signed by.
+            var publisher = new X509Certificate2(X509Certificate.CreateFromSignedFile(typeof(UpdatesForm).Assembly.Location));
+            isSigned = VerifyTrust(path) && cert.Subject == publisher.Subject;
         }
         catch (Exception exception)
         {
@@ -231,6 +235,54 @@ public class UpdatesForm : Form
             {
                 Close();
             }
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    private struct WinTrustFileInfo
+    {
+        public int cbStruct;
+        public string pcwszFilePath;
+        public IntPtr hFile;
+        public IntPtr pgKnownSubject;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct WinTrustData
+    {
+        public int cbStruct;
+        public IntPtr pPolicyCallbackData;
+        public IntPtr pSIPClientData;
+        public int dwUIChoice;
+        public int fdwRevocationChecks;
+        public int dwUnionChoice;
+        public IntPtr pFile;
+        public int dwStateAction;
+        public IntPtr hWVTStateData;
+        public IntPtr pwszURLReference;
+        public int dwProvFlags;
+        public int dwUIContext;
+        public IntPtr pSignatureSettings;
+    }
+
+    [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+    private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+    // WINTRUST_ACTION_GENERIC_VERIFY_V2 without UI (WTD_UI_NONE) on a file (WTD_CHOICE_FILE); 0 means trusted.
+    private static bool VerifyTrust(string path)
+    {
+        var fileInfo = new WinTrustFileInfo { cbStruct = Marshal.SizeOf<WinTrustFileInfo>(), pcwszFilePath = path };
+        var pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+        Marshal.StructureToPtr(fileInfo, pFile, false);
+        try
+        {
+            var data = new WinTrustData { cbStruct = Marshal.SizeOf<WinTrustData>(), dwUIChoice = 2, dwUnionChoice = 1, pFile = pFile };
+            return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), ref data) == 0;
+        }
+        finally
+        {
+            Marshal.DestroyStructure<WinTrustFileInfo>(pFile);
+            Marshal.FreeHGlobal(pFile);
         }
     }
 
