@@ -128,10 +128,10 @@ namespace Zalvavia.eValidator.SharedLib.Utilities
             // ConfigPath.
             GlobalConfiguration = new ValidatorConfiguration(Path.Combine(_engine.Configuration.ConfigPath, "system.config"), ConfigurationUserLevel.None);
 
+            ClientContext = clientContext;
+
             CreateFonts();
             ConfigPath = _engine.Configuration.ConfigPath;
-
-            ClientContext = clientContext;
         }
 
         public void InitConfig()
