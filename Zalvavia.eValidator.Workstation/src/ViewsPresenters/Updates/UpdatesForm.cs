@@ -233,6 +233,7 @@ public class UpdatesForm : Form
             }
             else
             {
+                _downloadProgress?.Close();
                 Close();
             }
         }
