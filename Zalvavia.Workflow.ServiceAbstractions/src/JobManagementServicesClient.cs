@@ -485,7 +485,7 @@ namespace Zalvavia.Workflow.ServiceAbstractions
                     new XElement("nSeverity", item.SeverityLevel),
                     new XElement("nCount", item.Count),
                     new XElement("sSeverity", item.SeverityName),
-                    new XElement("sActivity", item.SeverityName),
+                    new XElement("sActivity", item.StructurePath?.Split('/').Last()),
                     new XElement("sActivityPath", item.StructurePath)
                 ));
             }

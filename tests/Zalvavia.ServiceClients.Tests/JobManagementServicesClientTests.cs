@@ -39,4 +39,17 @@ public class JobManagementServicesClientTests
         Assert.Equal("/services/api/v5/JobTemplates/CreateJobFromTemplate?templateId=template%201", server.PathAndQuery);
         Assert.Equal("""{"Profile":"p.xml"}""", server.Body);
     }
+
+    [Fact]
+    public void GetResultFromDatabase_NamesTheActivityOfEachFinding()
+    {
+        using var server = new OneRequestServer(200, "application/json",
+            """[{"jobId":"job-1","structurePath":"Checks/Each file/File exists","severityLevel":3,"severityName":"error","count":2}]""");
+        var client = new Zalvavia.Workflow.ServiceAbstractions.JobManagementServicesClient(new JobManagementServicesClient(server.CreateClient()), null, null);
+
+        var table = System.Xml.Linq.XElement.Parse(client.GetResultFromDatabase("job-1", null, null, null, null)).Element("Table")!;
+
+        Assert.Equal("File exists", table.Element("sActivity")!.Value);
+        Assert.Equal("error", table.Element("sSeverity")!.Value);
+    }
 }
