@@ -145,6 +145,27 @@ public class JobTests : IDisposable
     }
 
     [Fact]
+    public void Loop_over_the_text_of_a_short_named_xml_file_runs_its_body_for_each_node()
+    {
+        var profile = _harness.WriteFile("profiles/job.xml", JobProfile().Replace("[enum]data.json,missing.json", "[xmltext]list.xml[xpath]//f"));
+        _harness.WriteFile("app/list.xml", "<l><f>data.json</f><f>missing.json</f></l>");
+        var application = Path.GetDirectoryName(_harness.WriteFile("app/data.json", "{}"))!;
+        var currentDirectory = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(application);
+        try
+        {
+            var run = _harness.RunJob(profile, application, "/p_expected:say \\\"hi\\\"\\/bye");
+
+            Assert.Equal("1:1;3:1;", run.Line("Results"));
+            Assert.Equal(new[] { "missing.json" }, Findings(run.XmlReport, "r2"));
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(currentDirectory);
+        }
+    }
+
+    [Fact]
     public void Rule_under_a_false_condition_does_not_run()
     {
         var run = Run("/p_expected:something else");

@@ -947,11 +947,11 @@ public class WorkflowLoop : WorkflowCompositeItem
                         break;
                     }
                 }
+            }
 
-                if (xmlDoc is null)
-                {
-                    xmlDoc = XmlHelper.LoadXmlFile(file, dtdProcessing);
-                }
+            if (xmlDoc is null)
+            {
+                xmlDoc = XmlHelper.LoadXmlFile(file, dtdProcessing);
             }
         }
         else
