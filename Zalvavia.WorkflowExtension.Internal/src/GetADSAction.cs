@@ -52,15 +52,14 @@ public class GetADSAction: IWorkflowExtensionAction
         {
             _engine.SetVariable(successVariable, "true");
         }
-        // This existence check is outside the try block, so a missing file raises
-        // FileNotFoundException to the caller instead of going through HandleError.
-        if (!File.Exists(file))
-        {
-            throw new FileNotFoundException();
-        }
-        
         try
         {
+            // A missing file goes through HandleError like any other failure.
+            if (!File.Exists(file))
+            {
+                throw new FileNotFoundException();
+            }
+        
             var fileInfo = new FileInfo(file);
             
             if (FileSystem.AlternateDataStreamExists(fileInfo, streamName))

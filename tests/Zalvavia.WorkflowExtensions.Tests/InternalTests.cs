@@ -11,6 +11,7 @@ public class InternalTests : IDisposable
     private const string AddPanel = "b74abd44-69b3-411f-b602-163aa2756bb5", AddSection = "b4461562-7609-41b9-a400-1272893ab82b",
         AddSectionItems = "7ac12821-8bca-4c06-8b21-f630dbc1bbdb", ChangeSeverity = "19c62709-25bd-4b8c-83f2-31f87a7f4356",
         AddAds = "00c62851-8870-4c0f-afcd-defe7c88d2b2", FileExistence = "196cfc86-d816-4b0e-8d72-a143cf753423",
+        GetAds = "d4144e82-51b5-4a04-910c-5a5adba4c28e",
         LocalizeFormatted = "6e107324-7403-441b-9197-bde59fb5c6dc", MakeUrl = "d59c8e0d-7547-4206-9a7c-c5e5923d4662";
 
     private readonly EngineHarness _harness = TestConfiguration.CreateHarness();
@@ -60,6 +61,17 @@ public class InternalTests : IDisposable
         Assert.Single(Findings(report, "empty"));
         Assert.Empty(Findings(report, "unknown"));
         Assert.Equal("1:0;3:2;", run.Line("Results"));
+    }
+
+    [Fact]
+    public void Reading_a_data_stream_of_a_missing_file_takes_the_error_path()
+    {
+        var file = Path.Combine(_harness.WorkFolder, "app", "missing.txt");
+        Run(_harness,
+            Rule("get", GetAds, ("file", file), ("stream_name", "note"), ("save_to_var", "p_note"), ("save_success_to", "p_get"), ("save_error_to", "p_get_error")),
+            WriteOut(_harness, "{{p_get}}|{{p_get_error}}"));
+
+        Assert.StartsWith("False|Error getting ADS note from " + file, ReadOut(_harness));
     }
 
     [Fact]
