@@ -41,19 +41,18 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 				_engine.SetVariable( saveSuccess, true );
 
 			OfficeOpenXml.ExcelRange cells;
-			// Only resolving the range is guarded; an exception from setting Merge escapes to the
-			// caller after success has already been set to true.
+			// Resolving the range and setting Merge (which throws on an overlap with a merged
+			// range) both go through HandleError.
 			try
 			{
 				cells = _documentManager.GetAddressedCells(parameters);
+				cells.Merge = true;
 			}
 			catch ( Exception ex )
 			{
 				_engine.HandleError( action, saveSuccess, saveError, reportError, "", ex.Message, ex );
 				return;
 			}
-
-			cells.Merge = true;
 		}
 
 

@@ -142,6 +142,20 @@ public sealed class OfficeDocumentsTests : IDisposable
         Assert.Equal(("true", "http://[broken"), (v["p_broken_ok"]!.ToLowerInvariant(), v["p_refs"]));
     }
 
+    [Fact]
+    public void Merging_over_part_of_a_merged_range_takes_the_error_path()
+    {
+        var book = Path.Combine(_harness.WorkFolder, "book.xlsx");
+
+        var (_, v) = RunJob(_harness, ["p_merged", "p_merge_error"], [
+            Rule("open", Open, ("file_path", book), ("create_if_not_exists", "true"), ("worksheet", "Data")),
+            Cell("merge", Merge, book, "A1:B1"),
+            Cell("again", Merge, book, "B1:C1", ("save_success_to", "p_merged"), ("save_error_to", "p_merge_error"))]);
+
+        Assert.Equal("false", v["p_merged"], ignoreCase: true);
+        Assert.Contains("partly merged", v["p_merge_error"]);
+    }
+
     /// <summary>A .docx (plain OOXML parts) with a paragraph, a bold Heading1, a 1x2 table (its row with row properties) and a paragraph with a hyperlink to <paramref name="link"/>; the same target as an external image (an external reference).</summary>
     private string WriteDocx(string name, string link)
     {
