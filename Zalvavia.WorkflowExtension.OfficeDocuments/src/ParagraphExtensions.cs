@@ -115,14 +115,14 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
                 // and not all of them will be set (like numbering ID and index). We can basically search for ID and index here.
                 if (knownProperties is not null)
                 {
-                    knownProperties.NumberingId ??= style.StyleParagraphProperties.NumberingProperties.NumberingId;
-                    knownProperties.NumberingLevelReference ??= style.StyleParagraphProperties.NumberingProperties.NumberingLevelReference;
+                    knownProperties.NumberingId ??= (NumberingId?)style.StyleParagraphProperties.NumberingProperties.NumberingId?.CloneNode(true);
+                    knownProperties.NumberingLevelReference ??= (NumberingLevelReference?)style.StyleParagraphProperties.NumberingProperties.NumberingLevelReference?.CloneNode(true);
                 }
                 else
                 {
-                    // The first style's own element is reused, so later ??= assignments write
-                    // ancestor values into that style's numbering properties.
-                    knownProperties = style.StyleParagraphProperties.NumberingProperties;
+                    // The first style's element is copied, so later ??= assignments fill in
+                    // ancestor values without changing the document's styles.
+                    knownProperties = (NumberingProperties)style.StyleParagraphProperties.NumberingProperties.CloneNode(true);
                 }
 
                 if (knownProperties.NumberingId is not null && knownProperties.NumberingLevelReference is not null)
