@@ -127,7 +127,7 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 
                 if (knownProperties.NumberingId is not null && knownProperties.NumberingLevelReference is not null)
                 {
-                    return style.StyleParagraphProperties.NumberingProperties;
+                    return knownProperties;
                 }
             }
 

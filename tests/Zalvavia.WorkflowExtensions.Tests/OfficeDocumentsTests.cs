@@ -156,6 +156,19 @@ public sealed class OfficeDocumentsTests : IDisposable
         Assert.Contains("partly merged", v["p_merge_error"]);
     }
 
+    [Fact]
+    public void A_paragraph_style_keeps_its_numbering_id_over_its_base_style()
+    {
+        var doc = WriteNumberedDocx("numbered.docx");
+
+        var (_, v) = RunJob(_harness, ["p_num_"], [
+            Rule("open", OpenWord, ("file_path", doc)),
+            Rule("next", NextParagraph, ("file_path", doc), ("save_result_to", "p_num"))]);
+
+        var numbering = XElement.Parse(v["p_num_"]!).Element("numbering")!;
+        Assert.Equal("2", (string)numbering.Element("numberingId")!);
+    }
+
     /// <summary>A .docx (plain OOXML parts) with a paragraph, a bold Heading1, a 1x2 table (its row with row properties) and a paragraph with a hyperlink to <paramref name="link"/>; the same target as an external image (an external reference).</summary>
     private string WriteDocx(string name, string link)
     {
@@ -192,6 +205,44 @@ public sealed class OfficeDocumentsTests : IDisposable
                 Paragraph(new XElement(w + "pPr", new XElement(w + "pStyle", new XAttribute(w + "val", "Heading1"))), Run("Results", new XElement(w + "rPr", new XElement(w + "b")))),
                 new XElement(w + "tbl", new XElement(w + "tr", new XElement(w + "trPr", new XElement(w + "cantSplit")), new XElement(w + "tc", Paragraph(Run("A1"))), new XElement(w + "tc", Paragraph(Run("B1"))))),
                 Paragraph(new XElement(w + "hyperlink", new XAttribute(r + "id", "rId5"), Run("link")), Run("End ")))));
+        return path;
+    }
+
+    /// <summary>A .docx with one paragraph of style Derived, which sets numbering id 2 and is based on style Base, which sets id 1 and level 1; both ids use one list with levels 0 and 1.</summary>
+    private string WriteNumberedDocx(string name)
+    {
+        var path = Path.Combine(_harness.WorkFolder, name);
+        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+        XNamespace ct = "http://schemas.openxmlformats.org/package/2006/content-types", w = W, rels = Rels;
+        const string Types = "application/vnd.openxmlformats-officedocument.wordprocessingml.", RelTypes = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/";
+        void Part(string entry, XElement content)
+        {
+            using var stream = zip.CreateEntry(entry).Open();
+            content.Save(stream);
+        }
+        XElement Relationship(string id, string type, string target) => new(rels + "Relationship", new XAttribute("Id", id), new XAttribute("Type", type), new XAttribute("Target", target));
+        XElement Override(string part, string type) => new(ct + "Override", new XAttribute("PartName", part), new XAttribute("ContentType", type));
+        XElement Val(string element, object value) => new(w + element, new XAttribute(w + "val", value));
+        XElement Style(string id, params object[] content) => new(w + "style", new XAttribute(w + "type", "paragraph"), new XAttribute(w + "styleId", id), content);
+        XElement Level(int level) => new(w + "lvl", new XAttribute(w + "ilvl", level), Val("numFmt", "decimal"));
+        XElement Num(int id) => new(w + "num", new XAttribute(w + "numId", id), Val("abstractNumId", 0));
+
+        Part("[Content_Types].xml", new XElement(ct + "Types",
+            new XElement(ct + "Default", new XAttribute("Extension", "rels"), new XAttribute("ContentType", "application/vnd.openxmlformats-package.relationships+xml")),
+            new XElement(ct + "Default", new XAttribute("Extension", "xml"), new XAttribute("ContentType", "application/xml")),
+            Override("/word/document.xml", Types + "document.main+xml"), Override("/word/styles.xml", Types + "styles+xml"), Override("/word/numbering.xml", Types + "numbering+xml"),
+            Override("/docProps/core.xml", "application/vnd.openxmlformats-package.core-properties+xml")));
+        Part("_rels/.rels", new XElement(rels + "Relationships", Relationship("rId1", RelTypes + "officeDocument", "word/document.xml"),
+            Relationship("rId2", "http://schemas.openxmlformats.org/package/2006/relationships/metadata/core-properties", "docProps/core.xml")));
+        Part("docProps/core.xml", new XElement(XName.Get("coreProperties", "http://schemas.openxmlformats.org/package/2006/metadata/core-properties")));
+        Part("word/_rels/document.xml.rels", new XElement(rels + "Relationships", Relationship("rId1", RelTypes + "styles", "styles.xml"), Relationship("rId2", RelTypes + "numbering", "numbering.xml")));
+        Part("word/styles.xml", new XElement(w + "styles", new XAttribute(XNamespace.Xmlns + "w", W),
+            Style("Base", new XElement(w + "pPr", new XElement(w + "numPr", Val("ilvl", 1), Val("numId", 1)))),
+            Style("Derived", Val("basedOn", "Base"), new XElement(w + "pPr", new XElement(w + "numPr", Val("numId", 2))))));
+        Part("word/numbering.xml", new XElement(w + "numbering", new XAttribute(XNamespace.Xmlns + "w", W),
+            new XElement(w + "abstractNum", new XAttribute(w + "abstractNumId", 0), Level(0), Level(1)), Num(1), Num(2)));
+        Part("word/document.xml", new XElement(w + "document", new XAttribute(XNamespace.Xmlns + "w", W), new XElement(w + "body",
+            new XElement(w + "p", new XElement(w + "pPr", Val("pStyle", "Derived")), new XElement(w + "r", new XElement(w + "t", "Item"))))));
         return path;
     }
 }
