@@ -97,7 +97,7 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 					{
 						// A numbered paragraph whose level cannot be resolved still gets a
 						// numbering element, with "unknown" as its level.
-						var level = GetCorrespondingLevel( numberingProperties );
+						var level = GetCorrespondingLevel( numberingProperties, paragraph );
 						resultDoc.Root.Add( new XElement( "numbering", new object[] {
 							new XElement( "numberingId", numberingProperties.NumberingId?.Val?.ToString() ),
 							new XElement( "level", level == null ? "unknown" : XElement.Parse( level.OuterXml ) )
@@ -133,17 +133,17 @@ namespace Zalvavia.Workflow.Extension.OfficeDocuments
 
 		/// <summary>
 		/// Resolves numId and ilvl to the Level definition through the numbering part. Returns null
-		/// if the element has no Document ancestor or either lookup fails.
+		/// if the paragraph has no Document ancestor or either lookup fails.
 		/// </summary>
-		internal static Level? GetCorrespondingLevel( NumberingProperties numberingProperties )
+		internal static Level? GetCorrespondingLevel( NumberingProperties numberingProperties, Paragraph paragraph )
 		{
 			int? numberingId = numberingProperties.NumberingId?.Val?.Value;
 			// A missing ilvl is treated as level 0.
 			int numberingLevel = numberingProperties.NumberingLevelReference?.Val?.Value ?? 0;
 
-			OpenXmlElement? currentElement = numberingProperties;
+			OpenXmlElement? currentElement = paragraph;
 			// Walks up to the Document root because the numbering part is reachable only from
-			// there.
+			// there. It starts at the paragraph, since numbering taken from a style lies outside it.
 			while ( currentElement != null && !( currentElement is Document ) )
 				currentElement = currentElement.Parent;
 

@@ -157,7 +157,7 @@ public sealed class OfficeDocumentsTests : IDisposable
     }
 
     [Fact]
-    public void A_paragraph_style_keeps_its_numbering_id_over_its_base_style()
+    public void A_paragraph_style_takes_its_numbering_id_and_the_level_its_base_style_sets()
     {
         var doc = WriteNumberedDocx("numbered.docx");
 
@@ -167,6 +167,7 @@ public sealed class OfficeDocumentsTests : IDisposable
 
         var numbering = XElement.Parse(v["p_num_"]!).Element("numbering")!;
         Assert.Equal("2", (string)numbering.Element("numberingId")!);
+        Assert.Equal("1", (string?)numbering.Element("level")!.Element("lvl")?.Attribute("ilvl"));
     }
 
     /// <summary>A .docx (plain OOXML parts) with a paragraph, a bold Heading1, a 1x2 table (its row with row properties) and a paragraph with a hyperlink to <paramref name="link"/>; the same target as an external image (an external reference).</summary>
