@@ -72,32 +72,32 @@ public class CheckFastWebViewAction :
             showIgnored, _logger))
             return;
 
-        using var pdfFile = File.Open(pdfpath, FileMode.Open, FileAccess.Read,
-            FileShare.Read);
-
-        // The file is handed to PDFium through availability callbacks instead of being loaded
-        // whole; the length cast to uint limits this to files under 4 GB.
-        using var fileProvider = new PdfDataAvail<Stream>(
-                            _pdfium, (uint)pdfFile.Length,
-                            pdfFile,
-                            (stream, offset, size) =>
-                            {
-                                // An empty array signals that the requested range could not be
-                                // supplied; a partial buffer is never returned.
-                                if (stream.Seek(offset, SeekOrigin.Begin) != offset)
-                                    return Array.Empty<byte>(); //data not available
-
-                                var data = new byte[size];
-                                if (stream.Read(data, 0, (int)size) != (int)size)
-                                    return Array.Empty<byte>();  //not enough data read
-
-                                return data;
-                            },
-                            (stream, offset, size) => offset + size <= stream.Length,
-                            null);
-
         try
         {
+            using var pdfFile = File.Open(pdfpath, FileMode.Open, FileAccess.Read,
+                FileShare.Read);
+
+            // The file is handed to PDFium through availability callbacks instead of being loaded
+            // whole; the length cast to uint limits this to files under 4 GB.
+            using var fileProvider = new PdfDataAvail<Stream>(
+                                _pdfium, (uint)pdfFile.Length,
+                                pdfFile,
+                                (stream, offset, size) =>
+                                {
+                                    // An empty array signals that the requested range could not be
+                                    // supplied; a partial buffer is never returned.
+                                    if (stream.Seek(offset, SeekOrigin.Begin) != offset)
+                                        return Array.Empty<byte>(); //data not available
+
+                                    var data = new byte[size];
+                                    if (stream.Read(data, 0, (int)size) != (int)size)
+                                        return Array.Empty<byte>();  //not enough data read
+
+                                    return data;
+                                },
+                                (stream, offset, size) => offset + size <= stream.Length,
+                                null);
+
             using var pdfDocument = PdfDocument.Load(fileProvider,
                 out var hasLength, null);
 

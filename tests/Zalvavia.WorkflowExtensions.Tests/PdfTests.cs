@@ -213,6 +213,16 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
+    public void Fast_web_view_of_a_missing_file_is_only_logged_and_the_job_goes_on()
+    {
+        var pdf = WriteSample();
+        var run = Run(Rule("missing", CheckFastWebView, ("pdf", Output("app/missing.pdf")), ("save_result_to", "p_fwv")), Rule("fwv", CheckFastWebView, ("pdf", pdf)));
+
+        Assert.Empty(Findings(run, "missing"));
+        Assert.Equal(new[] { pdf }, Findings(run, "fwv"));
+    }
+
+    [Fact]
     public void Page_dimensions_are_measured_and_checked_against_A4_and_Letter()
     {
         var pdf = WriteSample();
