@@ -83,7 +83,7 @@ namespace Zalvavia.Workflow.Extension.Pdf
             {
                 _logger.LogError(ex, ex.Message);
                 if (!Common.PdfFileNotFound(ex, pdfFile))
-                    _engine.HandleError(action, saveSuccessTo, string.Empty, false, _engine.Localization.AddWrapperWithDefault(WorkflowConstants.I18N_TXT_RPT_PDF_CORRUPTED_OR_INVALID, "Document(s) could not be opened"), pdfFile);
+                    _engine.HandleError(action, saveSuccessTo, saveErrorTo, reportError, _engine.Localization.AddWrapperWithDefault(WorkflowConstants.I18N_TXT_RPT_PDF_CORRUPTED_OR_INVALID, "Document(s) could not be opened"), pdfFile);
                 return;
             }
 

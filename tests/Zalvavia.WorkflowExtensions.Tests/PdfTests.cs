@@ -325,6 +325,17 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
+    public void Info_item_of_an_unreadable_file_is_reported_and_saved_as_the_error()
+    {
+        var junk = _harness.WriteFile("app/junk.pdf", "not a pdf");
+        var run = Run(Rule("junk", GetPDFInfoItem, ("pdf", junk), ("item_name", "Title"), ("report_error", "true"), ("save_error_to", "p_error")), Dump("p_error"));
+
+        var subject = run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "junk").Descendants("subject").Single();
+        Assert.Equal(("Document(s) could not be opened", junk), ((string?)subject.Element("details"), (string?)subject.Element("finding")));
+        Assert.Equal(junk, Variable("p_error"));
+    }
+
+    [Fact]
     public void Annotations_other_than_links_are_found_and_removed_by_type()
     {
         var pdf = WriteSample();
