@@ -96,7 +96,8 @@ namespace Zalvavia.Workflow.Extension.Pdf
                     _engine.SetVariable(saveSuccessTo, "true");
 
                 // As text: Info strings are often UTF-16 or PDFDocEncoding, which the raw bytes are not.
-                string value = info?.GetStringValue(itemName) ?? string.Empty;
+                // The accepted name ModifyDate reads the Info key ModDate.
+                string value = info?.GetStringValue(itemName == "ModifyDate" ? "ModDate" : itemName) ?? string.Empty;
                 // The listed names are accepted even when the entry is missing, giving an empty
                 // value with no error. Any other name is an error only if the Info dictionary
                 // lacks that key.

@@ -336,6 +336,15 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
+    public void Modification_date_is_read_under_its_accepted_name()
+    {
+        var pdf = WritePdf("dated.pdf", "/Info 4 0 R", [.. OnePage, "<< /ModDate (D:20260102030405Z) >>"]);
+        Run(Rule("modified", GetPDFInfoItem, ("pdf", pdf), ("item_name", "ModifyDate"), ("save_value_to", "p_modified")), Dump("p_modified"));
+
+        Assert.Equal("D:20260102030405Z", Variable("p_modified"));
+    }
+
+    [Fact]
     public void Annotations_other_than_links_are_found_and_removed_by_type()
     {
         var pdf = WriteSample();
