@@ -161,10 +161,9 @@ internal static class WorkflowEngineExtensions
 			{
 				foreach (var current in action.EnumerateActions())
 				{
-					// The same info object is passed down, so every entry added for one annotation
-					// is that single instance, left with the values of the last nested action
-					// visited.
-					AppendActionInfo(list, info, current);
+					// Each nested action gets its own copy of the annotation's entry, with its own
+					// action type and script.
+					AppendActionInfo(list, new AnnotationInfo(info) { JSCode = String.Empty }, current);
 				}
 			}
 		}

@@ -41,6 +41,7 @@ public class PdfTests : IDisposable
     private const string CheckVNeeS010 = "F75A6FB2-BAAE-4F88-87E8-E06CE35E825A";
     private const string CheckVNeeS011 = "81CFF407-799C-4842-8134-39BD5D92BC76";
     private const string CheckVNeeS011Ctd = "A4E24B06-7AE0-4D87-94F6-89F11A7B5C3F";
+    private const string FindAnnotations2 = "E565EF30-51F3-494E-A280-F43475063447";
     private const string FindIncorrectFontColors = "695E6A90-DFC7-4D9D-9B93-FAF7046EFBE1";
     private const string FindDocumentLevelJavaScript = "56B03C18-7CFF-4274-98B7-36B34D591F94";
 
@@ -360,6 +361,16 @@ public class PdfTests : IDisposable
         Assert.Equal(new[] { pdf, "3", "1" }, Findings(run, "remove"));
         Assert.Empty(Findings(run, "again"));
         Assert.Equal("4", Variable("p_links"));
+    }
+
+    [Fact]
+    public void Each_nested_action_of_an_annotation_keeps_its_own_type()
+    {
+        var pdf = WritePdf("nested.pdf", "", [.. OnePage[..2], "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            "<< /Type /Annot /Subtype /Link /Rect [72 600 200 620] /Border [0 0 0] /A << /S /URI /URI (https://example.org/) /Next << /S /JavaScript /JS (app.alert(1);) >> >> >>"]);
+        Run(Rule("uri", FindAnnotations2, ("pdf", pdf), ("action_types", "URI"), ("process_multi_actions", "true"), ("save_result_to_file", Output("uri.xml"))));
+
+        Assert.Single(XDocument.Load(Output("uri.xml")).Root!.Elements("annotation"));
     }
 
     [Fact]
