@@ -12,8 +12,9 @@ using System.Collections.Concurrent;
 namespace Zalvavia.Workflow.Extension.Pdf;
 
 /// <summary>
-/// Workflow action that reports every file under a TOC's folder which neither a link nor a bookmark
-/// in that TOC points to, and optionally reports links into add-info folders.
+/// Workflow action that reports every file under a TOC's folder, other than those of the ignore
+/// list, which neither a link nor a bookmark in that TOC points to, and optionally reports links
+/// into add-info folders.
 /// </summary>
 public class Check_VNeeS_011_CTDAction(IWorkflowEngine engine, IBackboneManager backboneManager, IPdfWorkflowContext context, ILogger<Check_VNeeS_011_CTDAction> logger) : PdfiumAction(engine, backboneManager, context, logger), IWorkflowExtensionAction
 {
@@ -33,6 +34,7 @@ public class Check_VNeeS_011_CTDAction(IWorkflowEngine engine, IBackboneManager 
     {
         string folder;
         string tocFile = parameters.GetParameterResolved("toc_file", false) ?? string.Empty;
+        string ignoreFileList = parameters.GetParameter("ignore_file_list", string.Empty);
         
         bool forbidLinks = _engine.BoolFromString(parameters.GetParameterResolved("forbid_links_to_add_info", false, "false"));
 
@@ -126,7 +128,7 @@ public class Check_VNeeS_011_CTDAction(IWorkflowEngine engine, IBackboneManager 
                 }
 
                 // perform the checking
-                foreach (string filepdf in Workflow.Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger).Where(f => !string.Equals(Path.GetFileName(f), "m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(Path.GetFileName(f), "m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !links.ContainsKey(f) && !bookmarks.ContainsKey(f)))
+                foreach (string filepdf in Workflow.Common.IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger).Where(f => !string.Equals(Path.GetFileName(f), "m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(Path.GetFileName(f), "m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && (string.IsNullOrEmpty(ignoreFileList) || !_engine.IgnoreFile(f, ignoreFileList)) && !links.ContainsKey(f) && !bookmarks.ContainsKey(f)))
                 {
                     // find absences of links to toc file
                     _engine.Reporting.AddFindingPdf(action, file, file, false, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + filepdf);

@@ -41,6 +41,7 @@ public class PdfTests : IDisposable
     private const string CheckVNeeS010 = "F75A6FB2-BAAE-4F88-87E8-E06CE35E825A";
     private const string CheckVNeeS011 = "81CFF407-799C-4842-8134-39BD5D92BC76";
     private const string CheckVNeeS011Ctd = "A4E24B06-7AE0-4D87-94F6-89F11A7B5C3F";
+    private const string CheckVNeeS011CtdYapp = "131A78DC-9044-4DE7-99F3-3453001ED189";
     private const string FindAnnotations2 = "E565EF30-51F3-494E-A280-F43475063447";
     private const string FindIncorrectFontColors = "695E6A90-DFC7-4D9D-9B93-FAF7046EFBE1";
     private const string FindDocumentLevelJavaScript = "56B03C18-7CFF-4274-98B7-36B34D591F94";
@@ -594,6 +595,21 @@ public class PdfTests : IDisposable
         var run = Run(Rule("ctd", CheckVNeeS011Ctd, ("toc_file", "m2-toc.pdf")));
 
         Assert.Contains("Missing link to " + lonely, Findings(run, "ctd"));
+    }
+
+    [Fact]
+    public void Files_of_the_ignore_list_need_no_link_from_a_module_toc()
+    {
+        WritePdf("m/m2-toc.pdf", "", [.. OnePage[..2], "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            "<< /Type /Annot /Subtype /Link /Rect [72 600 200 620] /Border [0 0 0] /A << /S /GoToR /F (doc.pdf) /D [0 /Fit] >> >>"]);
+        WritePdf("m/doc.pdf", "", OnePage);
+        var lonely = WritePdf("m/lonely.pdf", "", OnePage);
+        _harness.WriteFile("app/m/unused.txt", "not linked, ignored");
+        var run = Run(Rule("ctd", CheckVNeeS011Ctd, ("toc_file", "m2-toc.pdf"), ("ignore_file_list", "unused.txt")),
+            Rule("yapp", CheckVNeeS011CtdYapp, ("toc_file", "m2-toc.pdf"), ("ignore_file_list", "unused.txt")));
+
+        Assert.Equal(new[] { "Missing link to " + lonely }, Findings(run, "ctd").Where(text => !text.EndsWith("m2-toc.pdf")));
+        Assert.Equal(new[] { "Missing link to " + lonely }, Findings(run, "yapp").Where(text => !text.EndsWith("m2-toc.pdf")));
     }
 
     /// <summary>A one-page PDF encrypted with the standard security handler (<see cref="StandardSecurity"/>).</summary>

@@ -11,7 +11,8 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
 {
     /// <summary>
     /// Yapp-mode variant of the CTD table-of-contents check: every file under the folder of each
-    /// matching TOC file must be reached by a link or a bookmark.
+    /// matching TOC file, other than those of the ignore list, must be reached by a link or a
+    /// bookmark.
     /// </summary>
     public class Check_VNeeS_011_CTDAction : Pdf.Check_VNeeS_011_CTDAction
     {
@@ -25,6 +26,7 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
         public override void Execute(IWorkflowAction action, IActionParameters parameters)
         {
             string tocFile = parameters.GetParameterResolved("toc_file") ?? string.Empty;
+            string ignoreFileList = parameters.GetParameter("ignore_file_list", string.Empty);
             bool forbidAddInfoLinks = _engine.BoolFromString(parameters.GetParameterResolved("forbid_links_to_add_info", false, "false"));
             // Read unresolved, unlike the other flags, so the raw parameter text decides
             // multi-action handling.
@@ -119,8 +121,8 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                         }
                     }
 
-                    // Generate missing-link findings for any file not present in either dictionary
-                    foreach (var missing in IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger).Where(f => !string.Equals(Path.GetFileName(f), "m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(Path.GetFileName(f), "m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && links.ContainsKey(f) == false && bookmarks.ContainsKey(f) == false))
+                    // Generate missing-link findings for any file not ignored and not present in either dictionary
+                    foreach (var missing in IO.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories, null, _logger).Where(f => !string.Equals(Path.GetFileName(f), "m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !string.Equals(Path.GetFileName(f), "m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && (string.IsNullOrEmpty(ignoreFileList) || !_engine.IgnoreFile(f, ignoreFileList)) && links.ContainsKey(f) == false && bookmarks.ContainsKey(f) == false))
                     {
                         _engine.Reporting.AddFindingPdf(action, file, file, false, _engine.Localization.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + missing);
                     }
