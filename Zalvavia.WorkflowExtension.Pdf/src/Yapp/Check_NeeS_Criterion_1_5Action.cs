@@ -64,8 +64,8 @@ namespace Zalvavia.Workflow.Extension.Pdf.Yapp
                 IEnumerable<LinkInfo> hyperlinks;
                 try
                 {
-                    // CheckExternalMailtoTarget takes the include_encrypted value here, so both
-                    // settings vary together.
+                    // include_encrypted decides, as in the sibling checks, whether the links of an
+                    // encrypted page are read at all.
                     hyperlinks = _context.YappGetHyperlinks(pdfFile, doc, processMultiAction, caseSensitive, checkDestinations: false, totalCountOnly: false, includeEncrypted: includeEncrypted, _logger);
                 }
                 catch (Exception ex)
