@@ -41,6 +41,8 @@ public class PdfTests : IDisposable
     private const string CheckVNeeS010 = "F75A6FB2-BAAE-4F88-87E8-E06CE35E825A";
     private const string CheckVNeeS011 = "81CFF407-799C-4842-8134-39BD5D92BC76";
     private const string CheckVNeeS011Ctd = "A4E24B06-7AE0-4D87-94F6-89F11A7B5C3F";
+    private const string CheckVNeeS011CtdYapp = "131A78DC-9044-4DE7-99F3-3453001ED189";
+    private const string FindAnnotations2 = "E565EF30-51F3-494E-A280-F43475063447";
     private const string FindIncorrectFontColors = "695E6A90-DFC7-4D9D-9B93-FAF7046EFBE1";
     private const string FindDocumentLevelJavaScript = "56B03C18-7CFF-4274-98B7-36B34D591F94";
 
@@ -213,6 +215,16 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
+    public void Fast_web_view_of_a_missing_file_is_only_logged_and_the_job_goes_on()
+    {
+        var pdf = WriteSample();
+        var run = Run(Rule("missing", CheckFastWebView, ("pdf", Output("app/missing.pdf")), ("save_result_to", "p_fwv")), Rule("fwv", CheckFastWebView, ("pdf", pdf)));
+
+        Assert.Empty(Findings(run, "missing"));
+        Assert.Equal(new[] { pdf }, Findings(run, "fwv"));
+    }
+
+    [Fact]
     public void Page_dimensions_are_measured_and_checked_against_A4_and_Letter()
     {
         var pdf = WriteSample();
@@ -315,6 +327,26 @@ public class PdfTests : IDisposable
     }
 
     [Fact]
+    public void Info_item_of_an_unreadable_file_is_reported_and_saved_as_the_error()
+    {
+        var junk = _harness.WriteFile("app/junk.pdf", "not a pdf");
+        var run = Run(Rule("junk", GetPDFInfoItem, ("pdf", junk), ("item_name", "Title"), ("report_error", "true"), ("save_error_to", "p_error")), Dump("p_error"));
+
+        var subject = run.XmlReport.Descendants("check").Single(check => (string?)check.Element("id") == "junk").Descendants("subject").Single();
+        Assert.Equal(("Document(s) could not be opened", junk), ((string?)subject.Element("details"), (string?)subject.Element("finding")));
+        Assert.Equal(junk, Variable("p_error"));
+    }
+
+    [Fact]
+    public void Modification_date_is_read_under_its_accepted_name()
+    {
+        var pdf = WritePdf("dated.pdf", "/Info 4 0 R", [.. OnePage, "<< /ModDate (D:20260102030405Z) >>"]);
+        Run(Rule("modified", GetPDFInfoItem, ("pdf", pdf), ("item_name", "ModifyDate"), ("save_value_to", "p_modified")), Dump("p_modified"));
+
+        Assert.Equal("D:20260102030405Z", Variable("p_modified"));
+    }
+
+    [Fact]
     public void Annotations_other_than_links_are_found_and_removed_by_type()
     {
         var pdf = WriteSample();
@@ -330,6 +362,16 @@ public class PdfTests : IDisposable
         Assert.Equal(new[] { pdf, "3", "1" }, Findings(run, "remove"));
         Assert.Empty(Findings(run, "again"));
         Assert.Equal("4", Variable("p_links"));
+    }
+
+    [Fact]
+    public void Each_nested_action_of_an_annotation_keeps_its_own_type()
+    {
+        var pdf = WritePdf("nested.pdf", "", [.. OnePage[..2], "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            "<< /Type /Annot /Subtype /Link /Rect [72 600 200 620] /Border [0 0 0] /A << /S /URI /URI (https://example.org/) /Next << /S /JavaScript /JS (app.alert(1);) >> >> >>"]);
+        Run(Rule("uri", FindAnnotations2, ("pdf", pdf), ("action_types", "URI"), ("process_multi_actions", "true"), ("save_result_to_file", Output("uri.xml"))));
+
+        Assert.Single(XDocument.Load(Output("uri.xml")).Root!.Elements("annotation"));
     }
 
     [Fact]
@@ -553,6 +595,21 @@ public class PdfTests : IDisposable
         var run = Run(Rule("ctd", CheckVNeeS011Ctd, ("toc_file", "m2-toc.pdf")));
 
         Assert.Contains("Missing link to " + lonely, Findings(run, "ctd"));
+    }
+
+    [Fact]
+    public void Files_of_the_ignore_list_need_no_link_from_a_module_toc()
+    {
+        WritePdf("m/m2-toc.pdf", "", [.. OnePage[..2], "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R] >>",
+            "<< /Type /Annot /Subtype /Link /Rect [72 600 200 620] /Border [0 0 0] /A << /S /GoToR /F (doc.pdf) /D [0 /Fit] >> >>"]);
+        WritePdf("m/doc.pdf", "", OnePage);
+        var lonely = WritePdf("m/lonely.pdf", "", OnePage);
+        _harness.WriteFile("app/m/unused.txt", "not linked, ignored");
+        var run = Run(Rule("ctd", CheckVNeeS011Ctd, ("toc_file", "m2-toc.pdf"), ("ignore_file_list", "unused.txt")),
+            Rule("yapp", CheckVNeeS011CtdYapp, ("toc_file", "m2-toc.pdf"), ("ignore_file_list", "unused.txt")));
+
+        Assert.Equal(new[] { "Missing link to " + lonely }, Findings(run, "ctd").Where(text => !text.EndsWith("m2-toc.pdf")));
+        Assert.Equal(new[] { "Missing link to " + lonely }, Findings(run, "yapp").Where(text => !text.EndsWith("m2-toc.pdf")));
     }
 
     /// <summary>A one-page PDF encrypted with the standard security handler (<see cref="StandardSecurity"/>).</summary>
