@@ -46,10 +46,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             string xmlFile = parameters.GetParameterResolved("xml_file", escape: false);
             string backboneKey = parameters.GetParameterResolved("backbone_key", escape: false, defaultValue: @"jp_1.0");
             List<string> operations = new List<string>();
-            // The value is split on commas with no trimming, so "new, replace" yields " replace",
-            // which never matches. An empty parameter gives one empty entry, so the count is never
-            // zero and the filter is always applied.
-            operations.AddRange(parameters.GetParameterResolved("operations", escape: false).Split(','));
+            // The value is split on commas and trimmed, so "new, replace" yields "replace"; an empty
+            // parameter gives no entry, so every leaf is checked.
+            operations.AddRange(parameters.GetParameterResolved("operations", escape: false).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
             bool parseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd", escape: false));
 
             xmlFile = _backboneManager.GetIndexFileFromBackboneKeyOrFile(action, xmlFile, true);

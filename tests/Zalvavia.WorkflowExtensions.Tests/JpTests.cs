@@ -59,6 +59,32 @@ public class JpTests : IDisposable
             $"The file name exceeds the maximum length | {LongFile}"], Findings(report, "length"));
     }
 
+    /// <summary>Two leaves refer to modified files that do not exist: an empty operations list checks every
+    /// leaf, and a listed operation counts with the spaces after the comma.</summary>
+    [Fact]
+    public void Modified_file_check_takes_an_empty_or_spaced_operations_list()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0001", [new Leaf("m2", "m2/m2.pdf")]);
+        var jp = Path.Combine(app.SequenceFolder("0001"), "m1", "jp");
+        var sums = new[] { "a.pdf", "b.pdf" }.ToDictionary(file => file, file => Md5(Encoding.UTF8.GetBytes(File.ReadAllText(_harness.WriteFile(Path.Combine(jp, file), file)))));
+        File.WriteAllText(Path.Combine(jp, "jp-regional.xml"), $"""
+            <jp:jp-regional xmlns:jp="http://www.pmda.go.jp/ectd/jp" xmlns:xlink="http://www.w3c.org/1999/xlink"><jp:content-block param="m1/jp">
+            {DocContent("a.pdf", "A", "new", sums["a.pdf"], "gone-a.pdf")}{DocContent("b.pdf", "B", "replace", sums["b.pdf"], "gone-b.pdf")}
+            </jp:content-block></jp:jp-regional>
+            """);
+        var regional = "{{r_sequence_path}}/m1/jp/jp-regional.xml";
+        var profile = _harness.WriteFile("profiles/jp-operations.xml", Profile(string.Concat(
+            Rule("all", ModFileExistence, ("xml_file", regional), ("operations", "")),
+            Rule("listed", ModFileExistence, ("xml_file", regional), ("operations", "new, replace")))));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0001").XmlReport;
+
+        string[] both = ["The referenced file was not found | modified: gone-a.pdf (xlink:href:a.pdf)", "The referenced file was not found | modified: gone-b.pdf (xlink:href:b.pdf)"];
+        Assert.Equal(both, Findings(report, "all"));
+        Assert.Equal(both, Findings(report, "listed"));
+    }
+
     /// <summary>JP index files are cumulative: 0001 repeats 0000's leaves a, b (b with another title) but not d,
     /// and adds c pointing into 0000.</summary>
     [Fact]
