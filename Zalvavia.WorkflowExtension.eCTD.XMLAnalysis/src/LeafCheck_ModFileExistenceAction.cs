@@ -53,9 +53,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
         {
             string? xmlFile = parameters.GetParameterResolved("xml_file");
             List<string?> opers = [];
-            // With an empty operations list every leaf is checked; entries are compared exactly,
-            // with spaces kept.
-            opers.AddRange(parameters.GetParameterResolved("operations").Split(',', StringSplitOptions.RemoveEmptyEntries));
+            // With an empty operations list every leaf is checked; entries are trimmed, so
+            // "new, replace" yields "replace".
+            opers.AddRange(parameters.GetParameterResolved("operations").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
             bool blnParseDTD = _engine.BoolFromString(parameters.GetParameterResolved("parse_dtd"));
             // Both the default and an explicitly empty value resolve to true for this flag and for

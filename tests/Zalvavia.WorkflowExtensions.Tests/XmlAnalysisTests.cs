@@ -85,6 +85,20 @@ public class XmlAnalysisTests : IDisposable
         Assert.Equal(["/0001/index.xml | Line 21, column 18: 'remove' is not in the enumeration list."], Findings(report, "valid"));
     }
 
+    /// <summary>0001's replace leaf points to a leaf 0000 lacks; the operations are listed with a space after the comma.</summary>
+    [Fact]
+    public void Modified_file_check_trims_the_listed_operations()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("a", "m2/a.pdf")]);
+        app.WriteSequence("0001", [new Leaf("b1", "m2/b.pdf", "replace", ModifiedFile: "../0000/index.xml#nope")]);
+        var profile = _harness.WriteFile("profiles/modfile.xml", Profile(Rule("modfile", LeafCheck_ModFileExistence, ("xml_file", "{{r_sequence_path}}/index.xml"), ("operations", "new, replace"), ("parse_dtd", "false"))));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
+
+        Assert.StartsWith("The referenced leaf was not found | /0001/index.xml : ../0000/index.xml#nope - ID=[b1]", Assert.Single(Findings(report, "modfile")));
+    }
+
     /// <summary>
     /// Offline, 0000's DTD at an unmapped web address is refused, so 0000 cannot be loaded; the
     /// profile allows another backbone only, so 0001's ICH index is found but inappropriate.
