@@ -264,22 +264,22 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
                     // below "9", so numeric values of different lengths can give unexpected
                     // findings.
                     if (relation.Equals(CustomRelation.GreaterThan) &&
-                        string.Compare(checkNode.InnerXml, initialNodes.Current.InnerXml, StringComparison.Ordinal) < 0)
-                    {
-                        _engine.Reporting.AddFinding(action, null, null, subject, false, false, false, new[] { finding });
-                    }
-                    if (relation.Equals(CustomRelation.GreaterThanOrEqualTo) &&
                         string.Compare(checkNode.InnerXml, initialNodes.Current.InnerXml, StringComparison.Ordinal) <= 0)
                     {
                         _engine.Reporting.AddFinding(action, null, null, subject, false, false, false, new[] { finding });
                     }
+                    if (relation.Equals(CustomRelation.GreaterThanOrEqualTo) &&
+                        string.Compare(checkNode.InnerXml, initialNodes.Current.InnerXml, StringComparison.Ordinal) < 0)
+                    {
+                        _engine.Reporting.AddFinding(action, null, null, subject, false, false, false, new[] { finding });
+                    }
                     if (relation.Equals(CustomRelation.SmallerThan) &&
-                        string.Compare(checkNode.InnerXml, initialNodes.Current.InnerXml, StringComparison.Ordinal) > 0)
+                        string.Compare(checkNode.InnerXml, initialNodes.Current.InnerXml, StringComparison.Ordinal) >= 0)
                     {
                         _engine.Reporting.AddFinding(action, null, null, subject, false, false, false, new[] { finding });
                     }
                     if (relation.Equals(CustomRelation.SmallerThanOrEqualTo) &&
-                        string.Compare(checkNode.InnerXml, initialNodes.Current.InnerXml, StringComparison.Ordinal) >= 0)
+                        string.Compare(checkNode.InnerXml, initialNodes.Current.InnerXml, StringComparison.Ordinal) > 0)
                     {
                         _engine.Reporting.AddFinding(action, null, null, subject, false, false, false, new[] { finding });
                     }

@@ -20,6 +20,7 @@ public class XmlAnalysisTests : IDisposable
     private const string LeafCheck_PathLength = "bdbe2485-9dd3-4626-b46a-63e5f6035798";
     private const string ValidateAllBackbones = "c504a5f6-8367-421d-b9f0-3c305d227678";
     private const string CheckValueHistory = "2fe44dcd-99a5-40be-ad6b-f0f5f8307429";
+    private const string CheckValueHistoryByNavigator = "849DA198-9C91-43C5-97E9-ACBE090F4017";
     private const string CheckElementHistory = "2c86a49e-1305-40aa-85bd-c7cf770e150a";
     private const string CheckTransition = "570d9ffb-ef8c-46dd-898b-e31b7fdbee99";
     private const string AutoDetectFormat = "b1806836-b0b0-42cf-a1ce-ecf15bcff194", WriteValueToFile = "31ed659c-293f-4a4b-9a26-2cd54804cdc3",
@@ -97,6 +98,26 @@ public class XmlAnalysisTests : IDisposable
         var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
 
         Assert.StartsWith("The referenced leaf was not found | /0001/index.xml : ../0000/index.xml#nope - ID=[b1]", Assert.Single(Findings(report, "modfile")));
+    }
+
+    /// <summary>0000 and 0001 have the same dtd-version: a strict relation is broken, an "or equal" one holds.</summary>
+    [Fact]
+    public void Value_history_by_navigator_reports_an_equal_value_for_strict_relations_only()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("a", "m2/a.pdf")]);
+        app.WriteSequence("0001", [new Leaf("b", "m2/b.pdf")]);
+        var profile = _harness.WriteFile("profiles/history.xml", Profile(string.Concat(new[] { "GreaterThan", "GreaterThanOrEqualTo", "SmallerThan", "SmallerThanOrEqualTo" }.Select(relation =>
+            Rule(relation, CheckValueHistoryByNavigator, ("xml_file", "{{r_sequence_path}}/index.xml"), ("xpath", "/ectd:ectd/@dtd-version"), ("custom_relation", relation),
+                ("options", "check_against_previous_sequence"), ("parse_dtd", "false"))))));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0000").XmlReport;
+
+        const string equal = "Compared with the initial sequence 0000 | ectd:ectd[1]/@dtd-version ====> [3.2]/[3.2]";
+        Assert.Equal([equal], Findings(report, "GreaterThan"));
+        Assert.Empty(Findings(report, "GreaterThanOrEqualTo"));
+        Assert.Equal([equal], Findings(report, "SmallerThan"));
+        Assert.Empty(Findings(report, "SmallerThanOrEqualTo"));
     }
 
     /// <summary>
