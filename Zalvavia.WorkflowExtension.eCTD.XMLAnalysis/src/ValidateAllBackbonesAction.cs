@@ -111,18 +111,18 @@ namespace Zalvavia.Workflow.Extension.eCTD.XMLAnalysis
 							string dtdOrSchemaFile = Path.Combine(Path.Combine(_engine.Config.ConfigPath, "DTD"), configBackboneDefinitions[backboneFound.Id].DTDorSchemaFile);
 							string schemanamespace = configBackboneDefinitions[backboneFound.Id].SchemaNamespace;
 
-							if (use_delivered_dtd_or_schema)
-							{
-								// Use DTD/XSD from xml file
-								XmlDocument xmlDoc = XmlHelper.LoadXmlFile(backboneFound.FileName, System.Xml.DtdProcessing.Parse, _engine.GetVariable<bool>("r_offline_validation", false), Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
-								XmlHelper.SetNamespaces(new System.Xml.XmlNamespaceManager(xmlDoc.NameTable), xmlDoc, null);
-								string schemaLocation = xmlDoc.DocumentElement.GetAttribute("xsi:schemaLocation");
-								dtdOrSchemaFile = IO.BuildFullPath1(new FileInfo(backboneFound.FileName).DirectoryName, schemaLocation.Trim().Substring(schemaLocation.Trim().IndexOf(' ') + 1).Trim());
-								schemanamespace = schemaLocation.Trim().Substring(0, schemaLocation.Trim().IndexOf(' ')).Trim();
-							}
-
 							try
 							{
+								if (use_delivered_dtd_or_schema)
+								{
+									// Use DTD/XSD from xml file
+									XmlDocument xmlDoc = XmlHelper.LoadXmlFile(backboneFound.FileName, System.Xml.DtdProcessing.Parse, _engine.GetVariable<bool>("r_offline_validation", false), Path.Combine(_engine.Config.ConfigPath, "DTD", "UriMappings.xml"));
+									XmlHelper.SetNamespaces(new System.Xml.XmlNamespaceManager(xmlDoc.NameTable), xmlDoc, null);
+									string schemaLocation = xmlDoc.DocumentElement.GetAttribute("xsi:schemaLocation");
+									dtdOrSchemaFile = IO.BuildFullPath1(new FileInfo(backboneFound.FileName).DirectoryName, schemaLocation.Trim().Substring(schemaLocation.Trim().IndexOf(' ') + 1).Trim());
+									schemanamespace = schemaLocation.Trim().Substring(0, schemaLocation.Trim().IndexOf(' ')).Trim();
+								}
+
 								void AddValidationError(string line, string column, string message)
 								{
 									validationErrors.Add(string.Format(_engine.Localization.Get("i18n_txt_rpt_xmlanalysis_validation_error"), line, column, message));

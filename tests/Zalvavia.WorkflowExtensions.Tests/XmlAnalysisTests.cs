@@ -120,6 +120,29 @@ public class XmlAnalysisTests : IDisposable
         Assert.Empty(Findings(report, "SmallerThanOrEqualTo"));
     }
 
+    /// <summary>With the delivered DTD or schema, a schema backbone (a profile definition) without a schema
+    /// location is reported and the index after it is still validated.</summary>
+    [Fact]
+    public void Validation_with_delivered_schema_goes_on_after_a_file_without_schema_location()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0001", [new Leaf("f", "m2/f.pdf", "remove")]);
+        var plain = Path.Combine(app.SequenceFolder("0001"), "a-plain.xml");
+        File.WriteAllText(plain, """<t:doc xmlns:t="urn:test" />""");
+        const string definition = """<resx><definitions><version id="test_xsd" description="Test schema file" versionno="1.0"><indexfiles>a-plain\.xml$</indexfiles>"""
+            + """<xpath_identify>/t:doc</xpath_identify><namespace tag="t">urn:test</namespace><schema_namespace>urn:test</schema_namespace><definition><file type="xsd" path="test.xsd" validation="true" /></definition></version></definitions></resx>""";
+        var profile = _harness.WriteFile("profiles/delivered.xml", Profile(string.Concat(
+            Rule("identify", IdentifySubmissionVersion, ("backbones", ""), ("include_history", "false"), ("check_transition_for", ""), ("parse_dtd", "false")),
+            Rule("valid", ValidateAllBackbones, ("backbones", ""), ("use_delivered_dtd_or_schema", "true"), ("include_history", "false"))), Ich, "test_xsd").Replace("<settings>", definition + "<settings>"));
+
+        var run = _harness.RunJob(profile, app.SequenceFolder("0001"), "/r_offline_validation:true");
+
+        var findings = Findings(run.XmlReport, "valid");
+        Assert.Equal(2, findings.Length);
+        Assert.StartsWith(plain + " | ", findings[0]);
+        Assert.Equal("/0001/index.xml | Line 6, column 18: 'remove' is not in the enumeration list.", findings[1]);
+    }
+
     /// <summary>
     /// Offline, 0000's DTD at an unmapped web address is refused, so 0000 cannot be loaded; the
     /// profile allows another backbone only, so 0001's ICH index is found but inappropriate.
