@@ -364,7 +364,10 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
             // Only content blocks whose param starts with "m" are searched, and the document is
             // matched on both href and title.
             var regionalNode = xDoc.SelectSingleNode($"//jp:content-block[substring(@param,1,1)='m']/jp:doc-content[@xlink:href='{leafXlinkHref}'][jp:title='{leafTitle}']/jp:property[@name='checksum']", nsmgr);
-            // This throws when no matching checksum property exists; the caller does not catch it.
+            // When no matching checksum property exists, nothing is fixed and nothing saved.
+            if (regionalNode == null)
+                return false;
+
             regionalNode.InnerText = correctMD5;
 
             return true;
