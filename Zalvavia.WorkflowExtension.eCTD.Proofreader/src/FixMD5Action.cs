@@ -353,8 +353,8 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
             // The title runs from just after "Title=[" (7 characters) to the last character of the
             // text, which is taken to be the closing bracket.
             var leafTitle = finding.InnerText.Substring(posLeafTitleBegin + 7, (finding.InnerText.Length - 1) - posLeafTitleBegin - 7);
-            // The href ends at "] Title", so in this format the href must come before the title.
-            var leafXlinkHref = finding.InnerText.Substring(posLeafXlinkHrefBegin + 12, finding.InnerText.IndexOf("] Title", StringComparison.Ordinal) - posLeafXlinkHrefBegin - 12);
+            // The href ends at its closing bracket, before the operation and title that may follow.
+            var leafXlinkHref = finding.InnerText.Substring(posLeafXlinkHrefBegin + 12, finding.InnerText.IndexOf(']', posLeafXlinkHrefBegin) - posLeafXlinkHrefBegin - 12);
             // When the sibling finding is missing, correctMD5 is null and the checksum text is
             // cleared.
             var correctMD5 = finding.SelectSingleNode("../finding")?.InnerText

@@ -88,4 +88,13 @@ public class ProofreaderTests : IDisposable
         Assert.Equal(["Removed Checksums | /0001/m1/jp/jp-regional.xml : Gone"], FixRegional(regional, snapshot));
         Assert.DoesNotContain(new string('1', 32), File.ReadAllText(regional));
     }
+
+    [Fact]
+    public void Regional_checksum_finding_is_fixed()
+    {
+        var (regional, snapshot, b) = JpRegionalWithChecksumFinding("param");
+
+        Assert.Equal(["Fixed Checksums | xlink:href=[b.pdf] operation=[new] Title=[B]", "Removed Checksums | /0001/m1/jp/jp-regional.xml : Gone"], FixRegional(regional, snapshot));
+        Assert.Contains($"<jp:property name=\"checksum\">{b}</jp:property>", File.ReadAllText(regional));
+    }
 }
