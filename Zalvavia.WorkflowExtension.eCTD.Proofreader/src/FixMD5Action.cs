@@ -361,9 +361,9 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
                 .Replace("Correct (calculated) checksum: ", "")
                 .Substring(0, 32);
 
-            // Only content blocks whose param starts with "m" are searched, and the document is
-            // matched on both href and title.
-            var regionalNode = xDoc.SelectSingleNode($"//jp:content-block[substring(@param,1,1)='m']/jp:doc-content[@xlink:href='{leafXlinkHref}'][jp:title='{leafTitle}']/jp:property[@name='checksum']", nsmgr);
+            // Only content blocks whose param (plain or jp:param, as in the example above) starts
+            // with "m" are searched, and the document is matched on both href and title.
+            var regionalNode = xDoc.SelectSingleNode($"//jp:content-block[substring(@param|@jp:param,1,1)='m']/jp:doc-content[@xlink:href='{leafXlinkHref}'][jp:title='{leafTitle}']/jp:property[@name='checksum']", nsmgr);
             // When no matching checksum property exists, nothing is fixed and nothing saved.
             if (regionalNode == null)
                 return false;

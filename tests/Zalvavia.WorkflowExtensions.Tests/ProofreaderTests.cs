@@ -97,4 +97,14 @@ public class ProofreaderTests : IDisposable
         Assert.Equal(["Fixed Checksums | xlink:href=[b.pdf] operation=[new] Title=[B]", "Removed Checksums | /0001/m1/jp/jp-regional.xml : Gone"], FixRegional(regional, snapshot));
         Assert.Contains($"<jp:property name=\"checksum\">{b}</jp:property>", File.ReadAllText(regional));
     }
+
+    /// <summary>As above, the content block naming its param with the jp prefix.</summary>
+    [Fact]
+    public void Regional_checksum_finding_is_fixed_in_a_block_with_prefixed_param()
+    {
+        var (regional, snapshot, b) = JpRegionalWithChecksumFinding("jp:param");
+
+        Assert.Equal(["Fixed Checksums | xlink:href=[b.pdf] operation=[new] Title=[B]", "Removed Checksums | /0001/m1/jp/jp-regional.xml : Gone"], FixRegional(regional, snapshot));
+        Assert.Contains($"<jp:property name=\"checksum\">{b}</jp:property>", File.ReadAllText(regional));
+    }
 }
