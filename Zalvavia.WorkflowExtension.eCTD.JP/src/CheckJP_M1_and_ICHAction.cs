@@ -110,7 +110,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
                 if (strCurrentIndexFile.Contains("jp-regional-index.xml"))
                 {
                     //process files of the descending nodes
-                    nodes = xmldocIndex.SelectNodes("//jp:content-block[substring(@param,1,1)='m']/jp:doc-content", nsmgr);
+                    nodes = xmldocIndex.SelectNodes("//jp:content-block[substring(@param|@jp:param,1,1)='m']/jp:doc-content", nsmgr);
                 }
                 else
                 {
@@ -339,7 +339,7 @@ namespace Zalvavia.Workflow.Extension.eCTD.JP
             if (strIndexFile.Contains("jp-regional-index.xml"))
             {
                 //process files of the descending nodes
-                nodes = xmldocIndex.SelectNodes("//jp:content-block[substring(@param,1,1)='m']/jp:doc-content", nsmgr);
+                nodes = xmldocIndex.SelectNodes("//jp:content-block[substring(@param|@jp:param,1,1)='m']/jp:doc-content", nsmgr);
             }
             else
             {

@@ -101,4 +101,26 @@ public class JpTests : IDisposable
         Assert.Equal(["B changed: The title does not match the one in the current sequence", "c: ../0000/m2/c.pdf - The href must point to the current sequence",
             "d: ../0000/m2/d.pdf - The reference is missing in the current sequence"], Findings(report, "lcm").Select(f => f.Replace(app.IndexFile("0001") + " | ", "")));
     }
+
+    /// <summary>The JP regional index is cumulative too, its content blocks naming their param with the jp prefix:
+    /// 0001 repeats 0000's a but not d.</summary>
+    [Fact]
+    public void Cumulative_regional_index_with_prefixed_param_keeps_earlier_entries()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        string Entry(string id) => $"""
+            <jp:doc-content ID="{id}" xlink:href="../0000/m1/{id}.pdf"><jp:title>{id}</jp:title><jp:property name="operation" info-type="jp-regional-m1-toc">new</jp:property>
+            <jp:property name="checksum" info-type="jp-regional-m1-toc">{Md5(Encoding.UTF8.GetBytes(id))}</jp:property><jp:property name="checksum-type" info-type="jp-regional-m1-toc">md5</jp:property></jp:doc-content>
+            """;
+        foreach (var (sequence, entries) in new[] { ("0000", Entry("a") + Entry("d")), ("0001", Entry("a")) })
+            _harness.WriteFile(Path.Combine(app.SequenceFolder(sequence), "jp-regional-index.xml"), $"""
+                <jp:jp-regional-index xmlns:jp="http://www.pmda.go.jp/ectd/jp" xmlns:xlink="http://www.w3c.org/1999/xlink"><jp:content-block jp:param="m1">{entries}</jp:content-block></jp:jp-regional-index>
+                """);
+        var profile = _harness.WriteFile("profiles/jp-regional-lcm.xml", Profile(Rule("lcm", M1AndIch, ("xml_file", "{{r_sequence_path}}/jp-regional-index.xml"))));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001"), "/initial_sequence_number:0000").XmlReport;
+
+        Assert.Equal(["d: ../0000/m1/d.pdf - The reference is missing in the current sequence"],
+            Findings(report, "lcm").Select(f => f.Replace(Path.Combine(app.SequenceFolder("0001"), "jp-regional-index.xml") + " | ", "")));
+    }
 }
