@@ -317,11 +317,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
                 .Replace("Correct (calculated) checksum: ", "")
                 .Substring(0, 32);
 
-            // The leaf must match both the ID and the href. When none matches, nothing changes,
-            // yet true is still returned, so the caller saves the document again.
+            // The leaf must match both the ID and the href. When none matches, nothing changes
+            // and false is returned, so the caller neither saves nor reports it as fixed.
             var genericNode = xDoc.SelectSingleNode($"//jw:leaf[@ID='{id}'][@xlink:href='{xlinkHref}']", nsmgr);
-            if (genericNode != null)
-                genericNode.Attributes["checksum"].Value = correctMD5;
+            if (genericNode == null)
+                return false;
+
+            genericNode.Attributes["checksum"].Value = correctMD5;
 
             return true;
         }

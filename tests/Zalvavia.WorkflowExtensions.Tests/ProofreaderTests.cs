@@ -52,6 +52,23 @@ public class ProofreaderTests : IDisposable
             "Fixed Checksums | /0001/index-md5.txt", "Removed Checksums | /0001/index.xml: del"], Findings(report, "fix"));
     }
 
+    /// <summary>b's ID changes after the check, so the finding matches no leaf: it is not reported as fixed.</summary>
+    [Fact]
+    public void Finding_that_matches_no_leaf_is_not_reported_as_fixed()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        var index = app.WriteSequence("0001", [new Leaf("b", "m2/b.pdf", Checksum: new string('0', 32))], regional: "<us-regional/>");
+        var check = _harness.WriteFile("profiles/md5.xml", Profile(Rule("md5", ChecksumValue, ("xml_file", "{{r_sequence_path}}/index.xml"), ("parse_dtd", "false"))));
+        var snapshot = Directory.EnumerateFiles(_harness.RunJob(check, app.SequenceFolder("0001")).ReportFolder, "*.xml").Single(path => !path.EndsWith("profile.xml"));
+        File.WriteAllText(index, File.ReadAllText(index).Replace("ID=\"b\"", "ID=\"b2\""));
+        var profile = _harness.WriteFile("profiles/fix.xml", Profile(Rule("fix", FixMD5, ("backbone_id", "{{r_sequence_path}}/index.xml"), ("report_snapshot", snapshot), ("rule_with_findings", "md5"), ("ignore_dtd", "true"))));
+
+        var report = _harness.RunJob(profile, app.SequenceFolder("0001")).XmlReport;
+
+        Assert.Equal(["Fixed Checksums | /0001/index-md5.txt"], Findings(report, "fix"));
+        Assert.Contains($"checksum=\"{new string('0', 32)}\"", File.ReadAllText(index));
+    }
+
     /// <summary>A JP regional file in 0001 whose content block names its param by <paramref name="paramAttribute"/>: b.pdf with
     /// a wrong checksum, which the JP checksum check reports in its XML report (the snapshot), and a delete entry with
     /// a checksum. Returns the regional file, the snapshot and b.pdf's checksum.</summary>
