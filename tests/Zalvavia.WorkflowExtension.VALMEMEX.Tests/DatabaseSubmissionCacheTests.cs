@@ -106,6 +106,17 @@ public sealed class DatabaseSubmissionCacheTests : IClassFixture<PostgresServer>
         }
     }
 
+    [Fact]
+    public void PersistsASequenceAgainWithAPathRuleAndNoAlternativeRoot()
+    {
+        using var cache = CreateCache("database");
+        SetScope(cache, 1, "SequenceNumber,Path");
+        cache.PersistCurrentSubmissionUnit();
+        cache.PersistCurrentSubmissionUnit();
+
+        Assert.Single(cache.GetAllSubmissionUnits());
+    }
+
     public void Dispose()
     {
         Directory.Delete(_root, true);
@@ -125,11 +136,11 @@ public sealed class DatabaseSubmissionCacheTests : IClassFixture<PostgresServer>
         return new DatabaseSubmissionCache(new ConnectionManagerNoFoundation(), new SubmissionCacheConfiguration(_engine), _engine, NullLogger<DatabaseSubmissionCache>.Instance);
     }
 
-    private void SetScope(DatabaseSubmissionCache cache, int sequence)
+    private void SetScope(DatabaseSubmissionCache cache, int sequence, string overwriteSequenceBasedOn = OverwriteSequenceBasedOn)
     {
         var unit = new SubmissionUnit(_engine, new SubmissionCacheConfiguration(_engine).GetRegionSettings("US"), "123456", "nda", "app-root", "sub-root", null,
                                       Path.Combine(_application, sequence.ToString(), "submissionunit.xml"));
-        cache.SetApplicationScope(OverwriteSequenceBasedOn, false, false, unit, _application, null, "sub-root", null);
+        cache.SetApplicationScope(overwriteSequenceBasedOn, false, false, unit, _application, null, "sub-root", null);
     }
 }
 

@@ -743,13 +743,18 @@ namespace Zalvavia.Workflow.Extension.VALMEMEX.SubmissionCache
 
                 possiblePaths.Add(Path.Combine(sequenceFolder.Parent.FullName, paddedVersion, "submissionunit.xml"));
                 possiblePaths.Add(Path.Combine(sequenceFolder.Parent.FullName, unpaddedVersion, "index.xml"));
-                possiblePaths.Add(Path.Combine(AlternativeRootPath, paddedVersion, "submissionunit.xml"));
-                possiblePaths.Add(Path.Combine(AlternativeRootPath, unpaddedVersion, "index.xml"));
 
-                string relativeCurrentApplicationPath = sequenceFolder.Parent.Name;
+                // Without an alternative root only the application folder's spellings are added.
+                if (!string.IsNullOrEmpty(AlternativeRootPath))
+                {
+                    possiblePaths.Add(Path.Combine(AlternativeRootPath, paddedVersion, "submissionunit.xml"));
+                    possiblePaths.Add(Path.Combine(AlternativeRootPath, unpaddedVersion, "index.xml"));
 
-                possiblePaths.Add(Path.Combine(AlternativeRootPath, relativeCurrentApplicationPath, paddedVersion, "submissionunit.xml"));
-                possiblePaths.Add(Path.Combine(AlternativeRootPath, relativeCurrentApplicationPath, unpaddedVersion, "index.xml"));
+                    string relativeCurrentApplicationPath = sequenceFolder.Parent.Name;
+
+                    possiblePaths.Add(Path.Combine(AlternativeRootPath, relativeCurrentApplicationPath, paddedVersion, "submissionunit.xml"));
+                    possiblePaths.Add(Path.Combine(AlternativeRootPath, relativeCurrentApplicationPath, unpaddedVersion, "index.xml"));
+                }
             }
 
             return possiblePaths.ToArray();
