@@ -317,11 +317,13 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
                 .Replace("Correct (calculated) checksum: ", "")
                 .Substring(0, 32);
 
-            // The leaf must match both the ID and the href. When none matches, nothing changes,
-            // yet true is still returned, so the caller saves the document again.
+            // The leaf must match both the ID and the href. When none matches, nothing changes
+            // and false is returned, so the caller neither saves nor reports it as fixed.
             var genericNode = xDoc.SelectSingleNode($"//jw:leaf[@ID='{id}'][@xlink:href='{xlinkHref}']", nsmgr);
-            if (genericNode != null)
-                genericNode.Attributes["checksum"].Value = correctMD5;
+            if (genericNode == null)
+                return false;
+
+            genericNode.Attributes["checksum"].Value = correctMD5;
 
             return true;
         }
@@ -353,18 +355,21 @@ namespace Zalvavia.Workflow.Extension.eCTD.Proofreader
             // The title runs from just after "Title=[" (7 characters) to the last character of the
             // text, which is taken to be the closing bracket.
             var leafTitle = finding.InnerText.Substring(posLeafTitleBegin + 7, (finding.InnerText.Length - 1) - posLeafTitleBegin - 7);
-            // The href ends at "] Title", so in this format the href must come before the title.
-            var leafXlinkHref = finding.InnerText.Substring(posLeafXlinkHrefBegin + 12, finding.InnerText.IndexOf("] Title", StringComparison.Ordinal) - posLeafXlinkHrefBegin - 12);
+            // The href ends at its closing bracket, before the operation and title that may follow.
+            var leafXlinkHref = finding.InnerText.Substring(posLeafXlinkHrefBegin + 12, finding.InnerText.IndexOf(']', posLeafXlinkHrefBegin) - posLeafXlinkHrefBegin - 12);
             // When the sibling finding is missing, correctMD5 is null and the checksum text is
             // cleared.
             var correctMD5 = finding.SelectSingleNode("../finding")?.InnerText
                 .Replace("Correct (calculated) checksum: ", "")
                 .Substring(0, 32);
 
-            // Only content blocks whose param starts with "m" are searched, and the document is
-            // matched on both href and title.
-            var regionalNode = xDoc.SelectSingleNode($"//jp:content-block[substring(@param,1,1)='m']/jp:doc-content[@xlink:href='{leafXlinkHref}'][jp:title='{leafTitle}']/jp:property[@name='checksum']", nsmgr);
-            // This throws when no matching checksum property exists; the caller does not catch it.
+            // Only content blocks whose param (plain or jp:param, as in the example above) starts
+            // with "m" are searched, and the document is matched on both href and title.
+            var regionalNode = xDoc.SelectSingleNode($"//jp:content-block[substring(@param|@jp:param,1,1)='m']/jp:doc-content[@xlink:href='{leafXlinkHref}'][jp:title='{leafTitle}']/jp:property[@name='checksum']", nsmgr);
+            // When no matching checksum property exists, nothing is fixed and nothing saved.
+            if (regionalNode == null)
+                return false;
+
             regionalNode.InnerText = correctMD5;
 
             return true;
