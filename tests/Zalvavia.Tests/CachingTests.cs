@@ -16,6 +16,23 @@ public class CachingTests
     }
 
     [Fact]
+    public void LRUCache_read_item_survives_and_the_next_oldest_is_evicted()
+    {
+        var cache = new LRUCache<string, int>(3);
+        cache.Put("a", 1);
+        cache.Put("b", 2);
+        cache.Put("c", 3);
+
+        Assert.True(cache.TryGet("a", out _));
+        cache.Put("d", 4);
+
+        Assert.True(cache.TryGet("a", out var a));
+        Assert.Equal(1, a);
+        Assert.False(cache.TryGet("b", out _));
+        Assert.Equal(3, cache.Count);
+    }
+
+    [Fact]
     public void LFUCache_Remove_while_another_thread_puts_and_reads_keeps_the_cache_whole()
     {
         var cache = new LFUCache<int, int>(50);

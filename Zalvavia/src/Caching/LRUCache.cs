@@ -22,8 +22,8 @@ namespace Zalvavia.Caching
         #endregion
 
         /// <summary>
-        /// The list runs from oldest at the front to newest at the back. Index and List must always
-        /// hold the same entries.
+        /// The list runs from least recently used at the front to most recently used at the back.
+        /// Index and List must always hold the same entries.
         /// </summary>
         protected readonly LinkedList<Entry> List = new LinkedList<Entry>();
         protected readonly Dictionary<TKey, Entry> Index = new Dictionary<TKey, Entry>();
@@ -51,10 +51,11 @@ namespace Zalvavia.Caching
             lock (SyncRoot)
             {
                 Entry entry;
-                // A read does not move the entry, so eviction goes by insertion or update order,
-                // not by last read.
+                // A read moves the entry to the back, so eviction goes by least recent use.
                 if (Index.TryGetValue(key, out entry))
                 {
+                    List.Remove(entry);
+                    List.AddLast(entry);
                     value = entry.Value;
                     return true;
                 }
