@@ -178,7 +178,8 @@ public static class EncryptDecryptKeyBased
                 KeyContainerName = tempKeyContainer
             };
 
-            RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(cspParams);
+            using RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(cspParams);
+            rsaKey.PersistKeyInCsp = false;
             rsaKey.FromXmlString(SecureStringToString(theKey));
 
             EncryptedXml eXml = new EncryptedXml(xDoc);
