@@ -134,103 +134,146 @@ namespace Zalvavia.Workflow.Extension.General
 				foundFiles = string.Empty,
 				out_val = string.Empty;
 
-			foreach ( FileSystemInfo finfo in boxFolder.GetFileSystemInfos() )
+			try
 			{
-				var updatedFile = false;
-				// Any other value of check_folders_or_files applies no filter, so both files and
-				// folders are checked.
-				if ( checkFoldersOrFiles.Equals( "files" ) )
+				foreach ( FileSystemInfo finfo in boxFolder.GetFileSystemInfos() )
 				{
-					FileAttributes attFile = finfo.Attributes & FileAttributes.Directory;
-					if ( attFile.Equals( FileAttributes.Directory ) ) continue;
-				}
-				if ( checkFoldersOrFiles.Equals( "folders" ) )
-				{
-					FileAttributes attFile = finfo.Attributes & FileAttributes.Directory;
-					if ( !attFile.Equals( FileAttributes.Directory ) ) continue;
-				}
-				foreach ( string t in fileNames )
-				{
-					// Patterns are unanchored regexes, so "log" matches any name containing it. An
-					// invalid pattern throws here with no catch.
-					var r = new Regex( t ); // use regex for comparison
-					if ( !r.IsMatch( finfo.Name ) ) continue;
-
-					// The counter goes up once per pattern that matches, so one entry matching two
-					// patterns counts twice.
-					++foundFilesCounter;
-					matchedPatterns.Add( t );
-					updatedFile = true; //match found
-					foundFiles = foundFiles + "|" + finfo.Name;
-
-					if ( string.IsNullOrEmpty( varNSaveResult ) ) continue;
-
-					try
+					var updatedFile = false;
+					// Any other value of check_folders_or_files applies no filter, so both files and
+					// folders are checked.
+					if ( checkFoldersOrFiles.Equals( "files" ) )
 					{
-						// The result variable is read back and extended on each hit, so names add
-						// to whatever it held before. If the read fails, the list restarts with
-						// this name.
-						out_val = _engine.GetVariable< string >( varNSaveResult );
-						out_val = out_val + "|" + finfo.Name;
+						FileAttributes attFile = finfo.Attributes & FileAttributes.Directory;
+						if ( attFile.Equals( FileAttributes.Directory ) ) continue;
 					}
-					catch
+					if ( checkFoldersOrFiles.Equals( "folders" ) )
 					{
-						out_val = finfo.Name;
+						FileAttributes attFile = finfo.Attributes & FileAttributes.Directory;
+						if ( !attFile.Equals( FileAttributes.Directory ) ) continue;
 					}
-					_engine.SetVariable( varNSaveResult, out_val );
+					foreach ( string t in fileNames )
+					{
+						// Patterns are unanchored regexes, so "log" matches any name containing it. An
+						// invalid pattern throws here and is handled by the catch below.
+						var r = new Regex( t ); // use regex for comparison
+						if ( !r.IsMatch( finfo.Name ) ) continue;
+
+						// The counter goes up once per pattern that matches, so one entry matching two
+						// patterns counts twice.
+						++foundFilesCounter;
+						matchedPatterns.Add( t );
+						updatedFile = true; //match found
+						foundFiles = foundFiles + "|" + finfo.Name;
+
+						if ( string.IsNullOrEmpty( varNSaveResult ) ) continue;
+
+						try
+						{
+							// The result variable is read back and extended on each hit, so names add
+							// to whatever it held before. If the read fails, the list restarts with
+							// this name.
+							out_val = _engine.GetVariable< string >( varNSaveResult );
+							out_val = out_val + "|" + finfo.Name;
+						}
+						catch
+						{
+							out_val = finfo.Name;
+						}
+						_engine.SetVariable( varNSaveResult, out_val );
+					}
+					// Entries that match no pattern are reported as invalid only for check types "0"
+					// and "2".
+					if ( !checkType.Equals( "0" ) && !checkType.Equals( "2" ) )
+						continue; //if not in non-match mode or there's a match we can proceed
+
+					if ( updatedFile ) continue;
+
+					if ( !string.IsNullOrEmpty( varNSaveStatus ) )
+						_engine.SetVariable( varNSaveStatus, "false" );
+
+					if ( checkFoldersOrFiles.Equals( "files" ) )
+					{
+						if ( !hideErrors )
+							_engine.Reporting.AddFinding(
+								action,
+	                            null, 
+								parameters.ModParams,
+								_engine.Localization.AddWrapper( "i18n_txt_rpt_general_invalid_files_found" ),
+								false,
+								false,
+								false,
+								finfo.FullName
+							);
+					}
+					else
+					{
+						if ( !hideErrors )
+							_engine.Reporting.AddFinding(
+								action,
+	                            null, 
+								parameters.ModParams,
+								_engine.Localization.AddWrapper( "i18n_txt_rpt_general_invalid_folders" ),
+								false,
+								false,
+								false,
+								finfo.FullName
+							);
+					}
 				}
-				// Entries that match no pattern are reported as invalid only for check types "0"
-				// and "2".
-				if ( !checkType.Equals( "0" ) && !checkType.Equals( "2" ) )
-					continue; //if not in non-match mode or there's a match we can proceed
 
-				if ( updatedFile ) continue;
-
-				if ( !string.IsNullOrEmpty( varNSaveStatus ) )
-					_engine.SetVariable( varNSaveStatus, "false" );
-
-				if ( checkFoldersOrFiles.Equals( "files" ) )
+				//there's no file found at all
+				if ( ( checkType.Equals( "3" ) || checkType.Equals( "2" ) ) && foundFilesCounter == 0 )
 				{
-					if ( !hideErrors )
-						_engine.Reporting.AddFinding(
-							action,
-                            null, 
-							parameters.ModParams,
-							_engine.Localization.AddWrapper( "i18n_txt_rpt_general_invalid_files_found" ),
-							false,
-							false,
-							false,
-							finfo.FullName
-						);
-				}
-				else
-				{
-					if ( !hideErrors )
-						_engine.Reporting.AddFinding(
-							action,
-                            null, 
-							parameters.ModParams,
-							_engine.Localization.AddWrapper( "i18n_txt_rpt_general_invalid_folders" ),
-							false,
-							false,
-							false,
-							finfo.FullName
-						);
-				}
-			}
+					if ( !string.IsNullOrEmpty( varNSaveStatus ) )
+						_engine.SetVariable( varNSaveStatus, "false" );
 
-			//there's no file found at all
-			if ( ( checkType.Equals( "3" ) || checkType.Equals( "2" ) ) && foundFilesCounter == 0 )
-			{
-				if ( !string.IsNullOrEmpty( varNSaveStatus ) )
-					_engine.SetVariable( varNSaveStatus, "false" );
+					foreach ( string f in fileNames )
+					{
+						if ( !hideErrors )
+							_engine.Reporting.AddFinding(
+								action,
+	                            null, 
+								parameters.ModParams,
+								_engine.Localization.AddWrapper( "i18n_txt_rpt_general_missing_files" ),
+								false,
+								false,
+								false,
+								_engine.Reporting.GetReportStringFromRegex( f )
+							);
+					}
+				}
+
+
+				//report specified files that are missing (check type 1, or 0 with a non-empty pattern)
+				if ( !checkType.Equals( "1" ) && ( !checkType.Equals( "0" ) || fileList.Equals( "^$" ) ) )
+					return;
+
+				// If every distinct pattern has matched at least one entry, the per-pattern check is skipped.
+				if ( matchedPatterns.Count == fileNames.Length )
+					return;
 
 				foreach ( string f in fileNames )
 				{
+					var isFound = false;
+					// foundFiles starts with "|", so names includes an empty first entry that patterns
+					// like "^$" or "" will match.
+					string[] names = foundFiles.Split( '|' );
+
+					foreach ( string t in names )
+					{
+						var r = new Regex( f ); // use regex for comparison
+						if ( r.IsMatch( t ) )
+							isFound = true;
+					}
+					if ( isFound ) continue;
+
+					if ( !string.IsNullOrEmpty( varNSaveStatus ) )
+						_engine.SetVariable( varNSaveStatus, "false" );
+
 					if ( !hideErrors )
 						_engine.Reporting.AddFinding(
 							action,
-                            null, 
+	                        null, 
 							parameters.ModParams,
 							_engine.Localization.AddWrapper( "i18n_txt_rpt_general_missing_files" ),
 							false,
@@ -240,45 +283,11 @@ namespace Zalvavia.Workflow.Extension.General
 						);
 				}
 			}
-
-
-			//report specified files that are missing (check type 1, or 0 with a non-empty pattern)
-			if ( !checkType.Equals( "1" ) && ( !checkType.Equals( "0" ) || fileList.Equals( "^$" ) ) )
-				return;
-
-			// If every distinct pattern has matched at least one entry, the per-pattern check is skipped.
-			if ( matchedPatterns.Count == fileNames.Length )
-				return;
-
-			foreach ( string f in fileNames )
+			catch ( Exception ex )
 			{
-				var isFound = false;
-				// foundFiles starts with "|", so names includes an empty first entry that patterns
-				// like "^$" or "" will match.
-				string[] names = foundFiles.Split( '|' );
-
-				foreach ( string t in names )
-				{
-					var r = new Regex( f ); // use regex for comparison
-					if ( r.IsMatch( t ) )
-						isFound = true;
-				}
-				if ( isFound ) continue;
-
-				if ( !string.IsNullOrEmpty( varNSaveStatus ) )
-					_engine.SetVariable( varNSaveStatus, "false" );
-
-				if ( !hideErrors )
-					_engine.Reporting.AddFinding(
-						action,
-                        null, 
-						parameters.ModParams,
-						_engine.Localization.AddWrapper( "i18n_txt_rpt_general_missing_files" ),
-						false,
-						false,
-						false,
-						_engine.Reporting.GetReportStringFromRegex( f )
-					);
+				// An invalid file_list pattern throws in the Regex constructor. The error handler sets
+				// the status to false and reports the error unless hide_errors is set.
+				_engine.HandleError( action, varNSaveStatus, "", !hideErrors, string.Empty, "", ex );
 			}
 		}
 	}

@@ -175,6 +175,19 @@ public class GeneralTests : IDisposable
         Assert.Equal("abc", File.ReadAllText(copy));
     }
 
+    [Fact]
+    public void Folder_content_with_an_invalid_pattern_takes_its_error_path()
+    {
+        var folder = Path.GetDirectoryName(_harness.WriteFile("app/data/data.txt", "abc"))!;
+
+        var (_, report) = Run(_harness,
+            Rule("content", FolderContent, ("path", folder), ("file_list", "data[.txt"), ("check_type", "1"), ("save_success_to", "p_content")),
+            WriteOut(_harness, "{{p_content}}"));
+
+        Assert.Equal("false", ReadOut(_harness), ignoreCase: true);
+        Assert.Contains("data[.txt", Assert.Single(Findings(report, "content")));
+    }
+
     private static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
