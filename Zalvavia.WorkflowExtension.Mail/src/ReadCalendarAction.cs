@@ -198,11 +198,16 @@ namespace Zalvavia.Workflow.Extension.Mail
                 {
                     xmlDoc.Save(saveFile()!);
                 }
+
+                if (!string.IsNullOrEmpty(saveSuccessTo()))
+                {
+                    _engine.SetVariable(saveSuccessTo()!, "true");
+                }
             }
             catch (Exception e)
             {
-                // No success flag is ever written on the normal path. save_success_to is only
-                // passed to the error handler.
+                // The success flag is written true only after the results are stored. The error
+                // handler sets it to false.
                 _engine.HandleError(action, saveSuccessTo(), saveErrorTo(), reportError, string.Empty, string.Empty, e);
             }
         }
