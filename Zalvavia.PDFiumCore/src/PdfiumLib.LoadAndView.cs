@@ -65,14 +65,15 @@ public partial class PdfiumLib
     /// <remarks>If strict is true, the method requires the header to be exactly '%PDF-d.d', where 'd'
     /// represents a digit. If strict is false, the method accepts any line that starts with '%PDF-' and
     /// is at most 10 characters long.</remarks>
-    /// <param name="stream">The input stream to examine for a PDF header. The stream is read from its current position.</param>
+    /// <param name="stream">The input stream to examine for a PDF header. The stream is read from its current position and
+    /// is left open.</param>
     /// <param name="strict">Specifies whether to use strict validation. If <see langword="true"/>, the method requires the header to
     /// match the exact PDF format; if <see langword="false"/>, a relaxed check is performed.</param>
     /// <returns><see langword="true"/> if the stream has a valid PDF header according to the specified validation mode;
     /// otherwise, <see langword="false"/>.</returns>
     public static bool CheckPdfHeader(Stream stream, bool strict = false)
     {
-        using StreamReader sr = new(stream);
+        using StreamReader sr = new(stream, leaveOpen: true);
         // Only the first line is read, and Trim drops trailing spaces and any carriage return left
         // by ReadLine. An empty stream gives a null header, so both branches return false.
         string? header = sr.ReadLine()?.Trim();
@@ -109,7 +110,8 @@ public partial class PdfiumLib
     /// </summary>
     /// <remarks>This method inspects only the last 1024 bytes of the stream for the presence of PDF
     /// file structure markers. It does not perform full PDF validation or check the entire document.</remarks>
-    /// <param name="stream">The input stream to examine for a PDF trailer. The stream must be seekable if its length exceeds 1024 bytes.</param>
+    /// <param name="stream">The input stream to examine for a PDF trailer. The stream must be seekable if its length exceeds 1024 bytes.
+    /// It is left open.</param>
     /// <param name="eofFound">When this method returns, contains <see langword="true"/> if the "%%EOF" marker was found in the stream;
     /// otherwise, <see langword="false"/>.</param>
     /// <param name="trailerFound">When this method returns, contains <see langword="true"/> if the "startxref" marker was found in the
@@ -118,7 +120,7 @@ public partial class PdfiumLib
     /// langword="false"/>.</returns>
     public static bool CheckPdfTrailer(Stream stream, out bool eofFound, out bool trailerFound)
     {
-        using StreamReader sr = new(stream);
+        using StreamReader sr = new(stream, leaveOpen: true);
         // The buffer holds chars, not bytes. The seek is in bytes, so for multi-byte text the 1024
         // chars read may differ from the final 1024 bytes.
         char[] buffer = new char[1024];
@@ -532,14 +534,14 @@ public partial class PdfiumLib
     /// Reads the PDF file version from the header of the specified stream.
     /// </summary>
     /// <remarks>This method assumes the stream contains a valid PDF document and that the header is in the
-    /// expected format. If the header is missing, the method returns an empty string. The stream is not
-    /// reset to its original position after the operation.</remarks>
+    /// expected format. If the header is missing, the method returns an empty string. The stream is left
+    /// open, but not reset to its original position after the operation.</remarks>
     /// <param name="stream">The input stream from which to read the PDF file header. The stream must contain a valid PDF document.</param>
     /// <returns>A string representing the PDF file version in the format "X.Y" (e.g., "1.7"). Returns an empty string if the
     /// version cannot be determined.</returns>
     public static string ReadFileVersion(Stream stream)
     {
-        using StreamReader sr = new(stream);
+        using StreamReader sr = new(stream, leaveOpen: true);
         // Substring(5) skips "%PDF-". A first line shorter than five characters throws, and an
         // empty stream gives null, which leads to an empty string below.
         string? header = sr.ReadLine()?.Substring(5);

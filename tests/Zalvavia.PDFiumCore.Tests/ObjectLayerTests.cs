@@ -185,4 +185,16 @@ public class ObjectLayerTests : IDisposable
         Assert.False(PdfDocument.TryLoad(Lib, junk, null, out _, out var damaged));
         Assert.Equal(PdfLoadError.Format, damaged);
     }
+
+    [Fact]
+    public void CheckPdfHeader_LeavesTheStreamOpenForTheLoadThatFollows()
+    {
+        using var stream = File.OpenRead(MakePdf());
+        Assert.True(PdfiumLib.CheckPdfHeader(stream));
+
+        var handle = Lib.LoadDocument(stream, null, out var error, out var hStream);
+        using (var doc = PdfDocument.CheckLoadDocument(Lib, handle, error)!)
+            Assert.Equal("Hand made", doc.GetInfo()!.GetStringValue("Title"));
+        hStream!.Value.Free();
+    }
 }
