@@ -481,7 +481,7 @@ public partial class PdfiumLib
     {
         // Note: encrypted documents do not report a page count until
         // they are decrypted
-        return handle != nint.Zero && (_FPDF_GetPageCount(handle) > 0 || FPDF_GetEncryptDict(handle) != nint.Zero);
+        return handle != nint.Zero && (FPDF_GetPageCount(handle) > 0 || FPDF_GetEncryptDict(handle) != nint.Zero);
     }
 
     /// <summary>
