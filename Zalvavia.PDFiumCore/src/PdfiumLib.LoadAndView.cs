@@ -827,11 +827,12 @@ public partial class PdfiumLib
     /// <summary>
     /// Opens a PDF document from a memory buffer.
     /// </summary>
-    /// <param name="data">The buffer holding the PDF document. It must stay unchanged while the document is open.</param>
+    /// <param name="data">The buffer holding the PDF document. It must stay unchanged while the document is open, and stays
+    /// pinned until <see cref="FPDF_CloseDocument"/> closes the document.</param>
     /// <param name="password">The password to use for decrypting the document, or null if the document is not encrypted.</param>
     /// <param name="error">When this method returns, contains 0 on success; otherwise, the last native error code.</param>
     /// <returns>A handle to the loaded document, or zero if the document could not be loaded.</returns>
-    public unsafe nint FPDF_LoadMemDocument(byte[] data, string? password, out int error)
+    public nint FPDF_LoadMemDocument(byte[] data, string? password, out int error)
     {
         bool lockTaken = false;
         if (_threadSafe)
@@ -842,18 +843,15 @@ public partial class PdfiumLib
         try
         {
             error = 0;
-            // The array is pinned only for the duration of the load call. The XML doc asks callers
-            // to keep the buffer unchanged while the document is open; the pin is not held that
-            // long.
-            fixed (void* pData = data)
+            // The engine reads the buffer lazily while the document is open, so the array stays
+            // pinned until FPDF_CloseDocument frees the pin; KeepPinned frees it on a failed load.
+            GCHandle pin = GCHandle.Alloc(data, GCHandleType.Pinned);
+            nint document = _FPDF_LoadMemDocument(pin.AddrOfPinnedObject(), data.Length, password);
+            if (document == nint.Zero)
             {
-                nint document = _FPDF_LoadMemDocument((nint)pData, data.Length, password);
-                if (document == nint.Zero)
-                {
-                    error = Marshal.GetLastWin32Error();
-                }
-                return document;
+                error = Marshal.GetLastWin32Error();
             }
+            return KeepPinned(document, pin);
         }
         finally
         {
@@ -901,6 +899,23 @@ public partial class PdfiumLib
                 Monitor.Exit(_lock);
             }
         }
+    }
+
+    /// <summary>
+    /// Keeps the pin of the buffer that a document loaded from memory reads, for
+    /// <see cref="FPDF_CloseDocument"/> to free; when the load failed, frees it at once.
+    /// </summary>
+    private nint KeepPinned(nint document, GCHandle pin)
+    {
+        if (document == nint.Zero)
+        {
+            pin.Free();
+        }
+        else
+        {
+            _pinnedBuffers[document] = pin;
+        }
+        return document;
     }
 
     /// <summary>
@@ -1959,6 +1974,12 @@ public partial class PdfiumLib
         try
         {
             _FPDF_CloseDocument(document);
+            // A buffer pinned by a memory loader is let go only once the engine has closed the
+            // document that reads it.
+            if (_pinnedBuffers.Remove(document, out GCHandle pin))
+            {
+                pin.Free();
+            }
         }
         finally
         {

@@ -1,3 +1,5 @@
+using System.Runtime.InteropServices;
+
 using static Zalvavia.PDFiumCore.PdfiumLib;
 using static Zalvavia.PDFiumCore.PdfiumLib.Native;
 
@@ -15,5 +17,10 @@ public partial class PdfiumLib
     /// the same monitor is used for every call on the instance.
     /// </summary>
     private readonly object _lock;
+    /// <summary>
+    /// The pins of the buffers that documents opened from memory read, by document handle; used
+    /// under _lock, and freed by FPDF_CloseDocument.
+    /// </summary>
+    private readonly Dictionary<nint, GCHandle> _pinnedBuffers = [];
 
 }

@@ -197,4 +197,25 @@ public class ObjectLayerTests : IDisposable
             Assert.Equal("Hand made", doc.GetInfo()!.GetStringValue("Title"));
         hStream!.Value.Free();
     }
+
+    [Theory]
+    [InlineData(false)]
+    public void LoadMemDocument_ReadsTheDocumentAfterACompactingCollection(bool sixtyFour)
+    {
+        // The page's padding puts the attached file, read only when asked for, far from what the
+        // load reads.
+        var data = File.ReadAllBytes(MakePdf(null, $"<< /Pad ({new string('x', 20_000)}) >>"));
+        var handle = sixtyFour ? Lib.FPDF_LoadMemDocument64(data, null, out var error) : Lib.FPDF_LoadMemDocument(data, null, out error);
+        using var doc = PdfDocument.CheckLoadDocument(Lib, handle, error)!;
+
+        // A compacting collection moves what is not pinned, and the allocations after it reuse the
+        // memory it left.
+        GC.Collect(2, GCCollectionMode.Forced, true, true);
+        for (var i = 0; i < 1024; i++)
+            GC.KeepAlive(new byte[64 * 1024]);
+
+        var attachment = Assert.Single(doc.EnumerateAttachments());
+        Assert.True(attachment.GetFile(out var contents));
+        Assert.Equal("hello", Encoding.ASCII.GetString(contents));
+    }
 }
