@@ -865,11 +865,12 @@ public partial class PdfiumLib
     /// <summary>
     /// Opens a PDF document from a memory buffer using the 64-bit size entry point.
     /// </summary>
-    /// <param name="data">The buffer holding the PDF document. It must stay unchanged while the document is open.</param>
+    /// <param name="data">The buffer holding the PDF document. It must stay unchanged while the document is open, and stays
+    /// pinned until <see cref="FPDF_CloseDocument"/> closes the document.</param>
     /// <param name="password">The password to use for decrypting the document, or null if the document is not encrypted.</param>
     /// <param name="error">When this method returns, contains 0 on success; otherwise, the last native error code.</param>
     /// <returns>A handle to the loaded document, or zero if the document could not be loaded.</returns>
-    public unsafe nint FPDF_LoadMemDocument64(byte[] data, string? password, out int error)
+    public nint FPDF_LoadMemDocument64(byte[] data, string? password, out int error)
     {
         bool lockTaken = false;
         if (_threadSafe)
@@ -880,17 +881,15 @@ public partial class PdfiumLib
         try
         {
             error = 0;
-            fixed (void* pData = data)
+            // This uses the same pinning and error capture as FPDF_LoadMemDocument; only the
+            // native entry point differs.
+            GCHandle pin = GCHandle.Alloc(data, GCHandleType.Pinned);
+            nint document = _FPDF_LoadMemDocument64(pin.AddrOfPinnedObject(), data.Length, password);
+            if (document == nint.Zero)
             {
-                // This uses the same pinning and error capture as FPDF_LoadMemDocument; only the
-                // native entry point differs.
-                nint document = _FPDF_LoadMemDocument64((nint)pData, data.Length, password);
-                if (document == nint.Zero)
-                {
-                    error = Marshal.GetLastWin32Error();
-                }
-                return document;
+                error = Marshal.GetLastWin32Error();
             }
+            return KeepPinned(document, pin);
         }
         finally
         {

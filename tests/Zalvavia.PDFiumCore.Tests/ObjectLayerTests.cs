@@ -200,6 +200,7 @@ public class ObjectLayerTests : IDisposable
 
     [Theory]
     [InlineData(false)]
+    [InlineData(true)]
     public void LoadMemDocument_ReadsTheDocumentAfterACompactingCollection(bool sixtyFour)
     {
         // The page's padding puts the attached file, read only when asked for, far from what the
