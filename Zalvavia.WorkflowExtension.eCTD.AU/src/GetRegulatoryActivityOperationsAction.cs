@@ -159,12 +159,10 @@ public class GetRegulatoryActivityOperationsAction : IWorkflowExtensionAction
                             filePath = _backboneManager.BuildFullPath(new FileInfo(xmlFilespec).DirectoryName, filePath, true);
                             var sDoc = _engine.GetXmlDocument(filePath, parseDtd);
                             var seqNsMgr = _engine.GetXmlNameSpaceManager(filePath, parseDtd);
-                            // A missing referenced document skips the rest of this leaf, so it is
-                            // never appended to the sequence.
-                            if (seqNsMgr == null) continue;
                             // The referenced leaf is found with the same xpath plus an ID filter,
-                            // so its checksum is recorded as checksum_org.
-                            var sNode = sDoc.SelectSingleNode(xpath + "[@ID='" + entityId + "']", seqNsMgr);
+                            // so its checksum is recorded as checksum_org. A referenced document
+                            // that cannot be loaded gives no checksum_org; the leaf is still appended.
+                            var sNode = seqNsMgr == null ? null : sDoc.SelectSingleNode(xpath + "[@ID='" + entityId + "']", seqNsMgr);
                             if (sNode != null)
                                 if (sNode.Attributes["checksum"] != null)
                                     node.Attributes.Append(XmlHelper.Attr(results, "checksum_org",

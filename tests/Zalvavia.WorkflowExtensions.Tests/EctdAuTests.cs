@@ -62,4 +62,25 @@ public class EctdAuTests : IDisposable
         Assert.Equal(Md5("content of 0000/m2/a.pdf"u8.ToArray()), (string?)sequences[1].Elements("leaf").Single(leaf => (string?)leaf.Attribute("id") == "a1").Attribute("checksum_org"));
         Assert.Equal(XDocument.Load(activity).ToString(), XDocument.Parse(File.ReadAllText(activity + ".variable")).ToString());
     }
+
+    /// <summary>0001 replaces a leaf of a sequence that is not there (0005): the leaf is still listed, without checksum_org.</summary>
+    [Fact]
+    public void Operations_keep_a_leaf_whose_modified_file_cannot_be_loaded()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0000", [new Leaf("a", "m2/a.pdf")], Regional("0000", "0000", "123456"), "au");
+        app.WriteSequence("0001", [new Leaf("a1", "m2/a.pdf", "replace", ModifiedFile: "../0000/index.xml#a"), new Leaf("b1", "m2/b.pdf", "replace", ModifiedFile: "../0005/index.xml#b")],
+            Regional("0001", "0000", "123456"), "au");
+        var activity = Path.Combine(_harness.WorkFolder, "activity.xml");
+        var profile = _harness.WriteFile("profiles/au.xml", Profile(
+            Rule("activity", GetRegulatoryActivityOperations, ("xml_file", "{{r_sequence_path}}/index.xml"), ("xpath", "//xxx:leaf"), ("current_sequence", "0001"),
+                ("related_sequence", "0000"), ("save_result_to_file", activity))));
+
+        var run = _harness.RunJob(profile, app.SequenceFolder("0001"));
+
+        Assert.True(run.Completed, run.Output);
+        var leaves = XDocument.Load(activity).Root!.Elements("sequence").Single(sequence => (string?)sequence.Attribute("number") == "0001").Elements("leaf").ToList();
+        Assert.Equal(["m1-au-0001", "a1", "b1"], leaves.Select(leaf => (string?)leaf.Attribute("id")));
+        Assert.Null(leaves[2].Attribute("checksum_org"));
+    }
 }
