@@ -98,9 +98,10 @@ public class IdentifySubmissionVersionAction : IWorkflowExtensionAction
 
             if (addBackbonesFound is not null)
             {
-                // Contains uses IdentifiedBackbone equality. Entries from the earlier run that are
-                // not in the new scan are kept and added at the end, after the sorted ones.
-                foreach (var ib in addBackbonesFound.Where(ib => !backbonesFound.Contains(ib)))
+                // An entry of the earlier run is the same as a new one when id and file match.
+                // Entries from the earlier run that are not in the new scan are kept and added at
+                // the end, after the sorted ones.
+                foreach (var ib in addBackbonesFound.Where(ib => !backbonesFound.Any(b => b.Id == ib.Id && b.FileName == ib.FileName)))
                 {
                     backbonesFound.Add(ib);
                 }

@@ -165,6 +165,25 @@ public class XmlAnalysisTests : IDisposable
         Assert.Equal($"Identified XML files not appropriate for sequence 0001 | ICH eCTD 3.2 index - {app.IndexFile("0001")}", findings[1]);
     }
 
+    /// <summary>A re-parse with the settings of the first identification lists each backbone of 0001 once.</summary>
+    [Fact]
+    public void Reparse_lists_each_backbone_once()
+    {
+        var app = new EctdApplication(Path.Combine(_harness.WorkFolder, "app"));
+        app.WriteSequence("0001", [new Leaf("b", "m2/b.pdf")], UsRegional(Md5("cover"u8.ToArray())), "us");
+        var files = Path.Combine(_harness.WorkFolder, "files.txt");
+        var identify = new[] { ("backbones", ""), ("include_history", "false"), ("check_transition_for", ""), ("parse_dtd", "false") };
+        var profile = _harness.WriteFile("profiles/reparse.xml", Profile(string.Concat(
+            Rule("identify", IdentifySubmissionVersion, identify),
+            Rule("reparse", IdentifySubmissionVersion, [.. identify, ("reparse_files", "true"), ("save_results_to_var", "p_files")]),
+            Rule("write", WriteValueToFile, ("value", "{{p_files}}"), ("save_to_file", files))), Ich, "us_3.3"));
+
+        var run = _harness.RunJob(profile, app.SequenceFolder("0001"));
+
+        Assert.True(run.Completed, run.Output);
+        Assert.Equal(2, File.ReadAllText(files).Split('|').Length);
+    }
+
     /// <summary>0001 goes back from the 3.2 index of 0000 to 3.1: a transition error for both checks.</summary>
     [Fact]
     public void Going_back_to_an_older_index_version_is_a_transition_error()
